@@ -573,7 +573,7 @@ namespace DralaRia.Content
                         var (px, pz) = OnSide(side, along, road);
                         // A piece on a side facing along Z runs along X.
                         var alongX = Outward(side).X == 0;
-                        var kind = road == InnerRoad ? RoadKind.Inner : RoadKind.Outer;
+                        var kind = road == InnerRoad ? RoadKind.InnerRing : RoadKind.OuterRing;
                         Add(new RoadPiece(px, pz, alongX, crossing, kind, side, along));
                     }
                 }

@@ -4,8 +4,6 @@ namespace DralaRia.Progression.Appearance
     using System.Collections.Generic;
     using System.Globalization;
 
-    using DralaRia.Progression.Catalog;
-
     /// <summary>
     /// What can be put on each seat's models (spec §10).
     ///

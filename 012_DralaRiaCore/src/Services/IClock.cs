@@ -1,0 +1,9 @@
+using System;
+
+namespace DralaRia.Core.Services
+{
+    public interface IClock
+    {
+        DateTime UtcNow { get; }
+    }
+}
