@@ -9,7 +9,7 @@ namespace DralaRia.Persistence.Storage
     /// <summary>Keeps the list of characters in a slot of its own, beside their saves.</summary>
     public sealed class RosterStore
     {
-        private const string Slot = "roster";
+        public const string Slot = "roster";
 
         private readonly ISaveStorage _storage;
 
