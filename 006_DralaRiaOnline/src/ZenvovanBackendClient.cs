@@ -224,9 +224,10 @@ namespace DralaRia.Online
         {
             // The up-front check runs only for authorized calls; returning 401 without a request
             // means no refresh token is stored, so callers see the same status as a server
-            // rejection and no network call is made.
+            // rejection. A refresh that could not get through keeps the token and reads as
+            // offline (0).
             if (authorized && !await EnsureAccessAsync(force: false, ct).ConfigureAwait(false))
-                return new OnlineResult<T>(default, 401, null); // 기기가 연결 해제됨
+                return new OnlineResult<T>(default, IsLinked ? 0 : 401, null); // 기기가 연결 해제됨
 
             var result = await RawAsync<T>(method, path, body, authorized, ct).ConfigureAwait(false);
 
