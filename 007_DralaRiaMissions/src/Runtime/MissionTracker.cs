@@ -682,9 +682,9 @@ namespace DralaRia.Missions.Runtime
                 foreach (var objective in ActiveObjectives(missionId))
                 {
                     if (objective.Target != npcId) continue;
-                    if (objective.Type == "TalkToNPC"
-                        || objective.Type == "Speak"
-                        || objective.Type == "Answer")
+                    if (string.Equals(objective.Type, "TalkToNPC", StringComparison.OrdinalIgnoreCase)
+                        || string.Equals(objective.Type, "Speak", StringComparison.OrdinalIgnoreCase)
+                        || string.Equals(objective.Type, "Answer", StringComparison.OrdinalIgnoreCase))
                     {
                         return NpcMarker.MissionStep;
                     }
