@@ -31,13 +31,10 @@ namespace DralaRia.Tests.Missions
             {
                 Id = "m1", RewardId = "r1",
                 Objectives = { Objective("o1", "Collect", "apple", 2), Objective("o2", "TalkToNPC", "npc.bob") },
-                Prizes = { new PrizeDefinition { Kind = PrizeKinds.Gift, Id = "cake" }, new PrizeDefinition { Kind = PrizeKinds.Tool, Id = "net" } },
+                Prizes = { new PrizeDefinition { Kind = PrizeKinds.Tool, Id = "net" } },
             });
             var rewards = new List<string>();
             bus.Subscribe<MissionCompletedEvent>(e => rewards.Add(e.RewardId));
-            // The given gifts are kept as story flags, as 008 StoryServices does.
-            var flags = new FlagSet();
-            var backpack = new Backpack(tracker, id => flags.Has("gift_given." + id), id => flags.Set("gift_given." + id));
 
             Assert.True(tracker.Start("m1"));
             tracker.Signal(new MissionSignal("collect", "apple"));
@@ -48,17 +45,48 @@ namespace DralaRia.Tests.Missions
             tracker.Signal(new MissionSignal("TalkToNPC", "npc.bob"));
             Assert.Equal(0, tracker.GetProgress("m1", "o2"));
             tracker.Signal(new MissionSignal("Collect", "apple", 5));
-            Assert.Empty(backpack.Carried());
+            Assert.False(tracker.HasPrize("net"));
             tracker.Signal(new MissionSignal("TalkToNPC", "npc.bob"));
 
             Assert.Equal(MissionStatus.Completed, tracker.GetStatus("m1"));
             Assert.Equal(new[] { "r1" }, rewards);
             Assert.Equal(2, tracker.GetProgress("m1", "o1"));
-            Assert.Equal("net", Assert.Single(backpack.Tools()).Id);
-            Assert.Equal("cake", backpack.GiveNext().Id);
-            Assert.Null(backpack.NextGift());
-            Assert.True(backpack.Has("cake"));
+            Assert.True(tracker.HasPrize("net"));
             Assert.False(tracker.Start("m1"));
+        }
+
+        [Fact]
+        public void BackpackCarriesPrizesOnceAndRemembersGiftsGiven()
+        {
+            MissionDefinition Giving(string id) => new MissionDefinition
+            {
+                Id = id, Objectives = { Objective("o1", "Collect", "apple") },
+                Prizes = { new PrizeDefinition { Kind = PrizeKinds.Gift, Id = "cake" }, new PrizeDefinition { Kind = PrizeKinds.Tool, Id = "net" } },
+            };
+            var tracker = Tracker(null, Giving("m1"), Giving("m2"),
+                new MissionDefinition { Id = "m3", Objectives = { Objective("o1", "Find", "x") }, Prizes = { new PrizeDefinition { Kind = PrizeKinds.Gift, Id = "book" } } });
+            // Gifts given are kept as story flags, as 008 StoryServices does.
+            var flags = new FlagSet();
+            Backpack Open() => new Backpack(tracker, id => flags.Has("gift_given." + id), id => flags.Set("gift_given." + id))
+            {
+                CaughtSource = () => new[] { new PrizeDefinition { Kind = PrizeKinds.Fish, Id = "bug" } },
+            };
+            var backpack = Open();
+            foreach (var id in new[] { "m1", "m2", "m3" })
+            {
+                tracker.Start(id);
+                tracker.Signal(new MissionSignal("Collect", "apple"));
+                tracker.Signal(new MissionSignal("Find", "x"));
+            }
+
+            Assert.Equal(new[] { "net", "bug" }, backpack.Carried().Select(p => p.Id));
+            Assert.Equal(new[] { "cake", "book" }, backpack.Gifts().Select(p => p.Id));
+            Assert.Equal("cake", backpack.GiveNext().Id);
+            flags.Load(new List<string>(flags.All));
+            var reopened = Open();
+            Assert.Equal("book", reopened.GiveNext().Id);
+            Assert.Null(reopened.GiveNext());
+            Assert.True(reopened.Has("cake") && reopened.Has("bug") && !reopened.Has("fish"));
         }
 
         [Fact]
