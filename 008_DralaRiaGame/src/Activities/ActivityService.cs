@@ -143,7 +143,7 @@ namespace DralaRia.Game.Activities
             ActivityDefinition definition;
             // Unlike Start, this tolerates a missing engine and answers 0.
             if (_engine == null || !_catalog.TryGet(activityId, out definition)) return 0;
-            AdaptiveRecommendation advice = _engine.Recommend(_progress.LearningFor(seat), ActivitySession.PrimarySkill(definition));
+            DifficultyRecommendation advice = _engine.Recommend(_progress.LearningFor(seat), ActivitySession.PrimarySkill(definition));
             return advice.Action == DifficultyAction.Increase ? 1 : advice.Action == DifficultyAction.Decrease ? -1 : 0;
         }
 

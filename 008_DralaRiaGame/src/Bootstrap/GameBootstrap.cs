@@ -247,7 +247,7 @@ namespace DralaRia.Game.Bootstrap
                 }
             }
             var intro = new DralaRia.Progression.Onboarding.IntroFlow(names, taken, _progress.Soul,
-                between: false, takenNames: nameList, yourIndex: ownIndex, namingOnly: true);
+                characters: nameList, current: ownIndex, namesLater: true);
             // The title screen's choice waits for what was just loaded before opening its view.
             if (launch == ProfileLaunch.Mode.Continue)
             {

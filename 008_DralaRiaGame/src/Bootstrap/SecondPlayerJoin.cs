@@ -68,9 +68,8 @@ namespace DralaRia.Game.Bootstrap
             if (_context.Story.Progress.Soul.CharacterName != null) taken.Add(_context.Story.Progress.Soul.CharacterName);
 
             _guestSoul = new Soul();
-            var flow = new IntroFlow(_names, taken, _guestSoul, useServerName: false,
-                options: others.ConvertAll(c => c.Name), existingChoice: -1,
-                allowNewCharacter: true);
+            var flow = new IntroFlow(_names, taken, _guestSoul,
+                characters: others.ConvertAll(c => c.Name), current: -1);
             flow.Join();
 
             // She walks in as herself: her own looks, not the day's choices.
@@ -83,9 +82,9 @@ namespace DralaRia.Game.Bootstrap
             director.OnlyFrom(_coop.JoiningPad, _coop.JoiningWithKeyboard);
             // Seat 1 is used as the cast, so the intro dresses and drives her figure, not player
             // one's.
-            director.Init(_context, flow, _names, answers: null,
+            director.Init(_context, flow, _names, languages: null,
                 finished: f => Finish(f, others, done),
-                cast: Seat);
+                seat: Seat);
         }
 
         private void Finish(IntroFlow flow, List<RosterEntry> others, Action<LocalCoop.Arrival> done)
@@ -156,7 +155,7 @@ namespace DralaRia.Game.Bootstrap
             if (gender == CharacterGender.Unset && _guestSoul != null) gender = _guestSoul.Gender;
             var avatar = rig.Root.GetComponent<KawaiiAvatar>();
             if (avatar != null && gender != CharacterGender.Unset)
-                avatar.FollowGender(() => (_guestSoul != null && _guestSoul.Gender != CharacterGender.Unset ? _guestSoul.Gender : gender) == CharacterGender.Girl);
+                avatar.FollowGender(() => (_guestSoul != null && _guestSoul.Gender != CharacterGender.Unset ? _guestSoul.Gender : gender) == CharacterGender.Woman);
 
             // Only a character made in this join and left unnamed gets the naming prompt; a picked
             // one has no _guestSoul flag set.

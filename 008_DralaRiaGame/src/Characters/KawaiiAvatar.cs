@@ -744,7 +744,7 @@ namespace DralaRia.Game.Characters
                 clip = "Run";
                 rate = 0.6f;
             }
-            else if (_motion.Pose != PlayerPose.Standing)
+            else if (_motion.Pose != Vehicles.SeatPose.None)
             {
                 clip = "Idle";
             }

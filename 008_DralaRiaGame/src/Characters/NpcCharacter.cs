@@ -265,7 +265,7 @@ namespace DralaRia.Game.Characters
                 Marker = marker;
                 Show(newMissionMarker, marker == NpcMarker.NewMission);
                 Show(missionStepMarker, marker == NpcMarker.MissionStep);
-                Show(pausedMissionMarker, marker == NpcMarker.MissionPaused);
+                Show(pausedMissionMarker, marker == NpcMarker.PausedMission);
             }
             Bob(newMissionMarker, dt);
             Bob(missionStepMarker, dt);

@@ -32,8 +32,8 @@ namespace DralaRia.Game.Characters
 
         private static Shader _shader;
 
-        /// <summary>Outlines are drawn at every graphics level except Fast.</summary>
-        public static bool Outlines(GraphicsLevel level) => level != GraphicsLevel.Fast;
+        /// <summary>Outlines are drawn at every graphics level except Low.</summary>
+        public static bool Outlines(GraphicsLevel level) => level != GraphicsLevel.Low;
 
         /// <summary>
         /// A ready toon material. Use this rather than hand-tuning properties - a misspelt

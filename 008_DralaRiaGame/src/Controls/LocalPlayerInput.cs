@@ -417,9 +417,9 @@ namespace DralaRia.Game.Controls
             {
                 // A text box is open: A presses the named button, Confirm adds a newline
                 // and Cancel deletes.
-                frame.PressKey |= pad.Pressed(TouchButton.A);
-                if (pad.Pressed(TouchButton.Confirm)) frame.Text += '\n';
-                if (pad.Pressed(TouchButton.Cancel))
+                frame.PressKey |= pad.Pressed(TouchButton.Jump);
+                if (pad.Pressed(TouchButton.Use)) frame.Text += '\n';
+                if (pad.Pressed(TouchButton.Back))
                 {
                     // In an empty box Cancel closes it instead.
                     if (_owner != null && _owner.Activity.WantsTextAndEmpty) frame.BackPressed = true;
@@ -429,24 +429,24 @@ namespace DralaRia.Game.Controls
             else if (pad.InMenu)
             {
                 // While a menu is open A confirms and Cancel steps back.
-                frame.UsePressed |= pad.Pressed(TouchButton.A);
-                frame.BackPressed |= pad.Pressed(TouchButton.Cancel);
+                frame.UsePressed |= pad.Pressed(TouchButton.Jump);
+                frame.BackPressed |= pad.Pressed(TouchButton.Back);
             }
             else
             {
                 // On foot A jumps, pressed and held.
-                frame.JumpPressed |= pad.Pressed(TouchButton.A);
-                frame.JumpHeld |= pad.Held(TouchButton.A);
-                frame.UsePressed |= pad.Pressed(TouchButton.Confirm);
+                frame.JumpPressed |= pad.Pressed(TouchButton.Jump);
+                frame.JumpHeld |= pad.Held(TouchButton.Jump);
+                frame.UsePressed |= pad.Pressed(TouchButton.Use);
                 frame.GadgetPressed |= pad.Pressed(TouchButton.Gadget);
-                frame.BackPressed |= pad.Pressed(TouchButton.Cancel);
+                frame.BackPressed |= pad.Pressed(TouchButton.Back);
                 frame.MenuPressed |= pad.Pressed(TouchButton.Menu);
                 frame.MapPressed |= pad.Pressed(TouchButton.Map);
             }
 
             // Crouch, the hands and zoom are read in every state.
             frame.Crouch |= pad.Held(TouchButton.Crouch);
-            var hands = pad.Held(TouchButton.Hand);          // both hands, like the grab pair
+            var hands = pad.Held(TouchButton.Grab);          // both hands, like the grab pair
             frame.GrabLeft |= hands;
             // One Hand button holds both grabs at once.
             frame.GrabRight |= hands;

@@ -131,7 +131,7 @@ namespace DralaRia.Game.Controls
                 Draw(_disc, spot.X, spot.Y, spot.Radius, Colour(spot.Button, held));
                 Draw(_ring, spot.X, spot.Y, spot.Radius, new Color(1f, 1f, 1f, held ? 1f : 0.75f));
                 // The HUD's icons on the ring; buttons without one get a text label.
-                var icon = spot.Button == TouchButton.Down ? _down : Icon(spot.Button);
+                var icon = spot.Button == TouchButton.Crouch ? _down : Icon(spot.Button);
                 if (icon != null)
                 {
                     // Centred on the button, a little larger than its radius.
@@ -173,7 +173,7 @@ namespace DralaRia.Game.Controls
             _label.normal.textColor = Color.white;
             var text = spot.Button == TouchButton.Jump ? "A"
                 : spot.Button == TouchButton.Menu ? "+"
-                : spot.Button == TouchButton.Shortcuts ? "-"
+                : spot.Button == TouchButton.ZoomOut ? "-"
                 : "";
             // Reset the tint left by the last drawn ring.
             GUI.color = Color.white;
@@ -184,12 +184,12 @@ namespace DralaRia.Game.Controls
         /// <summary>The HUD's own icons, for the buttons that have one.</summary>
         static Texture2D Icon(TouchButton button) => button switch
         {
-            TouchButton.Special => HudIcons.Get("sparkle"),
-            TouchButton.Action => HudIcons.Get("hand"),
-            TouchButton.Wisdom => HudIcons.Get("lightbulb"),
+            TouchButton.Gadget => HudIcons.Get("sparkle"),
+            TouchButton.Grab => HudIcons.Get("hand"),
+            TouchButton.Use => HudIcons.Get("lightbulb"),
             TouchButton.Map => HudIcons.Get("compass"),
-            TouchButton.Exit => HudIcons.Get("exit"),
-            TouchButton.Settings => HudIcons.Get("gear"),
+            TouchButton.Back => HudIcons.Get("exit"),
+            TouchButton.Menu => HudIcons.Get("gear"),
             _ => null,
         };
 
@@ -201,11 +201,11 @@ namespace DralaRia.Game.Controls
             return button switch
             {
                 TouchButton.Jump => new Color(0.20f, 0.70f, 0.30f, shown),
-                TouchButton.Special => new Color(0.95f, 0.65f, 0.10f, shown),
-                TouchButton.Action => new Color(0.25f, 0.50f, 0.95f, shown),
-                TouchButton.Wisdom => new Color(0.70f, 0.35f, 0.90f, shown),
-                TouchButton.Exit => new Color(0.85f, 0.25f, 0.25f, shown),
-                TouchButton.Down => new Color(0.20f, 0.60f, 0.65f, shown),
+                TouchButton.Gadget => new Color(0.95f, 0.65f, 0.10f, shown),
+                TouchButton.Grab => new Color(0.25f, 0.50f, 0.95f, shown),
+                TouchButton.Use => new Color(0.70f, 0.35f, 0.90f, shown),
+                TouchButton.Back => new Color(0.85f, 0.25f, 0.25f, shown),
+                TouchButton.Crouch => new Color(0.20f, 0.60f, 0.65f, shown),
                 _ => new Color(0.05f, 0.08f, 0.2f, shown),
             };
         }

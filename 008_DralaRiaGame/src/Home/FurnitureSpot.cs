@@ -152,7 +152,7 @@ namespace DralaRia.Game.Home
             var work = _context.Story.Progress.Work;
             var text = _context.Text;
             string name = text.Get(_item.NameKey);
-            // Outcomes other than Bought and CannotAfford fall through with no sound or toast.
+            // Outcomes other than Bought and NotEnoughCoins fall through with no sound or toast.
             switch (_home.Buy(_item.Id, _item.Price, work))
             {
                 case PurchaseResult.Bought:
@@ -162,7 +162,7 @@ namespace DralaRia.Game.Home
                     // The coin count is read after Buy, so the toast shows the balance left.
                     _context.Players.ToastAll(text.Format("toast.furniture_bought", name, work.Coins.ToString()), "coin");
                     break;
-                case PurchaseResult.CannotAfford:
+                case PurchaseResult.NotEnoughCoins:
                     _context.Sound?.Play2D("ui.wrong");
                     // The shortfall is price minus coins: a 30-coin piece with 12 coins reads as
                     // 18 short.

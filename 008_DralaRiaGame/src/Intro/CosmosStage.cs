@@ -175,7 +175,7 @@ namespace DralaRia.Game.Intro
 
             // The birth's clock: negative before the birth step, its own time during it, and
             // far past every phase after it.
-            float birth = step == IntroFlow.Step.CosmosBirth ? stepTime : (int)step > (int)IntroFlow.Step.CosmosBirth ? 1000f : -1f;
+            float birth = step == IntroFlow.Step.Birth ? stepTime : (int)step > (int)IntroFlow.Step.Birth ? 1000f : -1f;
             float ballT = Mathf.Clamp01(birth / BallInEnd);
 
             float breathe = 1f + Mathf.Sin(now * 1.3f) * 0.025f;
@@ -339,7 +339,7 @@ namespace DralaRia.Game.Intro
         private void AnimateBody(IntroFlow flow, float now)
         {
             float shown = BodyShown(flow);
-            bool haveEarth = flow.Current == IntroFlow.Step.EarthArrival || flow.IsOver;
+            bool haveEarth = flow.Current == IntroFlow.Step.Descent || flow.IsOver;
             if (haveEarth && !_dressedForEarth)
             {
                 _dressedForEarth = true;
@@ -352,7 +352,7 @@ namespace DralaRia.Game.Intro
             float lift = haveEarth ? flow.StepTime * flow.StepTime * 9f : 0f;
             if (_bodyKawaii != null)
             {
-                _bodyKawaii.Gesture = flow.Current == IntroFlow.Step.WelcomeSpeech ? "Wave" : null;
+                _bodyKawaii.Gesture = flow.Current == IntroFlow.Step.Farewell ? "Wave" : null;
                 _bodyMotion.Grounded = !haveEarth;
             }
             _bodyRoot.localScale = Vector3.one * Pop(shown);
@@ -360,13 +360,13 @@ namespace DralaRia.Game.Intro
 
             // Square on during the welcome and the step after it; turning gently from side to
             // side otherwise.
-            float facing = flow.Current == IntroFlow.Step.WelcomeSpeech || flow.Current == IntroFlow.Step.RingPlaying
+            float facing = flow.Current == IntroFlow.Step.Farewell || flow.Current == IntroFlow.Step.Forgetting
                 ? 180f
                 : 180f + Mathf.Sin(now * 0.6f) * 28f;
             _bodyRoot.localRotation = Quaternion.Euler(0f, facing, 0f);
             if (_body == null) return;
             float sway = Mathf.Sin(now * 1.4f) * 6f;
-            var waving = flow.Current == IntroFlow.Step.WelcomeSpeech
+            var waving = flow.Current == IntroFlow.Step.Farewell
                 ? Quaternion.Euler(-150f, 0f, ArmSplay + Mathf.Sin(now * 9f) * ArmSplay)
                 : Quaternion.Euler(sway, 0f, ArmSplay);
             // Frame-rate independent easing: each frame closes the same share of the gap per unit
@@ -384,7 +384,7 @@ namespace DralaRia.Game.Intro
         {
             // Dropping back before the customisation step resets the start time, so the body grows
             // in again next time.
-            if ((int)flow.Current < (int)IntroFlow.Step.CustomizationDialogue)
+            if ((int)flow.Current < (int)IntroFlow.Step.Gender)
             {
                 _bodyShown = -1f;
                 return 0f;

@@ -137,7 +137,7 @@ namespace DralaRia.Game.Intro
             PlaceCamera(snap: true);
         }
 
-        private bool Writing => _flow.Current == IntroFlow.Step.AskRealName || _flow.Current == IntroFlow.Step.AskCharacterName;
+        private bool Writing => _flow.Current == IntroFlow.Step.RealName || _flow.Current == IntroFlow.Step.CharacterName;
 
         // ----- drawing -----
 
@@ -175,11 +175,11 @@ namespace DralaRia.Game.Intro
             float shownFor = Time.unscaledTime - _stepShownAt;
             switch (_flow.Current)
             {
-                case IntroFlow.Step.AskLanguage: DrawLanguages(width, height); break;
+                case IntroFlow.Step.Language: DrawLanguages(width, height); break;
                 case IntroFlow.Step.Title: DrawTitle(width, height); break;
-                case IntroFlow.Step.AskWhoIsThis: DrawCharacters(width, height); break;
+                case IntroFlow.Step.Characters: DrawCharacters(width, height); break;
 
-                case IntroFlow.Step.LightningAppears:
+                case IntroFlow.Step.Birth:
                     // The screen fades in from near-black over 1.5 s. The skip hint and the
                     // full-screen skip button appear only after 2 s.
                     Fill(width, height, new Color(0f, 0f, 0.02f, 1f - Mathf.Clamp01(_flow.StepTime / 1.5f)));
@@ -191,39 +191,39 @@ namespace DralaRia.Game.Intro
                     }
                     break;
 
-                case IntroFlow.Step.AskRealName:
+                case IntroFlow.Step.RealName:
                     DrawWriting(width, height, shownFor, _context.Text.Get("intro.real.ask"), _context.Text.Get("intro.real.private"), 30);
                     break;
 
-                case IntroFlow.Step.AskCharacterName:
+                case IntroFlow.Step.CharacterName:
                     // This fallback only fills the rule text when no suggestion was found.
                     string suggestion = _suggestion ?? "Cometa27";
                     DrawWriting(width, height, shownFor, _context.Text.Format("intro.char.ask", _flow.RealName),
                                 _context.Text.Format("intro.char.rule", suggestion), 16);
                     break;
 
-                case IntroFlow.Step.AskDoubt:
+                case IntroFlow.Step.RealNameDoubt:
                     DrawQuestion(width, height, shownFor, _context.Text.Format("intro.real.doubt", _flow.Doubted),
                                  _context.Text.Get("intro.real.doubt_more"), _context.Text.Get("intro.real.doubt_yes"),
                                  _context.Text.Get("intro.real.doubt_no"), AnswerDoubt);
                     break;
 
-                case IntroFlow.Step.AskGender:
+                case IntroFlow.Step.Gender:
                     DrawQuestion(width, height, shownFor,
                                  _flow.NamesLater ? _context.Text.Get("intro.gender.ask_you") : _context.Text.Format("intro.gender.ask", _flow.CharacterName),
                                  _context.Text.Get(_flow.NamesLater ? "intro.gender.more_you" : "intro.gender.more"),
                                  _context.Text.Get("intro.gender.man"), _context.Text.Get("intro.gender.woman"), ChooseGender);
                     break;
 
-                case IntroFlow.Step.AskLook:
+                case IntroFlow.Step.Look:
                     DrawQuestion(width, height, shownFor, _context.Text.Format("intro.look.ask", _flow.CharacterName),
                                  _context.Text.Get("intro.look.more"), _context.Text.Get("intro.look.model"),
                                  _context.Text.Get("intro.look.skip"), choice => _flow.ChooseLook(choice == 0));
                     break;
 
-                case IntroFlow.Step.Modelling: DrawModeling(width, height); break;
+                case IntroFlow.Step.Modeling: DrawModeling(width, height); break;
 
-                case IntroFlow.Step.AskConfirmation:
+                case IntroFlow.Step.Confirm:
                     if (_flow.NamesLater)
                         DrawQuestion(width, height, shownFor, _context.Text.Get("intro.confirm.later.ask"),
                                      _context.Text.Get("intro.confirm.later.more"), _context.Text.Get("intro.confirm.later.yes"),
@@ -433,7 +433,7 @@ namespace DralaRia.Game.Intro
             float panelWidth = PanelWidth(width);
             float inner = panelWidth - 80f;
             string hint = TouchControls.Pick(_context.Text,
-                _flow.Current == IntroFlow.Step.AskCharacterName ? "intro.char.hint" : "intro.real.hint");
+                _flow.Current == IntroFlow.Step.CharacterName ? "intro.char.hint" : "intro.real.hint");
             float hintHeight = _voice.CalcHeight(new GUIContent(ask), inner), moreHeight = _hint.CalcHeight(new GUIContent(more), inner);
             float hintDrawn = Mathf.Max(BottomMargin, _hint.CalcHeight(new GUIContent(hint), panelWidth - BottomMargin));
             // The panel height is the sum of every block drawn below, in order. Any change to the
@@ -455,7 +455,7 @@ namespace DralaRia.Game.Intro
 
             if (_problemKey != null)
                 UiText.Label(new Rect(panel.x + 20f, y, panel.width - BottomMargin, BottomMargin), _context.Text.Get(_problemKey), _problem);
-            else if (_flow.Current == IntroFlow.Step.AskCharacterName)
+            else if (_flow.Current == IntroFlow.Step.CharacterName)
                 UiText.Label(new Rect(panel.x + 20f, y, panel.width - BottomMargin, BottomMargin),
                              _context.Text.Get("intro.char.tip"), _hint);
             y += 46f;
@@ -882,41 +882,41 @@ namespace DralaRia.Game.Intro
         {
             switch (_flow.Current)
             {
-                case IntroFlow.Step.AskLanguage: PickLanguage(); break;
+                case IntroFlow.Step.Language: PickLanguage(); break;
                 case IntroFlow.Step.Title: Pick(_titleOptions.Count, ChooseTitle); break;
 
-                case IntroFlow.Step.AskWhoIsThis:
+                case IntroFlow.Step.Characters:
                     Pick(_flow.Characters.Count + 1, _flow.ChooseCharacter);
                     if (_input.Back) { _flow.Back(); }
                     break;
 
-                case IntroFlow.Step.AskGender:
+                case IntroFlow.Step.Gender:
                     Pick(2, ChooseGender);
                     if (_input.Back) { _flow.Back(); }
                     break;
 
-                case IntroFlow.Step.LightningAppears:
+                case IntroFlow.Step.Birth:
                     if (_input.Skip) _flow.Skip();
                     break;
 
-                case IntroFlow.Step.AskRealName:
-                case IntroFlow.Step.AskCharacterName:
+                case IntroFlow.Step.RealName:
+                case IntroFlow.Step.CharacterName:
                     Write();
                     break;
 
-                case IntroFlow.Step.AskDoubt:
+                case IntroFlow.Step.RealNameDoubt:
                     Pick(2, AnswerDoubt);
                     if (_input.Back) _flow.Back();
                     break;
 
-                case IntroFlow.Step.AskLook:
+                case IntroFlow.Step.Look:
                     Pick(2, choice => _flow.ChooseLook(choice == 0));
                     if (_input.Back) _flow.Back();
                     break;
 
-                case IntroFlow.Step.Modelling: Model(); break;
+                case IntroFlow.Step.Modeling: Model(); break;
 
-                case IntroFlow.Step.AskConfirmation:
+                case IntroFlow.Step.Confirm:
                     Pick(2, choice => _flow.ConfirmDescent(choice == 0));
                     if (_input.Back) _flow.Back();
                     break;
@@ -950,10 +950,10 @@ namespace DralaRia.Game.Intro
 
             switch (_titleOptions[index])
             {
-                case TitleOption.Begin: _flow.ChooseTitle(IntroFlow.TitleChoice.StartNew); break;
+                case TitleOption.Begin: _flow.ChooseTitle(IntroFlow.TitleChoice.Begin); break;
                 case TitleOption.Continue: _flow.ChooseTitle(IntroFlow.TitleChoice.Continue); break;
                 case TitleOption.NewCharacter: _flow.ChooseTitle(IntroFlow.TitleChoice.NewCharacter); break;
-                case TitleOption.Replay: _flow.ChooseTitle(IntroFlow.TitleChoice.Watch); break;
+                case TitleOption.Replay: _flow.ChooseTitle(IntroFlow.TitleChoice.Replay); break;
                 case TitleOption.Language: _flow.AskLanguage(); break;
                 case TitleOption.Graphics: GraphicsQuality.Choose(GraphicsQuality.Next()); break;
                 case TitleOption.Quit: Application.Quit(); break;
@@ -1004,7 +1004,7 @@ namespace DralaRia.Game.Intro
         public static void DressFor(LookBook looks, int seat, CharacterGender gender)
         {
             // Leaving the gender unsaid leaves the looks untouched.
-            if (looks == null || gender == CharacterGender.NotSaid) return;
+            if (looks == null || gender == CharacterGender.Unset) return;
 
             looks.Set(seat, HairCategory, gender == CharacterGender.Woman ? WomanHair : ManHair);
             looks.Set(seat, CheeksCategory, gender == CharacterGender.Woman ? WomanCheeks : ManCheeks);
@@ -1021,7 +1021,7 @@ namespace DralaRia.Game.Intro
             if (_input.StepX != 0 || _input.StepY != 0) MoveKey(_input.StepX, _input.StepY);
             if (_input.PressKey) Type(Typing.KeyAt(_keyRow, _keyColumn).ToString(), fromScreen: true);
             if (!string.IsNullOrEmpty(_input.Text)) Type(_input.Text, fromScreen: false);
-            if (_input.Suggest && _flow.Current == IntroFlow.Step.AskCharacterName) UseSuggestion();
+            if (_input.Suggest && _flow.Current == IntroFlow.Step.CharacterName) UseSuggestion();
             if (_input.Back) _flow.Back();
         }
 
@@ -1039,7 +1039,7 @@ namespace DralaRia.Game.Intro
         {
             // These limits must match the max passed to DrawWriting (30 for the real name, 16 for
             // the character name), which shows the counter when it is reached.
-            int limit = _flow.Current == IntroFlow.Step.AskRealName ? 30 : 16;
+            int limit = _flow.Current == IntroFlow.Step.RealName ? 30 : 16;
 
             foreach (char key in text)
             {
@@ -1063,12 +1063,12 @@ namespace DralaRia.Game.Intro
 
         private void Submit()
         {
-            if (_flow.Current == IntroFlow.Step.AskRealName)
+            if (_flow.Current == IntroFlow.Step.RealName)
             {
                 var verdict = _flow.SubmitRealName(_typed);
                 _problemKey = RealProblem(verdict);
             }
-            else if (_flow.Current == IntroFlow.Step.AskCharacterName)
+            else if (_flow.Current == IntroFlow.Step.CharacterName)
             {
                 var verdict = _flow.SubmitCharacterName(_typed);
                 _problemKey = CharacterProblem(verdict);
@@ -1105,10 +1105,10 @@ namespace DralaRia.Game.Intro
                 case CharacterNameVerdict.Empty: return "intro.char.empty";
                 case CharacterNameVerdict.TooShort: return "intro.char.short";
                 case CharacterNameVerdict.TooLong: return "intro.char.long";
-                case CharacterNameVerdict.Spaces: return "intro.char.spaces";
+                case CharacterNameVerdict.HasSpaces: return "intro.char.spaces";
                 case CharacterNameVerdict.HasSigns: return "intro.char.signs";
-                case CharacterNameVerdict.StartsWithDigit: return "intro.char.digit";
-                case CharacterNameVerdict.MissingLetters: return "intro.char.letters";
+                case CharacterNameVerdict.NoDigit: return "intro.char.digit";
+                case CharacterNameVerdict.TooFewLetters: return "intro.char.letters";
                 case CharacterNameVerdict.Taken: return "intro.char.taken";
                 default: return null;
             }
@@ -1192,34 +1192,34 @@ namespace DralaRia.Game.Intro
                     if (Application.platform != RuntimePlatform.WebGLPlayer) _titleOptions.Add(TitleOption.Quit);
                     ShowCosmos(false);
                     break;
-                case IntroFlow.Step.AskWhoIsThis: ShowCosmos(_flow.Joining); break;
-                case IntroFlow.Step.AskLanguage:
+                case IntroFlow.Step.Characters: ShowCosmos(_flow.Joining); break;
+                case IntroFlow.Step.Language:
                     // The language in use is preselected. If the code matches nothing, the
                     // selection stays at 0.
                     for (int i = 0; i < _languages.All.Count; i++)
                         if (_languages.All[i].Code == _context.Text.Language) _selected = i;
                     ShowCosmos(false);
                     break;
-                case IntroFlow.Step.LightningAppears: ShowCosmos(true); break;
-                case IntroFlow.Step.AskRealName:
+                case IntroFlow.Step.Birth: ShowCosmos(true); break;
+                case IntroFlow.Step.RealName:
                     ShowCosmos(true);
                     // When the flow returns to this step, the name typed earlier is restored.
                     _typed = _flow.RealName ?? string.Empty;
                     _problemKey = null;
                     break;
-                case IntroFlow.Step.AskCharacterName:
+                case IntroFlow.Step.CharacterName:
                     _typed = _flow.CharacterName ?? string.Empty;
                     _suggestion = NameRules.Suggest(_names.Suggestions, _random, null);
                     _problemKey = null;
                     break;
-                case IntroFlow.Step.AskGender:
+                case IntroFlow.Step.Gender:
                     // The sound only plays when arriving here from the name or doubt steps, not
                     // when coming back from a later one.
-                    if (previous == IntroFlow.Step.AskCharacterName || previous == IntroFlow.Step.AskRealName || previous == IntroFlow.Step.AskDoubt) _sounds.Pop();
+                    if (previous == IntroFlow.Step.CharacterName || previous == IntroFlow.Step.RealName || previous == IntroFlow.Step.RealNameDoubt) _sounds.Pop();
                     // If a woman was already chosen, her option (index 1) is preselected.
                     if (_flow.Gender == CharacterGender.Woman) _selected = 1;
                     break;
-                case IntroFlow.Step.Modelling: _selected = 0; break;
+                case IntroFlow.Step.Modeling: _selected = 0; break;
                 case IntroFlow.Step.Descent:
                     _sounds.Rise();
                     break;
@@ -1251,12 +1251,12 @@ namespace DralaRia.Game.Intro
             {
                 // This guarded case must stay above the plain AskWhoIsThis case, or a joining
                 // player would get the title circle.
-                case IntroFlow.Step.AskWhoIsThis when _flow.Joining:
+                case IntroFlow.Step.Characters when _flow.Joining:
                     at = CosmosStage.Origin + new Vector3(-1f, 1.5f, -24f); look = CosmosStage.Origin; snap = true; break;
 
-                case IntroFlow.Step.AskWhoIsThis:
+                case IntroFlow.Step.Characters:
                 case IntroFlow.Step.Title:
-                case IntroFlow.Step.AskLanguage:
+                case IntroFlow.Step.Language:
                     // The camera circles at 4 degrees a second, a full turn every 90 s, on a
                     // radius of 150 at height 72.
                     _titleAngle += Time.unscaledDeltaTime * 4.0f;
@@ -1266,7 +1266,7 @@ namespace DralaRia.Game.Intro
                     snap = true;
                     break;
 
-                case IntroFlow.Step.LightningAppears:
+                case IntroFlow.Step.Birth:
                     var booth = CosmosStage.Origin;
                     // The camera rises toward the subject between 7 and 10.5 s, then pulls in from
                     // 12 to 23 s, ending where the naming steps place it.
@@ -1281,16 +1281,16 @@ namespace DralaRia.Game.Intro
                     snap = inStep < 0.1f;
                     break;
 
-                case IntroFlow.Step.AskRealName:
-                case IntroFlow.Step.AskDoubt:
-                case IntroFlow.Step.AskCharacterName:
+                case IntroFlow.Step.RealName:
+                case IntroFlow.Step.RealNameDoubt:
+                case IntroFlow.Step.CharacterName:
                     // On wider screens the camera stands further back and looks lower.
                     bool wide = _camera.aspect > 1.2f;
                     at = subject + new Vector3(0f, -0.4f, wide ? -10f : -8.5f);
                     look = subject + new Vector3(0f, wide ? -3.6f : -2.6f, 0);
                     break;
 
-                case IntroFlow.Step.Modelling:
+                case IntroFlow.Step.Modeling:
                     at = centre + new Vector3(-1.1f, 0.30f, -4.3f); look = centre + new Vector3(-1.1f, 0.1f, 0f); break;
 
                 case IntroFlow.Step.Farewell:

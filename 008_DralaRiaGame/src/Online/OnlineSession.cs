@@ -359,7 +359,7 @@ namespace DralaRia.Game.Online
 
             switch (outcome)
             {
-                case SignInOutcome.SignedIn:
+                case SignInOutcome.StartedAsGuest:
                     _log!.Info("Online: playing as guest " + name
                         + (name != _characterName ? " (" + _characterName + " was taken on the server)." : "."));
                     _signedIn = true;
@@ -367,7 +367,7 @@ namespace DralaRia.Game.Online
                     // not sign in again under a new name.
                     BrowserSaveStorage.PersistNow();
                     break;
-                case SignInOutcome.Resumed:
+                case SignInOutcome.AlreadySignedIn:
                     _signedIn = true;
                     break;
                 case SignInOutcome.Offline:

@@ -123,8 +123,8 @@ namespace DralaRia.Game.Player
                 // Player one shows as a girl when the chosen gender is Girl, and player two shows
                 // the opposite.
                 kawaii.Init(rig, motor, wobble, hands, () => index == 0
-                    ? choice.Gender == CharacterGender.Girl
-                    : choice.Gender != CharacterGender.Girl);
+                    ? choice.Gender == CharacterGender.Woman
+                    : choice.Gender != CharacterGender.Woman);
             }
 
             return new PlayerRig

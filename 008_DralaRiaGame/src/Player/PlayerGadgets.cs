@@ -982,7 +982,7 @@ namespace DralaRia.Game.Player
                 }
                 // Having a mission to give or to take back is the reason to be sent
                 // to them, so everybody else is left out.
-                if (person.Marker != NpcMarker.MissionGiver && person.Marker != NpcMarker.MissionReady)
+                if (person.Marker != NpcMarker.NewMission && person.Marker != NpcMarker.MissionStep)
                 {
                     continue;
                 }

@@ -68,7 +68,7 @@ namespace DralaRia.Game.Sky
                 view.Hide(Time.time);
                 return;
             }
-            if (_context.Sky.Weather == Progression.Sky.Weather.Storm)
+            if (_context.Sky.Weather == Progression.Sky.Weather.Rain)
             {
                 interactor.Player.Toasts.Push(text.Get("toast.telescope_cloudy"), "cloud");
                 return;

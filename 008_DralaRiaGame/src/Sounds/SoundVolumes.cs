@@ -31,10 +31,10 @@ namespace DralaRia.Game.Sounds
             // Every non-music bus shares the one effects setting.
             var effects = Effects / 100f;
             sounds.SetBusVolume(SoundBus.Music, Music / 100f);
-            sounds.SetBusVolume(SoundBus.Play, effects);
-            sounds.SetBusVolume(SoundBus.Helper, effects);
-            sounds.SetBusVolume(SoundBus.Screen, effects);
-            sounds.SetBusVolume(SoundBus.Footstep, effects);
+            sounds.SetBusVolume(SoundBus.Sfx, effects);
+            sounds.SetBusVolume(SoundBus.Voice, effects);
+            sounds.SetBusVolume(SoundBus.Ui, effects);
+            sounds.SetBusVolume(SoundBus.Ambience, effects);
         }
 
         private static int Read(string key, string oldKey)

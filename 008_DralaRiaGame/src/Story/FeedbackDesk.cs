@@ -198,7 +198,7 @@ namespace DralaRia.Game.Story
             {
                 _outbox.Add(report, png);
                 reporter.Toasts.Push(_context.Text.Get("feedback.thanks"));
-                if (report.Kind == FeedbackKind.Error)
+                if (report.Kind == FeedbackKind.Bug)
                     reporter.Toasts.Push(_context.Text.Get("feedback.thanks_bug"));
                 // Zero puts the next sync due at once, but only when there is a sync.
                 _nextSync = 0f; // send it at the next chance

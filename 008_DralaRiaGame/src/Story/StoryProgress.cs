@@ -303,14 +303,14 @@ namespace DralaRia.Game.Story
         private void OnActivityPassed(int seat, string activityId) => RaiseChanged();
 
         /// <summary>
-        /// Any unrecognised or null text reads as Unknown, and Unknown writes back as null, so the
+        /// Any unrecognised or null text reads as Unset, and Unset writes back as null, so the
         /// two round-trip.
         /// </summary>
         internal static CharacterGender GenderFrom(string saved) => saved switch
         {
             "man" => CharacterGender.Man,
             "woman" => CharacterGender.Woman,
-            _ => CharacterGender.Unknown
+            _ => CharacterGender.Unset
         };
 
         internal static string GenderName(CharacterGender gender) => gender switch
