@@ -155,7 +155,7 @@ namespace DralaRia.Game.Bootstrap
             if (gender == CharacterGender.Unset && _guestSoul != null) gender = _guestSoul.Gender;
             var avatar = rig.Root.GetComponent<KawaiiAvatar>();
             if (avatar != null && gender != CharacterGender.Unset)
-                avatar.FollowGender(() => (_guestSoul != null && _guestSoul.Gender != CharacterGender.Unset ? _guestSoul.Gender : gender) == CharacterGender.Woman);
+                avatar.FollowGender(() => (_guestSoul != null && _guestSoul.Gender != CharacterGender.Unset ? _guestSoul.Gender : gender) != CharacterGender.Woman);
 
             // Only a character made in this join and left unnamed gets the naming prompt; a picked
             // one has no _guestSoul flag set.

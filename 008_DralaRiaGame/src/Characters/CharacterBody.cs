@@ -49,7 +49,7 @@ namespace DralaRia.Game.Characters
 
             var head = Shapes.Group("Head", visual, new Vector3(0f, HeadY, 0f)).transform;
             var headParts = CartoonHead.Create(head, new Vector3(0f, HeadLift, 0f), HeadRadius, skin, palette,
-                withFace: true, style: face ?? new FaceStyle { Skin = colors.Skin });
+                style: face ?? new FaceStyle { Skin = colors.Skin });
             // Only the skull joins rig.Skin; face parts keep their own materials.
             rig.Skin.Add(headParts.Find("Skull").GetComponent<Renderer>());
             rig.Face = headParts.Find("Face");

@@ -84,7 +84,7 @@ namespace DralaRia.Game.Characters
         {
             _stars = Shapes.Group("Stars", _expression.transform,
                 new Vector3(0f, _radius * 1.25f, -_radius * 0.9f)).transform;
-            var gold = _palette.Get(new Color(1f, 0.85f, 0.2f), solid: true);
+            var gold = _palette.Get(new Color(1f, 0.85f, 0.2f));
             for (int i = 0; i < 3; i++)
             {
                 float angle = i * Mathf.PI * 2f / 3f;

@@ -140,16 +140,16 @@ namespace DralaRia.Game.Characters
 
             // The hair silhouette, parented to the head.
             AppearanceLooks.Hair(HairFor(id, look), Shapes.Group("Hair", head).transform,
-                palette.Get(look.Hair), hatCovers: !string.IsNullOrEmpty(look.Hat), palette);
+                palette.Get(look.Hair), underHat: !string.IsNullOrEmpty(look.Hat), palette);
             if (look.Goggles)
             {
-                Material glass = palette.Get(new Color(0.45f, 0.85f, 1f), emissive: true);
+                Material glass = palette.Get(new Color(0.45f, 0.85f, 1f), glow: true);
                 // side runs -1, then +1, mirroring the lens offset left and right of the face
                 // centre.
                 for (int side = -1; side <= 1; side += 2)
                     Shapes.Visual(PrimitiveType.Cylinder, side < 0 ? "GoggleL" : "GoggleR", head,
                         CartoonHead.OnSurface(headR, side * 0.12f, 0.18f, 0.01f), new Vector3(0.16f, 0.04f, 0.16f),
-                        glass, rotation: Quaternion.Euler(60f, 0f, 0f));
+                        glass, localRotation: Quaternion.Euler(60f, 0f, 0f));
             }
             if (!string.IsNullOrEmpty(look.Hat))
                 // CosmeticLooks, not Hats: any cosmetic can be worn as the hat.

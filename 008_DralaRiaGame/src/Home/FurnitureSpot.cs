@@ -58,7 +58,7 @@ namespace DralaRia.Game.Home
         {
             GreyboxPalette palette = _context.Palette;
             GameObject group = Shapes.Group("ForSale", transform, Vector3.zero);
-            Material edge = palette.Get(new Color(0.55f, 0.85f, 1f), lit: true);
+            Material edge = palette.Get(new Color(0.55f, 0.85f, 1f), glow: true);
             Vector3 lo = _bounds.min, hi = _bounds.max, size = _bounds.size, mid = _bounds.center;
 
             // Twelve edges of the bounding box: four along x, four along z, four uprights. The

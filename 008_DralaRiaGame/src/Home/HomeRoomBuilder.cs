@@ -71,7 +71,7 @@ namespace DralaRia.Game.Home
 
             // The room's name is written just inside the south wall, above the exit door.
             Shapes.Label(context.Text.Get("place.home").ToUpperInvariant(), room, new Vector3(0f, 3.75f, -hd + 0.32f), 0.09f,
-                trimColour, centered: true, font: context.Fonts?.Heavy);
+                trimColour, font: context.Fonts?.Heavy);
 
             // The door is built before the furniture; its arrival point is what Build returns.
             Transform arrival = ExitDoor(context, room, outside, trim);

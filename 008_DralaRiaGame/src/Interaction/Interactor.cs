@@ -301,7 +301,7 @@ namespace DralaRia.Game.Interaction
                     return;
                 }
                 // A row whose value changes both ways is changed by a sideways key, not by moving past it.
-                if (frame.MenuStepX != 0 && menu.Showing != GameMenu.Screen.Root) { Activate(menu, frame.MenuStepX); return; }
+                if (frame.MenuStepX != 0 && menu.Showing != GameMenu.MenuPage.Main) { Activate(menu, frame.MenuStepX); return; }
                 if (frame.UsePressed || frame.AltPressed) Activate(menu, 0);
             }
         }

@@ -159,6 +159,88 @@ namespace DralaRia.Game.Intro
         }
 
         /// <summary>
+        /// Makes every piece of the stage once, at zero size: Animate grows and moves each in its
+        /// turn. A fixed seed gives the same fractal, motes and seed every time.
+        /// </summary>
+        private void Create(GreyboxPalette palette, Wardrobe wardrobe, LookBook looks, int seat)
+        {
+            _palette = palette;
+            _wardrobe = wardrobe;
+            _looks = looks;
+            _seat = seat;
+            _root = transform;
+            var random = new System.Random(1500);
+
+            _ballMaterial = Glow(palette, BallColor);
+            _ball = Piece("Ball", _root, Vector3.zero, 0f, _ballMaterial, random).transform;
+
+            // The stars stand well inside the cosmos camera's far plane of 260.
+            _starMaterial = Glow(palette, new Color(0.85f, 0.9f, 1f));
+            Sky.SkyMeshes.Show("Stars", _root, Sky.SkyMeshes.StarField(700, 200f, 11), _starMaterial);
+            // Forty motes circle the ball, each on its own axis, between 1.6 and 3 ball radii out.
+            for (int i = 0; i < 40; i++)
+            {
+                Vector3 axis = RandomDirection(random);
+                Vector3 across = Vector3.Cross(axis, RandomDirection(random)).normalized;
+                float distance = BallRadius * (1.6f + (float)random.NextDouble() * 1.4f);
+                _motes.Add(Piece("Mote", _root, across * distance, 0f, _starMaterial, random).transform);
+                _moteAxes.Add(axis);
+            }
+
+            _budMaterial = Glow(palette, LevelColors[0]);
+            _bud = Piece("Bud", _root, Vector3.zero, 0f, _budMaterial, random).transform;
+            _budDirection = RandomDirection(random);
+
+            _fractal = Shapes.Group("Fractal", _root, BeingOffset).transform;
+            for (int level = 0; level < FractalLevels; level++)
+            {
+                _levels[level] = new List<Transform>();
+                _sizes[level] = new List<float>();
+                _levelMaterials[level] = Glow(palette, LevelColors[level]);
+            }
+            Grow(_fractal, Vector3.zero, 1.2f, 0, Vector3.up, random);
+            // The seed is one of the smallest pieces, on the fractal's outside.
+            List<Transform> outer = _levels[FractalLevels - 1];
+            _seedPiece = outer[random.Next(outer.Count)];
+            _seed = Piece("Seed", _root, Vector3.zero, 0f, _levelMaterials[FractalLevels - 1], random).transform;
+
+            // The soul: a figure of light, the child's shape before the body.
+            _soulMaterial = Glow(palette, SoulColor);
+            _soulRoot = Shapes.Group("Soul", _root, BeingOffset).transform;
+            _soul = CharacterBody.Build(_soulRoot, new CharacterColors { Shirt = SoulColor, Skin = SoulColor, Trousers = SoulColor }, palette);
+            foreach (Renderer renderer in _soulRoot.GetComponentsInChildren<Renderer>(true))
+                renderer.sharedMaterial = _soulMaterial;
+            if (KawaiiAvatar.Enabled)
+            {
+                _soulKawaii = _soulRoot.gameObject.AddComponent<KawaiiAvatar>();
+                _soulKawaii.FollowLook(looks, seat);
+                _soulKawaii.InitLight(_soul, new StillMotion(), _soulMaterial, () => _gender != CharacterGender.Woman);
+            }
+            _soulRoot.gameObject.SetActive(false);
+
+            // The body: dressed in the player's clothes only on arrival at Earth (AnimateBody).
+            _bodyRoot = Shapes.Group("Body", _root, BeingOffset).transform;
+            var colors = new CharacterColors { Shirt = PlayerFactory.Shirts[Mathf.Clamp(seat, 0, PlayerFactory.Shirts.Length - 1)], Skin = PlayerFactory.Skin, Trousers = PlayerFactory.Trousers };
+            _body = CharacterBody.Build(_bodyRoot, colors, palette);
+            _outfit = _bodyRoot.gameObject.AddComponent<PlayerOutfit>();
+            _bodyMotion = new StillMotion();
+            if (KawaiiAvatar.Enabled)
+            {
+                _bodyKawaii = _bodyRoot.gameObject.AddComponent<KawaiiAvatar>();
+                _bodyKawaii.FollowLook(looks, seat);
+                _bodyKawaii.Init(_body, _bodyMotion, null, null, () => _gender != CharacterGender.Woman);
+            }
+            _bodyRoot.localScale = Vector3.zero;
+
+            // The light at the being's place, dark until the fractal begins.
+            _beingLight = Shapes.Group("BeingLight", _root, BeingOffset + new Vector3(0f, 1.5f, -2.5f)).AddComponent<Light>();
+            _beingLight.type = LightType.Point;
+            _beingLight.color = SoulColor;
+            _beingLight.range = 12f;
+            _beingLight.intensity = 0f;
+        }
+
+        /// <summary>
         /// One frame of the stage: the ball, the stars and the motes, then the bud, the fractal,
         /// the soul and the body, and the light at the being's place.
         /// </summary>

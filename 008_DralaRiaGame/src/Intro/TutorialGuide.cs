@@ -109,7 +109,7 @@ namespace DralaRia.Game.Intro
             // reported later as one long step.
             _lastPosition = position;
             if (_rig.Motor.IsSprinting) _flow.Report(TutorialFlow.Step.Sprint, Time.deltaTime);
-            if (_rig.Motor.IsCrouching) _flow.Report(TutorialFlow.Step.Sneak, Time.deltaTime);
+            if (_rig.Motor.IsCrouching) _flow.Report(TutorialFlow.Step.Crouch, Time.deltaTime);
             // Sliding reports a fixed 1 per frame rather than elapsed time, so the slide step
             // advances by frame count.
             if (_rig.Motor.IsSliding) _flow.Report(TutorialFlow.Step.Slide, 1f);

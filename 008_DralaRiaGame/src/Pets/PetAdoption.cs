@@ -31,7 +31,7 @@ namespace DralaRia.Game.Pets
             // Only one pet is allowed. Once one is adopted, every spot shows the have-one prompt
             // instead.
             if (!_shelter.HasPet)
-                return new InteractionPrompt("prompt.pet_adopt", Kind.NameKey, enabled: true);
+                return new InteractionPrompt("prompt.pet_adopt", Kind.NameKey, actionable: true);
 
             return new InteractionPrompt("prompt.pet_have");
         }

@@ -228,7 +228,7 @@ namespace DralaRia.Game.Pets
         public bool CanInteract(Interactor interactor) => _book.HasPet && !_body.IsBusy;
 
         public InteractionPrompt GetPrompt(Interactor interactor)
-            => new InteractionPrompt("prompt.pet_trick", enabled: true);
+            => new InteractionPrompt("prompt.pet_trick", actionable: true);
 
         public void Interact(Interactor interactor)
         {

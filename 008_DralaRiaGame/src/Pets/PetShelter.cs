@@ -87,9 +87,9 @@ namespace DralaRia.Game.Pets
         private void Pen(Transform t)
         {
             GreyboxPalette greybox = _context!.Palette;
-            Material wood = greybox.Get(new Color(0.78f, 0.6f, 0.4f), translucent: false);
-            Material dark = greybox.Get(new Color(0.55f, 0.38f, 0.24f), translucent: false);
-            Material grass = greybox.Get(new Color(0.55f, 0.78f, 0.4f), translucent: false);
+            Material wood = greybox.Get(new Color(0.78f, 0.6f, 0.4f), glow: false);
+            Material dark = greybox.Get(new Color(0.55f, 0.38f, 0.24f), glow: false);
+            Material grass = greybox.Get(new Color(0.55f, 0.78f, 0.4f), glow: false);
 
             Shapes.Visual(PrimitiveType.Cube, "Grass", t, new Vector3(0f, 0.02f, 0f),
                 new Vector3(PenWidth, 0.04f, PenDepth), grass);
@@ -104,24 +104,24 @@ namespace DralaRia.Game.Pets
 
             // kennel
             Transform kennel = Shapes.Group("Kennel", t, new Vector3(-1.4f, 0f, -hd + 0.9f)).transform;
-            Material red = greybox.Get(new Color(0.85f, 0.3f, 0.25f), translucent: false);
+            Material red = greybox.Get(new Color(0.85f, 0.3f, 0.25f), glow: false);
             Shapes.Bevel("Box", kennel, new Vector3(0f, 0.5f, 0f), new Vector3(1.3f, 1f, 1.1f),
-                0.04f, greybox.Get(new Color(0.96f, 0.88f, 0.7f), translucent: false), true);
+                0.04f, greybox.Get(new Color(0.96f, 0.88f, 0.7f), glow: false), true);
             foreach (float side in new[] { -1f, 1f })
             {
                 Shapes.Bevel("Roof", kennel, new Vector3(side * 0.36f, 1.22f, 0f),
                     new Vector3(0.82f, 0.08f, 1.3f), 0.02f, red, false,
-                    rotation: Quaternion.Euler(0f, 0f, -side * 35f));
+                    localRotation: Quaternion.Euler(0f, 0f, -side * 35f));
             }
             // The door sits at z 0.551, just past the box's half depth of 0.55, so it shows on the
             // front face without z-fighting.
             Shapes.Visual(PrimitiveType.Cylinder, "Door", kennel, new Vector3(0f, 0.38f, 0.551f),
-                new Vector3(0.55f, 0.01f, 0.6f), greybox.Get(GreyboxPalette.Dark, translucent: false),
+                new Vector3(0.55f, 0.01f, 0.6f), greybox.Get(GreyboxPalette.Dark, glow: false),
                 rotation: Quaternion.Euler(90f, 0f, 0f));
 
             // dishes
             Shapes.Visual(PrimitiveType.Cylinder, "Water", t, new Vector3(0.6f, 0.06f, -hd + 0.6f),
-                new Vector3(0.36f, 0.06f, 0.36f), greybox.Get(new Color(0.3f, 0.55f, 0.95f), translucent: false));
+                new Vector3(0.36f, 0.06f, 0.36f), greybox.Get(new Color(0.3f, 0.55f, 0.95f), glow: false));
             Shapes.Visual(PrimitiveType.Cylinder, "Food", t, new Vector3(1.1f, 0.06f, -hd + 0.6f),
                 new Vector3(0.36f, 0.06f, 0.36f), red);
 
@@ -130,7 +130,7 @@ namespace DralaRia.Game.Pets
             Shapes.Visual(PrimitiveType.Cylinder, "Post", sign, new Vector3(0f, 0.9f, 0f),
                 new Vector3(0.1f, 0.9f, 0.1f), dark);
             Shapes.Bevel("Board", sign, new Vector3(0f, 1.9f, 0f), new Vector3(2.3f, 0.6f, 0.1f),
-                0.04f, greybox.Get(new Color(1f, 0.85f, 0.4f), translucent: false), true);
+                0.04f, greybox.Get(new Color(1f, 0.85f, 0.4f), glow: false), true);
             string title = _context!.Text.Get("place.pet_shelter").ToUpperInvariant();
             // The label is drawn on both faces of the board, 0.06 in front and behind, so the sign
             // reads from either side.
@@ -181,7 +181,7 @@ namespace DralaRia.Game.Pets
             foreach (float y in new[] { 0.35f, 0.75f })
             {
                 Shapes.Bevel("Rail", t, (from + to) / 2f + Vector3.up * y,
-                    new Vector3(0.08f, 0.1f, length), 0.02f, wood, rotation: along);
+                    new Vector3(0.08f, 0.1f, length), 0.02f, wood, false, localRotation: along);
             }
             // One post per 1.5 units or part of it, plus the closing post; a 6-unit side gives 4
             // gaps and 5 posts.

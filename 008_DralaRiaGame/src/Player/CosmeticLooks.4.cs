@@ -28,12 +28,12 @@ namespace DralaRia.Game.Player
                     PeakCap(k, new Color(0.2f, 0.6f, 0.35f), Color.white);
                     // The glowing badge goes through palette.Get with emissive set. Raw Color
                     // arguments, as on most shapes here, are passed to Kit directly.
-                    k.Cyl(palette.Get(new Color(1f, 0.8f, 0.25f), emissive: true), 0f, 0.27f, 0.25f, 0.12f, 0.01f, 0.12f, 60f);
+                    k.Cyl(palette.Get(new Color(1f, 0.8f, 0.25f), glow: true), 0f, 0.27f, 0.25f, 0.12f, 0.01f, 0.12f, 60f);
                     return true;
                 case "flash_cap":
                     PeakCap(k, new Color(0.15f, 0.2f, 0.3f), new Color(0.15f, 0.2f, 0.3f));
-                    k.Cube(palette.Get(new Color(1f, 0.9f, 0.2f), emissive: true), 0.02f, 0.30f, 0.24f, 0.04f, 0.10f, 0.01f, -40f, 0f, -25f);
-                    k.Cube(palette.Get(new Color(1f, 0.9f, 0.2f), emissive: true), -0.01f, 0.24f, 0.27f, 0.04f, 0.10f, 0.01f, -40f, 0f, 25f);
+                    k.Cube(palette.Get(new Color(1f, 0.9f, 0.2f), glow: true), 0.02f, 0.30f, 0.24f, 0.04f, 0.10f, 0.01f, -40f, 0f, -25f);
+                    k.Cube(palette.Get(new Color(1f, 0.9f, 0.2f), glow: true), -0.01f, 0.24f, 0.27f, 0.04f, 0.10f, 0.01f, -40f, 0f, 25f);
                     return true;
                 case "mechanic_cap":
                     PeakCap(k, new Color(0.35f, 0.42f, 0.5f), new Color(0.85f, 0.15f, 0.15f));
@@ -79,14 +79,14 @@ namespace DralaRia.Game.Player
                 // ---- EYEWEAR ---------------------------------------------------------
                 case "safety_goggles":
                     k.Cyl(Ink, 0f, 0.05f, 0f, 0.66f, 0.03f, 0.66f); // band
-                    k.Cube(palette.Get(new Color(0.75f, 0.92f, 1f), emissive: true), 0f, 0.05f, 0.29f, 0.4f, 0.12f, 0.06f);
+                    k.Cube(palette.Get(new Color(0.75f, 0.92f, 1f), glow: true), 0f, 0.05f, 0.29f, 0.4f, 0.12f, 0.06f);
                     k.Cube(new Color(1f, 0.6f, 0.15f), 0f, 0.05f, 0.27f, 0.44f, 0.15f, 0.04f); // orange frame
                     return true;
                 case "colour_glasses":
                     for (int side = -1; side <= 1; side += 2) // red/blue lens pair in white frames
                     {
                         k.Cyl(new Color(1f, 1f, 1f), side * 0.11f, 0.04f, 0.30f, 0.17f, 0.012f, 0.17f, 90f);
-                        k.Cyl(palette.Get(side < 0 ? new Color(1f, 0.35f, 0.35f) : new Color(0.35f, 0.65f, 1f), emissive: true),
+                        k.Cyl(palette.Get(side < 0 ? new Color(1f, 0.35f, 0.35f) : new Color(0.35f, 0.65f, 1f), glow: true),
                               side * 0.11f, 0.04f, 0.31f, 0.14f, 0.008f, 0.14f, 90f);
                     }
                     k.Cube(Color.white, 0f, 0.05f, 0.31f, 0.06f, 0.02f, 0.02f); // bridge
@@ -158,7 +158,7 @@ namespace DralaRia.Game.Player
                         k.Sphere(new Color(0.2f, 0.45f, 0.75f), Mathf.Sin(a) * 0.25f,
                                  -0.03f - Mathf.Cos(a * 1.4f) * 0.03f, Mathf.Cos(a) * 0.25f, 0.03f, 0.03f, 0.03f);
                     }
-                    k.Cube(palette.Get(new Color(1f, 0.8f, 0.25f), emissive: true), 0f, -0.12f, 0.27f, 0.07f, 0.13f, 0.015f); // gold tag
+                    k.Cube(palette.Get(new Color(1f, 0.8f, 0.25f), glow: true), 0f, -0.12f, 0.27f, 0.07f, 0.13f, 0.015f); // gold tag
                     for (int i = 0; i < 3; i++) // little hieroglyph strokes
                         k.Cube(Ink, 0f, -0.08f - i * 0.035f, 0.279f, 0.035f, 0.015f, 0.004f);
                     return true;
@@ -189,8 +189,8 @@ namespace DralaRia.Game.Player
                     k.Cyl(new Color(0.5f, 0.33f, 0.2f), 0f, -0.35f, 0f, 0.17f, 0.03f, 0.17f);
                     return true;
                 case "light_shoes":
-                    k.Cube(palette.Get(new Color(0.4f, 1f, 0.95f), emissive: true), 0f, -0.07f, 0.05f, 0.21f, 0.03f, 0.31f);
-                    k.Cube(palette.Get(new Color(1f, 0.4f, 0.8f), emissive: true), 0f, -0.02f, 0.2f, 0.1f, 0.03f, 0.02f); // lace glow
+                    k.Cube(palette.Get(new Color(0.4f, 1f, 0.95f), glow: true), 0f, -0.07f, 0.05f, 0.21f, 0.03f, 0.31f);
+                    k.Cube(palette.Get(new Color(1f, 0.4f, 0.8f), glow: true), 0f, -0.02f, 0.2f, 0.1f, 0.03f, 0.02f); // lace glow
                     return true;
 
                 // ---- TORSO -----------------------------------------------------------

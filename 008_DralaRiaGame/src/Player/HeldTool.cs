@@ -137,7 +137,7 @@ namespace DralaRia.Game.Player
             {
                 case Family.Camera:
                     if (_snapper == null || _snapper.Busy) { return; }
-                    _snapper.Snap();
+                    _snapper.Snap(null, Vector3.zero, 0f, null, null);
                     break;
                 case Family.Plain:          // a trophy: wave it
                     _showUntil = Time.time + ShowSeconds;

@@ -120,11 +120,11 @@ namespace DralaRia.Game.Player
                 Soul choice = context.Story.Progress.Soul;
                 var kawaii = root.AddComponent<KawaiiAvatar>();
                 kawaii.FollowLook(context.Story.Progress.Looks, index);
-                // Player one shows as a girl when the chosen gender is Girl, and player two shows
+                // Player one shows as a girl when the chosen gender is Woman, and player two shows
                 // the opposite.
                 kawaii.Init(rig, motor, wobble, hands, () => index == 0
-                    ? choice.Gender == CharacterGender.Woman
-                    : choice.Gender != CharacterGender.Woman);
+                    ? choice.Gender != CharacterGender.Woman
+                    : choice.Gender == CharacterGender.Woman);
             }
 
             return new PlayerRig

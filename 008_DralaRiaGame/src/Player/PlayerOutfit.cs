@@ -63,7 +63,7 @@ namespace DralaRia.Game.Player
             // The seat picks a default shirt colour; clamping keeps any seat number, including a
             // negative one or one past the list, on a valid entry.
             var shirt = ColorOf("shirt", PlayerFactory.Shirts[Mathf.Clamp(_seat, 0, PlayerFactory.Shirts.Length - 1)]);
-            Material skinMat = _palette.Get(skin, unlit: false);
+            Material skinMat = _palette.Get(skin, glow: false);
 
             Color trousersColour = ColorOf("trousers", PlayerFactory.Trousers);
             string body = _wardrobe != null ? _wardrobe.WornIn(_seat, "body") : null;
@@ -77,16 +77,16 @@ namespace DralaRia.Game.Player
                 // shirt colour.
                 if (outfitTrousers.HasValue) trousersColour = outfitTrousers.Value;
             }
-            Material shirtMat = _palette.Get(shirt, unlit: false);
+            Material shirtMat = _palette.Get(shirt, glow: false);
 
             // The torso carries two materials, shirt first then skin, so this order must match the
             // torso mesh's material slots.
             _rig.Torso.sharedMaterials = new[] { shirtMat, skinMat };
             Paint(_rig.Skin, skinMat);
             Paint(_rig.Sleeves, shirtMat);
-            Paint(_rig.Trim, _palette.Get(CharacterBody.TrimOf(shirt), unlit: false));
-            Paint(_rig.Trousers, _palette.Get(trousersColour, unlit: false));
-            Paint(_rig.Shoes, _palette.Get(ColorOf("shoes", GreyboxPalette.Dark), unlit: false));
+            Paint(_rig.Trim, _palette.Get(CharacterBody.TrimOf(shirt), glow: false));
+            Paint(_rig.Trousers, _palette.Get(trousersColour, glow: false));
+            Paint(_rig.Shoes, _palette.Get(ColorOf("shoes", GreyboxPalette.Dark), glow: false));
 
             CharacterBody.Shape(_rig, StyleOf("body", "normal"));
             RebuildFace();
@@ -143,14 +143,14 @@ namespace DralaRia.Game.Player
 
             string head = _wardrobe != null ? _wardrobe.WornIn(_seat, "head") : null;
             AppearanceLooks.Hair(StyleOf("hair", "short"), Holder("Hair", _rig.HeadCentre),
-                _palette.Get(hair, unlit: false), hasHat: head != null, _palette);
+                _palette.Get(hair, glow: false), hasHat: head != null, _palette);
             AppearanceLooks.Glasses(StyleOf("glasses", "none"), Holder("Glasses", _rig.HeadCentre), _palette);
             AppearanceLooks.Neckwear(StyleOf("neck", "none"), Holder("Neckwear", _rig.Neck), _palette);
             // With no fallback, an unset backpack style is null and still builds the backpack;
             // only an explicit "none" leaves it off.
             if (StyleOf("backpack") != "none")
                 CharacterBody.Backpack(Holder("Backpack", _rig.Back),
-                    _palette.Get(ColorOf("backpack", PlayerFactory.Backpack), unlit: false));
+                    _palette.Get(ColorOf("backpack", PlayerFactory.Backpack), glow: false));
         }
 
         private Transform Holder(string name, Transform anchor, Vector3 at)

@@ -125,7 +125,7 @@ namespace DralaRia.Game.Player
             // A seat that lets water in does not protect the player, so they are stood up and
             // swim.
             if (_motor.IsSeated)
-                _motor.Stand();
+                _motor.Stand(false);
 
             _inWater += Time.fixedDeltaTime;
 
@@ -135,7 +135,7 @@ namespace DralaRia.Game.Player
                 _local.Toasts.Push(_text.Get("swim.tired"), "ring");
             }
 
-            _motor.Swim(_sea.SurfaceY);
+            _motor.Swim(_sea.SurfaceY, false);
 
             // At Stamina 0 both thresholds are zero, so the warning and the wave come on the first
             // wet step.
@@ -188,7 +188,7 @@ namespace DralaRia.Game.Player
             float t = Mathf.Clamp01(_approachTime / ApproachSeconds);
 
             Vector3 position = _motor.Body.position;
-            _motor.Swim(_sea.SurfaceY);
+            _motor.Swim(_sea.SurfaceY, false);
 
             Vector3 shouldBe = Flat(position) - _facing * Vector3.forward * WaveLead;   //always at least this far ahead
             // Using t squared, the wave covers 25% of the way by the halfway point, so it arrives

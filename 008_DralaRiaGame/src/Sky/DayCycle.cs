@@ -105,7 +105,7 @@ namespace DralaRia.Game.Sky
             _stars = SkyMeshes.Show("Stars", transform, SkyMeshes.StarField(700, StarRadius, 11), _starMaterial).transform;
 
             _moon = Shapes.Visual(PrimitiveType.Sphere, "Moon", transform, Vector3.zero, Vector3.one * 14f,
-                palette.Get(new Color(0.95f, 0.95f, 0.88f), true), null, shadows: true).transform;
+                palette.Get(new Color(0.95f, 0.95f, 0.88f), true), null, smooth: true).transform;
             NoShadows(_moon.gameObject);
 
             BuildClouds(palette);
@@ -447,7 +447,7 @@ namespace DralaRia.Game.Sky
                     float across = ((float)random.NextDouble() - 0.5f) * 9f;
                     NoShadows(Shapes.Visual(PrimitiveType.Sphere, "Puff", cloud,
                         new Vector3(along, size * 0.18f, across),
-                        new Vector3(size, size * 0.62f, size * 0.85f), _cloudMaterial, null, shadows: true));
+                        new Vector3(size, size * 0.62f, size * 0.85f), _cloudMaterial, null, smooth: true));
                 }
                 // Clouds start at zero scale. Clouds() grows only as many as the cover allows.
                 cloud.localScale = Vector3.zero; // hidden until clouds mean cloudy

@@ -101,7 +101,7 @@ namespace DralaRia.Game.Sky
                     break;
                 case "ringed":
                     Planet(root, colour, bands, item.Id);
-                    var plane = Shapes.Group("Rings", root, rotation: Quaternion.Euler(72f, 0f, 18f)).transform;
+                    var plane = Shapes.Group("Rings", root, Vector3.zero, Quaternion.Euler(72f, 0f, 18f)).transform;
                     SkyMeshes.Show("Outer", plane, SkyMeshes.Annulus(3.1f, 4.6f, 64), _palette.Get(Color.Lerp(colour, Color.white, 0.2f)));
                     SkyMeshes.Show("Inner", plane, SkyMeshes.Annulus(2.5f, 3f, 64), _palette.Get(bands));
                     // The 0.85 scale shrinks the ringed planet so its 4.6-unit outer ring stays
@@ -167,8 +167,8 @@ namespace DralaRia.Game.Sky
         {
             // This name also marks the figure so Update leaves it still.
             root.name = "stars";
-            var material = _palette.Get(colour, emissive: true);
-            var connect = _palette.Get(new Color(0.35f, 0.45f, 0.8f), emissive: true);
+            var material = _palette.Get(colour, glow: true);
+            var connect = _palette.Get(new Color(0.35f, 0.45f, 0.8f), glow: true);
             var positions = new List<Vector3>();
             foreach (var point in item.Points)
             {
@@ -191,7 +191,7 @@ namespace DralaRia.Game.Sky
             }
             // A scatter of faint stars behind the figure, so it sits in a sky and not on a page.
             var random = new System.Random(item.Id.Length * 31);
-            var faint = _palette.Get(new Color(0.6f, 0.65f, 0.8f), emissive: true);
+            var faint = _palette.Get(new Color(0.6f, 0.65f, 0.8f), glow: true);
             for (int i = 0; i < 40; i++)
             {
                 var position = new Vector3((float)random.NextDouble() - 0.5f, (float)random.NextDouble() - 0.5f, 0f) * 9f;

@@ -91,7 +91,7 @@ namespace DralaRia.Game.Story
                 if (!progress.Home.Owns(piece.Id)) options.Add((piece.Id, piece.Price));
 
             string cheapest = null;
-            int shortBy = CollectionNudges.CoinsShort(coins, options, ref cheapest);
+            int shortBy = CollectionNudges.CoinsShort(coins, options, out cheapest);
             // Each piece is named at most once, and only when coins still fall short.
             if (shortBy <= 0 || !_said.Add("coins:" + cheapest)) return;
 

@@ -110,15 +110,15 @@ namespace DralaRia.Game.Vehicles
             if (_rider != null)
                 return Held && HeldPromptKey != null
                     ? new InteractionPrompt(HeldPromptKey)
-                    : new InteractionPrompt("prompt.seat_leave", null, hold: true);
+                    : new InteractionPrompt("prompt.seat_leave", null, actionable: true);
             // A shut vehicle says what it is waiting for - before the lock does.
             if (Shut(interactor))
                 return new InteractionPrompt("prompt.needs_prize", GateNameKey);
             if (_lock != null && _lock.IsLocked)
                 return _lock.HasKey(interactor)
-                    ? new InteractionPrompt("prompt.car_unlock", null, hold: true)
-                    : new InteractionPrompt("prompt.car_locked", hold: _lock.Beacon != null);
-            return new InteractionPrompt(_promptKey, null, hold: true);
+                    ? new InteractionPrompt("prompt.car_unlock", null, actionable: true)
+                    : new InteractionPrompt("prompt.car_locked", actionable: _lock.Beacon != null);
+            return new InteractionPrompt(_promptKey, null, actionable: true);
         }
 
         public void Interact(Interactor interactor)

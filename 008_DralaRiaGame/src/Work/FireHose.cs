@@ -35,7 +35,7 @@ namespace DralaRia.Game.Work
             // the mesh's own tilt survives.
             _rest = Quaternion.Inverse(vehicle.rotation) * cannon.rotation;
             _jet = Shapes.Group("WaterJet", transform).transform;
-            Material water = palette.Get(new Color(0.7f, 0.88f, 1f), unlit: true);
+            Material water = palette.Get(new Color(0.7f, 0.88f, 1f), glow: true);
             for (int i = 0; i < Drops; i++)
             {
                 _drops[i] = Shapes.Visual(PrimitiveType.Sphere, "Drop", _jet, Vector3.zero,

@@ -315,7 +315,7 @@ namespace DralaRia.Game.Work
         private Transform BuildBeacon()
         {
             GreyboxPalette palette = _context.Palette;
-            Material glow = palette.Get(new Color(0.35f, 0.95f, 0.6f), unlit: true);
+            Material glow = palette.Get(new Color(0.35f, 0.95f, 0.6f), glow: true);
             Transform group = Shapes.Group("JobStop", transform).transform;
             Shapes.Visual(PrimitiveType.Cylinder, "Ring", group, new Vector3(0f, 0.05f, 0f),
                 new Vector3(14f, 0.03f, 14f), palette.Get(new Color(0.3f, 0.85f, 0.55f)));
