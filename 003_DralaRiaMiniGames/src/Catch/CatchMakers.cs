@@ -23,7 +23,7 @@ namespace DralaRia.MiniGames.Catch
             return string.Join(", ", round.Fish.FindAll(f => f.Good).ConvertAll(f => f.Label).ToArray());
         }
 
-        public static void MixAny<T>(List<T> list, Random random)
+        public static void MixAny<T>(this List<T> list, Random random)
         {
             // This is a Fisher–Yates shuffle of the list in place.
             for (int i = list.Count - 1; i > 0; i--)
@@ -35,7 +35,7 @@ namespace DralaRia.MiniGames.Catch
             }
         }
 
-        public static void Mix(List<CatchFish> fish, Random random)
+        public static void Mix(this List<CatchFish> fish, Random random)
         {
             for (int i = fish.Count - 1; i > 0; i--)
             {

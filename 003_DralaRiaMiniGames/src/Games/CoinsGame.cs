@@ -317,9 +317,9 @@ public sealed class CoinsGame : IMiniGame, IStepRun, IStepClock, IAnswerPause, I
             accuracy: steps == 0 ? 0 : (double)_finder.Correct / steps,
             errors: steps - _finder.Correct,
             hintsUsed: 0,
-            elapsedSeconds: 0,
-            lastCompletedLevel: null,
-            levelFraction: steps > 0 ? _finder.LimitShare : -1);
+            repetitions: 0,
+            errorTypes: null,
+            limitShare: steps > 0 ? _finder.LimitShare : -1);
     }
 
     // --- Questions ------------------------------------------------------

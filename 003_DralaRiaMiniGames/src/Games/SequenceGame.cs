@@ -1,5 +1,7 @@
 namespace DralaRia.MiniGames.Games
 {
+    using System;
+    using System.Collections.Generic;
     using DralaRia.MiniGames.Runtime;
 
     /// <summary>

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace DralaRia.MiniGames.Games;
 
 /// <summary>A grid of pipe pieces with one empty cell, and the water it leads.</summary>

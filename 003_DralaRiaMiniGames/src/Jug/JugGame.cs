@@ -123,13 +123,13 @@ namespace DralaRia.MiniGames.Jug
             _passCorrect = Math.Min(steps, _setup.GetInt("passCorrect", 3, 1, 100));
             _finder = LimitFinder.FromSetup(
                 _setup,
-                minimum: 1,
-                ceiling: _maxLevel,
-                startLevel: Math.Min(_setup.GetInt("startLevel", 1, 1, _maxLevel), _maxLevel),
-                steps: steps,
-                defaultSearchSteps: _setup.GetInt("searchSteps", 3, 0, 100),
-                defaultPushEvery: _setup.GetInt("pushEvery", 2, 2, 100),
-                defaultSearchStep: _setup.GetInt("searchStep", 1, 1, 10));
+                min: 1,
+                max: _maxLevel,
+                start: Math.Min(_setup.GetInt("startLevel", 1, 1, _maxLevel), _maxLevel),
+                totalSteps: steps,
+                searchSteps: _setup.GetInt("searchSteps", 3, 0, 100),
+                pushEvery: _setup.GetInt("pushEvery", 2, 2, 100),
+                searchStep: _setup.GetInt("searchStep", 1, 1, 10));
 
             State = MiniGameState.Ready;
             Passed = false;
@@ -275,10 +275,10 @@ namespace DralaRia.MiniGames.Jug
             int total = _finder.Step;
             return new MiniGameScore(
                 accuracy: total == 0 ? 0 : (double)_finder.Correct / total,
-                misses: total - _finder.Correct,
-                xp: 0,
-                currency: 0,
-                reward: null,
+                errors: total - _finder.Correct,
+                hintsUsed: 0,
+                repetitions: 0,
+                errorTypes: null,
                 limitShare: total > 0 ? _finder.LimitShare : -1);
         }
 

@@ -31,9 +31,9 @@ public static class PaddlesGames
 
             BankSet chosen = set;
             // A throwaway maker checks the set first; each game made later gets its own maker.
-            if (new BankCatchMaker(chosen, paddles: true).Usable)
+            if (new BankCatchMaker(chosen, facts: true).Usable)
                 factory.Register(kind, () => new PaddlesGame(kind,
-                    new BankCatchMaker(chosen, paddles: true)));
+                    new BankCatchMaker(chosen, facts: true)));
             else
             {
                 // Not playable with paddles: keep the choices, with one

@@ -135,9 +135,9 @@ public sealed class PaintGame : IMiniGame, IStepRun, IAnswerPause
 
         _finder = LimitFinder.FromSetup(
             _setup,
-            levels: 1,
-            maxLevel: _maxLevel,
-            defaultStart: Math.Min(_setup.GetInt("startLevel", 1, 1, _maxLevel), _maxLevel),
+            min: 1,
+            max: _maxLevel,
+            start: Math.Min(_setup.GetInt("startLevel", 1, 1, _maxLevel), _maxLevel),
             steps,
             _setup.GetInt("searchSteps", 5, 0, 100),
             _setup.GetInt("pushEvery", 3, 2, 100),
@@ -253,9 +253,9 @@ public sealed class PaintGame : IMiniGame, IStepRun, IAnswerPause
         return new MiniGameScore(
             exams == 0 ? 0.0 : (double)_finder.Correct / exams,
             exams - _finder.Correct,
-            maximumScore: 0,
-            finalCash: 0,
-            passed: null,
+            hintsUsed: 0,
+            repetitions: 0,
+            errorTypes: null,
             limitShare: exams > 0 ? _finder.LimitShare : -1.0);
     }
 

@@ -98,7 +98,7 @@ namespace DralaRia.MiniGames.Questions
                 ["clock"] = () => new ClockMaker(),
                 ["what_next"] = () => new WhatNextMaker(),
                 ["detective"] = () => new DetectiveMaker(),
-                ["robot"] = () => new RobotMaker(),
+                ["robot"] = () => new Makers.RobotMaker(),
                 ["matrix"] = () => new MatrixMaker(),
                 ["odd_one"] = () => new OddOneMaker(),
                 ["scales"] = () => new ScalesMaker(),
@@ -235,7 +235,7 @@ namespace DralaRia.MiniGames.Questions
                 makers["compare_prices"] = () => new ComparePricesMaker(skill);
                 makers["need_or_want"] = () => new NeedOrWantMaker(skill);
                 makers["cost_price"] = () => new CostPriceMaker(skill);
-                makers["lemonade_stand"] = () => new StandMaker(skill);
+                makers["lemonade_stand"] = () => new Makers.StandMaker(skill);
                 makers["code_blocks"] = () => new CodeBlocksMaker(skill);
                 makers["loops"] = () => new LoopsMaker(skill);
                 makers["find_bug"] = () => new FindBugMaker(skill);

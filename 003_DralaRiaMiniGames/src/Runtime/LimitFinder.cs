@@ -34,16 +34,16 @@ namespace DralaRia.MiniGames.Runtime
         /// </summary>
         public static LimitFinder FromSetup(
             MiniGameSetup setup, int min, int max, int start, int totalSteps, int searchSteps,
-            int upAfter, int searchStep = 2)
+            int pushEvery, int searchStep = 2)
         {
             int resume = setup != null ? setup.GetInt("resumeLevel", 0, 0, 100_000) : 0;
             bool waves = setup != null && setup.GetInt("waves", 0, 0, 1) == 1;
             // A stored level below the minimum, including the 0 default, means a fresh run with
             // the normal search.
-            if (resume < min) return new LimitFinder(min, max, start, totalSteps, searchSteps, upAfter, searchStep) { Waves = waves };
+            if (resume < min) return new LimitFinder(min, max, start, totalSteps, searchSteps, pushEvery, searchStep) { Waves = waves };
             // A resumed run skips the search: the level below the stored one counts as passed, and
             // the stored pressure is kept when the level is the top one.
-            var f = new LimitFinder(min, max, resume, totalSteps, 0, upAfter, searchStep) { Waves = waves };
+            var f = new LimitFinder(min, max, resume, totalSteps, 0, pushEvery, searchStep) { Waves = waves };
             // Treating the level below as passed lets a miss after resuming drop by just one
             // level.
             f.HighestPassed = f.Level - 1;

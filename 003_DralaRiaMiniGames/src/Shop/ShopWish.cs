@@ -7,7 +7,7 @@ namespace DralaRia.MiniGames.Shop
         NotColor,    // any other colour
         Size,        // that size
         NotSize,     // any other size
-        PriceUnder,  // the price is at most this
+        Budget,      // the price is at most this
     }
 
     /// <summary>A wish the item being slid must satisfy.</summary>

@@ -25,6 +25,28 @@ public sealed class SpellMaker
     private readonly int _setLevels;
     private readonly bool _ordered;
 
+    public SpellMaker(BankSet set, string language, bool ordered)
+    {
+        ArgumentNullException.ThrowIfNull(set);
+        _language = language;
+        _ordered = ordered;
+        _items = new List<BankItem>();
+        var letters = new List<char>();
+        foreach (var item in set.Items)
+        {
+            var word = Words(item.Answer);
+            if (word == null)
+                continue;
+
+            _items.Add(item);
+            letters.AddRange(word.Where(char.IsLetter));
+        }
+
+        // The set's own letters, as often as they occur, are where the extra tray letters come from.
+        _alphabet = letters.ToArray();
+        _setLevels = _items.Count > 0 ? _items.Max(i => i.Level) : 0;
+    }
+
     /// <summary>The last level.</summary>
     public int Levels => Extra.Length;
 
@@ -75,6 +97,46 @@ public sealed class SpellMaker
 
         // "ROCK-N-ROLL" counts 9 letters; the signs are not counted.
         return letters is >= 3 and <= 14 ? upper : null;
+    }
+
+    /// <summary>One word at the given level.</summary>
+    public SpellRound Make(int level, Random random)
+    {
+        level = Math.Max(1, Math.Min(Levels, level));
+        // The bank level in proportion to the spelling level, rounded up, as the word search does.
+        var bank = Pick(Math.Max(1, (level * _setLevels + Levels - 1) / Levels), random);
+        var answer = Words(bank.Answer)!;
+        var round = new SpellRound
+        {
+            Prompt = bank.Prompt, Show = bank.Show, Stripes = bank.Stripes, Answer = answer,
+            Ordered = _ordered, Lives = LivesAt[level - 1], Why = bank.Why,
+        };
+        if (bank.Colors != null)
+            round.Colors.AddRange(bank.Colors);
+
+        // In order every letter has a tile of its own; in any order one tile fills every place
+        // that letter has.
+        var tray = _ordered ? round.Letters.ToList() : round.Letters.Distinct().ToList();
+        // Extra letters the answer does not have, drawn by how often the set uses them.
+        var extra = (_ordered ? ExtraMixed : Extra)[level - 1];
+        for (var tries = 0; tries < 400 && extra > 0; tries++)
+        {
+            var letter = _alphabet[random.Next(_alphabet.Length)];
+            if (answer.IndexOf(letter) >= 0 || tray.Contains(letter))
+                continue;
+
+            tray.Add(letter);
+            extra--;
+        }
+
+        for (var i = tray.Count - 1; i > 0; i--)
+        {
+            var j = random.Next(i + 1);
+            (tray[i], tray[j]) = (tray[j], tray[i]);
+        }
+
+        round.Tray = tray.ToArray();
+        return round;
     }
 
     private BankItem Pick(int level, Random random)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using DralaRia.MiniGames.Runtime;
 
 namespace DralaRia.MiniGames.Spot;
 

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace DralaRia.MiniGames.Questions.Makers;
 
 /// How many of one token there are in a field.

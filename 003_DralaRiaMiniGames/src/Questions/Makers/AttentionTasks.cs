@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace DralaRia.MiniGames.Questions.Makers;
 
 /// Spot the difference between two rows of tokens: pick the token that changed.

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace DralaRia.MiniGames.Questions.Makers;
 
 /// <summary>Music ear-training questions.</summary>

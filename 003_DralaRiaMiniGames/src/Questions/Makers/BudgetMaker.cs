@@ -1,6 +1,7 @@
 using DralaRia.MiniGames.Definitions;
 using DralaRia.MiniGames.Questions;
-using Version2.Learning.Elements;
+using System;
+using System.Collections.Generic;
 
 namespace DralaRia.MiniGames.Questions.Makers;
 

@@ -180,7 +180,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                         {
                             // A capture is safe when, on the board after it, no red piece attacks
                             // the landing square.
-                            var safe = reached.FindAll(s => !Chess.Attacked(After(pieces, piece, s), size, s));
+                            var safe = reached.FindAll(s => !Chess.Attacked(After(pieces, piece, s), size, s, byBlue: false));
                             if (safe.Count == 1) // only one capture is safe
                             {
                                 // Any unsafe capture will do for the explanation. The attacker

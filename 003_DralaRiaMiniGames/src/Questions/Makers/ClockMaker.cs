@@ -1,11 +1,5 @@
-using DralaRia.Learning.Games.ExponentialBuild;
-using DralaRia.Learning.Games.Givens;
-using DralaRia.Learning.Games.HitTheBlocks;
-using DralaRia.Learning.Games.MoneyGame.BoardGame;
-using DralaRia.Learning.Games.NPuzzle;
 using DralaRia.MiniGames.Questions;
 using DralaRia.MiniGames.Questions.Makers;
-using DralaRia.MiniGames.Scenes.Shots;
 using System;
 using System.Collections.Generic;
 

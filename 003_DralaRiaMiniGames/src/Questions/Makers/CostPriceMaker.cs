@@ -215,7 +215,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                             fixedCost / (cost + price - cost), // divided the price instead of the margin
                             sold - 1,                     // one too few
                             sold + 2,
-                        }, 4, random, withOther: false);
+                        }, 4, random);
                 }
                 default:
                 {

@@ -1,11 +1,5 @@
-using DralaRia.Learning.Games.ExponentialBuild;
-using DralaRia.Learning.Games.Givens;
-using DralaRia.Learning.Games.HitTheBlocks;
-using DralaRia.Learning.Games.MoneyGame.BoardGame;
-using DralaRia.Learning.Games.NPuzzle;
 using DralaRia.MiniGames.Questions;
 using DralaRia.MiniGames.Questions.Makers;
-using DralaRia.MiniGames.Scenes.Shots;
 using System;
 
 namespace DralaRia.MiniGames.Questions.Makers;
@@ -23,7 +17,7 @@ public sealed class DivisionMaker : QuestionMaker
             case 1:
                 times = Ask.Between(random, 1, 10);
                 // Level 1 asks for half of an even number times * 2.
-                return Ask.WithNumbers(new Question { PromptKey = "q.division.half", PromptArgs = new[] { (times * 2).ToString() } }.Because("q.why.half", times * 2, times), times, new[] { times * 4, times + 2, times - 1 }, 3, random, attempts: 1);
+                return Ask.WithNumbers(new Question { PromptKey = "q.division.half", PromptArgs = new[] { (times * 2).ToString() } }.Because("q.why.half", times * 2, times), times, new[] { times * 4, times + 2, times - 1 }, 3, random);
             case 2:
                 divisor = Ask.Pick(new[] { 2, 5, 10 }, random);
                 times = Ask.Between(random, 1, 10);
@@ -55,12 +49,12 @@ public sealed class DivisionMaker : QuestionMaker
                 divisor = Ask.Between(random, 3, 9);
                 times = Ask.Between(random, 3, 12);
                 // The dividend is the missing number.
-                return Ask.WithNumbers(Why.MissingDividend(new Question { PromptKey = "q.division.ask", Picture = Picture.TextOf($"? ÷ {divisor} = {times}") }, divisor, times), divisor * times, new[] { divisor + times, divisor * (times + 1), divisor * (times - 1), times }, 4, random, attempts: 1);
+                return Ask.WithNumbers(Why.MissingDividend(new Question { PromptKey = "q.division.ask", Picture = Picture.TextOf($"? ÷ {divisor} = {times}") }, divisor, times), divisor * times, new[] { divisor + times, divisor * (times + 1), divisor * (times - 1), times }, 4, random);
         }
         // The total is built as a product, so every division comes out whole.
         int total = divisor * times;
         Question math = Why.Divide(new Question { PromptKey = "q.division.ask", Picture = Picture.TextOf($"{total} ÷ {divisor} = ?") }, total, divisor, times);
-        return Ask.WithNumbers(math, times, new[] { times + 1, times - 1, total - divisor, divisor }, level < 3 ? 3 : 4, random, attempts: 1);
+        return Ask.WithNumbers(math, times, new[] { times + 1, times - 1, total - divisor, divisor }, level < 3 ? 3 : 4, random);
     }
 
     private static Question Harder(int level, Random random)
@@ -97,6 +91,6 @@ public sealed class DivisionMaker : QuestionMaker
         }
         int total = divisor * times;
         Question math = Why.Divide(new Question { PromptKey = "q.division.ask", Picture = Picture.TextOf($"{total} ÷ {divisor} = ?"), TimeLimit = time }, total, divisor, times);
-        return Ask.WithNumbers(math, times, new[] { times + 1, times - 1, times + 10, times - 10, times + 2 }, 4, random, attempts: 1);
+        return Ask.WithNumbers(math, times, new[] { times + 1, times - 1, times + 10, times - 10, times + 2 }, 4, random);
     }
 }

@@ -1,11 +1,5 @@
-using DralaRia.Learning.Games.ExponentialBuild;
-using DralaRia.Learning.Games.Givens;
-using DralaRia.Learning.Games.HitTheBlocks;
-using DralaRia.Learning.Games.MoneyGame.BoardGame;
-using DralaRia.Learning.Games.NPuzzle;
 using DralaRia.MiniGames.Questions;
 using DralaRia.MiniGames.Questions.Makers;
-using DralaRia.MiniGames.Scenes.Shots;
 using System;
 
 namespace DralaRia.MiniGames.Questions.Makers;
@@ -25,7 +19,7 @@ public sealed class EstimateMaker : QuestionMaker
             case 1:
             case 2:
                 right = level == 1 ? Ask.Between(random, 1, 5) : Ask.Between(random, 5, 9);
-                return Ask.WithNumbers(new Question { PromptKey = "q.estimate.count", StudyKey = "q.estimate.look", StudySeconds = level == 1 ? 1.5 : 1.2, StudyPicture = new Picture { Kind = PictureKind.Dots, Values = new[] { right }, Seed = seed } }.Because("q.why.estimate.count", right), right, new[] { right + 1, right - 1, right + 2 }, level == 1 ? 3 : 4, random, attempts: 1);
+                return Ask.WithNumbers(new Question { PromptKey = "q.estimate.count", StudyKey = "q.estimate.look", StudySeconds = level == 1 ? 1.5 : 1.2, StudyPicture = new Picture { Kind = PictureKind.Dots, Values = new[] { right }, Seed = seed } }.Because("q.why.estimate.count", right), right, new[] { right + 1, right - 1, right + 2 }, level == 1 ? 3 : 4, random);
             case 3:
             case 4:
             case 6:

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace DralaRia.MiniGames.Questions.Makers;
 
 /// Go/no-go: a character comes on screen and you either press or you do not — first by colour,

@@ -79,7 +79,7 @@ public sealed class MeasuresMaker : QuestionMaker
                     // three.
                     if (kind == Round && (answer < 3 || ingredient.Amount < 2)) continue;
 
-                    var lines = RecipeText.Card(recipe, recipe.Servings, 1, 1);
+                    var lines = RecipeText.Card(recipe, recipe.Servings, 1, 1, false, false);
                     lines.Add(Facts.Line("q.measure.line.people", people.ToString()));
 
                     if (kind == Round) lines.Add(Facts.Line("q.measure.line.round_up"));
@@ -163,7 +163,7 @@ public sealed class MeasuresMaker : QuestionMaker
                     var ingredient = Ask.Pick(items, random);
                     int total = ingredient.Amount * people / recipe.Servings;
 
-                    var lines = RecipeText.Card(recipe, recipe.Servings, 1, 1);
+                    var lines = RecipeText.Card(recipe, recipe.Servings, 1, 1, false, false);
                     lines.Add(Facts.Line("q.measure.line.people", people.ToString()));
 
                     var wrong = new List<int> { total, total / 100 };
@@ -220,7 +220,7 @@ public sealed class MeasuresMaker : QuestionMaker
                     if (answer < (scaled ? 3 : 2) || answer > 6 || (!scaled && answer == 2 && random.Next(2) == 0)) continue;
                     if (home > 0 && (raw + pack - 1) / pack == answer) continue; // As many as with only the pack.
 
-                    var lines = RecipeText.Card(recipe, recipe.Servings, 1, 1);
+                    var lines = RecipeText.Card(recipe, recipe.Servings, 1, 1, false, false);
                     lines.Add(Facts.Line("q.measure.line.people", people.ToString()));
 
                     if (home > 0)

@@ -20,7 +20,7 @@ namespace DralaRia.MiniGames.Questions.Makers
             int shown = back + 3 + (level % 2 == 0 ? 2 : 0);
             // The pool grows with the level (3 + level / 2), so chance repeats among the shown
             // things get rarer.
-            List<int> choice = SpotDifferenceMaker.DistinctTokens(random, 3 + level / 2, fourColors: false);
+            List<int> choice = SpotDifferenceMaker.DistinctTokens(random, 3 + level / 2, sizes: false);
             var tokens = new List<int>();
             for (int i = 0; i < shown; i++)
             {
@@ -148,7 +148,7 @@ namespace DralaRia.MiniGames.Questions.Makers
             // 0.04 less per level down to 0.35.
             return Ask.WithTexts(question.StudyOneByOne("q.digit_span.look", pictures,
                                                         level <= 12 ? Math.Max(0.8, 1.2 - 0.05 * level) : Math.Max(0.35, 0.8 - 0.04 * (level - 12))),
-                                 answer, variants, distractions: 4, random);
+                                 answer, variants, count: 4, random);
         }
 
         private static string Row(List<int> digits) => string.Join(" ", digits);
@@ -166,7 +166,7 @@ namespace DralaRia.MiniGames.Questions.Makers
             // Up to level 10 the count is capped at 10. Level 11 then jumps to 13, and every later
             // level adds one.
             int shown = level <= 10 ? Math.Min(10, 2 + level) : 2 + level;
-            List<int> tokens = SpotDifferenceMaker.DistinctTokens(random, shown + 1, fourColors: false);   // one left over, and it is the thing that changes
+            List<int> tokens = SpotDifferenceMaker.DistinctTokens(random, shown + 1, sizes: false);   // one left over, and it is the thing that changes
             int replacement = tokens[shown];
             tokens.RemoveAt(shown);
             // Up to 4 things sit in one row, up to 12 in two rows, and beyond that in three rows.
@@ -200,7 +200,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                 StudyPicture = before,
                 Picture = picture,
             }.Because("q.why.what_changed", TokenWhy.Shape(tokens[changed]), TokenWhy.Color(tokens[changed]), TokenWhy.Shape(replacement), TokenWhy.Color(replacement)),
-                                 Picture.TokensOf(replacement), variants, distractions: 4, random);
+                                 Picture.TokensOf(replacement), variants, count: 4, random);
         }
     }
 
@@ -216,7 +216,7 @@ namespace DralaRia.MiniGames.Questions.Makers
         {
             // Levels 8–10 all show 11 things. After that one more is added each level.
             int shown = level <= 10 ? Math.Min(11, 3 + level) : 3 + level;
-            List<int> tokens = SpotDifferenceMaker.DistinctTokens(random, shown, fourColors: false);
+            List<int> tokens = SpotDifferenceMaker.DistinctTokens(random, shown, sizes: false);
             int missing = random.Next(shown);
 
             var remaining = new List<int>(tokens);
@@ -249,7 +249,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                 StudyPicture = study,
                 Picture = picture,
             }.Because(level >= 4 ? "q.why.whats_missing.both" : "q.why.whats_missing", TokenWhy.Shape(tokens[missing]), TokenWhy.Color(tokens[missing])),
-                                 Picture.TokensOf(tokens[missing]), variants, distractions: 4, random);
+                                 Picture.TokensOf(tokens[missing]), variants, count: 4, random);
         }
     }
 
@@ -321,7 +321,7 @@ namespace DralaRia.MiniGames.Questions.Makers
         {
             // Distinct pictures, so "the third one" is never the same thing as "the other one".
             int count = Math.Min(Ordinals, 2 + level);
-            List<int> tokens = SpotDifferenceMaker.DistinctTokens(random, count, fourColors: false);
+            List<int> tokens = SpotDifferenceMaker.DistinctTokens(random, count, sizes: false);
             // The count never exceeds Ordinals, so ask + 1 stays within 1–12 for the ordinal key.
             int ask = random.Next(count);
 

@@ -344,7 +344,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                 Notes = melody,
                 NoteGap = level <= 5 ? Math.Max(0.28, 0.6 - 0.07 * level) : Math.Max(0.08, 0.28 - 0.04 * (level - 5)),
             }.Because(!repeated ? "q.why.count_notes.tune" : level <= 5 ? "q.why.count_notes.same" : "q.why.count_notes.fast", notes),
-                                   notes, new[] { notes + 1, notes - 1 }, 4, random, numbersAsDigits: false, showFirst: 1);
+                                   notes, new[] { notes + 1, notes - 1 }, 4, random);
         }
     }
 

@@ -52,7 +52,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                 Picture = line,
                 TimeLimit = level > 8 ? 12 - 2 * (level - 9) : 0
             }, min, value, shape[2], shape[3], shape[4]),
-                value, choices, level < 3 ? 3 : 4, random, negative: min < 0, unit: shape[4]);
+                value, choices, level < 3 ? 3 : 4, random, allowNegative: min < 0, scale: shape[4]);
         }
     }
 }

@@ -1,11 +1,5 @@
-using DralaRia.Learning.Games.ExponentialBuild;
-using DralaRia.Learning.Games.Givens;
-using DralaRia.Learning.Games.HitTheBlocks;
-using DralaRia.Learning.Games.MoneyGame.BoardGame;
-using DralaRia.Learning.Games.NPuzzle;
 using DralaRia.MiniGames.Questions;
 using DralaRia.MiniGames.Questions.Makers;
-using DralaRia.MiniGames.Scenes.Shots;
 using System;
 
 namespace DralaRia.MiniGames.Questions.Makers;
@@ -49,7 +43,7 @@ public sealed class QuickMathMaker : QuestionMaker
                 Question via = new Question { PromptKey = "q.quick_math.ask", Picture = Picture.TextOf($"{x} + {y} − {middle} = ?"), TimeLimit = 12 };
                 via.Because("q.why.add_sub", x, y, middle, x + y, then);
                 // One of the wrong choices adds middle instead of subtracting it.
-                return Ask.WithNumbers(via, then, new[] { x + y + middle, then + 1, then - 1, then + 10 }, 4, random, attempts: 1);
+                return Ask.WithNumbers(via, then, new[] { x + y + middle, then + 1, then - 1, then + 10 }, 4, random);
         }
         int right = op == "+" ? a + b : op == "−" ? a - b : op == "×" ? a * b : a / b;
         // Wrong choices can repeat each other or drop below zero; Ask.WithNumbers picks from them.
@@ -59,7 +53,7 @@ public sealed class QuickMathMaker : QuestionMaker
         else if (op == "−") Why.Subtract(math, a, b);
         else if (op == "×") Why.Multiply(math, a, b);
         else Why.Divide(math, a, b, right);
-        return Ask.WithNumbers(math, right, wrong, level < 3 ? 3 : 4, random, attempts: 1);
+        return Ask.WithNumbers(math, right, wrong, level < 3 ? 3 : 4, random);
     }
 
     private static Question Harder(int level, Random random)
@@ -145,6 +139,6 @@ public sealed class QuickMathMaker : QuestionMaker
         math.Picture = Picture.TextOf($"{text} = ?");
         math.TimeLimit = seconds;
         // The ±100 choices suit the larger sums of these levels.
-        return Ask.WithNumbers(math, right, new[] { right + 1, right - 1, right + 10, right - 10, right + 100, right - 100, right + 2 }, 4, random, attempts: 1);
+        return Ask.WithNumbers(math, right, new[] { right + 1, right - 1, right + 10, right - 10, right + 100, right - 100, right + 2 }, 4, random);
     }
 }

@@ -1,4 +1,5 @@
-using Version2.Learning.Elements;
+using System;
+using System.Collections.Generic;
 
 namespace DralaRia.MiniGames.Questions.Makers;
 

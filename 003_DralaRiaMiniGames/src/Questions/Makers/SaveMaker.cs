@@ -69,7 +69,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                             flow + minutes,     // added instead of multiplying
                             used + flow,        // one minute too many
                             used - flow         // one minute too few
-                        }, 4, random, withOther: false);
+                        }, 4, random);
                 }
                 // 2. What a shower saves against a bath.
                 case 2:
@@ -102,7 +102,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                             bath - flow - minutes,  // took both away instead of multiplying
                             saved + flow,
                             saved - flow
-                        }, 4, random, withOther: false);
+                        }, 4, random);
                 }
                 // 3. Closing the tap while brushing teeth, for a week.
                 case 3:
@@ -131,7 +131,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                             tap * times * 7,                // forgotten the minutes
                             saved + tap * minutes * 7,      // one brushing a day too many
                             saved - tap * minutes * 7       // one brushing a day too few
-                        }, 4, random, withOther: false);
+                        }, 4, random);
                 }
                 // 4. Watt hours an LED bulb saves in a week.
                 case 4:
@@ -159,7 +159,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                             bulb[0] * hours * 7,                // the old bulb only
                             (bulb[0] + bulb[1]) * hours * 7,    // both bulbs
                             (bulb[0] - bulb[1]) * 7             // forgotten the hours
-                        }, 4, random, withOther: false);
+                        }, 4, random);
                 }
                 // 5. A family taking shorter showers, for a week.
                 case 5:
@@ -191,7 +191,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                             flow * shorter * people * 7,            // the new showers
                             flow * minutes * people * 7,            // the old showers
                             flow * (minutes - shorter) * 7          // one person only
-                        }, 4, random, withOther: false);
+                        }, 4, random);
                 }
                 // 6. How many kilowatt hours an appliance uses; 7. what that costs.
                 case 6:
@@ -245,7 +245,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                                 kwh * 100,
                                 watts * hours,
                                 kwh * 1000,                         // watt hours, not kilowatt hours
-                            }, value => value > 0), 4, random, withOther: false);
+                            }, value => value > 0), 4, random);
                     }
 
                     // The price is in cents per kWh, so the cost is in cents. Example: 7 kWh × 20
@@ -269,7 +269,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                             cost + price,
                             cost - price,
                             kwh + price,                        // added instead of multiplying
-                        }, value => value > 0), 4, random, withOther: false);
+                        }, value => value > 0), 4, random);
                 }
                 // 8. What LED bulbs save in a month.
                 default:
@@ -313,7 +313,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                             saved * hours,
                             Whole(saved, 30),                                  // one day only
                             saved + price,
-                        }, value => value > 0), 4, random, withOther: false);
+                        }, value => value > 0), 4, random);
                 }
             }
         }

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace DralaRia.MiniGames.Questions.Makers;
 
 /// Simon says: several colours, a command either way — and when it is not "Simon says",

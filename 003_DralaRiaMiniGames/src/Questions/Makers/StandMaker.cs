@@ -54,7 +54,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                             days + batch,             // added where it should be multiplied
                             days * batch + batch,     // one batch too many
                             days * batch - batch      // one batch too few
-                        }, 3, random, withOther: false);
+                        }, 3, random);
                 }
                 case 2:
                 case 3:
@@ -80,7 +80,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                             full + 1,             // one too many
                             full - 1,             // one too few
                             cups - batch
-                        }, 4, random, withOther: false);
+                        }, 4, random);
                 }
                 case 4:
                 case 5:
@@ -128,7 +128,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                             (batches + 1) * perBatch, // one batch too many
                             batches + perBatch,       // added instead of multiplying
                             batches * perBatch + 1,
-                        }, 4, random, withOther: false);
+                        }, 4, random);
                 }
                 default:
                 {
@@ -218,7 +218,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                                 sold + 1,             // one too many
                                 sold - 1,             // one too few
                                 made * batch          // every serving made
-                            }, 4, random, withOther: false);
+                            }, 4, random);
                     }
                     // Level 8 sells every serving. Level 10 sells fewer than all, but at least the
                     // servings of the earlier batches.

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace DralaRia.MiniGames.Questions.Makers;
 
 /// Remembering blocks: colours in a grid, then picking that board out from boards with one block changed.

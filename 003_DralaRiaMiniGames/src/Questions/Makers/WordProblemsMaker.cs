@@ -48,7 +48,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                         PromptArgs = new[] { subject, first.ToString(), Ask.Number(second, 100) },
                         TimeLimit = Clock(level) };
                     return Ask.WithNumbers(money.Because("q.why.money", first, Ask.Number(second, 100), Ask.Number(total, 100)),
-                        total, new[] { total + second, total - second, first + second, total + 5, total - 5 }, 4, random, unit: 100);
+                        total, new[] { total + second, total - second, first + second, total + 5, total - 5 }, 4, random, scale: 100);
             }
 
             // Distractors mix up the operation, are off by 1 or 10, or skip subtracting amount.
