@@ -8,7 +8,7 @@ using Xunit;
 
 namespace DralaRia.Tests.MiniGames
 {
-    public class PuzzleGamesTests
+    public class PiecesMagnetTests
     {
         [Fact]
         public void PieceTurnedAndDroppedIntoItsHoleIsRightAndElsewhereWrong()

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DralaRia.Tests.MiniGames
 {
-    public class MusicGamesTests
+    public class RhythmPianoTests
     {
         [Fact]
         public void RhythmTappedOnEveryNoteIsRightAndLeftUntappedIsMissed()
