@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DralaRia.MiniGames.Code;
+using DralaRia.MiniGames.Hunt;
+using DralaRia.MiniGames.Jug;
+using DralaRia.MiniGames.Mines;
+using DralaRia.MiniGames.Pantry;
+using Xunit;
+
+namespace DralaRia.Tests.MiniGames
+{
+    public class PuzzleGamesTests
+    {
+        [Fact]
+        public void PantryJoinsJarsUpToTheTargetAndThreeMissesLoseTheStep()
+        {
+            var game = Minis.Start<PantryGame>(Minis.Factory(), PantryGame.Kind_);
+            while (game.Current == PantryGame.Step.Dropping)
+            {
+                int joins = Enumerable.Range(0, PantryGame.Columns).FirstOrDefault(c => Top(game, c) is { } top && game.Held.Same(top), -1);
+                game.Drop(joins >= 0 ? joins : Enumerable.Range(0, PantryGame.Columns).OrderBy(c => game.Height(c)).First());
+            }
+            Assert.Equal(PantryGame.Step.Right, game.Current);
+            Assert.True(game.Joins > 0);
+
+            Minis.TickUntil(game, () => game.Current == PantryGame.Step.Dropping);
+            while (game.Current == PantryGame.Step.Dropping)
+            {
+                int joins = Enumerable.Range(0, PantryGame.Columns).FirstOrDefault(c => Top(game, c) is { } top && game.Held.Same(top), -1);
+                game.Drop(joins < 0 ? 0 : Enumerable.Range(0, PantryGame.Columns).First(c => c != joins && game.Height(c) < PantryGame.Rows && !(Top(game, c) is { } top && game.Held.Same(top))));
+            }
+            Assert.True(game.MissedOut);
+            Assert.Equal("q.why.pantry.weight", game.WhyKey);
+            Minis.Finished(game, 1, 1);
+        }
+
+        static PantryJar? Top(PantryGame game, int column) => game.Height(column) > 0 ? game.At(column, game.Height(column) - 1) : null;
+
+        [Fact]
+        public void OpeningEverySafeSquareClearsTheBoardAndATrapLosesIt()
+        {
+            var game = Minis.Start<MinesGame>(Minis.Factory(), MinesGame.Kind);
+            Assert.True(MinesGame.Solvable(game.Size, game.Trap, game.Opened));
+            for (int s = 0; s < game.Trap.Length; s++)
+                if (!game.Trap[s]) game.Open(s);
+            Assert.Equal(MinesGame.Step.Right, game.Current);
+
+            Minis.TickUntil(game, () => game.Current == MinesGame.Step.Solving);
+            game.Open(Array.IndexOf(game.Trap, true));
+            Assert.Equal("q.why.mines", game.WhyKey);
+            Minis.Finished(game, 1, 1);
+        }
+
+        [Fact]
+        public void SolvableNeedsTheCluesToSettleEverySquare()
+        {
+            // Two traps in the bottom row: the clues of the opened rows above mark them and clear the
+            // square beside them; with nothing opened there is no clue to go on.
+            var trap = new bool[9];
+            trap[6] = trap[7] = true;
+            var opened = new bool[9];
+            Assert.False(MinesGame.Solvable(3, trap, opened));
+            MinesGame.Flood(3, trap, opened, 0);
+            Assert.True(MinesGame.Solvable(3, trap, opened));
+        }
+
+        [Fact]
+        public void TheSecretCodeOpensTheLockAndWrongGuessesUseUpTheTries()
+        {
+            var game = Minis.Start<CodeGame>(Minis.Factory(), CodeGame.Kind);
+            foreach (int digit in game.Secret) game.Add(digit);
+            Assert.True(game.Submit());
+            Assert.Equal(CodeGame.Step.Right, game.Current);
+
+            Minis.TickUntil(game, () => game.Current == CodeGame.Step.Guessing);
+            IEnumerable<int[]> guesses = new[] { new int[0] };
+            for (int i = 0; i < game.Length; i++)
+                guesses = guesses.SelectMany(g => Enumerable.Range(1, game.Digits).Select(d => g.Append(d).ToArray()));
+            foreach (var guess in guesses.Where(g => !g.SequenceEqual(game.Secret) && (game.Repeats || g.Distinct().Count() == g.Length)))
+            {
+                if (game.Current != CodeGame.Step.Guessing) break;
+                foreach (int digit in guess) game.Add(digit);
+                Assert.True(game.Submit());
+            }
+            Assert.Equal(game.MostTries, game.Tries.Count);
+            Minis.Finished(game, 1, 1);
+        }
+
+        [Fact]
+        public void TouchingEveryTargetIsRightAndAnyOtherCellWrong()
+        {
+            var game = Minis.Start<HuntGame>(Minis.Factory(), "hunt.tokens");
+            Minis.TickUntil(game, () => game.Current == HuntGame.Step.Hunting);
+            for (int cell = 0; cell < game.Round.Cells.Length; cell++)
+                if (game.Round.Cells[cell] == game.Round.Target) game.Touch(cell);
+            Assert.Equal(HuntGame.Step.Right, game.Current);
+
+            Minis.TickUntil(game, () => game.Current == HuntGame.Step.Hunting);
+            Assert.False(game.Touch(Array.FindIndex(game.Round.Cells, c => c != game.Round.Target)));
+            Minis.Finished(game, 1, 1);
+        }
+
+        [Fact]
+        public void PouringTheShortestWayMeasuresTheTargetAndWastedMovesMissIt()
+        {
+            var game = Minis.Start<JugGame>(Minis.Factory(), "jug.pour");
+            foreach (var state in game.Puzzle.Way)
+            {
+                var before = game.Amounts;
+                int up = Enumerable.Range(0, state.Length).FirstOrDefault(j => state[j] > before[j], -1);
+                int down = Enumerable.Range(0, state.Length).FirstOrDefault(j => state[j] < before[j], -1);
+                if (up < 0 && down < 0) continue;
+                game.Press(down < 0 ? 0 : down + 1);
+                game.Press(up < 0 ? game.Sink : up + 1);
+            }
+            Assert.Equal(JugGame.Step.Right, game.Current);
+
+            Minis.TickUntil(game, () => game.Current == JugGame.Step.Pouring);
+            int jug = Array.FindIndex(game.Puzzle.Capacities, c => c != game.Puzzle.Target) + 1;
+            while (game.Current == JugGame.Step.Pouring)
+            {
+                game.Press(0);
+                game.Press(jug);
+                if (game.Current != JugGame.Step.Pouring) break;
+                game.Press(jug);
+                game.Press(game.Sink);
+            }
+            Assert.Equal(JugGame.Step.Wrong, game.Current);
+            Minis.Finished(game, 1, 1);
+        }
+    }
+}
