@@ -22,7 +22,9 @@ namespace DralaRia.MiniGames.Games
         /// <summary>How long the compared taps stay up before the verdict.</summary>
         public const double JudgedSeconds = 0.6;
         public const double RightPause = 1.2;
-        public const double WrongPause = 1.4;
+
+        /// <summary>Quiet after the pattern is played again on a wrong one.</summary>
+        public const double WrongPause = 0.6;
 
         /// <summary>How far from its slot a tap still counts, as a share of a slot either way.</summary>
         public const double Window = 0.5;
@@ -100,8 +102,7 @@ namespace DralaRia.MiniGames.Games
         public List<Cue> Cues { get; } = new List<Cue>();
 
         public int StepNumber =>
-            Math.Min(_finder.Step + (Current == Phase.Right || Current == Phase.Wrong || Current == Phase.Playback ? 0 : 1),
-                     _finder.TotalSteps);
+            Math.Min(_finder.Step + (Current == Phase.Right || Current == Phase.Wrong ? 0 : 1), _finder.TotalSteps);
         public int Steps => _finder.TotalSteps;
         public int StepsAnswered => _finder.Step;
         public int CorrectSteps => _finder.Correct;
@@ -110,7 +111,7 @@ namespace DralaRia.MiniGames.Games
         public int Pressure => _finder.Pressure;
 
         /// <summary>While the cursor runs along the slots.</summary>
-        private bool Running => Current == Phase.Listening || Current == Phase.Playing || Current == Phase.Playback;
+        private bool Running => Current == Phase.Listening || Current == Phase.Playing || Current == Phase.Wrong;
 
         public void Initialize(MiniGameSetup setup)
         {
@@ -180,13 +181,9 @@ namespace DralaRia.MiniGames.Games
                     if (_timer <= 0) Next();
                     break;
                 case Phase.Wrong:
-                    _timer -= seconds;
-                    if (_timer <= 0) Enter(Phase.Playback);
-                    break;
-                case Phase.Playback:
                     // The pattern is played again beside the taps, so the right one is heard.
                     Sound(true, false);
-                    if (PhaseTime >= run) Next();
+                    if (PhaseTime >= run + WrongPause) Next();
                     break;
             }
         }
@@ -256,7 +253,7 @@ namespace DralaRia.MiniGames.Games
         {
             bool right = ExtraTaps == 0 && !_hitResults.Contains(HitResult.Missed);
             _finder.Record(right);
-            _timer = right ? RightPause : WrongPause;
+            _timer = RightPause;
             Enter(right ? Phase.Right : Phase.Wrong);
         }
 
@@ -335,9 +332,9 @@ namespace DralaRia.MiniGames.Games
 
         /// <summary>
         /// Intro, Listening (the pattern plays), Yours (the count-in), Playing (the taps), Judged
-        /// (the taps laid beside the notes), then Right or Wrong; a wrong one is followed by
-        /// Playback, the pattern played again. Play, Cheering, Showing and Extra name the same
-        /// phases as the sheets draw them.
+        /// (the taps laid beside the notes), then Right, or Wrong while the pattern is played back
+        /// beside the taps. Play, Cheering, Showing, Playback and Extra name the same phases as
+        /// the sheets draw them.
         /// </summary>
         public enum Phase
         {
@@ -348,11 +345,11 @@ namespace DralaRia.MiniGames.Games
             Judged,
             Right,
             Wrong,
-            Playback,
             Done,
             Play = Playing,
             Cheering = Right,
             Showing = Wrong,
+            Playback = Wrong,
             Extra = Wrong,
         }
     }
