@@ -46,7 +46,6 @@ namespace DralaRia.MiniGames.Games
         private LimitFinder _finder;
         private int _passCorrect;
         private int _maxLevel;
-        private double _timer;
 
         /// <summary>The next slot, or count-in beat, whose cue has not sounded.</summary>
         private int _nextCue;
@@ -138,7 +137,6 @@ namespace DralaRia.MiniGames.Games
         {
             if (State != MiniGameState.Ready) return;
             State = MiniGameState.Playing;
-            Enter(Phase.Intro);
         }
 
         public void PauseGame() { if (State == MiniGameState.Playing) State = MiniGameState.Paused; }
@@ -177,8 +175,7 @@ namespace DralaRia.MiniGames.Games
                     if (PhaseTime >= JudgedSeconds) Judge();
                     break;
                 case Phase.Right:
-                    _timer -= seconds;
-                    if (_timer <= 0) Next();
+                    if (PhaseTime >= RightPause) Next();
                     break;
                 case Phase.Wrong:
                     // The pattern is played again beside the taps, so the right one is heard.
@@ -192,14 +189,17 @@ namespace DralaRia.MiniGames.Games
         /// enough, and counts as extra otherwise.</summary>
         public TapResult Tap()
         {
-            if (State != MiniGameState.Playing || Current != Phase.Playing) return TapResult.Ignored;
+            if (State != MiniGameState.Playing) return TapResult.Ignored;
+            // Seconds into the taps; the end of the count-in already counts, as a little early.
+            double at = Current == Phase.Yours ? PhaseTime - BeatsPerBar * BeatSeconds : PhaseTime;
+            if ((Current != Phase.Playing && Current != Phase.Yours) || at < -Window * SlotSeconds) return TapResult.Ignored;
             TapSerial++;
             int best = -1;
             double bestOff = 0;
             for (int slot = 0; slot < Slots; slot++)
             {
                 if (!Hits[slot] || _taken[slot] != null) continue;
-                double off = PhaseTime - slot * SlotSeconds;
+                double off = at - slot * SlotSeconds;
                 if (Math.Abs(off) <= Window * SlotSeconds && (best < 0 || Math.Abs(off) < Math.Abs(bestOff)))
                 {
                     best = slot;
@@ -253,7 +253,6 @@ namespace DralaRia.MiniGames.Games
         {
             bool right = ExtraTaps == 0 && !_hitResults.Contains(HitResult.Missed);
             _finder.Record(right);
-            _timer = RightPause;
             Enter(right ? Phase.Right : Phase.Wrong);
         }
 
@@ -261,7 +260,6 @@ namespace DralaRia.MiniGames.Games
         {
             if (_finder.IsDone) { Finish(_finder.Correct >= _passCorrect); return; }
             NewPattern();
-            Enter(Phase.Intro);
         }
 
         private void Enter(Phase phase)
@@ -295,9 +293,7 @@ namespace DralaRia.MiniGames.Games
             _taken = new double?[hits.Length];
             _hitResults.Clear();
             ExtraTaps = 0;
-            Current = Phase.Intro;
-            PhaseTime = 0;
-            _nextCue = 0;
+            Enter(Phase.Intro);
         }
 
         private void Finish(bool passed)
