@@ -103,8 +103,10 @@ namespace DralaRia.MiniGames.Pieces {
             if (State != MiniGameState.Playing) return;
             switch (Current) {
                 case Step.Playing:
-                    Y += (float)(FallSpeed(_finder.Level) * seconds);
+                    // The resting row is found before the fall, so a long tick cannot carry the
+                    // piece past it into the floor.
                     int rest = RestRow();
+                    Y += (float)(FallSpeed(_finder.Level) * seconds);
                     if (Y >= rest) Land(rest);
                     break;
                 case Step.Right:

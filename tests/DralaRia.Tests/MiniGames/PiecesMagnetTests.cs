@@ -30,8 +30,8 @@ namespace DralaRia.Tests.MiniGames
             hole = Shapes.Normalize(game.Round.Hole);
             left = game.Round.Hole.Min(cell => cell.Item1);
             if (Shapes.Same(game.Shape, hole) && game.X == left) game.Move(left > 0 ? -1 : 1);
-            // Left to fall on its own, the piece lands on the floor beside its hole.
-            Minis.TickUntil(game, () => game.Current != PiecesGame.Step.Playing);
+            // Left to fall on its own, in long ticks, the piece lands on the floor beside its hole.
+            for (int tick = 0; tick < 100 && game.Current == PiecesGame.Step.Playing; tick++) game.Tick(0.37);
             Assert.Equal(PiecesGame.Step.Wrong, game.Current);
             Minis.Finished(game, 1, 1);
         }
