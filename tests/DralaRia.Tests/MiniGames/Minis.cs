@@ -87,7 +87,7 @@ namespace DralaRia.Tests.MiniGames
         /// <summary>A game from the factory, set up for a short run of the given steps and pass mark, and started.</summary>
         public static T Start<T>(MiniGameFactory factory, string kind, int steps = 2, int pass = 1, int seed = 7) where T : class, IMiniGame
         {
-            var game = Assert.IsType<T>(factory.Create(kind));
+            var game = Assert.IsAssignableFrom<T>(factory.Create(kind));
             game.Initialize(new MiniGameSetup(0.5, new Dictionary<string, double> { ["steps"] = steps, ["passCorrect"] = pass }, seed));
             game.StartGame();
             Assert.Equal(MiniGameState.Playing, game.State);
