@@ -36,12 +36,6 @@ namespace UnityEngine.UIElements
         public static implicit operator StyleLength(Length v) => new StyleLength { m_Value = v };
     }
 
-    public struct StyleFloat
-    {
-        internal float m_Value;
-        public static implicit operator StyleFloat(float v) => new StyleFloat { m_Value = v };
-    }
-
     public struct StyleColor
     {
         internal Color m_Value;

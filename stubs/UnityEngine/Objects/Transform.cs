@@ -18,6 +18,8 @@ namespace UnityEngine
         Vector3 m_LocalScale = Vector3.one;
 
         bool m_Dirty = true;
+        /// <summary>Counts the moves of this transform and those above it (cached collider shapes compare it).</summary>
+        internal int m_Version;
         bool m_InverseDirty = true;
         Matrix4x4 m_LocalToWorld;
         Matrix4x4 m_WorldToLocal;
@@ -29,6 +31,7 @@ namespace UnityEngine
         {
             if (m_Dirty) return;
             m_Dirty = true;
+            m_Version++;
             m_InverseDirty = true;
             for (int i = 0; i < m_Children.Count; i++) m_Children[i].SetDirty();
         }

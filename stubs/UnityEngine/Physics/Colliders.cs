@@ -36,6 +36,9 @@ namespace UnityEngine
         internal override void OnAttached() => PhysicsWorld.Add(this);
         internal override void OnDestroyed() => PhysicsWorld.Remove(this);
 
+        internal Shape m_Shape;
+        internal int m_ShapeVersion;
+
         internal bool Live => m_Enabled && !m_Destroyed && m_GameObject != null && m_GameObject.activeInHierarchy;
     }
 

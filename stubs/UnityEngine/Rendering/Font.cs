@@ -24,8 +24,6 @@ namespace UnityEngine
 
         /// <summary>The stand-in's fonts cover every character outside the control range.</summary>
         public bool HasCharacter(char c) => !char.IsControl(c);
-
-        internal static void RaiseRebuilt(Font f) => textureRebuilt?.Invoke(f);
     }
 
     public sealed class TextMesh : Component

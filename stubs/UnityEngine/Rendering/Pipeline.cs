@@ -29,9 +29,6 @@ namespace UnityEngine.Rendering
     {
         public static event Action<ScriptableRenderContext, Camera> beginCameraRendering;
         public static event Action<ScriptableRenderContext, Camera> endCameraRendering;
-
-        internal static void RaiseBegin(Camera camera) => beginCameraRendering?.Invoke(new ScriptableRenderContext(), camera);
-        internal static void RaiseEnd(Camera camera) => endCameraRendering?.Invoke(new ScriptableRenderContext(), camera);
     }
 
     public class VolumeParameter<T>

@@ -72,7 +72,7 @@ namespace UnityStandIn
             foreach (var normal in axes)
             {
                 Vector3 up = Math.Abs(normal.y) > 0.5f ? Vector3.forward : Vector3.up;
-                Vector3 side = Vector3.Cross(up, normal);
+                Vector3 side = Vector3.Cross(normal, up);
                 Vector3 c = normal * 0.5f;
                 Vector3 su = up * 0.5f, ss = side * 0.5f;
                 Quad(v, n, uv, t, c - ss - su, c - ss + su, c + ss + su, c + ss - su, normal);

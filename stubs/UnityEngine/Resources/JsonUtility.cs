@@ -32,7 +32,11 @@ namespace UnityEngine
         public static string ToJson(object obj, bool prettyPrint)
         {
             if (obj == null) return "";
-            return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, Settings);
+            // Unity indents with four spaces.
+            var text = new System.IO.StringWriter();
+            using (var writer = new JsonTextWriter(text) { Formatting = prettyPrint ? Formatting.Indented : Formatting.None, Indentation = 4 })
+                JsonSerializer.Create(Settings).Serialize(writer, obj);
+            return text.ToString();
         }
 
         sealed class UnityFieldsResolver : DefaultContractResolver
@@ -45,7 +49,7 @@ namespace UnityEngine
                 foreach (Type t in chain)
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (f.IsInitOnly || f.IsNotSerialized || f.Name.Contains("<")) continue;
+                        if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0 || f.Name.Contains("<")) continue;
                         if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                         if (!Serializable(f.FieldType)) continue;
                         members.Add(f);
@@ -72,7 +76,7 @@ namespace UnityEngine
                 }
                 if (type.IsGenericType || type.IsAbstract || type.IsInterface) return false;
                 if (type.Namespace == "UnityEngine" && type.IsValueType) return true;
-                return type.IsSerializable;
+                return (type.Attributes & TypeAttributes.Serializable) != 0;
             }
         }
     }

@@ -7,7 +7,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public int buildIndex => 0;
-        public string name => "Main";
     }
 
     public static class SceneManager
