@@ -117,7 +117,7 @@ namespace DralaRia.Game.Pets
             // front face without z-fighting.
             Shapes.Visual(PrimitiveType.Cylinder, "Door", kennel, new Vector3(0f, 0.38f, 0.551f),
                 new Vector3(0.55f, 0.01f, 0.6f), greybox.Get(GreyboxPalette.Dark, glow: false),
-                rotation: Quaternion.Euler(90f, 0f, 0f));
+                localRotation: Quaternion.Euler(90f, 0f, 0f));
 
             // dishes
             Shapes.Visual(PrimitiveType.Cylinder, "Water", t, new Vector3(0.6f, 0.06f, -hd + 0.6f),

@@ -143,7 +143,7 @@ namespace DralaRia.Game.Player
 
             string head = _wardrobe != null ? _wardrobe.WornIn(_seat, "head") : null;
             AppearanceLooks.Hair(StyleOf("hair", "short"), Holder("Hair", _rig.HeadCentre),
-                _palette.Get(hair, glow: false), hasHat: head != null, _palette);
+                _palette.Get(hair, glow: false), underHat: head != null, _palette);
             AppearanceLooks.Glasses(StyleOf("glasses", "none"), Holder("Glasses", _rig.HeadCentre), _palette);
             AppearanceLooks.Neckwear(StyleOf("neck", "none"), Holder("Neckwear", _rig.Neck), _palette);
             // With no fallback, an unset backpack style is null and still builds the backpack;
