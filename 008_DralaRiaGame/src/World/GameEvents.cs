@@ -57,11 +57,6 @@ public readonly struct GiftGivenEvent : IGameEvent
     }
 }
 
-/// <summary>The player asked the inventor to take a report; the feedback desk opens its form.</summary>
-public readonly struct FeedbackRequestedEvent : IGameEvent
-{
-}
-
 /// <summary>The player asked the place's guide to lead them somewhere.</summary>
 public readonly struct GuideRequestedEvent : IGameEvent
 {
