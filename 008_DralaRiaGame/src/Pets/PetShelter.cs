@@ -181,7 +181,7 @@ namespace DralaRia.Game.Pets
             foreach (float y in new[] { 0.35f, 0.75f })
             {
                 Shapes.Bevel("Rail", t, (from + to) / 2f + Vector3.up * y,
-                    new Vector3(0.08f, 0.1f, length), 0.02f, wood, false, localRotation: along);
+                    new Vector3(0.08f, 0.1f, length), 0.02f, wood, localRotation: along);
             }
             // One post per 1.5 units or part of it, plus the closing post; a 6-unit side gives 4
             // gaps and 5 posts.

@@ -101,7 +101,7 @@ namespace DralaRia.Game.Sky
                     break;
                 case "ringed":
                     Planet(root, colour, bands, item.Id);
-                    var plane = Shapes.Group("Rings", root, Vector3.zero, Quaternion.Euler(72f, 0f, 18f)).transform;
+                    var plane = Shapes.Group("Rings", root, localRotation: Quaternion.Euler(72f, 0f, 18f)).transform;
                     SkyMeshes.Show("Outer", plane, SkyMeshes.Annulus(3.1f, 4.6f, 64), _palette.Get(Color.Lerp(colour, Color.white, 0.2f)));
                     SkyMeshes.Show("Inner", plane, SkyMeshes.Annulus(2.5f, 3f, 64), _palette.Get(bands));
                     // The 0.85 scale shrinks the ringed planet so its 4.6-unit outer ring stays

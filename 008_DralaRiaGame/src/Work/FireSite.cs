@@ -41,7 +41,7 @@ namespace DralaRia.Game.Work
                 0.02f, palette.Get(new Color(0.12f, 0.12f, 0.13f)));
             // The lid stands nearly on its edge, left open.
             Shapes.Bevel("Lid", site, new Vector3(0f, 1.55f, -0.75f), new Vector3(1.8f, 0.08f, 0.9f),
-                0.03f, palette.Get(new Color(0.15f, 0.32f, 0.2f)), false, localRotation: Quaternion.Euler(-70f, 0f, 0f));
+                0.03f, palette.Get(new Color(0.15f, 0.32f, 0.2f)), localRotation: Quaternion.Euler(-70f, 0f, 0f));
             foreach (float x in new float[] { -0.7f, 0.7f })
                 foreach (float z in new float[] { -0.45f, 0.45f })
                     Shapes.Visual(PrimitiveType.Cylinder, "Wheel", site, new Vector3(x, 0.08f, z),
