@@ -167,7 +167,7 @@ namespace DralaRia.Game.World
         {
             // A missing or unreadable layout gives an empty catalog, so only the sea floor is
             // built.
-            _archipelago = LoadLayout(ArchipelagoResource, JsonUtility.FromJson<ArchipelagoCatalog>) ?? ArchipelagoCatalog.Empty;
+            _archipelago = LoadLayout(ArchipelagoResource, LoadCatalog) ?? ArchipelagoCatalog.Empty;
 
             using (LoadTimes.Measure("archipelago.BuildSeaFloor"))
                 BuildSeaFloor();

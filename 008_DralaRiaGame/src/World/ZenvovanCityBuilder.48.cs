@@ -18,7 +18,7 @@ namespace DralaRia.Game.World
                         /// value except the last comes from Part(), and the final yield reports 1
                         /// once all steps are done.
                         /// </summary>
-                        public System.Collections.Generic.IEnumerable<float> Build()
+                        public System.Collections.Generic.IEnumerable<float> BuildInParts()
         {
             _root = new GameObject("ZenvovanCity").transform;
             // This runs first, before the root gets any components or prop helpers.

@@ -206,52 +206,6 @@ namespace DralaRia.Game.World
             return new Vector3(cos * scale, 0f, sin * scale);
         }
 
-        /// <summary>
-        /// Lays down the sea floor and the islands of the archipelago, each with its own ground,
-        /// jetty, helipad, keeper, theme and discovery area, and reports progress as it goes.
-        /// </summary>
-        private IEnumerable<float> BuildArchipelago()
-        {
-            // One step per island for building plus one for the mainland step at the end; shapes
-            // are laid out first without reports.
-            int total = _context.Archipelago.Islands.Count + 1;
-            int built = 0;
-
-            void Report(string stage)
-            {
-                built++;
-                _context.Events.Publish(new ProgressReported(
-                    built / (float)total, "progress.stage", stage));
-            }
-
-            foreach (ArchipelagoIsland data in _context.Archipelago.Islands)
-            {
-                // This loop also calls Report, so built passes total and the progress fraction
-                // goes above 1 before the final ready event.
-                Report(_context.Text.Get(data.NameKey));
-
-                _builtIslands.Add(ShapeOf(_root, data));
-            }
-
-            // All island shapes exist before any ground is built, so GroundAt can see every shelf
-            // while islands are decorated.
-            BuildSeaFloor();
-            foreach (BuiltIsland island in _builtIslands)
-            {
-                Report(_context.Text.Get(island.Data.NameKey));
-                // This also adds the shape to the sea, and the next line adds it again.
-                BuildArchipelagoIsland(island);
-                _sea?.AddIsland(island.Shape);
-            }
-
-            Report(_context.Text.Get("ui.mainland.islands"));
-
-            _context.Events.Publish(new ProgressReported(1f, "progress.ready", ""));
-            _context.Log.Info($"Archipelago: {_builtIslands.Count} islands around the mainland.");
-            // Progress is only published as events; the sequence itself yields no values.
-            yield break;
-        }
-
         private void BuildSeaFloor()
         {
             float reach = _island.SeaReach;
