@@ -77,8 +77,8 @@ public sealed class InteriorBuilder
         int bulb = 0;
         // Both materials are fetched once and shared by every bulb. The lit flag decides whether
         // either of them glows.
-        Material onM = _palette.Get(c.LightA, lit: c.Lit);
-        Material offM = _palette.Get(c.LightB, lit: c.Lit);
+        UnityEngine.Material onM = _palette.Get(c.LightA, lit: c.Lit);
+        UnityEngine.Material offM = _palette.Get(c.LightB, lit: c.Lit);
         float stripX = BoardWidth / 2f + 0.08f;
         // The rows start at 0.55 and stop below the board's top (4.0), so 9 rows are placed (0.55
         // to 3.91). The bulb count carries into the arc, which keeps the on/off alternation going

@@ -38,8 +38,8 @@ namespace DralaRia.Game.World
             GreyboxPalette palette = context.Palette;
             Transform root = Shapes.Group("TestStation", parent, localPosition, localRotation).transform;
 
-            Material metal = palette.Get(new Color(0.2f, 0.22f, 0.3f));
-            Material glow = palette.Get(new Color(0.35f, 0.95f, 0.75f), true);
+            UnityEngine.Material metal = palette.Get(new Color(0.2f, 0.22f, 0.3f));
+            UnityEngine.Material glow = palette.Get(new Color(0.35f, 0.95f, 0.75f), true);
 
             // Desk, stand and screen use greybox colours, so SurfaceSkins may texture them by name
             // and colour.
