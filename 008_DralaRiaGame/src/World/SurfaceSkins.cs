@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DralaRia.Game.Environment;
 using UnityEngine;
 using UnityEngine.Rendering;
 

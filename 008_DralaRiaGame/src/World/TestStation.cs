@@ -6,7 +6,6 @@ using DralaRia.Content;
 using DralaRia.Core;
 using DralaRia.Feedback;
 using DralaRia.Game.Bootstrap;
-using DralaRia.Game.Environment;
 using DralaRia.Game.Interaction;
 using DralaRia.Game.Player;
 using DralaRia.Game.UI;

@@ -1,5 +1,4 @@
 using DralaRia.Game.Sounds;
-using DralaRia.Game.System;
 using DralaRia.Game.Vehicles;
 using UnityEngine;
 

@@ -7,7 +7,6 @@ using DralaRia.Game.Bootstrap;
 using DralaRia.Game.Interaction;
 using DralaRia.Game.Sounds;
 using DralaRia.Game.Vehicles;
-using DralaRia.Game.Vehicles.Air;
 using DralaRia.Progression;
 
 namespace DralaRia.Game.World

@@ -1,6 +1,5 @@
 using DralaRia.Content;
 using DralaRia.Game.Bootstrap;
-using DralaRia.Game.Building;
 using DralaRia.Game.Characters;
 using DralaRia.Game.Sounds;
 using DralaRia.Game.Vehicles;

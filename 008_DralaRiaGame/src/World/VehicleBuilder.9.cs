@@ -1,16 +1,10 @@
 using System;
 using System.Collections.Generic;
 using DralaRia.Content;
-using DralaRia.Game.Audio;
 using DralaRia.Game.Bootstrap;
-using DralaRia.Game.Dialogue;
-using DralaRia.Game.Environment;
 using DralaRia.Game.Interaction;
-using DralaRia.Game.Missions;
-using DralaRia.Game.Progression;
 using DralaRia.Game.Sounds;
 using DralaRia.Game.Vehicles;
-using DralaRia.Game.Vfx;
 using DralaRia.Game.Work;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using DralaRia.Game.Audio;
 using DralaRia.Game.Characters;
 using DralaRia.Game.Interaction;
-using DralaRia.Game.Learning;
 using DralaRia.Game.Player;
 using DralaRia.Missions;
 using UnityEngine;

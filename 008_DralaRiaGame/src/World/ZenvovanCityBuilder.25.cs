@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DralaRia.Core.Progression;
 using DralaRia.Dialogue;
 using DralaRia.Stats;
 using UnityEngine;

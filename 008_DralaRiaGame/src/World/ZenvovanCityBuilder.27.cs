@@ -1,14 +1,8 @@
 using System;
-using DralaRia.Core.Session;
 using DralaRia.Feedback;
-using DralaRia.Feedback.Puff;
-using DralaRia.Game.Editor;
 using DralaRia.Learning.Adaptive;
-using DralaRia.Missions.Data;
 using DralaRia.MiniGames;
-using DralaRia.MiniGames.TimeTrials;
 using DralaRia.Stats;
-using DralaRia.Track;
 using UnityEngine;
 
 namespace DralaRia.Game.World

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using DralaRia.Game.AI;
 using DralaRia.Game.Pets;
-using DralaRia.Game.Stats;
 using DralaRia.Learning;
 using DralaRia.Missions;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System;
-using DralaRia.Core.Map;
 using UnityEngine;
 
 namespace DralaRia.Game.World

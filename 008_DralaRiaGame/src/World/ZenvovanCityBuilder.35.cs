@@ -6,7 +6,6 @@ using DralaRia.Game.Pets;
 using DralaRia.Game.PhysicsTools;
 using DralaRia.MiniGames;
 using DralaRia.Missions.Runtime;
-using DralaRia.MiniGames.Runners;
 using UnityEngine;
 
 namespace DralaRia.Game.World

@@ -2,13 +2,7 @@ using System;
 using System.Collections.Generic;
 using DralaRia.Content;
 using DralaRia.Game.Bootstrap;
-using DralaRia.Game.Cars;
-using DralaRia.Game.Commuting;
-using DralaRia.Game.Core;
-using DralaRia.Game.Doors;
-using DralaRia.Game.Onboarding;
 using DralaRia.Game.Player;
-using DralaRia.Game.Visuals;
 using DralaRia.Game.Vehicles;
 using UnityEngine;
 

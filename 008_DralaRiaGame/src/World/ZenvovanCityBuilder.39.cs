@@ -1,9 +1,6 @@
 using DralaRia.Game.Bootstrap;
-using DralaRia.Game.Identity;
 using DralaRia.Game.Interaction;
-using DralaRia.Game.Play;
 using DralaRia.Game.Sky;
-using DralaRia.Game.Textures;
 using DralaRia.Game.UI;
 using DralaRia.Game.Vehicles;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DralaRia.Content;
 using DralaRia.Core;
 using DralaRia.Game.Bootstrap;
-using DralaRia.Game.Character;
 using DralaRia.Game.UI;
 using UnityEngine;
 

@@ -1,17 +1,8 @@
-using DralaRia.Game.ContentLoading;
 using DralaRia.Game.Bootstrap;
-using DralaRia.Game.Audio;
-using DralaRia.Game.Achievements;
 using DralaRia.Game.Activities;
 using DralaRia.Game.Interaction;
-using DralaRia.Game.Health;
-using DralaRia.Game.Locations;
-using DralaRia.Game.MiniGames;
 using DralaRia.Game.PhysicsTools;
 using DralaRia.Game.Player;
-using DralaRia.Game.Review;
-using DralaRia.Game.Stats;
-using DralaRia.Game.Vocabulary;
 using DralaRia.Game.World;
 using UnityEngine;
 

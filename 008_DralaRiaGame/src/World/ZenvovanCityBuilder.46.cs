@@ -1,9 +1,7 @@
 using System;
 using DralaRia.Content;
 using DralaRia.Game.Bootstrap;
-using DralaRia.Game.Discovery;
 using DralaRia.Game.Interaction;
-using DralaRia.Game.MiniGames;
 using DralaRia.Game.PhysicsTools;
 using DralaRia.Game.Player;
 using UnityEngine;

@@ -1,12 +1,7 @@
 using DralaRia.Content;
 using DralaRia.Dialogue.Runtime;
-using DralaRia.FirstPerson.Runtime;
-using DralaRia.Locomotion;
 using DralaRia.MiniGames.Runtime;
 using DralaRia.Missions.Runtime;
-using DralaRia.Progression.Persistence;
-using DralaRia.Progression.Runtime;
-using DralaRia.Welcome.Runtime;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 

@@ -1,4 +1,3 @@
-using DralaRia.Learning.Lessons;
 using UnityEngine;
 
 namespace DralaRia.Game.World

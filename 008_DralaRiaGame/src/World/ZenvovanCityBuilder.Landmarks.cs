@@ -1,7 +1,6 @@
 using DralaRia.Content;
 using DralaRia.Game.Bootstrap;
 using DralaRia.Game.Interaction;
-using DralaRia.Game.Items;
 using UnityEngine;
 
 namespace DralaRia.Game.World;
