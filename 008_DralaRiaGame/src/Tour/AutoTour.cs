@@ -983,10 +983,9 @@ namespace DralaRia.Game.Tour
                 tries++;
                 switch (step)
                 {
-                    case IntroFlow.Step.Cutscene:
-                    case IntroFlow.Step.Flight:
-                    case IntroFlow.Step.Landing:
-                    case IntroFlow.Step.Arrival:
+                    case IntroFlow.Step.Birth:
+                    case IntroFlow.Step.Forgetting:
+                    case IntroFlow.Step.Descent:
                         yield return new WaitForSecondsRealtime(4f);
                         if (tries == 4)
                             yield return Photograph(area, area + "." + step + " later", null, 0f, 0.5f);
@@ -995,8 +994,8 @@ namespace DralaRia.Game.Tour
                         if (tries >= 5)
                             yield return pad ? Button(_padOne.buttonEast) : Press(Key.Escape);
                         break;
-                    case IntroFlow.Step.PlayerName:
-                    case IntroFlow.Step.CompanionName:
+                    case IntroFlow.Step.RealName:
+                    case IntroFlow.Step.CharacterName:
                         yield return WriteName(intro, step, pad, typedOnce);
                         typedOnce = true;
                         break;
@@ -1015,7 +1014,7 @@ namespace DralaRia.Game.Tour
                         yield return new WaitForSecondsRealtime(1f);
                         break;
                     }
-                    case IntroFlow.Step.Welcome:
+                    case IntroFlow.Step.Title:
                         yield return Confirm(pad);
                         yield return new WaitForSecondsRealtime(1.5f);
                         break;
@@ -1044,7 +1043,7 @@ namespace DralaRia.Game.Tour
                 }
                 else
                 {
-                    bool first = step == IntroFlow.Step.PlayerName;
+                    bool first = step == IntroFlow.Step.RealName;
                     // An extra letter is typed and then removed, which tests Backspace along with
                     // typing.
                     yield return Type(first ? "Marcx" : "Lunax");
@@ -1425,9 +1424,9 @@ namespace DralaRia.Game.Tour
             List<MissionState> states = saved.Where(s => s.MissionId != mission.Id).Select(Copy).ToList();
             foreach (MissionState other in states)
             {
-                // Other active missions are abandoned in this loaded set only, so the hall sees
+                // Other active missions are paused in this loaded set only, so the hall sees
                 // one mission under way.
-                if (other.Status == MissionStatus.Active) other.Status = MissionStatus.Abandoned;
+                if (other.Status == MissionStatus.Active) other.Status = MissionStatus.Paused;
             }
             states.Add(state);
             tracker.Load(states);
