@@ -77,7 +77,7 @@ namespace DralaRia.Game.World
         }
 
         /// <summary>A model of a group, picked deterministically from a seed.</summary>
-        public string Pick(string group, int seed) => _catalog.Pick(group, seed);
+        public string Pick(string group, int seed = 0) => _catalog.Pick(group, seed);
 
         /// <summary>Measured height of a model in metres; 0 for an unknown id.</summary>
         public float HeightOf(string id)

@@ -43,9 +43,9 @@ namespace DralaRia.Game.World
             spot._spots = spots;
             // Palette materials are shared, so they are swapped by sharedMaterial and never
             // edited.
-            spot._ready = g.Get(new Color(1f, 0.8f, 0.2f), emission: true);      // gold
+            spot._ready = g.Get(new Color(1f, 0.8f, 0.2f), glow: true);      // gold
             spot._grey = g.Get(new Color(0.62f, 0.62f, 0.66f));                  // locked
-            spot._won = g.Get(new Color(0.3f, 0.8f, 0.45f), emission: true);     // won
+            spot._won = g.Get(new Color(0.3f, 0.8f, 0.45f), glow: true);     // won
             // the floor mat under it
             spot._ring = Shapes.Visual(PrimitiveType.Cylinder, "Ring", group, new Vector3(0, 0.05f, 0), new Vector3(1.9f, 0.04f, 1.9f),
                 spot._grey).GetComponent<Renderer>();

@@ -77,7 +77,7 @@ namespace DralaRia.Game.World
                 // only those standing near the bell board the boat
                 if (motor == null || (motor.transform.position - transform.position).sqrMagnitude > 16f * 16f) continue;
                 p.Dialogue.Close();                         // no dialogue left open across the ride
-                if (motor.IsSeated) motor.Stand();
+                if (motor.IsSeated) motor.Stand(false);
                 // whatever they carry is let go and set down again beside them at the dock
                 var set = MissionCarry.LetGo(_context, p.GetComponent<PlayerHands>());
                 var target = _home.position + _home.rotation * new Vector3(

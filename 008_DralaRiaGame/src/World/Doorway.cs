@@ -117,7 +117,7 @@ namespace DralaRia.Game.World
             var hands = motor.GetComponent<PlayerHands>();
             // Carried items stay on this side.
             if (hands != null) hands.ReleaseAll();
-            if (motor.IsSeated) motor.Stand();
+            if (motor.IsSeated) motor.Stand(false);
             motor.Teleport(_destination.position, _destination.rotation);
         }
     }

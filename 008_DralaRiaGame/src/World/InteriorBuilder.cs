@@ -63,11 +63,11 @@ public sealed class InteriorBuilder
         // The number sits 0.08 in front of the coin's centre, so it shows on the coin's face
         // rather than inside it.
         Shapes.ExtrudedLabel(number.ToString(), parent, new Vector3(0f, coinY, FaceZ - 0.04f),
-            0.5f, c.Ink, c.Ink, 0.03f, _context.Fonts.Heavy, solid: true);
+            0.5f, c.Ink, c.Ink, 0.03f, _context.Fonts.Heavy, facesPositiveZ: true);
         // The band is centred 0.7 below the board's top edge: 1.8 - 0.7 + 2.2 = 3.3.
         Shapes.Bevel("Band", shapes, new Vector3(0f, BoardHeight / 2 - 0.7f + BoardY, FaceZ + 0.03f), new Vector3(BoardWidth - 0.3f, 1.05f, 0.06f), 0.03f, _palette.Get(GreyboxPalette.White), false);
         Shapes.ExtrudedLabel(title, parent, new Vector3(0f, BoardHeight / 2 - 0.7f + BoardY, FaceZ + 0.08f),
-            0.3f, c.Ink, c.Ink, 0.03f, _context.Fonts.Heavy, solid: true);
+            0.3f, c.Ink, c.Ink, 0.03f, _context.Fonts.Heavy, facesPositiveZ: true);
         // A round window for the picture below the band, with a rim in the frame colour.
         float windowY = BoardY - 0.55f;
         Shapes.Visual(PrimitiveType.Cylinder, "WindowRim", shapes, new Vector3(0f, windowY, FaceZ + 0.02f), new Vector3(2.05f, 0.03f, 2.05f), trim, Quaternion.Euler(90f, 0f, 0f));
@@ -77,8 +77,8 @@ public sealed class InteriorBuilder
         int bulb = 0;
         // Both materials are fetched once and shared by every bulb. The lit flag decides whether
         // either of them glows.
-        UnityEngine.Material onM = _palette.Get(c.LightA, lit: c.Lit);
-        UnityEngine.Material offM = _palette.Get(c.LightB, lit: c.Lit);
+        UnityEngine.Material onM = _palette.Get(c.LightA, glow: c.Lit);
+        UnityEngine.Material offM = _palette.Get(c.LightB, glow: c.Lit);
         float stripX = BoardWidth / 2f + 0.08f;
         // The rows start at 0.55 and stop below the board's top (4.0), so 9 rows are placed (0.55
         // to 3.91). The bulb count carries into the arc, which keeps the on/off alternation going
@@ -218,7 +218,7 @@ public sealed class InteriorBuilder
     private void Text(Transform at, string text, float size, Color ink, Vector3? offset = null)
     {
         // The side of the lettering is the ink darkened by 30%, so the extrusion reads as depth.
-        Shapes.ExtrudedLabel(text, at, offset ?? Vector3.zero, size, ink, Color.Lerp(ink, Color.black, 0.3f), 0.04f, _context.Fonts.Heavy, solid: true);
+        Shapes.ExtrudedLabel(text, at, offset ?? Vector3.zero, size, ink, Color.Lerp(ink, Color.black, 0.3f), 0.04f, _context.Fonts.Heavy, facesPositiveZ: true);
     }
 
     /// <summary>A padlock, for a activity whose level isn't reached — said by its shape, because the words are still a lesson away.</summary>
@@ -327,7 +327,7 @@ public sealed class InteriorBuilder
         Shapes.Solid(PrimitiveType.Cube, "FrameL", leaveGroup, new Vector3(-1.4f, 1.6f, 0.08f), new Vector3(0.3f, BoardWidth, 0.16f), leaveFrame);
         Shapes.Solid(PrimitiveType.Cube, "FrameR", leaveGroup, new Vector3(1.4f, 1.6f, 0.08f), new Vector3(0.3f, BoardWidth, 0.16f), leaveFrame);
         Shapes.Solid(PrimitiveType.Cube, "FrameTop", leaveGroup, new Vector3(0, 3.3f, 0.08f), new Vector3(3.1f, 0.3f, 0.16f), leaveFrame);
-        Shapes.Visual(PrimitiveType.Cube, "ExitGlow", leaveGroup, new Vector3(0, 1.5f, 0.02f), new Vector3(2.5f, 3f, 0.01f), _palette.Get(new Color(0.8f, 0.94f, 1f), lit: true));
+        Shapes.Visual(PrimitiveType.Cube, "ExitGlow", leaveGroup, new Vector3(0, 1.5f, 0.02f), new Vector3(2.5f, 3f, 0.01f), _palette.Get(new Color(0.8f, 0.94f, 1f), glow: true));
         Shapes.Visual(PrimitiveType.Cube, "ExitMat", leaveGroup, new Vector3(0, 0.02f, 1.2f), new Vector3(2.6f, 0.03f, 1.6f), trimM);
 
         // A light by the exit, starting dark; the doorway is given it as its glow.
@@ -416,7 +416,7 @@ public sealed class InteriorBuilder
 
         // The building's name on the back wall.
         Shapes.ExtrudedLabel(_context.Text.Get(style.NameKey), room,
-            new Vector3(0f, Height - 1.3f, Half - 0.32f), 1.2f, GreyboxPalette.White, style.Trim, 0.12f, _context.Fonts.Heavy, solid: false);
+            new Vector3(0f, Height - 1.3f, Half - 0.32f), 1.2f, GreyboxPalette.White, style.Trim, 0.12f, _context.Fonts.Heavy, facesPositiveZ: false);
 
         // Lamps on a cord from the ceiling — the light in the room, not a glow on a wall.
         for (int x = -1; x <= 1; x += 2)
@@ -432,7 +432,7 @@ public sealed class InteriorBuilder
                 l.type = LightType.Point; l.range = 20f; l.intensity = 1.9f;
                 l.color = new Color(1f, 0.93f, 0.8f);
                 Shapes.Visual(PrimitiveType.Cylinder, "Cord", room, cb + new Vector3(0, 0.6f, 0), new Vector3(0.05f, 0.5f, 0.05f), _palette.Get(GreyboxPalette.Dark));
-                Shapes.Visual(PrimitiveType.Sphere, "Bulb", room, cb, Vector3.one * 0.7f, _palette.Get(new Color(1f, 0.92f, 0.7f), lit: true));
+                Shapes.Visual(PrimitiveType.Sphere, "Bulb", room, cb, Vector3.one * 0.7f, _palette.Get(new Color(1f, 0.92f, 0.7f), glow: true));
             }
 
         // Where the stations go; the dressing is told so it keeps clear of them.

@@ -252,7 +252,7 @@ namespace DralaRia.Game.World
 
         private void Windows(Transform room, float half, Material frame)
         {
-            var glass = _palette.Get(new Color(0.78f, 0.92f, 1f), transparent: true);
+            var glass = _palette.Get(new Color(0.78f, 0.92f, 1f), glow: true);
             // Windows are on the east and west walls only, two per wall at z = ±6.5. The glass is
             // 0.02 inside the wall line, and each frame piece steps further inward so it overlaps
             // the glass edge.

@@ -50,7 +50,7 @@ namespace DralaRia.Game.World
                 PrimitiveType.Cylinder, "Part", _parent,
                 new Vector3(x, y, z), new Vector3(w, h, d),
                 material, Quaternion.Euler(rx, ry, rz),
-                drawn: true);
+                smooth: true);
         }
 
         /// <summary>A round part, unrotated.</summary>
@@ -66,7 +66,7 @@ namespace DralaRia.Game.World
             return Shapes.Visual(
                 PrimitiveType.Sphere, "Part", _parent,
                 new Vector3(x, y, z), new Vector3(w, h, d),
-                material, null, drawn: true);
+                material, null, smooth: true);
         }
 
         /// <summary>A solid part the player cannot walk through: a kerb that

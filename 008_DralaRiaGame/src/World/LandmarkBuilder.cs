@@ -50,9 +50,9 @@ namespace DralaRia.Game.World
             Shapes.Bevel("Walls", building, new Vector3(0f, size.y / 2f, 0f), size, 0.3f, _palette.Get(style.Wall));
 
             Shapes.Bevel("BaseBand", building, new Vector3(0f, 0.35f, 0f),
-                new Vector3(size.x + 0.24f, 0.7f, size.z + 0.24f), 0.15f, trimDeep, snap45: false);
+                new Vector3(size.x + 0.24f, 0.7f, size.z + 0.24f), 0.15f, trimDeep, solid: false);
             Shapes.Bevel("Cornice", building, new Vector3(0f, size.y - 0.2f, 0f),
-                new Vector3(size.x + 0.4f, 0.45f, size.z + 0.4f), 0.18f, trim, snap45: false);
+                new Vector3(size.x + 0.4f, 0.45f, size.z + 0.4f), 0.18f, trim, solid: false);
 
             // Clean corner posts standing proud of the wall, so the building reads as built rather than extruded.
             for (int cx = -1; cx <= 1; cx += 2)
@@ -61,7 +61,7 @@ namespace DralaRia.Game.World
                 {
                     Shapes.Bevel("Corner", building,
                         new Vector3(cx * (size.x / 2f - 0.25f), size.y / 2f, cz * (size.z / 2f - 0.25f)),
-                        new Vector3(0.8f, size.y - 0.2f, 0.8f), 0.25f, trim, snap45: false);
+                        new Vector3(0.8f, size.y - 0.2f, 0.8f), 0.25f, trim, solid: false);
                 }
             }
 
@@ -163,8 +163,8 @@ namespace DralaRia.Game.World
                 // of about 7.92 and a ridge 5.6 m up.
                 float span = (size.z + 1.2f) / Mathf.Sqrt(2f);
                 Shapes.Bevel("Roof", building, new Vector3(0f, size.y, 0f),
-                    new Vector3(size.x - 0.05f, span, span), 0.35f, roof, snap45: true,
-                    rotation: Quaternion.Euler(45f, 0f, 0f));
+                    new Vector3(size.x - 0.05f, span, span), 0.35f, roof, solid: true,
+                    localRotation: Quaternion.Euler(45f, 0f, 0f));
 
                 // Chimney above the ridge.
                 Shapes.Bevel("Chimney", building, new Vector3(size.x * 0.3f, size.y + size.z * 0.4f, -size.z * 0.15f),
@@ -197,9 +197,9 @@ namespace DralaRia.Game.World
             UnityEngine.Object.Destroy(t.gameObject);
 
             Shapes.Bevel("DoorFrame", building, new Vector3(0f, 1.6f, front + Skin), new Vector3(2.5f, 3.2f, 0.3f),
-                0.12f, _palette.Get(style.Trim), snap45: false);
+                0.12f, _palette.Get(style.Trim), solid: false);
             Shapes.Bevel("Door", building, new Vector3(0f, 1.35f, front + 0.06f), new Vector3(1.8f, 2.7f, 0.3f),
-                0.1f, _palette.Get(Color.Lerp(style.Accent, Color.black, 0.35f)), snap45: false);
+                0.1f, _palette.Get(Color.Lerp(style.Accent, Color.black, 0.35f)), solid: false);
             Shapes.Visual(PrimitiveType.Sphere, "Knob", building, new Vector3(0.6f, 1.3f, front + 0.25f),
                 Vector3.one * 0.18f, _palette.Get(new Color(1f, 0.85f, 0.35f)));
             Shapes.Bevel("Canopy", building, new Vector3(0f, 3.4f, front + 0.7f),
@@ -222,13 +222,13 @@ namespace DralaRia.Game.World
         void Sign(Transform building, string text, Vector3 position, float width, LandmarkStyle style)
         {
             Shapes.Bevel("SignBorder", building, position + new Vector3(0, 0, 0.04f),
-                new Vector3(width + 0.4f, 1.7f, 0.3f), 0.3f, _palette.Get(style.Accent), snap45: false);
+                new Vector3(width + 0.4f, 1.7f, 0.3f), 0.3f, _palette.Get(style.Accent), solid: false);
             Shapes.Bevel("SignBoard", building, position + new Vector3(0, 0, 0.08f),
-                new Vector3(width, 1.35f, 0.3f), 0.22f, _palette.Get(GreyboxPalette.White), snap45: false);
+                new Vector3(width, 1.35f, 0.3f), 0.22f, _palette.Get(GreyboxPalette.White), solid: false);
             var letters = Readable(Color.Lerp(style.Trim, Color.black, 0.1f));
             // The extruded wordmark in the sign font.
             Shapes.ExtrudedLabel(text, building, position + new Vector3(0, 0, 0.37f), 1.0f, letters,
-                Color.Lerp(letters, Color.black, 0.5f), 0.13f, _signFont, bold: true);
+                Color.Lerp(letters, Color.black, 0.5f), 0.13f, _signFont, facesPositiveZ: true);
 
             // Lamp arms lighting the sign from above, their bulbs lit at night.
             float armY = position.y + 0.85f + 0.25f;
@@ -240,11 +240,11 @@ namespace DralaRia.Game.World
                 // they scale with the sign.
                 float x = side * width * 0.3f;
                 Shapes.Bevel("SignLampArm", building, new Vector3(x, armY, position.z + 0.35f),
-                    new Vector3(0.08f, 0.08f, 0.6f), Skin, iron, snap45: false);
+                    new Vector3(0.08f, 0.08f, 0.6f), Skin, iron, solid: false);
                 Shapes.Bevel("SignLampHead", building, new Vector3(x, armY - 0.06f, position.z + 0.68f),
-                    new Vector3(0.36f, 0.14f, 0.22f), 0.04f, iron, snap45: false);
+                    new Vector3(0.36f, 0.14f, 0.22f), 0.04f, iron, solid: false);
                 Shapes.Bevel("SignLampBulb", building, new Vector3(x, armY - 0.14f, position.z + 0.68f),
-                    new Vector3(0.28f, 0.04f, 0.16f), 0.01f, lampLit, snap45: false);
+                    new Vector3(0.28f, 0.04f, 0.16f), 0.01f, lampLit, solid: false);
             }
         }
 
@@ -323,9 +323,9 @@ namespace DralaRia.Game.World
                     // clear.
                     float lx = side * 1.65f;
                     Shapes.Bevel("LampBracket", details, new Vector3(lx, 2.55f, front + 0.12f),
-                        new Vector3(0.12f, 0.12f, 0.24f), 0.03f, dark, snap45: false);
+                        new Vector3(0.12f, 0.12f, 0.24f), 0.03f, dark, solid: false);
                     Shapes.Bevel("LampCap", details, new Vector3(lx, 2.78f, front + 0.27f),
-                        new Vector3(0.3f, 0.06f, 0.3f), Skin, dark, snap45: false);
+                        new Vector3(0.3f, 0.06f, 0.3f), Skin, dark, solid: false);
                     Shapes.Visual(PrimitiveType.Sphere, "LampGlobe", details, new Vector3(lx, 2.6f, front + 0.27f),
                         new Vector3(0.24f, 0.3f, 0.24f), lampLit);
 
@@ -365,7 +365,7 @@ namespace DralaRia.Game.World
                 Shapes.Visual(PrimitiveType.Cylinder, "Drainpipe", details, new Vector3(x, (size.y - 0.4f) / 2f, z),
                     new Vector3(0.14f, (size.y - 0.4f) / 2f, 0.14f), pipe);
                 Shapes.Bevel("Hopper", details, new Vector3(x, size.y - 0.5f, z),
-                    new Vector3(0.28f, 0.28f, 0.28f), 0.04f, pipe, snap45: false);
+                    new Vector3(0.28f, 0.28f, 0.28f), 0.04f, pipe, solid: false);
             }
         }
 
@@ -378,7 +378,7 @@ namespace DralaRia.Game.World
                 // A plain ridge cap along the apex, so the gable reads as a roof rather than two faces.
                 float ridge = size.y + (size.z + 1.2f) / 2f - 0.05f;
                 Shapes.Bevel("RidgeCap", details, new Vector3(0, ridge, 0), new Vector3(size.x - 0.2f, 0.22f, 0.36f),
-                    0.08f, _palette.Get(Color.Lerp(style.Roof, Color.black, 0.25f)), snap45: false);
+                    0.08f, _palette.Get(Color.Lerp(style.Roof, Color.black, 0.25f)), solid: false);
                 return;
             }
 
@@ -392,7 +392,7 @@ namespace DralaRia.Game.World
                 // The units sit 1.3 m in from each side and 1.2 m in from the back edge, away from
                 // the sign at the front.
                 var pos = new Vector3(side * (size.x / 2f - 1.3f), topY + 0.35f, -size.z / 2f + 1.2f);
-                Shapes.Bevel("AirCon", details, pos, new Vector3(1.1f, 0.7f, 0.8f), 0.08f, unit, snap45: false);
+                Shapes.Bevel("AirCon", details, pos, new Vector3(1.1f, 0.7f, 0.8f), 0.08f, unit, solid: false);
                 Shapes.Visual(PrimitiveType.Cylinder, "Fan", details, pos + new Vector3(0, 0.36f, 0),
                     new Vector3(0.6f, Skin, 0.6f), vent);
             }
@@ -415,13 +415,13 @@ namespace DralaRia.Game.World
             // The frame stands Skin proud of the wall. The glass sits a little deeper, so the
             // frame reads as a border around it.
             Shapes.Bevel("Frame", t, new Vector3(0f, 0f, Skin), new Vector3(1.5f, 1.4f, 0.2f),
-                0.1f, frame, snap45: false);
+                0.1f, frame, solid: false);
             Shapes.Bevel("Glass", t, new Vector3(0f, 0f, 0.05f), new Vector3(1.15f, 1.05f, 0.2f),
-                0.08f, glass, snap45: false);
+                0.08f, glass, solid: false);
             // The sill takes the trim material passed in and hangs below the frame, 0.78 m down
             // from the window centre.
             Shapes.Bevel("Sill", t, new Vector3(0f, -0.78f, 0.12f), new Vector3(1.8f, 0.16f, 0.4f),
-                0.06f, sill, snap45: false);
+                0.06f, sill, solid: false);
         }
 
         static readonly Color[] FlowerColours =

@@ -20,7 +20,7 @@ namespace DralaRia.Game.World
         static Font _font;
 
         /// <summary>A child of the parent, placed and rotated but otherwise empty.</summary>
-        public static GameObject Group(string name, Transform parent, Vector3 localPosition, Quaternion? localRotation = null)
+        public static GameObject Group(string name, Transform parent, Vector3 localPosition = default, Quaternion? localRotation = null)
         {
             var go = new GameObject(name);
             go.transform.SetParent(parent, false);
@@ -87,12 +87,9 @@ namespace DralaRia.Game.World
         /// <summary>
         /// A primitive scaled to a size, with its collider removed (for what is never hit).
         /// </summary>
-        public static GameObject Visual(PrimitiveType type, string name, Transform parent, Vector3 localPosition, Vector3 scale, Material material, Quaternion? localRotation = null)
-            => Visual(type, name, parent, localPosition, scale, material, localRotation, false);
-
         /// <param name="smooth">A rounded cylinder or sphere kept rounded (a cup, the figures)
         /// instead of the shared faceted mesh.</param>
-        public static GameObject Visual(PrimitiveType type, string name, Transform parent, Vector3 localPosition, Vector3 scale, Material material, Quaternion? localRotation, bool smooth)
+        public static GameObject Visual(PrimitiveType type, string name, Transform parent, Vector3 localPosition, Vector3 scale, Material material, Quaternion? localRotation = null, bool smooth = false)
         {
             var go = Create(type, name, parent, localPosition, scale, material, localRotation, smooth);
             Object.DestroyImmediate(go.GetComponent<Collider>());
@@ -103,7 +100,7 @@ namespace DralaRia.Game.World
         /// optionally with a box collider of the same size.</summary>
         /// <param name="solid">Whether to add a collider: corners the character walks against
         /// want one; a decorative panel does not.</param>
-        public static GameObject Bevel(string name, Transform parent, Vector3 localPosition, Vector3 size, float bevel, Material material, bool solid, Quaternion? localRotation = null)
+        public static GameObject Bevel(string name, Transform parent, Vector3 localPosition, Vector3 size, float bevel, Material material, bool solid = true, Quaternion? localRotation = null)
         {
             var go = Group(name, parent, localPosition, localRotation);
             go.AddComponent<MeshFilter>().sharedMesh = BevelBox.Get(size, bevel);

@@ -97,12 +97,12 @@ namespace DralaRia.Game.World
             var root = Shapes.Group("Chair", parent, Vector3.zero, Quaternion.Euler(0f, yaw, 0f)).transform;
             root.position = worldPosition;
             var wood = _palette.Get(colour);
-            Shapes.Bevel("Seat", root, new Vector3(0f, 0.46f, 0f), new Vector3(0.46f, 0.06f, 0.46f), 0.02f, wood, chamfer: true);
+            Shapes.Bevel("Seat", root, new Vector3(0f, 0.46f, 0f), new Vector3(0.46f, 0.06f, 0.46f), 0.02f, wood, solid: true);
             Shapes.Bevel("Back", root, new Vector3(0f, 0.74f, -0.21f), new Vector3(0.46f, 0.36f, 0.05f), 0.02f, wood,
-                chamfer: true, rotation: Quaternion.Euler(-6f, 0f, 0f));
+                solid: true, localRotation: Quaternion.Euler(-6f, 0f, 0f));
             for (var sx = -1; sx <= 1; sx += 2)
             for (var sz = -1; sz <= 1; sz += 2)
-                Shapes.Bevel("Leg", root, new Vector3(sx * 0.19f, 0.215f, sz * 0.19f), new Vector3(0.05f, 0.43f, 0.05f), 0.01f, wood, chamfer: true);
+                Shapes.Bevel("Leg", root, new Vector3(sx * 0.19f, 0.215f, sz * 0.19f), new Vector3(0.05f, 0.43f, 0.05f), 0.01f, wood, solid: true);
 
             // Heavy, so player pushes and ground jolts read as physical without flinging it.
             var rb = root.gameObject.AddComponent<Rigidbody>();
@@ -135,7 +135,7 @@ namespace DralaRia.Game.World
             for (var x = 0; x < across; x++)
             for (var z = 0; z < deep; z++)
                 Shapes.Bevel("Tile", root, origin + new Vector3(x * tile, 0f, z * tile),
-                    new Vector3(tile - 0.04f, height, tile - 0.04f), 0.02f, materials[(x + z) % 2], chamfer: false);
+                    new Vector3(tile - 0.04f, height, tile - 0.04f), 0.02f, materials[(x + z) % 2], solid: false);
             // The grout is 0.02 shorter than the tiles and offset down by 0.01, so its top sits
             // 0.02 below the tile surface.
             Shapes.Visual(PrimitiveType.Cube, "Grout", root, new Vector3(0f, height / 2f - 0.01f, 0f),
@@ -157,15 +157,15 @@ namespace DralaRia.Game.World
             var iron = _palette.Get(new Color(0.20f, 0.42f, 0.32f));
             // Only three seat slats are built here: at z -0.18, 0 and 0.18.
             for (var i = -1; i <= 1; i++)
-                Shapes.Bevel("Slat", root, new Vector3(0f, 0.45f, i * 0.18f), new Vector3(2.0f, 0.06f, 0.15f), 0.02f, wood, chamfer: false);
+                Shapes.Bevel("Slat", root, new Vector3(0f, 0.45f, i * 0.18f), new Vector3(2.0f, 0.06f, 0.15f), 0.02f, wood, solid: false);
             for (var i = 0; i < 2; i++)
                 Shapes.Bevel("BackSlat", root, new Vector3(0f, 0.68f + i * 0.20f, -0.29f - i * 0.02f), new Vector3(2.0f, 0.13f, 0.05f), 0.02f, wood,
-                    chamfer: false, rotation: Quaternion.Euler(-8f, 0f, 0f));
+                    solid: false, localRotation: Quaternion.Euler(-8f, 0f, 0f));
             for (var side = -1; side <= 1; side += 2)
             {
-                Shapes.Bevel("Side", root, new Vector3(side * 0.88f, 0.22f, 0f), new Vector3(0.07f, 0.44f, 0.55f), 0.02f, iron, chamfer: false);
-                Shapes.Bevel("BackPost", root, new Vector3(side * 0.88f, 0.70f, -0.30f), new Vector3(0.07f, 0.55f, 0.06f), 0.02f, iron, chamfer: false);
-                Shapes.Bevel("Armrest", root, new Vector3(side * 0.93f, 0.62f, 0.02f), new Vector3(0.10f, 0.05f, 0.50f), 0.02f, iron, chamfer: false);
+                Shapes.Bevel("Side", root, new Vector3(side * 0.88f, 0.22f, 0f), new Vector3(0.07f, 0.44f, 0.55f), 0.02f, iron, solid: false);
+                Shapes.Bevel("BackPost", root, new Vector3(side * 0.88f, 0.70f, -0.30f), new Vector3(0.07f, 0.55f, 0.06f), 0.02f, iron, solid: false);
+                Shapes.Bevel("Armrest", root, new Vector3(side * 0.93f, 0.62f, 0.02f), new Vector3(0.10f, 0.05f, 0.50f), 0.02f, iron, solid: false);
             }
             // The collider is a solid block from the ground to seat height, with the arms and legs
             // left to it.
@@ -213,7 +213,7 @@ namespace DralaRia.Game.World
                 Shapes.Visual(PrimitiveType.Sphere, "Heart", head, new Vector3(0f, 0.05f, 0f), new Vector3(0.28f, 0.16f, 0.28f), heart);
                 // The sway pivot is registered rather than the flower group, so the flower keeps
                 // its position while the wind rotates it.
-                _wind.Add(sway, maxTiltDegrees: 8f, speed: 2.4f);
+                _wind.Add(sway, degrees: 8f, speed: 2.4f);
             }
         }
 

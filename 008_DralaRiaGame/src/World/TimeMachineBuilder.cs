@@ -62,7 +62,7 @@ namespace DralaRia.Game.World
                         new Vector3(0.6f, 0.06f, 0.6f), palette.Get(style.Accent));
                 }
                 var orb = Shapes.Visual(PrimitiveType.Sphere, "Orb", root, at + Vector3.up * 3.9f,
-                    Vector3.one * 0.6f, accent, emissive: true);
+                    Vector3.one * 0.6f, accent, smooth: true);
                 var spin = orb.AddComponent<Spinner>();
                 // The orbs only bob; with no spin they are left out of the show's spinner list.
                 spin.degreesPerSecond = Vector3.zero;
@@ -193,9 +193,9 @@ namespace DralaRia.Game.World
 
             // The panel and its button are tipped towards the player.
             Shapes.Bevel("Pedestal", root, new Vector3(0, 0.5f, 0), new Vector3(0.9f, 1f, 0.6f), 0.08f,
-                palette.Get(style.Console), lid: true);
+                palette.Get(style.Console), solid: true);
             Shapes.Bevel("Panel", root, new Vector3(0, 1.05f, 0.05f), new Vector3(1f, 0.1f, 0.7f), 0.04f,
-                palette.Get(GreyboxPalette.Dark), rotation: Quaternion.Euler(-25f, 0, 0));
+                palette.Get(GreyboxPalette.Dark), localRotation: Quaternion.Euler(-25f, 0, 0));
             Shapes.Visual(PrimitiveType.Cylinder, "Button", root, new Vector3(0, 1.12f, 0.08f),
                 new Vector3(0.3f, 0.05f, 0.3f), palette.Get(style.Portal, glow: true), Quaternion.Euler(-25f, 0, 0));
             for (var side = -1; side <= 1; side += 2)

@@ -101,7 +101,7 @@ namespace DralaRia.Game.World
                 // Five stars at 72 degree steps make a full circle of radius 0.9; i % 2 lifts
                 // every other star by 0.1 so the ring is not flat.
                 var r = i * 72f * Mathf.Deg2Rad;
-                sk.Sphere(palette.Get(new Color(1f, 0.9f, 0.4f), emissive: true),
+                sk.Sphere(palette.Get(new Color(1f, 0.9f, 0.4f), glow: true),
                     Mathf.Cos(r) * 0.9f, 0.1f * (i % 2), Mathf.Sin(r) * 0.9f, 0.22f, 0.22f, 0.22f);
             }
         }
@@ -318,7 +318,7 @@ namespace DralaRia.Game.World
                 {
                     // palette.Get with emissive gives the glowing material; plain colours passed
                     // to the Kit are not lit that way.
-                    k.Sphere(palette.Get(treasure[i], emissive: true), x, 1.05f, z, 0.24f, 0.24f, 0.24f);
+                    k.Sphere(palette.Get(treasure[i], glow: true), x, 1.05f, z, 0.24f, 0.24f, 0.24f);
                 }
                 else
                 {
@@ -525,7 +525,7 @@ namespace DralaRia.Game.World
             {
                 // The eye z offset puts them just ahead of the head's front face, which is at
                 // robot + 0.08.
-                k.Cube(palette.Get(new Color(0.4f, 0.85f, 1f), emissive: true), robot + side * 0.045f, 0.34f, robot + 0.081f, 0.04f, 0.04f, 0.004f);
+                k.Cube(palette.Get(new Color(0.4f, 0.85f, 1f), glow: true), robot + side * 0.045f, 0.34f, robot + 0.081f, 0.04f, 0.04f, 0.004f);
             }
         }
 
@@ -538,7 +538,7 @@ namespace DralaRia.Game.World
             k.Solid(PrimitiveType.Cube, gold, 0, 1.25f, 0, 0.6f, 0.5f, 0.4f);
             k.Cube(Dark, 0, 1.38f, 0.201f, 0.36f, 0.04f, 0.01f);
             k.Cube(Color.Lerp(gold, Color.black, 0.25f), 0, 1.52f, 0, 0.64f, 0.04f, 0.44f);
-            k.Sphere(palette.Get(new Color(1f, 0.95f, 0.6f), emissive: true), 0, 1.7f, 0, 0.22f, 0.26f, 0.22f);
+            k.Sphere(palette.Get(new Color(1f, 0.95f, 0.6f), glow: true), 0, 1.7f, 0, 0.22f, 0.26f, 0.22f);
             k.Cyl(Metal, 0, 1.57f, 0, 0.1f, 0.03f, 0.1f);
         }
 

@@ -17,7 +17,7 @@ namespace DralaRia.Game.World
             // are red and odd ones white, so both ends are red.
             for (int i = 0; i < 5; i++)
                 k.Cube(i % 2 == 0 ? new Color(0.95f, 0.35f, 0.3f) : Color.white,
-                    -0.68f + i * 0.34f, 1.85f, 0f, 0.34f, 0.06f, 0.8f, pitch: -12f);
+                    -0.68f + i * 0.34f, 1.85f, 0f, 0.34f, 0.06f, 0.8f, rx: -12f);
             var toys = new[]
             {
                 new Color(0.96f, 0.87f, 0.7f),
@@ -37,11 +37,11 @@ namespace DralaRia.Game.World
         static void Lectern(Kit k, Color cover, bool album)
         {
             k.Solid(PrimitiveType.Cube, Wood, 0f, 0.5f, 0f, 0.4f, 1f, 0.4f);
-            k.Cube(Wood, 0f, 1.05f, 0f, 0.7f, 0.06f, 0.55f, pitch: -20f);
-            k.Cube(cover, 0f, 1.1f, 0f, 0.62f, 0.04f, 0.44f, pitch: -20f);
+            k.Cube(Wood, 0f, 1.05f, 0f, 0.7f, 0.06f, 0.55f, rx: -20f);
+            k.Cube(cover, 0f, 1.1f, 0f, 0.62f, 0.04f, 0.44f, rx: -20f);
             for (int side = -1; side <= 1; side += 2)
             {
-                k.Cube(Paper, side * 0.15f, 1.13f, 0.01f, 0.28f, 0.02f, 0.4f, pitch: -20f);
+                k.Cube(Paper, side * 0.15f, 1.13f, 0.01f, 0.28f, 0.02f, 0.4f, rx: -20f);
                 // Plain books stop after the pages.
                 if (!album) continue;
                 // Photos appear only for an album. Each page gets two, and the colour shifts from
@@ -49,7 +49,7 @@ namespace DralaRia.Game.World
                 for (int j = 0; j < 2; j++)
                     k.Cube(new Color(0.4f + j * 0.3f, 0.6f, 0.9f - j * 0.3f),
                         side * 0.15f, 1.15f + j * 0.05f, 0.08f - j * 0.15f,
-                        0.2f, 0.01f, 0.1f, pitch: -20f);
+                        0.2f, 0.01f, 0.1f, rx: -20f);
             }
         }
 
@@ -69,10 +69,10 @@ namespace DralaRia.Game.World
                 // is 1.52 for i 0 to 2 and 1.07 for i 3 to 5.
                 float x = -0.5f + (i % 3) * 0.5f;
                 float y = 1.52f - (i / 3) * 0.45f;
-                k.Cube(Paper, x, y, 0.05f, 0.4f, 0.32f, 0.01f, roll: i % 2 == 0 ? 3f : -4f);
+                k.Cube(Paper, x, y, 0.05f, 0.4f, 0.32f, 0.01f, rz: i % 2 == 0 ? 3f : -4f);
                 // The coloured frame sits 0.006 in front of its paper and shares its roll, so the
                 // two tilt together.
-                k.Cube(frames[i], x, y + 0.02f, 0.056f, 0.32f, 0.22f, 0.005f, roll: i % 2 == 0 ? 3f : -4f);
+                k.Cube(frames[i], x, y + 0.02f, 0.056f, 0.32f, 0.22f, 0.005f, rz: i % 2 == 0 ? 3f : -4f);
             }
         }
 
@@ -98,7 +98,7 @@ namespace DralaRia.Game.World
             {
                 kit.Sphere(palette.Get(new Color(0.6f, 1f, 0.9f), true),
                     side * 0.1f, 0.52f, 0.2f, 0.09f, 0.09f, 0.05f);
-                kit.Cyl(Dark, side * 0.3f, 0.12f, 0f, 0.22f, 0.04f, 0.22f, roll: 90f);
+                kit.Cyl(Dark, side * 0.3f, 0.12f, 0f, 0.22f, 0.04f, 0.22f, rz: 90f);
             }
             kit.Cube(new Color(1f, 0.8f, 0.25f), 0f, 0.05f, 0.38f, 0.5f, 0.08f, 0.12f);
             // The antenna.
@@ -118,7 +118,7 @@ namespace DralaRia.Game.World
                 float y = 3.2f - i * 0.3f;
                 // Lamps sit at y 3.2, 2.9 and 2.6, and each hood is 0.12 above its lamp. Only the
                 // third colour (green) passes true.
-                k.Cyl(palette.Get(lit[i], i == 2), 0f, y, 0.16f, 0.22f, 0.02f, 0.22f, pitch: 90f);
+                k.Cyl(palette.Get(lit[i], i == 2), 0f, y, 0.16f, 0.22f, 0.02f, 0.22f, rx: 90f);
                 k.Cube(Dark, 0f, y + 0.12f, 0.2f, 0.26f, 0.02f, 0.1f);
             }
             k.Cube(Dark, 0f, 1.9f, 0.1f, 0.26f, 0.36f, 0.16f);
@@ -165,9 +165,9 @@ namespace DralaRia.Game.World
             var red = new Color(0.9f, 0.3f, 0.25f);
             k.Solid(PrimitiveType.Cylinder, Dark, 0f, 0.5f, 0f, 0.12f, 0.5f, 0.12f);
             k.Solid(PrimitiveType.Cube, red, 0f, 1.25f, 0f, 0.7f, 0.5f, 0.5f);
-            k.Cyl(red, 0f, 1.5f, 0f, 0.5f, 0.35f, 0.7f, roll: 90f); // the rounded top
+            k.Cyl(red, 0f, 1.5f, 0f, 0.5f, 0.35f, 0.7f, rz: 90f); // the rounded top
             k.Cube(Dark, 0f, 1.32f, 0.26f, 0.4f, 0.04f, 0.01f); // the flap
-            k.Cube(Paper, 0.05f, 1.36f, 0.27f, 0.22f, 0.12f, 0.01f, roll: 8f);
+            k.Cube(Paper, 0.05f, 1.36f, 0.27f, 0.22f, 0.12f, 0.01f, rz: 8f);
             // The label goes under the parent, not the kit, so its position is taken in the
             // parent's frame, on the box front below the flap.
             Shapes.Label(text("town.label.stories"), parent, new Vector3(0f, 1.12f, 0.26f),
@@ -178,13 +178,13 @@ namespace DralaRia.Game.World
         static void ReadingBench(Kit k)
         {
             k.Solid(PrimitiveType.Cube, Wood, 0f, 0.45f, 0f, 1.8f, 0.1f, 0.5f);
-            k.Cube(Wood, 0f, 0.85f, -0.22f, 1.8f, 0.45f, 0.08f, pitch: -10f);
+            k.Cube(Wood, 0f, 0.85f, -0.22f, 1.8f, 0.45f, 0.08f, rx: -10f);
             for (int side = -1; side <= 1; side += 2)
                 k.Cube(Dark, side * 0.8f, 0.22f, 0f, 0.08f, 0.44f, 0.45f);
             // A small stack of books at one end.
             var books = new[] { new Color(0.9f, 0.3f, 0.3f), new Color(0.3f, 0.5f, 0.9f), new Color(1f, 0.8f, 0.25f) };
             for (int i = 0; i < 3; i++)
-                k.Cube(books[i], 0.5f, 0.53f + i * 0.05f, 0f, 0.3f, 0.05f, 0.22f, yaw: i * 12f);
+                k.Cube(books[i], 0.5f, 0.53f + i * 0.05f, 0f, 0.3f, 0.05f, 0.22f, ry: i * 12f);
         }
 
         /// <summary>The bench's lamp: a warm point light under the lampshade.</summary>
@@ -221,20 +221,20 @@ namespace DralaRia.Game.World
             k.Cube(new Color(0.3f, 0.2f, 0.15f), 0f, 0.92f, 0f, 0.9f, 0.04f, 0.5f);
             if (fossil)
             {
-                k.Cube(new Color(0.7f, 0.66f, 0.6f), 0f, 1f, 0f, 0.5f, 0.1f, 0.34f, pitch: -20f);
+                k.Cube(new Color(0.7f, 0.66f, 0.6f), 0f, 1f, 0f, 0.5f, 0.1f, 0.34f, rx: -20f);
                 // The fossil has six pairs of ribs from z -0.1 to 0.1. They are splayed ±30
                 // degrees and tilted -20 degrees to match the slab.
                 for (int r = 0; r < 6; r++)
                     for (int s = -1; s <= 1; s += 2)
                         k.Cube(new Color(0.45f, 0.5f, 0.2f), s * 0.06f, 1.06f, -0.1f + r * 0.04f,
-                            0.1f, 0.01f, 0.015f, pitch: -20f, yaw: s * 30f);
+                            0.1f, 0.01f, 0.015f, rx: -20f, ry: s * 30f);
             }
             else
             {
                 // The four stones sit at x -0.3, -0.1, 0.1 and 0.3.
                 for (int i = 0; i < 4; i++)
                     k.Cube(new Color(0.55f, 0.55f, 0.58f), -0.3f + i * 0.2f, 0.97f, 0f,
-                        0.08f, 0.03f, 0.14f, yaw: 45f);
+                        0.08f, 0.03f, 0.14f, ry: 45f);
             }
             k.Cube(Paper, 0f, 0.7f, 0.31f, 0.4f, 0.12f, 0.01f);
         }
@@ -251,14 +251,14 @@ namespace DralaRia.Game.World
             {
                 // The pages fan out at -8, 0 and 8 degrees, at x -0.35, 0 and 0.35.
                 k.Cube(pages, -0.35f + i * 0.35f, 0.76f, 0f, 0.22f, 0.04f, 0.3f,
-                    yaw: (i - 1) * 8f);
+                    ry: (i - 1) * 8f);
                 // The lines run from z -0.09 to 0.09, inside the page's depth of 0.3. They are not
                 // yawed with the page.
                 for (int l = 0; l < 4; l++) // four lines of writing on each page
                     k.Cube(new Color(0.55f, 0.38f, 0.25f), -0.35f + i * 0.35f, 0.785f,
                         -0.09f + l * 0.06f, 0.14f, 0.005f, 0.015f);
             }
-            k.Cube(Wood, 0.45f, 0.78f, 0.15f, 0.2f, 0.02f, 0.02f, yaw: 30f); // the pen
+            k.Cube(Wood, 0.45f, 0.78f, 0.15f, 0.2f, 0.02f, 0.02f, ry: 30f); // the pen
         }
 
         /// <summary>Museum: a sundial on the lawn, with hour lines and a shadow-arm.</summary>
@@ -273,7 +273,7 @@ namespace DralaRia.Game.World
                 // turns each line to point out from the centre.
                 float a = i * 30f * Mathf.Deg2Rad;
                 k.Cube(Dark, Mathf.Sin(a) * 0.42f, 0.96f, Mathf.Cos(a) * 0.42f,
-                    0.03f, 0.005f, 0.1f, yaw: i * 30f);
+                    0.03f, 0.005f, 0.1f, ry: i * 30f);
             }
             k.Cube(new Color(0.75f, 0.55f, 0.25f), 0f, 1.1f, 0f, 0.04f, 0.3f, 0.5f);
         }
@@ -318,7 +318,7 @@ namespace DralaRia.Game.World
                     float angle = s / (float)segments * Mathf.PI;
                     k.Cube(Rainbow[i],
                         Mathf.Cos(angle) * radius, Mathf.Sin(angle) * radius, 0f,
-                        0.17f, 0.2f, 0.25f, roll: angle * Mathf.Rad2Deg - 90f);
+                        0.17f, 0.2f, 0.25f, rz: angle * Mathf.Rad2Deg - 90f);
                 }
             }
             // The bases at x = ±2.1 sit near the middle of the band span, which runs from 1.64 to
@@ -337,20 +337,20 @@ namespace DralaRia.Game.World
                 // The leg offset is turned by the easel's yaw, then only x is shifted, so every
                 // easel stays centred on z = 0 along the strip.
                 var o = rot * new Vector3(side * 0.3f, 0f, 0.1f);
-                k.Cube(Wood, x + o.x, 0.75f, o.z, 0.05f, 1.5f, 0.05f, pitch: -8f, yaw: yaw,
-                    roll: side * -6f);
+                k.Cube(Wood, x + o.x, 0.75f, o.z, 0.05f, 1.5f, 0.05f, rx: -8f, ry: yaw,
+                    rz: side * -6f);
             }
             var front = rot * new Vector3(0f, 0f, -0.35f);
-            k.Cube(Wood, x + front.x, 0.7f, front.z, 0.05f, 1.4f, 0.05f, pitch: 20f, yaw: yaw);
+            k.Cube(Wood, x + front.x, 0.7f, front.z, 0.05f, 1.4f, 0.05f, rx: 20f, ry: yaw);
             // A top bar, an easel back (tilted back), and the drawing clipped on it.
             var back = rot * new Vector3(0f, 0f, 0.15f);
-            k.Cube(Wood, x + back.x, 0.75f, back.z, 0.7f, 0.05f, 0.08f, yaw: yaw);
-            k.Cube(Paper, x + back.x, 1.1f, back.z, 0.65f, 0.65f, 0.03f, pitch: -8f, yaw: yaw);
+            k.Cube(Wood, x + back.x, 0.75f, back.z, 0.7f, 0.05f, 0.08f, ry: yaw);
+            k.Cube(Paper, x + back.x, 1.1f, back.z, 0.65f, 0.65f, 0.03f, rx: -8f, ry: yaw);
             // Scaling the back offset by 1.15 moves the picture a little further along the same
             // direction as the paper (z 0.15 becomes 0.1725), so it stays ahead of the paper
             // whatever the yaw.
             k.Cube(picture, x + back.x * 1.15f, 1.15f, back.z * 1.15f, 0.35f, 0.25f, 0.01f,
-                pitch: -8f, yaw: yaw);
+                rx: -8f, ry: yaw);
         }
 
         /// <summary>Art: three easels on a strip, turned slightly towards the middle,
@@ -404,15 +404,15 @@ namespace DralaRia.Game.World
                     // Legs are spaced 120 degrees apart. The 0.2 offset is half of the 0.4 leg
                     // length, so each leg reaches from the post outwards.
                     var o = Quaternion.Euler(0f, a, 0f) * new Vector3(0f, 0f, 0.2f);
-                    k.Cube(Dark, x + o.x, 0.05f, o.z, 0.03f, 0.03f, 0.4f, yaw: a);
+                    k.Cube(Dark, x + o.x, 0.05f, o.z, 0.03f, 0.03f, 0.4f, ry: a);
                 }
-                k.Cube(Dark, x, 1.15f, 0.05f, 0.5f, 0.35f, 0.02f, pitch: -20f);
-                k.Cube(Paper, x, 1.16f, 0.065f, 0.4f, 0.28f, 0.005f, pitch: -20f);
+                k.Cube(Dark, x, 1.15f, 0.05f, 0.5f, 0.35f, 0.02f, rx: -20f);
+                k.Cube(Paper, x, 1.16f, 0.065f, 0.4f, 0.28f, 0.005f, rx: -20f);
                 // Each line is 0.05 higher and 0.018 further back than the one before, which
                 // follows the -20 degree tilt of the page.
                 for (int line = 0; line < 4; line++)
                     k.Cube(Dark, x, 1.07f + line * 0.05f, 0.075f - line * 0.018f,
-                        0.36f, 0.006f, 0.004f, pitch: -20f);
+                        0.36f, 0.006f, 0.004f, rx: -20f);
             }
         }
 
@@ -449,7 +449,7 @@ namespace DralaRia.Game.World
             k.Cyl(Dark, 0f, 0.03f, 0f, 0.6f, 0.03f, 0.6f);
             // Kettle with its spout, plates of cake, and seats around the table.
             k.Sphere(new Color(0.3f, 0.45f, 0.85f), 0f, 0.86f, 0f, 0.26f, 0.22f, 0.26f);
-            k.Cube(new Color(0.3f, 0.45f, 0.85f), 0.17f, 0.9f, 0f, 0.14f, 0.04f, 0.04f, roll: 30f);
+            k.Cube(new Color(0.3f, 0.45f, 0.85f), 0.17f, 0.9f, 0f, 0.14f, 0.04f, 0.04f, rz: 30f);
             for (int i = 0; i < 4; i++)
             {
                 // The plates sit at 45, 135, 225 and 315 degrees, radius 0.42. The seats use the
@@ -467,7 +467,7 @@ namespace DralaRia.Game.World
         static void WordBoard(Kit k, Transform parent, Font font, Func<string, string> text)
         {
             for (int side = -1; side <= 1; side += 2)
-                k.Solid(PrimitiveType.Cube, Wood, side * 0.75f, 0.8f, 0f, 0.08f, 1.6f, 0.3f, yaw: side * 15f);
+                k.Solid(PrimitiveType.Cube, Wood, side * 0.75f, 0.8f, 0f, 0.08f, 1.6f, 0.3f, ry: side * 15f);
             k.Cube(Wood, 0f, 1.2f, 0f, 1.4f, 0.9f, 0.06f);
             k.Cube(new Color(0.15f, 0.3f, 0.22f), 0f, 1.2f, 0.035f, 1.3f, 0.8f, 0.01f); // slate
             // All three labels share z 0.045, just in front of the slate, and step down the board

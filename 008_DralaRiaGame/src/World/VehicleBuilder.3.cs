@@ -27,9 +27,9 @@ namespace DralaRia.Game.World
                     k.Solid(PrimitiveType.Cube, color, 0f, 0.65f, -0.1f, 1.1f, 0.45f, 2.6f);
                     // A square turned 45 degrees shows a corner forward, which makes the pointed
                     // bow.
-                    k.Cube(color, 0f, 0.67f, 1.3f, 0.78f, 0.42f, 0.78f, yaw: 45f);
+                    k.Cube(color, 0f, 0.67f, 1.3f, 0.78f, 0.42f, 0.78f, ry: 45f);
                     k.Cube(white, 0f, 0.6f, -0.1f, 1.11f, 0.08f, 2.6f);
-                    k.Cube(_palette.Get(Glass), 0f, 1.05f, 0.45f, 0.9f, 0.3f, 0.05f, pitch: -30f);
+                    k.Cube(_palette.Get(Glass), 0f, 1.05f, 0.45f, 0.9f, 0.3f, 0.05f, rx: -30f);
                     // The loop variable s takes only the values -1 and +1, so each such loop
                     // mirrors a part onto the left and right sides; the same pattern is used
                     // throughout this method.
@@ -55,14 +55,14 @@ namespace DralaRia.Game.World
                     // The two easel legs lean at opposite pitches of -12 and +12 degrees, so they
                     // meet near the top and form an A-frame. The canvas uses the -12 degree pitch
                     // so it lies along the front leg.
-                    k.Cube(GreyboxPalette.Wood, 0f, 1.25f, 0.85f, 0.05f, 0.85f, 0.05f, pitch: -12f);   // easel legs
-                    k.Cube(GreyboxPalette.Wood, 0f, 1.25f, 0.65f, 0.05f, 0.85f, 0.05f, pitch: 12f);
-                    k.Cube(white, 0f, 1.45f, 0.8f, 0.5f, 0.38f, 0.03f, pitch: -12f);                 // canvas
+                    k.Cube(GreyboxPalette.Wood, 0f, 1.25f, 0.85f, 0.05f, 0.85f, 0.05f, rx: -12f);   // easel legs
+                    k.Cube(GreyboxPalette.Wood, 0f, 1.25f, 0.65f, 0.05f, 0.85f, 0.05f, rx: 12f);
+                    k.Cube(white, 0f, 1.45f, 0.8f, 0.5f, 0.38f, 0.03f, rx: -12f);                 // canvas
                     k.Sphere(glassBright, 0.08f, 1.47f, 0.82f, 0.18f, 0.18f, 0.01f);
                     return true;
                 case "river_boat":
                     k.Solid(PrimitiveType.Cube, color, 0f, 0.6f, 0f, 1.1f, 0.4f, 2.8f);
-                    k.Cube(color, 0f, 0.62f, 1.45f, 0.78f, 0.38f, 0.6f, yaw: 45f);
+                    k.Cube(color, 0f, 0.62f, 1.45f, 0.78f, 0.38f, 0.6f, ry: 45f);
                     k.Cube(white, 0f, 1.1f, -0.15f, 0.95f, 0.6f, 2.1f);                     // cabin box
                     for (int s = -1; s <= 1; s += 2)
                         for (int n = 0; n < 5; n++) k.Cube(_palette.Get(Glass), s * 0.48f, 1.15f, -1f + n * 0.42f, 0.01f, 0.25f, 0.3f);
@@ -84,20 +84,20 @@ namespace DralaRia.Game.World
                     k.Cube(white, 0f, 0.505f, -0.1f, 0.05f, 0.01f, 2.2f);                   // deck stripe
                     // The mast, the sail and the sail stripe share a pitch of -8 degrees so the
                     // rig leans as one piece; change them together.
-                    k.Cyl(steel, 0f, 1.6f, 0.2f, 0.05f, 1.1f, 0.05f, pitch: -8f);            // mast
+                    k.Cyl(steel, 0f, 1.6f, 0.2f, 0.05f, 1.1f, 0.05f, rx: -8f);            // mast
                     k.Cube(dark, 0f, 1.35f, -0.25f, 0.05f, 0.05f, 1.1f);
-                    k.Cube(glassBright, 0f, 1.75f, -0.15f, 0.02f, 1.6f, 0.75f, pitch: -8f);
+                    k.Cube(glassBright, 0f, 1.75f, -0.15f, 0.02f, 1.6f, 0.75f, rx: -8f);
                     // The stripe is slightly thicker and deeper than the sail so that it shows on
                     // both faces instead of flickering against the sail surface.
-                    k.Cube(color, 0f, 1.75f, -0.15f, 0.025f, 0.25f, 0.76f, pitch: -8f);      // sail stripe
+                    k.Cube(color, 0f, 1.75f, -0.15f, 0.025f, 0.25f, 0.76f, rx: -8f);      // sail stripe
                     return true;
                 case "sail_dinghy":
                     k.Solid(PrimitiveType.Cube, color, 0f, 0.6f, -0.1f, 0.9f, 0.36f, 2.3f);
-                    k.Cube(color, 0f, 0.62f, 1.1f, 0.64f, 0.34f, 0.64f, yaw: 45f);
+                    k.Cube(color, 0f, 0.62f, 1.1f, 0.64f, 0.34f, 0.64f, ry: 45f);
                     k.Cube(white, 0f, 0.79f, -0.1f, 0.8f, 0.02f, 2.1f);                     // deck
                     k.Cyl(steel, 0f, 1.7f, 0.4f, 0.06f, 0.95f, 0.06f);                       // mast
                     k.Cube(steel, 0f, 0.95f, -0.2f, 0.05f, 0.05f, 1.2f);                    // boom
-                    k.Cube(Sailcloth, 0f, 1.6f, -0.05f, 0.02f, 1.1f, 0.8f, pitch: -16f);
+                    k.Cube(Sailcloth, 0f, 1.6f, -0.05f, 0.02f, 1.1f, 0.8f, rx: -16f);
                     k.Cube(dark, 0f, 0.5f, -1.3f, 0.04f, 0.4f, 0.2f);                        // rudder
                     return true;
                 case "catamaran":
@@ -112,10 +112,10 @@ namespace DralaRia.Game.World
                     for (int s = -1; s <= 1; s += 2) k.Cube(steel, 0f, 0.8f, -0.1f + s * 0.8f, 1.85f, 0.06f, 0.08f);
                     k.Cyl(steel, 0f, 2f, 0.4f, 0.07f, 1.2f, 0.07f);                          // tall mast
                     k.Cube(steel, 0f, 0.95f, -0.25f, 0.05f, 0.05f, 1.3f);
-                    k.Cube(Sailcloth, 0f, 1.85f, 0f, 0.02f, 1.5f, 0.85f, pitch: -16f);
+                    k.Cube(Sailcloth, 0f, 1.85f, 0f, 0.02f, 1.5f, 0.85f, rx: -16f);
                     // The panel line is offset 0.02 in x and shares the sail's -16 degree pitch so
                     // it sits on the sail's face.
-                    k.Cube(glassBright, 0.02f, 1.85f, 0f, 0.01f, 0.2f, 0.86f, pitch: -16f);  // sail panel line
+                    k.Cube(glassBright, 0.02f, 1.85f, 0f, 0.01f, 0.2f, 0.86f, rx: -16f);  // sail panel line
                     return true;
                 case "glider":
                     k.Solid(PrimitiveType.Cube, white, 0f, 0.75f, 0f, 0.4f, 0.45f, 2.6f);   // fuselage
@@ -138,7 +138,7 @@ namespace DralaRia.Game.World
                     bool sea = kind == "seaplane";
                     float y0 = sea ? 0.95f : 0.85f;
                     k.Solid(PrimitiveType.Cube, color, 0f, y0 + 0.3f, 0.1f, 0.55f, 0.55f, 1.6f);
-                    k.Cube(color, 0f, y0 + 0.35f, -0.9f, 0.35f, 0.35f, 0.9f, pitch: 8f);
+                    k.Cube(color, 0f, y0 + 0.35f, -0.9f, 0.35f, 0.35f, 0.9f, rx: 8f);
                     k.Cube(_palette.Get(Glass), 0f, y0 + 0.6f, 0.35f, 0.5f, 0.24f, 0.5f);
                     k.Cube(white, 0f, sea ? y0 + 0.72f : y0 + 0.1f, 0.3f, 2.6f, 0.06f, 0.55f);  // wing
                     for (int s = -1; s <= 1; s += 2)
@@ -147,7 +147,7 @@ namespace DralaRia.Game.World
                     k.Cube(color, 0f, y0 + 0.65f, -1.3f, 0.04f, 0.5f, 0.35f);                   // fin
                     // A pitch of 90 degrees turns the cylinder's axis to point along z, so it
                     // reads as a spinner facing forward.
-                    k.Cyl(dark, 0f, y0 + 0.3f, 0.95f, 0.16f, 0.06f, 0.16f, pitch: 90f);         // propeller
+                    k.Cyl(dark, 0f, y0 + 0.3f, 0.95f, 0.16f, 0.06f, 0.16f, rx: 90f);         // propeller
                     k.Cube(dark, 0f, y0 + 0.3f, 1f, 0.08f, 0.9f, 0.04f);
                     if (sea)
                     {
@@ -211,7 +211,7 @@ namespace DralaRia.Game.World
                             k.Cube(steel, s * 0.4f, 1.55f, 0.7f + n * 0.4f, 0.03f, 0.7f, 0.03f);
                     k.Cube(steel, 0f, 1.9f, 0.7f, 0.5f, 0.2f, 0.5f);
                     // The burner is given an emissive material so it glows.
-                    k.Cyl(_palette.Get(new Color(1f, 0.6f, 0.2f), emissive: true), 0f, 1.78f, 0.7f, 0.16f, 0.04f, 0.16f);
+                    k.Cyl(_palette.Get(new Color(1f, 0.6f, 0.2f), glow: true), 0f, 1.78f, 0.7f, 0.16f, 0.04f, 0.16f);
                     var bday = new Color[] {color, new Color(1f, 0.85f, 0.2f), glassBright, new Color(0.3f, 0.6f, 1f)};
                     // The four stacked bands rise by 0.18 and shrink by 0.12 in width and depth
                     // each step. For example, the widths go 1.0, 0.88, 0.76 and 0.64, which tapers
@@ -227,15 +227,15 @@ namespace DralaRia.Game.World
                         // The yaw of s * -10 degrees sweeps the left and right wing panels back in
                         // mirror image. The wingtips use the same yaw so they line up with the
                         // panels.
-                        k.Cube(color, s * 0.5f, 0.5f, 0.25f, 0.7f, 0.03f, 0.55f, yaw: s * -10f);
-                        k.Cube(glassBright, s * 0.86f, 0.51f, 0.38f, 0.1f, 0.03f, 0.4f, yaw: s * -10f); // wingtip
+                        k.Cube(color, s * 0.5f, 0.5f, 0.25f, 0.7f, 0.03f, 0.55f, ry: s * -10f);
+                        k.Cube(glassBright, s * 0.86f, 0.51f, 0.38f, 0.1f, 0.03f, 0.4f, ry: s * -10f); // wingtip
                         k.Cube(color, s * 0.12f, 0.52f, -0.55f, 0.12f, 0.08f, 0.6f);            // leg
                     }
                     k.Cube(color, 0f, 0.5f, -0.55f, 0.36f, 0.03f, 0.55f);                      // tail
                     return true;
                 case "biplane":
                     k.Solid(PrimitiveType.Cube, color, 0f, 1.05f, 0.1f, 0.5f, 0.5f, 1.6f);
-                    k.Cube(color, 0f, 1.1f, -0.9f, 0.3f, 0.3f, 0.9f, pitch: 8f);
+                    k.Cube(color, 0f, 1.1f, -0.9f, 0.3f, 0.3f, 0.9f, rx: 8f);
                     k.Cube(dark, 0f, 1.33f, -0.1f, 0.32f, 0.06f, 0.36f);                         // cockpit
                     // Two wings are stacked 0.65 apart, at y = 0.95 and y = 1.6. The struts
                     // centred at y = 1.27 with height 0.62 span the gap between them.
@@ -245,7 +245,7 @@ namespace DralaRia.Game.World
                             k.Cube(GreyboxPalette.Wood, s * 0.9f, 1.27f, 0.4f + n * 0.18f, 0.03f, 0.62f, 0.03f);  // struts
                     k.Cube(glassBright, 0f, 1.15f, -1.3f, 0.9f, 0.04f, 0.3f);                    // tailplane
                     k.Cube(color, 0f, 1.38f, -1.3f, 0.04f, 0.45f, 0.3f);                         // fin
-                    k.Cyl(dark, 0f, 1.05f, 0.95f, 0.16f, 0.06f, 0.16f, pitch: 90f);
+                    k.Cyl(dark, 0f, 1.05f, 0.95f, 0.16f, 0.06f, 0.16f, rx: 90f);
                     k.Cube(GreyboxPalette.Wood, 0f, 1.05f, 1f, 0.08f, 0.9f, 0.04f);
                     for (int s = -1; s <= 1; s += 2)
                     {

@@ -74,7 +74,7 @@ namespace DralaRia.Game.World
                 {
                     // The emissive material is fetched once and shared by every light in this
                     // add-on.
-                    Material m = _palette.Get(color, emissive: true);
+                    Material m = _palette.Get(color, glow: true);
                     for (int s = -1; s <= 1; s += 2)
                         for (int i = 0; i < 5; i++)
                             k.Sphere(m, s * 0.56f, 0.20f, -0.7f + i * 0.35f, 0.06f, 0.08f, 0.12f);
@@ -124,7 +124,7 @@ namespace DralaRia.Game.World
                     return true;
                 case "carriage/lantern":
                 {
-                    Material m = _palette.Get(color, emissive: true);
+                    Material m = _palette.Get(color, glow: true);
                     for (int s = -1; s <= 1; s += 2)
                     { k.Cube(dk, s * 0.5f, 1.0f, 0.25f, 0.12f, 0.03f, 0.03f);
                       k.Cube(dk, s * 0.57f, 1.07f, 0.25f, 0.16f, 0.03f, 0.16f);
@@ -168,7 +168,7 @@ namespace DralaRia.Game.World
                 }
                 case "car_van/glass_roof":
                     k.Cube(color, 0f, 0.02f, 0f, width * 0.75f, 0.04f, length * 0.5f);
-                    k.Cube(_palette.Get(Glass, emissive: false), 0f, 0.05f, 0f, width * 0.65f, 0.03f, length * 0.42f);
+                    k.Cube(_palette.Get(Glass, glow: false), 0f, 0.05f, 0f, width * 0.65f, 0.03f, length * 0.42f);
                     // Two ribs at ±length*0.07 divide the glass into three panes.
                     for (int i = 0; i < 2; i++) k.Cube(color, 0f, 0.07f, -length * 0.07f + i * length * 0.14f, width * 0.65f, 0.02f, 0.03f);
                     return true;
@@ -180,7 +180,7 @@ namespace DralaRia.Game.World
                     return true;
                 case "car_delivery/beacons":
                 {
-                    Material b = _palette.Get(color, emissive: true);
+                    Material b = _palette.Get(color, glow: true);
                     k.Cube(dk, 0f, 0.04f, length * 0.25f, width * 0.7f, 0.06f, 0.18f);
                     for (int s = -1; s <= 1; s += 2) k.Cyl(b, s * width * 0.25f, 0.14f, length * 0.25f, 0.16f, 0.07f, 0.16f);
                     k.Cube(b, 0f, 0.10f, length * 0.25f, width * 0.2f, 0.06f, 0.14f);
@@ -192,7 +192,7 @@ namespace DralaRia.Game.World
                     // uses the same tilt.
                     k.Cyl(color, 0f, 1.5f, -0.5f, 0.32f, 0.02f, 0.32f, -60f);
                     k.Cube(dk, 0f, 1.53f, -0.44f, 0.02f, 0.02f, 0.12f, -60f);
-                    k.Sphere(_palette.Get(new Color(1f, 0.3f, 0.25f), emissive: true), 0f, 1.78f, -0.6f, 0.07f, 0.07f, 0.07f);
+                    k.Sphere(_palette.Get(new Color(1f, 0.3f, 0.25f), glow: true), 0f, 1.78f, -0.6f, 0.07f, 0.07f, 0.07f);
                     return true;
                 case "car_sedan/red_carpet":
                 {
@@ -275,7 +275,7 @@ namespace DralaRia.Game.World
                     return true;
                 case "speedboat/blue_lights":
                 {
-                    Material b = _palette.Get(color, emissive: true);
+                    Material b = _palette.Get(color, glow: true);
                     for (int s = -1; s <= 1; s += 2)
                         k.Cube(stone, s * 0.42f, 1.2f, 0.3f, 0.03f, 0.3f, 0.03f);
                     // Crossbar height 0.7 + 0.67 = 1.37 tops the posts (centre 1.2, half-height
@@ -289,9 +289,9 @@ namespace DralaRia.Game.World
                     for (int s = -1; s <= 1; s += 2)
                         k.Cube(stone, s * 0.42f, 1.15f, 0.3f, 0.04f, 0.5f, 0.04f);
                     k.Cube(dk, 0f, 1.42f, 0.3f, 0.95f, 0.06f, 0.14f);
-                    k.Cube(_palette.Get(color, emissive: true), -0.2f, 1.5f, 0.3f, 0.36f, 0.1f, 0.12f);
+                    k.Cube(_palette.Get(color, glow: true), -0.2f, 1.5f, 0.3f, 0.36f, 0.1f, 0.12f);
                     // The right half of the siren is a fixed red whatever the prize colour.
-                    k.Cube(_palette.Get(new Color(1f, 0.2f, 0.2f), emissive: true), 0.2f, 1.5f, 0.3f, 0.36f, 0.1f, 0.12f);
+                    k.Cube(_palette.Get(new Color(1f, 0.2f, 0.2f), glow: true), 0.2f, 1.5f, 0.3f, 0.36f, 0.1f, 0.12f);
                     k.Cyl(white, 0f, 1.5f, 0.4f, 0.12f, 0.04f, 0.12f, 90f);
                     return true;
                 case "boat/sail":
@@ -330,7 +330,7 @@ namespace DralaRia.Game.World
                     return true;
                 case "jet_ski/fog_lights":
                 {
-                    Material b = _palette.Get(color, emissive: true);
+                    Material b = _palette.Get(color, glow: true);
                     for (int s = -1; s <= 1; s += 2)
                     { k.Cube(dk, s * 0.2f, 0.78f, 1.08f, 0.18f, 0.14f, 0.08f);
                       k.Sphere(b, s * 0.2f, 0.78f, 1.08f + 0.05f, 0.14f, 0.11f, 0.05f); }
@@ -379,7 +379,7 @@ namespace DralaRia.Game.World
                     return true;
                 case "tram/viewing_car":
                     k.Cube(color, 0f, 2.6f, -1.3f, 1.5f, 0.1f, 1.2f);
-                    k.Cube(_palette.Get(Glass, emissive: false), 0f, 2.9f, -1.3f, 1.4f, 0.5f, 1.1f);
+                    k.Cube(_palette.Get(Glass, glow: false), 0f, 2.9f, -1.3f, 1.4f, 0.5f, 1.1f);
                     for (int s = -1; s <= 1; s += 2)
                         for (int e = -1; e <= 1; e += 2)
                             k.Cube(color, s * 0.7f, 2.9f, -1.3f + e * 0.55f, 0.05f, 0.5f, 0.05f);
@@ -415,7 +415,7 @@ namespace DralaRia.Game.World
                 }
                 case "canoe/lanterns":
                 {
-                    Material m = _palette.Get(color, emissive: true);
+                    Material m = _palette.Get(color, glow: true);
                     for (int s = -1; s <= 1; s += 2)
                     { k.Cube(dk, 0f, 1.1f, s * 1.0f, 0.04f, 0.7f, 0.04f);
                       k.Cube(dk, 0f, 1.1f + 0.37f, s * 1.0f, 0.2f, 0.03f, 0.2f);

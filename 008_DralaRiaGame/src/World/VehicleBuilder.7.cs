@@ -268,7 +268,7 @@ namespace DralaRia.Game.World
             // Wheel animation is added only when the model exists, so the fallback scooter's
             // wheels do not spin.
             if (model != null)
-                root.AddComponent<VehicleWheels>().Init(drive, new[] { model.Part("WheelF"), model.Part("WheelB") }, new[] { true, false });
+                root.AddComponent<VehicleWheels>().Init(drive, new[] { model.Part("WheelF"), model.Part("WheelB") }, new[] { true, false }, 0.13f);
             var seat = Shapes.Group("Rider", t, new Vector3(0, 0.25f, 0.15f)).transform;
             root.AddComponent<Seat>().Init(ScooterId, "prompt.scooter", seat,
                 new Vector3(0.8f, 0.1f, 0), SeatPose.Standing, body, drive);

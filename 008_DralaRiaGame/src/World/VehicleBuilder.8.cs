@@ -115,7 +115,7 @@ namespace DralaRia.Game.World {
     /// Ambulance: white with red markings, a stretcher and a first-aid kit in the bed.
     /// Both are driven from the same kind of locked seat with their own key.
     /// </summary>
-    public void CargoTruck(Transform parent, CargoKind kind, Vector3 position, float yaw, int index) {
+    public void CargoTruck(Transform parent, CargoKind kind, Vector3 position, float yaw, int index = 0) {
       bool ambulance = kind == CargoKind.Ambulance;
       float length = ambulance ? 5.6f : 6.2f, width = 2.3f;
       float cabLen = ambulance ? 1.7f : 1.9f, cabH = ambulance ? 1.95f : 2.1f;

@@ -370,7 +370,7 @@ public sealed partial class VehicleBuilder
     /// </summary>
     KeyBeacon KeyBeaconFor(Transform parent, Transform key)
     {
-        var gold = _palette.Get(new Color(1f, 0.88f, 0.35f), emissive: true);
+        var gold = _palette.Get(new Color(1f, 0.88f, 0.35f), glow: true);
         var root = Shapes.Group("KeyBeacon", parent, key.position);
         var sparkle = Shapes.Visual(PrimitiveType.Sphere, "Sparkle", root.transform, new Vector3(0f, 0.55f, 0f),
             Vector3.one * 0.13f, gold).AddComponent<Spinner>();
@@ -417,7 +417,7 @@ public sealed partial class VehicleBuilder
         Shapes.Visual(PrimitiveType.Cylinder, "Post", root.transform, new Vector3(0f, 1.1f, 0f),
             new Vector3(0.12f, 1.1f, 0.12f), dark);
         Shapes.Bevel("Board", root.transform, new Vector3(0f, 2.25f, 0f),
-            new Vector3(1.5f, 0.75f, 0.12f), 0.05f, _palette.Get(tint), chamfer: true);
+            new Vector3(1.5f, 0.75f, 0.12f), 0.05f, _palette.Get(tint), solid: true);
         var title = _context.Text.Get(definition.NameKey).ToUpperInvariant();
         // The title is drawn on both faces, 0.07 out from the centre, so it reads from either side
         // of the 0.12 thick board.

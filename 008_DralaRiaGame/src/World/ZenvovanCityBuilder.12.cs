@@ -130,10 +130,10 @@ namespace DralaRia.Game.World
         {
             // The sea wall on both open sides: the city stands behind a wall,
             // not behind a beach.
-            EraBlock(theme, "SeaWall", new Vector3(-43, 0, 5), new Vector3(2.4f, 3, 170), Limestone, worldSize: true);
+            EraBlock(theme, "SeaWall", new Vector3(-43, 0, 5), new Vector3(2.4f, 3, 170), Limestone, solid: true);
             // The north wall meets the west wall at a right angle, so the two blocks together
             // close both open sides of the city.
-            EraBlock(theme, "SeaWallNorth", new Vector3(30, 0, 83), new Vector3(146, 3, 2.4f), Limestone, worldSize: true);
+            EraBlock(theme, "SeaWallNorth", new Vector3(30, 0, 83), new Vector3(146, 3, 2.4f), Limestone, solid: true);
 
             for (int i = 0; i < 4; i++)
             {
@@ -149,7 +149,7 @@ namespace DralaRia.Game.World
 
             // The Oratory: a church with a dome, a flag by its door.
             Vector3 o = new(22f, 0, 44f);
-            EraBlock(theme, "Oratory", o, new(16f, 10, 24f), Whitewash, worldSize: true);
+            EraBlock(theme, "Oratory", o, new(16f, 10, 24f), Whitewash, solid: true);
             Shapes.Visual(PrimitiveType.Sphere, "Dome", theme, o + new Vector3(0f, 10f, 2f), new(9f, 8f, 9f), _palette.Get(new(0.92f, 0.85f, 0.65f)));
             // The door is set at z -12.02, just past half of the Oratory's 24 depth. This keeps it
             // proud of the front face instead of fighting with it.
@@ -164,10 +164,10 @@ namespace DralaRia.Game.World
                 // Slot 4, the middle of the second row, is left empty.
                 if (i != 4)
                 {
-                    EraBlock(theme, "House", c, new(10, 8, 9), Whitewash, worldSize: true);
+                    EraBlock(theme, "House", c, new(10, 8, 9), Whitewash, solid: true);
                     // House 1 gets a tower twice as tall (9 against 4.5) and a warmer white, so
                     // one lookout stands out above the rest.
-                    EraBlock(theme, "Tower", c + new Vector3(2.5f, 8f, 2), new(2.6f, i == 1 ? 9f : 4.5f, 2.6f), i == 1 ? new Color(0.98f, 0.92f, 0.8f) : Whitewash, worldSize: true);
+                    EraBlock(theme, "Tower", c + new Vector3(2.5f, 8f, 2), new(2.6f, i == 1 ? 9f : 4.5f, 2.6f), i == 1 ? new Color(0.98f, 0.92f, 0.8f) : Whitewash, solid: true);
                 }
             }
             Vector3 w = new(-20f, 0, 6f);
@@ -186,10 +186,10 @@ namespace DralaRia.Game.World
         {
             Color plaster = new(0.95f, 0.85f, 0.55f);
             Color roof = new(0.55f, 0.3f, 0.22f);
-            EraBlock(theme, "Wing", new(0, 0, 52f), new(70, CoastMargin, CoastMargin), plaster, worldSize: true);
+            EraBlock(theme, "Wing", new(0, 0, 52f), new(70, CoastMargin, CoastMargin), plaster, solid: true);
             for (int side = -1; side <= 1; side += 2)
             {
-                EraBlock(theme, "SideWing", new(side * PlatformLength, 0, PlatformLength), new(10, CoastMargin, 32), plaster, worldSize: true);
+                EraBlock(theme, "SideWing", new(side * PlatformLength, 0, PlatformLength), new(10, CoastMargin, 32), plaster, solid: true);
             }
             for (int row = 0; row < 3; row++)
             {
@@ -210,14 +210,14 @@ namespace DralaRia.Game.World
             {
                 // Eight beds 2.7 apart span x from -9.5 to 9.4, inside the 24 wide ward.
                 Vector3 bc = ward + new Vector3(-9.5f + i * 2.7f, 0, 2.5f);
-                EraBlock(theme, "Bed", bc, new(1.2f, 0.6f, 2.2f), Linen, worldSize: true);
+                EraBlock(theme, "Bed", bc, new(1.2f, 0.6f, 2.2f), Linen, solid: true);
                 Shapes.Visual(PrimitiveType.Cube, "Pillow", theme, bc + new Vector3(0, 0.65f, 0.8f), new(0.9f, 0.12f, 0.4f), _palette.Get(Snow));
             }
             for (int i = 0; i < 3; i++)
             {
                 // A stand under each basin: the basin does not float in the air.
                 Vector3 bc = ward + new Vector3(-6 + i * 6, 0, -3);
-                EraBlock(theme, "BasinStand", bc, new(0.8f, 0.9f, 0.6f), Timber, worldSize: true);
+                EraBlock(theme, "BasinStand", bc, new(0.8f, 0.9f, 0.6f), Timber, solid: true);
                 // The basin at 0.98 sits on the 0.9 high stand. The lime water at 1.02 sits just
                 // above the basin so that the two surfaces do not overlap.
                 Shapes.Visual(PrimitiveType.Cylinder, "Basin", theme, bc + Vector3.up * 0.98f, new(0.7f, 0.08f, 0.7f), _palette.Get(Snow));
@@ -240,7 +240,7 @@ namespace DralaRia.Game.World
             }
 
             Vector3 tw = new(-75f, 0, 90f);
-            EraBlock(theme, "StephansdomTower", tw, new(9, 40, 9), new Color(0.55f, 0.52f, 0.48f), worldSize: true);
+            EraBlock(theme, "StephansdomTower", tw, new(9, 40, 9), new Color(0.55f, 0.52f, 0.48f), solid: true);
             // The spire starts at y = 40, the height of the tower block, so it sits on top of the
             // tower.
             EraCone(theme, "Spire", tw + Vector3.up * 40, 5.5f, PlatformLength, new(0.5f, 0.47f, 0.43f));
@@ -255,19 +255,19 @@ namespace DralaRia.Game.World
         {
             Color whitewash = new(0.9f, 0.86f, 0.76f);
             Vector3 origin = new(0, 0, PlatformLength);
-            EraBlock(theme, "NorthWing", origin + new Vector3(0, 0, SprintLength), new(64, CoastMargin, 10), whitewash, worldSize: true);
+            EraBlock(theme, "NorthWing", origin + new Vector3(0, 0, SprintLength), new(64, CoastMargin, 10), whitewash, solid: true);
             for (int s = -1; s <= 1; s += 2)
             {
                 // Side wings sit at x ±27 and the two front wings at ±17.5, with a gap left
                 // between the front wings on the centre line.
-                EraBlock(theme, "SideWing", origin + new Vector3(s * 27f, 0, 0), new(10, CoastMargin, 40), whitewash, worldSize: true);
-                EraBlock(theme, "FrontWing", origin + new Vector3(s * 17.5f, 0, -25f), new(29, CoastMargin, 10), whitewash, worldSize: true);
+                EraBlock(theme, "SideWing", origin + new Vector3(s * 27f, 0, 0), new(10, CoastMargin, 40), whitewash, solid: true);
+                EraBlock(theme, "FrontWing", origin + new Vector3(s * 17.5f, 0, -25f), new(29, CoastMargin, 10), whitewash, solid: true);
                 for (int t = -1; t <= 1; t += 2)
                 {
                     // s and t each take only ±1, which gives one tower at every corner of the
                     // court.
                     Vector3 tc = origin + new Vector3(s * 32, 0, t * PlatformLength);
-                    EraBlock(theme, "Tower", tc, new(8, 18, 8), whitewash, worldSize: true);
+                    EraBlock(theme, "Tower", tc, new(8, 18, 8), whitewash, solid: true);
                     // The cap's base is at 18, the tower's height.
                     EraCone(theme, "TowerCap", tc + Vector3.up * 18f, 5.5f, 6f, new(0.35f, 0.4f, 0.45f));
                 }
@@ -279,7 +279,7 @@ namespace DralaRia.Game.World
             for (int i = 0; i < 10; i++)
             {
                 Vector3 bc = room + new Vector3(-15f + i * 3.3f, 0, 1.5f);
-                EraBlock(theme, "Cot", bc, new(1.1f, 0.5f, 2), new(0.6f, PlatformRise, 0.45f), worldSize: true);
+                EraBlock(theme, "Cot", bc, new(1.1f, 0.5f, 2), new(0.6f, PlatformRise, 0.45f), solid: true);
                 Shapes.Visual(PrimitiveType.Cube, "Blanket", theme, bc + new Vector3(0, 0.52f, -0.2f), new(1f, 0.06f, 1.3f), _palette.Get(new(0.55f, 0.15f, 0.15f)));
             }
             Vector3 pole = room + new Vector3(4, 0, -2);
@@ -301,7 +301,7 @@ namespace DralaRia.Game.World
             {
                 Vector3 isle = new(130, 0, -60f + i * 45f);
                 // The slab is lowered by one unit so that most of it lies under the ground plane.
-                EraBlock(theme, "Island", isle + Vector3.down, new(PlatformLength, 1.2f, 24), new(0.55f, 0.6f, 0.4f), worldSize: true);
+                EraBlock(theme, "Island", isle + Vector3.down, new(PlatformLength, 1.2f, 24), new(0.55f, 0.6f, 0.4f), solid: true);
                 EraBlock(theme, "Hall", isle + Vector3.up * 0.2f, new(18, 8, 18), whitewash);
                 Shapes.Visual(PrimitiveType.Sphere, "Dome", theme, isle + Vector3.up * 8, new(SecretClearOfBoats, 10, SecretClearOfBoats), _palette.Get(new(0.55f, 0.6f, 0.65f)));
                 for (int m = -1; m <= 1; m += 2)
@@ -324,7 +324,7 @@ namespace DralaRia.Game.World
         void London1868World(Transform theme)
         {
             Color stone = new(0.85f, 0.78f, 0.55f);
-            EraBlock(theme, "Parliament", new(52f, 0, PlatformLength), new(14, 18, 100), stone, worldSize: true);
+            EraBlock(theme, "Parliament", new(52f, 0, PlatformLength), new(14, 18, 100), stone, solid: true);
             // The skirt line of pinnacles on top, the victoria tower at the end.
             for (int i = 0; i < 12; i++)
             {
@@ -332,10 +332,10 @@ namespace DralaRia.Game.World
                 // 45.5, at its 18 height.
                 EraCone(theme, "Pinnacle", new(45.5f, 18f, -15 + i * 8), 0.8f, 4f, stone, 4);
             }
-            EraBlock(theme, "VictoriaTower", new(52f, 0, 86f), new(14, 40, 14), stone, worldSize: true);
+            EraBlock(theme, "VictoriaTower", new(52f, 0, 86f), new(14, 40, 14), stone, solid: true);
 
             Vector3 clock = new(52f, 0, -28f);
-            EraBlock(theme, "ClockTower", clock, new(10, 48, 10), stone, worldSize: true);
+            EraBlock(theme, "ClockTower", clock, new(10, 48, 10), stone, solid: true);
             // The four clock faces, one on each side, lit.
             for (int f = 0; f < 4; f++)
             {
@@ -367,7 +367,7 @@ namespace DralaRia.Game.World
 
             Transform omni = Shapes.Group("Omnibus", theme, new(PitchLength, 0, SecretClearOfBoats)).transform;
             Color body = new(0.2f, 0.4f, 0.25f);
-            Shapes.Bevel("Body", omni, new(0f, 1.8f, 0f), new(2.2f, 2f, 5f), 0.12f, _palette.Get(body), worldSize: true);
+            Shapes.Bevel("Body", omni, new(0f, 1.8f, 0f), new(2.2f, 2f, 5f), 0.12f, _palette.Get(body), solid: true);
             Shapes.Visual(PrimitiveType.Cube, "RoofSeat", omni, new Vector3(0, 3.1f, 0), new Vector3(0.4f, 0.6f, 4.4f), _palette.Get(Timber));
             for (int s = -1; s <= 1; s += 2)
             {

@@ -35,13 +35,13 @@ namespace DralaRia.Game.World
                 // The bay end cap is 11 deep, so it covers z -5.5 to 5.5 and overlaps both bay
                 // side walls.
                 EraBlock(module, "SideEnd", new Vector3(side * 40f, 0f, 0f), new Vector3(1f, 10f, 11f), hull, 0f);
-                EraBlock(module, "SideCeiling", new Vector3(side * 26f, 10f, 0f), new Vector3(28f, 0.6f, 11f), hull, 0f, padded: false);
+                EraBlock(module, "SideCeiling", new Vector3(side * 26f, 10f, 0f), new Vector3(28f, 0.6f, 11f), hull, 0f, solid: false);
             }
             EraBlock(module, "BackWall", new Vector3(0f, 0f, -96f), new Vector3(25f, 10f, 1f), hull, 0f);
             EraBlock(module, "FrontWall", new Vector3(0f, 0f, 66f), new Vector3(25f, 10f, 1f), hull, 0f);
             // The ceiling is 162 long, centred at z -15, so it spans exactly -96 to 66, back wall
             // to front wall. Its 25 width covers the corridor walls at x ±12.
-            EraBlock(module, "Ceiling", new Vector3(0f, 10f, -15f), new Vector3(25f, 0.6f, 162f), hull, 0f, padded: false);
+            EraBlock(module, "Ceiling", new Vector3(0f, 10f, -15f), new Vector3(25f, 0.6f, 162f), hull, 0f, solid: false);
 
             // This gives ten bays, at z -88, -72 and on up to 56. The next step, 72, would pass
             // the front wall at 66.
@@ -196,7 +196,7 @@ namespace DralaRia.Game.World
 
             // Rover: a primitive stand-in under a bevelled body.
             var rover = Shapes.Group("Rover", theme, new Vector3(12f, 0f, -18f), Quaternion.Euler(0f, 30f, 0f)).transform;
-            Shapes.Bevel("Body", rover, new Vector3(0, 1.0f, 0), new Vector3(2.2f, 0.8f, 3f), 0.1f, _palette.Get(steel), animated: true);
+            Shapes.Bevel("Body", rover, new Vector3(0, 1.0f, 0), new Vector3(2.2f, 0.8f, 3f), 0.1f, _palette.Get(steel), solid: true);
             // lr gives the two sides and ud gives three axle positions, so there are six wheels.
             // The 90° z rotation lays each cylinder's axis along x.
             for (int lr = -1; lr <= 1; lr += 2)
@@ -267,11 +267,11 @@ namespace DralaRia.Game.World
 
             // Three-tier roof: wide eaves, then a smaller raised tier, then a
             // top tier capping the lot.
-            EraBlock(hall, "Roof", Vector3.up * (0.5f + height), new Vector3(size.x + 4f, 0.6f, size.y + 4f), roofTile, padded: false);
+            EraBlock(hall, "Roof", Vector3.up * (0.5f + height), new Vector3(size.x + 4f, 0.6f, size.y + 4f), roofTile, solid: false);
             // UpperRoof starts 0.6 up, on top of the 0.6-thick eaves.
-            EraBlock(hall, "UpperRoof", Vector3.up * (1.1f + height), new Vector3(size.x * 0.7f, 1.6f, size.y * 0.6f), cinnabar, padded: false);
+            EraBlock(hall, "UpperRoof", Vector3.up * (1.1f + height), new Vector3(size.x * 0.7f, 1.6f, size.y * 0.6f), cinnabar, solid: false);
             // TopRoof starts 1.6 above UpperRoof, on top of its 1.6 thickness.
-            EraBlock(hall, "TopRoof", Vector3.up * (2.7f + height), new Vector3(size.x * 0.8f + 2f, 0.5f, size.y * 0.6f + 2f), roofTile, padded: false);
+            EraBlock(hall, "TopRoof", Vector3.up * (2.7f + height), new Vector3(size.x * 0.8f + 2f, 0.5f, size.y * 0.6f + 2f), roofTile, solid: false);
 
             // Shrink the pavilion's many tiny parts to one draw.
             Batching.Combine(hall.gameObject);
@@ -409,7 +409,7 @@ namespace DralaRia.Game.World
                 EraBlock(theme, "Storey", gate + Vector3.up * (storey * 4.5f), new Vector3(huge, 3.8f, huge), Whitewash);
                 // Each eave starts at the top of its 3.8-tall storey and overhangs by 1.5 on every
                 // side. The storeys are 4.5 apart.
-                EraBlock(theme, "Eaves", gate + Vector3.up * (storey * 4.5f + 3.8f), new Vector3(huge + 3f, 0.4f, huge + 3f), new Color(0.25f, 0.27f, 0.3f), padded: false);
+                EraBlock(theme, "Eaves", gate + Vector3.up * (storey * 4.5f + 3.8f), new Vector3(huge + 3f, 0.4f, huge + 3f), new Color(0.25f, 0.27f, 0.3f), solid: false);
             }
             EraCone(theme, "Spire", gate + Vector3.up * 22.7f, 1.2f, 5f, new Color(0.85f, 0.65f, 0.25f), 8, false, 0f);
 

@@ -20,7 +20,7 @@ namespace DralaRia.Game.World
         private void Lyon1894World(Transform theme)
         {
             var center = new Vector3(0f, 0f, 52f);
-            EraBlock(theme, "Factory", center, new Vector3(60f, 10f, 16f), Brick, 0f, fitted: true);
+            EraBlock(theme, "Factory", center, new Vector3(60f, 10f, 16f), Brick, 0f, solid: true);
             for (var w = 0; w < 12; w++)
             {
                 // The panes sit 0.03 in front of the factory's front face at -8 (half of its 16
@@ -65,7 +65,7 @@ namespace DralaRia.Game.World
                 _palette.Get(Brass, false));
 
             var bench = house + new Vector3(3f, 0f, 1f);
-            EraBlock(theme, "SewingTable", bench, new Vector3(1.2f, 0.8f, 0.6f), Timber, 0f, fitted: true);
+            EraBlock(theme, "SewingTable", bench, new Vector3(1.2f, 0.8f, 0.6f), Timber, 0f, solid: true);
             Shapes.Visual(PrimitiveType.Cube, "SewingMachine", theme, bench + new Vector3(0f, 1f, 0f), new Vector3(0.6f, 0.35f, 0.2f),
                 _palette.Get(GreyboxPalette.Dark, false));
             EraRoomLight(theme, house + new Vector3(0f, 3.8f, 0f), new Color(1f, 0.9f, 0.75f), CoastMargin);
@@ -74,15 +74,15 @@ namespace DralaRia.Game.World
             var drawer = new Vector3(SecretClearOfBoats, 0f, 24f);
             EraWorkshop(theme, drawer, new Vector2(6f, 5f), 3.5f, Brick, Slate);
             Shapes.Visual(PrimitiveType.Cube, "RedLamp", theme, drawer + new Vector3(0f, 2.8f, 2f), new Vector3(0.4f, 0.4f, 0.2f),
-                _palette.Get(new Color(0.9f, RailGradient, 0.05f), emission: true));
+                _palette.Get(new Color(0.9f, RailGradient, 0.05f), glow: true));
             EraRoomLight(theme, drawer + new Vector3(0f, 2.6f, 1f), new Color(1f, 0.15f, RailGradient), 7f);
-            EraBlock(theme, "Trays", drawer + new Vector3(0f, 0f, 1f), new Vector3(3f, 0.9f, 1f), Timber, 0f, fitted: true);
+            EraBlock(theme, "Trays", drawer + new Vector3(0f, 0f, 1f), new Vector3(3f, 0.9f, 1f), Timber, 0f, solid: true);
 
             // This house is 18 wide and faces the -Z side by its 180 yaw. Its height is split into
             // three storeys.
             EraHouse(theme, new Vector3(-60f, 0f, CoastMargin * 5f), new Vector3(18f, CoastMargin, CoastMargin), 180f,
                 new Color(0.95f, 0.9f, 0.8f), Slate, 3);
-            EraBlock(theme, "Turret", new Vector3(-52f, 0f, 54f), new Vector3(4f, 16f, 4f), new Color(0.95f, 0.9f, 0.8f), 0f, fitted: true);
+            EraBlock(theme, "Turret", new Vector3(-52f, 0f, 54f), new Vector3(4f, 16f, 4f), new Color(0.95f, 0.9f, 0.8f), 0f, solid: true);
             // The roof begins at 16, the top of the 16-high turret block.
             EraCone(theme, "TurretRoof", new Vector3(-52f, 16f, 54f), 3f, 4f, Slate, 8, false, 0f);
 
@@ -104,7 +104,7 @@ namespace DralaRia.Game.World
         private void EraHouse(Transform parent, Vector3 position, Vector3 size, float yaw, Color wall, Color roof, int floors = 1)
         {
             var house = Shapes.Group("House", parent, position, Quaternion.Euler(0f, yaw, 0f)).transform;
-            Shapes.Bevel("Walls", house, new Vector3(0f, size.y / 2f, 0f), size, 0.06f, _palette.Get(wall, false), fitted: true);
+            Shapes.Bevel("Walls", house, new Vector3(0f, size.y / 2f, 0f), size, 0.06f, _palette.Get(wall, false), solid: true);
             var frame = _palette.Get(GreyboxPalette.Dark, false);
             // The door and windows sit 0.02 in front of the wall face so they do not z-fight with
             // it.
@@ -143,14 +143,14 @@ namespace DralaRia.Game.World
             Shapes.Solid(PrimitiveType.Cylinder, "LampPost", parent, position + Vector3.up * 1.8f, new Vector3(0.14f, 1.8f, 0.14f),
                 _palette.Get(Iron, false));
             Shapes.Visual(PrimitiveType.Cube, "Lamp", parent, position + Vector3.up * 3.8f, new Vector3(0.45f, PlatformRise, 0.45f),
-                _palette.Get(new Color(1f, 0.85f, 0.5f), emission: true));
+                _palette.Get(new Color(1f, 0.85f, 0.5f), glow: true));
         }
 
         /// <summary>
         /// A flag on a pole. <paramref name="cross"/> gives a Nordic cross; otherwise a horizontal
         /// band across the field.
         /// </summary>
-        private void EraFlag(Transform parent, Vector3 position, float height, Color field, Color mark, bool cross)
+        private void EraFlag(Transform parent, Vector3 position, float height, Color field, Color mark, bool cross = false)
         {
             // Unity's cylinder primitive is 2 units tall at scale 1. A Y scale of height / 2,
             // centred at height / 2, therefore makes the pole run from the ground up to exactly
@@ -235,7 +235,7 @@ namespace DralaRia.Game.World
             // Each tower has a merlon on the inner side and one on the outer side.
             for (var z = -50f; z <= 90f; z += PlatformLength)
             {
-                EraBlock(theme, "Tower", new Vector3(-37f, 0f, z), new Vector3(7f, 10f, 7f), stone, 0f, fitted: true);
+                EraBlock(theme, "Tower", new Vector3(-37f, 0f, z), new Vector3(7f, 10f, 7f), stone, 0f, solid: true);
                 for (var side = -1; side <= 1; side += 2)
                 {
                     Shapes.Solid(PrimitiveType.Cube, "Merlon", theme, new Vector3(-37f + side * 2.6f, 10.5f, z),
@@ -278,12 +278,12 @@ namespace DralaRia.Game.World
 
             // SCIENCE: the sand tray with its circles, the lever, and the water screw.
             var lab = new Vector3(CoastMargin, 0f, SecretClearOfBoats);
-            EraBlock(theme, "BackWall", lab + new Vector3(0f, 0f, 6f), new Vector3(16f, 4f, 0.6f), Ivory, 0f, fitted: true);
+            EraBlock(theme, "BackWall", lab + new Vector3(0f, 0f, 6f), new Vector3(16f, 4f, 0.6f), Ivory, 0f, solid: true);
             for (var side = -1; side <= 1; side += 2)
             {
-                EraBlock(theme, "SideWall", lab + new Vector3(side * 8f, 0f, 1f), new Vector3(0.6f, 4f, 10.6f), Ivory, 0f, fitted: true);
+                EraBlock(theme, "SideWall", lab + new Vector3(side * 8f, 0f, 1f), new Vector3(0.6f, 4f, 10.6f), Ivory, 0f, solid: true);
             }
-            EraBlock(theme, "Roof", lab + new Vector3(0f, 4f, 1f), new Vector3(17.4f, 0.4f, 11.4f), RoofTile, 0f, fitted: false);
+            EraBlock(theme, "Roof", lab + new Vector3(0f, 4f, 1f), new Vector3(17.4f, 0.4f, 11.4f), RoofTile, 0f, solid: false);
 
             var tray = lab + new Vector3(-3f, 0.4f, 2f);
             Shapes.Solid(PrimitiveType.Cube, "SandTray", theme, tray, new Vector3(3f, 0.8f, 2f), _palette.Get(Timber, false));
@@ -352,7 +352,7 @@ namespace DralaRia.Game.World
 
             // A temple on a raised platform, ringed by columns.
             var temple = new Vector3(55f, 0f, 70f);
-            EraBlock(theme, "Steps", temple, new Vector3(22f, 1.2f, 36f), Limestone, 0f, fitted: true);
+            EraBlock(theme, "Steps", temple, new Vector3(22f, 1.2f, 36f), Limestone, 0f, solid: true);
             for (var side = -1; side <= 1; side += 2)
             {
                 for (var k = 0; k < 7; k++)
@@ -363,7 +363,7 @@ namespace DralaRia.Game.World
                 }
             }
             // The roof sits at 10.2, which is the 1.2 platform plus the 9-high columns.
-            EraBlock(theme, "Roof", temple + new Vector3(0f, 10.2f, 0f), new Vector3(22f, 1.6f, 36f), Limestone, 0f, fitted: false);
+            EraBlock(theme, "Roof", temple + new Vector3(0f, 10.2f, 0f), new Vector3(22f, 1.6f, 36f), Limestone, 0f, solid: false);
             // A four-sided cone turned 45 degrees, so that its edges line up with the roof's
             // sides.
             EraCone(theme, "Pediment", temple + new Vector3(0f, 11.8f, 0f), 11f, 3f, Limestone, 4, false, 45f);

@@ -43,7 +43,7 @@ namespace DralaRia.Game.World
                 }
             }
             // Tilted down toward the shore so the deck meets the ground behind the jetty start.
-            Shapes.Bevel("Ramp", transform, new Vector3(0f, 0.175f, -1.2f), new Vector3(3.2f, 0.15f, 3f), 0.04f, material, rotation: Quaternion.Euler(-9f, 0f, 0f));
+            Shapes.Bevel("Ramp", transform, new Vector3(0f, 0.175f, -1.2f), new Vector3(3.2f, 0.15f, 3f), 0.04f, material, localRotation: Quaternion.Euler(-9f, 0f, 0f));
             Transform transform2 = Shapes.Group("DockBell", transform, new Vector3(1f, 0.45f, num - 1.2f)).transform;
             for (int num6 = -1; num6 <= 1; num6 += 2)
             {
@@ -341,7 +341,7 @@ namespace DralaRia.Game.World
                 Quaternion quaternion = Quaternion.LookRotation(vector8.normalized, Vector3.up);
                 // Each deck piece is 0.08 longer than its segment so neighbouring pieces overlap
                 // across the bend with no visible gaps.
-                Shapes.Bevel("Deck", transform, vector7, new Vector3(3.6f, 0.2f, vector8.magnitude + 0.08f), 0.04f, material, rotation: quaternion);
+                Shapes.Bevel("Deck", transform, vector7, new Vector3(3.6f, 0.2f, vector8.magnitude + 0.08f), 0.04f, material, localRotation: quaternion);
                 for (int num5 = -1; num5 <= 1; num5 += 2)
                 {
                     Vector3 vector9 = vector7 + quaternion * new Vector3((float)num5 * 1.75f, 0.55f, 0f);

@@ -311,7 +311,7 @@ namespace DralaRia.Game.World
 
             // The glowing lantern with its cap and knob on top.
             Shapes.Visual(PrimitiveType.Cylinder, "Lantern", tower, new Vector3(0f, deck + 1.2f, 0f),
-                new Vector3(2.4f, 1f, 2.4f), _palette.Get(new Color(1f, 0.92f, 0.55f), treatAsGlow: true));
+                new Vector3(2.4f, 1f, 2.4f), _palette.Get(new Color(1f, 0.92f, 0.55f), glow: true));
             Shapes.Visual(PrimitiveType.Sphere, "Cap", tower, new Vector3(0f, deck + 2.45f, 0f), new Vector3(2.9f, 1.4f, 2.9f), red);
             Shapes.Visual(PrimitiveType.Sphere, "Knob", tower, new Vector3(0f, deck + 3.25f, 0f), Vector3.one * 0.45f, dark);
 
@@ -333,7 +333,7 @@ namespace DralaRia.Game.World
             // A beam of two shafts that spins at lantern height.
             Transform beamRoot = Shapes.Group("Beam", tower.parent, tower.TransformPoint(new Vector3(0f, deck + 1.2f, 0f)))
                 .transform;
-            Material beam = _palette.Get(new Color(1f, 0.95f, 0.65f), treatAsGlow: true);
+            Material beam = _palette.Get(new Color(1f, 0.95f, 0.65f), glow: true);
             for (int arm = -1; arm <= 1; arm += 2)
             {
                 // Two shafts of length 16 are centred 9 out each way, starting 1 from the axis so
@@ -517,7 +517,7 @@ namespace DralaRia.Game.World
             Shapes.Visual(PrimitiveType.Sphere, "Shell", dome, Vector3.zero, new Vector3(9.2f, 8f, 9.2f), metal);
             Shapes.Visual(PrimitiveType.Cube, "Slit", dome, new Vector3(0f, 2.2f, 2.6f), new Vector3(1.3f, 3.6f, 1.6f), _palette.Get(GreyboxPalette.Dark), Quaternion.Euler(-40f, 0f, 0f));
             Shapes.Visual(PrimitiveType.Cylinder, "Telescope", dome, new Vector3(0f, 2.6f, 2.9f), new Vector3(0.7f, 1.6f, 0.7f), white, Quaternion.Euler(50f, 0f, 0f));
-            Shapes.Visual(PrimitiveType.Cylinder, "Lens", dome, new Vector3(0f, 3.62f, 4.1f), new Vector3(0.75f, 0.05f, 0.75f), _palette.Get(new Color(0.55f, 0.85f, 1f), treatAsGlow: true),
+            Shapes.Visual(PrimitiveType.Cylinder, "Lens", dome, new Vector3(0f, 3.62f, 4.1f), new Vector3(0.75f, 0.05f, 0.75f), _palette.Get(new Color(0.55f, 0.85f, 1f), glow: true),
                 Quaternion.Euler(50f, 0f, 0f));
             dome.gameObject.AddComponent<Spinner>().degreesPerSecond = new Vector3(0f, 6f, 0f);
 

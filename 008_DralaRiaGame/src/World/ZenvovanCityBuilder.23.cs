@@ -15,8 +15,8 @@ namespace DralaRia.Game.World
         private void FutureIsland(BuiltIsland island, Transform theme)
         {
             var white = _palette.Get(GreyboxPalette.White);
-            var glow = _palette.Get(new Color(.45f, .9f, 1f), emissive: true);
-            var amber = _palette.Get(new Color(.75f, .55f, 1f), emissive: true);
+            var glow = _palette.Get(new Color(.45f, .9f, 1f), glow: true);
+            var amber = _palette.Get(new Color(.75f, .55f, 1f), glow: true);
 
             var towers = Summit(island, theme, "Towers");
             // Three towers, each with a light on top and rings going up them.
@@ -151,13 +151,13 @@ namespace DralaRia.Game.World
             for (int side = -1; side <= 1; side += 2)
                 Shapes.Bevel("Roof", cottage, new Vector3(0f, size.y + rise / 2f, side * size.z / 4f),
                     new Vector3(size.x + .6f, .25f, pitch + .5f), .06f, _palette.Get(roof),
-                    rotation: Quaternion.Euler(side * angle, 0f, 0f));
+                    localRotation: Quaternion.Euler(side * angle, 0f, 0f));
             Shapes.Visual(PrimitiveType.Cube, "Door", cottage, new Vector3(0f, 1.05f, size.z / 2f + .02f),
                 new Vector3(1.1f, 2.1f, .05f), _palette.Get(new Color(.35f, .22f, .14f)));
             for (int side = -1; side <= 1; side += 2)
                 Shapes.Visual(PrimitiveType.Cube, "Window", cottage,
                     new Vector3(side * size.x * .3f, size.y * .55f, size.z / 2f + .02f),
-                    new Vector3(.9f, .8f, .05f), _palette.Get(new Color(1f, .88f, .55f), emissive: true));
+                    new Vector3(.9f, .8f, .05f), _palette.Get(new Color(1f, .88f, .55f), glow: true));
             Batching.Combine(cottage.gameObject);
         }
 
@@ -210,8 +210,8 @@ namespace DralaRia.Game.World
             body.interpolation = RigidbodyInterpolation.Interpolate;
             PhysicsCompat.SetDamping(body, .05f, .3f);
             // Bounce is only switched on above .3, so the barrel's .05 keeps it off.
-            PhysicsCompat.SetSurface(go.GetComponent<Collider>(), .55f, bounciness, bounce: bounciness > .3f);
-            go.AddComponent<Grabbable>().Init(id, noHook: false);
+            PhysicsCompat.SetSurface(go.GetComponent<Collider>(), .55f, bounciness, maximumBounce: bounciness > .3f);
+            go.AddComponent<Grabbable>().Init(id, liftable: false);
         }
 
         private void IslandAnimal(Transform parent, string modelId, Vector3 position, float yaw,
@@ -287,7 +287,7 @@ namespace DralaRia.Game.World
                 for (int i = 0; i < 6; i++)
                     Shapes.Visual(PrimitiveType.Cube, "Threshold", runway, new Vector3(-3.75f + i * 1.5f,
                         .06f, end * 32f), new Vector3(.7f, .02f, 4f), paint);
-            var lights = _palette.Get(new Color(1f, .85f, .4f), emissive: true);
+            var lights = _palette.Get(new Color(1f, .85f, .4f), glow: true);
             // Edge lights sit at 5.3 on each side, just outside the 5-unit half width, every 7
             // units along the full 70-unit length.
             for (float z = -35f; z <= 35f; z += 7f)
@@ -329,13 +329,13 @@ namespace DralaRia.Game.World
             Shapes.Solid(PrimitiveType.Cylinder, "Shaft", tower, new Vector3(0f, 5f, 0f), new Vector3(3f, 5f, 3f),
                 _palette.Get(new Color(.92f, .9f, .86f)));
             Shapes.Solid(PrimitiveType.Cylinder, "Cab", tower, new Vector3(0f, 11.2f, 0f), new Vector3(5f, 1.2f, 5f),
-                _palette.Get(new Color(.35f, .6f, .75f), emissive: true));
+                _palette.Get(new Color(.35f, .6f, .75f), glow: true));
             Shapes.Solid(PrimitiveType.Cylinder, "Top", tower, new Vector3(0f, 12.6f, 0f), new Vector3(5.6f, .2f, 5.6f),
                 _palette.Get(new Color(.3f, .3f, .32f)));
             Shapes.Visual(PrimitiveType.Cylinder, "Mast", tower, new Vector3(0f, 14f, 0f), new Vector3(.1f, 1.2f, .1f),
                 _palette.Get(new Color(.3f, .3f, .32f)));
             Shapes.Visual(PrimitiveType.Sphere, "Beacon", tower, new Vector3(0f, 15.3f, 0f), Vector3.one * .4f,
-                _palette.Get(new Color(1f, .2f, .15f), emissive: true));
+                _palette.Get(new Color(1f, .2f, .15f), glow: true));
             Board(tower, new Vector3(0f, 0f, 2.6f), "airport.tower");
             Batching.Combine(tower.gameObject);
             island.Take(towerAt, 4f);
@@ -396,7 +396,7 @@ namespace DralaRia.Game.World
                 new Vector3(19f, 1f, 3.2f), plate);
             for (int i = 0; i < 7; i++)
                 Moai(ahuGroup, new Vector3(-7.8f + i * 2.6f, 1f, 0f), 1f + (i % 3) * .08f,
-                    withHat: i == 2 || i == 5, stone);
+                    hat: i == 2 || i == 5, stone);
             Batching.Combine(ahuGroup.gameObject);
             island.Take(ahu, 10f);
 
@@ -410,7 +410,7 @@ namespace DralaRia.Game.World
                 bay.Rotate(0f, 180f, 0f);
                 bay.Rotate(-8f + i * 5f, 0f, 0f);
                 // Each figure is set 1.6 below its base, so it looks half buried.
-                Moai(bay, new Vector3(0f, -1.6f, 0f), .95f, withHat: false, stone);
+                Moai(bay, new Vector3(0f, -1.6f, 0f), .95f, hat: false, stone);
                 Batching.Combine(bay.gameObject);
                 island.Take(at, 2f);
             }

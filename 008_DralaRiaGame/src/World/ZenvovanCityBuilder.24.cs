@@ -75,9 +75,9 @@ namespace DralaRia.Game.World
                 Transform iguana = Shapes.Group("MarineIguana", rock, new Vector3(0f, 0.72f, 0f),
                     Quaternion.Euler(0f, r * 60f, 0f)).transform;
                 Shapes.Visual(PrimitiveType.Capsule, "Body", iguana, new Vector3(0f, 0f, 0f),
-                    new Vector3(0.25f, 0.4f, 0.2f), lava, Quaternion.Euler(90f, 0f, 0f), occluder: true);
+                    new Vector3(0.25f, 0.4f, 0.2f), lava, Quaternion.Euler(90f, 0f, 0f), smooth: true);
                 Shapes.Visual(PrimitiveType.Sphere, "Head", iguana, new Vector3(0f, 0.04f, 0.45f),
-                    new Vector3(0.18f, 0.15f, 0.22f), lava, occluder: true);
+                    new Vector3(0.18f, 0.15f, 0.22f), lava, smooth: true);
                 Shapes.Visual(PrimitiveType.Cube, "Tail", iguana, new Vector3(0f, -0.04f, -0.7f),
                     new Vector3(0.1f, 0.06f, 0.7f), lava);
                 Shapes.Visual(PrimitiveType.Cube, "Crest", iguana, new Vector3(0f, 0.12f, 0.1f),
@@ -98,11 +98,11 @@ namespace DralaRia.Game.World
                 // The extra b * 70 degree turn on top of Facing varies each booby's heading.
                 booby.Rotate(0f, b * 70f, 0f);
                 Shapes.Visual(PrimitiveType.Sphere, "Body", booby, new Vector3(0f, 0.45f, 0f),
-                    new Vector3(0.35f, 0.45f, 0.4f), _palette.Get(new Color(0.55f, 0.42f, 0.3f)), occluder: true);
+                    new Vector3(0.35f, 0.45f, 0.4f), _palette.Get(new Color(0.55f, 0.42f, 0.3f)), smooth: true);
                 Shapes.Visual(PrimitiveType.Sphere, "Breast", booby, new Vector3(0f, 0.45f, 0.1f),
-                    new Vector3(0.3f, 0.38f, 0.3f), _palette.Get(GreyboxPalette.White), occluder: true);
+                    new Vector3(0.3f, 0.38f, 0.3f), _palette.Get(GreyboxPalette.White), smooth: true);
                 Shapes.Visual(PrimitiveType.Sphere, "Head", booby, new Vector3(0f, 0.82f, 0.08f),
-                    Vector3.one * 0.2f, _palette.Get(new Color(0.85f, 0.82f, 0.75f)), occluder: true);
+                    Vector3.one * 0.2f, _palette.Get(new Color(0.85f, 0.82f, 0.75f)), smooth: true);
                 Shapes.Visual(PrimitiveType.Cube, "Beak", booby, new Vector3(0f, 0.8f, 0.24f),
                     new Vector3(0.05f, 0.05f, 0.18f), _palette.Get(new Color(0.45f, 0.55f, 0.65f)));
                 for (int f = -1; f <= 1; f += 2)
@@ -130,7 +130,7 @@ namespace DralaRia.Game.World
                     Shapes.Visual(PrimitiveType.Sphere, "Pad", cactus,
                         new Vector3((c - 2) * 0.35f, 2.2f + (c % 2) * 0.5f, 0f),
                         new Vector3(0.6f, 0.75f, 0.15f), paddle,
-                        Quaternion.Euler(0f, c * 35f, (c - 2) * 15f), occluder: true);
+                        Quaternion.Euler(0f, c * 35f, (c - 2) * 15f), smooth: true);
                 }
                 // The cactus is combined only once all five pads exist.
                 Batching.Combine(cactus.gameObject);
@@ -147,11 +147,11 @@ namespace DralaRia.Game.World
             Material shell = _palette.Get(new Color(0.3f, 0.27f, 0.22f));
             Material skin = _palette.Get(new Color(0.42f, 0.4f, 0.35f));
             Shapes.Visual(PrimitiveType.Sphere, "Shell", model, new Vector3(0f, 0.75f, 0f),
-                new Vector3(1.4f, 1f, 1.7f), shell, occluder: true);
+                new Vector3(1.4f, 1f, 1.7f), shell, smooth: true);
             Shapes.Visual(PrimitiveType.Cylinder, "Neck", model, new Vector3(0f, 0.75f, 0.95f),
                 new Vector3(0.22f, 0.3f, 0.22f), skin, Quaternion.Euler(60f, 0f, 0f));
             Shapes.Visual(PrimitiveType.Sphere, "Head", model, new Vector3(0f, 0.95f, 1.2f),
-                new Vector3(0.26f, 0.22f, 0.32f), skin, occluder: true);
+                new Vector3(0.26f, 0.22f, 0.32f), skin, smooth: true);
             for (int sx = -1; sx <= 1; sx += 2)
             {
                 for (int sz = -1; sz <= 1; sz += 2)
@@ -214,7 +214,7 @@ namespace DralaRia.Game.World
                         new Vector3(0.18f, 0.9f, 0.18f), bark, dir * Quaternion.Euler(50f, 0f, 0f));
                     Shapes.Visual(PrimitiveType.Sphere, "Leaves", tree,
                         new Vector3(0f, height + 1.1f, 0f) + dir * new Vector3(0f, 0f, 1.5f),
-                        new Vector3(1.4f, 0.6f, 1.4f), crown, occluder: true);
+                        new Vector3(1.4f, 0.6f, 1.4f), crown, smooth: true);
                 }
                 Batching.Combine(tree.gameObject);
                 island.Take(at, 2.5f);
@@ -245,11 +245,11 @@ namespace DralaRia.Game.World
             Material cream = _palette.Get(GreyboxPalette.White);
             Material dark = _palette.Get(new Color(0.08f, 0.08f, 0.08f));
             Shapes.Visual(PrimitiveType.Capsule, "Body", model, new Vector3(0f, 0.35f, 0f),
-                new Vector3(0.28f, 0.3f, 0.28f), grey, Quaternion.Euler(70f, 0f, 0f), occluder: true);
+                new Vector3(0.28f, 0.3f, 0.28f), grey, Quaternion.Euler(70f, 0f, 0f), smooth: true);
             Shapes.Visual(PrimitiveType.Sphere, "Head", model, new Vector3(0f, 0.55f, 0.32f),
-                new Vector3(0.2f, 0.18f, 0.24f), cream, occluder: true);
+                new Vector3(0.2f, 0.18f, 0.24f), cream, smooth: true);
             Shapes.Visual(PrimitiveType.Sphere, "Snout", model, new Vector3(0f, 0.52f, 0.45f),
-                new Vector3(0.08f, 0.07f, 0.1f), dark, occluder: true);
+                new Vector3(0.08f, 0.07f, 0.1f), dark, smooth: true);
             for (int e = -1; e <= 1; e += 2)
             {
                 Shapes.Visual(PrimitiveType.Sphere, "EyePatch", model, new Vector3(e * 0.06f, 0.58f, 0.42f),
@@ -325,7 +325,7 @@ namespace DralaRia.Game.World
                     Shapes.Visual(PrimitiveType.Sphere, "Crown", tree,
                         new Vector3((b - 1) * 1.1f, 5.2f + (b % 2) * 0.6f, (b % 2) * 0.6f),
                         new Vector3(2.4f, 1.6f, 2.2f), _palette.Get(new Color(0.48f, 0.58f, 0.48f)),
-                        occluder: true);
+                        smooth: true);
                 }
                 Batching.Combine(tree.gameObject);
                 island.Take(tp, 2.5f);
@@ -371,9 +371,9 @@ namespace DralaRia.Game.World
             Material fur = _palette.Get(new Color(0.68f, 0.45f, 0.3f));
             Material dark = _palette.Get(new Color(0.2f, 0.12f, 0.08f));
             Shapes.Visual(PrimitiveType.Capsule, "Body", model, new Vector3(0f, 0.85f, 0f),
-                new Vector3(0.45f, 0.55f, 0.45f), fur, Quaternion.Euler(25f, 0f, 0f), occluder: true);
+                new Vector3(0.45f, 0.55f, 0.45f), fur, Quaternion.Euler(25f, 0f, 0f), smooth: true);
             Shapes.Visual(PrimitiveType.Sphere, "Head", model, new Vector3(0f, 1.5f, 0.3f),
-                new Vector3(0.24f, 0.24f, 0.36f), fur, occluder: true);
+                new Vector3(0.24f, 0.24f, 0.36f), fur, smooth: true);
             for (int e = -1; e <= 1; e += 2)
             {
                 Shapes.Visual(PrimitiveType.Cube, "Ear", model, new Vector3(e * 0.08f, 1.72f, 0.22f),

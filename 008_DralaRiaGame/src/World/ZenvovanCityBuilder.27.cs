@@ -84,7 +84,7 @@ namespace DralaRia.Game.World
                 Shapes.Solid(PrimitiveType.Cylinder, "PoolWall", theme, basin + Vector3.up * 0.35f,
                     new Vector3(4.4f, 0.35f, 4.4f), _palette.Get(new Color(0.85f, 0.85f, 0.8f)));
                 Shapes.Visual(PrimitiveType.Cylinder, "PoolWater", theme, basin + Vector3.up * 0.71f,
-                    new Vector3(3.9f, 0.02f, 3.9f), _palette.Get(new Color(0.3f, 0.7f, 0.85f), emissive: true));
+                    new Vector3(3.9f, 0.02f, 3.9f), _palette.Get(new Color(0.3f, 0.7f, 0.85f), glow: true));
                 // The pool turtle is lifted 0.3 plus 0.32 above the basin, just over the water top
                 // at 0.71, and set 0.6 off centre so the spin below walks it in a circle.
                 Transform floater = Shapes.Group("PoolTurtle", theme, basin + new Vector3(0.6f, 0.3f + 0.32f, 0f)).transform;
@@ -122,11 +122,11 @@ namespace DralaRia.Game.World
             Material shell = _palette.Get(new Color(0.42f, 0.36f, 0.2f));
             Material dark = _palette.Get(new Color(0.45f, 0.55f, 0.4f));
             Shapes.Visual(PrimitiveType.Sphere, "Shell", model, new Vector3(0f, JettyDeck, 0f) * scale,
-                new Vector3(1.1f, 0.45f, 1.3f) * scale, shell, rotation: null, wiggle: true);
+                new Vector3(1.1f, 0.45f, 1.3f) * scale, shell, localRotation: null, smooth: true);
             Shapes.Visual(PrimitiveType.Sphere, "Belly", model, new Vector3(0f, 0.12f, 0f) * scale,
-                new Vector3(1.0f, 0.2f, 1.2f) * scale, _palette.Get(new Color(0.85f, 0.8f, 0.6f)), rotation: null, wiggle: true);
+                new Vector3(1.0f, 0.2f, 1.2f) * scale, _palette.Get(new Color(0.85f, 0.8f, 0.6f)), localRotation: null, smooth: true);
             Shapes.Visual(PrimitiveType.Sphere, "Head", model, new Vector3(0f, 0.22f, 0.78f) * scale,
-                new Vector3(0.32f, 0.28f, 0.4f) * scale, dark, rotation: null, wiggle: true);
+                new Vector3(0.32f, 0.28f, 0.4f) * scale, dark, localRotation: null, smooth: true);
             for (int side = -1; side <= 1; side += 2)
             {
                 Shapes.Visual(PrimitiveType.Cube, "Flipper", model, new Vector3(side * 0.62f, 0.12f, 0.35f) * scale,
@@ -173,7 +173,7 @@ namespace DralaRia.Game.World
             Transform scope = Shapes.Group("Telescope", lookout, new Vector3(1.2f, 3.1f, 1.6f)).transform;
             Shapes.Visual(PrimitiveType.Cylinder, "Stand", scope, new Vector3(0f, 0.6f, 0f), new Vector3(0.08f, 0.6f, 0.08f), iron);
             Shapes.Visual(PrimitiveType.Cylinder, "Tube", scope, new Vector3(0f, 1.3f, 0.2f), new Vector3(0.22f, 0.5f, 0.22f),
-                _palette.Get(new Color(0.75f, 0.6f, 0.25f)), Quaternion.Euler(75f, 0f, 0f), wiggle: true);
+                _palette.Get(new Color(0.75f, 0.6f, 0.25f)), Quaternion.Euler(75f, 0f, 0f), smooth: true);
             Batching.Combine(lookout.gameObject);
             // The lookout is claimed around the island centre with radius 6.
             island.Take(island.Centre, 6f);
@@ -191,7 +191,7 @@ namespace DralaRia.Game.World
                 // by 4 percent, so index 15 sits at 0.54 and is 64 percent the size.
                 for (int i = 0; i < 16; i++)
                     Shapes.Visual(PrimitiveType.Sphere, "Vertebra", bones, new Vector3(0f, 0.9f - Mathf.Abs(i - 6) * 0.04f, -6f + i * 0.75f),
-                        new Vector3(0.55f, 0.5f, 0.5f) * (1f - Mathf.Abs(i - 6) * 0.04f), bone, wiggle: true);
+                        new Vector3(0.55f, 0.5f, 0.5f) * (1f - Mathf.Abs(i - 6) * 0.04f), bone, smooth: true);
                 // Seven rib pairs spaced 0.75 from z = -1.5 to 3.0, tilted 55 degrees outwards on
                 // each side.
                 for (int i = 0; i < 7; i++)
@@ -211,7 +211,7 @@ namespace DralaRia.Game.World
             // blowing in its own rhythm.
             Material hull = _palette.Get(new Color(0.3f, 0.36f, 0.45f));
             Material belly = _palette.Get(new Color(0.75f, 0.78f, 0.8f));
-            Material spray = _palette.Get(new Color(0.9f, 0.96f, 1f), emissive: true);
+            Material spray = _palette.Get(new Color(0.9f, 0.96f, 1f), glow: true);
             // Each tuple gives a bearing and a distance from the coast; one whale is built per
             // entry.
             var orbits = new[] { (bearing: 150f, distance: 30f), (bearing: 205f, distance: 32f), (bearing: 255f, distance: 28f) };
@@ -222,9 +222,9 @@ namespace DralaRia.Game.World
                 Transform orbit = Shapes.Group("Whale", theme, new Vector3(start.x, -1.2f, start.z),
                     Quaternion.LookRotation(island.Towards(orbits[i].bearing + 90f))).transform;
                 Transform body = Shapes.Group("Model", orbit, Vector3.zero).transform;
-                Shapes.Visual(PrimitiveType.Sphere, "Body", body, Vector3.zero, new Vector3(3f, 2.2f, 11f), hull, wiggle: true);
+                Shapes.Visual(PrimitiveType.Sphere, "Body", body, Vector3.zero, new Vector3(3f, 2.2f, 11f), hull, smooth: true);
                 Shapes.Visual(PrimitiveType.Sphere, "Belly", body, new Vector3(0f, -0.5f, 0.5f),
-                    new Vector3(2.6f, 1.4f, 9f), belly, wiggle: true);
+                    new Vector3(2.6f, 1.4f, 9f), belly, smooth: true);
                 Shapes.Visual(PrimitiveType.Cube, "Fin", body, new Vector3(0f, 0.95f, -2.5f), new Vector3(0.15f, 0.6f, 0.9f), hull,
                     Quaternion.Euler(-30f, 0f, 0f));
                 for (int side = -1; side <= 1; side += 2)
@@ -310,7 +310,7 @@ namespace DralaRia.Game.World
                 Shapes.Visual(PrimitiveType.Cube, "Roof", look, new Vector3(0f, 4.45f, 0f),
                     new Vector3(4f, 0.2f, 4f), _palette.Get(new Color(0.3f, 0.35f, 0.4f)));
                 Shapes.Visual(PrimitiveType.Cube, "Window", look, new Vector3(0f, 3.6f, 0.52f),
-                    new Vector3(2.6f, 0.6f, 0.04f), _palette.Get(new Color(1f, 0.9f, 0.6f), emissive: true));
+                    new Vector3(2.6f, 0.6f, 0.04f), _palette.Get(new Color(1f, 0.9f, 0.6f), glow: true));
                 Shapes.Solid(PrimitiveType.Cube, "Ladder", look, new Vector3(0f, 1.2f, 3.4f),
                     new Vector3(1.2f, 0.15f, 4.4f), timber, Quaternion.Euler(33f, 0f, 0f));
                 Batching.Combine(look.gameObject);
@@ -354,11 +354,11 @@ namespace DralaRia.Game.World
             Material shadow = _palette.Get(new Color(0.32f, 0.33f, 0.36f));
             Material eye = _palette.Get(new Color(0.05f, 0.05f, 0.06f));
             Shapes.Visual(PrimitiveType.Capsule, "Body", model, new Vector3(0f, 0.38f, 0f) * scale,
-                new Vector3(0.75f, 0.9f, 0.7f) * scale, fur, Quaternion.Euler(90f, 0f, 0f), wiggle: true);
+                new Vector3(0.75f, 0.9f, 0.7f) * scale, fur, Quaternion.Euler(90f, 0f, 0f), smooth: true);
             Shapes.Visual(PrimitiveType.Sphere, "Head", model, new Vector3(0f, 0.7f, 0.9f) * scale,
-                new Vector3(0.45f, 0.42f, 0.5f) * scale, fur, wiggle: true);
+                new Vector3(0.45f, 0.42f, 0.5f) * scale, fur, smooth: true);
             Shapes.Visual(PrimitiveType.Sphere, "Nose", model, new Vector3(0f, 0.65f, 1.15f) * scale,
-                new Vector3(0.12f, 0.1f, 0.1f) * scale, eye, wiggle: true);
+                new Vector3(0.12f, 0.1f, 0.1f) * scale, eye, smooth: true);
             for (int side = -1; side <= 1; side += 2)
             {
                 Shapes.Visual(PrimitiveType.Sphere, "Eye", model, new Vector3(side * 0.13f, 0.78f, 1.1f) * scale,

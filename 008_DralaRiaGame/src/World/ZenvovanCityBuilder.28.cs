@@ -18,7 +18,7 @@ namespace DralaRia.Game.World
         private void OceanLabIsland(BuiltIsland island, Transform theme)
         {
             Material white = _palette.Get(new Color(0.95f, 0.96f, 0.97f));
-            Material glass = _palette.Get(new Color(0.45f, 0.75f, 0.95f), emission: true);
+            Material glass = _palette.Get(new Color(0.45f, 0.75f, 0.95f), glow: true);
             Material darkMetal = _palette.Get(new Color(0.2f, 0.22f, 0.25f));
 
             Transform lab = Summit(island, theme, "Laboratory");
@@ -40,13 +40,13 @@ namespace DralaRia.Game.World
                 new Vector3(0f, 0.6f, 0f), new Vector3(0.2f, 0.6f, 0.2f), darkMetal);
             Shapes.Visual(PrimitiveType.Sphere, "Bowl", dish,
                 new Vector3(0f, 1.6f, 0f), new Vector3(2.4f, 0.5f, 2.4f), white,
-                rot: Quaternion.Euler(-35f, 0f, 0f), dormant: true);
+                localRotation: Quaternion.Euler(-35f, 0f, 0f), smooth: true);
             dish.gameObject.AddComponent<Spinner>().degreesPerSecond = new Vector3(0f, 8f, 0f);
             Shapes.Visual(PrimitiveType.Cylinder, "Aerial", lab,
                 new Vector3(4.5f, 6.4f, -3.5f), new Vector3(0.08f, 2f, 0.08f), darkMetal);
             Shapes.Visual(PrimitiveType.Sphere, "AerialLight", lab,
                 new Vector3(4.5f, 8.45f, -3.5f), Vector3.one * 0.25f,
-                _palette.Get(new Color(1f, 0.25f, 0.2f), emission: true));
+                _palette.Get(new Color(1f, 0.25f, 0.2f), glow: true));
             island.Take(island.Centre, 9f);
 
             // Glass aquarium wall with a colourful fish tank behind it.
@@ -75,13 +75,13 @@ namespace DralaRia.Game.World
                 {
                     float x = -3.2f + t * 3.2f;
                     Shapes.Visual(PrimitiveType.Cube, "Water", wall, new Vector3(x, 1.8f, -0.17f),
-                        new Vector3(2.8f, 2.4f, 0.04f), _palette.Get(tanks[t], emission: true));
+                        new Vector3(2.8f, 2.4f, 0.04f), _palette.Get(tanks[t], glow: true));
                     Shapes.Visual(PrimitiveType.Cube, "Frame", wall, new Vector3(x, PlatformRise, -0.12f),
                         new Vector3(3f, 0.12f, 0.12f), darkMetal);
                     for (int f = 0; f < 4; f++)
                         Shapes.Visual(PrimitiveType.Sphere, "Fish", wall,
                             new Vector3(x - 0.9f + f * 0.6f, 1.2f + (f % 3) * 0.5f, -0.12f),
-                            new Vector3(0.4f, 0.24f, 0.05f), _palette.Get(palette[(t + f) % palette.Length]), dormant: true);
+                            new Vector3(0.4f, 0.24f, 0.05f), _palette.Get(palette[(t + f) % palette.Length]), smooth: true);
                 }
                 // An octopus in the middle tank, its arms spread.
                 Shapes.Visual(PrimitiveType.Sphere, "Octopus", wall, new Vector3(0f, 2.4f, -0.1f),
@@ -89,10 +89,10 @@ namespace DralaRia.Game.World
                 for (int a = 0; a < 6; a++)
                     Shapes.Visual(PrimitiveType.Cube, "Arm", wall,
                         new Vector3(-0.5f + a * 0.2f, 1.75f, -0.1f), new Vector3(0.07f, 0.7f, 0.04f),
-                        _palette.Get(new Color(0.9f, 0.35f, 0.3f)), rot: Quaternion.Euler(0f, 0f, (a - 2.5f) * 10f));
+                        _palette.Get(new Color(0.9f, 0.35f, 0.3f)), localRotation: Quaternion.Euler(0f, 0f, (a - 2.5f) * 10f));
                 // A glowing jellyfish in the last tank.
                 Shapes.Visual(PrimitiveType.Sphere, "Jellyfish", wall, new Vector3(3.2f, 2.5f, -0.1f),
-                    new Vector3(0.7f, 0.45f, 0.05f), _palette.Get(new Color(0.95f, 0.75f, 1f), emission: true));
+                    new Vector3(0.7f, 0.45f, 0.05f), _palette.Get(new Color(0.95f, 0.75f, 1f), glow: true));
                 Batching.Combine(wall.gameObject);
                 island.Take(aquarium, 6f);
             }
@@ -106,9 +106,9 @@ namespace DralaRia.Game.World
 
             Material steel = _palette.Get(new Color(1f, 0.82f, 0.1f));
             Shapes.Visual(PrimitiveType.Capsule, "Hull", hull, new Vector3(0f, 0.1f, 0f),
-                new Vector3(2f, 3f, 2f), steel, Quaternion.Euler(90f, 0f, 0f), dormant: true);
+                new Vector3(2f, 3f, 2f), steel, Quaternion.Euler(90f, 0f, 0f), smooth: true);
             Shapes.Visual(PrimitiveType.Cylinder, "Tower", hull, new Vector3(0f, 1.3f, 0.4f),
-                new Vector3(1f, 0.5f, 1.4f), steel, dormant: true);
+                new Vector3(1f, 0.5f, 1.4f), steel, smooth: true);
             Shapes.Visual(PrimitiveType.Cylinder, "Periscope", hull, new Vector3(0f, 2.3f, 0.6f),
                 new Vector3(0.12f, 0.6f, 0.12f), darkMetal);
             for (int f = 0; f < 3; f++)
@@ -149,7 +149,7 @@ namespace DralaRia.Game.World
                 Shapes.Visual(PrimitiveType.Cylinder, "Mast", buoy, new Vector3(0f, 1.2f, 0f),
                     new Vector3(0.08f, 1f, 0.08f), darkMetal);
                 Shapes.Visual(PrimitiveType.Sphere, "Light", buoy, new Vector3(0f, 2.3f, 0f),
-                    Vector3.one * 0.25f, _palette.Get(new Color(1f, 0.9f, 0.3f), emission: true));
+                    Vector3.one * 0.25f, _palette.Get(new Color(1f, 0.9f, 0.3f), glow: true));
                 Spinner bob = buoy.gameObject.AddComponent<Spinner>();
                 bob.degreesPerSecond = Vector3.zero;
                 bob.bobAmplitude = 0.12f;
@@ -176,7 +176,7 @@ namespace DralaRia.Game.World
                 Vector3 at = new Vector3((col - 1.5f) * 6.6f, 0f, (row - 1f) * 5.1f - 3f);
                 Color tint = tints[(row + col) % tints.Length];
                 Shapes.Visual(PrimitiveType.Cube, "Water", pans, at + new Vector3(0f, 0.06f, 0f),
-                    new Vector3(6f, 0.04f, 4.5f), _palette.Get(tint, emission: tint.r > 0.9f));
+                    new Vector3(6f, 0.04f, 4.5f), _palette.Get(tint, glow: tint.r > 0.9f));
                 // A raised rim around each pan, as in a real salt works.
                 for (int k = -1; k <= 1; k += 2)
                 {
@@ -251,14 +251,14 @@ namespace DralaRia.Game.World
             Material pink = _palette.Get(new Color(1f, 0.55f, 0.62f));
             Material dark = _palette.Get(new Color(0.1f, 0.1f, 0.1f));
             Shapes.Visual(PrimitiveType.Sphere, "Body", model, new Vector3(0f, 1.15f, 0f),
-                new Vector3(0.4f, 0.35f, 0.7f), pink, dormant: true);
+                new Vector3(0.4f, 0.35f, 0.7f), pink, smooth: true);
             for (int side = -1; side <= 1; side += 2)
                 Shapes.Visual(PrimitiveType.Cylinder, "Leg", model, new Vector3(side * 0.07f, 0.5f, 0f),
                     new Vector3(0.04f, 0.5f, 0.04f), pink);
             Shapes.Visual(PrimitiveType.Cylinder, "Neck", model, new Vector3(0f, 1.55f, 0.3f),
                 new Vector3(0.08f, 0.35f, 0.08f), pink, Quaternion.Euler(20f, 0f, 0f));
             Shapes.Visual(PrimitiveType.Sphere, "Head", model, new Vector3(0f, 1.9f, 0.4f),
-                Vector3.one * 0.15f, pink, dormant: true);
+                Vector3.one * 0.15f, pink, smooth: true);
             Shapes.Visual(PrimitiveType.Cube, "Beak", model, new Vector3(0f, 1.85f, 0.52f),
                 new Vector3(0.05f, 0.05f, 0.16f), dark, Quaternion.Euler(30f, 0, 0));
             return new Vector3(0.4f, 2f, 0.8f);
@@ -300,7 +300,7 @@ namespace DralaRia.Game.World
                     continue;
                 SmallBoat(theme, "Dinghy", OnGround(at),
                     Quaternion.LookRotation(island.Towards(bearing + 180f)), 3.6f,
-                    boats[b], bob: true);
+                    boats[b], mast: true);
                 island.Take(at, 1.8f);
             }
 
@@ -311,7 +311,7 @@ namespace DralaRia.Game.World
                 Vector3 at = OffCoast(island, 150f + m * 22f, 26f + (m % 2) * 6f);
                 Transform buoy = Shapes.Group("RegattaBuoy", theme, new Vector3(at.x, SeaLevel, at.z)).transform;
                 Shapes.Visual(PrimitiveType.Cylinder, "Mark", buoy, new Vector3(0f, 0.6f, 0f),
-                    new Vector3(0.9f, 0.9f, 0.9f), _palette.Get(marks[m % marks.Length]), dormant: true);
+                    new Vector3(0.9f, 0.9f, 0.9f), _palette.Get(marks[m % marks.Length]), smooth: true);
                 Spinner bob = buoy.gameObject.AddComponent<Spinner>();
                 bob.degreesPerSecond = Vector3.zero;
                 bob.bobAmplitude = 0.12f;
@@ -325,7 +325,7 @@ namespace DralaRia.Game.World
             {
                 SmallBoat(race.transform, "Sailboat",
                     new Vector3(0f, -0.15f, 0f) + Quaternion.Euler(0f, b * 180f, 0f) * new Vector3(PitchWidth, 0f, 0f),
-                    Quaternion.Euler(0f, b * 180f, 8f), 4.2f, boats[b + 1], bob: true);
+                    Quaternion.Euler(0f, b * 180f, 8f), 4.2f, boats[b + 1], mast: true);
             }
             race.AddComponent<Spinner>().degreesPerSecond = new Vector3(0f, -10f, 0f);
 
@@ -339,12 +339,12 @@ namespace DralaRia.Game.World
                         new Vector3(0f, 1f + band * 2f, 0f), new Vector3(2.6f - band * 0.15f, 1f, 2.6f - band * 0.15f),
                         _palette.Get(band % 2 == 0 ? new Color(0.85f, 0.15f, 0.15f) : GreyboxPalette.White));
                 Shapes.Visual(PrimitiveType.Cylinder, "Lantern", light, new Vector3(0f, 10.8f, 0f),
-                    new Vector3(1.4f, 0.8f, 1.4f), _palette.Get(new Color(1f, 0.95f, 0.6f), emission: true));
+                    new Vector3(1.4f, 0.8f, 1.4f), _palette.Get(new Color(1f, 0.95f, 0.6f), glow: true));
                 Shapes.Visual(PrimitiveType.Sphere, "Dome", light, new Vector3(0f, 11.7f, 0f),
                     new Vector3(1.6f, 0.9f, 1.6f), _palette.Get(new Color(0.85f, 0.15f, 0.15f)));
                 Transform beam = Shapes.Group("Beam", light, new Vector3(0f, 10.8f, 0f)).transform;
                 Shapes.Visual(PrimitiveType.Cube, "Ray", beam, new Vector3(0f, 0f, 4f),
-                    new Vector3(0.5f, 0.5f, 7f), _palette.Get(new Color(1f, 0.97f, 0.75f), emission: true));
+                    new Vector3(0.5f, 0.5f, 7f), _palette.Get(new Color(1f, 0.97f, 0.75f), glow: true));
                 beam.gameObject.AddComponent<Spinner>().degreesPerSecond = new Vector3(0, 45, 0);
                 island.Take(lightAt, 3f);
             }

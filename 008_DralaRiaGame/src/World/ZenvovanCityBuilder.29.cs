@@ -81,9 +81,9 @@ namespace DralaRia.Game.World
             Shapes.Visual(PrimitiveType.Sphere, "Top", canary, new Vector3(0f, .6f, 0f), new Vector3(.5f, .15f, .5f), wood);
             var bird = Shapes.Group("Bird", canary, new Vector3(0f, .2f, 0f)).transform;
             Shapes.Visual(PrimitiveType.Sphere, "Body", bird, Vector3.zero, new Vector3(.14f, .16f, .2f),
-                          _palette.Get(new Color(1f, .85f, .1f), false), emission: true);
+                          _palette.Get(new Color(1f, .85f, .1f), false), smooth: true);
             Shapes.Visual(PrimitiveType.Sphere, "Head", bird, new Vector3(0f, .1f, .07f), Vector3.one * .1f,
-                          _palette.Get(new Color(1f, .85f, .1f), false), emission: true);
+                          _palette.Get(new Color(1f, .85f, .1f), false), smooth: true);
             var spin = bird.gameObject.AddComponent<Spinner>();
             spin.degreesPerSecond = new Vector3(0f, 40f, 0f);
             spin.bobAmplitude = .04f;

@@ -41,7 +41,7 @@ namespace DralaRia.Game.World
 			// One spot per building, in the same order as the buildings array; cycle is false
 			// here, while a fetch item passes true.
 			MissionItems.Create(_context, "mission.brain_machine", "find_chips", _root, spots,
-				BrainChip, cycle: false);
+				BrainChip, onlyOnItsStep: false);
 		}
 
 		private GameObject BrainChip(int i, Vector3 position)
@@ -316,7 +316,7 @@ namespace DralaRia.Game.World
 			// A single spot at the holder's origin; the item is built in the holder's local space,
 			// so it takes the spot's position and rotation.
 			MissionItems.Create(_context, mission.Id, "fetch", holder, new[] { Vector3.zero },
-				(i, local) => FetchItem(holder, mission, local, color), cycle: true);
+				(i, local) => FetchItem(holder, mission, local, color), onlyOnItsStep: true);
 		}
 
 		private GameObject FetchItem(Transform holder, BuildingMission mission, Vector3 local, Color color)
@@ -402,7 +402,7 @@ namespace DralaRia.Game.World
 				case "plaque":
 					// a bronze plaque on a stone wall
 					Shapes.Bevel("Stone", clue, new Vector3(0f, 0.75f, -0.1f), new Vector3(0.9f, 1.5f, 0.3f),
-						0.06f, _palette.Get(new Color(0.25f, 0.25f, 0.3f)), rounded: false);
+						0.06f, _palette.Get(new Color(0.25f, 0.25f, 0.3f)), solid: false);
 					for (var i = 0; i < 6; i++)
 						Shapes.Visual(PrimitiveType.Cube, "Line", clue, new Vector3(0f, 0.6f + i * 0.13f, 0.06f),
 							new Vector3(0.7f, 0.02f, 0.01f), _palette.Get(new Color(0.6f, 0.6f, 0.65f)));
@@ -437,7 +437,7 @@ namespace DralaRia.Game.World
 						Shapes.Visual(PrimitiveType.Cylinder, "Leg", clue, new Vector3(side * 0.45f, 0.6f, 0f),
 							new Vector3(0.08f, 0.6f, 0.08f), wood);
 					Shapes.Bevel("Board", clue, new Vector3(0f, 1.2f, 0f), new Vector3(1.1f, 0.7f, 0.06f),
-						0.03f, _palette.Get(new Color(0.95f, 0.88f, 0.6f)), rounded: false);
+						0.03f, _palette.Get(new Color(0.95f, 0.88f, 0.6f)), solid: false);
 					for (var i = 0; i < 4; i++)
 						Shapes.Visual(PrimitiveType.Cube, "Line", clue,
 							new Vector3(-0.05f + (i % 2) * 0.05f, 1.4f - i * 0.13f, 0.035f),

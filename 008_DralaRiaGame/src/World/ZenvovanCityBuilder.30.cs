@@ -26,7 +26,7 @@ namespace DralaRia.Game.World
                     Shapes.Visual(PrimitiveType.Sphere, "Drop", drops,
                         Quaternion.Euler(0f, i * 60f, 0f) * new Vector3(0f, 0f, 1.4f), Vector3.one * (1.4f + (i % 2) * 0.6f), steam);
                 }
-                spout.gameObject.AddComponent<GeyserSpout>().Init(column, drops, 20f, timePerSprout: 18f, spray: 7f, delay: 0f);
+                spout.gameObject.AddComponent<GeyserSpout>().Init(column, drops, 20f, quiet: 18f, burst: 7f, offset: 0f);
                 return spout;
             }
 
@@ -37,7 +37,7 @@ namespace DralaRia.Game.World
             Shapes.Visual(PrimitiveType.Cylinder, "Pool", mound, new Vector3(0f, 1.32f, 0f), new Vector3(3.8f, 0.02f, 3.8f), water);
             Geyser(mound);
             Shapes.Group("Steam", mound, new Vector3(0f, 1.4f, 0f)).AddComponent<SmokePuffs>()
-                .Init(perVent: 5, interval: 5f, rise: 1.4f, frequency: 0.25f, tint: steam);
+                .Init(count: 5, height: 5f, size: 1.4f, speed: 0.25f, material: steam);
             // Claims the centre after the geyser is built, so every pool, pot and the boardwalk
             // below must find ground outside this 7-unit circle.
             island.Take(island.Centre, 7f);
@@ -65,7 +65,7 @@ namespace DralaRia.Game.World
                 Shapes.Visual(PrimitiveType.Cylinder, "Water", pit, new Vector3(0f, 0.07f, 0f),
                     new Vector3(spot.scale, 0.04f, spot.scale), water);
                 Shapes.Group("Steam", pit, new Vector3(0f, 0.1f, 0f)).AddComponent<SmokePuffs>()
-                    .Init(perVent: 3, interval: 3f, rise: spot.scale * 0.25f, frequency: 0.2f + pool * 0.03f, tint: steam);
+                    .Init(count: 3, height: 3f, size: spot.scale * 0.25f, speed: 0.2f + pool * 0.03f, material: steam);
                 // pool counts only pools actually placed, so the small jet goes into the third
                 // pool built, not the third entry in the list; if two or fewer pools fit, no jet
                 // is made.
@@ -79,7 +79,7 @@ namespace DralaRia.Game.World
                     Shapes.Visual(PrimitiveType.Sphere, "Drop", drops, Vector3.zero, Vector3.one * 1.2f, steam);
                     // A delay of 4 seconds keeps this jet from firing in step with the main
                     // geyser, which starts at 0.
-                    spring.gameObject.AddComponent<GeyserSpout>().Init(column, drops, maxHeight: 7f, timePerSprout: 7f, spray: 3.5f, delay: 4f);
+                    spring.gameObject.AddComponent<GeyserSpout>().Init(column, drops, height: 7f, quiet: 7f, burst: 3.5f, offset: 4f);
                 }
                 island.Take(centre, spot.scale / 2f + 1.5f);
                 pool += 1;

@@ -102,7 +102,7 @@ namespace DralaRia.Game.World
                 // meet in a ridge.
                 for (int s = -1; s <= 1; s += 2)
                     Shapes.Bevel("Roof", hut, new UnityEngine.Vector3(0f, ShowcaseAcross, s * 1.05f), new UnityEngine.Vector3(4f, 0.25f, 3f), 0.06f,
-                        _palette.Get(straw, false), rotation: UnityEngine.Quaternion.Euler(s * 52f, 0f, 0f));
+                        _palette.Get(straw, false), localRotation: UnityEngine.Quaternion.Euler(s * 52f, 0f, 0f));
                 Shapes.Solid(UnityEngine.PrimitiveType.Cube, "Ladder", hut, new UnityEngine.Vector3(0f, 0.95f, 2.5f), new UnityEngine.Vector3(0.9f, SmallBayStep, 0.12f),
                     timber, UnityEngine.Quaternion.Euler(-28f, 0f, 0f));
                 Batching.Combine(hut.gameObject);
@@ -139,14 +139,14 @@ namespace DralaRia.Game.World
             var dark = _palette.Get(new UnityEngine.Color(0.3f, 0.29f, 0.3f), false);
             var horn = _palette.Get(new UnityEngine.Color(0.85f, 0.8f, 0.7f), false);
             // All parts share one model root, and every offset is measured from the ground up.
-            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Body", model, new UnityEngine.Vector3(0f, 1.15f, 0f), new UnityEngine.Vector3(1.3f, 1.1f, 2.4f), dark, rounded: true);
-            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Head", model, new UnityEngine.Vector3(0f, 1.1f, 1.35f), new UnityEngine.Vector3(0.6f, 0.6f, 0.8f), dark, rounded: true);
+            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Body", model, new UnityEngine.Vector3(0f, 1.15f, 0f), new UnityEngine.Vector3(1.3f, 1.1f, 2.4f), dark, smooth: true);
+            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Head", model, new UnityEngine.Vector3(0f, 1.1f, 1.35f), new UnityEngine.Vector3(0.6f, 0.6f, 0.8f), dark, smooth: true);
             for (int s = -1; s <= 1; s += 2)
             {
                 Shapes.Visual(UnityEngine.PrimitiveType.Capsule, "Horn", model, new UnityEngine.Vector3(s * 0.55f, 1.45f, 1.2f), new UnityEngine.Vector3(0.15f, 0.45f, 0.15f), horn,
-                    rotation: UnityEngine.Quaternion.Euler(0f, 0f, s * -70f));
+                    localRotation: UnityEngine.Quaternion.Euler(0f, 0f, s * -70f));
                 for (int l = -1; l <= 1; l += 2)
-                    Shapes.Visual(UnityEngine.PrimitiveType.Cylinder, "Leg", model, new UnityEngine.Vector3(s * 0.4f, 0.4f, l * 0.75f), new UnityEngine.Vector3(0.28f, 0.4f, 0.28f), dark, rounded: true);
+                    Shapes.Visual(UnityEngine.PrimitiveType.Cylinder, "Leg", model, new UnityEngine.Vector3(s * 0.4f, 0.4f, l * 0.75f), new UnityEngine.Vector3(0.28f, 0.4f, 0.28f), dark, smooth: true);
             }
             // The returned vector is the model's overall width, height and length, used by the
             // caller.
@@ -178,7 +178,7 @@ namespace DralaRia.Game.World
                 Shapes.Solid(UnityEngine.PrimitiveType.Cylinder, "Trunk", acacia, haunch + UnityEngine.Vector3.up * height / 2f, new UnityEngine.Vector3(0.35f, height / 2f, 0.35f), bark);
                 for (int s = -1; s <= 1; s += 2)
                     Shapes.Visual(UnityEngine.PrimitiveType.Cylinder, "Fork", acacia, haunch + new UnityEngine.Vector3(s * 0.6f, height - 0.2f, 0f), new UnityEngine.Vector3(0.2f, 0.9f, 0.2f), bark,
-                        rotation: UnityEngine.Quaternion.Euler(0f, 0f, s * -35f));
+                        localRotation: UnityEngine.Quaternion.Euler(0f, 0f, s * -35f));
                 // The crown width in x varies from 6.5 to 8.5 per tree, while z stays fixed at
                 // 5.5. The two leaf colours alternate with the try index, not with the number of
                 // trees placed.
@@ -257,15 +257,15 @@ namespace DralaRia.Game.World
         {
             var hide = _palette.Get(new UnityEngine.Color(0.92f, 0.72f, 0.35f), false);
             var spot = _palette.Get(new UnityEngine.Color(0.55f, 0.32f, 0.15f), false);
-            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Body", model, new UnityEngine.Vector3(0f, 2.3f, 0f), new UnityEngine.Vector3(1f, 1.1f, 2f), hide, rounded: true);
+            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Body", model, new UnityEngine.Vector3(0f, 2.3f, 0f), new UnityEngine.Vector3(1f, 1.1f, 2f), hide, smooth: true);
             for (int sx = -1; sx <= 1; sx += 2)
             for (int sz = -1; sz <= 1; sz += 2)
-                Shapes.Visual(UnityEngine.PrimitiveType.Cylinder, "Leg", model, new UnityEngine.Vector3(sx * 0.3f, 0.95f, sz * 0.65f), new UnityEngine.Vector3(0.18f, 0.95f, 0.18f), hide, rounded: true);
+                Shapes.Visual(UnityEngine.PrimitiveType.Cylinder, "Leg", model, new UnityEngine.Vector3(sx * 0.3f, 0.95f, sz * 0.65f), new UnityEngine.Vector3(0.18f, 0.95f, 0.18f), hide, smooth: true);
             // The neck and head lean forward by 25 degrees, so the head sits ahead of the neck
             // base.
             var tip = UnityEngine.Quaternion.Euler(25f, 0f, 0f);
-            Shapes.Visual(UnityEngine.PrimitiveType.Cylinder, "Neck", model, new UnityEngine.Vector3(0f, 3.6f, 0.95f), new UnityEngine.Vector3(0.32f, 1.3f, 0.32f), hide, tip, rounded: true);
-            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Head", model, new UnityEngine.Vector3(0f, 4.85f, 1.55f), new UnityEngine.Vector3(0.38f, 0.38f, 0.75f), hide, rounded: true);
+            Shapes.Visual(UnityEngine.PrimitiveType.Cylinder, "Neck", model, new UnityEngine.Vector3(0f, 3.6f, 0.95f), new UnityEngine.Vector3(0.32f, 1.3f, 0.32f), hide, tip, smooth: true);
+            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Head", model, new UnityEngine.Vector3(0f, 4.85f, 1.55f), new UnityEngine.Vector3(0.38f, 0.38f, 0.75f), hide, smooth: true);
             for (int s = -1; s <= 1; s += 2)
                 Shapes.Visual(UnityEngine.PrimitiveType.Cylinder, "Horn", model, new UnityEngine.Vector3(s * RailGradient, 5.12f, 1.4f), new UnityEngine.Vector3(0.07f, 0.13f, 0.07f), spot);
             // Dark patches down the flanks.
@@ -274,7 +274,7 @@ namespace DralaRia.Game.World
                     new UnityEngine.Vector3(((i % 2 == 0) ? 1f : -1f) * 0.45f, SmallBayStep + (i % 3) * JettyDeck, -0.7f + i * 0.15f),
                     new UnityEngine.Vector3(0.12f, 0.22f, 0.22f), spot);
             Shapes.Visual(UnityEngine.PrimitiveType.Cylinder, "Tail", model, new UnityEngine.Vector3(0f, SmallBayStep, -1.05f), new UnityEngine.Vector3(0.05f, 0.45f, 0.05f), spot,
-                rotation: UnityEngine.Quaternion.Euler(-20f, 0f, 0f));
+                localRotation: UnityEngine.Quaternion.Euler(-20f, 0f, 0f));
             return new UnityEngine.Vector3(1f, 5.2f, 2.4f);
         }
 
@@ -283,21 +283,21 @@ namespace DralaRia.Game.World
         {
             var skin = _palette.Get(new UnityEngine.Color(0.55f, 0.55f, 0.58f), false);
             var tusk = _palette.Get(new UnityEngine.Color(0.96f, 0.93f, 0.85f), false);
-            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Body", model, new UnityEngine.Vector3(0f, 2f, 0f), new UnityEngine.Vector3(2.2f, 2f, 3.2f), skin, rounded: true);
+            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Body", model, new UnityEngine.Vector3(0f, 2f, 0f), new UnityEngine.Vector3(2.2f, 2f, 3.2f), skin, smooth: true);
             for (int sx = -1; sx <= 1; sx += 2)
             {
                 for (int sz = -1; sz <= 1; sz += 2)
-                    Shapes.Visual(UnityEngine.PrimitiveType.Cylinder, "Leg", model, new UnityEngine.Vector3(sx * 0.65f, 0.65f, sz * 0.95f), new UnityEngine.Vector3(0.6f, 0.65f, 0.6f), skin, rounded: true);
+                    Shapes.Visual(UnityEngine.PrimitiveType.Cylinder, "Leg", model, new UnityEngine.Vector3(sx * 0.65f, 0.65f, sz * 0.95f), new UnityEngine.Vector3(0.6f, 0.65f, 0.6f), skin, smooth: true);
                 Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Ear", model, new UnityEngine.Vector3(sx * 0.85f, 2.5f, 1.6f), new UnityEngine.Vector3(0.15f, 1.3f, 1f), skin,
-                    rotation: UnityEngine.Quaternion.Euler(0f, sx * SprintLength, 0f), rounded: true);
+                    localRotation: UnityEngine.Quaternion.Euler(0f, sx * SprintLength, 0f), smooth: true);
                 Shapes.Visual(UnityEngine.PrimitiveType.Capsule, "Tusk", model, new UnityEngine.Vector3(sx * 0.3f, 1.55f, 2.35f), new UnityEngine.Vector3(0.12f, 0.4f, 0.12f), tusk,
-                    rotation: UnityEngine.Quaternion.Euler(60f, 0f, 0f));
+                    localRotation: UnityEngine.Quaternion.Euler(60f, 0f, 0f));
             }
-            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Head", model, new UnityEngine.Vector3(0f, 2.4f, 1.85f), new UnityEngine.Vector3(1.3f, 1.3f, 1.2f), skin, rounded: true);
+            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Head", model, new UnityEngine.Vector3(0f, 2.4f, 1.85f), new UnityEngine.Vector3(1.3f, 1.3f, 1.2f), skin, smooth: true);
             // The trunk steps down away from the head rather than dropping straight.
             for (int i = 0; i < 4; i++)
                 Shapes.Visual(UnityEngine.PrimitiveType.Cylinder, "Trunk", model, new UnityEngine.Vector3(0f, 1.8f - i * 0.4f, 2.4f + i * 0.04f),
-                    new UnityEngine.Vector3(TubeClimb - i * 0.04f, 0.22f, TubeClimb - i * 0.04f), skin, rounded: true);
+                    new UnityEngine.Vector3(TubeClimb - i * 0.04f, 0.22f, TubeClimb - i * 0.04f), skin, smooth: true);
             return new UnityEngine.Vector3(2.2f, 3.1f, 3.6f);
         }
 
@@ -306,18 +306,18 @@ namespace DralaRia.Game.World
         {
             var coat = _palette.Get(new UnityEngine.Color(0.95f, 0.95f, 0.93f), false);
             var stripe = _palette.Get(new UnityEngine.Color(0.08f, 0.08f, 0.1f), false);
-            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Body", model, new UnityEngine.Vector3(0f, 1.15f, 0f), new UnityEngine.Vector3(0.8f, 0.8f, 1.7f), coat, rounded: true);
+            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Body", model, new UnityEngine.Vector3(0f, 1.15f, 0f), new UnityEngine.Vector3(0.8f, 0.8f, 1.7f), coat, smooth: true);
             // Stripes wrap the barrel.
             for (int i = 0; i < 6; i++)
                 Shapes.Visual(UnityEngine.PrimitiveType.Cube, "Stripe", model,
                     new UnityEngine.Vector3(0f, 1.15f, -0.65f + i * 0.26f), new UnityEngine.Vector3(0.82f, 0.82f, 0.07f), stripe);
             for (int sx = -1; sx <= 1; sx += 2)
             for (int sz = -1; sz <= 1; sz += 2)
-                Shapes.Visual(UnityEngine.PrimitiveType.Cylinder, "Leg", model, new UnityEngine.Vector3(sx * 0.22f, 0.4f, sz * PlatformRise), new UnityEngine.Vector3(0.14f, 0.4f, 0.14f), coat, rounded: true);
-            Shapes.Visual(UnityEngine.PrimitiveType.Cylinder, "Neck", model, new UnityEngine.Vector3(0f, 1.55f, 0.85f), new UnityEngine.Vector3(0.28f, 0.4f, 0.28f), coat, UnityEngine.Quaternion.Euler(35f, 0f, 0f), rounded: true);
+                Shapes.Visual(UnityEngine.PrimitiveType.Cylinder, "Leg", model, new UnityEngine.Vector3(sx * 0.22f, 0.4f, sz * PlatformRise), new UnityEngine.Vector3(0.14f, 0.4f, 0.14f), coat, smooth: true);
+            Shapes.Visual(UnityEngine.PrimitiveType.Cylinder, "Neck", model, new UnityEngine.Vector3(0f, 1.55f, 0.85f), new UnityEngine.Vector3(0.28f, 0.4f, 0.28f), coat, UnityEngine.Quaternion.Euler(35f, 0f, 0f), smooth: true);
             Shapes.Visual(UnityEngine.PrimitiveType.Cube, "Mane", model, new UnityEngine.Vector3(0f, 1.75f, 0.8f), new UnityEngine.Vector3(0.06f, 0.2f, 0.6f), stripe, UnityEngine.Quaternion.Euler(35f, 0f, 0f));
-            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Head", model, new UnityEngine.Vector3(0f, 1.85f, 1.15f), new UnityEngine.Vector3(0.3f, 0.32f, 0.6f), coat, rounded: true);
-            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Muzzle", model, new UnityEngine.Vector3(0f, 1.8f, 1.42f), new UnityEngine.Vector3(0.22f, 0.22f, 0.2f), stripe, rounded: true);
+            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Head", model, new UnityEngine.Vector3(0f, 1.85f, 1.15f), new UnityEngine.Vector3(0.3f, 0.32f, 0.6f), coat, smooth: true);
+            Shapes.Visual(UnityEngine.PrimitiveType.Sphere, "Muzzle", model, new UnityEngine.Vector3(0f, 1.8f, 1.42f), new UnityEngine.Vector3(0.22f, 0.22f, 0.2f), stripe, smooth: true);
             return new UnityEngine.Vector3(0.8f, 2f, 2f);
         }
     }

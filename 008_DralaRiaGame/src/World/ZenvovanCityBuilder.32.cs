@@ -120,9 +120,9 @@ namespace DralaRia.Game.World
                 var bird = Shapes.Group("Flamingo", theme, OnGround(pos), Quaternion.Euler(0, f * 53f, 0)).transform;
                 var pink = _palette.Get(new Color(1f, 0.55f, 0.6f), false);
                 Shapes.Visual(PrimitiveType.Cylinder, "Leg", bird, new Vector3(0, 0.55f, 0), new Vector3(0.05f, 0.55f, 0.05f), pink);
-                Shapes.Visual(PrimitiveType.Sphere, "Body", bird, new Vector3(0, 1.2f, 0), new Vector3(0.45f, 0.4f, 0.7f), pink, solid: true);
+                Shapes.Visual(PrimitiveType.Sphere, "Body", bird, new Vector3(0, 1.2f, 0), new Vector3(0.45f, 0.4f, 0.7f), pink, smooth: true);
                 Shapes.Visual(PrimitiveType.Cylinder, "Neck", bird, new Vector3(0, 1.6f, 0.25f), new Vector3(0.07f, 0.38f, 0.07f), pink, Quaternion.Euler(15, 0, 0));
-                Shapes.Visual(PrimitiveType.Sphere, "Head", bird, new Vector3(0, 1.98f, 0.36f), Vector3.one * 0.16f, pink, solid: true);
+                Shapes.Visual(PrimitiveType.Sphere, "Head", bird, new Vector3(0, 1.98f, 0.36f), Vector3.one * 0.16f, pink, smooth: true);
                 Shapes.Visual(PrimitiveType.Cube, "Beak", bird, new Vector3(0, 1.94f, 0.48f), new Vector3(0.05f, 0.06f, 0.16f), _palette.Get(GreyboxPalette.Dark, false), Quaternion.Euler(30, 0, 0));
                 var float_ = bird.gameObject.AddComponent<Spinner>();
                 // Each bird turns and bobs at a slightly different rate so the flock doesn't move
@@ -262,14 +262,14 @@ namespace DralaRia.Game.World
                 // flat.
                 var y = 2.2f * Mathf.Sin(t * Mathf.PI * 1.2f) - 0.8f;
                 var r = Mathf.Lerp(0.25f, 0.55f, Mathf.Sin(t * Mathf.PI));
-                Shapes.Visual(PrimitiveType.Sphere, "Vertebra", pit, new Vector3(x, 0.12f, y), new Vector3(r, r * 0.6f, r), bone, solid: true);
+                Shapes.Visual(PrimitiveType.Sphere, "Vertebra", pit, new Vector3(x, 0.12f, y), new Vector3(r, r * 0.6f, r), bone, smooth: true);
                 // Ribs only over the middle of the spine, t between 0.35 and 0.7.
                 if (t > 0.35f && t < 0.7f)
                     foreach (var side in new[] { -1f, 1f })
                         Shapes.Visual(PrimitiveType.Capsule, "Rib", pit, new Vector3(x, 0.1f, y + side * 0.9f),
                             new Vector3(0.12f, 0.8f, 0.12f), bone, Quaternion.Euler(90, 0, side * 10));
             }
-            Shapes.Visual(PrimitiveType.Sphere, "Skull", pit, new Vector3(-7.5f, 0.15f, -0.8f), new Vector3(0.7f, 0.4f, 0.45f), bone, solid: true);
+            Shapes.Visual(PrimitiveType.Sphere, "Skull", pit, new Vector3(-7.5f, 0.15f, -0.8f), new Vector3(0.7f, 0.4f, 0.45f), bone, smooth: true);
             foreach (var (x, y) in new[] { (-1.5f, 1.8f), (1.5f, 2.6f), (-1f, -2.6f), (2f, -2.2f) })
                 Shapes.Visual(PrimitiveType.Capsule, "LegBone", pit, new Vector3(x, 0.15f, y), new Vector3(0.3f, 1f, 0.3f), bone, Quaternion.Euler(90, x * 20, 0));
             Batching.Combine(pit.gameObject);
@@ -286,7 +286,7 @@ namespace DralaRia.Game.World
                 var z = Mathf.Lerp(-3, 2.6f, t);
                 // The first fifth of the spine droops by up to 0.8 at t = 0, forming the tail end.
                 var y = 3f + 0.6f * Mathf.Sin(t * Mathf.PI) - (t < 0.2f ? (0.2f - t) * 4 : 0);
-                Shapes.Visual(PrimitiveType.Sphere, "Vertebra", brontoHill, new Vector3(0, y, z), Vector3.one * Mathf.Lerp(0.2f, 0.4f, Mathf.Sin(t * Mathf.PI)), bone, solid: true);
+                Shapes.Visual(PrimitiveType.Sphere, "Vertebra", brontoHill, new Vector3(0, y, z), Vector3.one * Mathf.Lerp(0.2f, 0.4f, Mathf.Sin(t * Mathf.PI)), bone, smooth: true);
             }
             Shapes.Visual(PrimitiveType.Cube, "Skull", brontoHill, new Vector3(0, 3.6f, 3.2f), new Vector3(0.7f, 0.8f, 1.3f), bone);
             Shapes.Visual(PrimitiveType.Cube, "Jaw", brontoHill, new Vector3(0, 3.05f, 3.25f), new Vector3(0.6f, 0.2f, 1.1f), bone, Quaternion.Euler(12, 0, 0));

@@ -181,7 +181,7 @@ namespace DralaRia.Game.World
 
         /// <summary>A lathed, optionally collidable shape.</summary>
         private GameObject Lathed(Transform parent, string name, Vector3 at, string key, Vector2[] profile, int sides,
-            Vector3 scale, Material material, bool solid)
+            Vector3 scale, Material material, bool solid = true)
         {
             // The mesh is looked up by key, and the lathe runs only when the key is new. Calls
             // that share a key but pass a different profile or side count get the first mesh

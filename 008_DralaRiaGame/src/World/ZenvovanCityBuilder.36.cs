@@ -598,10 +598,10 @@ namespace DralaRia.Game.World
                 Shapes.Visual(PrimitiveType.Cube, "Hanger", boardGroup, new Vector3(chain * 2.2f, 0.62f, 0f), new Vector3(0.06f, 0.35f, 0.06f), dark);
             var nameColour = Color.white;
             var nameRim = new Color(0.75f, 0.78f, 0.85f);
-            Shapes.ExtrudedLabel(name, boardGroup, new Vector3(0f, 0.08f, 0.08f), 0.42f, nameColour, nameRim, 0.03f, _context.Fonts.Heavy, above: true);
-            Shapes.ExtrudedLabel(name, boardGroup, new Vector3(0f, 0.08f, -0.08f), 0.42f, nameColour, nameRim, 0.03f, _context.Fonts.Heavy, above: false);
-            Shapes.ExtrudedLabel(line, boardGroup, new Vector3(0f, -0.3f, 0.08f), 0.2f, stripe.color, nameRim, 0.02f, _context.Fonts.Heavy, above: true);
-            Shapes.ExtrudedLabel(line, boardGroup, new Vector3(0f, -0.3f, -0.08f), 0.2f, stripe.color, nameRim, 0.02f, _context.Fonts.Heavy, above: false);
+            Shapes.ExtrudedLabel(name, boardGroup, new Vector3(0f, 0.08f, 0.08f), 0.42f, nameColour, nameRim, 0.03f, _context.Fonts.Heavy, facesPositiveZ: true);
+            Shapes.ExtrudedLabel(name, boardGroup, new Vector3(0f, 0.08f, -0.08f), 0.42f, nameColour, nameRim, 0.03f, _context.Fonts.Heavy, facesPositiveZ: false);
+            Shapes.ExtrudedLabel(line, boardGroup, new Vector3(0f, -0.3f, 0.08f), 0.2f, stripe.color, nameRim, 0.02f, _context.Fonts.Heavy, facesPositiveZ: true);
+            Shapes.ExtrudedLabel(line, boardGroup, new Vector3(0f, -0.3f, -0.08f), 0.2f, stripe.color, nameRim, 0.02f, _context.Fonts.Heavy, facesPositiveZ: false);
 
             // Combining comes last, after every part is under the station.
             Batching.Combine(station.gameObject);

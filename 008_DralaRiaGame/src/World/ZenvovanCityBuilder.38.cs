@@ -60,7 +60,7 @@ namespace DralaRia.Game.World
             const float gallery = 1.2f + bands * 4.4f;
             Shapes.Visual(PrimitiveType.Cylinder, "Gallery", tower, new Vector3(0f, gallery + 0.15f, 0f), new Vector3(7f, 0.15f, 7f), dark);
             Shapes.Visual(PrimitiveType.Cylinder, "Rail", tower, new Vector3(0f, gallery + 1.2f, 0f), new Vector3(6.8f, 0.05f, 6.8f), dark);
-            Shapes.Visual(PrimitiveType.Cylinder, "Lantern", tower, new Vector3(0f, gallery + 1.6f, 0f), new Vector3(3.6f, 1.4f, 3.6f), _palette.Get(new Color(1f, 0.92f, 0.55f), emissive: true));
+            Shapes.Visual(PrimitiveType.Cylinder, "Lantern", tower, new Vector3(0f, gallery + 1.6f, 0f), new Vector3(3.6f, 1.4f, 3.6f), _palette.Get(new Color(1f, 0.92f, 0.55f), glow: true));
             Shapes.Visual(PrimitiveType.Sphere, "Cap", tower, new Vector3(0f, gallery + TubeHeight, 0f), new Vector3(TubeWidth, 2f, TubeWidth), red);
             Shapes.Visual(PrimitiveType.Cube, "Door", tower, new Vector3(0f, 2.3f, 3.55f), new Vector3(1.4f, 2.4f, 0.2f), _palette.Get(new Color(0.25f, 0.4f, 0.65f)));
             // The beam is built after combining and outside the tower group, so it can still turn.
@@ -94,7 +94,7 @@ namespace DralaRia.Game.World
             Shapes.Visual(PrimitiveType.Sphere, "Vane", root, new Vector3(0f, 44.3f, 0f), Vector3.one * 0.7f, _palette.Get(new Color(0.95f, 0.75f, 0.25f)));
 
             // The four dials and their hands, driven by the story clock's hour.
-            var lit = _palette.Get(new Color(1f, 0.97f, 0.85f), emissive: true);
+            var lit = _palette.Get(new Color(1f, 0.97f, 0.85f), glow: true);
             var hands = _palette.Get(GreyboxPalette.Dark);
             var clock = root.gameObject.AddComponent<TowerClock>();
             for (var side = 0; side < 4; side++)
@@ -159,7 +159,7 @@ namespace DralaRia.Game.World
                 }
             }
 
-            var bulb = _palette.Get(new Color(1f, 0.85f, 0.4f), emissive: true);
+            var bulb = _palette.Get(new Color(1f, 0.85f, 0.4f), glow: true);
             var cabins = new[]
             {
                 new Color(0.9f, 0.25f, 0.25f), new Color(0.25f, 0.55f, 0.9f),
@@ -224,7 +224,7 @@ namespace DralaRia.Game.World
             }
 
             bit.gameObject.AddComponent<Spinner>().degreesPerSecond = new Vector3(0f, 0f, 30f);
-            Shapes.Visual(PrimitiveType.Sphere, "Light", root, new Vector3(0f, 37.6f, 0f), Vector3.one * 1.6f, _palette.Get(new Color(1f, 0.6f, 0.15f), emissive: true));
+            Shapes.Visual(PrimitiveType.Sphere, "Light", root, new Vector3(0f, 37.6f, 0f), Vector3.one * 1.6f, _palette.Get(new Color(1f, 0.6f, 0.15f), glow: true));
         }
 
         private void ControlTower(Transform root)
@@ -235,12 +235,12 @@ namespace DralaRia.Game.World
             Shapes.Solid(PrimitiveType.Cylinder, "Base", shaft, new Vector3(0f, 1.5f, 0f), new Vector3(8f, 1.5f, 8f), _palette.Get(GreyboxPalette.Stone));
             Shapes.Solid(PrimitiveType.Cylinder, "Shaft", shaft, new Vector3(0f, 15f, 0f), new Vector3(4.2f, 12f, 4.2f), grey);
             Shapes.Solid(PrimitiveType.Cylinder, "Floor", shaft, new Vector3(0f, 27.4f, 0f), new Vector3(9f, 0.4f, 9f), grey);
-            Shapes.Visual(PrimitiveType.Cylinder, "Glass", shaft, new Vector3(0f, 29.8f, 0f), new Vector3(8.6f, 2f, 8.6f), _palette.Get(new Color(0.45f, 0.75f, 1f), emissive: true));
+            Shapes.Visual(PrimitiveType.Cylinder, "Glass", shaft, new Vector3(0f, 29.8f, 0f), new Vector3(8.6f, 2f, 8.6f), _palette.Get(new Color(0.45f, 0.75f, 1f), glow: true));
             Shapes.Visual(PrimitiveType.Cylinder, "Roof", shaft, new Vector3(0f, 32f, 0f), new Vector3(9.4f, 0.3f, 9.4f), dark);
             Shapes.Visual(PrimitiveType.Cylinder, "Mast", shaft, new Vector3(0f, 36f, 0f), new Vector3(0.3f, 4f, 0.3f), _palette.Get(new Color(0.9f, 0.2f, 0.2f)));
             Shapes.Visual(PrimitiveType.Cube, "Door", shaft, new Vector3(0f, 4.2f, 2.1f), new Vector3(1.4f, 2.4f, 0.2f), dark);
             Batching.Combine(shaft.gameObject);
-            Shapes.Visual(PrimitiveType.Sphere, "Light", root, new Vector3(0f, 40.3f, 0f), Vector3.one * 0.9f, _palette.Get(new Color(1f, 0.15f, 0.15f), emissive: true));
+            Shapes.Visual(PrimitiveType.Sphere, "Light", root, new Vector3(0f, 40.3f, 0f), Vector3.one * 0.9f, _palette.Get(new Color(1f, 0.15f, 0.15f), glow: true));
             // The beacon sweeps round just above the roof.
             TurningBeam(root, new Vector3(0f, 32.8f, 0f), 14f, new Color(0.7f, 0.9f, 1f), 60f);
         }
@@ -415,8 +415,8 @@ namespace DralaRia.Game.World
             var band = _palette.Get(Color.Lerp(colour, Color.white, 0.5f));
             var metal = _palette.Get(GreyboxPalette.Stone);
             var dark = _palette.Get(GreyboxPalette.Dark);
-            var flame = _palette.Get(new Color(1f, 0.5f, 0.12f), emissive: true);
-            var lit = _palette.Get(new Color(1f, 0.92f, 0.45f), emissive: true);
+            var flame = _palette.Get(new Color(1f, 0.5f, 0.12f), glow: true);
+            var lit = _palette.Get(new Color(1f, 0.92f, 0.45f), glow: true);
             Shapes.Visual(PrimitiveType.Cube, "Plate", pack, new Vector3(0f, 0.02f, 0.02f), new Vector3(0.3f, 0.38f, 0.05f), dark);
             var burners = new Transform[2];
             for (var side = -1; side <= 1; side += 2)

@@ -42,7 +42,7 @@ namespace DralaRia.Game.World
             }
 
             // front 2.6 matches the stand's 2.6 m offset past the building's front.
-            stand.gameObject.AddComponent<Telescope>().Init(_context, sky, stage, front: 2.6f);
+            stand.gameObject.AddComponent<Telescope>().Init(_context, sky, stage, reach: 2.6f);
         }
 
         // -------------------------------------------------------------
@@ -279,7 +279,7 @@ namespace DralaRia.Game.World
                     new Vector3(0.15f, 2.8f, 0.15f), tape);
             Shapes.Bevel("Banner", gate, new Vector3(0f, 2.75f, 0f), new Vector3(3.4f, 0.55f, 0.1f), 0.04f, tape, false);
             Shapes.Label(_context.Text.Get(key), gate, new Vector3(0f, 2.75f, 0.06f), 0.07f,
-                GreyboxPalette.White, bold: true, font: _context.Fonts?.Heavy);
+                GreyboxPalette.White, facesPositiveZ: true, font: _context.Fonts?.Heavy);
             Shapes.Visual(PrimitiveType.Cube, "Line", gate, new Vector3(0f, 0.045f, 0f),
                 new Vector3(2.5f, 0.01f, 0.12f), _palette.Get(GreyboxPalette.White));
 

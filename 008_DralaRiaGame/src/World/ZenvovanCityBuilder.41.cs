@@ -40,7 +40,7 @@ namespace DralaRia.Game.World
                 case "dome":
                     Shapes.Visual(PrimitiveType.Sphere, "Dome", part, new Vector3(0, apex - 0.3f, -0.4f),
                         new Vector3(size.x * 0.4f, size.x * 0.3f, size.x * 0.4f),
-                        _palette.Get(Color.Lerp(style.Accent, GreyboxPalette.White, 0.35f)), mergeable: true);
+                        _palette.Get(Color.Lerp(style.Accent, GreyboxPalette.White, 0.35f)), smooth: true);
                     break;
                 case "flag":
                     Shapes.Visual(PrimitiveType.Cylinder, "FlagPole", part, new Vector3(size.x * 0.3f, apex + 2f, -0.6f),
@@ -52,13 +52,13 @@ namespace DralaRia.Game.World
                     Shapes.Visual(PrimitiveType.Cylinder, "Mast", part, new Vector3(-size.x * 0.25f, apex + 2.2f, -0.8f),
                         new Vector3(0.18f, 2.4f, 0.18f), trim);
                     Shapes.Visual(PrimitiveType.Sphere, "Light", part, new Vector3(-size.x * 0.25f, apex + 4.8f, -0.8f),
-                        Vector3.one * 0.7f, _palette.Get(style.Accent, emissive: true), mergeable: true);
+                        Vector3.one * 0.7f, _palette.Get(style.Accent, glow: true), smooth: true);
                     break;
                 case "chimney":
                     Shapes.Bevel("Chimney", part, new Vector3(-size.x * 0.28f, apex + 0.6f, -size.z * 0.2f),
                         new Vector3(1.2f, 2.6f, 1.2f), 0.2f, trim);
                     Shapes.Visual(PrimitiveType.Sphere, "Smoke", part, new Vector3(-size.x * 0.28f, apex + 2.6f, -size.z * 0.2f),
-                        new Vector3(1.4f, 1f, 1.4f), white, mergeable: true);
+                        new Vector3(1.4f, 1f, 1.4f), white, smooth: true);
                     break;
                 case "tower":
                     // The tower stands from the ground rather than the apex, 3 units taller than
@@ -154,7 +154,7 @@ namespace DralaRia.Game.World
             // direction.
             Shapes.Visual(PrimitiveType.Cube, "Path", parent,
                 (from + to) / 2f + Vector3.up * 0.015f, new Vector3(width, 0.03f, length + 2f * overlap),
-                material, rotation: Quaternion.LookRotation(delta / length));
+                material, localRotation: Quaternion.LookRotation(delta / length));
         }
 
         // Trees on the island between the two rings.

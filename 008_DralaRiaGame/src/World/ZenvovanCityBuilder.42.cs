@@ -102,14 +102,14 @@ namespace DralaRia.Game.World
                         new Vector3(1.3f, 0.08f, 1.3f), gold, Quaternion.Euler(90f, 0f, 0f));
                     // If no font set is present, null is passed for the font.
                     Shapes.ExtrudedLabel("€", house, new Vector3(0f, 4.6f, size.z * 0.5f + 0.25f), 0.7f,
-                        new Color(0.75f, 0.5f, 0.1f), new Color(0.6f, 0.4f, 0.1f), 0.04f, _context.Fonts?.Heavy, centered: true);
+                        new Color(0.75f, 0.5f, 0.1f), new Color(0.6f, 0.4f, 0.1f), 0.04f, _context.Fonts?.Heavy, facesPositiveZ: true);
                     break;
                 }
                 case "location.idea_incubator":
                 {
                     // A lit bulb over the door and a lemonade stand out front.
                     Shapes.Visual(PrimitiveType.Sphere, "Bulb", house, new Vector3(0f, 4.25f, size.z * 0.5f + 0.6f),
-                        new Vector3(0.75f, 0.85f, 0.75f), _palette.Get(new Color(1f, 0.9f, 0.4f), emissive: true));
+                        new Vector3(0.75f, 0.85f, 0.75f), _palette.Get(new Color(1f, 0.9f, 0.4f), glow: true));
                     Shapes.Visual(PrimitiveType.Cylinder, "BulbBase", house, new Vector3(0f, 3.75f, size.z * 0.5f + 0.6f),
                         new Vector3(0.4f, 0.15f, 0.4f), _palette.Get(new Color(0.7f, 0.72f, 0.78f)));
                     Shapes.Solid(PrimitiveType.Cube, "Stand", house, new Vector3(across, 0.5f, size.z * 0.5f + 1f),
@@ -121,7 +121,7 @@ namespace DralaRia.Game.World
                 case "location.coding_school":
                 {
                     // A grid of glowing pixels going up either side of the door.
-                    var px = _palette.Get(new Color(0.35f, 1f, 0.55f), emissive: true);
+                    var px = _palette.Get(new Color(0.35f, 1f, 0.55f), glow: true);
                     for (int corner = -1; corner <= 1; corner += 2)
                         for (int row = 0; row < 4; row++)
                             for (int col = 0; col < 3; col++)
@@ -198,7 +198,7 @@ namespace DralaRia.Game.World
                     var lights = new[] { new Color(1f, 0.2f, 0.2f), new Color(1f, 0.75f, 0.1f), new Color(0.2f, 0.95f, 0.35f) };
                     for (int i = 0; i < 3; i++)
                         Shapes.Visual(PrimitiveType.Sphere, "Lamp", house, new Vector3(across, 3.72f - i * 0.42f, size.z * 0.5f + 1.44f),
-                            new Vector3(0.3f, 0.3f, 0.08f), _palette.Get(lights[i], emissive: true));
+                            new Vector3(0.3f, 0.3f, 0.08f), _palette.Get(lights[i], glow: true));
                     break;
                 }
                 case "location.kitchen":
@@ -217,7 +217,7 @@ namespace DralaRia.Game.World
                 case "location.health_centre":
                 {
                     // A glowing green cross.
-                    var green = _palette.Get(new Color(0.2f, 0.9f, 0.45f), emissive: true);
+                    var green = _palette.Get(new Color(0.2f, 0.9f, 0.45f), glow: true);
                     Shapes.Bevel("CrossV", house, new Vector3(0f, 4.3f, size.z * 0.5f + 0.15f), new Vector3(0.36f, 1.05f, 0.14f), 0.05f, green);
                     Shapes.Bevel("CrossH", house, new Vector3(0f, 4.3f, size.z * 0.5f + 0.15f), new Vector3(1.05f, 0.36f, 0.14f), 0.05f, green);
                     break;
@@ -260,7 +260,7 @@ namespace DralaRia.Game.World
                 case ObservatoryId:
                 {
                     // Glowing stars scattered over the front, clear of the door.
-                    var star = _palette.Get(new Color(1f, 0.92f, 0.5f), emissive: true);
+                    var star = _palette.Get(new Color(1f, 0.92f, 0.5f), glow: true);
                     // A fixed seed gives the same star layout on every build, so the observatory
                     // front never changes between runs.
                     var rng = new System.Random(11);
@@ -299,7 +299,7 @@ namespace DralaRia.Game.World
                         Shapes.Visual(PrimitiveType.Cylinder, "Spot", house, new Vector3(side * 3.4f, 0.9f, size.z * 0.5f + 1.2f),
                             new Vector3(0.6f, 0.5f, 0.6f), ink, Quaternion.Euler(-40f, 0f, 0f));
                         Shapes.Visual(PrimitiveType.Cylinder, "SpotGlass", house, new Vector3(side * 3.4f, 1.25f, size.z * 0.5f + 1.5f),
-                            new Vector3(0.5f, 0.05f, 0.5f), _palette.Get(new Color(1f, 0.95f, 0.75f), emissive: true), Quaternion.Euler(-40f, 0f, 0f));
+                            new Vector3(0.5f, 0.05f, 0.5f), _palette.Get(new Color(1f, 0.95f, 0.75f), glow: true), Quaternion.Euler(-40f, 0f, 0f));
                     }
                     break;
                 }

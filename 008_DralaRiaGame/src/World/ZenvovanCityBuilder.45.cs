@@ -65,8 +65,8 @@ namespace DralaRia.Game.World
                     Quaternion.Euler(90f, 0f, 0f));
             }
 
-            _vehicles.Helicopter(parent, new Vector3(0f, rim + 0.02f, 0f), 0f, seaPatrol: 0.9f,
-                leashMargin: _island.FlyingRange);
+            _vehicles.Helicopter(parent, new Vector3(0f, rim + 0.02f, 0f), 0f, lowestY: 0.9f,
+                range: _island.FlyingRange);
 
             Discovery(parent, "location.helipad", "place.helipad", Vector3.zero,
                 new Vector3(16f, 6f, 16f));

@@ -328,7 +328,7 @@ namespace DralaRia.Game.World
             _furniture.Bench(parent, localPosition, rotation);
         }
 
-        private void Tree(Vector3 position, float scale)
+        private void Tree(Vector3 position, float scale = 1f)
         {
             // The seed comes from the position, so the same spot always gets the same tree model
             // and the same turn.

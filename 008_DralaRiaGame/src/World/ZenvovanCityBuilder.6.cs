@@ -199,8 +199,8 @@ namespace DralaRia.Game.World
                 // A third draw picks the shade between the two greens, and later draws pick size
                 // and rotation, all in that fixed order.
                 Color green = Color.Lerp(new Color(0.25f, 0.55f, 0.2f), new Color(0.45f, 0.7f, 0.25f), (float)scatter.NextDouble());
-                EraCone(theme, "Fern", site, 1f + (float)scatter.NextDouble(), 0.8f + (float)scatter.NextDouble() * 0.8f, green, 5, jitter: false,
-                    seed: scatter.Next(360));
+                EraCone(theme, "Fern", site, 1f + (float)scatter.NextDouble(), 0.8f + (float)scatter.NextDouble() * 0.8f, green, 5, solid: false,
+                    yaw: scatter.Next(360));
             }
             // A pine forest on the west side, and a second copse to the north-east.
             EraTrees(theme, "pines", 22, new Vector3(-80, 0, 0), new Vector2(SprintLength, 45), 6801);

@@ -111,7 +111,7 @@ namespace DralaRia.Game.World
                     for (var across = -1; across <= 1; across++)
                         for (var along = -1; along <= 1; along++)
                             EraCone(model, "Spike", new Vector3(across * 0.9f, 2.25f, along * 1.4f),
-                                0.28f, 0.6f, spike, 4, seed: 45f);
+                                0.28f, 0.6f, spike, 4, yaw: 45f);
                     // A ±90° roll about Z turns each side spike to point outward on its own side.
                     for (var side = -1; side <= 1; side += 2)
                         EraCone(model, "SideSpike", new Vector3(side * 1.6f, 1.4f, 0f),
@@ -201,7 +201,7 @@ namespace DralaRia.Game.World
 
                 // A glowing crater lip at the summit.
                 Shapes.Visual(PrimitiveType.Cylinder, "Crater", theme, foot + Vector3.up * (scale * 1.1f + 0.05f),
-                    new Vector3(scale * 0.5f, 0.1f, scale * 0.5f), _palette.Get(magma, emission: true));
+                    new Vector3(scale * 0.5f, 0.1f, scale * 0.5f), _palette.Get(magma, glow: true));
 
                 // Smoke rising off the summit - thick slow puffs.
                 Shapes.Group("Smoke", theme, foot + Vector3.up * (scale * 1.1f + 1f)).AddComponent<SmokePuffs>()
@@ -225,13 +225,13 @@ namespace DralaRia.Game.World
                     // 19.5 before rotation.
                     var down = foot + rotation * new Vector3(0f, scale * 1.1f * 0.5f + 0.25f, scale * 0.65f);
                     Shapes.Visual(PrimitiveType.Cube, "LavaFlow", theme, down,
-                        new Vector3(1.6f, 0.3f, scale * 1.3f), _palette.Get(magma, emission: true),
+                        new Vector3(1.6f, 0.3f, scale * 1.3f), _palette.Get(magma, glow: true),
                         rotation * Quaternion.Euler(slope, 0f, 0f));
                     // The pool sits 1.08 × scale out, near the far end of the 1.3 × scale ribbon,
                     // and only 0.04 above ground.
                     var pool = foot + rotation * new Vector3(0f, 0.04f, scale * 1.08f);
                     Shapes.Visual(PrimitiveType.Cylinder, "LavaPool", theme, pool,
-                        new Vector3(5f, 0.04f, 5f), _palette.Get(magma, emission: true));
+                        new Vector3(5f, 0.04f, 5f), _palette.Get(magma, glow: true));
                 }
             }
 
@@ -243,7 +243,7 @@ namespace DralaRia.Game.World
                 var spot = new Vector3(-40f + (float)crack.NextDouble() * 90f, 0f,
                     -40f + (float)crack.NextDouble() * 70f);
                 Shapes.Visual(PrimitiveType.Cube, "Crack", theme, spot + Vector3.up * 0.02f,
-                    new Vector3(0.4f, 0.03f, 4f), _palette.Get(magma, emission: true),
+                    new Vector3(0.4f, 0.03f, 4f), _palette.Get(magma, glow: true),
                     Quaternion.Euler(0f, crack.Next(180), 0f));
                 Shapes.Group("Steam", theme, spot).AddComponent<SmokePuffs>()
                     .Init(4, 6f, 1.2f, 1.2f, _palette.Get(new Color(0.9f, 0.9f, 0.92f)));
@@ -261,7 +261,7 @@ namespace DralaRia.Game.World
                 if (Mathf.Abs(spot.x) < 12f && spot.z < -40f) continue;
                 if (spot.x > 56f) continue;
                 EraCone(theme, "Boulder", spot, 1f + (float)crack.NextDouble() * 2f,
-                    1f + (float)crack.NextDouble() * 2f, basalt, 5, random: true, seed: crack.Next(360));
+                    1f + (float)crack.NextDouble() * 2f, basalt, 5, solid: true, yaw: crack.Next(360));
             }
 
             // Loose dark basalt props.
@@ -276,14 +276,14 @@ namespace DralaRia.Game.World
 
             // A pale moon out beyond the far world, with its seas on its face.
             var moon = Shapes.Visual(PrimitiveType.Sphere, "Moon", theme, new Vector3(-90f, 140f, FarWorldHalf),
-                Vector3.one * 110f, _palette.Get(new Color(0.85f, 0.82f, 0.78f), emission: true));
+                Vector3.one * 110f, _palette.Get(new Color(0.85f, 0.82f, 0.78f), glow: true));
             for (var index = 0; index < 5; index++)
             {
                 // The moon's sphere has a radius of 0.5 in its own local space. Each sea is set
                 // 0.42 from the centre, so its sphere breaks through the surface.
                 Shapes.Visual(PrimitiveType.Sphere, "MoonSea", moon.transform,
                     Quaternion.Euler(index * 40f - 60f, index * 70f, 0f) * new Vector3(0f, 0f, -0.42f),
-                    Vector3.one * (0.15f + index * 0.03f), _palette.Get(new Color(0.6f, 0.58f, 0.56f), emission: true));
+                    Vector3.one * (0.15f + index * 0.03f), _palette.Get(new Color(0.6f, 0.58f, 0.56f), glow: true));
             }
         }
 
@@ -337,7 +337,7 @@ namespace DralaRia.Game.World
             // The keep is raised by 9, the hill height passed to EraHill just above, so it sits on
             // the summit.
             var keep = Shapes.Group("Castle", theme, keepHill + Vector3.up * 9f).transform;
-            EraBlock(keep, "Keep", Vector3.zero, new Vector3(8f, 13f, 8f), Granite, 0f, stoneSeams: true);
+            EraBlock(keep, "Keep", Vector3.zero, new Vector3(8f, 13f, 8f), Granite, 0f, solid: true);
             for (var xPost = -1; xPost <= 1; xPost += 2)
                 for (var zPost = -1; zPost <= 1; zPost += 2)
                     Shapes.Visual(PrimitiveType.Cube, "Merlon", keep,
@@ -370,14 +370,14 @@ namespace DralaRia.Game.World
             var cathedral = Shapes.Group("Cathedral", theme, front).transform;
 
             // Nave, with the aisles kept LOW beside it.
-            EraBlock(cathedral, "Nave", new Vector3(0f, 0f, 20f), new Vector3(14f, 15f, 40f), Granite, 0f, stoneSeams: true);
+            EraBlock(cathedral, "Nave", new Vector3(0f, 0f, 20f), new Vector3(14f, 15f, 40f), Granite, 0f, solid: true);
             for (var side = -1; side <= 1; side += 2)
                 EraBlock(cathedral, "Aisle", new Vector3(side * 10f, 0f, 22f),
-                    new Vector3(6f, 9f, 36f), Color.Lerp(Granite, Color.white, 0.08f), 0f, stoneSeams: true);
+                    new Vector3(6f, 9f, 36f), Color.Lerp(Granite, Color.white, 0.08f), 0f, solid: true);
 
             // Transepts either side.
             EraBlock(cathedral, "Transept", new Vector3(0f, 0f, 26f),
-                new Vector3(36f, 13f, 9f), Granite, 0f, stoneSeams: true);
+                new Vector3(36f, 13f, 9f), Granite, 0f, solid: true);
 
             // Eastern end: a round apse with a cone for a roof.
             Shapes.Solid(PrimitiveType.Cylinder, "Apse", cathedral, new Vector3(0f, 5f, 40f),
@@ -407,7 +407,7 @@ namespace DralaRia.Game.World
                     _palette.Get(Color.Lerp(Granite, Color.white, 0.2f + band * 0.1f)),
                     Quaternion.Euler(90f, 0f, 0f));
             Shapes.Visual(PrimitiveType.Cylinder, "Rose", cathedral, new Vector3(0f, 10.5f, -0.05f),
-                new Vector3(3f, 0.04f, 3f), _palette.Get(new Color(0.35f, 0.5f, 0.85f), emission: true),
+                new Vector3(3f, 0.04f, 3f), _palette.Get(new Color(0.35f, 0.5f, 0.85f), glow: true),
                 Quaternion.Euler(90f, 0f, 0f));
 
             // Windows down both side walls.
@@ -423,7 +423,7 @@ namespace DralaRia.Game.World
                 var tower = new Vector3(side * 10.5f, 0f, 0f);
                 // The 18/12 tower heights are repeated in top below, and the two must stay equal
                 // or the scaffold and planks will not match the tower.
-                EraBlock(cathedral, "Tower", tower, new Vector3(6f, side < 0 ? 18f : 12f, 6f), Granite, 0f, stoneSeams: true);
+                EraBlock(cathedral, "Tower", tower, new Vector3(6f, side < 0 ? 18f : 12f, 6f), Granite, 0f, solid: true);
                 var top = side < 0 ? 18f : 12f;
                 for (var x = -1; x <= 1; x += 2)
                     for (var z = -1; z <= 1; z += 2)
@@ -440,7 +440,7 @@ namespace DralaRia.Game.World
             // The builders' stone blocks, stacked by the towers.
             for (var block = 0; block < 7; block++)
                 EraBlock(theme, "Block", front + new Vector3(16f + (block % 3) * 1.6f, (block / 3) * 0.9f, -4f + (block % 2) * 1.2f),
-                    new Vector3(1.4f, 0.9f, 1f), Granite, block * 7f, stoneSeams: true);
+                    new Vector3(1.4f, 0.9f, 1f), Granite, block * 7f, solid: true);
 
             Batching.Combine(cathedral.gameObject);
         }

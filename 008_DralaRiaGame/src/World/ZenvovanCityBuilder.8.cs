@@ -98,7 +98,7 @@ namespace DralaRia.Game.World
             Shapes.Solid(PrimitiveType.Cube, "Leg", desk, new Vector3(0f, 0.5f, 0f),
                 new Vector3(0.2f, 1f, 0.2f), _palette.Get(Timber));
             Shapes.Bevel("Top", desk, new Vector3(0f, 1.05f, 0f), new Vector3(1.1f, 0.06f, 0.8f),
-                0.02f, _palette.Get(Timber), orientation: Quaternion.Euler(-20f, 0f, 0f));
+                0.02f, _palette.Get(Timber), localRotation: Quaternion.Euler(-20f, 0f, 0f));
             for (int folio = -1; folio <= 1; folio += 2)
             {
                 Shapes.Visual(PrimitiveType.Cube, "Page", desk,
@@ -153,7 +153,7 @@ namespace DralaRia.Game.World
             for (int x = -1; x <= 1; x += 2)
             {
                 EraBlock(theme, "WheelPier", new Vector3(-10f + x * 1.2f, -0.6f, 75f),
-                    new Vector3(0.8f, 5.6f, 1.2f), Granite, 0f, solidCore: true);
+                    new Vector3(0.8f, 5.6f, 1.2f), Granite, 0f, solid: true);
             }
 
             // Córdoba arch aqueduct carrying water out over the lagoon
@@ -163,11 +163,11 @@ namespace DralaRia.Game.World
             {
                 // Piers run from z 68 down to 43. The channel, centred at 55.5 and 27 long, spans
                 // 42 to 69 and so covers all of them.
-                EraBlock(aq, "Pier", new Vector3(-10f, 0f, 68f - pier * 5f), new Vector3(1.6f, 9f, 1.4f), stone, 0f, solidCore: true);
+                EraBlock(aq, "Pier", new Vector3(-10f, 0f, 68f - pier * 5f), new Vector3(1.6f, 9f, 1.4f), stone, 0f, solid: true);
             }
 
             EraBlock(aq, "Channel", new Vector3(-10f, 9f, 55.5f), new Vector3(1.8f, 1.2f, 27f), stone,
-                0f, solidCore: true);
+                0f, solid: true);
             Shapes.Visual(PrimitiveType.Cube, "Water", aq, new Vector3(-10f, 10.12f, 55.5f),
                 new Vector3(1f, 0.05f, 27f), _palette.Get(new Color(0.3f, 0.6f, 0.8f)));
             Batching.Combine(aq.gameObject);
@@ -211,19 +211,19 @@ namespace DralaRia.Game.World
             Transform m = Shapes.Group("Mosque", theme, centre).transform;
             Color wall = new(0.86f, 0.74f, 0.55f);
             // Walls wrap the court; the south wall leaves a gate in its middle.
-            EraBlock(m, "WallNorth", new Vector3(0f, 0f, 34f), new Vector3(53.4f, 9f, 1.4f), wall, 0f, solidCore: true);
+            EraBlock(m, "WallNorth", new Vector3(0f, 0f, 34f), new Vector3(53.4f, 9f, 1.4f), wall, 0f, solid: true);
             for (int side = -1; side <= 1; side += 2)
             {
-                EraBlock(m, "WallSide", new Vector3(side * 26f, 0f, 1f), new Vector3(1.4f, 9f, 66f), wall, 0f, solidCore: true);
+                EraBlock(m, "WallSide", new Vector3(side * 26f, 0f, 1f), new Vector3(1.4f, 9f, 66f), wall, 0f, solid: true);
                 // The halves are centred at plus or minus 14.25 and 23.5 wide, so each spans 2.5
                 // to 26. That leaves a 5-wide gate and meets the side walls at 26.
-                EraBlock(m, "WallSouth", new Vector3(side * 28.5f / 2f, 0f, -32f), new Vector3(23.5f, 7f, 1.4f), wall, 0f, solidCore: true);
+                EraBlock(m, "WallSouth", new Vector3(side * 28.5f / 2f, 0f, -32f), new Vector3(23.5f, 7f, 1.4f), wall, 0f, solid: true);
                 for (int b = 0; b < 8; b++)
                 {
                     // At 26.9 the buttresses stand just outside the side walls' outer face at
                     // 26.7. Eight of them run from z -28 to 31.5 in steps of 8.5.
                     EraBlock(m, "Buttress", new Vector3(side * 26.9f, 0f, -28f + b * 8.5f),
-                        new Vector3(0.8f, 8f, 1.6f), wall, 0f, solidCore: true);
+                        new Vector3(0.8f, 8f, 1.6f), wall, 0f, solid: true);
                 }
             }
 
@@ -278,7 +278,7 @@ namespace DralaRia.Game.World
 
             // The hall's roof, the mihrab niche and the court.
             EraBlock(m, "HallRoof", new Vector3(0f, 9.4f, 19f), new Vector3(52f, 0.6f, 30f),
-                new Color(0.78f, 0.4f, 0.28f), 0f, solidCore: true);
+                new Color(0.78f, 0.4f, 0.28f), 0f, solid: true);
             Shapes.Visual(PrimitiveType.Cube, "Mihrab", m, new Vector3(0f, 2.5f, 33.25f),
                 new Vector3(2.4f, 5f, 0.1f), _palette.Get(new Color(0.85f, 0.65f, 0.25f)));
             Shapes.Visual(PrimitiveType.Cube, "Court", m, new Vector3(0f, 0.02f, -14f),
@@ -333,8 +333,8 @@ namespace DralaRia.Game.World
 
             // The minaret at the court's corner, with a lantern on top.
             Vector3 minaret = new(21f, 0f, -28f);
-            EraBlock(m, "Minaret", minaret, new Vector3(4.5f, 20f, 4.5f), wall, 0f, solidCore: true);
-            EraBlock(m, "Lantern", minaret + Vector3.up * 20f, new Vector3(3f, 3f, 3f), wall, 0f, solidCore: true);
+            EraBlock(m, "Minaret", minaret, new Vector3(4.5f, 20f, 4.5f), wall, 0f, solid: true);
+            EraBlock(m, "Lantern", minaret + Vector3.up * 20f, new Vector3(3f, 3f, 3f), wall, 0f, solid: true);
             // A cone cap on the lantern, and a window in each of its four faces.
             EraCone(m, "Cap", minaret + Vector3.up * 23f, 2f, 2f,
                 new Color(0.85f, 0.65f, 0.25f), 8, false, 0f);
@@ -369,7 +369,7 @@ namespace DralaRia.Game.World
                         // The gate wall is split into two 6-wide halves at plus or minus 5.5. Each
                         // spans 2.5 to 8.5, which leaves a 5-wide gate centred on the axis.
                         EraBlock(villa, "Wall", turn * new Vector3(half * 5.5f, 0f, 8.5f),
-                            new Vector3(6f, 5f, 1.2f), wall, wing * 90f, solidCore: true);
+                            new Vector3(6f, 5f, 1.2f), wall, wing * 90f, solid: true);
                     }
                 }
                 else
@@ -377,17 +377,17 @@ namespace DralaRia.Game.World
                     // Walls receive the wing's yaw as well as the rotated position, so their
                     // 17-long side follows each face.
                     EraBlock(villa, "Wall", turn * new Vector3(0f, 0f, 8.5f),
-                        new Vector3(17f, 5f, 1.2f), wall, wing * 90f, solidCore: true);
+                        new Vector3(17f, 5f, 1.2f), wall, wing * 90f, solid: true);
                 }
 
                 // (8.5,0,8.5) rotated through four quarter turns lands a tower on every corner.
                 EraBlock(villa, "Tower", turn * new Vector3(8.5f, 0f, 8.5f),
-                    new Vector3(3.6f, 8f, 3.6f), wall, 0f, solidCore: true);
+                    new Vector3(3.6f, 8f, 3.6f), wall, 0f, solid: true);
             }
 
             // The Vela tower, rising over the walls.
             EraBlock(villa, "Vela", new Vector3(-8.5f, 0f, -8.5f), new Vector3(5f, 12f, 5f),
-                wall, 0f, solidCore: true);
+                wall, 0f, solid: true);
             // Restoration scaffolding by the site — twin poles.
             for (int pole = -1; pole <= 1; pole += 2)
             {
@@ -486,7 +486,7 @@ namespace DralaRia.Game.World
             // The church of San Jorge, with its tower and spire
             Transform church = Shapes.Group("SanJorge", theme, new Vector3(36f, 0f, 46f)).transform;
             EraBlock(church, "Nave", Vector3.zero, new Vector3(10f, 9f, 22f),
-                new Color(0.9f, 0.8f, 0.62f), 0f, solidCore: true);
+                new Color(0.9f, 0.8f, 0.62f), 0f, solid: true);
             for (int slope = -1; slope <= 1; slope += 2)
             {
                 Shapes.Visual(PrimitiveType.Cube, "Roof", church,
@@ -495,7 +495,7 @@ namespace DralaRia.Game.World
             }
 
             EraBlock(church, "Tower", new Vector3(3.5f, 0f, -12f), new Vector3(4f, 17f, 4f),
-                new Color(0.9f, 0.8f, 0.62f), 0f, solidCore: true);
+                new Color(0.9f, 0.8f, 0.62f), 0f, solid: true);
             // Four sides turned 45 degrees line the spire's faces up with the square tower.
             EraCone(church, "Spire", new Vector3(3.5f, 17f, -12f), 2.9f, 4f, RoofTile, 4, false, 45f);
             // The door at -11.03 sits just past the nave's end at -11, half of its 22 length.
@@ -506,11 +506,11 @@ namespace DralaRia.Game.World
             // La Rábida: a cloister, its church and a belfry with a bell.
             Transform cloister = Shapes.Group("LaRabida", theme, new Vector3(64f, 0f, -44f),
                 Quaternion.Euler(0f, -20f, 0f)).transform;
-            EraBlock(cloister, "Cloister", Vector3.zero, new Vector3(16f, 6f, 12f), Whitewash, 0f, solidCore: true);
+            EraBlock(cloister, "Cloister", Vector3.zero, new Vector3(16f, 6f, 12f), Whitewash, 0f, solid: true);
             EraBlock(cloister, "Church", new Vector3(-10f, 0f, 0f), new Vector3(5f, 8f, 14f),
-                Whitewash, 0f, solidCore: true);
+                Whitewash, 0f, solid: true);
             EraBlock(cloister, "Belfry", new Vector3(-10f, 8f, -5f), new Vector3(2.4f, 3f, 1f),
-                Whitewash, 0f, solidCore: true);
+                Whitewash, 0f, solid: true);
             // At -5.55 the bell hangs just in front of the belfry's face at -5.5.
             Shapes.Visual(PrimitiveType.Cylinder, "Bell", cloister, new Vector3(-10f, 9.3f, -5.55f),
                 new Vector3(0.7f, 0.4f, 0.7f), _palette.Get(new Color(0.8f, 0.6f, 0.3f)));

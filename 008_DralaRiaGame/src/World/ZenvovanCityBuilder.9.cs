@@ -26,7 +26,7 @@ namespace DralaRia.Game.World
         /// selects three masts when it is 3 and two otherwise.
         /// </summary>
         void Ship(Transform theme, Vector3 position, float length, float beam,
-            int masts, bool crosses, float plankSide)
+            int masts, bool crosses, float plankSide = 0f)
         {
             Transform hull = Shapes.Group("Ship", theme, position).transform;
 
@@ -437,7 +437,7 @@ namespace DralaRia.Game.World
                 theme.TransformPoint(new Vector3(88f, 0.05f, trackZ)), 4f, 6f, 0.55f);
         }
 
-        void EraPress(Transform parent, Vector3 position, float yaw)
+        void EraPress(Transform parent, Vector3 position, float yaw = 0f)
         {
             Transform press = Shapes.Group("Press", parent, position,
                 Quaternion.Euler(0f, yaw, 0f)).transform;

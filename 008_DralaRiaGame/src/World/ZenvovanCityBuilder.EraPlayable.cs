@@ -21,7 +21,7 @@ namespace DralaRia.Game.World
 
             for (int i = 0; i < 6; i++)
                 EraHouse(theme, new Vector3(-24f, 0f, -40f + i * 17f),
-                    new Vector3(16f, 15f, SecretClearOfBoats), 90f, stone, cream, seed: 5);
+                    new Vector3(16f, 15f, SecretClearOfBoats), 90f, stone, cream, floors: 5);
 
             Vector3 cafe = new Vector3(24f, 0f, 6f);
             // The hall is closed at the back (+x) and on both sides, and open toward the street at
@@ -31,10 +31,10 @@ namespace DralaRia.Game.World
                 EraBlock(theme, "HallSide", cafe + new Vector3(0f, 0f, side * 8f), new Vector3(14.6f, 6f, 0.6f), stone);
             EraBlock(theme, "HallRoof", cafe + new Vector3(0f, 6f, 0f), new Vector3(15.4f, 0.4f, 17f), cream, solid: false);
             Shapes.ExtrudedLabel("GRAND CAFÉ", theme, cafe + new Vector3(-7.2f, 6.9f, 0f), 1f,
-                new Color(0.95f, 0.8f, 0.35f), new Color(0.6f, 0.45f, 0.2f), thickness: 0.05f, font: _context.Fonts.Heavy)
+                new Color(0.95f, 0.8f, 0.35f), new Color(0.6f, 0.45f, 0.2f), depth: 0.05f, font: _context.Fonts.Heavy)
                 .localRotation = Quaternion.Euler(0f, -90f, 0f);
             Shapes.Visual(PrimitiveType.Cube, "Screen", theme, cafe + new Vector3(6.6f, 3f, 0f),
-                new Vector3(0.05f, 3f, 5f), _palette.Get(Color.white, emissive: true));
+                new Vector3(0.05f, 3f, 5f), _palette.Get(Color.white, glow: true));
             for (int row = 0; row < 5; row++)
                 for (int col = 0; col < 6; col++)
                 {
@@ -56,7 +56,7 @@ namespace DralaRia.Game.World
             // The beam is centred 6 ahead of the projector and is 12 long, so it reaches the
             // screen. The 7 degree roll tips it upward.
             Shapes.Visual(PrimitiveType.Cube, "LightBeam", theme, screen + new Vector3(6f, 2.2f, 0f),
-                new Vector3(12f, 0.25f, 0.25f), _palette.Get(new Color(1f, 0.97f, 0.85f), emissive: true),
+                new Vector3(12f, 0.25f, 0.25f), _palette.Get(new Color(1f, 0.97f, 0.85f), glow: true),
                 Quaternion.Euler(0f, 0f, 7f));
             EraSign(theme, cafe + new Vector3(-10f, 0f, -10f), -90f, "era.paris_1895.poster",
                 new Color(0.15f, 0.15f, 0.2f), new Color(1f, 0.85f, 0.4f));
@@ -216,7 +216,7 @@ namespace DralaRia.Game.World
                 // not sink into it. The 90 degree pitch stands each disc upright.
                 Shapes.Visual(PrimitiveType.Cylinder, "ClockFace", theme,
                     bridge + Vector3.up * 40f + turn * new Vector3(0f, 0f, -5.05f), new Vector3(6f, 0.05f, 6f),
-                    _palette.Get(new Color(1f, 0.97f, 0.85f), emissive: true), turn * Quaternion.Euler(90f, 0f, 0f));
+                    _palette.Get(new Color(1f, 0.97f, 0.85f), glow: true), turn * Quaternion.Euler(90f, 0f, 0f));
             }
             EraCone(theme, "ClockSpire", bridge + Vector3.up * 48f, 7f, SecretClearOfBoats, Slate, solid: false);
             EraTrees(theme, "trees", 12, new Vector3(-70f, 0f, -30f), new Vector2(SprintLength, SprintLength), 2301);

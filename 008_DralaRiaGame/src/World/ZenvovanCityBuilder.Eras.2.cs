@@ -260,7 +260,7 @@ namespace DralaRia.Game.World
         /// A cone (code-built).
         /// </summary>
         private GameObject EraCone(Transform parent, string name, Vector3 position,
-            float radius, float height, Color colour, int sides, bool solid, float yaw = 0f)
+            float radius, float height, Color colour, int sides = 8, bool solid = true, float yaw = 0f)
         {
             // The cache key carries the side count, so cones with different side counts get
             // separate meshes. The profile is a unit triangle (base radius 1, apex at height 1),
@@ -438,9 +438,9 @@ namespace DralaRia.Game.World
             // The text goes on both faces, 0.09 out from the centre, just beyond the board's 0.07
             // half-thickness. Only the front face is set to always stay crisp.
             Shapes.ExtrudedLabel(words, sign, new Vector3(0f, 2.3f, 0.09f), 0.42f,
-                ink, Color.Lerp(ink, Color.black, 0.3f), 0.03f, _context.Fonts.Heavy, alwaysCrisp: true);
+                ink, Color.Lerp(ink, Color.black, 0.3f), 0.03f, _context.Fonts.Heavy, facesPositiveZ: true);
             Shapes.ExtrudedLabel(words, sign, new Vector3(0f, 2.3f, -0.09f), 0.42f,
-                ink, Color.Lerp(ink, Color.black, 0.3f), 0.03f, _context.Fonts.Heavy, alwaysCrisp: false);
+                ink, Color.Lerp(ink, Color.black, 0.3f), 0.03f, _context.Fonts.Heavy, facesPositiveZ: false);
         }
 
         /// <summary>The water areas of each era, as rects on the ground plane.</summary>

@@ -177,7 +177,7 @@ namespace DralaRia.Game.World
         {
             // The glowworm grotto: a roof dome lit by its own glowworms, a stream along the middle of the floor, a boat, and tree ferns outside.
             var grotto = Grotto(theme, island, island.Centre, 10f, new Color(0.4f, 0.38f, 0.36f));
-            var glowing = _palette.Get(new Color(0.35f, 0.95f, 1f), emission: true);
+            var glowing = _palette.Get(new Color(0.35f, 0.95f, 1f), glow: true);
             var silk = _palette.Get(new Color(0.75f, 0.9f, 0.95f));
             // Seeded from the island, so the grotto looks the same on every build.
             var random = new System.Random(island.Data.Seed);
@@ -204,7 +204,7 @@ namespace DralaRia.Game.World
                 _palette.Get(new Color(0.06f, 0.12f, 0.2f)));
             // A small boat waiting on the black water.
             SmallBoat(grotto, "Boat", new Vector3(0.3f, 0.05f, 1.5f), Quaternion.identity, 3.6f,
-                new Color(0.55f, 0.4f, 0.25f), withOars: false);
+                new Color(0.55f, 0.4f, 0.25f), mast: false);
             Batching.Combine(grotto.gameObject);
 
             // Tree ferns round the grotto, bright against the dark rock behind them.
@@ -247,7 +247,7 @@ namespace DralaRia.Game.World
                 var chimney = Facing(theme, "FairyChimney", island, at);
                 Lathed(chimney, "Cone", Vector3.zero, "FairyChimney", tuffProfile, 9, new Vector3(2.6f, height, 2.6f), _palette.Get(tuff), true);
                 Shapes.Visual(PrimitiveType.Sphere, "Cap", chimney, new Vector3(0, height + 0.4f, 0), new Vector3(2.6f, 1.2f, 2.6f),
-                    _palette.Get(rustyTop), default, castsShadow: true);
+                    _palette.Get(rustyTop), default, smooth: true);
                 Shapes.Visual(PrimitiveType.Cube, "Door", chimney, new Vector3(0, 0.9f, 2.45f), new Vector3(0.9f, 1.8f, 0.3f), darkWood);
                 Shapes.Visual(PrimitiveType.Cube, "Window", chimney, new Vector3(0.4f, height * 0.45f, 1.95f), new Vector3(0.5f, 0.6f, 0.3f), darkWood);
                 // Only the chimneys taller than 8 get a second window, which here means those of
@@ -270,9 +270,9 @@ namespace DralaRia.Game.World
             var shop = Shapes.Group("Board", city, new Vector3(-2.4f, 0f, 1.6f));
             Shapes.Solid(PrimitiveType.Cylinder, "Post", shop.transform, new Vector3(0, 0.8f, 0), new Vector3(0.1f, 0.8f, 0.1f), darkWood);
             Shapes.Bevel("Sign", shop.transform, new Vector3(0, 1.7f, 0), new Vector3(2.2f, 0.6f, 0.08f), 0.02f,
-                _palette.Get(new Color(0.96f, 0.9f, 0.75f)), bright: true);
+                _palette.Get(new Color(0.96f, 0.9f, 0.75f)), solid: true);
             Shapes.ExtrudedLabel(_context.Text.Get("cappadocia.city"), shop.transform, new Vector3(0, 1.7f, 0.06f), 0.22f,
-                faceColour: new Color(0.3f, 0.2f, 0.12f), sideColour: new Color(0.2f, 0.13f, 0.08f), depth: 0.02f, font: _context.Fonts.Heavy, bright: true);
+                face: new Color(0.3f, 0.2f, 0.12f), side: new Color(0.2f, 0.13f, 0.08f), depth: 0.02f, font: _context.Fonts.Heavy, facesPositiveZ: true);
             Batching.Combine(city.gameObject);
             island.Take(boss, 4f);
 
@@ -286,7 +286,7 @@ namespace DralaRia.Game.World
                 var spot = island.At(130f + i * 40f, 0.5f) + Vector3.up * (22f + i * 5f);
                 var balloon = Shapes.Group("Balloon", theme, spot);
                 Shapes.Visual(PrimitiveType.Sphere, "Envelope", balloon.transform, new Vector3(0, 3f, 0), new Vector3(5f, 6f, 5f),
-                    _palette.Get(cloth[i]), default, castsShadow: true);
+                    _palette.Get(cloth[i]), default, smooth: true);
                 Shapes.Visual(PrimitiveType.Cube, "Basket", balloon.transform, new Vector3(0, -1f, 0), new Vector3(1.2f, 0.9f, 1.2f),
                     _palette.Get(new Color(0.55f, 0.38f, 0.2f)));
                 var spin = balloon.AddComponent<Spinner>();
@@ -329,7 +329,7 @@ namespace DralaRia.Game.World
                 Shapes.Solid(PrimitiveType.Sphere, "RimRock", theme, OnGround(at), new Vector3(3f, 1.6f, 2.4f), limestone,
                     Quaternion.LookRotation(island.Towards(angle)));
                 Shapes.Visual(PrimitiveType.Sphere, "Fern", theme, OnGround(island.At(angle + 12.5f, 0.41f)), new Vector3(1.4f, 0.8f, 1.4f),
-                    leaves, castsShadow: true);
+                    leaves, smooth: true);
             }
 
             // Limestone steps from the rim down towards the pool, stopping a little under the water line, and a deck at the bottom.

@@ -56,7 +56,7 @@ public sealed partial class ZenvovanCityBuilder
         var group = Shapes.Group("PowerBox", zone, localPosition).transform;
         var painted = _palette.Get(new Color(1f, 0.78f, 0.2f));
         var dark = _palette.Get(GreyboxPalette.Dark);
-        Shapes.Bevel("Cabinet", group, new Vector3(0f, 0.55f, 0f), new Vector3(2.4f, 1.1f, 1.2f), 0.12f, painted, card: true);
+        Shapes.Bevel("Cabinet", group, new Vector3(0f, 0.55f, 0f), new Vector3(2.4f, 1.1f, 1.2f), 0.12f, painted, solid: true);
         Shapes.Bevel("Door", group, new Vector3(0f, 0.5f, 0.58f), new Vector3(1.9f, 0.8f, 0.1f), 0.06f,
             _palette.Get(new Color(0.95f, 0.65f, 0.15f)));
 
@@ -72,7 +72,7 @@ public sealed partial class ZenvovanCityBuilder
             _palette.Get(new Color(1f, 0.3f, 0.25f), true));
 
         // Tray with three sockets; each holds a hidden battery that shows once it is delivered.
-        Shapes.Bevel("Tray", group, new Vector3(0f, 1.2f, 0.1f), new Vector3(2.1f, 0.2f, 0.9f), 0.05f, dark, card: true);
+        Shapes.Bevel("Tray", group, new Vector3(0f, 1.2f, 0.1f), new Vector3(2.1f, 0.2f, 0.9f), 0.05f, dark, solid: true);
         // There is one socket model for each battery. The array is handed to the power box as that
         // input's models, so the number of sockets here is the number of battery slots it can
         // show.
@@ -155,7 +155,7 @@ public sealed partial class ZenvovanCityBuilder
         // There is a single drop position. The index argument is ignored, and the factory receives
         // the position only.
         var items = MissionItems.Create(_context, missionId, objectiveId, _root, new[] { position },
-            (_, local) => make(local), spin: true);
+            (_, local) => make(local), onlyOnItsStep: true);
         // The handler for handing in this item puts the carried copy back into the world. The
         // toast is shown only when that succeeds, and the result tells the caller whether the
         // hand-in happened.
@@ -241,7 +241,7 @@ public sealed partial class ZenvovanCityBuilder
 
         // Sign: dark band on the front with the word.
         Shapes.Visual(PrimitiveType.Cube, "SignBand", group, new Vector3(0f, 2.5f, 0.62f), new Vector3(1f, 0.22f, 0.04f), dark);
-        Shapes.Label(_context.Text.Get("booth.sign"), group, new Vector3(0f, 2.5f, 0.65f), 0.14f, GreyboxPalette.White, outline: true, _context.Fonts.Heavy);
+        Shapes.Label(_context.Text.Get("booth.sign"), group, new Vector3(0f, 2.5f, 0.65f), 0.14f, GreyboxPalette.White, facesPositiveZ: true, _context.Fonts.Heavy);
 
         // The phone on the back wall, with the handset beside it.
         Shapes.Bevel("Phone", group, new Vector3(0f, 1.45f, -0.45f), new Vector3(0.32f, 0.42f, 0.14f), 0.03f, dark);
@@ -276,7 +276,7 @@ public sealed partial class ZenvovanCityBuilder
     // Batteries to find around town for the generator; pure pick-up, in any order.
     private void BuildBatteries() =>
         MissionItems.Create(_context, "mission.power_outage", "count_batteries", _root, BatterySpots,
-            (_, position) => Battery(position), spin: false);
+            (_, position) => Battery(position), onlyOnItsStep: false);
 
     private GameObject Battery(Vector3 position)
     {

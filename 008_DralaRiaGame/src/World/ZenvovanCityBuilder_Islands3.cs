@@ -87,7 +87,7 @@ public sealed partial class ZenvovanCityBuilder
             Transform lantern = Facing(theme, "StoneLantern", island, spot);
             Shapes.Solid(PrimitiveType.Cylinder, "Base", lantern, new Vector3(0, 0.5f, 0), new Vector3(0.35f, 0.5f, 0.35f), stoneLantern);
             Shapes.Visual(PrimitiveType.Cube, "Light", lantern, new Vector3(0, 1.25f, 0), new Vector3(0.6f, 0.5f, 0.6f),
-                _palette.Get(new Color(1f, 0.85f, 0.55f), emissive: true));
+                _palette.Get(new Color(1f, 0.85f, 0.55f), glow: true));
             Shapes.Visual(PrimitiveType.Cube, "Cap", lantern, new Vector3(0, 1.62f, 0), new Vector3(0.9f, 0.22f, 0.9f), stoneLantern);
             Batching.Combine(lantern.gameObject);
             island.Take(spot, 1f);
@@ -117,7 +117,7 @@ public sealed partial class ZenvovanCityBuilder
             // slightly and leave no gaps on the curve.
             Shapes.Bevel("Bridge", garden, new Vector3(0f, 0.25f + hump, -3.6f + s * 7.2f),
                 new Vector3(1.8f, 0.15f, 1.3f), 0.02f, lacquer,
-                rotation: Quaternion.Euler(-Mathf.Cos(s * Mathf.PI) * 24f, 0f, 0f));
+                localRotation: Quaternion.Euler(-Mathf.Cos(s * Mathf.PI) * 24f, 0f, 0f));
         }
         Batching.Combine(garden.gameObject);
         island.Take(pond, 5.5f);
@@ -136,7 +136,7 @@ public sealed partial class ZenvovanCityBuilder
             for (int j = 0; j < 3; j++)
                 Shapes.Visual(PrimitiveType.Sphere, "Blossom", tree,
                     new Vector3((j - 1) * 0.9f, 2.9f + (j % 2) * 0.4f, (j % 2) * 0.5f), new Vector3(2.2f, 1.5f, 2f),
-                    _palette.Get(new Color(1f, 0.75f, 0.82f)), yaw: true);
+                    _palette.Get(new Color(1f, 0.75f, 0.82f)), smooth: true);
             Batching.Combine(tree.gameObject);
             island.Take(spot, 2.5f);
         }
@@ -155,7 +155,7 @@ public sealed partial class ZenvovanCityBuilder
         Lathed(mill, "Tower", Vector3.zero, "MillTower", profile, 8, new Vector3(3.4f, 10f, 3.4f),
             _palette.Get(new Color(0.5f, 0.38f, 0.3f)));
         Shapes.Visual(PrimitiveType.Sphere, "Cap", mill, new Vector3(0f, 10.4f, 0f),
-            new Vector3(3.2f, 2f, 3.6f), _palette.Get(new Color(0.25f, 0.35f, 0.3f)), yaw: true);
+            new Vector3(3.2f, 2f, 3.6f), _palette.Get(new Color(0.25f, 0.35f, 0.3f)), smooth: true);
         Shapes.Visual(PrimitiveType.Cube, "Door", mill, new Vector3(0f, 1.1f, 3.25f), new Vector3(1.1f, 2.2f, 0.2f),
             _palette.Get(new Color(0.2f, 0.4f, 0.25f)));
 
@@ -282,9 +282,9 @@ public sealed partial class ZenvovanCityBuilder
     {
         Material skin = _palette.Get(new Color(0.42f, 0.38f, 0.3f));
         Shapes.Visual(PrimitiveType.Capsule, "Body", model, new Vector3(0f, 0.32f, 0f),
-            new Vector3(0.55f, 0.75f, 0.42f), skin, Quaternion.Euler(90f, 0f, 0f), stretch: true);
+            new Vector3(0.55f, 0.75f, 0.42f), skin, Quaternion.Euler(90f, 0f, 0f), smooth: true);
         Shapes.Visual(PrimitiveType.Sphere, "Head", model, new Vector3(0f, 0.33f, 0.95f), new Vector3(0.3f, 0.22f, 0.5f),
-            skin, stretch: true);
+            skin, smooth: true);
         Shapes.Visual(PrimitiveType.Cube, "Tongue", model, new Vector3(0f, 0.28f, 1.3f), new Vector3(0.05f, 0.02f, 0.25f),
             _palette.Get(new Color(0.95f, 0.8f, 0.2f)));
         Shapes.Visual(PrimitiveType.Cube, "Tail", model, new Vector3(0f, 0.25f, -1.2f), new Vector3(0.25f, 0.18f, 1.2f), skin);
@@ -305,8 +305,8 @@ public sealed partial class ZenvovanCityBuilder
         // Shimmering curtains of light high over the island
         Transform aurora = Shapes.Group("Aurora", theme, island.At(180f, 0.4f) + Vector3.up * 45f,
             Quaternion.LookRotation(island.Towards(90f))).transform;
-        Material green = _palette.Get(new Color(0.3f, 1f, 0.55f), emissive: true);
-        Material violet = _palette.Get(new Color(0.7f, 0.4f, 1f), emissive: true);
+        Material green = _palette.Get(new Color(0.3f, 1f, 0.55f), glow: true);
+        Material violet = _palette.Get(new Color(0.7f, 0.4f, 1f), glow: true);
         for (int band = 0; band < 3; band++)
         {
             // Bands are stacked 6 higher and 12 further back each, at z -12, 0 and 12.
@@ -336,7 +336,7 @@ public sealed partial class ZenvovanCityBuilder
         // Log cabins
         Material logs = _palette.Get(new Color(0.5f, 0.32f, 0.2f));
         Material snow = _palette.Get(new Color(0.95f, 0.97f, 1f));
-        Material warm = _palette.Get(new Color(1f, 0.8f, 0.45f), emissive: true);
+        Material warm = _palette.Get(new Color(1f, 0.8f, 0.45f), glow: true);
         for (int s = 0; s < 3; s++)
         {
             Vector3 spot = island.At(150f + s * 35f, 0.5f);
@@ -381,11 +381,11 @@ public sealed partial class ZenvovanCityBuilder
         Material hide = _palette.Get(new Color(0.5f, 0.4f, 0.32f));
         Material tan = _palette.Get(new Color(0.8f, 0.72f, 0.58f));
         Shapes.Visual(PrimitiveType.Capsule, "Body", model, new Vector3(0f, 1.1f, 0f),
-            new Vector3(0.6f, 0.75f, 0.6f), hide, Quaternion.Euler(90f, 0f, 0f), stretch: true);
+            new Vector3(0.6f, 0.75f, 0.6f), hide, Quaternion.Euler(90f, 0f, 0f), smooth: true);
         Shapes.Visual(PrimitiveType.Sphere, "Neck", model, new Vector3(0, 1.35f, 0.65f), new Vector3(0.4f, 0.45f, 0.45f),
-            _palette.Get(new Color(0.88f, 0.85f, 0.78f)), stretch: true);
+            _palette.Get(new Color(0.88f, 0.85f, 0.78f)), smooth: true);
         Shapes.Visual(PrimitiveType.Sphere, "Head", model, new Vector3(0, 1.7f, 0.95f), new Vector3(0.28f, 0.28f, 0.45f),
-            hide, stretch: true);
+            hide, smooth: true);
         foreach (int side in new[] { -1, 1 })
         {
             foreach (int fb in new[] { -1, 1 })

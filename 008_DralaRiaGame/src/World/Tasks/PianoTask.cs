@@ -108,7 +108,7 @@ namespace DralaRia.Game.World.Tasks
                 Shapes.Visual(PrimitiveType.Cube, "Band", t,
                     new Vector3(0f, 0.105f, -0.6f),
                     new Vector3(0.5f, 0.01f, 0.4f),
-                    Paint(KeyColors[i], emission: true));
+                    Paint(KeyColors[i], glow: true));
                 Shapes.Label(Context.Text.Get(Content.PianoRules.NameKeys[i]),
                     t, new Vector3(0f, 0.12f, -0.6f), 0.17f, Color.white,
                     font: Context.Fonts.Heavy).transform.localRotation =
@@ -136,7 +136,7 @@ namespace DralaRia.Game.World.Tasks
                 new Vector3(1.6f, 0.9f, 0f), new Vector3(0.1f, 1.8f, 0.1f), wood);
             Shapes.Bevel("Panel", body, new Vector3(0f, 1.75f, 0f),
                 new Vector3(3.4f, 1.10f, 0.08f), 0.03f,
-                Paint(new Color(0.18f, 0.20f, 0.30f)), emission: true);
+                Paint(new Color(0.18f, 0.20f, 0.30f)), solid: true);
             Shapes.Visual(PrimitiveType.Cube, "Ledge", body,
                 new Vector3(0f, 1.17f, -0.1f),
                 new Vector3(3.5f, 0.06f, 0.20f), frame);
@@ -180,7 +180,7 @@ namespace DralaRia.Game.World.Tasks
                 _notes.Add(note.GetComponent<Renderer>());
                 _dim.Add(Paint(Color.Lerp(KeyColors[key],
                     new Color(0.2f, 0.2f, 0.25f), 0.35f)));
-                _lit.Add(Paint(KeyColors[key], emission: true));
+                _lit.Add(Paint(KeyColors[key], glow: true));
                 _notes[i].sharedMaterial = _dim[i];
                 Shapes.Label(Context.Text.Get(Content.PianoRules.NameKeys[key]),
                     body, pos + new Vector3(0f, -0.28f, 0f), 0.11f, Color.white,

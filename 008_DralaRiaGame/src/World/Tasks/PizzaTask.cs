@@ -372,7 +372,7 @@ namespace DralaRia.Game.World.Tasks
             ShowScore();
 
             // the mark the balls must be released behind, and the tray they are fetched from
-            Shapes.Visual(PrimitiveType.Cube, "Line", transform, new Vector3(0, 0.012f, LineZ), new Vector3(WallWidth, 0.02f, 0.12f), Paint(new Color(1f, 0.82f, 0.15f), emissive: true));
+            Shapes.Visual(PrimitiveType.Cube, "Line", transform, new Vector3(0, 0.012f, LineZ), new Vector3(WallWidth, 0.02f, 0.12f), Paint(new Color(1f, 0.82f, 0.15f), glow: true));
             const float boardZ = LineZ - 0.8f;
             const float boardWidth = Balls * 0.4f + 0.2f;
             Shapes.Solid(PrimitiveType.Cube, "Tray", transform, new Vector3(0, 0.03f, boardZ), new Vector3(boardWidth, 0.06f, 0.6f), timber);
@@ -389,7 +389,7 @@ namespace DralaRia.Game.World.Tasks
                 // sized from the same Balls count.
                 var rest = new Vector3((n - (Balls - 1) / 2f) * 0.4f, Ball / 2 + 0.08f, boardZ);
                 var go = Shapes.Visual(PrimitiveType.Sphere, "Ball" + n, transform, rest, Vector3.one * Ball,
-                    Paint(new Color(1f, 0.55f, 0.15f)), fromGlb: true);
+                    Paint(new Color(1f, 0.55f, 0.15f)), smooth: true);
                 // The radius is in the sphere's local units. With the object scaled by Ball, it
                 // comes to 0.15 in the world.
                 go.AddComponent<SphereCollider>().radius = 0.5f;
