@@ -347,7 +347,7 @@ namespace DralaRia.Game.World
             // The prompt key is built from the kind, so every kind needs a matching
             // "prompt.ride.<kind>" entry.
             ride.Init(PrizeRideId, "prompt.ride." + kind, rider,
-                new Vector3(0.9f, 0.1f, 0f), openFrame ? SeatPose.OpenFrame : SeatPose.Saddle,
+                new Vector3(0.9f, 0.1f, 0f), openFrame ? SeatPose.Sitting : SeatPose.Standing,
                 rb, physics);
             return root;
         }

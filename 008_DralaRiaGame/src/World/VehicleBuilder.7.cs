@@ -317,7 +317,7 @@ namespace DralaRia.Game.World
                 new Vector3(1.3f, -1.4f, 0), SeatPose.Standing, body, drive);
         }
 
-        (Transform, Transform, Transform, Transform[]) HorseModel(Transform horse, Vector3 at,
+        (Transform body, Transform neck, Transform tail, Transform[] legs) HorseModel(Transform horse, Vector3 at,
             Color coat, Color mane, bool saddle)
         {
             var hide = _palette.Get(coat);

@@ -311,9 +311,9 @@ namespace DralaRia.Game.World
             _context.Log.Info($"Ferry: a round of {route.Length:0} m calling at {count} piers, {spec.Boats} boats.");
         }
 
-        private Transform FerryPier(BuiltIsland island, Vector3 root, Vector3 stage, Vector3 ahead, string name)
+        private Transform FerryPier(BuiltIsland island, Vector3 root, Vector3 boat, Vector3 ahead, string name)
         {
-            var toward = Flat(stage - root);
+            var toward = Flat(boat - root);
             float length = toward.magnitude;
             // The pier's local +z runs from the root towards the boat stage.
             var pier = Shapes.Group("FerryPier", island.Root, root,

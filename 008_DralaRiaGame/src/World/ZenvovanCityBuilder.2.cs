@@ -182,10 +182,10 @@ namespace DralaRia.Game.World
             Vector3 vector = this.OnGround(island.At(-22f, 0.8f)) + Vector3.up * 0.02f;
             NpcAppearance appearance = new NpcAppearance
             {
-                Body = this.ColourOf(keeper.Body),
-                Skin = this.ColourOf(keeper.Skin),
-                Hair = this.ColourOf(keeper.Hair),
-                Trousers = this.ColourOf(keeper.Trousers),
+                Body = ColourOf(keeper.Body),
+                Skin = ColourOf(keeper.Skin),
+                Hair = ColourOf(keeper.Hair),
+                Trousers = ColourOf(keeper.Trousers),
                 Goggles = false,
                 Height = keeper.Height,
                 Hat = keeper.Hat,
@@ -194,7 +194,7 @@ namespace DralaRia.Game.World
             };
             // The keeper faces the coast point toward the city; if that point is under the keeper,
             // the direction is near zero and ToCity is used instead.
-            Vector3 vector2 = this.Flat(island.Shape.PointAt(island.Centre + island.ToCity, island.Coast) - vector);
+            Vector3 vector2 = Flat(island.Shape.PointAt(island.Centre + island.ToCity, island.Coast) - vector);
             NpcFactory.Create(this._context, keeper.Id, keeper.NameKey, keeper.Dialogue, appearance, island.Root, vector, Quaternion.LookRotation((vector2.sqrMagnitude > 0.01f) ? vector2.normalized : island.ToCity));
             island.Take(vector, 2.5f);
             // Anchor pose recorded per island id; a rebuild of the same id replaces the earlier
@@ -319,7 +319,7 @@ namespace DralaRia.Game.World
             }
             vector = this.OnGround(vector);
             vector2 = this.OnGround(vector2);
-            Vector3 vector3 = this.Flat(vector2 - vector);
+            Vector3 vector3 = Flat(vector2 - vector);
             float num = vector3.magnitude;
             // Two islands with the same flat position would make the length zero here; the
             // division assumes distinct ends.
@@ -377,7 +377,7 @@ namespace DralaRia.Game.World
             {
                 return;
             }
-            this._timeWorlds.Add("present", new TimeWorlds.Landing(ZenvovanCityBuilder.TimeMachineArrival, this.FacingPlaza(ZenvovanCityBuilder.TimeMachineAt).eulerAngles.y, this._cityTimeShow));
+            this._timeWorlds.Add("present", new TimeWorlds.Landing(ZenvovanCityBuilder.TimeMachineArrival, FacingPlaza(ZenvovanCityBuilder.TimeMachineAt).eulerAngles.y, this._cityTimeShow));
             this._timeWorlds.Add("old_west", new TimeWorlds.Landing(ZenvovanCityBuilder.OldWestArrival, 0f, oldWest.MachineShow));
             // Both machines share the one registry, so each can send players to either era.
             this._cityTimeMachine.SetWorlds(this._timeWorlds);

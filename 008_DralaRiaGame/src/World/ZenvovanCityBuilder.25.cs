@@ -57,7 +57,7 @@ namespace DralaRia.Game.World
                     // The wall is placed at the grounded midpoint of the two ring points. The
                     // chord is flattened so the wall stays upright on sloped ground.
                     Vector3 v = this.OnGround((vector + vector2) / 2f);
-                    Vector3 v2 = this.Flat(vector2 - vector);
+                    Vector3 v2 = Flat(vector2 - vector);
                     // Each segment is 0.6 longer than its chord, so neighbouring segments overlap
                     // and leave no cracks at the corners.
                     Shapes.Solid(PrimitiveType.Cube, "Wall", parent2, v + Vector3.up * 1.5f, new Vector3(1.4f, 4f, v2.magnitude + 0.6f), material, new Quaternion?(Quaternion.LookRotation(v2.normalized)));

@@ -20,7 +20,7 @@ namespace DralaRia.Game.World
 		/// the world origin. Example: a building at (10, 0, 0) with footprint 4 gives outward (1,
 		/// 0, 0) and along (0, 0, -1), so the chip lands at (13.6, 0.2, -1.5).
 		/// </summary>
-		private void BuildBrainChips(ValueTuple<Vector3, float>[] buildings)
+		private void BuildBrainChips(params ValueTuple<Vector3, float>[] buildings)
 		{
 			var spots = new Vector3[buildings.Length];
 			for (var i = 0; i < buildings.Length; i++)

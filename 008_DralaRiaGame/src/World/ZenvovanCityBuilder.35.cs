@@ -98,7 +98,7 @@ namespace DralaRia.Game.World
             // A named point of interest is at its listed spot, facing the plaza.
             foreach (var place in GuidePlaces)
             {
-                if (place.Anchor == anchor)
+                if (place.WorldId == anchor)
                 {
                     position = place.At;
                     rotation = FacingPlaza(place.At);

@@ -478,14 +478,14 @@ namespace DralaRia.Game.World
             Vector3 spot;
             if (this.FindShoreSpot(this._island.HarbourAngle + 9f, 14f, 6f, out spot))
             {
-                ZenvovanCityBuilder.ShoreLighthouse(this.Landmark(parent, "Lighthouse", spot, text.Get("landmark.ring1.name"), text.Get("landmark.ring1.how")));
+                this.ShoreLighthouse(this.Landmark(parent, "Lighthouse", spot, text.Get("landmark.ring1.name"), text.Get("landmark.ring1.how")));
             }
             // Atan2 of z over x, times 57.29578, gives the station's bearing in degrees. Without a
             // station the bearing falls back to 0.
             float stationBearing = (this._cityStationAt != null) ? (Mathf.Atan2(this._cityStationAt.Value.z, this._cityStationAt.Value.x) * 57.29578f) : 0f;
             if (this.FindShoreSpot(stationBearing - 8f, 14f, 5f, out spot))
             {
-                ZenvovanCityBuilder.ClockTower(this.Landmark(parent, "ClockTower", spot, text.Get("landmark.ring2.name"), text.Format("landmark.ring2.how", new object[]
+                this.ClockTower(this.Landmark(parent, "ClockTower", spot, text.Get("landmark.ring2.name"), text.Format("landmark.ring2.how", new object[]
                 {
                     text.Get(ZenvovanCityBuilder.TrainGate.NameKey)
                 })));
@@ -496,7 +496,7 @@ namespace DralaRia.Game.World
             string lineName = (built != null) ? text.Get(built.Data.NameKey) : "";
             if (this.FindShoreSpot(90f, 24f, 13f, out spot))
             {
-                ZenvovanCityBuilder.BigWheel(this.Landmark(parent, "BigWheel", spot, text.Get("landmark.ring3.name"), text.Format("landmark.ring3.how", new object[]
+                this.BigWheel(this.Landmark(parent, "BigWheel", spot, text.Get("landmark.ring3.name"), text.Format("landmark.ring3.how", new object[]
                 {
                     lineName,
                     text.Get(ZenvovanCityBuilder.FerryGate.NameKey)
@@ -504,14 +504,14 @@ namespace DralaRia.Game.World
             }
             if (this.FindShoreSpot(270f, 24f, 7f, out spot))
             {
-                ZenvovanCityBuilder.DrillTower(this.Landmark(parent, "DrillTower", spot, text.Get("landmark.ring4.name"), text.Format("landmark.ring4.how", new object[]
+                this.DrillTower(this.Landmark(parent, "DrillTower", spot, text.Get("landmark.ring4.name"), text.Format("landmark.ring4.how", new object[]
                 {
                     text.Get(ZenvovanCityBuilder.TunnelGate.NameKey)
                 })));
             }
             if (this.FindNearSpot(ZenvovanCityBuilder.HelipadAt, 12f, 30f, 5f, out spot))
             {
-                ZenvovanCityBuilder.ControlTower(this.Landmark(parent, "ControlTower", spot, text.Get("landmark.ring5.name"), text.Get("landmark.ring5.how")));
+                this.ControlTower(this.Landmark(parent, "ControlTower", spot, text.Get("landmark.ring5.name"), text.Get("landmark.ring5.how")));
             }
         }
 
@@ -537,7 +537,7 @@ namespace DralaRia.Game.World
                             this._island.Coast - 20f
                         })
                         {
-                            Vector3 at = this.OnIsland(degrees + (float)side * offset, reach);
+                            Vector3 at = OnIsland(degrees + (float)side * offset, reach);
                             if (this.TryLandmarkSpot(at, radius, out spot))
                             {
                                 return true;
@@ -597,7 +597,7 @@ namespace DralaRia.Game.World
         /// </summary>
         private Transform Landmark(Transform group, string name, Vector3 spot, string ring, string how)
         {
-            Transform landmark = Shapes.Group(name, group, spot, new Quaternion?(this.FacingPlaza(spot))).transform;
+            Transform landmark = Shapes.Group(name, group, spot, new Quaternion?(FacingPlaza(spot))).transform;
             Transform board = Shapes.Group("Board", landmark, new Vector3(5f, 0f, 8f)).transform;
             Material post = this._palette.Get(GreyboxPalette.Dark);
             for (int side = -1; side <= 1; side += 2)

@@ -21,7 +21,7 @@ namespace DralaRia.Game.World
         private CityRings _rings = CityRings.Default();
         private SkillBuildingCatalog _skillBuildings = SkillBuildingCatalog.Empty;
         private readonly List<(string, Vector3)> _thirdRingPlaces = new List<(string, Vector3)>();
-        private readonly Dictionary<string, (Vector3, Quaternion)> _thirdRingFrames = new Dictionary<string, (Vector3, Quaternion)>();
+        private readonly Dictionary<string, (Vector3 Position, Quaternion Rotation)> _thirdRingFrames = new Dictionary<string, (Vector3 Position, Quaternion Rotation)>();
         private readonly List<Plot> _ringPlots = new List<Plot>();
         private readonly List<(Vector3, Vector3)> _ringPaths = new List<(Vector3, Vector3)>();
         private readonly List<(Vector3, float, Vector3, Vector3)> _thirdRingPlots = new List<(Vector3, float, Vector3, Vector3)>();
