@@ -63,3 +63,8 @@ public readonly struct GuideRequestedEvent : IGameEvent
     public readonly string PlaceId;
     public GuideRequestedEvent(string placeId) => PlaceId = placeId;
 }
+
+/// <summary>A character's line asked the player for a report (the dialogue effect "report").</summary>
+public readonly struct FeedbackRequestedEvent : IGameEvent
+{
+}
