@@ -494,9 +494,9 @@ namespace DralaRia.Game.World
                 Quaternion.Euler(0f, -20f, 0f)).transform;
             var wood = _palette.Get(new Color(0.7f, 0.45f, 0.28f));
             Shapes.Bevel("Floor", stage, new Vector3(0f, 0.25f, 0f), new Vector3(4.2f, 0.5f, 2.6f), 0.06f, wood,
-                solid: true);
+                solid: false);
             Shapes.Bevel("Back", stage, new Vector3(0f, 1.7f, -1.2f), new Vector3(4.2f, 2.4f, 0.15f), 0.05f,
-                _palette.Get(new Color(0.55f, 0.3f, 0.6f)), solid: true);
+                _palette.Get(new Color(0.55f, 0.3f, 0.6f)), solid: false);
 
             // A row of lights along the back; the delivered instruments stand on
             // their stands, hidden until they are brought.
@@ -668,9 +668,9 @@ namespace DralaRia.Game.World
                 default:
                     var amber = _palette.Get(new Color(0.85f, 0.5f, 0.2f));
                     Shapes.Visual(PrimitiveType.Sphere, "Body", parent, new Vector3(0f, 0.08f, -0.12f),
-                        new Vector3(0.36f, 0.12f, 0.36f), amber, smooth: true);
+                        new Vector3(0.36f, 0.12f, 0.36f), amber);
                     Shapes.Visual(PrimitiveType.Sphere, "Waist", parent, new Vector3(0f, 0.08f, 0.1f),
-                        new Vector3(0.28f, 0.12f, 0.26f), amber, smooth: true);
+                        new Vector3(0.28f, 0.12f, 0.26f), amber);
                     Shapes.Visual(PrimitiveType.Cylinder, "Hole", parent, new Vector3(0f, 0.145f, -0.02f),
                         new Vector3(0.1f, 0.005f, 0.1f), _palette.Get(GreyboxPalette.Dark));
                     Shapes.Visual(PrimitiveType.Cube, "Neck", parent, new Vector3(0f, 0.1f, 0.42f),
