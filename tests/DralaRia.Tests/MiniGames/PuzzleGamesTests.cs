@@ -2,9 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DralaRia.MiniGames.Code;
+using DralaRia.MiniGames.Fall;
+using DralaRia.MiniGames.Flow;
 using DralaRia.MiniGames.Hunt;
 using DralaRia.MiniGames.Jug;
+using DralaRia.MiniGames.Merge;
 using DralaRia.MiniGames.Mines;
+using DralaRia.MiniGames.Nono;
 using DralaRia.MiniGames.Pantry;
 using Xunit;
 
@@ -127,6 +131,93 @@ namespace DralaRia.Tests.MiniGames
                 game.Press(game.Sink);
             }
             Assert.Equal(JugGame.Step.Wrong, game.Current);
+            Minis.Finished(game, 1, 1);
+        }
+
+        [Fact]
+        public void BlocksDroppedOnTheirPartnersMakeTheTotalAndSlipsPileUp()
+        {
+            var game = Minis.Start<FallGame>(Minis.Factory(), "fall.total");
+            while (game.Current == FallGame.Step.Falling)
+            {
+                var open = Enumerable.Range(0, FallGame.Columns).Where(c => game.Floor(c) >= game.Row).ToList();
+                game.DropOn(open.Where(c => game.Piles[c].Count > 0 && game.Piles[c][^1] + game.Block == game.Total)
+                    .Concat(open.Where(c => game.Piles[c].Count == 0)).Concat(open).First());
+            }
+            Assert.Equal(FallGame.Step.Right, game.Current);
+
+            Minis.TickUntil(game, () => game.Current == FallGame.Step.Falling);
+            while (game.Current == FallGame.Step.Falling)
+            {
+                var open = Enumerable.Range(0, FallGame.Columns).Where(c => game.Floor(c) >= game.Row).ToList();
+                game.DropOn(open.Where(c => game.Piles[c].Count > 0 && game.Piles[c][^1] + game.Block != game.Total).Concat(open).First());
+            }
+            Assert.Equal(FallGame.Step.Wrong, game.Current);
+            Minis.Finished(game, 1, 1);
+        }
+
+        [Fact]
+        public void SlidesThatJoinPairsReachTheCountAndIdleSlidesRunOut()
+        {
+            var game = Minis.Start<MergeGame>(Minis.Factory(), "merge.bonds");
+            var ways = new[] { (1, 0), (-1, 0), (0, 1), (0, -1) };
+            // The pairs a slide joins, or -1 when nothing moves.
+            int Made(int[] board, (int, int) way) { var made = new List<int>(); return MergeGame.Slide(board, game.Target, way.Item1, way.Item2, made) ? made.Count / 2 : -1; }
+            while (game.Current == MergeGame.Step.Sliding)
+            {
+                var best = ways.OrderByDescending(w =>
+                {
+                    var board = (int[])game.Board.Clone();
+                    int first = Made(board, w);
+                    return first < 0 ? -100 : 10 * first + ways.Max(w2 => Made((int[])board.Clone(), w2));
+                }).First();
+                game.Move(best.Item1, best.Item2);
+            }
+            Assert.Equal(MergeGame.Step.Right, game.Current);
+
+            Minis.TickUntil(game, () => game.Current == MergeGame.Step.Sliding);
+            while (game.Current == MergeGame.Step.Sliding)
+            {
+                var idle = ways.OrderBy(w => Made((int[])game.Board.Clone(), w) == 0 ? 0 : 1).First();
+                game.Move(idle.Item1, idle.Item2);
+            }
+            Assert.Equal(MergeGame.Step.Wrong, game.Current);
+            Minis.Finished(game, 1, 1);
+        }
+
+        [Fact]
+        public void PaintingThePictureSolvesItAndWrongSquaresUseUpTheMistakes()
+        {
+            var game = Minis.Start<NonoGame>(Minis.Factory(), "nono.picture");
+            Assert.True(NonoGame.Solvable(game.Size, game.Picture));
+            for (int square = 0; square < game.Picture.Length; square++)
+                if (game.Picture[square]) game.Paint(square);
+            Assert.Equal(NonoGame.Step.Right, game.Current);
+
+            Minis.TickUntil(game, () => game.Current == NonoGame.Step.Solving);
+            for (int square = 0; square < game.Picture.Length && game.Current == NonoGame.Step.Solving; square++)
+                if (!game.Picture[square]) game.Paint(square);
+            Assert.Equal(NonoGame.Step.Wrong, game.Current);
+            Minis.Finished(game, 1, 1);
+        }
+
+        [Fact]
+        public void DrawingEveryWayJoinsTheDotsAndTooMuchRubbingLosesTheBoard()
+        {
+            var game = Minis.Start<FlowGame>(Minis.Factory(), "flow.pairs");
+            foreach (var way in game.Solution)
+                foreach (int square in way) game.Tap(square);
+            Assert.Equal(FlowGame.Step.Right, game.Current);
+
+            Minis.TickUntil(game, () => game.Current == FlowGame.Step.Solving);
+            var first = game.Solution[0];
+            while (game.Current == FlowGame.Step.Solving)
+            {
+                game.Tap(first[0]);
+                game.Tap(first[1]);
+                game.Tap(first[0]);
+            }
+            Assert.Equal(FlowGame.Step.Wrong, game.Current);
             Minis.Finished(game, 1, 1);
         }
     }
