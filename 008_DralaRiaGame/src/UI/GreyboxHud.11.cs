@@ -1,7 +1,5 @@
 using DralaRia.Content;
-using DralaRia.Game.Avatar;
 using DralaRia.Game.Controls;
-using DralaRia.Game.Presentation;
 using DralaRia.Progression;
 using UnityEngine;
 

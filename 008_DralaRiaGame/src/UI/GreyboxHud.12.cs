@@ -1,8 +1,6 @@
 using DralaRia.Content;
 using DralaRia.Game.Controls;
-using DralaRia.Game.Session;
 using DralaRia.MiniGames.Questions;
-using DralaRia.MiniGames.Runner;
 using DralaRia.Missions;
 using UnityEngine;
 using Object = UnityEngine.Object;

@@ -1,14 +1,8 @@
 using System;
 using DralaRia.Content;
-using DralaRia.Game.App;
 using DralaRia.Game.Controls;
-using DralaRia.Game.Runtime;
-using DralaRia.MiniGames.Committing;
-using DralaRia.MiniGames.Grammar;
-using DralaRia.MiniGames.Misc;
 using DralaRia.MiniGames.Questions;
 using DralaRia.MiniGames.Runtime;
-using DralaRia.MiniGames.Sequencing;
 using UnityEngine;
 
 namespace DralaRia.Game.UI

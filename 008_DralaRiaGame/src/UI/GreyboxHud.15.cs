@@ -1,6 +1,5 @@
 using DralaRia.Content;
 using DralaRia.Game.Controls;
-using DralaRia.Game.Flow;
 using DralaRia.MiniGames.ClockStop;
 using DralaRia.MiniGames.Games;
 using DralaRia.MiniGames.Questions;

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using DralaRia.Content;
-using DralaRia.Core.Feedback;
 using DralaRia.Dialogue;
-using DralaRia.Game.Audio;
 using DralaRia.Game.Controls;
 using DralaRia.Game.World;
 using DralaRia.MiniGames.CoinRain;

@@ -28,9 +28,9 @@ namespace DralaRia.Game.UI
                 // For example, 2.5 s left of 10 gives 0.25, which is under 0.3, so the bar turns
                 // Wrong.
                 var frac = (float)(game.TimeLeft / game.TimeLimit);
-                Panel(new Rect(body.x + 80f, y, body.width - 160f, 12f), new Color(1f, 1f, 1f, 0.12f), active: false);
+                Panel(new Rect(body.x + 80f, y, body.width - 160f, 12f), new Color(1f, 1f, 1f, 0.12f), shadow: false);
                 // The 12-pixel minimum keeps a visible sliver until the time reaches zero.
-                if (frac > 0) Panel(new Rect(body.x + 80f, y, Mathf.Max(12f, (body.width - 160f) * frac), 12f), frac < 0.3f ? Wrong : Sun, active: false);
+                if (frac > 0) Panel(new Rect(body.x + 80f, y, Mathf.Max(12f, (body.width - 160f) * frac), 12f), frac < 0.3f ? Wrong : Sun, shadow: false);
             }
             y += 24f;
             // The stage reserves 64 pixels for the button row plus a 16-pixel margin. It never
@@ -50,8 +50,8 @@ namespace DralaRia.Game.UI
             {
                 var card = new Rect(left + pad * (padWidth + gap), stage.y, padWidth, stage.height);
                 var frame = showCursor && game.Cursor == pad ? Sun : new Color(1f, 1f, 1f, 0.22f);
-                Panel(new Rect(card.x - 5f, card.y - 5f, card.width + 10f, card.height + 10f), frame, active: true);
-                Panel(card, new Color(0.14f, 0.16f, 0.24f, 0.96f), active: false);
+                Panel(new Rect(card.x - 5f, card.y - 5f, card.width + 10f, card.height + 10f), frame, shadow: true);
+                Panel(card, new Color(0.14f, 0.16f, 0.24f, 0.96f), shadow: false);
                 // During Reveal the dots show the counted answer. Otherwise they show the child's
                 // taps so far.
                 var count = reveal ? game.Counted(pad) : game.Taps[pad];
@@ -109,7 +109,7 @@ namespace DralaRia.Game.UI
                 {
                     Dot(new Rect(icon.x + size * 0.14f, icon.y + size * 0.04f, size * 0.72f, size * 0.72f), lit ? Color.white : DrumBell);
                     Bar(new Rect(icon.x + size * 0.14f, icon.y + size * 0.4f, size * 0.72f, size * 0.36f), lit ? Color.white : DrumBell);
-                    Panel(new Rect(icon.x + size * 0.04f, icon.y + size * 0.72f, size * 0.92f, size * 0.12f), DrumBellDark, active: false);
+                    Panel(new Rect(icon.x + size * 0.04f, icon.y + size * 0.72f, size * 0.92f, size * 0.12f), DrumBellDark, shadow: false);
                     Dot(new Rect(icon.center.x - size * 0.08f, icon.y + size * 0.82f, size * 0.16f, size * 0.16f), DrumBellDark);
                 }
                 // Pads map to options 1 upward. The action buttons use 200 to 202, so the two
@@ -177,8 +177,8 @@ namespace DralaRia.Game.UI
             {
                 var frac = (float)(game.TimeLeft / game.TimeLimit);
                 var bar = new Rect(body.x + 80f, y, body.width - 160f, 12f);
-                Panel(new Rect(bar.x - 3f, bar.y - 3f, bar.width + 6f, bar.height + 6f), new Color(0.25f, 0.12f, 0.2f, 0.6f), active: false);
-                if (frac > 0) Panel(new Rect(bar.x, bar.y, Mathf.Max(12f, bar.width * frac), bar.height), frac < 0.3f ? Wrong : Sun, active: false);
+                Panel(new Rect(bar.x - 3f, bar.y - 3f, bar.width + 6f, bar.height + 6f), new Color(0.25f, 0.12f, 0.2f, 0.6f), shadow: false);
+                if (frac > 0) Panel(new Rect(bar.x, bar.y, Mathf.Max(12f, bar.width * frac), bar.height), frac < 0.3f ? Wrong : Sun, shadow: false);
             }
             y += 24f;
             var buttonsHeight = MusicButtonsHeight;
@@ -195,7 +195,7 @@ namespace DralaRia.Game.UI
             {
                 var card = new Rect(left + pad * (padWidth + gap), stage.y, padWidth, stage.height);
                 if (showCursor && game.Cursor == pad)
-                    Panel(new Rect(card.x - 6f, card.y - 6f, card.width + 12f, card.height + 12f), new Color(Sun.r, Sun.g, Sun.b, 0.28f), active: true);
+                    Panel(new Rect(card.x - 6f, card.y - 6f, card.width + 12f, card.height + 12f), new Color(Sun.r, Sun.g, Sun.b, 0.28f), shadow: true);
                 var count = reveal ? game.Counted(pad) : game.Taps[pad];
                 // The count seen last frame is tracked per pad, for the first two pads only. The
                 // pop time is restarted only when the count grows, so wiping does not animate.
@@ -357,7 +357,7 @@ namespace DralaRia.Game.UI
             var ask = _text.Format("fall.ask", game.Total.ToString(), game.Made.ToString(), 4.ToString());
             var bad = new Rect(body.x + 30f, y, body.width - 60f, _upright ? 130f : 84f);
             Panel(new Rect(bad.x - 5f, bad.y - 5f, bad.width + 10f, bad.height + 10f), Sun, true);
-            Panel(bad, Ink, active: false);
+            Panel(bad, Ink, shadow: false);
             var goalBox = new Rect(bad.x + 16f, bad.y + 4f, bad.width - 32f, bad.height - 8f);
             UiText.Label(goalBox, ask, FitStyle(_catchAsk, ask, goalBox));
             y = bad.yMax + 8f;
@@ -377,8 +377,8 @@ namespace DralaRia.Game.UI
             if (game.TimeLimit > 0)
             {
                 var frac = (float)(game.TimeLeft / game.TimeLimit);
-                Panel(new Rect(body.x + 80f, y, body.width - 160f, 12f), new Color(1f, 1f, 1f, MergeSlideTime), active: false);
-                if (frac > 0) Panel(new Rect(body.x + 80f, y, Mathf.Max(12f, (body.width - 160f) * frac), 12f), frac < 0.3f ? Wrong : Sun, active: false);
+                Panel(new Rect(body.x + 80f, y, body.width - 160f, 12f), new Color(1f, 1f, 1f, MergeSlideTime), shadow: false);
+                if (frac > 0) Panel(new Rect(body.x + 80f, y, Mathf.Max(12f, (body.width - 160f) * frac), 12f), frac < 0.3f ? Wrong : Sun, shadow: false);
                 y += 20f;
             }
             var well = new Rect(body.x + 16f, y, body.width - 32f, Mathf.Max(200f, body.yMax - y - 6f));
@@ -388,7 +388,7 @@ namespace DralaRia.Game.UI
             var slot = cell * 1.5f;
             var board = new Rect(well.center.x - slot * 5f / 2f, well.y + (well.height - cell * 6f) / 2f,
                 slot * 5f, cell * 6f);
-            Panel(new Rect(board.x - 6f, board.y - 6f, board.width + 12f, board.height + 12f), Ink, active: true);
+            Panel(new Rect(board.x - 6f, board.y - 6f, board.width + 12f, board.height + 12f), Ink, shadow: true);
             var numberStyle = new GUIStyle(_cellText) { alignment = TextAnchor.MiddleCenter, fontSize = Mathf.Clamp(Mathf.RoundToInt(cell * 0.5f), 18, 48) };
             numberStyle.normal.textColor = CellInk;
             for (var column = 0; column < 5; column++)
@@ -402,7 +402,7 @@ namespace DralaRia.Game.UI
                 for (var row = 0; row < heap.Count && row < 6; row++)
                 {
                     var tile = new Rect(cellRect.x + 5f, board.yMax - (row + 1) * cell + 4f, slot - 10f, cell - 8f);
-                    Panel(tile, new Color(0.97f, 0.95f, 0.86f), active: false);
+                    Panel(tile, new Color(0.97f, 0.95f, 0.86f), shadow: false);
                     UiText.Label(tile, heap[row].ToString(), numberStyle);
                 }
                 // Columns map to options 1 to 5 so the child can steer the block by tapping a
@@ -413,8 +413,8 @@ namespace DralaRia.Game.UI
             if (falling && game.Block > 0)
             {
                 var block = new Rect(board.x + game.Column * slot + 5f, board.y + game.Row * cell + 4f, slot - 10f, cell - 8f);
-                Panel(new Rect(block.x - 4f, block.y - 4f, block.width + 8f, block.height + 8f), Sun, active: true);
-                Panel(block, new Color(1f, 0.97f, 0.8f), active: false);
+                Panel(new Rect(block.x - 4f, block.y - 4f, block.width + 8f, block.height + 8f), Sun, shadow: true);
+                Panel(block, new Color(1f, 0.97f, 0.8f), shadow: false);
                 UiText.Label(block, game.Block.ToString(), numberStyle);
             }
         }

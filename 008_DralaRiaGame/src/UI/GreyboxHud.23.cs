@@ -1,21 +1,10 @@
 using System.Collections.Generic;
 using DralaRia.Content;
 using DralaRia.Core;
-using DralaRia.Core.Bootstrap;
-using DralaRia.Core.Locale;
-using DralaRia.Core.Scenes;
-using DralaRia.Core.Tasks;
 using DralaRia.Feedback;
-using DralaRia.Game.Actors;
 using DralaRia.Game.Controls;
 using DralaRia.Learning;
-using DralaRia.MiniGames.Counting;
-using DralaRia.MiniGames.Fractions;
-using DralaRia.MiniGames.MatchChallenge;
 using DralaRia.MiniGames.Maze;
-using DralaRia.MiniGames.Reading;
-using DralaRia.MiniGames.Writing;
-using DralaRia.MiniGames.WordBuilder;
 using UnityEngine;
 
 namespace DralaRia.Game.UI

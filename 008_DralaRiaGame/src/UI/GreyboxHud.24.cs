@@ -14,7 +14,7 @@ namespace DralaRia.Game.UI
             Color slot = Color.Lerp(_formatAccent, UnityEngine.Color.black, 0.45f);
 
             // A glowing coloured frame around the whole crate.
-            Panel(new Rect(bin.x - 6f, bin.y - 6f, bin.width + 12f, bin.height + 12f), highlight, soft: true);
+            Panel(new Rect(bin.x - 6f, bin.y - 6f, bin.width + 12f, bin.height + 12f), highlight, shadow: true);
 
             // The outer wall of the crate (darker front) and its partitions.
             Panel(bin, side, false);
@@ -40,17 +40,17 @@ namespace DralaRia.Game.UI
         void FallingCardPlain(Rect rect, Color rim)
         {
             // A glow in the rim colour behind the falling card.
-            Panel(new Rect(rect.x - 5f, rect.y - 5f, rect.width + 10f, rect.height + 10f), rim, soft: true);
+            Panel(new Rect(rect.x - 5f, rect.y - 5f, rect.width + 10f, rect.height + 10f), rim, shadow: true);
 
             // A plain white card.
-            Panel(rect, new Color(0.97f, 0.97f, 1f, 0.97f), soft: true);
+            Panel(rect, new Color(0.97f, 0.97f, 1f, 0.97f), shadow: true);
         }
         void DrawWoodTilePlain(Rect tile, bool lit)
         {
             Color face = lit ? Sun : Wood;
 
             // A dark shadow under the tile, then its face.
-            Panel(new Rect(tile.x, tile.y + 5f, tile.width, tile.height), WoodDark, soft: true);
+            Panel(new Rect(tile.x, tile.y + 5f, tile.width, tile.height), WoodDark, shadow: true);
             Panel(tile, face, false);
 
             // A few wavy grain lines across the face.
@@ -100,7 +100,7 @@ namespace DralaRia.Game.UI
 
             // The pond: a still-water window holding the lily pads.
             Rect pondArea = new Rect(body.x + 16f, top, body.width - 32f, Mathf.Max(220f, body.yMax - top - 76f - 18f));
-            Panel(new Rect(pondArea.x - 5f, pondArea.y - 5f, pondArea.width + 10f, pondArea.height + 10f), new Color(1f, 1f, 1f, 0.22f), soft: true);
+            Panel(new Rect(pondArea.x - 5f, pondArea.y - 5f, pondArea.width + 10f, pondArea.height + 10f), new Color(1f, 1f, 1f, 0.22f), shadow: true);
             Panel(pondArea, FrogWater);
 
             if (hearing)
@@ -199,7 +199,7 @@ namespace DralaRia.Game.UI
 
             // A button to hear the pitch again.
             string replay = _text.Get("piano.again");
-            float width = PillSize(null, replay, _choice);
+            float width = PillSize(null, replay, _choice, 52f);
             Rect again = new Rect(body.center.x - (width / 2f), pondArea.yMax + 12f, width, 52f);
             Pill(again, null, replay, _choice, Ink, false);
             // Option 200 stands apart from the pad options, which run from 1 to the note count.
@@ -513,7 +513,7 @@ namespace DralaRia.Game.UI
             {
                 float width = Mathf.Min(body.width - 40f, 900f);
                 Rect drawn = new Rect(body.center.x - width / 2f, top, width, _upright ? 170f : 120f);
-                Panel(new Rect(drawn.x - 5f, drawn.y - 5f, drawn.width + 10f, drawn.height + 10f), _formatAccent, soft: true);
+                Panel(new Rect(drawn.x - 5f, drawn.y - 5f, drawn.width + 10f, drawn.height + 10f), _formatAccent, shadow: true);
                 Panel(drawn, Ink);
                 DrawPicture(new Rect(drawn.x + 10f, drawn.y + 8f, drawn.width - 20f, drawn.height - 16f), question.Picture);
                 top = drawn.yMax + 12f;
@@ -617,7 +617,7 @@ namespace DralaRia.Game.UI
                 Bar(new Rect(gateX + laneWidth / 2f - post, postTop, post, gateHeight), colour == Cell ? Rail : colour);
 
                 Rect sign = new Rect(gateX - laneWidth / 2f, postTop - (gateDepth * 0.5f), laneWidth, gateDepth);
-                Panel(new Rect(sign.x - 4f, sign.y - 4f, sign.width + 8f, sign.height + 8f), colour == Cell ? _formatAccent : colour, soft: true);
+                Panel(new Rect(sign.x - 4f, sign.y - 4f, sign.width + 8f, sign.height + 8f), colour == Cell ? _formatAccent : colour, shadow: true);
                 Panel(sign, new Color(0.97f, 0.97f, 1f, 0.98f), false);
                 Rect inner = new Rect(sign.x + 8f, sign.y + 4f, sign.width - 16f, sign.height - 8f);
                 if (numbered)

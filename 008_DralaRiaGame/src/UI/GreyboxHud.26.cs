@@ -1,16 +1,10 @@
 using System;
-using DralaRia.Codes;
-using DralaRia.Codes.Encodings;
 using DralaRia.Content;
 using DralaRia.Game.Controls;
-using DralaRia.KidMail;
-using DralaRia.KidMail.Generation;
 using DralaRia.Learning;
 using DralaRia.MiniGames;
 using DralaRia.MiniGames.Games;
 using DralaRia.MiniGames.Hidden;
-using DralaRia.MiniGames.Rhyme;
-using DralaRia.MiniGames.Shapes;
 using UnityEngine;
 
 namespace DralaRia.Game.UI

@@ -4,9 +4,7 @@ using DralaRia.Dialogue;
 using DralaRia.Feedback;
 using DralaRia.Game.Controls;
 using DralaRia.Game.Interaction;
-using DralaRia.Game.Mechanisms;
 using DralaRia.Game.Player;
-using DralaRia.Game.Props;
 using DralaRia.Game.World;
 using DralaRia.Learning;
 using DralaRia.Missions;
@@ -215,8 +213,8 @@ namespace DralaRia.Game.UI
         /// <summary>Nine-slice drawing of a source rect of the picture: l, t, r
         /// and b are the source borders, scaled by scale (less when the rect is
         /// too small); only the middle stretches. Draws on repaint only.</summary>
-        private static void ArtSliceSource(Rect rect, Texture2D picture, Rect source, float l, float t,
-            float r, float b, float scale)
+        private static void ArtSliceSource(Rect rect, Texture2D picture, Rect source, float l = 0f, float t = 0f,
+            float r = 0f, float b = 0f, float scale = 1f)
         {
             // Skipped outside repaint, so layout and input passes draw nothing. Also skipped for a
             // missing picture or an empty rect.

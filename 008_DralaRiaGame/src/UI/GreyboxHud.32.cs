@@ -87,7 +87,7 @@ namespace DralaRia.Game.UI
             EnsureMapStyles();
             var map = _player.Map;
             var card = new Rect(CardPad, CardPad, width - 48f, height - 48f);
-            Panel(card, Ink, bordered: true);
+            Panel(card, Ink, shadow: true);
 
             UiText.Label(new Rect(card.x + 32f, card.y + 14f, card.width - 64f, 54f),
                 _text.Get("hud.map.title"), _title);
@@ -122,7 +122,7 @@ namespace DralaRia.Game.UI
             map.Aspect = mapRect.width / Mathf.Max(1f, mapRect.height);
             if (sheet == null || sheet.Texture == null)
             {
-                Panel(mapRect, new Color(0, 0, 0, 0.25f), bordered: false);
+                Panel(mapRect, new Color(0, 0, 0, 0.25f), shadow: false);
                 UiText.Label(mapRect, _text.Get("hud.map.none"), _mapNone);
                 return;
             }
@@ -132,6 +132,11 @@ namespace DralaRia.Game.UI
             float mpu = map.Span / mapRect.height;
             float worldWidth = mapRect.width * mpu;
             var centre = map.Centre;
+            // A world spot (X, Z) to its point on the map; screen y runs down while world Z runs
+            // up, as for the mouse below. Only points on the map rect are drawn.
+            Vector2 toScreen(Vector3 world) => new Vector2(mapRect.center.x + (world.x - centre.x) / mpu,
+                                                           mapRect.center.y - (world.z - centre.y) / mpu);
+            bool KeepOn(Vector2 spot) => mapRect.Contains(spot);
             // The UV rectangle picks the visible part of the sheet in 0 to 1 coordinates; as an
             // example, a centre in the middle of a 1000 m sheet with a 200 m view gives a y from
             // 0.4 of height 0.2.
@@ -327,7 +332,7 @@ namespace DralaRia.Game.UI
             // and below it if it would pass the top.
             if (marking.xMax > mapRect.xMax - 8f) marking.x = c.x - 24f - marking.width;
             if (marking.y < mapRect.y + 8f) marking.y = c.y + 30f;
-            Panel(marking, new Color(Ink.r, Ink.g, Ink.b, 0.85f), bordered: false);
+            Panel(marking, new Color(Ink.r, Ink.g, Ink.b, 0.85f), shadow: false);
             GUI.Label(new Rect(marking.x, marking.y + 4f, marking.width, marking.height), variant, _mapLabel);
 
             // The compass rose in the map's corner: a red needle pointing up, north's letter under it
@@ -421,8 +426,8 @@ namespace DralaRia.Game.UI
             float y = body.y + 70f;
             var prompt = new Rect(body.x + 30f, y, body.width - 60f, _upright ? 110f : 72f);
             Panel(new Rect(prompt.x - 5, prompt.y - 5, prompt.width + 10, prompt.height + 10),
-                scolding && game.Mistake >= 0 ? Wrong : Sun, bordered: true); // red while a mistake is explained
-            Panel(prompt, Ink, bordered: false);
+                scolding && game.Mistake >= 0 ? Wrong : Sun, shadow: true); // red while a mistake is explained
+            Panel(prompt, Ink, shadow: false);
             string question = scolding && game.Mistake >= 0
                 ? _text.Format(round.Bigger ? "maze.why.bigger" : "maze.why.smaller",
                     round.Text(round.Rooms[walked.Count - 1][game.Mistake]), round.Text(round.Before(walked.Count - 1)))
@@ -435,15 +440,15 @@ namespace DralaRia.Game.UI
             {
                 // The share of time left, 1 when full and 0 when run out; red below 0.3.
                 float left = (float)(game.TimeLeft / game.TimeLimit);
-                Panel(new Rect(body.x + 80f, y, body.width - BottomLeftBlock, 12f), new Color(1f, 1f, 1f, MergeSlideTime), bordered: false);
+                Panel(new Rect(body.x + 80f, y, body.width - BottomLeftBlock, 12f), new Color(1f, 1f, 1f, MergeSlideTime), shadow: false);
                 if (left > 0) Panel(new Rect(body.x + 80f, y,
-                    Mathf.Max(12f, (body.width - BottomLeftBlock) * left), 12f), left < 0.3f ? Wrong : Sun, bordered: false);
+                    Mathf.Max(12f, (body.width - BottomLeftBlock) * left), 12f), left < 0.3f ? Wrong : Sun, shadow: false);
                 y += 20f;
             }
 
             // The board takes the rest of the panel
             var board = new Rect(body.x + 20f, y, body.width - 40f, Mathf.Max(220f, body.yMax - y - 6f));
-            Panel(board, MazeGround, bordered: true);
+            Panel(board, MazeGround, shadow: true);
 
             // One column per crossing, between the start plate and the goal
             int cols = round.Crossings + 2;
@@ -489,24 +494,24 @@ namespace DralaRia.Game.UI
                 MazeCorridor(Room(round.Crossings - 1, round.Right[round.Crossings - 1]).center,
                     plate.center, Done, 12f);
 
-            Panel(startPlate, Done, bordered: false);
+            Panel(startPlate, Done, shadow: false);
             UiText.Label(startPlate, round.Text(round.Start), MazeCell(Color.white));
             bool reading = choosing && !TouchControls.Live;     // the keys' cursor is shown only off touch
             for (int crossing = 0; crossing < round.Crossings; crossing++)
                 for (int room = 0; room < round.Rooms[crossing].Length; room++)
                 {
                     var rect = Room(crossing, room);
-                    if (crossing > lit) { Panel(rect, MazeDark, bordered: false); continue; }   // beyond
+                    if (crossing > lit) { Panel(rect, MazeDark, shadow: false); continue; }   // beyond
                     bool trodden = crossing < walked.Count && walked[crossing] == room
                         && !(crossing == walked.Count - 1 && game.Current == DralaRia.MiniGames.Maze.MazeGame.Step.Walk);
                     bool right = room == round.Right[crossing];
                     bool cursor = choosing && crossing == walked.Count;
                     if (reading && cursor && room == game.Cursor)     // the room held down, like a pressed key
-                        Panel(new Rect(rect.x - 6, rect.y - 6, rect.width + 12, rect.height + 12), Sun, bordered: true);
+                        Panel(new Rect(rect.x - 6, rect.y - 6, rect.width + 12, rect.height + 12), Sun, shadow: true);
                     Color fill = trodden && right ? Done : trodden ? Wrong
                         : (done || scolding) && right ? new Color(0.72f, 0.92f, 0.76f)
                         : cursor ? MazeRoom : new Color(0.8f, 0.8f, 0.78f);
-                    Panel(rect, fill, bordered: false);
+                    Panel(rect, fill, shadow: false);
                     string text = round.Text(round.Rooms[crossing][room]);
                     UiText.Label(rect, text, trodden ? MazeCell(Color.white) : MazeCell(CellInk));
                     if (cursor)        // the rooms of the next crossing can be tapped

@@ -296,7 +296,7 @@ namespace DralaRia.Game.UI
             bool choose = deal && !TouchControls.Live;
             // The names are crossed over on purpose: "front" holds the card_back art that is drawn
             // face down, and "back" holds the face art.
-            var front = MiniArt.Get(DuelArt, "card_back"), back = MiniArt.Get(DuelArt, "card_front");
+            Texture2D front = MiniArt.Get(DuelArt, "card_back"), back = MiniArt.Get(DuelArt, "card_front");
             float inset = Mathf.Clamp(cellH * 0.1f, 6f, 14f);
             for (int i = 0; i < count; i++)
             {

@@ -358,7 +358,7 @@ namespace DralaRia.Game.UI
                 }
 
                 Pill(new Rect(body.center.x - width / 2f, body.yMax - LineHeight - bob, width, 76),
-                    KeyText("input.use"), use, _choiceSelected, Sun);
+                    KeyText("input.use"), use, _choiceSelected, Sun, true);
                 return;
             }
 
@@ -389,7 +389,7 @@ namespace DralaRia.Game.UI
             }
 
             Pill(new Rect(body.center.x - width / 2f, body.yMax - 84 - bob, width, 76),
-                KeyText("input.use"), use, _choiceSelected, Sun);
+                KeyText("input.use"), use, _choiceSelected, Sun, true);
         }
 
         /// <summary>Every answer in one row, or each of them on its own under the line.</summary>

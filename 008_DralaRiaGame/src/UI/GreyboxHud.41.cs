@@ -3,8 +3,6 @@ using DralaRia.Content;
 using DralaRia.Learning;
 using DralaRia.MiniGames.Catch;
 using DralaRia.MiniGames.Orbit;
-using DralaRia.MiniGames.Typing;
-using DralaRia.MiniGames.Words;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using DralaRia.MiniGames.Cave;

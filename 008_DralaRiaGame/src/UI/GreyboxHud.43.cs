@@ -2,25 +2,11 @@ using System;
 using DralaRia.Content;
 using DralaRia.Game.Controls;
 using DralaRia.Game.Interaction;
-using DralaRia.Game.Progression;
-using DralaRia.Game.Stats;
 using DralaRia.Missions;
 using DralaRia.MiniGames;
 using DralaRia.MiniGames.Catch;
-using DralaRia.MiniGames.Crossword;
-using DralaRia.MiniGames.Drag;
-using DralaRia.MiniGames.Learn;
-using DralaRia.MiniGames.Matching;
 using DralaRia.MiniGames.Maze;
-using DralaRia.MiniGames.MemoryPairs;
-using DralaRia.MiniGames.Multiple;
 using DralaRia.MiniGames.Order;
-using DralaRia.MiniGames.Sequence;
-using DralaRia.MiniGames.Slider;
-using DralaRia.MiniGames.Speed;
-using DralaRia.MiniGames.Tapping;
-using DralaRia.MiniGames.Typing;
-using DralaRia.Orchestration;
 using UnityEngine;
 
 namespace DralaRia.Game.UI

@@ -3,19 +3,10 @@ using System.Collections.Generic;
 using DralaRia.Content;
 using DralaRia.Dialogue;
 using DralaRia.Game.Controls;
-using DralaRia.MiniGames.Crazy;
-using DralaRia.MiniGames.Duel;
-using DralaRia.MiniGames.Morph;
-using DralaRia.MiniGames.Mouse;
-using DralaRia.MiniGames.Mole;
-using DralaRia.MiniGames.Navigation;
 using DralaRia.MiniGames.Robot;
 using DralaRia.MiniGames.Rope;
 using DralaRia.MiniGames.Safe;
-using DralaRia.MiniGames.Tetris;
 using DralaRia.MiniGames.Tower;
-using DralaRia.MiniGames.Train;
-using DralaRia.MiniGames.Words;
 
 using UnityEngine;
 

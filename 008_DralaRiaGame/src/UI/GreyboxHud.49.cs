@@ -1,12 +1,9 @@
 using System;
 using DralaRia.Content;
 using DralaRia.Core;
-using DralaRia.Core.Gameplay;
 using DralaRia.Game.Controls;
 using DralaRia.Game.Interaction;
 using DralaRia.Game.Player;
-using DralaRia.Game.Save;
-using DralaRia.Game.Themes;
 using DralaRia.Game.World;
 using UnityEngine;
 
@@ -46,7 +43,7 @@ namespace DralaRia.Game.UI
 
             // The shopping card on its own speech bar.
             Rect speech = new Rect(customer.xMax + 16f, top, body.xMax - customer.xMax - 46f, rowHeight);
-            Panel(new Rect(speech.x - 5f, speech.y - 5f, speech.width + 10f, speech.height + 10f), Sun, outlined: true);
+            Panel(new Rect(speech.x - 5f, speech.y - 5f, speech.width + 10f, speech.height + 10f), Sun, shadow: true);
             Panel(speech, new Color(0.99f, 0.98f, 0.94f));
             Dot(new Rect(speech.x - 18f, speech.y + dot * 0.4f, 22f, 22f), new Color(0.99f, 0.98f, 0.94f));
             Rect saidAt = new Rect(speech.x + 14f, speech.y + 6f, speech.width - 28f, speech.height - 12f);
@@ -92,7 +89,7 @@ namespace DralaRia.Game.UI
                 // Precedence: the target is marked as done first, then the wrong pick, then the
                 // cursor. After answering, the cursor is ignored.
                 Color topic = !asking && i == game.Target ? Done : !asking && i == game.Given ? Wrong : drive && game.Cursor == i ? UnityEngine.Color.white : new Color(0.35f, 0.25f, 0.18f);
-                Panel(new Rect(cell.x - 5f, cell.y - 5f, cell.width + 10f, cell.height + 10f), topic, outlined: true);
+                Panel(new Rect(cell.x - 5f, cell.y - 5f, cell.width + 10f, cell.height + 10f), topic, shadow: true);
                 Panel(cell, ShopCard);
                 // The name plate sits at the bottom of the cell, the picture above it, the price on a
                 // tag in the top corner.
@@ -304,7 +301,7 @@ namespace DralaRia.Game.UI
                 Color topic = !asking && i == game.Target ? Done : !asking && i == game.Given ? Wrong : drive && game.Cursor == i ? Sun : Cell;
                 // The outline is drawn only for a highlighted cell. Plain cells show just the
                 // translucent card.
-                if (topic != Cell) Panel(new Rect(cell.x - 6f, cell.y - 6f, cell.width + 12f, cell.height + 12f), new UnityEngine.Color(topic.r, topic.g, topic.b, 0.85f), outlined: true);
+                if (topic != Cell) Panel(new Rect(cell.x - 6f, cell.y - 6f, cell.width + 12f, cell.height + 12f), new UnityEngine.Color(topic.r, topic.g, topic.b, 0.85f), shadow: true);
                 Panel(cell, new UnityEngine.Color(1f, 1f, 1f, 0.28f));
                 // The name plate at the bottom of the cell, the price on a tag in the top corner.
                 float signHeight = Mathf.Min(_upright ? 60f : 50f, cell.height * 0.28f);
@@ -367,7 +364,7 @@ namespace DralaRia.Game.UI
             float panelWidth = Mathf.Min(1040f, width - 80f);
             // The card slides down 40 px into place over its first 0.5 s.
             Rect back = new Rect(width / 2f - panelWidth / 2f, 130f - (1f - Ease(Mathf.Clamp01(age / 0.5f))) * 40f, panelWidth, 340f);
-            Panel(back, Ink, outlined: true);
+            Panel(back, Ink, shadow: true);
 
             Rect eye = new Rect(back.x + 20f, back.y + 20f, 300f, 300f);
             // GUI.DrawTexture draws only on Repaint, so layout and input passes skip it.

@@ -112,7 +112,7 @@ namespace DralaRia.Game.UI
             _slideFullSeen = game.TankFilled;
 
             // Board mount, the empty tile under every cell, then pipes over it.
-            Panel(new Rect(origin.x - 8f, origin.y - 8f, boardW + 16f, boardH + 16f), new Color(0.30f, 0.18f, 0.10f, 0.9f), rounded: true);
+            Panel(new Rect(origin.x - 8f, origin.y - 8f, boardW + 16f, boardH + 16f), new Color(0.30f, 0.18f, 0.10f, 0.9f), shadow: true);
             Texture2D empty = MiniArt.Get(SlideArt, "tile_empty");
             for (int r = 0; r < rows; r++)
             {
@@ -264,7 +264,7 @@ namespace DralaRia.Game.UI
             float top = body.y + 70f;
             string item = _text.Get("snake." + puzzle.PromptKey);
             Rect ask = new Rect(body.x + 30f, top, body.width - 60f, _upright ? 110f : 76f);
-            Panel(new Rect(ask.x - 5f, ask.y - 5f, ask.width + 10f, ask.height + 10f), Sun, rounded: true);
+            Panel(new Rect(ask.x - 5f, ask.y - 5f, ask.width + 10f, ask.height + 10f), Sun, shadow: true);
             Panel(ask, Ink);
             Rect askText = new Rect(ask.x + 16f, ask.y + 4f, ask.width - 32f, ask.height - 8f);
             UiText.Label(askText, item, FitStyle(_catchAsk, item, askText));
@@ -303,7 +303,7 @@ namespace DralaRia.Game.UI
             Rect board = new Rect(grassArea.center.x - cell * cols / 2f, grassArea.y + (grassArea.height - cell * rows) / 2f, cell * cols, cell * rows);
 
             // The grass board as a checkerboard; while eating, every square is a tap target.
-            Panel(new Rect(board.x - 6f, board.y - 6f, board.width + 12f, board.height + 12f), new Color(0.2f, 0.42f, 0.25f), rounded: true);
+            Panel(new Rect(board.x - 6f, board.y - 6f, board.width + 12f, board.height + 12f), new Color(0.2f, 0.42f, 0.25f), shadow: true);
             // 63 is the full 9x7 grid that SnakeCell indexes. Tap options are 1-based, so square 0
             // sends option 1.
             for (int square = 0; square < 63; square++)

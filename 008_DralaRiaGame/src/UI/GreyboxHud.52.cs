@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using DralaRia.Core.Bootstrap;
 using DralaRia.Dialogue;
 using DralaRia.Content;
 using DralaRia.Core;
@@ -9,7 +8,6 @@ using DralaRia.MiniGames;
 using DralaRia.Missions;
 using DralaRia.Feedback;
 using DralaRia.Persistence;
-using DralaRia.Content.Player;
 using DralaRia.Progression;
 using DralaRia.Stats;
 using DralaRia.MiniGames.Games;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DralaRia.Content;
-using DralaRia.Game.Agents;
-using DralaRia.Game.Authoring;
 using DralaRia.Game.Controls;
 using DralaRia.Game.Player;
 using DralaRia.Learning;

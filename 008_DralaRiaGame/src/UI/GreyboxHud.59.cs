@@ -214,7 +214,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
         float left = grid.center.x - (cell * 4 + CardPad) / 2f;
         float area = rowHeight * 5 + 32f;
         // A dark board behind the grid.
-        Panel(new Rect(left - 12, grid.y - 10, cell * 4 + CardPad + CardPad, area + 20), new Color(0.35f, BubbleRise, 0.08f, 0.45f), rounded: true);
+        Panel(new Rect(left - 12, grid.y - 10, cell * 4 + CardPad + CardPad, area + 20), new Color(0.35f, BubbleRise, 0.08f, 0.45f), shadow: true);
         var labels = game.Labels;
         var style = new GUIStyle(_small) { alignment = TextAnchor.MiddleCenter, fontSize = Mathf.RoundToInt(Mathf.Min(40f, rowHeight * 0.42f)), fontStyle = FontStyle.Bold };
         style.normal.textColor = SignInk;
@@ -240,7 +240,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
             if (ring.a > 0)
             {
                 float haloPad = hinted ? 4f + 2f * Mathf.Sin(age * 8f) : 4f;
-                Panel(new Rect(rect.x - haloPad, rect.y - haloPad, rect.width + 2 * haloPad, rect.height + 2 * haloPad), ring, rounded: true);
+                Panel(new Rect(rect.x - haloPad, rect.y - haloPad, rect.width + 2 * haloPad, rect.height + 2 * haloPad), ring, shadow: true);
             }
             bool structural = found && game.Trio.Contains(slot);
             // Each trio tile adds its centre divided by the trio size, so after the loop
@@ -335,7 +335,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
         string exit = _text.Get("wardrobe.exit");
         float titleWidth = _tag.CalcSize(new GUIContent(title)).x + 64;
         var banner = new Rect(width / 2f - titleWidth / 2f, CardDot, titleWidth, 58);
-        Panel(banner, new Color(0.92f, 0.25f, 0.25f), rounded: true);
+        Panel(banner, new Color(0.92f, 0.25f, 0.25f), shadow: true);
         UiText.Label(banner, title, _tag);
         float reserved = ClearOfTouchBelow(0f, width, height - CardPad);
         Rect sheet, preview, exitRect;
@@ -370,12 +370,12 @@ public sealed partial class GreyboxHud : MonoBehaviour
             // Using the event keeps the drag from also reaching controls drawn later.
             slates.Use();
         }
-        Panel(exitRect, Sun, rounded: true);
+        Panel(exitRect, Sun, shadow: true);
         UiText.Label(exitRect, exit, _wardrobeValueLit);
         // Each button returns right after acting, because the menu may have changed and the rest
         // of this pass would draw stale rows.
         if (Button(exitRect, menu.Close)) return;
-        Panel(sheet, Ink, rounded: true);
+        Panel(sheet, Ink, shadow: true);
         var paper = new Rect(sheet.x + 20, sheet.y + 18, sheet.width - 40, sheet.height - OptionChipSize);
         var sections = new Rect(paper.x, paper.y, paper.width, pitch);
         float cutW = (sections.width - 12) / 2;
@@ -462,7 +462,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
 
     bool ScrollChip(Rect rect, string arrow, System.Action act)
     {
-        Panel(rect, Sun, rounded: true);
+        Panel(rect, Sun, shadow: true);
         UiText.Label(rect, arrow, _wardrobeValueLit);
         return Button(rect, act);
     }

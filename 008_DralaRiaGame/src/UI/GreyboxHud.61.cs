@@ -648,7 +648,7 @@ namespace DralaRia.Game.UI
             GUI.color = old;
         }
 
-        void Panel(Rect rect, Color color, bool shadow)
+        void Panel(Rect rect, Color color, bool shadow = false)
         {
             // The smaller nine-slice is used below 70 units on either side, so small chips keep
             // their rounded ends.

@@ -40,8 +40,8 @@ namespace DralaRia.Game.UI
 
         private float _bigFishTrailX = float.NaN;
 
-        private readonly List<(Vector2 where, float at, int color)> _bricksDust =
-            new List<(Vector2 where, float at, int color)>();
+        private readonly List<(Vector2 At, float Born, int Colour)> _bricksDust =
+            new List<(Vector2 At, float Born, int Colour)>();
 
         private Vector2 _bricksBall = new Vector2(float.NaN, 0f);
 
@@ -266,8 +266,8 @@ namespace DralaRia.Game.UI
 
         private float _padFlashAt = -10f;
 
-        private readonly List<(string text, bool done, float at)> _objectiveLines =
-            new List<(string text, bool done, float at)>();
+        private readonly List<(string Text, bool Complete, float Height)> _objectiveLines =
+            new List<(string Text, bool Complete, float Height)>();
 
         private float _objectivesAt = -1f;
 

@@ -586,7 +586,7 @@ namespace DralaRia.Game.UI
 
         // The pipe pictures, with the direction bitmask each one lies in:
         // up 1, right 2, down 4, left 8.
-        private static readonly (string, int)[] SlidePipes =
+        private static readonly (string variant, int rot)[] SlidePipes =
         {
             ("pipe_straight", 10), ("pipe_corner", 12),
             ("pipe_t", 14), ("pipe_cross", 15),
@@ -623,7 +623,7 @@ namespace DralaRia.Game.UI
         /// Each record pairs a rate with two strings. The rates double from 0.5 to 4.0, and the
         /// records are listed in that rising order.
         /// </summary>
-        private static readonly (double rate, string box, string glyph)[] FlashRecords =
+        private static readonly (double Seconds, string Habitants, string Nombres)[] FlashRecords =
         {
             (0.5, "17", "34"),
             (1.0, "21", "52"),

@@ -75,6 +75,9 @@ namespace DralaRia.Game.UI
             // are fractions of the room size.
             GUI.BeginGroup(room);
             float brickWidth = room.width * 0.075f * 2f, brickHeight = room.height * 0.04f * 2f; // twice the size
+            // Bricks are stored row by row, six to a row, at the game's fractions of the room.
+            Rect BrickRect(int i) => new Rect((float)BricksGame.BrickX(i % 6) * room.width - brickWidth / 2f,
+                (float)BricksGame.BrickY(i / 6) * room.height - brickHeight / 2f, brickWidth, brickHeight);
             if (painting)
             {
                 // The last painted brick set is compared with the current one, so each newly

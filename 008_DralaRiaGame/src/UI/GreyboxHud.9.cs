@@ -4,7 +4,6 @@ using DralaRia.Content;
 using DralaRia.Core;
 using DralaRia.Dialogue;
 using DralaRia.Game.Controls;
-using DralaRia.Game.Flow;
 using DralaRia.MiniGames.Catch;
 using DralaRia.MiniGames.Definitions;
 using DralaRia.MiniGames.Games;

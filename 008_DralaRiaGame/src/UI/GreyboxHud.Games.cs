@@ -2,20 +2,12 @@ using System;
 using DralaRia.Content;
 using DralaRia.Feedback;
 using DralaRia.Game.Controls;
-using DralaRia.MiniGames.Build;
 using DralaRia.MiniGames.Cave;
 using DralaRia.MiniGames.Catch;
-using DralaRia.MiniGames.Fill;
-using DralaRia.MiniGames.Flock;
-using DralaRia.MiniGames.Mixing;
 using DralaRia.MiniGames.Order;
 using DralaRia.MiniGames.Paddles;
-using DralaRia.MiniGames.Pairing;
-using DralaRia.MiniGames.Quiz;
 using DralaRia.MiniGames.Questions;
 using DralaRia.MiniGames.Runtime;
-using DralaRia.MiniGames.Timing;
-using DralaRia.MiniGames.Tokens;
 using UnityEngine;
 
 namespace DralaRia.Game.UI

@@ -9,8 +9,6 @@ namespace DralaRia.Game.UI
 {
     public sealed partial class GreyboxHud : MonoBehaviour
     {
-        private GUIStyle _hopSeries;
-
         private void DrawHop(Rect body, HopGame game, ActivityController activity)
         {
             // Both textures must exist before the backdrop is tried. Any missing art sends the

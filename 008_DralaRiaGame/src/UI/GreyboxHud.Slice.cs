@@ -1,5 +1,4 @@
 using DralaRia.Game.Controls;
-using DralaRia.Game.Feedback;
 using DralaRia.MiniGames.Slice;
 using UnityEngine;
 
@@ -236,7 +235,7 @@ namespace DralaRia.Game.UI
             // Returning true once the animation has finished keeps the drawn drops from starting
             // after the kit's juice ends.
             if (!ArtFramePlaying(SliceArt, sheet, age, 14f)) return true;
-            Texture2D frame = ArtFrame(SliceArt, sheet, age, 14f, hold: false);
+            Texture2D frame = ArtFrame(SliceArt, sheet, age, 14f, loop: true);
             if (frame == null) return true;
             float w = r * 2.7f;
             float h = w * frame.height / frame.width;
@@ -249,7 +248,7 @@ namespace DralaRia.Game.UI
         {
             if (ArtFrameCount(SliceArt, "slash") == 0) return false;
             if (!ArtFramePlaying(SliceArt, "slash", age, 20f)) return true;
-            Texture2D frame = ArtFrame(SliceArt, "slash", age, 20f, hold: false);
+            Texture2D frame = ArtFrame(SliceArt, "slash", age, 20f, loop: true);
             if (frame == null) return true;
             float w = r * 3.4f;
             float h = w * frame.height / frame.width;

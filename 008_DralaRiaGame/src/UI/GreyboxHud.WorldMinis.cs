@@ -1,7 +1,6 @@
 using System;
 using DralaRia.Content;
 using DralaRia.Game.Controls;
-using DralaRia.Game.Gameplay;
 using DralaRia.MiniGames.Flap;
 using DralaRia.MiniGames.Flow;
 using UnityEngine;

@@ -329,7 +329,7 @@ namespace DralaRia.Game.UI {
         private bool _artCursorHidden;
         private int _artCursorFrame;
 
-        private const string InteriorThemesResource = "BrilaVia/interior_themes";
+        private const string InteriorThemesResource = "ZenvovanContent/interior_themes";
         private InteriorThemeCatalog _cardThemes;
         private GUIStyle _tagLight;
         private Texture2D _cardDots, _starTexture, _cardGlow;
