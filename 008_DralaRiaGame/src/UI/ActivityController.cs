@@ -93,7 +93,7 @@ namespace DralaRia.Game.UI
         /// </summary>
         void PlayFlashDigits(FlashDigitsGame game, PlayerInputFrame frame, float now)
         {
-            if (game.Current == FlashDigitsGame.Step.Flashing && game.StepNumber != _lastLit)
+            if (game.Current == FlashDigitsGame.Step.Flash && game.StepNumber != _lastLit)
             {
                 _lastLit = game.StepNumber;
                 Cue?.Invoke("turn");
@@ -125,9 +125,9 @@ namespace DralaRia.Game.UI
             }
             switch (game.Current)
             {
-                case FlashDigitsGame.Step.Flashing:
-                case FlashDigitsGame.Step.Pause: SetStatus("minigame.flash.look", now); break;
-                case FlashDigitsGame.Step.Asking: SetStatus("minigame.flash.write", now); break;
+                case FlashDigitsGame.Step.Flash:
+                case FlashDigitsGame.Step.Blank: SetStatus("minigame.flash.look", now); break;
+                case FlashDigitsGame.Step.Writing: SetStatus("minigame.flash.write", now); break;
                 case FlashDigitsGame.Step.Right: SetStatus("minigame.great", now); break;
                 case FlashDigitsGame.Step.Wrong: SetStatus("minigame.oops", now); break;
                 default: SetStatus(null, now); break;
@@ -688,7 +688,7 @@ namespace DralaRia.Game.UI
             if (now == _raceCued) return;
             _raceCued = now;
             if (now == RaceOutcome.Won) Cue?.Invoke("won");
-            else if (now == RaceOutcome.Beaten || now == RaceOutcome.Idle) Cue?.Invoke("round");
+            else if (now == RaceOutcome.Lost || now == RaceOutcome.Waiting) Cue?.Invoke("round");
         }
         RaceOutcome _raceCued;
 
@@ -766,16 +766,16 @@ namespace DralaRia.Game.UI
             // pad lighting again after a gap sounds again.
             if (game.LitPad != _lastLit && game.LitPad >= 0) Cue?.Invoke("pad" + game.LitPad);
             _lastLit = game.LitPad;
-            if (game.Current == SequenceGame.Step.Watching) SetStatus("minigame.watch", now);
-            else if (game.Current == SequenceGame.Step.Yours) SetStatus("minigame.your_turn", now);
-            else if (game.Current == SequenceGame.Step.RoundWrong && game.TimedOut) SetStatus("minigame.time_up", now);
+            if (game.Current == SequenceGame.Step.Showing) SetStatus("minigame.watch", now);
+            else if (game.Current == SequenceGame.Step.Input) SetStatus("minigame.your_turn", now);
+            else if (game.Current == SequenceGame.Step.Mistake && game.TimedOut) SetStatus("minigame.time_up", now);
             int pad = PadFor(frame);
             if (pad < 0) return;
             switch (game.Press(pad))
             {
-                case SequenceGame.PressResult.Added: Cue?.Invoke("pad" + pad); break;
-                case SequenceGame.PressResult.Right: Cue?.Invoke("pad" + pad); Right(); SetStatus("minigame.great", now); break;
-                case SequenceGame.PressResult.Wrong: Wrong(); SetStatus("minigame.oops", now); break;
+                case SequenceGame.PressResult.Correct: Cue?.Invoke("pad" + pad); break;
+                case SequenceGame.PressResult.StepPassed: Cue?.Invoke("pad" + pad); Right(); SetStatus("minigame.great", now); break;
+                case SequenceGame.PressResult.StepFailed: Wrong(); SetStatus("minigame.oops", now); break;
             }
         }
         /// <summary>
@@ -799,10 +799,10 @@ namespace DralaRia.Game.UI
             else if (frame.HintPressed && game.UseHint()) Cue?.Invoke("turn");
             // Grading depends on the step changing during this call, so a step that was already
             // ended is not graded a second time.
-            if (before == CircuitGame.Step.Solving && game.Current == CircuitGame.Step.Lit) Right();
-            if (before == CircuitGame.Step.Solving && game.Current == CircuitGame.Step.Ended) Wrong();
-            if (game.Current == CircuitGame.Step.Lit) SetStatus("minigame.lit", now);
-            else if (game.Current == CircuitGame.Step.Ended) SetStatus(game.TimedOut ? "minigame.time_up" : "minigame.out_of_turns", now);
+            if (before == CircuitGame.Step.Solving && game.Current == CircuitGame.Step.Solved) Right();
+            if (before == CircuitGame.Step.Solving && game.Current == CircuitGame.Step.OutOfTurns) Wrong();
+            if (game.Current == CircuitGame.Step.Solved) SetStatus("minigame.lit", now);
+            else if (game.Current == CircuitGame.Step.OutOfTurns) SetStatus(game.TimedOut ? "minigame.time_up" : "minigame.out_of_turns", now);
             else SetStatus(null, now);
         }
         void PlayPairs(PairsGame game, PlayerInputFrame frame, float now)
@@ -811,18 +811,18 @@ namespace DralaRia.Game.UI
             if (frame.UsePressed || frame.AltPressed)
                 switch (game.FlipAtCursor())
                 {
-                    case PairsGame.FlipResult.Turned: Cue?.Invoke("turn"); break;
+                    case PairsGame.FlipResult.First: Cue?.Invoke("turn"); break;
                     // Finding the last pair also counts as a right answer. Running out of tries on
                     // a miss counts as wrong.
-                    case PairsGame.FlipResult.Paired: case PairsGame.FlipResult.Finished: Right(); break;
-                    case PairsGame.FlipResult.Missed: case PairsGame.FlipResult.Failed: Wrong(); break;
+                    case PairsGame.FlipResult.Match: case PairsGame.FlipResult.BoardSolved: Right(); break;
+                    case PairsGame.FlipResult.Mismatch: case PairsGame.FlipResult.BoardFailed: Wrong(); break;
                 }
             switch (game.Current)
             {
-                case PairsGame.Step.Reading: SetStatus("minigame.memorize", now); break;
+                case PairsGame.Step.Preview: SetStatus("minigame.memorize", now); break;
                 case PairsGame.Step.Mismatch: SetStatus("minigame.no_pair", now); break;
-                case PairsGame.Step.Right: SetStatus("minigame.all_pairs", now); break;
-                case PairsGame.Step.Wrong: SetStatus("minigame.out_of_tries", now); break;
+                case PairsGame.Step.Solved: SetStatus("minigame.all_pairs", now); break;
+                case PairsGame.Step.OutOfTries: SetStatus("minigame.out_of_tries", now); break;
                 default: SetStatus("minigame.find_pairs", now); break;
             }
         }
@@ -831,10 +831,10 @@ namespace DralaRia.Game.UI
             var before = game.Current;
             if (frame.MenuStep != 0 || frame.MenuStepX != 0)
                 if (game.Slide(frame.MenuStepX, frame.MenuStepX != 0 ? 0 : frame.MenuStep)) Cue?.Invoke("turn");
-            if (before == SlideGame.Step.Sliding && game.Current == SlideGame.Step.Right) Right();
-            if (before == SlideGame.Step.Sliding && game.Current == SlideGame.Step.Ended) Wrong();
-            if (game.Current == SlideGame.Step.Right) SetStatus("minigame.water", now);
-            else if (game.Current == SlideGame.Step.Ended) SetStatus(game.TimedOut ? "minigame.time_up" : "minigame.out_of_moves", now);
+            if (before == SlideGame.Step.Sliding && game.Current == SlideGame.Step.Filled) Right();
+            if (before == SlideGame.Step.Sliding && game.Current == SlideGame.Step.OutOfMoves) Wrong();
+            if (game.Current == SlideGame.Step.Filled) SetStatus("minigame.water", now);
+            else if (game.Current == SlideGame.Step.OutOfMoves) SetStatus(game.TimedOut ? "minigame.time_up" : "minigame.out_of_moves", now);
             else SetStatus(null, now);
         }
         void PlayQuiz(EnglishQuizGame game, PlayerInputFrame frame, float now)
@@ -942,19 +942,19 @@ namespace DralaRia.Game.UI
             if (frame.UsePressed || frame.AltPressed)
                 switch (game.Press())
                 {
-                    case SchulteGame.PressResult.AddedNumber: Cue?.Invoke("tap"); break;
-                    case SchulteGame.PressResult.Mistake: Wrong(); break;
-                    case SchulteGame.PressResult.Right: Right(); break;
+                    case SchulteGame.PressResult.Correct: Cue?.Invoke("tap"); break;
+                    case SchulteGame.PressResult.Wrong: Wrong(); break;
+                    case SchulteGame.PressResult.TableCleared: Right(); break;
                     // Pressing after the table is already done also counts as a wrong answer.
-                    case SchulteGame.PressResult.Finished: Wrong(); break;
+                    case SchulteGame.PressResult.TableFailed: Wrong(); break;
                 }
             // Running out of time while playing is graded once, on the frame it happens.
-            if (before == SchulteGame.Step.Playing && game.Current == SchulteGame.Step.Ended) Wrong();
+            if (before == SchulteGame.Step.Searching && game.Current == SchulteGame.Step.OutOfTime) Wrong();
             switch (game.Current)
             {
-                case SchulteGame.Step.Right: SetStatus("minigame.schulte.cleared", now); break;
-                case SchulteGame.Step.Ended: SetStatus("minigame.schulte.out_of_time", now); break;
-                case SchulteGame.Step.Wrong: SetStatus("minigame.schulte.too_many", now); break;
+                case SchulteGame.Step.Cleared: SetStatus("minigame.schulte.cleared", now); break;
+                case SchulteGame.Step.OutOfTime: SetStatus("minigame.schulte.out_of_time", now); break;
+                case SchulteGame.Step.TooManyMistakes: SetStatus("minigame.schulte.too_many", now); break;
                 default: SetStatus("minigame.schulte.find", now); break;
             }
         }
@@ -966,7 +966,7 @@ namespace DralaRia.Game.UI
             CueAnswer(Choose(frame, game.Choose, game.ChooseSelected));
             switch (game.Current)
             {
-                case WordFlashGame.Phase.Asking: SetStatus("minigame.word_flash_which", now); break;
+                case WordFlashGame.Phase.Answer: SetStatus("minigame.word_flash_which", now); break;
                 case WordFlashGame.Phase.Right: SetStatus("minigame.great", now); break;
                 case WordFlashGame.Phase.Wrong: SetStatus("minigame.oops", now); break;
                 default: SetStatus("minigame.word_flash_look", now); break;
@@ -975,19 +975,19 @@ namespace DralaRia.Game.UI
 
         void PlaySpeedRead(SpeedReadGame game, PlayerInputFrame frame, float now)
         {
-            if (game.Current == SpeedReadGame.Phase.On && _lastLit != game.StepNumber) { _lastLit = game.StepNumber; Cue?.Invoke("turn"); }
+            if (game.Current == SpeedReadGame.Phase.Reading && _lastLit != game.StepNumber) { _lastLit = game.StepNumber; Cue?.Invoke("turn"); }
             if (frame.MenuStep != 0) game.MoveSelection(frame.MenuStep);
             var answered = Choose(frame, game.Choose, game.ChooseSelected);
             // Inside the Answer phase, a right choice only clicks. A grading cue plays only when
             // the game moves into its final Right or Wrong phase. This controller never calls
             // Right or Wrong for this game.
-            if (answered != null && game.Current == SpeedReadGame.Phase.Answer) Cue?.Invoke(answered.Value ? "click" : "error");
+            if (answered != null && game.Current == SpeedReadGame.Phase.Checked) Cue?.Invoke(answered.Value ? "click" : "error");
             else if (answered != null) Cue?.Invoke(game.Current == SpeedReadGame.Phase.Right ? "round" : "error");
             switch (game.Current)
             {
-                case SpeedReadGame.Phase.Intro: SetStatus("minigame.speed_reading_ready", now); break;
-                case SpeedReadGame.Phase.On: SetStatus("minigame.speed_reading_read", now); break;
-                case SpeedReadGame.Phase.Answer: SetStatus(game.LastAnswerRight ? "minigame.great" : "minigame.oops", now); break;
+                case SpeedReadGame.Phase.Ready: SetStatus("minigame.speed_reading_ready", now); break;
+                case SpeedReadGame.Phase.Reading: SetStatus("minigame.speed_reading_read", now); break;
+                case SpeedReadGame.Phase.Checked: SetStatus(game.LastAnswerRight ? "minigame.great" : "minigame.oops", now); break;
                 case SpeedReadGame.Phase.Right: SetStatus("minigame.speed_reading_right", now); break;
                 case SpeedReadGame.Phase.Wrong: SetStatus("minigame.speed_reading_wrong", now); break;
                 default: SetStatus("minigame.speed_reading_question", now); break;
@@ -999,7 +999,7 @@ namespace DralaRia.Game.UI
             // One moment per card shown during the study step.
             int moment = game.Current == WordImageGame.Phase.Study ? game.StepNumber * 10 + game.CardIndex : _lastLit;
             if (moment != _lastLit) { _lastLit = moment; Cue?.Invoke("turn"); }
-            if (game.Current == WordImageGame.Phase.Study || game.Current == WordImageGame.Phase.Recall)
+            if (game.Current == WordImageGame.Phase.Study || game.Current == WordImageGame.Phase.Recap)
             {
                 if ((frame.UsePressed || frame.AltPressed) && game.Continue()) Cue?.Invoke("click");
             }
@@ -1007,14 +1007,14 @@ namespace DralaRia.Game.UI
             {
                 if (frame.MenuStep != 0) game.MoveSelection(frame.MenuStep);
                 var answered = Choose(frame, game.Choose, game.ChooseSelected);
-                if (answered != null && game.Current == WordImageGame.Phase.Answer) Cue?.Invoke(answered.Value ? "click" : "error");
+                if (answered != null && game.Current == WordImageGame.Phase.Checked) Cue?.Invoke(answered.Value ? "click" : "error");
                 else if (answered != null) Cue?.Invoke(game.Current == WordImageGame.Phase.Right ? "round" : "error");
             }
             switch (game.Current)
             {
                 case WordImageGame.Phase.Study: SetStatus("minigame.word_images_study", now); break;
-                case WordImageGame.Phase.Recall: SetStatus("minigame.word_images_recap", now); break;
-                case WordImageGame.Phase.Answer: SetStatus(game.LastAnswerRight ? "minigame.right" : "minigame.oops", now); break;
+                case WordImageGame.Phase.Recap: SetStatus("minigame.word_images_recap", now); break;
+                case WordImageGame.Phase.Checked: SetStatus(game.LastAnswerRight ? "minigame.right" : "minigame.oops", now); break;
                 case WordImageGame.Phase.Right: SetStatus("minigame.word_images_right", now); break;
                 case WordImageGame.Phase.Wrong: SetStatus("minigame.word_images_wrong", now); break;
                 default: SetStatus(game.PromptIsEnglish ? "minigame.quiz_en" : "minigame.quiz_es", now); break;
@@ -1081,7 +1081,7 @@ namespace DralaRia.Game.UI
             PlayQuestionNotes(game, now);
             switch (game.Current)
             {
-                case ChoiceGame.Step.Reading: SetStatus(game.Question.StudyKey ?? "minigame.watch", now); break;
+                case ChoiceGame.Step.Study: SetStatus(game.Question.StudyKey ?? "minigame.watch", now); break;
                 case ChoiceGame.Step.Right: SetStatus("minigame.great", now); break;
                 // A wrong wait-question, one where the right move was not to press, gets its own
                 // status. A wrong with nothing chosen on an untyped question means time ran out.
@@ -1195,19 +1195,19 @@ namespace DralaRia.Game.UI
             int taken = game.Taken.Count;
             if (frame.TapOption > 0) game.Take(frame.TapOption - 1);
             else if (frame.UsePressed || frame.AltPressed) game.TakeSelected();
-            if (game.Current == OrderGame.Step.Grab && game.Taken.Count > taken) Cue?.Invoke("tap");
+            if (game.Current == OrderGame.Step.Placing && game.Taken.Count > taken) Cue?.Invoke("tap");
             switch (game.Current)
             {
                 case OrderGame.Step.Right: SetStatus("minigame.great", now); break;
                 case OrderGame.Step.Wrong: SetStatus(game.Mistake < 0 ? "minigame.time_up" : "minigame.oops", now); break;
-                case OrderGame.Step.Grab: SetStatus(game.Puzzle.PromptKey, now); break;
+                case OrderGame.Step.Placing: SetStatus(game.Puzzle.PromptKey, now); break;
                 default: SetStatus(null, now); break;
             }
         }
 
         void PlayCatch(CatchGame game, PlayerInputFrame frame, float now)
         {
-            if (game.Current == CatchGame.Step.Study)
+            if (game.Current == CatchGame.Step.Studying)
             {
                 if (frame.UsePressed || frame.AltPressed) game.EndStudy();
                 SetStatus(null, now);
@@ -1220,7 +1220,7 @@ namespace DralaRia.Game.UI
                 if (sky) game.MoveSky(frame.MenuStepX, -frame.MenuStep);
                 else game.Move(frame.MenuStepX, frame.MenuStep);
             }
-            int left = game.Current == CatchGame.Step.Grab ? game.Left : 0;
+            int left = game.Current == CatchGame.Step.Fishing ? game.Left : 0;
             // Taps are ignored for the first 0.45 of a round. With touch controls live, OK does
             // not pick, so that touch input does not also count as an OK press.
             if (game.Elapsed >= 0.45)
@@ -1228,7 +1228,7 @@ namespace DralaRia.Game.UI
                 if (frame.TapOption > 0) game.Take(frame.TapOption - 1);
                 else if ((frame.UsePressed || frame.AltPressed) && !TouchControls.Live) game.TakeSelected();
             }
-            if (game.Current == CatchGame.Step.Grab && game.Left < left) Cue?.Invoke("tap");
+            if (game.Current == CatchGame.Step.Fishing && game.Left < left) Cue?.Invoke("tap");
             switch (game.Current)
             {
                 case CatchGame.Step.Right: SetStatus("minigame.great", now); break;
@@ -1240,7 +1240,7 @@ namespace DralaRia.Game.UI
         void PlayWhack(WhackGame game, PlayerInputFrame frame, float now)
         {
             if (frame.MenuStep != 0 || frame.MenuStepX != 0) game.Move(frame.MenuStepX, frame.MenuStep);
-            const WhackGame.Step watching = WhackGame.Step.Watching;
+            const WhackGame.Step watching = WhackGame.Step.Hitting;
             int left = game.Current == watching ? game.Left : 0;
             if (game.Elapsed >= 0.45)
             {
@@ -1262,7 +1262,7 @@ namespace DralaRia.Game.UI
             if (frame.MenuStepX != 0) game.Turn(frame.MenuStepX, 0);
             else if (frame.MenuStep != 0) game.Turn(0, frame.MenuStep);
             else if (frame.TapOption > 0) game.TurnTo(frame.TapOption - 1);
-            if (game.Eaten > eaten && game.Current == SnakeGame.Step.Playing) Cue?.Invoke("tap");
+            if (game.Eaten > eaten && game.Current == SnakeGame.Step.Steering) Cue?.Invoke("tap");
             switch (game.Current)
             {
                 case SnakeGame.Step.Right: SetStatus("minigame.great", now); break;
@@ -1283,7 +1283,7 @@ namespace DralaRia.Game.UI
                 // (0.6875, 0.25).
                 game.SwimTo((cell % 8 + 0.5) / 8, (cell / 8 + 0.5) / 6);
             }
-            if (game.Eaten > eaten && game.Current == BigFishGame.Step.Playing) Cue?.Invoke("tap");
+            if (game.Eaten > eaten && game.Current == BigFishGame.Step.Swimming) Cue?.Invoke("tap");
             switch (game.Current)
             {
                 case BigFishGame.Step.Right: SetStatus("minigame.great", now); break;
@@ -1303,7 +1303,7 @@ namespace DralaRia.Game.UI
                 // Tap 1 aims at 0.05 and tap 10 aims at 0.95, the centres of the lanes.
                 game.MoveTo((frame.TapOption - 0.5) / 10);
             }
-            if (game.Caught > caught && game.Current == CoinRainGame.Step.Playing) Cue?.Invoke("tap");
+            if (game.Caught > caught && game.Current == CoinRainGame.Step.Catching) Cue?.Invoke("tap");
             switch (game.Current)
             {
                 case CoinRainGame.Step.Right: SetStatus("minigame.great", now); break;
@@ -1350,7 +1350,7 @@ namespace DralaRia.Game.UI
                 int cell = frame.TapOption - 1;
                 game.MoveTo((cell % 8 + 0.5) / 8, (cell / 8 + 0.5) / 6);
             }
-            if (game.Eaten > eaten && game.Current == FoodChainGame.Step.Playing) Cue?.Invoke("tap");
+            if (game.Eaten > eaten && game.Current == FoodChainGame.Step.Roaming) Cue?.Invoke("tap");
             switch (game.Current)
             {
                 case FoodChainGame.Step.Right: SetStatus("minigame.great", now); break;
@@ -1660,7 +1660,7 @@ namespace DralaRia.Game.UI
             else if (frame.MenuStep != 0 || frame.MenuStepX != 0) game.MoveCursor(frame.MenuStepX != 0 ? frame.MenuStepX : frame.MenuStep);
             else if (frame.UsePressed) acted = game.PressCursor();
             else if (frame.AltPressed || frame.JumpPressed) acted = game.Release();
-            if (acted && game.Current == JugGame.Step.Moving) Cue?.Invoke(game.MovesLeft < moves ? "round" : "tap");
+            if (acted && game.Current == JugGame.Step.Pouring) Cue?.Invoke(game.MovesLeft < moves ? "round" : "tap");
             switch (game.Current)
             {
                 case JugGame.Step.Right: SetStatus("minigame.great", now); break;
@@ -1700,11 +1700,11 @@ namespace DralaRia.Game.UI
             else if (frame.MenuStep != 0) game.Move(frame.MenuStep);
             else if (frame.UsePressed) game.FlyCursor();
             else if (frame.AltPressed) game.HearAgain();
-            if (game.Progress > progress && game.Current == MelodyGame.Step.Listen) Cue?.Invoke("tap");
+            if (game.Progress > progress && game.Current == MelodyGame.Step.Listening) Cue?.Invoke("tap");
             switch (game.Current)
             {
-                case MelodyGame.Step.Listen: SetStatus("melody.listen", now); break;
-                case MelodyGame.Step.Yours: SetStatus("melody.turn", now); break;
+                case MelodyGame.Step.Listening: SetStatus("melody.listen", now); break;
+                case MelodyGame.Step.Choosing: SetStatus("melody.turn", now); break;
                 case MelodyGame.Step.Right: SetStatus("minigame.great", now); break;
                 case MelodyGame.Step.Wrong: SetStatus(game.Mistake < 0 ? "minigame.time_up" : "minigame.oops", now); break;
                 default: SetStatus(null, now); break;
@@ -1728,8 +1728,8 @@ namespace DralaRia.Game.UI
             game.Sounds.Clear();
             switch (game.Current)
             {
-                case DrumGame.Step.WatchHearing: SetStatus("drum.listen", now); break;
-                case DrumGame.Step.Yours: SetStatus(game.Round != null && game.Round.Pads == 2 ? "drum.turn.two" : "drum.turn", now); break;
+                case DrumGame.Step.Listening: SetStatus("drum.listen", now); break;
+                case DrumGame.Step.Playing: SetStatus(game.Round != null && game.Round.Pads == 2 ? "drum.turn.two" : "drum.turn", now); break;
                 case DrumGame.Step.Right: SetStatus("minigame.great", now); break;
                 case DrumGame.Step.Wrong: SetStatus(game.TimedOut ? "minigame.time_up" : "minigame.oops", now); break;
                 default: SetStatus(null, now); break;
@@ -1744,11 +1744,11 @@ namespace DralaRia.Game.UI
             else if (frame.ChoiceNumber >= 1) game.Press(frame.ChoiceNumber);
             else if (frame.MenuStepX != 0 || frame.MenuStep != 0) game.Move(frame.MenuStepX, frame.MenuStep);
             else if (frame.UsePressed) game.PressCursor();
-            if (game.Progress > progress && game.Current == SafeGame.Step.Ask) Cue?.Invoke("click");
+            if (game.Progress > progress && game.Current == SafeGame.Step.Keying) Cue?.Invoke("click");
             switch (game.Current)
             {
-                case SafeGame.Step.Watch: SetStatus("q.digit_span.look", now); break;
-                case SafeGame.Step.Ask: SetStatus(game.Round != null && game.Round.Backwards ? "q.digit_span.back" : "q.digit_span.ask", now); break;
+                case SafeGame.Step.Watching: SetStatus("q.digit_span.look", now); break;
+                case SafeGame.Step.Keying: SetStatus(game.Round != null && game.Round.Backwards ? "q.digit_span.back" : "q.digit_span.ask", now); break;
                 case SafeGame.Step.Right: SetStatus("minigame.great", now); break;
                 case SafeGame.Step.Wrong: SetStatus(game.Mistake < 0 ? "minigame.time_up" : "minigame.oops", now); break;
                 default: SetStatus(null, now); break;
@@ -1761,10 +1761,10 @@ namespace DralaRia.Game.UI
             if (frame.TapOption > 0) game.Touch(frame.TapOption - 1);
             else if (frame.MenuStepX != 0 || frame.MenuStep != 0) game.Move(frame.MenuStepX, frame.MenuStep);
             else if (frame.UsePressed) game.TouchCursor();
-            if (game.Progress > progress && game.Current == HuntGame.Step.Touch) Cue?.Invoke("tap");
+            if (game.Progress > progress && game.Current == HuntGame.Step.Hunting) Cue?.Invoke("tap");
             switch (game.Current)
             {
-                case HuntGame.Step.Touch: SetStatus("hunt.turn", now); break;
+                case HuntGame.Step.Hunting: SetStatus("hunt.turn", now); break;
                 case HuntGame.Step.Right: SetStatus("minigame.great", now); break;
                 case HuntGame.Step.Wrong: SetStatus(game.Mistake < 0 ? "minigame.time_up" : "minigame.oops", now); break;
                 default: SetStatus(null, now); break;
@@ -1787,7 +1787,7 @@ namespace DralaRia.Game.UI
             game.Sounds.Clear();
             switch (game.Current)
             {
-                case BellsGame.Step.Walk: SetStatus("bells.turn", now); break;
+                case BellsGame.Step.Sorting: SetStatus("bells.turn", now); break;
                 case BellsGame.Step.Right: SetStatus("minigame.great", now); break;
                 case BellsGame.Step.Wrong: SetStatus(game.TimedOut ? "minigame.time_up" : "minigame.oops", now); break;
                 default: SetStatus(null, now); break;
@@ -1850,7 +1850,7 @@ namespace DralaRia.Game.UI
             if (moved == null && picked != game.Picked) Cue?.Invoke("tap");
             switch (game.Current)
             {
-                case TriosGame.Step.Picking: SetStatus("trios.turn", now); break;
+                case TriosGame.Step.Swapping: SetStatus("trios.turn", now); break;
                 case TriosGame.Step.Right: SetStatus("minigame.great", now); break;
                 case TriosGame.Step.Wrong: SetStatus(game.TimedOut ? "minigame.time_up" : "minigame.oops", now); break;
                 default: SetStatus(null, now); break;
@@ -1887,7 +1887,7 @@ namespace DralaRia.Game.UI
             }
             switch (game.Current)
             {
-                case PantryGame.Step.Ready: SetStatus(game.MissedColumn >= 0 && game.SinceMiss < 2 ? "pantry.missed" : "pantry.turn", now); break;
+                case PantryGame.Step.Dropping: SetStatus(game.MissedColumn >= 0 && game.SinceMiss < 2 ? "pantry.missed" : "pantry.turn", now); break;
                 case PantryGame.Step.Right: SetStatus("minigame.great", now); break;
                 case PantryGame.Step.Wrong: SetStatus(game.TimedOut ? "minigame.time_up" : game.MissedOut ? "pantry.missed" : "pantry.full", now); break;
                 default: SetStatus(null, now); break;
@@ -1921,8 +1921,8 @@ namespace DralaRia.Game.UI
             else if (game.Fallen > beforeFallen) Cue?.Invoke("turn");
             switch (game.Current)
             {
-                case TowerGame.Step.Intro:
-                case TowerGame.Step.Ready: SetStatus(game.SinceFell < 2 ? "tower.fell" : game.Selected < 0 ? "tower.pick" : "tower.drop", now); break;
+                case TowerGame.Step.Waiting:
+                case TowerGame.Step.Placing: SetStatus(game.SinceFell < 2 ? "tower.fell" : game.Selected < 0 ? "tower.pick" : "tower.drop", now); break;
                 case TowerGame.Step.Right: SetStatus("minigame.great", now); break;
                 case TowerGame.Step.Wrong: SetStatus(game.FellOut ? "tower.fell" : "tower.wrong", now); break;
                 default: SetStatus(null, now); break;
@@ -1938,10 +1938,10 @@ namespace DralaRia.Game.UI
             if (acted) Cue?.Invoke("tap");
             switch (game.Current)
             {
-                case RopeGame.Step.Ready: SetStatus(game.Holding > 1 ? "rope.first" : "rope.turn", now); break;
-                case RopeGame.Step.Stops: SetStatus("rope.turn", now); break;
+                case RopeGame.Step.Swinging: SetStatus(game.Holding > 1 ? "rope.first" : "rope.turn", now); break;
+                case RopeGame.Step.Flying: SetStatus("rope.turn", now); break;
                 case RopeGame.Step.Right: SetStatus("minigame.great", now); break;
-                case RopeGame.Step.Wrong: case RopeGame.Step.Broken: SetStatus("rope.miss", now); break;
+                case RopeGame.Step.Wrong: case RopeGame.Step.Missed: SetStatus("rope.miss", now); break;
                 default: SetStatus(null, now); break;
             }
         }
@@ -1961,7 +1961,7 @@ namespace DralaRia.Game.UI
             else if (frame.TapOption > 0) game.WalkTo((frame.TapOption - 1) % 12, (frame.TapOption - 1) / 12);
             switch (game.Current)
             {
-                case LandGame.Step.Ready: SetStatus(game.SinceLost < 2 ? "land.hit" : "land.turn", now); break;
+                case LandGame.Step.Walking: SetStatus(game.SinceLost < 2 ? "land.hit" : "land.turn", now); break;
                 case LandGame.Step.Right: SetStatus("minigame.great", now); break;
                 case LandGame.Step.Wrong: SetStatus(game.Caught ? "land.hit" : "land.over", now); break;
                 default: SetStatus(null, now); break;
@@ -2081,8 +2081,8 @@ namespace DralaRia.Game.UI
 
         void PlayLink(LinkGame game, PlayerInputFrame frame, float now)
         {
-            const LinkGame.Step linking = LinkGame.Step.Linking;
-            if (game.Current == LinkGame.Step.Study)
+            const LinkGame.Step linking = LinkGame.Step.Joining;
+            if (game.Current == LinkGame.Step.Studying)
             {
                 if (frame.UsePressed || frame.AltPressed) game.EndStudy();
                 SetStatus(null, now);
@@ -2129,7 +2129,7 @@ namespace DralaRia.Game.UI
             else if (frame.ChoiceNumber >= 1 && game.Round != null && frame.ChoiceNumber <= game.Round.Drawer.Count) game.Put(frame.ChoiceNumber - 1);
             else if (frame.UsePressed) game.PutAtCursor();
             else if (frame.AltPressed) game.TakeBack(-1);
-            if (game.Current == TillGame.Step.Counting && game.Tray.Count != took) Cue?.Invoke("tap");
+            if (game.Current == TillGame.Step.Paying && game.Tray.Count != took) Cue?.Invoke("tap");
             switch (game.Current)
             {
                 case TillGame.Step.Right: SetStatus("minigame.great", now); break;
@@ -2164,7 +2164,7 @@ namespace DralaRia.Game.UI
 
         void PlayRobot(RobotGame game, PlayerInputFrame frame, float now)
         {
-            const RobotGame.Step playing = RobotGame.Step.Playing;
+            const RobotGame.Step playing = RobotGame.Step.Running;
             int blocks = game.Program.Count, running = game.RunningBlock;
             if (frame.MenuStepX != 0) game.Move(frame.MenuStepX);
             if (frame.TapOption == RobotRunTap) game.Go();
@@ -2224,7 +2224,7 @@ namespace DralaRia.Game.UI
             int found = game.Found;
             if (frame.TapOption > 0) game.Pick(frame.TapOption - 1);
             else if (frame.UsePressed || frame.AltPressed) game.PickAtCursor();
-            if (game.Current == SpotGame.Step.Hunting && game.Found != found) Cue?.Invoke("tap");
+            if (game.Current == SpotGame.Step.Looking && game.Found != found) Cue?.Invoke("tap");
             switch (game.Current)
             {
                 case SpotGame.Step.Right: SetStatus("minigame.great", now); break;

@@ -47,16 +47,16 @@ public sealed partial class GreyboxHud : MonoBehaviour
         CatchRound round = game.Round;
         // Nothing past the status and progress is drawn while asking or during a rescue, or before
         // a round exists.
-        if (round == null || game.Current == CatchGame.Step.Asking || game.Current == CatchGame.Step.Rescue)
+        if (round == null || game.Current == CatchGame.Step.Waiting || game.Current == CatchGame.Step.Done)
         {
             return;
         }
 
         _cellText ??= new GUIStyle(_resultTitle) { fontSize = CatchTextSize };
         _catchAsk ??= new GUIStyle(_resultTitle) { fontSize = CatchAskSize, wordWrap = true, alignment = TextAnchor.MiddleCenter };
-        bool wells = game.Current == CatchGame.Step.Reach;
+        bool wells = game.Current == CatchGame.Step.Fishing;
         float y = body.y + CatchTopGap;
-        bool studying = game.Current == CatchGame.Step.Study;
+        bool studying = game.Current == CatchGame.Step.Studying;
         // The study step shows the study text only when a study key is set; otherwise it falls
         // back to the round prompt with its arguments.
         string ask = studying && !string.IsNullOrEmpty(round.StudyKey)
@@ -586,7 +586,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
         {
             _catchStep = game.Current;
             _catchStepAt = now;
-            if (game.Current == CatchGame.Step.Push)
+            if (game.Current == CatchGame.Step.Fishing)
             {
                 ArtSound.Play("fx.boing", LinkBurstLife, 0.7f, 0.06f);
             }

@@ -70,7 +70,7 @@ namespace DralaRia.Game.UI
                                 new Color(1f, 1f, 1f, Mathf.Clamp01((0.9f - age) / 0.3f)));
             }
             // "Not that one" rolls a boot over the mistake, and leaves at last.
-            if (game.Current == MiniGames.Catch.CatchGame.Step.Pool && game.Mistake >= 0
+            if (game.Current == MiniGames.Catch.CatchGame.Step.Wrong && game.Mistake >= 0
                 && game.Mistake < _catchSpots.Length)
             {
                 float age = now - _catchStepAt;
@@ -96,7 +96,7 @@ namespace DralaRia.Game.UI
                     Burst(Bits.Drops, at, 10, Mathf.Max(8f, bootSize * 0.07f), new Color(0.55f, 0.85f, 1f), bootSize / 120f);
                 }
             }
-            if (game.Current == MiniGames.Catch.CatchGame.Step.Tower && Once("catch.right", _catchStepAt))
+            if (game.Current == MiniGames.Catch.CatchGame.Step.Right && Once("catch.right", _catchStepAt))
             {
                 Burst(Bits.Confetti, new Vector2(water.center.x, water.y + water.height * 0.25f), 36,
                       16f, Sun, 1.8f);
@@ -114,8 +114,8 @@ namespace DralaRia.Game.UI
             MiniGames.Catch.CatchRound ask = game.Round;
             // Nothing below the status and progress is drawn before the round starts or after it
             // is won.
-            if (ask == null || game.Current == MiniGames.Cave.CaveGame.Step.Intro
-                || game.Current == MiniGames.Cave.CaveGame.Step.Won)
+            if (ask == null || game.Current == MiniGames.Cave.CaveGame.Step.Waiting
+                || game.Current == MiniGames.Cave.CaveGame.Step.Done)
             {
                 return;
             }
@@ -125,8 +125,8 @@ namespace DralaRia.Game.UI
                 _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
             }
             bool walking = game.Current == MiniGames.Cave.CaveGame.Step.Walking;
-            bool chosen = game.Current == MiniGames.Cave.CaveGame.Step.Choice;
-            bool wrong = game.Current == MiniGames.Cave.CaveGame.Step.Eaten;
+            bool chosen = game.Current == MiniGames.Cave.CaveGame.Step.Right;
+            bool wrong = game.Current == MiniGames.Cave.CaveGame.Step.Wrong;
             int good = game.Good;
             float y = body.y + 70f;
             string askText = Resolve(ask.PromptKey, ask.PromptArgs);

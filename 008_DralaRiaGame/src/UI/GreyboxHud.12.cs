@@ -23,7 +23,7 @@ namespace DralaRia.Game.UI
             float t = Time.unscaledTime - _choiceStepAt;
             float lean = 0f;
             // The right one hops and leans, dying away.
-            if (color == Done && _choiceStep == ChoiceGame.Step.Reveal)
+            if (color == Done && _choiceStep == ChoiceGame.Step.Right)
             {
                 // The hop is an absolute sine (always upward), scaled by exp(-2.5t), so after
                 // about one second it is under a tenth of its 22 pixel height.
@@ -135,7 +135,7 @@ namespace DralaRia.Game.UI
                     alignment = TextAnchor.MiddleCenter, wordWrap = true, fontStyle = FontStyle.Bold
                 };
             int count = question.OptionCount;
-            bool run = game.Current == ChoiceGame.Step.Answering;
+            bool run = game.Current == ChoiceGame.Step.Asking;
             float now = Time.unscaledTime;
             // A sound for each new step, so the step reads as an event rather
             // than a still frame.
@@ -145,8 +145,8 @@ namespace DralaRia.Game.UI
                 // below through "shown".
                 if (answered) _gatesAnsweredAt = now;
                 _gatesStep = game.Current;
-                if (game.Current == ChoiceGame.Step.Reveal) ArtSound.Play("fx.burst", 0.6f, 1f, 0.06f);
-                else if (game.Current == ChoiceGame.Step.Result)
+                if (game.Current == ChoiceGame.Step.Right) ArtSound.Play("fx.burst", 0.6f, 1f, 0.06f);
+                else if (game.Current == ChoiceGame.Step.Wrong)
                     ArtSound.Play("fx.thud", 0.7f, 1f, 0.06f);
             }
             if (question.Picture != null)
@@ -332,12 +332,12 @@ namespace DralaRia.Game.UI
                 // signs overwrite the last slot.
                 _gateSigns[Mathf.Min(i, _gateSigns.Length - 1)] = new Rect(
                     sign.x + slot * 0.1f, sign.y, slot * 0.8f, slotHeight);
-                if (answered && i == question.Answer && game.Current == ChoiceGame.Step.Reveal
+                if (answered && i == question.Answer && game.Current == ChoiceGame.Step.Right
                     && shown < 0.9f)
                 {
                     GateStars(new Vector2(cx, card.center.y), shown, Mathf.Max(0.5f, roadScale));
                 }
-                if (answered && i == question.Answer && game.Current == ChoiceGame.Step.Reveal
+                if (answered && i == question.Answer && game.Current == ChoiceGame.Step.Right
                     && Once("gates.confetti", _gatesAnsweredAt))
                 {
                     Burst(Bits.Confetti, new Vector2(cx, sign.y + slotHeight * 0.2f),
@@ -356,7 +356,7 @@ namespace DralaRia.Game.UI
             float want = LaneX(Mathf.Clamp(chose, 0, lanes - 1), 0.9f);
             // The runner snaps into place on its first frame (NaN) and on arrival. Otherwise it
             // glides.
-            if (float.IsNaN(_gatesRunnerX) || game.Current == ChoiceGame.Step.Arrive)
+            if (float.IsNaN(_gatesRunnerX) || game.Current == ChoiceGame.Step.Asking)
                 _gatesRunnerX = want;
             // Frame-rate independent smoothing: at 60 fps each frame closes about 23% of the gap
             // (1 - e^-0.267).
@@ -372,7 +372,7 @@ namespace DralaRia.Game.UI
                 _gatesLaneAt = now;
             }
             // The result's shove: a quick sideways shudder, dying away.
-            float shove = answered && game.Current == ChoiceGame.Step.Result && shown < 0.6f
+            float shove = answered && game.Current == ChoiceGame.Step.Wrong && shown < 0.6f
                 ? Mathf.Sin(shown * 40f) * 10f * (0.6f - shown) : 0f;
             // The figure scales down once the area is shorter than 420 pixels and never scales
             // above full size.
@@ -386,9 +386,9 @@ namespace DralaRia.Game.UI
             // The animated run frames carry their own motion, so the extra bounce is smaller with
             // them (3 instead of 8).
             float hopping = run ? Mathf.Abs(Mathf.Sin(now * 12f)) * (active != null ? 3f : 8f) * figure : 0f;
-            if (answered && game.Current == ChoiceGame.Step.Reveal)
+            if (answered && game.Current == ChoiceGame.Step.Right)
                 hopping = Mathf.Abs(Mathf.Sin(shown * 9f)) * 30f * figure * Mathf.Exp(-shown * 2f);
-            if (answered && game.Current == ChoiceGame.Step.Result
+            if (answered && game.Current == ChoiceGame.Step.Wrong
                 && Once("gates.bump", _gatesAnsweredAt))
                 Burst(Bits.Dust, foot, 10, 26f * figure, new Color(0.85f, 0.75f, 0.6f, 0.8f), 1.2f);
             // The shadow sits at the feet.
@@ -424,8 +424,8 @@ namespace DralaRia.Game.UI
             float wanted = 0.1f * Wobble(now - _gatesLaneAt, 6f, 7f)
                 + (answered ? 0.15f * Wobble(shown, 5f, 4f) : 0f);
             ArtStretch(pair, image, new Vector2(pair.center.x, pair.yMax),
-                game.Current == ChoiceGame.Step.Result ? -wanted : wanted, wobble, Color.white);
-            if (answered && game.Current == ChoiceGame.Step.Reveal)
+                game.Current == ChoiceGame.Step.Wrong ? -wanted : wanted, wobble, Color.white);
+            if (answered && game.Current == ChoiceGame.Step.Right)
             {
                 StarBurst(new Vector2(foot.x, foot.y - runnerHeight * 0.6f),
                     runnerHeight * 0.8f, shown, 1f, Sun);

@@ -26,8 +26,8 @@ namespace DralaRia.Game.UI
             var q = game.Question;
             // Before a question exists, and during the intro and outro, only the backdrop, status
             // and progress show.
-            if (q == null || game.Current == ChoiceGame.Step.Ready || game.Current == ChoiceGame.Step.Outro) return;
-            if (game.Current == ChoiceGame.Step.Studying)
+            if (q == null || game.Current == ChoiceGame.Step.Waiting || game.Current == ChoiceGame.Step.Done) return;
+            if (game.Current == ChoiceGame.Step.Study)
             {
                 // The floor of 0.01 keeps a zero study time from dividing by zero. 3 seconds left
                 // of 6 fills the bar halfway.
@@ -71,8 +71,8 @@ namespace DralaRia.Game.UI
             }
             // Confirming and Walking are the two steps after an answer, so this flag tells every
             // drawer to show right and wrong colours.
-            bool youAsk = game.Current == ChoiceGame.Step.Confirming || game.Current == ChoiceGame.Step.Walking;
-            bool answerable = game.Current == ChoiceGame.Step.Asked;
+            bool youAsk = game.Current == ChoiceGame.Step.Right || game.Current == ChoiceGame.Step.Right;
+            bool answerable = game.Current == ChoiceGame.Step.Asking;
             int count = q.OptionCount;
             // A lit Simon has nothing to read here: the buttons hold the whole answer.
             if (game.Reacts && q.LightSeconds > 0 && q.OptionPictures == null && count == 1)
@@ -187,13 +187,13 @@ namespace DralaRia.Game.UI
             // The centre area is whatever remains between the explanation and the options, with a
             // 20 px margin.
             var drama = new Rect(body.x, topClear, body.width, body.yMax - optionsHeight - 20f - topClear);
-            string result = game.Current == ChoiceGame.Step.Walking ? q.Solved : null;
+            string result = game.Current == ChoiceGame.Step.Right ? q.Solved : null;
             if (result != null)
             {
                 var solved = new GUIStyle(FitStyle(_bigText, result, drama)) { normal = { textColor = Done } };
                 UiText.Label(drama, result, solved);
             }
-            else if (q.Picture != null && game.Flash && game.Current == ChoiceGame.Step.Asked)
+            else if (q.Picture != null && game.Flash && game.Current == ChoiceGame.Step.Asking)
             {
                 Color previous = GUI.color;
                 // As LightGone runs from 0 to 1, the picture fades to 35% of its alpha.
@@ -210,7 +210,7 @@ namespace DralaRia.Game.UI
 
         private static float Dealt(ChoiceGame game, int i)
         {
-            if (game.Current == ChoiceGame.Step.Asked && !game.Flash)
+            if (game.Current == ChoiceGame.Step.Asking && !game.Flash)
                 return Mathf.Clamp01(((float)game.Asked - i * 0.07f) / MoleDizzy + 0.02f);
             return 1;
         }
@@ -249,7 +249,7 @@ namespace DralaRia.Game.UI
             float boxSize = Mathf.Min(56f * scale, (body.width - 40f) / Mathf.Max(1, line.Count) - 6f);
             // This centres the line of boxes, including the 6 px gaps.
             float startX = body.center.x - line.Count * (boxSize + 6f) / 2f;
-            bool writeUp = game.Current == ChoiceGame.Step.Confirming;
+            bool writeUp = game.Current == ChoiceGame.Step.Right;
             var tint = answered ? writeUp ? Done : Wrong : Sun;
             var glyph = Scaled(_cellText, scale);
             var boxGlyph = Scaled(_bigText, scale);
@@ -319,7 +319,7 @@ namespace DralaRia.Game.UI
             var window = new Rect(belt.x + cardWidth - 115f - 10, belt.y + 4f, 115f + 10f + 10f + 115f, 96f);
             if (_choiceDressed) window = new Rect(window.x, belt.y - 38f, window.width, 134f);   // The shared card rises above Its shelf.
             DrawWindowPosts(window);
-            var windowTint = answered ? game.Current == ChoiceGame.Step.Confirming ? Done : Wrong : Sun;
+            var windowTint = answered ? game.Current == ChoiceGame.Step.Right ? Done : Wrong : Sun;
             Bar(new Rect(window.x, window.y, 5f, window.height), windowTint);
             Bar(new Rect(window.xMax - 5f, window.y, 5f, window.height), windowTint);
             // Inside the group, coordinates are relative to the belt, and cards that run past its
@@ -346,7 +346,7 @@ namespace DralaRia.Game.UI
                 // centres the 230 px card under the window.
                 float cardLeft = cardWidth + (slot - position) * cell - 115f;   // front slot under The window's middle
                 var card = new Rect(cardLeft, 14f, 230f, 76f);
-                bool chosen = slot == selectedIndex && game.Current == ChoiceGame.Step.Asked;
+                bool chosen = slot == selectedIndex && game.Current == ChoiceGame.Step.Asking;
                 // After an answer, only the slot in the window and the slots holding the right
                 // answer show their result colour.
                 var tint = OptionColor(option, game, question, chosen, answered && (slot == selectedIndex || option == question.Answer));
@@ -414,7 +414,7 @@ namespace DralaRia.Game.UI
             float targetX = game.Selected < 0 ? body.center.x : left + game.Selected * (crateWidth + 24f) + crateWidth / 2f;
             // _binX starts as NaN; it snaps to its target on the first frame and whenever the game
             // is neither asking nor answered.
-            if (float.IsNaN(_binX) || game.Current != ChoiceGame.Step.Asked && !answered) _binX = targetX;
+            if (float.IsNaN(_binX) || game.Current != ChoiceGame.Step.Asking && !answered) _binX = targetX;
             // This smoothing is frame-rate independent. At 60 fps each frame covers about 21% of
             // the remaining distance.
             _binX = Mathf.Lerp(_binX, targetX, 1f - Mathf.Exp(-14f * Time.unscaledDeltaTime));
@@ -424,7 +424,7 @@ namespace DralaRia.Game.UI
             // slides it from under the prompt down to that height.
             float y = answered ? fallY : Mathf.Lerp(floatY, fallY, (float)game.Fall);
             var card = new Rect(_binX - entrance.x / 2f, y, entrance.x, entrance.y);
-            FallingCard(card, answered ? game.Current == ChoiceGame.Step.Confirming ? Done : Wrong : Sun);
+            FallingCard(card, answered ? game.Current == ChoiceGame.Step.Right ? Done : Wrong : Sun);
             var paper = new Rect(card.x + 14f, card.y + 10f, card.width - 28f, card.height - 20f);
             if (falls)
             {
@@ -457,7 +457,7 @@ namespace DralaRia.Game.UI
             float lineTop = body.yMax - lineHeight;
             float boxSize = Mathf.Min(56f, (body.width - 40f) / Mathf.Max(1, line.Count) - 6f);
             float startX = body.center.x - line.Count * (boxSize + 6f) / 2f;
-            var tint = answered ? game.Current == ChoiceGame.Step.Confirming ? Done : Wrong : Sun;
+            var tint = answered ? game.Current == ChoiceGame.Step.Right ? Done : Wrong : Sun;
             for (int i = 0; i < line.Count; i++)
             {
                 var box = new Rect(startX + i * (boxSize + 6f), lineTop, boxSize, 64f);
@@ -467,7 +467,7 @@ namespace DralaRia.Game.UI
             float below = lineTop + 74f;
             if (answered)
             {
-                if (game.Current != ChoiceGame.Step.Confirming) UiText.Label(new Rect(body.x, below, body.width, SlotHeight), _text.Format("q.typed.was", question.TypedAnswer),
+                if (game.Current != ChoiceGame.Step.Right) UiText.Label(new Rect(body.x, below, body.width, SlotHeight), _text.Format("q.typed.was", question.TypedAnswer),
                     new GUIStyle(_body) { alignment = TextAnchor.MiddleCenter, fontSize = 30 });
                 below += 52f;
             }
@@ -565,7 +565,7 @@ namespace DralaRia.Game.UI
         private float DrawWhy(Rect body, float top, ChoiceGame game, Question question)
         {
             // The explanation shows only during the Walking step; otherwise it takes no room.
-            if (game.Current != ChoiceGame.Step.Walking) return 0f;
+            if (game.Current != ChoiceGame.Step.Right) return 0f;
             return WhyCard(body, top, question.WhyKey, question.WhyArgs, false, true);
         }
 

@@ -40,7 +40,7 @@ namespace DralaRia.Game.UI
             var at = new Vector2(body.center.x - w / 2f, body.y + 100f + (body.height - 100f - h) / 2f);
             float wire = tile * 0.12f;
             int tiles = game.Width * game.Height;
-            bool solved = game.Current == CircuitGame.Step.Running;
+            bool solved = game.Current == CircuitGame.Step.Solved;
             // A fresh solve is the first frame the game is found in the Running step after not
             // being in it; that, or a board of a different size, resets the per-tile memory.
             bool fresh = solved && !_circuitSolving;
@@ -95,7 +95,7 @@ namespace DralaRia.Game.UI
                     if (_circuitSeen[index] >= 0 && _circuitSeen[index] != mask)
                     { _circuitTurnedAt[index] = now; ArtSound.Play("fx.tock", 0.6f, Random.Range(0.95f, 1.15f), 0.06f); }
                     _circuitSeen[index] = mask;
-                    if (x == game.CursorX && y == game.CursorY && game.Current == CircuitGame.Step.Running)
+                    if (x == game.CursorX && y == game.CursorY && game.Current == CircuitGame.Step.Solved)
                         Panel(new Rect(rect.x - 3f, rect.y - 3f, rect.width + 6f, rect.height + 6f), Sun, false);
                     float mound = now - _circuitTurnedAt[index];
                     // For 0.2 seconds after a turn the tile dips to 92 percent of its size and
@@ -266,15 +266,15 @@ namespace DralaRia.Game.UI
             // any other way.
             if (game.Current != _clockSeen)
             {
-                if (_clockSeen == ClockStopGame.Step.Running && game.Current == ClockStopGame.Step.RightFeedback)
+                if (_clockSeen == ClockStopGame.Step.Running && game.Current == ClockStopGame.Step.Right)
                 { ArtSound.Play("fx.stamp", 0.8f, 1f, 0.06f); ArtSound.Play("fx.ring", 0.7f, 1f, 0.06f); }
-                if (_clockSeen == ClockStopGame.Step.Running && game.Current == ClockStopGame.Step.WrongFeedback)
+                if (_clockSeen == ClockStopGame.Step.Running && game.Current == ClockStopGame.Step.Wrong)
                 { ArtSound.Play("fx.stamp", 0.8f, 1f, 0.06f); ArtSound.Play("fx.boing", 0.5f, 0.7f, 0.06f); }
                 _clockSeen = game.Current; _clockSeenAt = Time.unscaledTime;
             }
             // Nothing of the clock is drawn before the game starts or after it ends, but the step
             // change above is still recorded.
-            if (game.Current == ClockStopGame.Step.None || game.Current == ClockStopGame.Step.Done) return;
+            if (game.Current == ClockStopGame.Step.Waiting || game.Current == ClockStopGame.Step.Done) return;
             var clock = MiniArt.Get(ClockArt, "alarm_clock");
             // Without the backdrop or the clock art, the plain clock is drawn instead of the art
             // version.
@@ -324,7 +324,7 @@ namespace DralaRia.Game.UI
             var frame = new Rect(face.center.x - wide / 2f, face.center.y - tall / 2f, wide, tall);
             float tilt = 0f, squash = 0f;
             // a right stop rattles and hops the clock, dying away
-            if (game.Current == ClockStopGame.Step.RightFeedback && age < 0.9f)
+            if (game.Current == ClockStopGame.Step.Right && age < 0.9f)
             {
                 tilt = Mathf.Sin(age * 55f) * 7f * (1f - age / 0.9f);
                 float hop = Mathf.Abs(Mathf.Sin(age * 14f)) * (1f - age / 0.9f);
@@ -332,7 +332,7 @@ namespace DralaRia.Game.UI
                 squash = 0.08f * hop;
             }
             // a wrong stop shakes it sideways
-            if (game.Current == ClockStopGame.Step.WrongFeedback && age < 0.5f)
+            if (game.Current == ClockStopGame.Step.Wrong && age < 0.5f)
             {
                 frame.x += Shake(age, 14f, 0.5f);
                 squash = -0.1f * Wobble(age, 4f, 5f);
@@ -376,7 +376,7 @@ namespace DralaRia.Game.UI
             float d = frame.width * ClockFaceRadius;
             // While the ring art plays it replaces the clock sprite; its size is derived from the
             // face radius, so d / 0.33 makes the ring about three face radii wide.
-            var ring = game.Current == ClockStopGame.Step.RightFeedback && age < 1.2f ? ArtFrame(ClockArt, "clock_ring", age, 12f, true) : null;
+            var ring = game.Current == ClockStopGame.Step.Right && age < 1.2f ? ArtFrame(ClockArt, "clock_ring", age, 12f, true) : null;
             if (ring != null)
             {
                 float ringW = d / 0.33f;
@@ -394,7 +394,7 @@ namespace DralaRia.Game.UI
             float now = (float)((game.Now % 720d + 720d) % 720d);
             var hour = MiniArt.Get(ClockArt, "hour_hand");
             var minute = MiniArt.Get(ClockArt, "minute_hand");
-            if (game.Current == ClockStopGame.Step.WrongFeedback)
+            if (game.Current == ClockStopGame.Step.Wrong)
             {
                 if (age < 0.6f) Dot(new Rect(at.x - d, at.y - d, 2f * d, 2f * d), new Color(Wrong.r, Wrong.g, Wrong.b, 0.45f * (1f - age / 0.6f)));
                 // the target time fades in as green hands
@@ -413,9 +413,9 @@ namespace DralaRia.Game.UI
             // The matrix is restored before the bursts, rings and button so they are not tilted
             // with the clock.
             GUI.matrix = saved;
-            if (game.Current == ClockStopGame.Step.WrongFeedback && Once("clock.wrong", _clockSeenAt))
+            if (game.Current == ClockStopGame.Step.Wrong && Once("clock.wrong", _clockSeenAt))
                 Burst(Bits.Dust, foot, 10, tall * 0.08f, new Color(0.75f, 0.65f, 0.55f, 0.8f), 1f);
-            if (game.Current == ClockStopGame.Step.RightFeedback)
+            if (game.Current == ClockStopGame.Step.Right)
             {
                 float f = Mathf.Clamp01(1f - age / 1.1f);
                 DrawRing(at, d * 1.02f, 8f, new Color(Done.r, Done.g, Done.b, 0.85f * f));

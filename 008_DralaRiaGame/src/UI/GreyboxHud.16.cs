@@ -22,7 +22,7 @@ namespace DralaRia.Game.UI
                 _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
             }
 
-            bool asking = game.Current == MiniGames.ClockStop.ClockStopGame.Step.Asking;
+            bool asking = game.Current == MiniGames.ClockStop.ClockStopGame.Step.Running;
             float y = body.y + 70f;
             var ask = _text.Format("clockstop.ask", MiniGames.ClockStop.ClockStopGame.Text(game.Target));
             var sign = new Rect(body.x + 30f, y, body.width - 60f, _upright ? 120f : 84f);
@@ -62,7 +62,7 @@ namespace DralaRia.Game.UI
                 // halo around the face instead of hiding under it.
                 float ring = Mathf.Min(face.width, face.height) * 0.45f + 22f;
                 Dot(new Rect(face.center.x - ring, face.center.y - ring, 2f * ring, 2f * ring),
-                    game.Current == MiniGames.ClockStop.ClockStopGame.Step.Message ? Done : Wrong);
+                    game.Current == MiniGames.ClockStop.ClockStopGame.Step.Right ? Done : Wrong);
             }
 
             // Folds any minute count, negative ones included, into one twelve-hour turn: -30
@@ -98,7 +98,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             // Nothing is drawn past the progress line on the intro and result steps, and a zero
             // Length would make the row height below divide by zero.
-            if (game.Current == MiniGames.Code.CodeGame.Step.Intro || game.Current == MiniGames.Code.CodeGame.Step.Result || game.Length == 0)
+            if (game.Current == MiniGames.Code.CodeGame.Step.Waiting || game.Current == MiniGames.Code.CodeGame.Step.Done || game.Length == 0)
             {
                 return;
             }
@@ -113,7 +113,7 @@ namespace DralaRia.Game.UI
                 _minesNumber = new GUIStyle(_resultTitle) { fontSize = 40, alignment = TextAnchor.MiddleCenter };
             }
 
-            bool this_time = game.Current == MiniGames.Code.CodeGame.Step.Asking;
+            bool this_time = game.Current == MiniGames.Code.CodeGame.Step.Guessing;
             var clueStyle = new GUIStyle(_small) { alignment = TextAnchor.MiddleCenter, fontSize = 24, wordWrap = true };
             float y = body.y + 70f;
             string ask = _text.Format("code.ask", game.Length.ToString(), game.Digits.ToString())
@@ -232,7 +232,7 @@ namespace DralaRia.Game.UI
                 for (int i = 0; i < game.Length; i++)
                 {
                     var rect = new Rect(sX + i * (cellW + 6f), sY, cellW, cellW);
-                    Panel(new Rect(rect.x - 3, rect.y - 3, rect.width + 6, rect.height + 6), game.Current == MiniGames.Code.CodeGame.Step.Message ? Done : Wrong);
+                    Panel(new Rect(rect.x - 3, rect.y - 3, rect.width + 6, rect.height + 6), game.Current == MiniGames.Code.CodeGame.Step.Right ? Done : Wrong);
                     Panel(rect, CodePlain);
                     var style = new GUIStyle(FitStyle(_minesNumber, "8", new Rect(rect.x + 3, rect.y + 1, rect.width - 6, rect.height - 2)));
                     style.normal.textColor = CellInk;
@@ -298,7 +298,7 @@ namespace DralaRia.Game.UI
 
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == MiniGames.Code.CodeGame.Step.Intro || game.Current == MiniGames.Code.CodeGame.Step.Result || game.Length == 0)
+            if (game.Current == MiniGames.Code.CodeGame.Step.Waiting || game.Current == MiniGames.Code.CodeGame.Step.Done || game.Length == 0)
             {
                 return;
             }
@@ -334,8 +334,8 @@ namespace DralaRia.Game.UI
 
             _codeTriesSeen = game.Tries.Count;
 
-            bool asking = game.Current == MiniGames.Code.CodeGame.Step.Asking;
-            bool solved = game.Current == MiniGames.Code.CodeGame.Step.Message;
+            bool asking = game.Current == MiniGames.Code.CodeGame.Step.Guessing;
+            bool solved = game.Current == MiniGames.Code.CodeGame.Step.Right;
             float y = body.y + 70f;
             string ask = _text.Format("code.ask", game.Length.ToString(), game.Digits.ToString())
                 + " " + _text.Get(game.Repeats ? "code.repeat" : "code.norepeat");
@@ -533,7 +533,7 @@ namespace DralaRia.Game.UI
             Controls.TouchControls.FollowsFingerFrame = Time.frameCount;
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == MiniGames.CoinRain.CoinRainGame.Step.Intro || game.Current == MiniGames.CoinRain.CoinRainGame.Step.Result)
+            if (game.Current == MiniGames.CoinRain.CoinRainGame.Step.Waiting || game.Current == MiniGames.CoinRain.CoinRainGame.Step.Done)
             {
                 return;
             }
@@ -570,7 +570,7 @@ namespace DralaRia.Game.UI
             }
 
             var field = new Rect(body.x + 20f, y, body.width - 40f, Mathf.Max(220f, body.yMax - y - 6f));
-            Panel(field, catching ? SkyHigh : game.Current == MiniGames.CoinRain.CoinRainGame.Step.Message ? Done : Wrong, true);
+            Panel(field, catching ? SkyHigh : game.Current == MiniGames.CoinRain.CoinRainGame.Step.Right ? Done : Wrong, true);
 
             // The sky, then the ground strip along the bottom 5% of the field.
             Bar(new Rect(field.x + 4, field.y + 4, field.width - 8, field.height - 8), SkyLow);

@@ -23,7 +23,7 @@ public sealed partial class GreyboxHud
         DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
         DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
         // Once the game is Complete or Failed, only the status and progress stay on screen.
-        if (game.Current == CoinRainGame.Step.Complete || game.Current == CoinRainGame.Step.Failed) { return; }
+        if (game.Current == CoinRainGame.Step.Done || game.Current == CoinRainGame.Step.Waiting) { return; }
         float now = Time.unscaledTime;
         // The step sounds and the bit clearing run once per step change, not on every frame; the
         // step start time drives all step-relative animations.
@@ -33,9 +33,9 @@ public sealed partial class GreyboxHud
             if (game.Current == CoinRainGame.Step.Right) { ArtSound.Play("fx.collect", 0.9f); }
             if (game.Current == CoinRainGame.Step.Wrong) { ArtSound.Play("fx.boing", 0.8f, 0.7f); }
             // Entering Catch clears particles left over from the previous right or wrong feedback.
-            if (game.Current == CoinRainGame.Step.Catch) { ClearBits(); }
+            if (game.Current == CoinRainGame.Step.Catching) { ClearBits(); }
         }
-        bool catching = game.Current == CoinRainGame.Step.Catch;
+        bool catching = game.Current == CoinRainGame.Step.Catching;
         bool right = game.Current == CoinRainGame.Step.Right, wrong = game.Current == CoinRainGame.Step.Wrong;
         float top = body.y + 74f;
         // Collapses any doubled full stop in the formatted question.
@@ -227,7 +227,7 @@ public sealed partial class GreyboxHud
         DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
         DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
         // With no options, only the status and progress are drawn.
-        if (game.Current == CoinsGame.Step.Complete || game.Current == CoinsGame.Step.Failed || game.Options.Count == 0) { return; }
+        if (game.Current == CoinsGame.Step.Done || game.Current == CoinsGame.Step.Waiting || game.Options.Count == 0) { return; }
         float now = Time.unscaledTime;
         if (game.Current != _coinsStep)
         {
@@ -236,7 +236,7 @@ public sealed partial class GreyboxHud
             if (game.Current == CoinsGame.Step.Right) { ArtSound.Play("fx.ring", 0.5f); }
             else if (game.Current == CoinsGame.Step.Wrong) { ArtSound.Play("fx.rattle", 0.5f); }
         }
-        bool asking = game.Current == CoinsGame.Step.Ask, right = game.Current == CoinsGame.Step.Right;
+        bool asking = game.Current == CoinsGame.Step.Asking, right = game.Current == CoinsGame.Step.Right;
         bool wrong = game.Current == CoinsGame.Step.Wrong, answered = right || wrong;
         bool change = game.Asked == CoinsGame.Question.Change;
         float top = body.y + 70f;

@@ -294,7 +294,7 @@ namespace DralaRia.Game.UI
 			DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 			CrossRound head = game.Round;
 			// Nothing is drawn over the explanation and result steps, or before a round exists.
-			if (head == null || game.Current == CrossGame.Step.Why || game.Current == CrossGame.Step.Result)
+			if (head == null || game.Current == CrossGame.Step.Waiting || game.Current == CrossGame.Step.Done)
 			{
 				return;
 			}
@@ -309,9 +309,9 @@ namespace DralaRia.Game.UI
 				DrawBrake(body, game, head);
 				return;
 			}
-			bool heard = game.Current == CrossGame.Step.Hear;
-			bool looked = game.Current == CrossGame.Step.Focus;
-			bool crossing = game.Current == CrossGame.Step.Cross;
+			bool heard = game.Current == CrossGame.Step.Looking;
+			bool looked = game.Current == CrossGame.Step.Looking;
+			bool crossing = game.Current == CrossGame.Step.Right;
 			float top = body.y + 70f;
 			Rect ask = new Rect(body.x + 30f, top, body.width - 60f, _upright ? 96f : 70f);
 			Panel(new Rect(ask.x - 5f, ask.y - 5f, ask.width + 10f, ask.height + 10f), Sun, true);
@@ -390,9 +390,9 @@ namespace DralaRia.Game.UI
 				Rect shell = new Rect(swash.xMax + 16f, area.y + 6f, channel * 0.42f, channel - 12f);
 				Panel(shell, new Color(0.1f, 0.1f, 0.13f), false);
 				float circle = Mathf.Min(shell.width - 8f, shell.height / 2f - 6f);
-				bool redOn = lamp == CrossRound.Lamp.Stop;
+				bool redOn = lamp == CrossRound.Lamp.Red;
 				// The green lamp blinks at 2 Hz while the light is about to change.
-				bool greenOn = lamp == CrossRound.Lamp.Go || (lamp == CrossRound.Lamp.GoSoon && Mathf.Repeat((float)game.Elapsed, 0.5f) < 0.25f);
+				bool greenOn = lamp == CrossRound.Lamp.Green || (lamp == CrossRound.Lamp.GoSoon && Mathf.Repeat((float)game.Elapsed, 0.5f) < 0.25f);
 				Color previous = GUI.color;
 				GUI.color = redOn ? new Color(1f, 0.25f, 0.2f) : new Color(0.35f, 0.14f, 0.13f);
 				GUI.DrawTexture(new Rect(shell.center.x - circle / 2f, shell.y + 4f, circle, circle), _circleTexture);
@@ -430,8 +430,8 @@ namespace DralaRia.Game.UI
 
 		void DrawBrake(Rect body, CrossGame game, CrossRound round)
 		{
-			bool heard = game.Current == CrossGame.Step.Hear;
-			bool looked = game.Current == CrossGame.Step.Focus;
+			bool heard = game.Current == CrossGame.Step.Looking;
+			bool looked = game.Current == CrossGame.Step.Looking;
 			float top = body.y + 70f;
 			Rect ask = new Rect(body.x + 30f, top, body.width - 60f, _upright ? 96f : 70f);
 			Panel(new Rect(ask.x - 5f, ask.y - 5f, ask.width + 10f, ask.height + 10f), Sun, true);

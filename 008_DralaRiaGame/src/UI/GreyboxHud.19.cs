@@ -29,8 +29,8 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             // Everything below dereferences round, so this return also keeps a null round out of
             // the drawing code.
-            DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect); if (round == null || game.Current == CrossGame.Step.Intro || game.Current == CrossGame.Step.Ended) return;
-            bool asking = game.Current == CrossGame.Step.Ask, decided = game.Current == CrossGame.Step.Feedback, crossing = game.Current == CrossGame.Step.Cross;
+            DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect); if (round == null || game.Current == CrossGame.Step.Waiting || game.Current == CrossGame.Step.Done) return;
+            bool asking = game.Current == CrossGame.Step.Looking, decided = game.Current == CrossGame.Step.Wrong, crossing = game.Current == CrossGame.Step.Right;
             float now = Time.unscaledTime;
             // Sounds and step changes are only taken on the repaint pass.
             bool firstPaint = Event.current.type == EventType.Repaint;
@@ -98,19 +98,19 @@ namespace DralaRia.Game.UI
                 if (firstPaint && lamp != _crossLamp)
                 {
                     // Only the light flip ticks.
-                    if (asking) ArtSound.Play("ui.tick", 0.7f, lamp == CrossRound.Lamp.Stop ? 0.7f : 1.3f, 0.2f);
+                    if (asking) ArtSound.Play("ui.tick", 0.7f, lamp == CrossRound.Lamp.Red ? 0.7f : 1.3f, 0.2f);
                     _crossLamp = lamp;
                 }
                 // A decoy lamp counts as lit for the first 0.25 s of every 0.5 s, so it blinks. Go
                 // is always lit.
-                bool steady = lamp == CrossRound.Lamp.Go || (lamp == CrossRound.Lamp.Decoy && Mathf.Repeat((float)game.Elapsed, 0.5f) < 0.25f);
-                Texture2D head = MiniArt.Get(CrossArt, lamp == CrossRound.Lamp.Stop ? "light_stop" : "light_walk");
+                bool steady = lamp == CrossRound.Lamp.Green || (lamp == CrossRound.Lamp.Decoy && Mathf.Repeat((float)game.Elapsed, 0.5f) < 0.25f);
+                Texture2D head = MiniArt.Get(CrossArt, lamp == CrossRound.Lamp.Red ? "light_stop" : "light_walk");
                 if (head != null)
                 {
                     float h = Mathf.Clamp((traffic.y - ask.yMax - 14f) * RightPopTime, 60f, 170f), w = h * head.width / head.height;
                     // A walk head that isn't lit is tinted grey. The stop head is always full
                     // colour.
-                    ArtSprite(new Rect(cocoa.xMax + 14f, traffic.y - h - 2f, w, h), head, lamp == CrossRound.Lamp.Stop || steady ? Color.white : new Color(0.55f, 0.55f, 0.55f));
+                    ArtSprite(new Rect(cocoa.xMax + 14f, traffic.y - h - 2f, w, h), head, lamp == CrossRound.Lamp.Red || steady ? Color.white : new Color(0.55f, 0.55f, 0.55f));
                 }
             }
             float step = Mathf.Clamp(art.height * MergeSlideTime, 56f, 130f);
@@ -177,12 +177,12 @@ namespace DralaRia.Game.UI
         {
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == DartsGame.Step.Intro || game.Current == DartsGame.Step.Ended) return;
+            if (game.Current == DartsGame.Step.Waiting || game.Current == DartsGame.Step.Done) return;
             // Styles are built once from _resultTitle and reused on later passes.
             if (_cellText == null)
                 _cellText = new GUIStyle(_resultTitle) { fontSize = 34 };
             if (_catchAsk == null) _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
-            bool aiming = game.Current == DartsGame.Step.Aim;
+            bool aiming = game.Current == DartsGame.Step.Aiming;
             float top = body.y + 70f;
             string task = _text.Get("darts.ask");
             Rect slot = new Rect(body.x + 30f, top, body.width - 60f, _upright ? 100f : 70f);
@@ -196,8 +196,8 @@ namespace DralaRia.Game.UI
             for (int i = 0; i < 2; i++)
             {
                 Rect demon = new Rect(body.center.x + (i == 0 ? -halfW - 12f : 12f), top, halfW, cardH);
-                bool busy = i == 0 ? aiming : game.Current == DartsGame.Step.Turn;
-                bool flash = i == 0 ? game.Current == DartsGame.Step.YouWon : game.Current == DartsGame.Step.FoxWon;
+                bool busy = i == 0 ? aiming : game.Current == DartsGame.Step.Fox;
+                bool flash = i == 0 ? game.Current == DartsGame.Step.Right : game.Current == DartsGame.Step.Wrong;
                 Panel(new Rect(demon.x - 5f, demon.y - 5f, demon.width + 10f, demon.height + 10f), flash ? Done : busy ? Sun : new Color(1f, 1f, 1f, 0.25f), true);
                 Panel(demon, i == 0 ? new Color(0.2f, 0.42f, 0.8f) : new Color(0.85f, 0.45f, 0.2f), false);
                 string name = _text.Get(i == 0 ? "darts.you" : "darts.fox");

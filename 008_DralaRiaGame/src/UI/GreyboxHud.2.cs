@@ -215,7 +215,7 @@ namespace DralaRia.Game.UI
         {
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == ArcheryGame.Step.Onboarding || game.Current == ArcheryGame.Step.Done
+            if (game.Current == ArcheryGame.Step.Waiting || game.Current == ArcheryGame.Step.Done
                 || game.Question == null) { return; }
 
             if (_catchAsk == null)
@@ -223,8 +223,8 @@ namespace DralaRia.Game.UI
                 _catchAsk = new GUIStyle(_resultTitle)
                 { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
             }
-            bool flying = game.Current == ArcheryGame.Step.Aim;
-            bool resolving = game.Current == ArcheryGame.Step.Shot || game.Current == ArcheryGame.Step.Report;
+            bool flying = game.Current == ArcheryGame.Step.Aiming;
+            bool resolving = game.Current == ArcheryGame.Step.Right || game.Current == ArcheryGame.Step.Wrong;
             float top = body.y + 70f;
 
             // The prompt, with the picture's words after it, on a framed plate that grows to fit.
@@ -308,7 +308,7 @@ namespace DralaRia.Game.UI
             float reach = targetX - 26f - hub.x;
             // From Flight onwards the stored shot height is used, so the arrow stops following the
             // live aim.
-            float aimY = field.y + (float)(game.Current == ArcheryGame.Step.Flight || resolving
+            float aimY = field.y + (float)(game.Current == ArcheryGame.Step.Flying || resolving
                 ? game.ShotY : game.AimY) * field.height;
             Vector2 way = new Vector2(reach, aimY - hub.y);
             void Arrow(float from, float to)
@@ -334,7 +334,7 @@ namespace DralaRia.Game.UI
             {
                 Arrow(-22f, 76f);
             }
-            else if (game.Current == ArcheryGame.Step.Flight || resolving && game.Hit >= 0)
+            else if (game.Current == ArcheryGame.Step.Flying || resolving && game.Hit >= 0)
             {
                 // In flight the head sits at the flown fraction of the full length. Once the shot
                 // resolves it sits at the end, and the tail always trails 90 px behind it.

@@ -33,7 +33,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             // Intro, Done and a missing round show only the status and progress, with no room,
             // guard or cards.
-            if (game.Current == DefendGame.Step.Intro || game.Current == DefendGame.Step.Done || game.Round == null) return;
+            if (game.Current == DefendGame.Step.Waiting || game.Current == DefendGame.Step.Done || game.Round == null) return;
             float now = Time.unscaledTime;
             // Step changes are caught here once, so entry sounds play a single time and
             // _defendStepAt restarts every step-based animation.
@@ -41,14 +41,14 @@ namespace DralaRia.Game.UI
             {
                 _defendStep = game.Current;
                 _defendStepAt = now;
-                if (game.Current == DefendGame.Step.Answer) ArtSound.Play("fx.rise", LinkBurstLife, 1f, 0.06f);
-                if (game.Current == DefendGame.Step.Punish) ArtSound.Play(game.MistakeShot ? "fx.zap" : "fx.rumble", 0.9f, 1f, 0.06f);
+                if (game.Current == DefendGame.Step.Right) ArtSound.Play("fx.rise", LinkBurstLife, 1f, 0.06f);
+                if (game.Current == DefendGame.Step.Wrong) ArtSound.Play(game.MistakeShot ? "fx.zap" : "fx.rumble", 0.9f, 1f, 0.06f);
                 // Leftover particles from the last round are cleared when aiming starts again.
-                if (game.Current == DefendGame.Step.Aim) ClearBits();
+                if (game.Current == DefendGame.Step.Guarding) ClearBits();
             }
-            bool aiming = game.Current == DefendGame.Step.Aim;
-            bool punished = game.Current == DefendGame.Step.Punish;
-            bool answered = game.Current == DefendGame.Step.Answer;
+            bool aiming = game.Current == DefendGame.Step.Guarding;
+            bool punished = game.Current == DefendGame.Step.Wrong;
+            bool answered = game.Current == DefendGame.Step.Right;
 
             // Mission banner across the top, like the wave screens.
             float y = body.y + 74;

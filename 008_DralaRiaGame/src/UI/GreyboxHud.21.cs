@@ -18,9 +18,9 @@ namespace DralaRia.Game.UI
             var round = game.Round;
             // Nothing below the status and progress is drawn before a round exists or during the
             // Ready and Celebrate steps.
-            if (round == null || game.Current == DrumGame.Step.Ready || game.Current == DrumGame.Step.Celebrate) return;
-            var tapping = game.Current == DrumGame.Step.Tapping;
-            var reveal = game.Current == DrumGame.Step.Reveal;
+            if (round == null || game.Current == DrumGame.Step.Waiting || game.Current == DrumGame.Step.Done) return;
+            var tapping = game.Current == DrumGame.Step.Playing;
+            var reveal = game.Current == DrumGame.Step.Wrong;
             var y = body.y + 84f;
             if (game.TimeLimit > 0 & tapping)
             {
@@ -167,9 +167,9 @@ namespace DralaRia.Game.UI
             DrawStatusArt(body, activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             var round = game.Round;
-            if (round == null || game.Current == DrumGame.Step.Ready || game.Current == DrumGame.Step.Celebrate) return;
-            var tapping = game.Current == DrumGame.Step.Tapping;
-            var reveal = game.Current == DrumGame.Step.Reveal;
+            if (round == null || game.Current == DrumGame.Step.Waiting || game.Current == DrumGame.Step.Done) return;
+            var tapping = game.Current == DrumGame.Step.Playing;
+            var reveal = game.Current == DrumGame.Step.Wrong;
             var now = Time.unscaledTime;
             var y = body.y + 84f;
             y = StatusBelowSign(body, y);
@@ -348,7 +348,7 @@ namespace DralaRia.Game.UI
         {
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == FallGame.Step.Ready || game.Current == FallGame.Step.Celebrate) return;
+            if (game.Current == FallGame.Step.Waiting || game.Current == FallGame.Step.Done) return;
             // The styles are built once and reused on later frames.
             if (_catchAsk == null) _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
             if (_cellText == null) _cellText = new GUIStyle(_resultTitle) { fontSize = 34 };

@@ -27,11 +27,11 @@ namespace DralaRia.Game.UI
             if (MiniArt.Get(FallArt,"block_red")==null||MiniArt.Get(FallArt,"tower_frame")==null||!MiniBackdrop(body,FallArt,"background")) { DrawFallPlain(body, game, activity); return; }
             DrawStatus(new Rect(body.x,body.y,body.width,56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == FallGame.Step.None || game.Current == FallGame.Step.Finished) return;
+            if (game.Current == FallGame.Step.Waiting || game.Current == FallGame.Step.Done) return;
             _cellText ??= new GUIStyle(_resultTitle) { fontSize = 34 };
 
             float now = Time.unscaledTime;
-            bool asking = game.Current == FallGame.Step.Ask, reading = game.Current == FallGame.Step.Right;
+            bool asking = game.Current == FallGame.Step.Falling, reading = game.Current == FallGame.Step.Right;
             bool dead = game.Current == FallGame.Step.Wrong;
             // A count lower than the last one seen means a new round began, so the baseline resets
             // instead of firing a merge or slip cue. A negative value means nothing has been seen
@@ -47,7 +47,7 @@ namespace DralaRia.Game.UI
             // five piles grows.
             if (_fallBlocks>=0 && placed>_fallBlocks) { _fallLandAt=now; _fallLandColumn=_fallColumn; ArtSound.Play("fx.thunk",0.7f,UnityEngine.Random.Range(0.95f,1.1f),0.06f); }
             _fallBlocks=placed;
-            if (game.Current!=_fallStep) { _fallStep=game.Current; _fallStepAt=now; if (game.Current==FallGame.Step.Right) ArtSound.Play("fx.collect",0.9f,1f,0.06f); if (game.Current==FallGame.Step.Ask) ClearBits(); }
+            if (game.Current!=_fallStep) { _fallStep=game.Current; _fallStepAt=now; if (game.Current==FallGame.Step.Right) ArtSound.Play("fx.collect",0.9f,1f,0.06f); if (game.Current==FallGame.Step.Falling) ClearBits(); }
             if (asking && game.Column!=_fallColumnSeen) { if (_fallColumnSeen>=0) ArtSound.Play("fx.tock",0.25f,1.2f,0.05f); _fallColumnSeen=game.Column; }
             // The baselines update only after the comparisons above, so each merge or slip plays
             // its sound once.

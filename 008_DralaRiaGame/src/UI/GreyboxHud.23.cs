@@ -30,8 +30,8 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             // A board of size zero has no cells, and the cell width below divides by it, so
             // drawing stops here.
-            if (game.Current == MiniGames.Flow.FlowGame.Step.Intro
-                || game.Current == MiniGames.Flow.FlowGame.Step.Result || game.Size == 0)
+            if (game.Current == MiniGames.Flow.FlowGame.Step.Waiting
+                || game.Current == MiniGames.Flow.FlowGame.Step.Done || game.Size == 0)
             {
                 return;
             }
@@ -44,7 +44,7 @@ namespace DralaRia.Game.UI
             {
                 _flowStep = game.Current;
                 _flowStepAt = now;
-                if (game.Current == MiniGames.Flow.FlowGame.Step.Draw)
+                if (game.Current == MiniGames.Flow.FlowGame.Step.Solving)
                 {
                     _flowLength = -1;
                     _flowJoined = 0;
@@ -53,7 +53,7 @@ namespace DralaRia.Game.UI
             // The total length of all lines is compared with the last frame. Growth plays a tock
             // that rises with the selected line's length, capped at 1.6 pitch from 12 squares on
             // (12 × 0.05 = 0.6). Shrinking plays a swish.
-            if (Event.current.type == EventType.Repaint && game.Current == MiniGames.Flow.FlowGame.Step.Draw)
+            if (Event.current.type == EventType.Repaint && game.Current == MiniGames.Flow.FlowGame.Step.Solving)
             {
                 int length = 0;
                 foreach (List<int> line in game.Paths) length += line.Count;
@@ -67,9 +67,9 @@ namespace DralaRia.Game.UI
                 if (game.JoinedCount > _flowJoined) ArtSound.Play("fx.ding", 0.6f, 1f + 0.1f * game.JoinedCount, 0.06f);
                 _flowJoined = game.JoinedCount;
             }
-            bool drawing = game.Current == MiniGames.Flow.FlowGame.Step.Draw;
-            bool solved = game.Current == MiniGames.Flow.FlowGame.Step.Correct;
-            bool reveal = game.Current == MiniGames.Flow.FlowGame.Step.Reveal;
+            bool drawing = game.Current == MiniGames.Flow.FlowGame.Step.Solving;
+            bool solved = game.Current == MiniGames.Flow.FlowGame.Step.Right;
+            bool reveal = game.Current == MiniGames.Flow.FlowGame.Step.Wrong;
             float top = body.y + 70f;
             float ribbon = Mathf.Min(1000f, body.width - 60f);
             Rect sign = new(body.center.x - ribbon / 2f, top, ribbon, _upright ? 110f : 72f);
@@ -233,13 +233,13 @@ namespace DralaRia.Game.UI
             TouchControls.FollowsFingerFrame = Time.frameCount;
             DrawStatus(new(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == MiniGames.FoodChain.FoodChainGame.Step.Intro
-                || game.Current == MiniGames.FoodChain.FoodChainGame.Step.Result)
+            if (game.Current == MiniGames.FoodChain.FoodChainGame.Step.Waiting
+                || game.Current == MiniGames.FoodChain.FoodChainGame.Step.Done)
             {
                 return;
             }
             _catchAsk ??= new(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
-            bool playing = game.Current == MiniGames.FoodChain.FoodChainGame.Step.Play;
+            bool playing = game.Current == MiniGames.FoodChain.FoodChainGame.Step.Roaming;
             float top = body.y + 70f;
             // The goal count of 5 is written into the text here and used again for the leaf row in
             // the art version; the two must stay equal.
@@ -311,8 +311,8 @@ namespace DralaRia.Game.UI
             TouchControls.FollowsFingerFrame = Time.frameCount;
             DrawStatus(new(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == MiniGames.FoodChain.FoodChainGame.Step.Intro
-                || game.Current == MiniGames.FoodChain.FoodChainGame.Step.Result)
+            if (game.Current == MiniGames.FoodChain.FoodChainGame.Step.Waiting
+                || game.Current == MiniGames.FoodChain.FoodChainGame.Step.Done)
             {
                 return;
             }
@@ -322,9 +322,9 @@ namespace DralaRia.Game.UI
             if (game.Current != _foodStep) { _foodStep = game.Current; _foodStepAt = now; }
             if (game.Eaten > _foodEatenSeen) _foodAteAt = now;
             _foodEatenSeen = game.Eaten;
-            bool playing = game.Current == MiniGames.FoodChain.FoodChainGame.Step.Play;
-            bool glad = game.Current == MiniGames.FoodChain.FoodChainGame.Step.Win;
-            bool sad = game.Current == MiniGames.FoodChain.FoodChainGame.Step.Lose;
+            bool playing = game.Current == MiniGames.FoodChain.FoodChainGame.Step.Roaming;
+            bool glad = game.Current == MiniGames.FoodChain.FoodChainGame.Step.Right;
+            bool sad = game.Current == MiniGames.FoodChain.FoodChainGame.Step.Wrong;
             float top = body.y + 70f;
             string ask = _text.Format("foodchain.ask", _text.Get(game.MeKey), game.Eaten.ToString(),
                 5.ToString());

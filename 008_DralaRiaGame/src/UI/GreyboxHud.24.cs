@@ -72,12 +72,12 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 
             FrogRound round = game.Round;
-            if (round == null || game.Current == FrogGame.Step.Idle || game.Current == FrogGame.Step.Earned)
+            if (round == null || game.Current == FrogGame.Step.Waiting || game.Current == FrogGame.Step.Done)
             {
                 return;
             }
 
-            bool hearing = game.Current == FrogGame.Step.Hearing;
+            bool hearing = game.Current == FrogGame.Step.Hopping;
             float top = body.y + 84f;
 
             // The countdown drains across the pond's width while the note is still to hear.
@@ -167,7 +167,7 @@ namespace DralaRia.Game.UI
                     Vector2 core = new Vector2(centre.x, centre.y - (size * 0.34f));
                     Dot(new Rect(core.x - (apple * 1.1f), core.y - (apple * RightPopTime), apple, apple * LinkBurstLife), new Color(0.86f, 0.94f, 1f, RightPopTime));
                     Dot(new Rect(core.x + (apple * 0.1f), core.y - (apple * RightPopTime), apple, apple * LinkBurstLife), new Color(0.86f, 0.94f, 1f, RightPopTime));
-                    Dot(new Rect(core.x - (apple / 2f), core.y - (apple / 2f), apple, apple), game.Current == FrogGame.Step.Learned ? Sun : CellInk);
+                    Dot(new Rect(core.x - (apple / 2f), core.y - (apple / 2f), apple, apple), game.Current == FrogGame.Step.Right ? Sun : CellInk);
                 }
 
                 // The frog's head and eyes on its pad.
@@ -218,12 +218,12 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 
             FrogRound round = game.Round;
-            if (round == null || game.Current == FrogGame.Step.Idle || game.Current == FrogGame.Step.Earned)
+            if (round == null || game.Current == FrogGame.Step.Waiting || game.Current == FrogGame.Step.Done)
             {
                 return;
             }
 
-            bool hearing = game.Current == FrogGame.Step.Hearing;
+            bool hearing = game.Current == FrogGame.Step.Hopping;
             float now = Time.unscaledTime;
 
             // On each step change: a sound when hopping starts, and cleared particles when hearing starts.
@@ -236,7 +236,7 @@ namespace DralaRia.Game.UI
                     ArtSound.Play("fx.collect", LinkBurstLife, 1f, 0.06f);
                 }
 
-                if (game.Current == FrogGame.Step.Hearing)
+                if (game.Current == FrogGame.Step.Hopping)
                 {
                     ClearBits();
                 }
@@ -660,7 +660,7 @@ namespace DralaRia.Game.UI
             float runnerX = LaneX(Mathf.Clamp(answered && game.Chosen >= 0 ? game.Chosen : game.Selected, 0, count - 1), runnerDepth);
             // The runner jumps straight to its lane on the first draw and while listening, instead
             // of sliding there.
-            if (float.IsNaN(_gatesRunnerX) || game.Current == ChoiceGame.Step.Listening)
+            if (float.IsNaN(_gatesRunnerX) || game.Current == ChoiceGame.Step.Asking)
             {
                 _gatesRunnerX = runnerX;
             }

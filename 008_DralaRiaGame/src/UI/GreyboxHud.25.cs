@@ -111,9 +111,9 @@ namespace DralaRia.Game.UI
             SpotRound round = game.Round;
             if (_catchAsk == null)
                 _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
-            bool gliding = game.Current == GlideGame.Step.Gliding;
-            bool splashed = game.Current == GlideGame.Step.Splashed;
-            bool landed = game.Current == GlideGame.Step.Landed;
+            bool gliding = game.Current == GlideGame.Step.Falling;
+            bool splashed = game.Current == GlideGame.Step.Wrong;
+            bool landed = game.Current == GlideGame.Step.Right;
 
             float y = body.y + 70f;
             string ask = _text.Format("glide.ask", new object[] { game.Target.Name });
@@ -272,7 +272,7 @@ namespace DralaRia.Game.UI
             SpotRound round = game.Round;
             // Before a round starts or after the game ends, only status and progress show.
             if (round == null || game.Target == null
-                || game.Current == GlideGame.Step.Ready || game.Current == GlideGame.Step.Over)
+                || game.Current == GlideGame.Step.Waiting || game.Current == GlideGame.Step.Done)
                 return;
             if (!art)
             {
@@ -285,19 +285,19 @@ namespace DralaRia.Game.UI
             {
                 _glideSeen = game.Current;
                 _glideSeenAt = Time.unscaledTime;
-                if (game.Current == GlideGame.Step.Landed)
+                if (game.Current == GlideGame.Step.Right)
                     ArtSound.Play("fx.boing", 0.8f, 1.1f, 0.06f);
-                if (game.Current == GlideGame.Step.Splashed)
+                if (game.Current == GlideGame.Step.Wrong)
                     ArtSound.Play("fx.splash", 0.9f, 0.85f, 0.06f);
-                if (game.Current == GlideGame.Step.Gliding)
+                if (game.Current == GlideGame.Step.Falling)
                     ClearBits();
             }
 
             float now = Time.unscaledTime;
             float since = now - _glideSeenAt;
-            bool gliding = game.Current == GlideGame.Step.Gliding;
-            bool splashed = game.Current == GlideGame.Step.Splashed;
-            bool landed = game.Current == GlideGame.Step.Landed;
+            bool gliding = game.Current == GlideGame.Step.Falling;
+            bool splashed = game.Current == GlideGame.Step.Wrong;
+            bool landed = game.Current == GlideGame.Step.Right;
 
             float y = body.y + 74f;
             string ask = _text.Format("glide.ask", new object[] { game.Target.Name });

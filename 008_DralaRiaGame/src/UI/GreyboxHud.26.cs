@@ -162,7 +162,7 @@ namespace DralaRia.Game.UI
         {
             DrawStatus(new Rect(body.x, body.y, body.width, 56), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == HiddenWordGame.Step.Loading || game.Current == HiddenWordGame.Step.Prepared
+            if (game.Current == HiddenWordGame.Step.Waiting || game.Current == HiddenWordGame.Step.Done
                 || game.Length == 0)
             {
                 return;
@@ -184,7 +184,7 @@ namespace DralaRia.Game.UI
                     alignment = TextAnchor.MiddleCenter,
                 };
             }
-            bool typing = game.Current == HiddenWordGame.Step.Typing;
+            bool typing = game.Current == HiddenWordGame.Step.Solving;
             float y = body.y + 70;
             string ask = _text.Format("hidden.ask", game.Length.ToString());
             var askBox = new Rect(body.x + 30, y, body.width - 60,
@@ -225,7 +225,7 @@ namespace DralaRia.Game.UI
             float boardW = tile * game.Length;
             var board = new Rect(body.center.x - boardW / 2, y, boardW, tile * 6);
             Panel(new Rect(board.x - 6, board.y - 6, board.width + 12, board.height + 12),
-                typing ? Ink : game.Current == HiddenWordGame.Step.Fanfare ? Done : Wrong, true);
+                typing ? Ink : game.Current == HiddenWordGame.Step.Right ? Done : Wrong, true);
             for (int row = 0; row < 6; row++)
             {
                 var attempt = row < game.Rows.Count ? game.Rows[row] : null;
@@ -336,7 +336,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             // There is nothing to lay out until a word has loaded; Length 0 would also divide the
             // tile size by zero.
-            if (game.Current == HiddenWordGame.Step.Loading || game.Current == HiddenWordGame.Step.Prepared
+            if (game.Current == HiddenWordGame.Step.Waiting || game.Current == HiddenWordGame.Step.Done
                 || game.Length == 0)
             {
                 return;
@@ -357,7 +357,7 @@ namespace DralaRia.Game.UI
                 // but Typing plays a whoosh once, because the sound sits inside this change check.
                 _hiddenStep = game.Current;
                 _hiddenStepAt = now;
-                if (game.Current != HiddenWordGame.Step.Typing)
+                if (game.Current != HiddenWordGame.Step.Solving)
                 {
                     ArtSound.Play("fx.whoosh", 0.5f, TouchTextBoost, 0.06f);
                 }
@@ -388,8 +388,8 @@ namespace DralaRia.Game.UI
             }
             _hiddenRowsSeen = game.Rows.Count;
             float since = now - _hiddenStepAt;
-            bool typing = game.Current == HiddenWordGame.Step.Typing;
-            bool won = game.Current == HiddenWordGame.Step.Fanfare;
+            bool typing = game.Current == HiddenWordGame.Step.Solving;
+            bool won = game.Current == HiddenWordGame.Step.Right;
             float y = body.y + 74;
             string ask = _text.Format("hidden.ask", game.Length.ToString());
             float signW = Mathf.Min(1000, body.width - 60);
@@ -486,7 +486,7 @@ namespace DralaRia.Game.UI
                             r.width * pop, r.height * pop);
                     }
                     // On a miss the newest row shakes sideways, timed from the start of the step.
-                    if (game.Current == HiddenWordGame.Step.Missed && attempt != null && row == game.Rows.Count - 1)
+                    if (game.Current == HiddenWordGame.Step.Wrong && attempt != null && row == game.Rows.Count - 1)
                     {
                         r.x += Shake(since, 6, 0.5f);
                     }

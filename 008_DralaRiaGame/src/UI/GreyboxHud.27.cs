@@ -26,7 +26,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 
             HuntRound round = game.Round;
-            if (round == null || game.Current == HuntGame.Step.Intro || game.Current == HuntGame.Step.Done)
+            if (round == null || game.Current == HuntGame.Step.Waiting || game.Current == HuntGame.Step.Done)
             {
                 return;
             }
@@ -36,14 +36,14 @@ namespace DralaRia.Game.UI
             {
                 _huntStep = game.Current;
                 _huntStepAt = t;
-                if (game.Current == HuntGame.Step.Miss)
+                if (game.Current == HuntGame.Step.Wrong)
                 {
                     ArtSound.Play("fx.thud", 0.6f);
                 }
             }
-            bool playing = game.Current == HuntGame.Step.Playing;
-            bool missing = game.Current == HuntGame.Step.Miss;
-            bool complete = game.Current == HuntGame.Step.Complete;
+            bool playing = game.Current == HuntGame.Step.Hunting;
+            bool missing = game.Current == HuntGame.Step.Wrong;
+            bool complete = game.Current == HuntGame.Step.Right;
 
             // A negative value means nothing has been seen yet, and a drop in progress means a new
             // round. Either case resets the tally without a collect sound.
@@ -213,14 +213,14 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
 
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == JugGame.Step.Intro || game.Current == JugGame.Step.Done || game.Puzzle == null)
+            if (game.Current == JugGame.Step.Waiting || game.Current == JugGame.Step.Done || game.Puzzle == null)
             {
                 return;
             }
 
             // The ask style is built once and kept for later draws.
             _catchAsk ??= new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
-            bool playing = game.Current == JugGame.Step.Playing;
+            bool playing = game.Current == JugGame.Step.Pouring;
             JugPuzzle puzzle = game.Puzzle;
             float y = body.y + 70f;
             var ask = new Rect(body.x + 30f, y, body.width - 60f, _upright ? 120f : 84f);
@@ -362,7 +362,7 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
 
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == JugGame.Step.Intro || game.Current == JugGame.Step.Done || game.Puzzle == null)
+            if (game.Current == JugGame.Step.Waiting || game.Current == JugGame.Step.Done || game.Puzzle == null)
             {
                 return;
             }
@@ -372,19 +372,19 @@ namespace DralaRia.Game.UI
             // complete animations.
             if (game.Current != _jugStep)
             {
-                if (game.Current == JugGame.Step.Complete)
+                if (game.Current == JugGame.Step.Right)
                 {
                     ArtSound.Play("fx.collect", 1f);
                 }
-                else if (game.Current == JugGame.Step.Miss)
+                else if (game.Current == JugGame.Step.Wrong)
                 {
                     ArtSound.Play("fx.thud", 1f);
                 }
                 _jugStep = game.Current;
                 _jugStepAt = t;
             }
-            bool playing = game.Current == JugGame.Step.Playing;
-            bool complete = game.Current == JugGame.Step.Complete;
+            bool playing = game.Current == JugGame.Step.Pouring;
+            bool complete = game.Current == JugGame.Step.Right;
 
             JugPuzzle puzzle = game.Puzzle;
             float y = body.y + 70f;

@@ -18,8 +18,8 @@ namespace DralaRia.Game.UI
 
             var ask = game.Ask;
             // Passed and Failed leave only the status and progress drawn; the yard is not shown.
-            if (ask == null || game.Current == MiniGames.Land.LandGame.Step.Passed
-                || game.Current == MiniGames.Land.LandGame.Step.Failed)
+            if (ask == null || game.Current == MiniGames.Land.LandGame.Step.Waiting
+                || game.Current == MiniGames.Land.LandGame.Step.Done)
             {
                 return;
             }
@@ -47,9 +47,9 @@ namespace DralaRia.Game.UI
                 };
             }
 
-            bool fencing = game.Current == MiniGames.Land.LandGame.Step.Fence;
-            bool caught = game.Current == MiniGames.Land.LandGame.Step.Caught;
-            bool won = game.Current == MiniGames.Land.LandGame.Step.Won;
+            bool fencing = game.Current == MiniGames.Land.LandGame.Step.Wrong;
+            bool caught = game.Current == MiniGames.Land.LandGame.Step.Wrong;
+            bool won = game.Current == MiniGames.Land.LandGame.Step.Right;
 
             float y = body.y + 70;
             var asked = new Rect(body.x + 30, y, body.width - 60, _upright ? 112 : 84);
@@ -177,8 +177,8 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 
             var ask = game.Ask;
-            if (ask == null || game.Current == MiniGames.Land.LandGame.Step.Passed
-                || game.Current == MiniGames.Land.LandGame.Step.Failed)
+            if (ask == null || game.Current == MiniGames.Land.LandGame.Step.Waiting
+                || game.Current == MiniGames.Land.LandGame.Step.Done)
             {
                 return;
             }
@@ -190,19 +190,19 @@ namespace DralaRia.Game.UI
             {
                 _landStep = game.Current;
                 _landStepAt = t;
-                if (game.Current == MiniGames.Land.LandGame.Step.Won)
+                if (game.Current == MiniGames.Land.LandGame.Step.Right)
                 {
                     ArtSound.Play("fx.collect", RightPopTime, 1f, 0.06f);
                 }
-                if (game.Current == MiniGames.Land.LandGame.Step.Fence)
+                if (game.Current == MiniGames.Land.LandGame.Step.Wrong)
                 {
                     // Entering the fence step clears leftover effects from the previous step.
                     ClearBits();
                 }
             }
-            bool fencing = game.Current == MiniGames.Land.LandGame.Step.Fence;
-            bool caught = game.Current == MiniGames.Land.LandGame.Step.Caught;
-            bool won = game.Current == MiniGames.Land.LandGame.Step.Won;
+            bool fencing = game.Current == MiniGames.Land.LandGame.Step.Wrong;
+            bool caught = game.Current == MiniGames.Land.LandGame.Step.Wrong;
+            bool won = game.Current == MiniGames.Land.LandGame.Step.Right;
 
             float y = body.y + 74;
             var whole = ask.Years > 1
@@ -683,8 +683,8 @@ namespace DralaRia.Game.UI
 
             var lamp = new Rect(area.center.x - fit * 0.44f, area.center.y - fit * 0.44f,
                 fit * 0.88f, fit * 0.88f);
-            bool current = game.Current == ChoiceGame.Step.Light;
-            bool revealing = game.Current == ChoiceGame.Step.Correct;
+            bool current = game.Current == ChoiceGame.Step.Asking;
+            bool revealing = game.Current == ChoiceGame.Step.Right;
             if (answered) // a ring flashes around the lamp on a judged answer
             {
                 // The ring swells and settles over a quarter second after the step changes.

@@ -37,11 +37,11 @@ namespace DralaRia.Game.UI
             {
                 _lightStep = game.Current;
                 _lightStepAt = now;
-                if (game.Current == ChoiceGame.Step.Read)
+                if (game.Current == ChoiceGame.Step.Study)
                 {
                     ArtSound.Play("fx.tock", 0.5f, SplitTextBoost, 0.06f);
                 }
-                else if (game.Current == ChoiceGame.Step.Done || game.Current == ChoiceGame.Step.Miss)
+                else if (game.Current == ChoiceGame.Step.Done || game.Current == ChoiceGame.Step.Wrong)
                 {
                     // The thunk plays whenever the step ends with option 0 chosen, whether the
                     // answer was right or wrong. The hop is added only for a right answer.
@@ -57,7 +57,7 @@ namespace DralaRia.Game.UI
                 }
             }
 
-            bool watching = game.Current == ChoiceGame.Step.Read;
+            bool watching = game.Current == ChoiceGame.Step.Study;
             bool right = game.Current == ChoiceGame.Step.Done;
             float age = now - _lightStepAt;
 
@@ -324,7 +324,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             Link.LinkRound round = game.Round;
             // Intro and Over draw only the status and progress, with no board.
-            if (round == null || game.Current == Link.LinkGame.Step.Intro || game.Current == Link.LinkGame.Step.Over)
+            if (round == null || game.Current == Link.LinkGame.Step.Waiting || game.Current == Link.LinkGame.Step.Done)
             {
                 return;
             }
@@ -337,8 +337,8 @@ namespace DralaRia.Game.UI
                 _linkText = new GUIStyle(_resultTitle) { fontSize = 32, wordWrap = true, alignment = TextAnchor.MiddleCenter };
             }
 
-            bool find = game.Current == Link.LinkGame.Step.Find;
-            bool study = game.Current == Link.LinkGame.Step.Study;
+            bool find = game.Current == Link.LinkGame.Step.Joining;
+            bool study = game.Current == Link.LinkGame.Step.Studying;
             float pos = body.y + 70f;
             Rect card = new Rect(body.x + 30f, pos, body.width - 60f, _upright ? 96f : 64f);
             Panel(new Rect(card.x - 5f, card.y - 5f, card.width + 10f, card.height + 10f), Sun, true);
@@ -465,7 +465,7 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             Link.LinkRound round = game.Round;
-            if (round == null || game.Current == Link.LinkGame.Step.Intro || game.Current == Link.LinkGame.Step.Over)
+            if (round == null || game.Current == Link.LinkGame.Step.Waiting || game.Current == Link.LinkGame.Step.Done)
             {
                 return;
             }
@@ -486,10 +486,10 @@ namespace DralaRia.Game.UI
             // Must run before the board is drawn, since the join times it rebuilds are indexed
             // below.
             TrackLink(game, round, now);
-            bool find = game.Current == Link.LinkGame.Step.Find;
-            bool study = game.Current == Link.LinkGame.Step.Study;
-            bool right = game.Current == Link.LinkGame.Step.Solved;
-            bool miss = game.Current == Link.LinkGame.Step.Miss;
+            bool find = game.Current == Link.LinkGame.Step.Joining;
+            bool study = game.Current == Link.LinkGame.Step.Studying;
+            bool right = game.Current == Link.LinkGame.Step.Right;
+            bool miss = game.Current == Link.LinkGame.Step.Wrong;
 
             float pos = body.y + 92f;
             float topWide = Mathf.Min(1000f, body.width - 60f);
@@ -663,12 +663,12 @@ namespace DralaRia.Game.UI
             {
                 _linkSeen = game.Current;
                 _linkSeenAt = now;
-                if (game.Current == Link.LinkGame.Step.Miss)
+                if (game.Current == Link.LinkGame.Step.Wrong)
                 {
                     ArtSound.Play("fx.crack", LinkBurstLife, 1f, 0.06f);
                 }
 
-                if (game.Current == Link.LinkGame.Step.Find)
+                if (game.Current == Link.LinkGame.Step.Joining)
                 {
                     // Entering Find clears leftover particles from the previous step before new
                     // bursts are spawned.

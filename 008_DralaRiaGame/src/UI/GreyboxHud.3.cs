@@ -30,7 +30,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
         }
         DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
         DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-        if (game.Current == DralaRia.MiniGames.Archery.ArcheryGame.Step.Prompt || game.Current == DralaRia.MiniGames.Archery.ArcheryGame.Step.TaskDone || game.Question == null) { return; }
+        if (game.Current == DralaRia.MiniGames.Archery.ArcheryGame.Step.Waiting || game.Current == DralaRia.MiniGames.Archery.ArcheryGame.Step.Done || game.Question == null) { return; }
         _catchAsk ??= new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
         float now = Time.unscaledTime;
         // The last step seen and the time it began are kept between frames, so one-shot sounds and
@@ -175,7 +175,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
             if (landed != null) { float landedHeight = slot * 0.75f, landedWidth = landedHeight * landed.width / landed.height; ArtSpriteTurned(new Rect(anchor.x - landedWidth * LinkBurstLife, anchor.y - landedHeight * 0.48f, landedWidth, landedHeight), landed, anchor, 9f * Wobble(age, 5f, 5f), Color.white); }
             // Once() ties each burst to this step's start time, so a landing throws its bits only
             // once and not on every frame.
-            if (Once("archery.hit", _archeryStepAt)) { Burst(rightFlying ? DralaRia.Game.UI.GreyboxHud.Bits.Smile : DralaRia.Game.UI.GreyboxHud.Bits.Star, anchor, 8, Mathf.Max(8f, slot * 0.15f), rightFlying ? Sun : new Color(0.6f, 0.4f, BubbleRise), slot / 80f); }   // bits thrown off the landed arrow, sized by the target's height
+            if (Once("archery.hit", _archeryStepAt)) { Burst(rightFlying ? DralaRia.Game.UI.GreyboxHud.Bits.Confetti : DralaRia.Game.UI.GreyboxHud.Bits.Sparkles, anchor, 8, Mathf.Max(8f, slot * 0.15f), rightFlying ? Sun : new Color(0.6f, 0.4f, BubbleRise), slot / 80f); }   // bits thrown off the landed arrow, sized by the target's height
             if (rightFlying && Once("archery.right", _archeryStepAt)) { Burst(DralaRia.Game.UI.GreyboxHud.Bits.Confetti, new Vector2(wall.center.x, wall.y + wall.height * BubbleRise), 34, 15f, Sun, 1.6f); }
             Texture2D thunk = MiniArt.Get(ArcheryArt, "thunk_burst");         // the thunk-star at the struck point: half a second, fading as it grows
             // The star grows from the slot's size to 1.6 times it, while its alpha falls as 1
@@ -217,9 +217,9 @@ public sealed partial class GreyboxHud : MonoBehaviour
         // the task needs; touch play gets erase and paint buttons under it.
         DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
         DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-        if (game.Current == DralaRia.MiniGames.Area.AreaGame.Step.Prompt || game.Current == DralaRia.MiniGames.Area.AreaGame.Step.TaskDone || game.Task == null) { return; }
+        if (game.Current == DralaRia.MiniGames.Area.AreaGame.Step.Waiting || game.Current == DralaRia.MiniGames.Area.AreaGame.Step.Done || game.Task == null) { return; }
         _catchAsk ??= new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
-        bool answering = game.Current == DralaRia.MiniGames.Area.AreaGame.Step.Answering;
+        bool answering = game.Current == DralaRia.MiniGames.Area.AreaGame.Step.Painting;
         DralaRia.MiniGames.Area.AreaTask task = game.Task;
         float y = body.y + 70f;
         // The prompt depends on which values are nonzero: area and perimeter, area only, or

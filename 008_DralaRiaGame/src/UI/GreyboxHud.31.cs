@@ -561,7 +561,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
         }
 
         UiText.Label(new Rect(panel.x + PictureNameHeight, panel.yMax - 60f, panel.width - 68f, 40f),
-            FooterFor(menu.Showing == GameMenu.MenuPage.Root ? "hud.menu.footer" : "hud.menu.footer_options"), _footer);
+            FooterFor(menu.Showing == GameMenu.MenuPage.Main ? "hud.menu.footer" : "hud.menu.footer_options"), _footer);
     }
 
     private static string MenuTitleKey(GameMenu menu) => menu.Showing switch

@@ -419,7 +419,7 @@ namespace DralaRia.Game.UI
             var round = game.Round;
             if (_catchAsk == null)
                 _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
-            bool choosing = game.Current == DralaRia.MiniGames.Maze.MazeGame.Step.Choose;
+            bool choosing = game.Current == DralaRia.MiniGames.Maze.MazeGame.Step.Choosing;
             bool scolding = game.Current == DralaRia.MiniGames.Maze.MazeGame.Step.Wrong;
             bool done = game.Current == DralaRia.MiniGames.Maze.MazeGame.Step.Done;
             var walked = game.Path;
@@ -503,7 +503,7 @@ namespace DralaRia.Game.UI
                     var rect = Room(crossing, room);
                     if (crossing > lit) { Panel(rect, MazeDark, shadow: false); continue; }   // beyond
                     bool trodden = crossing < walked.Count && walked[crossing] == room
-                        && !(crossing == walked.Count - 1 && game.Current == DralaRia.MiniGames.Maze.MazeGame.Step.Walk);
+                        && !(crossing == walked.Count - 1 && game.Current == DralaRia.MiniGames.Maze.MazeGame.Step.Walking);
                     bool right = room == round.Right[crossing];
                     bool cursor = choosing && crossing == walked.Count;
                     if (reading && cursor && room == game.Cursor)     // the room held down, like a pressed key

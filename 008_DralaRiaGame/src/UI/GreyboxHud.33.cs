@@ -26,8 +26,8 @@ namespace DralaRia.Game.UI
             var round = game.Round;
             // Status and progress are drawn even when idle or finished. Only the crossings need a
             // live round, because everything below indexes round.Rooms and game.Path.
-            if (round is null || game.Current == MazeGame.Step.Idle
-                || game.Current == MazeGame.Step.Finished)
+            if (round is null || game.Current == MazeGame.Step.Waiting
+                || game.Current == MazeGame.Step.Done)
             {
                 return;
             }
@@ -49,12 +49,12 @@ namespace DralaRia.Game.UI
                     ArtSound.Play("fx.ding", 0.5f, 1.2f, 0.06f);
                 }
 
-                if (game.Current == MazeGame.Step.Failing)
+                if (game.Current == MazeGame.Step.Wrong)
                 {
                     ArtSound.Play("fx.crack", 0.9f, 1f, 0.06f);
                 }
 
-                if (game.Current == MazeGame.Step.DoorOpening)
+                if (game.Current == MazeGame.Step.Right)
                 {
                     ArtSound.Play("world.chest_open", 0.9f, 1f, 0.06f);
                 }
@@ -66,8 +66,8 @@ namespace DralaRia.Game.UI
             // shake, bounce and flinch, which all fade out within about 1.2 s.
             var age = time - _mazeSeenAt;
             var choosing = game.Current == MazeGame.Step.Choosing;
-            var failing = game.Current == MazeGame.Step.Failing;
-            var opening = game.Current == MazeGame.Step.DoorOpening;
+            var failing = game.Current == MazeGame.Step.Wrong;
+            var opening = game.Current == MazeGame.Step.Right;
             var path = game.Path;
             var sheetTop = body.y + 74f;
             var signWidth = Mathf.Min(1000f, body.width - 60f);
@@ -481,8 +481,8 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             var round = game.Round;
-            if (round is null || game.Current == MelodyGame.Step.Idle
-                || game.Current == MelodyGame.Step.Finished)
+            if (round is null || game.Current == MelodyGame.Step.Waiting
+                || game.Current == MelodyGame.Step.Done)
             {
                 return;
             }

@@ -25,9 +25,9 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             // There is nothing to draw on the path before a round exists, during the Battle step,
             // or once the game is Done.
-            var round = game.Round; if (round == null || game.Current == MelodyGame.Step.Battle || game.Current == MelodyGame.Step.Done) return;
-            bool listening = game.Current == MelodyGame.Step.Listen;
-            bool building = game.Current == MelodyGame.Step.Build;
+            var round = game.Round; if (round == null || game.Current == MelodyGame.Step.Waiting || game.Current == MelodyGame.Step.Done) return;
+            bool listening = game.Current == MelodyGame.Step.Listening;
+            bool building = game.Current == MelodyGame.Step.Choosing;
             float now = Time.unscaledTime;
             float top = body.y + 84f;
             top = StatusBelowSign(body, top);
@@ -165,8 +165,8 @@ namespace DralaRia.Game.UI
         {
             _cellText ??= new GUIStyle(_resultTitle) { fontSize = 34 };
             _catchAsk ??= new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
-            bool deal = game.Current == MemDuelGame.Step.Deal;
-            bool ended = game.Current == MemDuelGame.Step.Outcome || game.Current == MemDuelGame.Step.Report;
+            bool deal = game.Current == MemDuelGame.Step.Mine;
+            bool ended = game.Current == MemDuelGame.Step.Right || game.Current == MemDuelGame.Step.Wrong;
             float top = body.y + 70f;
             float half = Mathf.Min(320f, (body.width - 70f) / 2f);
             float band = _upright ? 104f : 84f;
@@ -234,15 +234,15 @@ namespace DralaRia.Game.UI
             bool dressed = MiniBackdrop(body, DuelArt, "background") && MiniArt.Get(DuelArt, "card_back") != null;
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == MemDuelGame.Step.Setup || game.Current == MemDuelGame.Step.Done) return;
+            if (game.Current == MemDuelGame.Step.Waiting || game.Current == MemDuelGame.Step.Done) return;
             if (!dressed) { DrawMemDuelPlain(body, game); return; }
             _cellText ??= new GUIStyle(_resultTitle) { fontSize = 34 };
             float now = Time.unscaledTime;
             // Tracks when the current step began, so the win confetti fires once per Outcome step.
             // Starting a Deal clears any leftover particles.
-            if (game.Current != _duelStep) { _duelStep = game.Current; _duelStepAt = now; if (game.Current == MemDuelGame.Step.Deal) ClearBits(); }
-            bool deal = game.Current == MemDuelGame.Step.Deal;
-            bool ended = game.Current == MemDuelGame.Step.Outcome || game.Current == MemDuelGame.Step.Report;
+            if (game.Current != _duelStep) { _duelStep = game.Current; _duelStepAt = now; if (game.Current == MemDuelGame.Step.Mine) ClearBits(); }
+            bool deal = game.Current == MemDuelGame.Step.Mine;
+            bool ended = game.Current == MemDuelGame.Step.Right || game.Current == MemDuelGame.Step.Wrong;
             int count = game.Cards.Count;
             // The per-card caches are rebuilt whenever the deal size changes, so the indexes below
             // always stay within the card count.
@@ -367,7 +367,7 @@ namespace DralaRia.Game.UI
                 float size = cellH * (0.8f + 1.1f * age / 0.6f);
                 ArtSprite(new Rect(card.center.x - size / 2, card.center.y - size / 2, size, size), burst, new Color(1, 1, 1, 1 - age / 0.6f));
             }
-            if (game.Current == MemDuelGame.Step.Outcome && Once("duel.won", _duelStepAt))
+            if (game.Current == MemDuelGame.Step.Right && Once("duel.won", _duelStepAt))
             {
                 Burst(Bits.Confetti, new Vector2(body.center.x - body.width * 0.25f, body.y + body.height * 0.35f), 30, 16f, Sun, 1.6f);
                 Burst(Bits.Confetti, new Vector2(body.center.x + body.width * 0.25f, body.y + body.height * 0.35f), 30, 16f, Done, 1.6f);

@@ -102,7 +102,7 @@ namespace DralaRia.Game.UI
             if (_mergeTile == null)
                 _mergeTile = new GUIStyle(_resultTitle) { fontSize = 44, alignment = TextAnchor.MiddleCenter,
                     normal = { textColor = CellInk } };
-            bool thinking = game.Current == MergeGame.Step.Thinking;
+            bool thinking = game.Current == MergeGame.Step.Sliding;
             float y = body.y + 70f;
             string ask = _text.Format("merge.ask", game.Target.ToString());
             Rect task = new Rect(body.x + 30f, y, body.width - 60f, _upright ? 110f : 76f);
@@ -209,14 +209,14 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             // Title and score steps show only the status and progress.
-            if (game.Current == MergeGame.Step.Title || game.Current == MergeGame.Step.Score) return;
+            if (game.Current == MergeGame.Step.Waiting || game.Current == MergeGame.Step.Done) return;
             if (!art)
             {
                 DrawMergePlain(body, game);
                 return;
             }
             float now = Time.unscaledTime;
-            bool thinking = game.Current == MergeGame.Step.Thinking;
+            bool thinking = game.Current == MergeGame.Step.Sliding;
             // Step-change time drives the thud shake, the crown drop and the crown sound. The
             // sound plays once per change, not every frame.
             if (game.Current != _mergeStep)
@@ -224,7 +224,7 @@ namespace DralaRia.Game.UI
                 _mergeStep = game.Current;
                 _mergeStepAt = now;
                 if (game.Current == MergeGame.Step.Wrong) ArtSound.Play("fx.thud", 0.9f, 0.8f, 0.06f);
-                if (game.Current == MergeGame.Step.Thinking) ClearBits();
+                if (game.Current == MergeGame.Step.Sliding) ClearBits();
             }
             // The seen board and origin map are resized to the board length first, so the trace
             // and the draw loop never index past them.

@@ -617,9 +617,9 @@ namespace DralaRia.Game.UI
             }
 
             // One dot per step of the round, filled for the steps already repeated.
-            if (game.Current == SequenceGame.Step.Watch
-                || game.Current == SequenceGame.Step.Play
-                || game.Current == SequenceGame.Step.Countdown)
+            if (game.Current == SequenceGame.Step.Showing
+                || game.Current == SequenceGame.Step.Input
+                || game.Current == SequenceGame.Step.Waiting)
             {
                 var dots = game.RoundLength;
                 // Max(1, dots) avoids dividing by zero when the round length is 0. Dots are capped
@@ -700,7 +700,7 @@ namespace DralaRia.Game.UI
                 for (var x = 0; x < game.Width; x++)
                 {
                     var rect = new Rect(board.x + x * cell, board.y + y * cell, cell, cell);
-                    var selected = x == game.CursorX && y == game.CursorY && game.Current == CircuitGame.Step.Turning;
+                    var selected = x == game.CursorX && y == game.CursorY && game.Current == CircuitGame.Step.Solving;
 
                     if (selected)
                     {
@@ -757,7 +757,7 @@ namespace DralaRia.Game.UI
 
             // The tries run down in the reading table's row. Between rounds no
             // table is laid out yet, so there is nothing to count there.
-            if (game.Current != PairsGame.Step.Ready && game.Current != PairsGame.Step.Clear)
+            if (game.Current != PairsGame.Step.Waiting && game.Current != PairsGame.Step.Done)
             {
                 var tries = _text.Format("minigame.tries_left", game.TriesLeft.ToString());
                 UiText.Label(
@@ -797,7 +797,7 @@ namespace DralaRia.Game.UI
                     cell * 0.84f);
 
                 // The cursor frame shows only while choosing or showing.
-                if (i == game.Cursor && (game.Current == PairsGame.Step.Choosing || game.Current == PairsGame.Step.Showing))
+                if (i == game.Cursor && (game.Current == PairsGame.Step.Choosing || game.Current == PairsGame.Step.Mismatch))
                 {
                     Panel(
                         new Rect(card.x - 6, card.y - 6, card.width + 12, card.height + 12),

@@ -354,8 +354,8 @@ public sealed partial class GreyboxHud : MonoBehaviour
         var labels = new List<string>();
         foreach (int option in game.Options) labels.Add(Money(option));
         DrawChoices(slot.yMax + 30f, body, labels, game.Selected, game.Answer, game.Chosen,
-            game.Current == CoinsGame.Step.Play,
-            game.Current == CoinsGame.Step.Passed || game.Current == CoinsGame.Step.Wrong);
+            game.Current == CoinsGame.Step.Asking,
+            game.Current == CoinsGame.Step.Right || game.Current == CoinsGame.Step.Wrong);
     }
 
     // Euros show exact (€2,55, never 255); a lone cent stays an integer.
@@ -439,9 +439,9 @@ public sealed partial class GreyboxHud : MonoBehaviour
             UiText.Label(new Rect(sheet.x + 30f, sheet.y + 4f, 260f, 30f),
                 _text.Get(game.ClefKey), _small);
 
-        bool taught = game.Current == StaffNotesGame.Step.Flash
-            || game.Current == StaffNotesGame.Step.Show;
-        if (game.Current != StaffNotesGame.Step.Play && game.Current != StaffNotesGame.Step.Number)
+        bool taught = game.Current == StaffNotesGame.Step.Right
+            || game.Current == StaffNotesGame.Step.Wrong;
+        if (game.Current != StaffNotesGame.Step.Asking && game.Current != StaffNotesGame.Step.Asking)
         {
             int position = game.StaffPosition;
             // Position counts half-spaces up from the bottom line: 0 is on the bottom line, 1 is
@@ -457,7 +457,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
                 Bar(new Rect(x - 30, line, 60, 3), StaffInk);
             }
 
-            Color note = !taught ? StaffInk : game.Current == StaffNotesGame.Step.Flash
+            Color note = !taught ? StaffInk : game.Current == StaffNotesGame.Step.Right
                 ? new Color(BubbleRise, 0.6f, 0.3f) : Wrong;
             float grow = gap / CardDot;
             Dot(new Rect(x - 17f * grow, notehead - 12f * grow,
@@ -477,7 +477,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
         var labels = new List<string>();
         foreach (string option in game.Options) labels.Add(_text.Get(option));
         DrawChoices(sheet.yMax + 26f, body, labels, game.Selected, game.Answer, game.Chosen,
-            game.Current == StaffNotesGame.Step.Shown, taught);
+            game.Current == StaffNotesGame.Step.Wrong, taught);
     }
 
     /// <summary>

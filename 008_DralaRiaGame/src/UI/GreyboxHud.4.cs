@@ -37,7 +37,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             // No board is drawn while the exercise is only offered, after it is done, or before a
             // task exists. Everything below may therefore read game.Task without a null check.
-            if (game.Current == AreaGame.Step.Offered || game.Current == AreaGame.Step.Done || game.Task == null)
+            if (game.Current == AreaGame.Step.Waiting || game.Current == AreaGame.Step.Done || game.Task == null)
             {
                 return;
             }
@@ -48,7 +48,7 @@ namespace DralaRia.Game.UI
             {
                 _areaStep = game.Current;
                 _areaStepAt = now;
-                if (game.Current == AreaGame.Step.Check || game.Current == AreaGame.Step.Draw)
+                if (game.Current == AreaGame.Step.Right || game.Current == AreaGame.Step.Painting)
                 {
                     ArtSound.Play("fx.splash", 0.6f, 1.0f, 0.06f);
                 }
@@ -89,8 +89,8 @@ namespace DralaRia.Game.UI
                     _areaSizeAt = now;
                 }
             }
-            bool painting = game.Current == AreaGame.Step.Paint;
-            bool checking = game.Current == AreaGame.Step.Check;
+            bool painting = game.Current == AreaGame.Step.Painting;
+            bool checking = game.Current == AreaGame.Step.Right;
             AreaTask task = game.Task;
 
             float topY = body.y + 70f;
@@ -186,7 +186,7 @@ namespace DralaRia.Game.UI
             }
             // In the Draw step, the task's target rectangle is outlined in task coordinates, drawn
             // as four bars over the grid.
-            if (game.Current == AreaGame.Step.Draw)
+            if (game.Current == AreaGame.Step.Painting)
             {
                 Rect outline = new Rect(board.x + task.X * cell, board.y + task.Y * cell, task.Width * cell, task.Height * cell);
                 float edge = Mathf.Max(6f, cell * MergeSlideTime);

@@ -113,8 +113,8 @@ namespace DralaRia.Game.UI
                 game.PassCorrect);
             // The Mode and Result steps, and a puzzle with no size, draw no grid, which also
             // avoids dividing by size further down.
-            if (game.Current == MiniGames.Nono.NonoGame.Step.Mode
-                || game.Current == MiniGames.Nono.NonoGame.Step.Result
+            if (game.Current == MiniGames.Nono.NonoGame.Step.Waiting
+                || game.Current == MiniGames.Nono.NonoGame.Step.Done
                 || game.Size == 0)
                 return;
             // Styles are created lazily because GUIStyle copies of the skin can only be built
@@ -125,7 +125,7 @@ namespace DralaRia.Game.UI
             if (_nonoNumber == null)
                 _nonoNumber = new GUIStyle(_resultTitle)
                     { fontSize = 40, alignment = TextAnchor.MiddleCenter };
-            bool paint = game.Current == MiniGames.Nono.NonoGame.Step.PaintTask;
+            bool paint = game.Current == MiniGames.Nono.NonoGame.Step.Solving;
             float y = body.y + 70f;
             string ask = _text.Get("nono.ask");
             Rect askRect = new Rect(body.x + 30f, y, body.width - 60f, _upright ? 110f : 76f);
@@ -177,7 +177,7 @@ namespace DralaRia.Game.UI
             Rect grid = new Rect(body.center.x - gridSpace / 2f + clueWindow * unit,
                 y + clueWindow * unit, size * unit, size * unit);
             Panel(new Rect(grid.x - 6f, grid.y - 6f, grid.width + 12f, grid.height + 12f),
-                paint ? Ink : game.Current == MiniGames.Nono.NonoGame.Step.CheckTask ? Done : Wrong, true);
+                paint ? Ink : game.Current == MiniGames.Nono.NonoGame.Step.Right ? Done : Wrong, true);
             float clueUnit = unit * 0.62f;
             for (int index = 0; index < 2 * size; index++)
             {
@@ -274,8 +274,8 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps,
                 game.PassCorrect);
-            if (game.Current == MiniGames.Nono.NonoGame.Step.Mode
-                || game.Current == MiniGames.Nono.NonoGame.Step.Result
+            if (game.Current == MiniGames.Nono.NonoGame.Step.Waiting
+                || game.Current == MiniGames.Nono.NonoGame.Step.Done
                 || game.Size == 0)
                 return;
             if (_nonoNumber == null)
@@ -289,8 +289,8 @@ namespace DralaRia.Game.UI
                 _nonoStep = game.Current;
                 _nonoStepAt = now;
             }
-            bool paint = game.Current == MiniGames.Nono.NonoGame.Step.PaintTask;
-            bool check = game.Current == MiniGames.Nono.NonoGame.Step.CheckTask;
+            bool paint = game.Current == MiniGames.Nono.NonoGame.Step.Solving;
+            bool check = game.Current == MiniGames.Nono.NonoGame.Step.Right;
             int marksDone = 0;
             for (int i = 0; i < game.Painted.Length; i++)
                 if (game.Painted[i]) marksDone++;
@@ -325,7 +325,7 @@ namespace DralaRia.Game.UI
                 // A negative _nonoMarksHeard means nothing has been heard yet, so the first frame
                 // only records the counts and stays silent. The counters are still updated outside
                 // PaintTask, so leaving and returning doesn't replay sounds.
-                if (game.Current == MiniGames.Nono.NonoGame.Step.PaintTask && _nonoMarksHeard >= 0)
+                if (game.Current == MiniGames.Nono.NonoGame.Step.Solving && _nonoMarksHeard >= 0)
                 {
                     // A paint stamp takes priority over a new empty or note mark, so one frame
                     // plays at most one of the two.

@@ -21,13 +21,13 @@ namespace DralaRia.Game.UI
 
             var round = game.Round;
             // Nothing below the progress bar is drawn between rounds or once the pass is over.
-            if (round == null || game.Current == OrbitGame.Step.None
+            if (round == null || game.Current == OrbitGame.Step.Waiting
                 || game.Current == OrbitGame.Step.Done)
             {
                 return;                           // pass done: the shell says
             }
 
-            bool listening = game.Current == OrbitGame.Step.Listen;
+            bool listening = game.Current == OrbitGame.Step.Playing;
             bool wrong     = game.Current == OrbitGame.Step.Wrong;
             bool right     = game.Current == OrbitGame.Step.Right;
             float top = DrawAskAndLetters(body, round, game.Labels,
@@ -248,7 +248,7 @@ namespace DralaRia.Game.UI
                 game.CorrectSteps, game.PassCorrect);
 
             var round = game.Round;
-            if (round == null || game.Current == OrbitGame.Step.None
+            if (round == null || game.Current == OrbitGame.Step.Waiting
                 || game.Current == OrbitGame.Step.Done)
             {
                 return;
@@ -273,7 +273,7 @@ namespace DralaRia.Game.UI
                 _orbitStepAt = now;
             }
 
-            bool listening = game.Current == OrbitGame.Step.Listen;
+            bool listening = game.Current == OrbitGame.Step.Playing;
             bool wrong     = game.Current == OrbitGame.Step.Wrong;
             bool right     = game.Current == OrbitGame.Step.Right;
             float top = DrawAskAndLettersArt(body, round, game.Labels,

@@ -27,7 +27,7 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             var puzzle = game.Puzzle;
-            if (puzzle == null || game.Current == OrderGame.Step.Intro || game.Current == OrderGame.Step.Done)
+            if (puzzle == null || game.Current == OrderGame.Step.Waiting || game.Current == OrderGame.Step.Done)
             {
                 return;
             }
@@ -53,7 +53,7 @@ namespace DralaRia.Game.UI
                     ArtSound.Play("fx.boing", 0.8f, 0.7f, 0.06f);
                 }
 
-                if (game.Current == OrderGame.Step.Picking)
+                if (game.Current == OrderGame.Step.Placing)
                 {
                     ClearBits();
                 }
@@ -82,7 +82,7 @@ namespace DralaRia.Game.UI
             {
                 // A negative previous value marks the first sighting, which stays silent; only
                 // changes made while picking click.
-                if (_orderSelectedSeen >= 0 && game.Current == OrderGame.Step.Picking)
+                if (_orderSelectedSeen >= 0 && game.Current == OrderGame.Step.Placing)
                 {
                     ArtSound.Play("fx.tock", 0.25f, 1.2f, 0.05f);
                 }
@@ -103,7 +103,7 @@ namespace DralaRia.Game.UI
                 return;
             }
 
-            var picking = game.Current == OrderGame.Step.Picking;
+            var picking = game.Current == OrderGame.Step.Placing;
             var wrong = game.Current == OrderGame.Step.Wrong;
             var right = game.Current == OrderGame.Step.Right;
             var revealed = right || wrong;
@@ -438,7 +438,7 @@ namespace DralaRia.Game.UI
 
         private void DrawOrderTicketStrip(Rect body, OrderGame game, OrderPuzzle puzzle, float now)
         {
-            var picking = game.Current == OrderGame.Step.Picking;
+            var picking = game.Current == OrderGame.Step.Placing;
             var wrong = game.Current == OrderGame.Step.Wrong;
             var right = game.Current == OrderGame.Step.Right;
             var count = puzzle.Items.Count;

@@ -27,7 +27,7 @@ namespace DralaRia.Game.UI
             // With no round, or once the game is done or failed, only the status and progress are
             // drawn; the board below is skipped.
             if (round == null || game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Done ||
-                game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Failed)
+                game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Done)
             {
                 return;
             }
@@ -39,9 +39,9 @@ namespace DralaRia.Game.UI
                 _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
             }
 
-            bool moving = game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Moving;
-            bool scoring = game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Scored;
-            bool missed = game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Missed;
+            bool moving = game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Playing;
+            bool scoring = game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Right;
+            bool missed = game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Wrong;
             float top = body.y + 70f;
             string question = Resolve(round.PromptKey, round.PromptArgs);
             Rect ask = new Rect(body.x + 30f, top, body.width - 60f, _upright ? 120f : 84f);
@@ -169,7 +169,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             CatchRound round = game.Round;
             if (round == null || game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Done ||
-                game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Failed)
+                game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Done)
             {
                 return;
             }
@@ -186,11 +186,11 @@ namespace DralaRia.Game.UI
             {
                 _padStep = game.Current;
                 _padStepAt = now;
-                if (game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Scored)
+                if (game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Right)
                 {
                     ArtSound.Play("fx.burst", 0.6f, 1f, 0.06f);
                 }
-                else if (game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Missed)
+                else if (game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Wrong)
                 {
                     ArtSound.Play(game.Missed ? "fx.fall" : "fx.thud", 0.6f, 1f, 0.06f);
                 }
@@ -201,16 +201,16 @@ namespace DralaRia.Game.UI
             if (Event.current.type == EventType.Repaint && game.Moving != _padMoving)
             {
                 _padMoving = game.Moving;
-                if (game.Moving && game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Moving)
+                if (game.Moving && game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Playing)
                 {
                     ArtSound.Play("fx.whoosh", 0.45f, 1.2f, 0.06f);
                 }
             }
 
             float since = now - _padStepAt;
-            bool moving = game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Moving;
-            bool missed = game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Missed;
-            bool scoring = game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Scored;
+            bool moving = game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Playing;
+            bool missed = game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Wrong;
+            bool scoring = game.Current == DralaRia.MiniGames.Paddles.PaddlesGame.Step.Right;
             float top = body.y + 74f;
             string question = Resolve(round.PromptKey, round.PromptArgs);
             float askWidth = Mathf.Min(1200f, body.width - 60f);
@@ -397,7 +397,7 @@ namespace DralaRia.Game.UI
             // The particle burst fires once per step change, keyed on the time of that change.
             if ((scoring || missed && !game.Missed) && Once("paddles.goal", _padStepAt))
             {
-                Burst(scoring ? Bits.Stars : Bits.Soft, spot, scoring ? 24 : 10, scoring ? 12f : 20f,
+                Burst(scoring ? Bits.Sparkles : Bits.Dust, spot, scoring ? 24 : 10, scoring ? 12f : 20f,
                     scoring ? Sun : new Color(0.9f, 0.9f, 1f, 0.8f), 1f);
             }
 
@@ -434,8 +434,8 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             DralaRia.MiniGames.Painting.PaintRound round = game.Round;
             DralaRia.MiniGames.Painting.PaintOrder order = game.Order;
-            if (round == null || order == null || game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Idle ||
-                game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Finished)
+            if (round == null || order == null || game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Waiting ||
+                game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Done)
             {
                 return;
             }
@@ -445,8 +445,8 @@ namespace DralaRia.Game.UI
                 _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
             }
 
-            bool selecting = game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Select;
-            bool failed = game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Failed;
+            bool selecting = game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Choosing;
+            bool failed = game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Wrong;
             bool done = game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Done;
             float top = body.y + 70f;
             Rect ask = new Rect(body.x + 30f, top, body.width - 60f, _upright ? 130f : 84f);
@@ -463,8 +463,8 @@ namespace DralaRia.Game.UI
             string question = failed
                 ? (game.Mistake < 0 ? _text.Get("minigame.time_up") : Resolve(order.WhyKey, order.WhyArgs))
                 : done ? _text.Get("paint.done")
-                : _text.Get(order.Kind == DralaRia.MiniGames.Painting.PaintOrder.Sort.First ? "paint.order.warm"
-                    : order.Kind == DralaRia.MiniGames.Painting.PaintOrder.Sort.Second ? "paint.order.cool"
+                : _text.Get(order.Kind == DralaRia.MiniGames.Painting.PaintOrder.Sort.Warm ? "paint.order.warm"
+                    : order.Kind == DralaRia.MiniGames.Painting.PaintOrder.Sort.Cool ? "paint.order.cool"
                     : order.Kind == DralaRia.MiniGames.Painting.PaintOrder.Sort.Mix ? "paint.order.mix"
                     : "paint.order.opposite");
             Rect askText = new Rect(ask.x + 16f, ask.y + 4f, ask.width - 32f - swatchWidth, ask.height - 8f);

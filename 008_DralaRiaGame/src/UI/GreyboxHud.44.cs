@@ -24,10 +24,10 @@ namespace DralaRia.Game.UI
         {
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Asked == null || game.Current == PantryGame.Step.Intro || game.Current == PantryGame.Step.Done) return;
+            if (game.Asked == null || game.Current == PantryGame.Step.Waiting || game.Current == PantryGame.Step.Done) return;
             if (_catchAsk == null) _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
-            bool pouring = game.Current == PantryGame.Step.Pour;
-            bool jamming = game.Current == PantryGame.Step.Jam;
+            bool pouring = game.Current == PantryGame.Step.Right;
+            bool jamming = game.Current == PantryGame.Step.Wrong;
             bool joining = game.Current == PantryGame.Step.Right;
             float top = body.y + 70f;
             string text = _text.Format("pantry.ask", PantryLabel(game.Goal));
@@ -126,10 +126,10 @@ namespace DralaRia.Game.UI
             float t = Time.unscaledTime;
             DrawStatusArt(body, activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Asked == null || game.Current == PantryGame.Step.Intro || game.Current == PantryGame.Step.Done) return;
+            if (game.Asked == null || game.Current == PantryGame.Step.Waiting || game.Current == PantryGame.Step.Done) return;
             if (_catchAsk == null) _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
-            bool pouring = game.Current == PantryGame.Step.Pour;
-            bool jamming = game.Current == PantryGame.Step.Jam;
+            bool pouring = game.Current == PantryGame.Step.Right;
+            bool jamming = game.Current == PantryGame.Step.Wrong;
             bool joining = game.Current == PantryGame.Step.Right;
             // OnGUI runs several times per frame (layout, input, repaint). Sounds and remembered
             // state change only on Repaint, so each change plays once rather than once per event.
@@ -140,7 +140,7 @@ namespace DralaRia.Game.UI
             {
                 if (joining) ArtSound.Play("fx.collect");
                 else if (jamming) ArtSound.Play("fx.thud");
-                else if (pouring && _pantryStep != PantryGame.Step.Pour) ArtSound.Play("fx.whoosh", 0.5f);
+                else if (pouring && _pantryStep != PantryGame.Step.Right) ArtSound.Play("fx.whoosh", 0.5f);
                 // _pantryStepAt marks when the current step began. The chef's shake, the wobble
                 // and the one-off confetti are all timed from it.
                 _pantryStep = game.Current; _pantryStepAt = t;

@@ -274,7 +274,7 @@ namespace DralaRia.Game.UI
                     // separate message.
                     case RaceOutcome.Won: line = _text.Format(mine.Correct == rival.Correct ? "race.won_time" : "race.won", name, mine.Correct.ToString(), rival.Correct.ToString()); break;
                     case RaceOutcome.Lost: line = _text.Format(mine.Correct == rival.Correct ? "race.lost_time" : "race.lost", name, mine.Correct.ToString(), rival.Correct.ToString()); break;
-                    case RaceOutcome.Tied: line = _text.Format("race.tie", name, mine.Correct.ToString(), rival.Correct.ToString()); break;
+                    case RaceOutcome.Tie: line = _text.Format("race.tie", name, mine.Correct.ToString(), rival.Correct.ToString()); break;
                     default: return;
                 }
             }
@@ -305,11 +305,11 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             CatchRound round = game.Round;
-            if (round == null || game.Current == RaftGame.Step.Reading || game.Current == RaftGame.Step.LearnDone) return;
+            if (round == null || game.Current == RaftGame.Step.Waiting || game.Current == RaftGame.Step.Done) return;
             _catchAsk ??= new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
-            bool attempting = game.Current == RaftGame.Step.Attempt;
-            bool cheering = game.Current == RaftGame.Step.Verdict;     // the right lane in green
-            bool ignored = game.Current == RaftGame.Step.Passed;      // the right lane marked, the mistake in red
+            bool attempting = game.Current == RaftGame.Step.Sailing;
+            bool cheering = game.Current == RaftGame.Step.Right;     // the right lane in green
+            bool ignored = game.Current == RaftGame.Step.Wrong;      // the right lane marked, the mistake in red
             float y = body.y + 70f;
             string spoken = Resolve(round.PromptKey, round.PromptArgs);
             Rect ask = new Rect(body.x + 30f, y, body.width - 60f, _upright ? 120f : 84f);

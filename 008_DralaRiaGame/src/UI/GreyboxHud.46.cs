@@ -29,7 +29,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 
             CatchRound round = game.Round;
-            if (round == null || game.Current == RaftGame.Step.Idle || game.Current == RaftGame.Step.Launched) return;
+            if (round == null || game.Current == RaftGame.Step.Waiting || game.Current == RaftGame.Step.Done) return;
 
             if (_catchAsk == null)
                 _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
@@ -40,9 +40,9 @@ namespace DralaRia.Game.UI
             {
                 _raftStep = game.Current;
                 _raftStepAt = now;
-                if (game.Current == RaftGame.Step.Crashing) { ArtSound.Play("fx.thunk", 0.8f, 0.9f, 0.06f); ArtSound.Play("fx.collect", 0.8f, 1f, 0.06f); }
-                if (game.Current == RaftGame.Step.Clearing) ArtSound.Play(game.Sunk ? "fx.splash" : "fx.thunk", 0.9f, 0.75f, 0.06f);
-                if (game.Current == RaftGame.Step.Deciding) ClearBits();
+                if (game.Current == RaftGame.Step.Right) { ArtSound.Play("fx.thunk", 0.8f, 0.9f, 0.06f); ArtSound.Play("fx.collect", 0.8f, 1f, 0.06f); }
+                if (game.Current == RaftGame.Step.Wrong) ArtSound.Play(game.Sunk ? "fx.splash" : "fx.thunk", 0.9f, 0.75f, 0.06f);
+                if (game.Current == RaftGame.Step.Sailing) ClearBits();
             }
             // Bump sounds play only when the count rises; a drop (a new round resetting it) just
             // resyncs the seen count silently.
@@ -56,9 +56,9 @@ namespace DralaRia.Game.UI
                 _raftBumpsSeen = game.Bumps;
             }
             float age = now - _raftStepAt;
-            bool deciding = game.Current == RaftGame.Step.Deciding;
-            bool right = game.Current == RaftGame.Step.Crashing;
-            bool sunk = game.Current == RaftGame.Step.Clearing;
+            bool deciding = game.Current == RaftGame.Step.Sailing;
+            bool right = game.Current == RaftGame.Step.Right;
+            bool sunk = game.Current == RaftGame.Step.Wrong;
 
             float y = body.y + 74f;
             string ask = Resolve(round.PromptKey, round.PromptArgs);

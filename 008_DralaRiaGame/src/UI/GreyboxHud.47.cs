@@ -75,7 +75,7 @@ namespace DralaRia.Game.UI
 
 			//	A step is shown sliding from the old cell to the new one.
 			float step = (float) game.BlockProgress;
-			bool stepping = game.Current == RobotGame.Step.Orbit;
+			bool stepping = game.Current == RobotGame.Step.Running;
 			Rect from = At(stepping ? game.FromCell : game.Cell);
 			Rect to = At(game.Cell);
 			Vector2 pos = stepping
@@ -101,7 +101,7 @@ namespace DralaRia.Game.UI
 				Burst(Bits.Sparkles, pos + Look(game.Facing) * size * 0.5f, 6, cell * 0.15f, Sun, LinkBurstLife);
 			}
 			Texture2D hog = MiniArt.Get(RobotArt, "robot");
-			bool flop = game.Current == RobotGame.Step.Down;
+			bool flop = game.Current == RobotGame.Step.Wrong;
 			// The shake fades to nothing over LinkBurstLife seconds after the wrong step.
 			float shake = flop ? Mathf.Sin(now * 40f) * cell * 0.04f * Mathf.Clamp01(1f - (now - _robotStepAt) / LinkBurstLife) : 0f;
 
@@ -160,10 +160,10 @@ namespace DralaRia.Game.UI
 			DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
 			DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 			RopeRound round = game.Round;
-			if (round == null || game.Current == RopeGame.Step.Empty || game.Current == RopeGame.Step.Done) return;
-			bool holding = game.Current == RopeGame.Step.Holding;
+			if (round == null || game.Current == RopeGame.Step.Waiting || game.Current == RopeGame.Step.Done) return;
+			bool holding = game.Current == RopeGame.Step.Swinging;
 			bool wrong = game.Current == RopeGame.Step.Missed;
-			bool done = game.Current == RopeGame.Step.Ate;
+			bool done = game.Current == RopeGame.Step.Right;
 			float swallow = body.y + 74f;
 			Rect stage = new Rect(body.x + 16f, swallow, body.width - 32f, Mathf.Max(260f, body.yMax - swallow - 8f));
 			float aspect = 0.75f;
@@ -209,7 +209,7 @@ namespace DralaRia.Game.UI
 				Vector2 pinned = At(round.NailX[rope], round.NailY[rope]);
 				if (game.Whole(rope))
 				{
-					if (holding || game.Current == RopeGame.Step.Falling)
+					if (holding || game.Current == RopeGame.Step.Flying)
 					{
 						Color colour = choosing && rope == game.Selected ? Sun : RopeBead;
 						for (int dot = 1; dot < 16; dot++) Disc(Vector2.Lerp(pinned, candy, dot / 16f), choosing && rope == game.Selected ? 5f : 3.5f, colour);
@@ -265,13 +265,13 @@ namespace DralaRia.Game.UI
 			DrawStatusArt(body, activity);
 			DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 			RopeRound round = game.Round;
-			if (round == null || game.Current == RopeGame.Step.Empty || game.Current == RopeGame.Step.Done) return;
+			if (round == null || game.Current == RopeGame.Step.Waiting || game.Current == RopeGame.Step.Done) return;
 			float now = Time.unscaledTime;
 
 			//	Each new step plays its sound once.
 			if (game.Current != _ropeStep)
 			{
-				if (game.Current == RopeGame.Step.Ate)
+				if (game.Current == RopeGame.Step.Right)
 				{
 					ArtSound.Play("fx.crunch", 1f, 1f, 0.06f);
 					ArtSound.Play("fx.collect", LinkBurstLife, 1f, 0.06f);
@@ -280,16 +280,16 @@ namespace DralaRia.Game.UI
 				{
 					ArtSound.Play("fx.thud", 1f, 1f, 0.06f);
 				}
-				else if (game.Current == RopeGame.Step.Falling)
+				else if (game.Current == RopeGame.Step.Flying)
 				{
 					ArtSound.Play("fx.fall", 0.7f, 1f, 0.06f);
 				}
 				_ropeStep = game.Current;
 				_ropeStepAt = now;
 			}
-			bool holding = game.Current == RopeGame.Step.Holding;
+			bool holding = game.Current == RopeGame.Step.Swinging;
 			bool wrong = game.Current == RopeGame.Step.Missed;
-			bool done = game.Current == RopeGame.Step.Ate;
+			bool done = game.Current == RopeGame.Step.Right;
 			float swallow = body.y + 74f;
 			swallow = StatusBelowSign(body, swallow);
 			Rect stage = new Rect(body.x + 16f, swallow, body.width - 32f, Mathf.Max(260f, body.yMax - swallow - 8f));
@@ -347,7 +347,7 @@ namespace DralaRia.Game.UI
 						bool whole = game.Whole(rope);
 
 						//	Repaint only, so a cut is handled once per frame.
-						if (_ropeWhole[rope] && !whole && (holding || game.Current == RopeGame.Step.Cutting))
+						if (_ropeWhole[rope] && !whole && (holding || game.Current == RopeGame.Step.Swinging))
 						{
 							ArtSound.Play("fx.pop", LinkBurstLife, 1.3f, 0.06f);
 							ArtSound.Play("fx.swish", 0.6f, 1f, 0.06f);
@@ -366,7 +366,7 @@ namespace DralaRia.Game.UI
 			{
 				if (!game.Whole(rope)) continue;
 
-				if (!holding && game.Current != RopeGame.Step.Falling) continue;
+				if (!holding && game.Current != RopeGame.Step.Flying) continue;
 				Vector2 pinned = At(round.NailX[rope], round.NailY[rope]);
 				bool lit = choosing && rope == game.Selected;
 
@@ -451,12 +451,12 @@ namespace DralaRia.Game.UI
 			DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
 			DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 			SafeRound round = game.Round;
-			if (round == null || game.Current == SafeGame.Step.Empty || game.Current == SafeGame.Step.Done) return;
+			if (round == null || game.Current == SafeGame.Step.Waiting || game.Current == SafeGame.Step.Done) return;
 			// The digit style is built once from _resultTitle and reused.
 			if (_safeDigit == null) _safeDigit = new GUIStyle(_resultTitle) { fontSize = 64, alignment = TextAnchor.MiddleCenter };
-			bool typing = game.Current == SafeGame.Step.Entering;
-			bool opened = game.Current == SafeGame.Step.Found;
-			bool odd = game.Current == SafeGame.Step.Missed;
+			bool typing = game.Current == SafeGame.Step.Keying;
+			bool opened = game.Current == SafeGame.Step.Right;
+			bool odd = game.Current == SafeGame.Step.Wrong;
 			float swallow = body.y + 84f;
 
 			//	The time bar, shrinking as the time runs out.
@@ -480,7 +480,7 @@ namespace DralaRia.Game.UI
 
 			//	The readout: the digit being shown with dots for the progress, then the typed digits.
 			int count = round.Digits.Count;
-			if (game.Current == SafeGame.Step.Showing)
+			if (game.Current == SafeGame.Step.Watching)
 			{
 				int ringing = game.Showing;
 				if (ringing >= 0)

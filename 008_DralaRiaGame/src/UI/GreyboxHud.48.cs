@@ -34,7 +34,7 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             SearchRound round = game.Round;
-            if (round == null || game.Current == SearchGame.Step.Nothing || game.Current == SearchGame.Step.Finished)
+            if (round == null || game.Current == SearchGame.Step.Waiting || game.Current == SearchGame.Step.Done)
             {
                 HideArtCursor(false);
                 return;
@@ -52,11 +52,11 @@ namespace DralaRia.Game.UI
                     ArtSound.Play("fx.swish", 0.7f, 0.9f, 0.06f);
                     ArtSound.Play("world.sparkle", 0.8f, 1f, 0.06f);
                 }
-                if (game.Current == SearchGame.Step.Learned)
+                if (game.Current == SearchGame.Step.Right)
                 {
                     ArtSound.Play("fx.boing", 0.8f, 0.7f, 0.06f);
                 }
-                if (game.Current == SearchGame.Step.Question)
+                if (game.Current == SearchGame.Step.Searching)
                 {
                     // Particles left over from the previous reward are cleared when a new question
                     // starts.
@@ -83,9 +83,9 @@ namespace DralaRia.Game.UI
             }
             _searchMissing = missing;
             float age = now - _searchStepAt;
-            bool asking = game.Current == SearchGame.Step.Question;
+            bool asking = game.Current == SearchGame.Step.Searching;
             bool rewarding = game.Current == SearchGame.Step.Right;
-            bool busy = game.Current == SearchGame.Step.Learned;
+            bool busy = game.Current == SearchGame.Step.Right;
             if (_searchLetter == null)
             {
                 _searchLetter = new GUIStyle(_resultTitle) { fontSize = 40, wordWrap = false, alignment = TextAnchor.MiddleCenter };
@@ -368,8 +368,8 @@ namespace DralaRia.Game.UI
                     _text.Format("minigame.best_sequence", game.Best.ToString()), 26, Color.white);
                 y += 40f;
             }
-            bool showEnd = game.Current == SequenceGame.Step.Repeat || game.Current == SequenceGame.Step.Right
-                || game.Current == SequenceGame.Step.Wrong;
+            bool showEnd = game.Current == SequenceGame.Step.Done || game.Current == SequenceGame.Step.Correct
+                || game.Current == SequenceGame.Step.Mistake;
             const float railHeight = 30f;
             if (showEnd)
             {
@@ -388,8 +388,8 @@ namespace DralaRia.Game.UI
                     Dot(at, on ? PadColors[game.Sequence[i] % PadColors.Length] : new Color(1f, 1f, 1f, 0.35f));
                 }
             }
-            string creature = game.Current == SequenceGame.Step.Right ? "flask_happy"
-                : game.Current == SequenceGame.Step.Wrong ? "flask_sad" : "flask";
+            string creature = game.Current == SequenceGame.Step.Correct ? "flask_happy"
+                : game.Current == SequenceGame.Step.Mistake ? "flask_sad" : "flask";
             Texture2D mole = MiniArt.Get("Sequence", creature) ?? MiniArt.Get("Sequence", "flask");
             Texture2D panel = MiniArt.Get("Sequence", "console");
             float consoleY = y + railHeight + 10f;
@@ -418,10 +418,10 @@ namespace DralaRia.Game.UI
             {
                 float age = now - _seqStepAt;
                 float flaskW = stand.height * mole.width / mole.height;
-                float bob = game.Current == SequenceGame.Step.Right
+                float bob = game.Current == SequenceGame.Step.Correct
                     ? -Mathf.Abs(Mathf.Sin(age * 9f)) * stand.height * 0.1f : Mathf.Sin(now * 2.4f) * 3f;
-                float jitter = game.Current == SequenceGame.Step.Wrong ? Shake(age, stand.height * 0.04f, 0.5f) : 0f;
-                float lean = game.Current == SequenceGame.Step.Right
+                float jitter = game.Current == SequenceGame.Step.Mistake ? Shake(age, stand.height * 0.04f, 0.5f) : 0f;
+                float lean = game.Current == SequenceGame.Step.Correct
                     ? 0.08f * Wobble(age, 3f, 6f) : 0.02f * Mathf.Sin(now * 2.4f);
                 Rect flask = new Rect(stand.center.x - flaskW / 2f + jitter, stand.y + bob, flaskW, stand.height);
                 Dot(new Rect(flask.center.x - flaskW * 0.36f, stand.yMax - flaskW * 0.08f, flaskW * 0.72f, flaskW * 0.16f),
@@ -467,7 +467,7 @@ namespace DralaRia.Game.UI
                 }
                 Rect at = new Rect(centre.x - d * growth / 2f, centre.y - plate * growth / 2f, d * growth, plate * growth);
                 ArtSquash(at, cover, new Vector2(at.center.x, at.yMax), 1f + twist, 1f - twist, 0f,
-                    game.Current == SequenceGame.Step.Wrong && !lit ? new Color(0.85f, 0.8f, 0.85f) : Color.white);
+                    game.Current == SequenceGame.Step.Mistake && !lit ? new Color(0.85f, 0.8f, 0.85f) : Color.white);
                 if (lit && Once("seq.lit." + i, _seqLitAt[i]))
                 {
                     Burst(Bits.Sparkles, new Vector2(centre.x, centre.y - plate * 0.3f),

@@ -21,9 +21,9 @@ namespace DralaRia.Game.UI
             // Only the status bar and progress are drawn during the Describe and Feedback steps,
             // or when there is no Thing. The customer, the wishes and the shelves appear only in
             // the steps after those.
-            if (game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Describe || game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Feedback || game.Thing == null) return;
+            if (game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Waiting || game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Done || game.Thing == null) return;
 
-            bool asking = game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Ask;
+            bool asking = game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Serving;
             float top = body.y + 70f;
 
             // The customer: what they want, then each wish on its own line.
@@ -200,21 +200,21 @@ namespace DralaRia.Game.UI
 
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Describe || game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Feedback || game.Thing == null) return;
+            if (game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Waiting || game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Done || game.Thing == null) return;
 
             float now = Time.unscaledTime;
             // Sounds play once, on the frame the step changes. _shopStepAt records that moment,
             // and every animation below measures its time from it.
             if (game.Current != _shopStep)
             {
-                if (game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Ask) ArtSound.Play("fx.pop", 0.6f, 1.1f);
+                if (game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Serving) ArtSound.Play("fx.pop", 0.6f, 1.1f);
                 else if (game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Right)
                 {
                     ArtSound.Play("fx.whoosh", 0.5f);
                     ArtSound.Play("fx.collect", 1f);
                     ArtSound.Play("ui.coin", 0.7f);
                 }
-                else if (game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Needs)
+                else if (game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Wrong)
                 {
                     ArtSound.Play("fx.whoosh", 0.5f);
                     ArtSound.Play("fx.thud", 0.8f);
@@ -222,7 +222,7 @@ namespace DralaRia.Game.UI
                 _shopStep = game.Current;
                 _shopStepAt = now;
             }
-            bool asking = game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Ask;
+            bool asking = game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Serving;
             bool right = game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Right;
             float top = body.y + 66f;
 
@@ -243,7 +243,7 @@ namespace DralaRia.Game.UI
             float keeperShown = keeperSize * keeperFrame.width / keeperFrame.height;
             float talk = Mathf.Abs(Mathf.Sin(now * 2.2f)) * 4f;
             // The keeper shakes at a wrong choice and sways otherwise.
-            float shake = game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Needs ? Shake(now - _shopStepAt, 6f, 0.5f) : 0f;
+            float shake = game.Current == DralaRia.MiniGames.Shop.ShopGame.Step.Wrong ? Shake(now - _shopStepAt, 6f, 0.5f) : 0f;
             // After a right answer the wobble is delayed by 0.5 s, so it starts when frame 2 gives
             // way to frame 3.
             float tilt = right ? 0.08f * Wobble(now - _shopStepAt - 0.5f, 5f, 5f) : 0.06f * Wobble(now - _shopStepAt, 5f, 6f);

@@ -147,12 +147,12 @@ namespace DralaRia.Game.UI
         {
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Round == null || game.Current == BellsGame.Step.Idle || game.Current == BellsGame.Step.Finished)
+            if (game.Round == null || game.Current == BellsGame.Step.Waiting || game.Current == BellsGame.Step.Done)
             {
                 return;
             }
-            bool pick = game.Current == BellsGame.Step.PickHigh;
-            bool done = game.Current == BellsGame.Step.ReviewBad;
+            bool pick = game.Current == BellsGame.Step.Sorting;
+            bool done = game.Current == BellsGame.Step.Wrong;
             float top = body.y + 84f;
             if (game.TimeLimit > 0d && pick)
             {
@@ -270,12 +270,12 @@ namespace DralaRia.Game.UI
             }
             DrawStatusArt(body, activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Round == null || game.Current == BellsGame.Step.Idle || game.Current == BellsGame.Step.Finished)
+            if (game.Round == null || game.Current == BellsGame.Step.Waiting || game.Current == BellsGame.Step.Done)
             {
                 return;
             }
-            bool pick = game.Current == BellsGame.Step.PickHigh;
-            bool done = game.Current == BellsGame.Step.ReviewBad;
+            bool pick = game.Current == BellsGame.Step.Sorting;
+            bool done = game.Current == BellsGame.Step.Wrong;
             float t = Time.unscaledTime;
             // Step changes are timed from the moment they are first drawn. The shake on a bad
             // review uses that time.
@@ -283,7 +283,7 @@ namespace DralaRia.Game.UI
             {
                 _bellsStep = game.Current;
                 _bellsStepAt = t;
-                if (game.Current == BellsGame.Step.PickHigh)
+                if (game.Current == BellsGame.Step.Sorting)
                 {
                     // A fresh round: everyone is back where the round began.
                     _bellsX.Clear();
@@ -421,7 +421,7 @@ namespace DralaRia.Game.UI
                 }
             }
             // A round completed: one soft confetti toss over the row.
-            if (game.Current == BellsGame.Step.ReviewGood && Once("bells.right", _bellsStepAt))
+            if (game.Current == BellsGame.Step.Right && Once("bells.right", _bellsStepAt))
             {
                 Burst(Bits.Confetti, new Vector2(shelf.center.x, hangY), 34, 15f, Sun, 1.6f);
             }
@@ -472,7 +472,7 @@ namespace DralaRia.Game.UI
             TouchControls.FollowsFingerFrame = Time.frameCount;
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == BigFishGame.Step.Idle || game.Current == BigFishGame.Step.Finished)
+            if (game.Current == BigFishGame.Step.Waiting || game.Current == BigFishGame.Step.Done)
             {
                 return;
             }
@@ -480,7 +480,7 @@ namespace DralaRia.Game.UI
             // styles that exist only once OnGUI runs.
             _cellText ??= new GUIStyle(_resultTitle) { fontSize = 34 };
             _catchAsk ??= new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
-            bool hunting = game.Current == BigFishGame.Step.Find;
+            bool hunting = game.Current == BigFishGame.Step.Swimming;
             float top = body.y + 70f;
             string invitation = Resolve(game.PromptKey, game.PromptArgs);
             Rect warrant = new(body.x + 30f, top, body.width - 60f, _upright ? 120f : 84f);

@@ -255,7 +255,7 @@ namespace DralaRia.Game.UI
                 _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
             }
 
-            bool eating = game.Current == SnakeGame.Step.Order;
+            bool eating = game.Current == SnakeGame.Step.Right;
             // The game is told the board orientation, so that its direction mapping matches the
             // way the squares are laid across when upright.
             game.Sideways = _upright;

@@ -13,8 +13,8 @@ private void DrawSnake(UnityEngine.Rect body, SnakeGame game, ActivityController
             // the announcing steps, the screen falls back to the plain layout below.
             var dressed = MiniArt.Get(SnakeArt, "background_board") != null && MiniArt.Get(SnakeArt, "head_normal") != null;
             var puzzle = game.Puzzle;
-            var announcing = puzzle != null && game.Current != SnakeGame.Step.Ready
-                && game.Current != SnakeGame.Step.Finished;
+            var announcing = puzzle != null && game.Current != SnakeGame.Step.Waiting
+                && game.Current != SnakeGame.Step.Done;
             if (!dressed || !announcing)
             {
                 if (dressed)
@@ -36,12 +36,12 @@ private void DrawSnake(UnityEngine.Rect body, SnakeGame game, ActivityController
             {
                 _snakeSeen = game.Current;
                 _snakeSeenAt = now;
-                if (game.Current == SnakeGame.Step.Eat) ArtSound.Play("fx.collect", 0.9f, 1f, 0.06f);
-                if (game.Current == SnakeGame.Step.Dizzy) ArtSound.Play("fx.thud", 0.9f, 0.85f, 0.06f);
+                if (game.Current == SnakeGame.Step.Right) ArtSound.Play("fx.collect", 0.9f, 1f, 0.06f);
+                if (game.Current == SnakeGame.Step.Wrong) ArtSound.Play("fx.thud", 0.9f, 0.85f, 0.06f);
                 // Entering Guess clears any leftover particles from the previous round.
-                if (game.Current == SnakeGame.Step.Guess) ClearBits();
+                if (game.Current == SnakeGame.Step.Steering) ClearBits();
             }
-            var answering = game.Current == SnakeGame.Step.Guess;
+            var answering = game.Current == SnakeGame.Step.Steering;
             game.Sideways = _upright;
             var titleWidth = Mathf.Min(1000f, body.width - 60f);                 // its own strip, above the board
             var titleRect = new UnityEngine.Rect(body.center.x - titleWidth / 2f, body.y + 74f, titleWidth, _upright ? 106f : 72f);
@@ -256,7 +256,7 @@ private void DrawSnake(UnityEngine.Rect body, SnakeGame game, ActivityController
             var fade = now - _snakeSeenAt;
             // The coin only shows during the first 0.9 s of the Eat step, timed from when the step
             // began.
-            if (game.Current == SnakeGame.Step.Eat && count > 0 && fade < 0.9f)
+            if (game.Current == SnakeGame.Step.Right && count > 0 && fade < 0.9f)
             {
                 var anim = MiniArt.Get(SnakeArt, "star_coin");
                 // The animated coin burst is used while its frames are playing at 14 fps.
@@ -283,10 +283,10 @@ private void DrawSnake(UnityEngine.Rect body, SnakeGame game, ActivityController
                 StarBurst(spots[0], size * 1.2f, fade, 0.8f, Sun);
             }
             // confetti on a right answer; a soft dust puff on a wrong one, in a paler tone
-            if (game.Current == SnakeGame.Step.Eat && count > 0 && Once("snake.right", _snakeSeenAt))
+            if (game.Current == SnakeGame.Step.Right && count > 0 && Once("snake.right", _snakeSeenAt))
                 Burst(Bits.Confetti, spots[0] + Vector2.up * -size, PaddlesTapColumns, Mathf.Max(10f, size * 0.22f), Sun, SplitTextBoost);
             // Keyed on the step start time, so each wrong answer raises dust only once.
-            if (game.Current == SnakeGame.Step.Dizzy && count > 0 && Once("snake.wrong", _snakeSeenAt))
+            if (game.Current == SnakeGame.Step.Wrong && count > 0 && Once("snake.wrong", _snakeSeenAt))
                 Burst(Bits.Dust, spots[0], 10, size * 0.4f, new Color(0.9f, 0.9f, 0.85f), 1f);
             DrawBits();
         }
@@ -314,9 +314,9 @@ private void DrawSnake(UnityEngine.Rect body, SnakeGame game, ActivityController
         private void DrawSnakeHead(Vector2[] spots, float size, SnakeGame game, float timeShare, float now)
         {
             var name = "head_normal";
-            if (game.Current == SnakeGame.Step.Dizzy)
+            if (game.Current == SnakeGame.Step.Wrong)
                 name = "head_dizzy";
-            else if (now - _snakeAteAt < 0.3f || game.Current == SnakeGame.Step.Eat)
+            else if (now - _snakeAteAt < 0.3f || game.Current == SnakeGame.Step.Right)
                 name = "head_eating";
             else if (game.TimeLimit > 0d && timeShare < 0.25f)
                 name = "head_worried";
@@ -332,7 +332,7 @@ private void DrawSnake(UnityEngine.Rect body, SnakeGame game, ActivityController
             var heading = spots.Length > 1 ? center - spots[1] : Vector2.right;   // a fresh game starts moving right, not up
             if (heading.sqrMagnitude < 0.01f) heading = Vector2.right;
             heading.Normalize();
-            var turn = game.Current == SnakeGame.Step.Dizzy ? Mathf.Sin(now * 9f) * 8f : 0f;
+            var turn = game.Current == SnakeGame.Step.Wrong ? Mathf.Sin(now * 9f) * 8f : 0f;
             var chew = 1f + 0.16f * Wobble(chewed, 3f, 7f);
             var w = size * 1.2f * chew;
             // The head is fitted to whichever limit is tighter, then the width is recomputed from
@@ -341,7 +341,7 @@ private void DrawSnake(UnityEngine.Rect body, SnakeGame game, ActivityController
             w = h * mouth.width / mouth.height;
             var forward = spots[0] + heading * size * 0.14f;
             // The sideways shake is worked out from how long the Dizzy step has lasted.
-            if (game.Current == SnakeGame.Step.Dizzy) forward.x += Shake(now - _snakeSeenAt, size * 0.12f, 0.4f);
+            if (game.Current == SnakeGame.Step.Wrong) forward.x += Shake(now - _snakeSeenAt, size * 0.12f, 0.4f);
             var rect = new UnityEngine.Rect(forward.x - w / 2f, forward.y - h / 2f, w, h);
             // The GUI matrix is only changed during Repaint, and it is always restored after the
             // draw so later controls are not transformed.
@@ -356,7 +356,7 @@ private void DrawSnake(UnityEngine.Rect body, SnakeGame game, ActivityController
             else
                 // the art faces right; this turns a quarter either way
                 face = Matrix4x4.Rotate(Quaternion.Euler(0f, 0f, heading.y > 0f ? 90f : -90f));
-            if (game.Current == SnakeGame.Step.Dizzy) face = Matrix4x4.Rotate(Quaternion.Euler(0f, 0f, turn)) * face;
+            if (game.Current == SnakeGame.Step.Wrong) face = Matrix4x4.Rotate(Quaternion.Euler(0f, 0f, turn)) * face;
             // The transform is applied around the head's centre, so the flip or turn happens in
             // place.
             GUI.matrix = saved * Matrix4x4.Translate(pivot) * face * Matrix4x4.Translate(-pivot);

@@ -26,12 +26,12 @@ namespace DralaRia.Game.UI
             }
             DrawStatus(new UnityEngine.Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Count == 0 || game.Current == FlashDigitsGame.Step.Ready) return;
+            if (game.Count == 0 || game.Current == FlashDigitsGame.Step.Waiting) return;
 
             var seconds = SecondsText(game.FlashTime);
             UiText.Label(new UnityEngine.Rect(body.x, body.y + 92f, body.width * 0.6f, OptionChipSize), _text.Format("minigame.flash.info", game.Count.ToString(), seconds), _small);
-            var scored = game.Current == FlashDigitsGame.Step.Recall || game.Current == FlashDigitsGame.Step.Score;
-            if (scored) UiText.Label(new UnityEngine.Rect(body.x + body.width * 0.4f, body.y + 92f, body.width * 0.6f - ScoreWidth, OptionChipSize), _text.Format("minigame.flash.score", game.RightDigits.ToString(), game.Count.ToString()), scored && game.Current == FlashDigitsGame.Step.Recall ? _missionTitle : _small);
+            var scored = game.Current == FlashDigitsGame.Step.Right || game.Current == FlashDigitsGame.Step.Wrong;
+            if (scored) UiText.Label(new UnityEngine.Rect(body.x + body.width * 0.4f, body.y + 92f, body.width * 0.6f - ScoreWidth, OptionChipSize), _text.Format("minigame.flash.score", game.RightDigits.ToString(), game.Count.ToString()), scored && game.Current == FlashDigitsGame.Step.Right ? _missionTitle : _small);
             // The three-bit table only shows for binary rounds after the flash. The grid gives up
             // SlotHeight of its height to make room for it.
             var barHeight = game.Binary && game.Current != FlashDigitsGame.Step.Flash ? SlotHeight : 0f;
@@ -67,10 +67,10 @@ namespace DralaRia.Game.UI
             _flashFix ??= new UnityEngine.GUIStyle(_resultTitle);
             _flashFix.fontSize = UnityEngine.Mathf.Max(14, UnityEngine.Mathf.RoundToInt(size * CardPopSeconds));
             var teaching = game.Current == FlashDigitsGame.Step.Flash;
-            if (dressed) DrawFlashHost(body, grid, teaching, game.Current == FlashDigitsGame.Step.Recall);
+            if (dressed) DrawFlashHost(body, grid, teaching, game.Current == FlashDigitsGame.Step.Right);
             // In the Heap step only the host, status and progress are drawn. The digits, the bar
             // and the record are all skipped.
-            if (game.Current == FlashDigitsGame.Step.Heap) return;
+            if (game.Current == FlashDigitsGame.Step.Blank) return;
             if (dressed && teaching)
             {
                 // the panel the flashed digits stand on
@@ -187,9 +187,9 @@ namespace DralaRia.Game.UI
             if (_shapesDressed) Panel(new UnityEngine.Rect(body.x - 8f, body.y + 60f, body.width + 16f, body.height - 56f), new UnityEngine.Color(0.06f, 0.07f, MoleDizzy, 0.45f), false);
             DrawStatus(new UnityEngine.Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Count == 0 || game.Current == ColorShapesGame.Step.Ready) return;
+            if (game.Count == 0 || game.Current == ColorShapesGame.Step.Waiting) return;
             UiText.Label(new UnityEngine.Rect(body.x, body.y + 92f, body.width * 0.6f, OptionChipSize), _text.Format("minigame.color_shapes.info", game.Count.ToString()), _small);
-            if (game.Current == ColorShapesGame.Step.Study)
+            if (game.Current == ColorShapesGame.Step.Showing)
             {
                 // The study box is at most 360 px. Its size comes from the body height, leaving
                 // 220 px for the status and the text.
@@ -206,8 +206,8 @@ namespace DralaRia.Game.UI
                 }
                 return;
             }
-            var scored = game.Current == ColorShapesGame.Step.Recall || game.Current == ColorShapesGame.Step.Score;
-            if (scored) UiText.Label(new UnityEngine.Rect(body.x + body.width * 0.4f, body.y + 92f, body.width * 0.6f - ScoreWidth, OptionChipSize), _text.Format("minigame.color_shapes.score", game.RightPlaces.ToString(), game.Count.ToString()), game.Current == ColorShapesGame.Step.Recall ? _missionTitle : _small);
+            var scored = game.Current == ColorShapesGame.Step.Right || game.Current == ColorShapesGame.Step.Wrong;
+            if (scored) UiText.Label(new UnityEngine.Rect(body.x + body.width * 0.4f, body.y + 92f, body.width * 0.6f - ScoreWidth, OptionChipSize), _text.Format("minigame.color_shapes.score", game.RightPlaces.ToString(), game.Count.ToString()), game.Current == ColorShapesGame.Step.Right ? _missionTitle : _small);
 
             // the line of cells, wrapped in rows
             var perRow = UnityEngine.Mathf.Min(10, game.Count);
@@ -393,15 +393,15 @@ namespace DralaRia.Game.UI
             if (_matrixDressed) DrawStatusArt(body, activity);
             else DrawStatus(new UnityEngine.Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Count == 0 || game.Current == MatrixMemoryGame.Step.Ready) return;
+            if (game.Count == 0 || game.Current == MatrixMemoryGame.Step.Waiting) return;
             var top = _matrixDressed ? StatusBelowSign(body, body.y + 84f) : body.y + 92f;
-            var scored = game.Current == MatrixMemoryGame.Step.Score || game.Current == MatrixMemoryGame.Step.Headline;
+            var scored = game.Current == MatrixMemoryGame.Step.Right || game.Current == MatrixMemoryGame.Step.Wrong;
             // This is stored so that code outside this method can tell a scored round is on
             // screen.
             _matrixAnswered = scored;
             var brushSize = _matrixDressed ? UnityEngine.Mathf.Min(body.height * DuelFlip, body.width * (_upright ? MoleDizzy : 0.18f)) : 0f;
             if (_matrixDressed) DrawMatrixBrush(body, game, brushSize, now);
-            if (game.Current == MatrixMemoryGame.Step.Watch)
+            if (game.Current == MatrixMemoryGame.Step.Showing)
             {
                 // While Showing is -1 between grids, the label still reads grid 1 rather than 0.
                 var index = UnityEngine.Mathf.Max(0, game.Showing);
@@ -411,7 +411,7 @@ namespace DralaRia.Game.UI
             }
 
             // the recalled and checked grids in a wrapping line
-            MatrixLabel(new UnityEngine.Rect(body.x, top, body.width, OptionChipSize), scored ? _text.Format("minigame.matrix.score", game.RightGrids.ToString(), game.Count.ToString()) : _text.Format("minigame.matrix.which", (game.Grid + 1).ToString(), game.Count.ToString()), scored && game.Current == MatrixMemoryGame.Step.Score);
+            MatrixLabel(new UnityEngine.Rect(body.x, top, body.width, OptionChipSize), scored ? _text.Format("minigame.matrix.score", game.RightGrids.ToString(), game.Count.ToString()) : _text.Format("minigame.matrix.which", (game.Grid + 1).ToString(), game.Count.ToString()), scored && game.Current == MatrixMemoryGame.Step.Right);
             var perRow = UnityEngine.Mathf.Min(game.Count, 6);
             var rows = (game.Count + perRow - 1) / perRow;
             // Grid cells shrink so that six grids plus 1.5 cells of spacing each fit the width,
@@ -472,7 +472,7 @@ namespace DralaRia.Game.UI
         private void DrawMatrixBrush(UnityEngine.Rect body, MatrixMemoryGame game, float size, float now)
         {
             // every paint painted in the checked grid restarts the write beat, whoever drew it
-            if (game.Current == MatrixMemoryGame.Step.Check && _matrixDressed)
+            if (game.Current == MatrixMemoryGame.Step.Painting && _matrixDressed)
             {
                 // Builds a fingerprint of the painting: the grid index × 1000 plus the sum of the
                 // painted indices. It changes when a cell is painted or the grid moves on.
@@ -485,7 +485,7 @@ namespace DralaRia.Game.UI
                 _matrixPaintSeen = painted;
             }
             else _matrixPaintSeen = -1;
-            var cheer = game.Current == MatrixMemoryGame.Step.Score;
+            var cheer = game.Current == MatrixMemoryGame.Step.Right;
             // The paint pose and the squash last 0.35 s after a change.
             var writing = now - _matrixPaintAt < 0.35f;
             var state = cheer ? "brush_cheer" : writing ? "brush_paint" : "brush";
@@ -497,11 +497,11 @@ namespace DralaRia.Game.UI
             // In a cheer the hand hops upward only, because of the negative absolute sine.
             // Otherwise it bobs slowly by ±3 px.
             var bob = cheer ? -UnityEngine.Mathf.Abs(UnityEngine.Mathf.Sin(scored * 9f)) * height * 0.1f : UnityEngine.Mathf.Sin(now * 2.2f) * 3f;
-            var sway = game.Current == MatrixMemoryGame.Step.Headline ? Shake(scored, height * 0.03f, 0.5f) : 0f;
+            var sway = game.Current == MatrixMemoryGame.Step.Wrong ? Shake(scored, height * 0.03f, 0.5f) : 0f;
             var beat = writing ? 0.08f * Wobble(now - _matrixPaintAt, 2.5f, 9f) : 0f;
             var rect = new UnityEngine.Rect(body.xMax - size / 2f - width / 2f - 8f + sway, body.yMax - height - 10f + bob, width, height);
             Dot(new UnityEngine.Rect(rect.center.x - width * 0.3f, body.yMax - 10f - height * 0.04f, width * 0.6f, height * 0.08f), new UnityEngine.Color(0f, 0f, 0f, 0.22f));
-            ArtSquash(rect, art, new UnityEngine.Vector2(rect.center.x, rect.yMax), 1f + beat, 1f - beat, 0f, game.Current == MatrixMemoryGame.Step.Headline ? new UnityEngine.Color(0.85f, LinkBurstLife, 0.85f) : UnityEngine.Color.white);
+            ArtSquash(rect, art, new UnityEngine.Vector2(rect.center.x, rect.yMax), 1f + beat, 1f - beat, 0f, game.Current == MatrixMemoryGame.Step.Wrong ? new UnityEngine.Color(0.85f, LinkBurstLife, 0.85f) : UnityEngine.Color.white);
             // Once with the step or paint time makes each burst fire a single time per event, not
             // once every frame.
             if (cheer && Once("matrix.right", _matrixStepAt)) Burst(Bits.Confetti, new UnityEngine.Vector2(body.center.x, body.y + body.height * 0.4f), PaddlesTapColumns, 14f, Sun, 1.5f);

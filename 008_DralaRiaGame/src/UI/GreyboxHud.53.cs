@@ -68,10 +68,10 @@ namespace DralaRia.Game.UI
             var round = game.Round;
             // Rounds that are starting or already passed show only the status and progress, with
             // no board.
-            if (round == null || game.Current == SpellGame.Step.Start || game.Current == SpellGame.Step.Passed) return;
+            if (round == null || game.Current == SpellGame.Step.Waiting || game.Current == SpellGame.Step.Done) return;
             if (_catchAsk == null) _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
             if (_searchLetter == null) _searchLetter = new GUIStyle(_resultTitle) { fontSize = 40, wordWrap = false, alignment = TextAnchor.MiddleCenter };
-            bool listening = game.Current == SpellGame.Step.Asked;
+            bool listening = game.Current == SpellGame.Step.Spelling;
             float top = body.y + 70f;
             var ask = new Rect(body.x + 30f, top, body.width - 60f, _upright ? 130f : 84f);
             Panel(new Rect(ask.x - 5f, ask.y - 5f, ask.width + 10f, ask.height + 10f), Sun, true);
@@ -142,7 +142,7 @@ namespace DralaRia.Game.UI
                     bool set = game.Shown(index);
                     Color paper = !set ? new Color(1f, 1f, 1f, 0.22f)
                         : game.Current == SpellGame.Step.Done ? Done
-                        : game.Current == SpellGame.Step.Missed ? new Color(1f, 0.82f, 0.82f, 0.97f) : new Color(0.96f, 0.97f, 1f, 0.97f);
+                        : game.Current == SpellGame.Step.Wrong ? new Color(1f, 0.82f, 0.82f, 0.97f) : new Color(0.96f, 0.97f, 1f, 0.97f);
                     Panel(sign, paper, false);
                     if (set) UiText.Label(sign, round.Answer[index].ToString(), letterStyle);
                     left += cell + 6f;
@@ -197,10 +197,10 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             var round = game.Round;
-            if (round == null || game.Current == SpotGame.Step.Start || game.Current == SpotGame.Step.Passed) return;
+            if (round == null || game.Current == SpotGame.Step.Waiting || game.Current == SpotGame.Step.Done) return;
             if (_catchAsk == null) _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
             if (_searchLetter == null) _searchLetter = new GUIStyle(_resultTitle) { fontSize = 40, wordWrap = false, alignment = TextAnchor.MiddleCenter };
-            bool looking = game.Current == SpotGame.Step.Task;
+            bool looking = game.Current == SpotGame.Step.Looking;
             float top = body.y + 70f;
             var ask = new Rect(body.x + 30f, top, body.width - 60f, _upright ? 110f : 72f);
             Panel(new Rect(ask.x - 5f, ask.y - 5f, ask.width + 10f, ask.height + 10f), Sun, true);
@@ -234,7 +234,7 @@ namespace DralaRia.Game.UI
             // Only the first Found targets count as found, so the targets are taken to be found in
             // list order.
             for (int mark = 0; mark < game.Found; mark++) if (game.Round.Targets[mark].Cell == cell) { face = Done; return true; }
-            if (game.Current == SpotGame.Step.Survey && game.Asked.Cell == cell) { face = Done; return true; }
+            if (game.Current == SpotGame.Step.Right && game.Asked.Cell == cell) { face = Done; return true; }
             // Later checks only apply when an earlier one has not matched, so a found or surveyed
             // cell hides a mistake on the same cell.
             if (game.Mistake == cell) { face = Wrong; return true; }
@@ -359,17 +359,17 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             var round = game.Round;
-            if (round == null || game.Current == SpotGame.Step.Start || game.Current == SpotGame.Step.Passed) return;
+            if (round == null || game.Current == SpotGame.Step.Waiting || game.Current == SpotGame.Step.Done) return;
             if (_searchLetter == null) _searchLetter = new GUIStyle(_resultTitle) { fontSize = 40, wordWrap = false, alignment = TextAnchor.MiddleCenter };
-            bool looking = game.Current == SpotGame.Step.Task;
+            bool looking = game.Current == SpotGame.Step.Looking;
             float now = Time.unscaledTime;
             // The sound and the bit clearing fire once, when the step changes, not on every frame.
             if (game.Current != _spotStep)
             {
                 _spotStep = game.Current; _spotStepAt = now;
-                if (game.Current == SpotGame.Step.Survey) ArtSound.Play("fx.thud", LinkBurstLife, 0.85f, 0.06f);
+                if (game.Current == SpotGame.Step.Right) ArtSound.Play("fx.thud", LinkBurstLife, 0.85f, 0.06f);
                 // Bits are cleared only when a task starts fresh, that is with nothing found yet.
-                if (game.Current == SpotGame.Step.Task && game.Found == 0) ClearBits();
+                if (game.Current == SpotGame.Step.Looking && game.Found == 0) ClearBits();
             }
             if (game.Found != _spotFoundSeen)
             {

@@ -703,7 +703,7 @@ namespace DralaRia.Game.UI
 
             bool answering
                 = game.Current == StaffNotesGame
-                        .Step.Correct
+                        .Step.Right
                     || game.Current == StaffNotesGame
                         .Step.Wrong;
             float time = Time.unscaledTime;
@@ -714,7 +714,7 @@ namespace DralaRia.Game.UI
                 _staffStep = game.Current;
                 _staffStepAt = time;
                 if (game.Current == StaffNotesGame
-                        .Step.Choosing)
+                        .Step.Asking)
                 {
                     ArtSound.Play(
                         "fx.plop",
@@ -726,9 +726,9 @@ namespace DralaRia.Game.UI
 
             float since = time - _staffStepAt;
             // The note is hidden during Read and RoundDone.
-            if (game.Current != StaffNotesGame.Step.Read
+            if (game.Current != StaffNotesGame.Step.Asking
                 && game.Current
-                != StaffNotesGame.Step.RoundDone)
+                != StaffNotesGame.Step.Done)
             {
                 int position = game.StaffPosition;
                 // Each staff position is half a row. Example: position 4 sits 2 rows above
@@ -756,7 +756,7 @@ namespace DralaRia.Game.UI
                 {
                     Color colour = game.Current
                         == StaffNotesGame
-                            .Step.Correct
+                            .Step.Right
                         ? Done
                         : Wrong;
                     float glow = rowHeight * 1.5f;
@@ -779,7 +779,7 @@ namespace DralaRia.Game.UI
                     / note.height;
                 // A new note drops in from 4 rows up with a bounce over 0.45 s.
                 float slide = game.Current
-                        == StaffNotesGame.Step.Choosing
+                        == StaffNotesGame.Step.Asking
                     ? (1f - EaseOutBounce(since / 0.45f))
                         * rowHeight * 4f
                     : 0f;
@@ -789,7 +789,7 @@ namespace DralaRia.Game.UI
                     : 0f;
                 // A correct answer hops the note, decaying with exp(-2.5 t).
                 float hop = game.Current
-                        == StaffNotesGame.Step.Correct
+                        == StaffNotesGame.Step.Right
                     ? Mathf.Abs(
                             Mathf.Sin(since * 9f))
                         * rowHeight
@@ -810,7 +810,7 @@ namespace DralaRia.Game.UI
                     position < 4 ? 0f : 180f,
                     Color.white);
                 if (game.Current
-                        == StaffNotesGame.Step.Correct
+                        == StaffNotesGame.Step.Right
                     && Once("staff.right", _staffStepAt))
                 {
                     Burst(
@@ -858,7 +858,7 @@ namespace DralaRia.Game.UI
                 Texture2D frame
                     = game.Current
                             == StaffNotesGame
-                                .Step.Correct
+                                .Step.Right
                         && ArtFramePlaying(
                             StaffArt,
                             "note_hop",
@@ -908,7 +908,7 @@ namespace DralaRia.Game.UI
                 game.Answer,
                 game.Chosen,
                 game.Current
-                    == StaffNotesGame.Step.Choosing,
+                    == StaffNotesGame.Step.Asking,
                 answering,
                 true);
         }
@@ -937,8 +937,8 @@ namespace DralaRia.Game.UI
                 game.PassCorrect);
             // Nothing below the progress bar is drawn during the intro, at round end, or before a
             // day exists.
-            if (game.Current == StandGame.Step.Intro
-                || game.Current == StandGame.Step.RoundDone
+            if (game.Current == StandGame.Step.Waiting
+                || game.Current == StandGame.Step.Done
                 || game.Day == null)
             {
                 return;
@@ -957,7 +957,7 @@ namespace DralaRia.Game.UI
             }
 
             bool working = game.Current
-                == StandGame.Step.Sell;
+                == StandGame.Step.Selling;
             StandDay day = game.Day;
             float y = body.y + 70;
             string ask = _text.Format(

@@ -23,7 +23,7 @@ namespace DralaRia.Game.UI
 
             DrawStatusArt(body, activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == StandGame.Step.Ready || game.Current == StandGame.Step.Done || game.Day == null)
+            if (game.Current == StandGame.Step.Waiting || game.Current == StandGame.Step.Done || game.Day == null)
             {
                 return;
             }
@@ -34,12 +34,12 @@ namespace DralaRia.Game.UI
             // timing.
             if (game.Current != _standStep)
             {
-                if (game.Current == StandGame.Step.Count)
+                if (game.Current == StandGame.Step.Right)
                 {
                     ArtSound.Play("fx.collect", 1f, 1f, 0.06f);
                     ArtSound.Play("fx.ring", 0.5f, 1f, 0.06f);
                 }
-                else if (game.Current == StandGame.Step.Buy)
+                else if (game.Current == StandGame.Step.Wrong)
                 {
                     ArtSound.Play("fx.thud", 1f, 1f, 0.06f);
                 }
@@ -48,9 +48,9 @@ namespace DralaRia.Game.UI
                 _standStepAt = t;
             }
 
-            bool pour = game.Current == StandGame.Step.Pour;
-            bool count = game.Current == StandGame.Step.Count;
-            bool buy = game.Current == StandGame.Step.Buy;
+            bool pour = game.Current == StandGame.Step.Selling;
+            bool count = game.Current == StandGame.Step.Right;
+            bool buy = game.Current == StandGame.Step.Wrong;
             var day = game.Day;
             // The sales baseline is reset when unset (below zero) or when SalesLeft grows, as on a
             // fresh day. Without this, a refill would never count as a sale and later drops would
@@ -362,7 +362,7 @@ namespace DralaRia.Game.UI
                 _talkText = new GUIStyle(_body) { alignment = TextAnchor.MiddleLeft, wordWrap = true };
             }
 
-            bool asking = game.Current == ChoiceGame.Step.Show;
+            bool asking = game.Current == ChoiceGame.Step.Asking;
             // The answer time is taken on the step change, so the pupil's reaction age starts when
             // the answer lands.
             if (game.Current != _talkStep)

@@ -508,7 +508,7 @@ namespace DralaRia.Game.UI
             TillRound till = game.Round;
             // No round, or the counting and scene steps, means nothing is drawn beyond the status
             // line and progress.
-            if (till == null || game.Current == TillGame.Step.Counting || game.Current == TillGame.Step.Scene)
+            if (till == null || game.Current == TillGame.Step.Paying || game.Current == TillGame.Step.Waiting)
             {
                 return;
             }
@@ -516,8 +516,8 @@ namespace DralaRia.Game.UI
             _catchAsk ??= new UnityEngine.GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
             _tillInfo ??= new UnityEngine.GUIStyle(_resultTitle) { fontSize = PaddlesTapColumns, wordWrap = false, alignment = TextAnchor.MiddleCenter };
 
-            bool change = game.Current == TillGame.Step.Change;
-            bool finish = game.Current == TillGame.Step.Finish;
+            bool change = game.Current == TillGame.Step.Wrong;
+            bool finish = game.Current == TillGame.Step.Right;
             float y = body.y + 70f;
             Rect ask = new Rect(body.x + 30f, y, body.width - 60f, _upright ? LineHeight : 96f);
             Panel(new Rect(ask.x - 5f, ask.y - 5f, ask.width + 10f, ask.height + 10f), Sun, true);
@@ -569,7 +569,7 @@ namespace DralaRia.Game.UI
             }
             float playcell = Mathf.Min(_upright ? 260f : 170f, trayArea * (cols == 1 ? 0.48f : 0.38f));
             Rect bar = new Rect(body.x + 20f, y, body.width - 40f, playcell);
-            Panel(bar, finish || game.Current == TillGame.Step.Exact ? Done : new Color(1f, 1f, 1f, 0.3f), true);
+            Panel(bar, finish || game.Current == TillGame.Step.Right ? Done : new Color(1f, 1f, 1f, 0.3f), true);
             Panel(new Rect(bar.x + 5f, bar.y + 5f, bar.width - 10f, bar.height - 10f), TillFelt, false);
             // The bar always shows at least Places slots, even when fewer items are parked.
             int visible = Mathf.Max(till.Places, pile.Count);

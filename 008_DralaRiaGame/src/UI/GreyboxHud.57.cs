@@ -74,7 +74,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             var round = game.Round;
             // The intro and finished steps show only the status and progress.
-            if (round == null || game.Current == TillGame.Step.Intro || game.Current == TillGame.Step.Finished) return;
+            if (round == null || game.Current == TillGame.Step.Waiting || game.Current == TillGame.Step.Done) return;
 
             if (_tillInfo == null)
             {

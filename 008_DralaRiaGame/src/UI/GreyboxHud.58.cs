@@ -16,15 +16,15 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             OrderPuzzle? puzzle = game.Puzzle;
             // Before a puzzle starts and after it ends, only the status and progress are drawn.
-            if (puzzle is null || game.Current == TowerGame.Step.Idle || game.Current == TowerGame.Step.Done) return;
+            if (puzzle is null || game.Current == TowerGame.Step.Waiting || game.Current == TowerGame.Step.Done) return;
 
             // The style is built on first use and then reused, because it depends on _resultTitle
             // already existing.
             if (_catchAsk == null)
                 _catchAsk = new UnityEngine.GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = UnityEngine.TextAnchor.MiddleCenter };
 
-            bool building = game.Current == TowerGame.Step.Building;
-            bool falling = game.Current == TowerGame.Step.Caught;
+            bool building = game.Current == TowerGame.Step.Placing;
+            bool falling = game.Current == TowerGame.Step.Falling;
             bool wrong = game.Current == TowerGame.Step.Wrong;
             bool right = game.Current == TowerGame.Step.Right;
             int count = puzzle.Items.Count;
@@ -173,7 +173,7 @@ namespace DralaRia.Game.UI
             OrderPuzzle? puzzle = game.Puzzle;
             // As in the plain view, nothing past the status and progress is drawn while the game
             // is idle or done.
-            if (puzzle is null || game.Current == TowerGame.Step.Idle || game.Current == TowerGame.Step.Done) return;
+            if (puzzle is null || game.Current == TowerGame.Step.Waiting || game.Current == TowerGame.Step.Done) return;
 
             // Unscaled time keeps every animation on this screen running even when the time scale
             // is changed.
@@ -182,15 +182,15 @@ namespace DralaRia.Game.UI
             // A new step is a new cue.
             if (game.Current != _towerStep)
             {
-                if (game.Current == TowerGame.Step.Caught) ArtSound.Play("fx.fall", 0.5f, 1f);
+                if (game.Current == TowerGame.Step.Falling) ArtSound.Play("fx.fall", 0.5f, 1f);
                 else if (game.Current == TowerGame.Step.Right) ArtSound.Play("fx.collect", 1f, 1f);
                 else if (game.Current == TowerGame.Step.Wrong) ArtSound.Play("fx.thud");
                 _towerStep = game.Current;
                 _towerStepAt = now;
             }
 
-            bool building = game.Current == TowerGame.Step.Building;
-            bool falling = game.Current == TowerGame.Step.Caught;
+            bool building = game.Current == TowerGame.Step.Placing;
+            bool falling = game.Current == TowerGame.Step.Falling;
             bool wrong = game.Current == TowerGame.Step.Wrong;
             bool right = game.Current == TowerGame.Step.Right;
             int count = puzzle.Items.Count;

@@ -77,10 +77,10 @@ public sealed partial class GreyboxHud : MonoBehaviour
     {
         DrawStatus(new Rect(body.x, body.y, body.width, 56), activity);
         DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-        if (game.Current is TriosGame.Step.Start or TriosGame.Step.Done) return;
-        bool picking = game.Current == TriosGame.Step.Pick;
-        bool hintOn = game.Current == TriosGame.Step.Hint;
-        bool found = game.Current == TriosGame.Step.Snap;
+        if (game.Current is TriosGame.Step.Waiting or TriosGame.Step.Done) return;
+        bool picking = game.Current == TriosGame.Step.Swapping;
+        bool hintOn = game.Current == TriosGame.Step.Wrong;
+        bool found = game.Current == TriosGame.Step.Right;
         float y = body.y + 84;
         if (game.TimeLimit > 0 && picking)
         {
@@ -138,7 +138,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
         }
         DrawStatusArt(body, activity);
         DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-        if (game.Current is TriosGame.Step.Start or TriosGame.Step.Done) return;
+        if (game.Current is TriosGame.Step.Waiting or TriosGame.Step.Done) return;
 
         float now = Time.unscaledTime;
         // The hint step thuds as it arrives.
@@ -146,12 +146,12 @@ public sealed partial class GreyboxHud : MonoBehaviour
         {
             _triosStep = game.Current;
             _triosStepAt = now;
-            if (game.Current == TriosGame.Step.Hint) ArtSound.Play("fx.thud", 0.6f, 1f, 0.06f);
+            if (game.Current == TriosGame.Step.Wrong) ArtSound.Play("fx.thud", 0.6f, 1f, 0.06f);
         }
         float age = now - _triosStepAt;
-        bool picking = game.Current == TriosGame.Step.Pick;
-        bool hintOn = game.Current == TriosGame.Step.Hint;
-        bool found = game.Current == TriosGame.Step.Snap;
+        bool picking = game.Current == TriosGame.Step.Swapping;
+        bool hintOn = game.Current == TriosGame.Step.Wrong;
+        bool found = game.Current == TriosGame.Step.Right;
 
         // Once per frame: two labels that traded places start a glide, and a new pick pops.
         if (Event.current.type == EventType.Repaint)

@@ -31,7 +31,7 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             if (game.Current == DralaRia.MiniGames.BigFish.BigFishGame.Step.Done
-                || game.Current == DralaRia.MiniGames.BigFish.BigFishGame.Step.Intro)
+                || game.Current == DralaRia.MiniGames.BigFish.BigFishGame.Step.Waiting)
             {
                 return; // the teaching slide and the result replace the play area
             }
@@ -39,7 +39,7 @@ namespace DralaRia.Game.UI
             {
                 _cellText = new GUIStyle(_resultTitle) { fontSize = 34 };
             }
-            bool swimming = game.Current == DralaRia.MiniGames.BigFish.BigFishGame.Step.Swim;
+            bool swimming = game.Current == DralaRia.MiniGames.BigFish.BigFishGame.Step.Swimming;
             float now = Time.unscaledTime;
             bool layout = Event.current.type == EventType.Repaint;
             // Sounds and the step clock fire once per change of step, only on the repaint pass;
@@ -303,7 +303,7 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             if (game.Current == DralaRia.MiniGames.Bricks.BricksGame.Step.Done
-                || game.Current == DralaRia.MiniGames.Bricks.BricksGame.Step.Intro
+                || game.Current == DralaRia.MiniGames.Bricks.BricksGame.Step.Waiting
                 || game.Round == null)
             {
                 return;
@@ -312,7 +312,7 @@ namespace DralaRia.Game.UI
             {
                 _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
             }
-            bool moving = game.Current == DralaRia.MiniGames.Bricks.BricksGame.Step.Catch;
+            bool moving = game.Current == DralaRia.MiniGames.Bricks.BricksGame.Step.Playing;
             float y = body.y + 70f;
             // Catch prompts use their own bricks wording where the table has one.
             string signKey = game.Round.PromptKey ?? string.Empty;

@@ -87,8 +87,8 @@ public sealed partial class GreyboxHud : MonoBehaviour
         CatchRound round = game.Round;
         // During the briefing, the summary, or when there is no round, only the status and
         // progress are drawn. There is no field and there are no tap targets.
-        if (round == null || game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Briefing ||
-            game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Summary)
+        if (round == null || game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Waiting ||
+            game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Done)
         {
             return;
         }
@@ -98,7 +98,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
             _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
         }
 
-        bool choosing = game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Playing;
+        bool choosing = game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Hitting;
 
         float y = body.y + 70;
 
@@ -252,8 +252,8 @@ public sealed partial class GreyboxHud : MonoBehaviour
         DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 
         CatchRound round = game.Round;
-        if (round == null || game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Briefing ||
-            game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Summary)
+        if (round == null || game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Waiting ||
+            game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Done)
         {
             HideArtCursor(false);
             return;
@@ -271,7 +271,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
                 ArtSound.Play("fx.boing", 0.9f, 0.7f, 0.06f);
             }
 
-            if (game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Playing)
+            if (game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Hitting)
             {
                 ClearBits();
             }
@@ -281,7 +281,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
         // moles hit since the last repaint.
         TrackWhack(game, now);
 
-        bool choosing = game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Playing;
+        bool choosing = game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Hitting;
         bool wrong = game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Wrong;
 
         float y = body.y + 74;

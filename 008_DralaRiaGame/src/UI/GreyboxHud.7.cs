@@ -15,8 +15,8 @@ namespace DralaRia.Game.UI
             TouchControls.FollowsFingerFrame = Time.frameCount;
             DrawStatus(new Rect(body.x, body.y, body.width, 56), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == BricksGame.Step.Intro || game.Current == BricksGame.Step.Score || game.Round == null) { return; }
-            bool catching = game.Current == BricksGame.Step.Round;
+            if (game.Current == BricksGame.Step.Waiting || game.Current == BricksGame.Step.Done || game.Round == null) { return; }
+            bool catching = game.Current == BricksGame.Step.Playing;
             float now = Time.unscaledTime;
             bool painting = Event.current.type == EventType.Repaint;
             // Sounds play only on Repaint and only when the step changes. OnGUI runs several times
@@ -116,7 +116,7 @@ namespace DralaRia.Game.UI
             {
                 float age = (now - d.Born) / 0.6f;
                 // Only colours 0 and 1 have a break animation. Colour 1 is drawn with a warm tint.
-                Texture2D breaking = d.Colour <= 1 ? ArtFrame(BricksArt, "brick_break", now - d.Born, 14f) : null;
+                Texture2D breaking = d.Colour <= 1 ? ArtFrame(BricksArt, "brick_break", now - d.Born, 14f, false) : null;
                 if (breaking != null && ArtFramePlaying(BricksArt, "brick_break", now - d.Born, 14f))
                 {
                     float s = brickWidth * 1.15f, sy = s * breaking.height / breaking.width;
@@ -193,8 +193,8 @@ namespace DralaRia.Game.UI
         {
             DrawStatus(new Rect(body.x, body.y, body.width, 56), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == BubblesGame.Step.Intro || game.Current == BubblesGame.Step.Score) return;
-            bool reading = game.Current == BubblesGame.Step.Reading, right = game.Current == BubblesGame.Step.Right;
+            if (game.Current == BubblesGame.Step.Waiting || game.Current == BubblesGame.Step.Done) return;
+            bool reading = game.Current == BubblesGame.Step.Talking, right = game.Current == BubblesGame.Step.Right;
             float y = body.y + 70f;
             int blunder = game.Missed + game.WrongPops;
             // Status priority: the start prompt before movement, then a slip message for 2.5

@@ -21,7 +21,7 @@ namespace DralaRia.Game.UI
             }
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == BubblesGame.Step.Intro || game.Current == BubblesGame.Step.Results)
+            if (game.Current == BubblesGame.Step.Waiting || game.Current == BubblesGame.Step.Done)
                 return;
 
             // New step, fresh screen.
@@ -32,7 +32,7 @@ namespace DralaRia.Game.UI
             {
                 _bubblesStep = game.Current;
                 _bubblesStepAt = now;
-                if (game.Current == BubblesGame.Step.Watch)
+                if (game.Current == BubblesGame.Step.Talking)
                 {
                     // On entering Watch, the seen counters are set to the game's present totals.
                     // Misses or pops from an earlier pass then do not replay their sounds, and
@@ -44,8 +44,8 @@ namespace DralaRia.Game.UI
                     ClearBits();
                 }
             }
-            bool inGlass = game.Current == BubblesGame.Step.Watch;
-            bool winning = game.Current == BubblesGame.Step.Recall;
+            bool inGlass = game.Current == BubblesGame.Step.Talking;
+            bool winning = game.Current == BubblesGame.Step.Right;
 
             // The sign over the glass: the go prompt before the bubbles move, a slip message
             // just after a miss or a wrong pop, else the running count.
@@ -481,7 +481,7 @@ namespace DralaRia.Game.UI
             bool wordAsk = game.Asked == NumberCodeGame.Question.NumberToPair || game.Asked == NumberCodeGame.Question.NumberToWords;
             // During Recall a single-number question may show its picture instead of the normal
             // layout. This falls through when no picture or word exists.
-            if (game.Current == NumberCodeGame.Step.Recall && !wordAsk
+            if (game.Current == NumberCodeGame.Step.Wrong && !wordAsk
                 && DrawNumberPicture(new Rect(main.x, main.y + 96f, main.width, main.height - 96f),
                     game.PromptNumber, game.Word(game.PromptNumber)))
             {
@@ -495,7 +495,7 @@ namespace DralaRia.Game.UI
             Panel(prompt, openAsk ? ZennebexBlue : ZennebexTeal, true);
             UiText.Label(prompt, game.Prompt, _resultTitle);
             // A countdown bar while the question is open.
-            if (game.StepTime > 0 && game.Current == NumberCodeGame.Step.Ask)
+            if (game.StepTime > 0 && game.Current == NumberCodeGame.Step.Asking)
             {
                 var track = new Rect(prompt.x, prompt.yMax + 6f, prompt.width, 12f);
                 Panel(track, new Color(1f, 1f, 1f, 0.12f), false);
@@ -506,8 +506,8 @@ namespace DralaRia.Game.UI
                     Panel(new Rect(track.x, track.y, Mathf.Max(12f, track.width * remaining), track.height),
                         remaining < 0.3f ? ZennebexMiss : Sun, false);
             }
-            bool showAnswer = game.Current == NumberCodeGame.Step.Recall || game.Current == NumberCodeGame.Step.Results;
-            DrawChoices(prompt.yMax + 28f, main, game.Options, game.Selected, game.Answer, game.Chosen, game.Current == NumberCodeGame.Step.Ask, showAnswer, false);
+            bool showAnswer = game.Current == NumberCodeGame.Step.Wrong || game.Current == NumberCodeGame.Step.Right;
+            DrawChoices(prompt.yMax + 28f, main, game.Options, game.Selected, game.Answer, game.Chosen, game.Current == NumberCodeGame.Step.Asking, showAnswer, false);
         }
 
         private bool DrawNumberPicture(Rect area, int number, string word)

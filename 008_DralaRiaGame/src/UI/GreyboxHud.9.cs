@@ -30,7 +30,7 @@ namespace DralaRia.Game.UI
             {
                 return;
             }
-            if (game.Current == NumberMemoryGame.Step.Show || game.Current == NumberMemoryGame.Step.Review)
+            if (game.Current == NumberMemoryGame.Step.Study || game.Current == NumberMemoryGame.Step.Wrong)
             {
                 UiText.Label(new Rect(body.x, body.y + 96f, body.width, 36f),
                     _text.Format("minigame.number_memory.digits", game.Number.Length.ToString()), _small);
@@ -57,7 +57,7 @@ namespace DralaRia.Game.UI
             }
             // In these two steps the pair words are printed above the choices, and the same flag
             // is passed on to DrawChoices.
-            bool phoneFirst = game.Current == NumberMemoryGame.Step.AskMiddle || game.Current == NumberMemoryGame.Step.AskLast;
+            bool phoneFirst = game.Current == NumberMemoryGame.Step.Asking || game.Current == NumberMemoryGame.Step.Asking;
             float top = body.y + 96f;
             UiText.Label(new Rect(body.x, top, body.width, 50f), _text.Get("minigame.number_memory.which"), _body);
             top += 60f;
@@ -93,7 +93,7 @@ namespace DralaRia.Game.UI
             _choice.fontSize = Mathf.Max(12, Mathf.FloorToInt(normalSize * scale));
             _choiceSelected.fontSize = Mathf.Max(12, Mathf.FloorToInt(selectedSize * scale));
             DrawChoices(top + 50f, body, groups, game.Selected, game.Answer,
-                game.Chosen, game.Current == NumberMemoryGame.Step.Ask, phoneFirst, false);
+                game.Chosen, game.Current == NumberMemoryGame.Step.Asking, phoneFirst, false);
             // The shared choice styles are restored straight after drawing, because the other
             // mini-games draw with them at their normal size.
             _choice.fontSize = normalSize;
@@ -210,7 +210,7 @@ namespace DralaRia.Game.UI
                 return;
             }
             int size = game.Size;
-            bool capturing = game.Current == SchulteGame.Step.Capture;
+            bool capturing = game.Current == SchulteGame.Step.Searching;
             string counter = _text.Format("minigame.schulte.mistakes", game.Mistakes.ToString(), game.AllowedMistakes.ToString());
             // The counter switches to the heading style once the allowance is reached; with zero
             // allowed mistakes it stays small until a mistake is actually made.
@@ -327,7 +327,7 @@ namespace DralaRia.Game.UI
             PaperCard(flash);
             switch (game.Current)
             {
-                case WordFlashGame.Phase.Dot:
+                case WordFlashGame.Phase.Ready:
                     float dot = CardDot + Mathf.Sin(Time.unscaledTime * 10f) * 4f;
                     Dot(new Rect(flash.center.x - dot / 2f, flash.center.y - dot / 2f, dot, dot), Wrong);
                     break;
@@ -341,7 +341,7 @@ namespace DralaRia.Game.UI
                     float draining = 1f - Mathf.Clamp01((float)(game.PhaseTime / Math.Max(0.001, game.FlashSeconds)));
                     Bar(new Rect(flash.x, flash.yMax + 8f, width * draining, 6f), Sun);
                     break;
-                case WordFlashGame.Phase.Ask:
+                case WordFlashGame.Phase.Answer:
                     UiText.Label(flash, "?", _readingInk);
                     break;
                 default:
@@ -352,11 +352,11 @@ namespace DralaRia.Game.UI
             }
             // The choices stay hidden during the dot and the flash, so the options cannot be read
             // before the words appear.
-            if (game.Current != WordFlashGame.Phase.Flash && game.Current != WordFlashGame.Phase.Dot)
+            if (game.Current != WordFlashGame.Phase.Flash && game.Current != WordFlashGame.Phase.Ready)
             {
-                bool revealed = game.Current == WordFlashGame.Phase.Answer || game.Current == WordFlashGame.Phase.Result;
+                bool revealed = game.Current == WordFlashGame.Phase.Answer || game.Current == WordFlashGame.Phase.Right;
                 DrawChoices(flash.yMax + 30f, body, game.Options, game.Selected, game.Answer, game.Chosen,
-                    game.Current == WordFlashGame.Phase.Ask, revealed, false);
+                    game.Current == WordFlashGame.Phase.Answer, revealed, false);
             }
         }
 
@@ -380,11 +380,11 @@ namespace DralaRia.Game.UI
             var panel = new Rect(body.center.x - 430f, body.y + LineHeight, 860f, 190f);
             switch (game.Current)
             {
-                case SpeedReadGame.Phase.Title:
+                case SpeedReadGame.Phase.Ready:
                     PaperCard(panel);
                     UiText.Label(new Rect(panel.x + 30f, panel.y, panel.width - 60f, panel.height), game.Text.Title, _readingInk);
                     break;
-                case SpeedReadGame.Phase.Chunk:
+                case SpeedReadGame.Phase.Reading:
                     PaperCard(panel);
                     string chunk = game.CurrentChunk ?? "";
                     UiText.Label(new Rect(panel.x + 30f, panel.y, panel.width - 60f, panel.height), chunk,
@@ -404,9 +404,9 @@ namespace DralaRia.Game.UI
                     Panel(card, ReadingFaint);
                     UiText.Label(new Rect(card.x + CardPad, card.y, card.width - 48f, card.height),
                         game.Question ?? "", _readingCentre);
-                    bool revealed = game.Current == SpeedReadGame.Phase.Answer || game.Current == SpeedReadGame.Phase.Result || game.Current == SpeedReadGame.Phase.Review;
+                    bool revealed = game.Current == SpeedReadGame.Phase.Checked || game.Current == SpeedReadGame.Phase.Right || game.Current == SpeedReadGame.Phase.Wrong;
                     DrawChoices(card.yMax + 26f, body, game.Options, game.Selected, game.Answer, game.Chosen,
-                        game.Current == SpeedReadGame.Phase.Ask, revealed, false);
+                        game.Current == SpeedReadGame.Phase.Asking, revealed, false);
                     break;
             }
         }
@@ -422,11 +422,11 @@ namespace DralaRia.Game.UI
             SpeedMemBackdrop(body);
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == WordImageGame.Phase.Ready || game.Current == WordImageGame.Phase.Done)
+            if (game.Current == WordImageGame.Phase.Waiting || game.Current == WordImageGame.Phase.Done)
             {
                 return;
             }
-            if (game.Current == WordImageGame.Phase.Study || game.Current == WordImageGame.Phase.StudyCue)
+            if (game.Current == WordImageGame.Phase.Study || game.Current == WordImageGame.Phase.Recap)
             {
                 WordImage shown = game.Card;
                 if (shown == null)
@@ -470,14 +470,14 @@ namespace DralaRia.Game.UI
             var panel = new Rect(body.center.x - prompt / 2f, body.y + 140f, prompt, 110f);
             Panel(panel, game.PromptIsEnglish ? ReadingEnglish : ReadingSpanish, true);
             UiText.Label(panel, game.Prompt ?? "", _resultTitle);
-            bool shown2 = game.Current == WordImageGame.Phase.Answer || game.Current == WordImageGame.Phase.Result || game.Current == WordImageGame.Phase.Review;
+            bool shown2 = game.Current == WordImageGame.Phase.Checked || game.Current == WordImageGame.Phase.Right || game.Current == WordImageGame.Phase.Wrong;
             // After a wrong answer the asked card's keyword and scene are shown again at the
             // bottom, so the choices are laid out in a body made 110 pixels shorter to leave room
             // for it.
             bool reviewing = shown2 && !game.LastAnswerRight && game.Asked != null;
             Rect content = reviewing ? new Rect(body.x, body.y, body.width, body.height - 110f) : body;
             DrawChoices(panel.yMax + 30f, content, game.Options, game.Selected, game.Answer, game.Chosen,
-                game.Current == WordImageGame.Phase.Ask, shown2, false);
+                game.Current == WordImageGame.Phase.Asking, shown2, false);
             if (reviewing)
             {
                 var note = new Rect(body.x + 40f, body.yMax - 96f, body.width - 80f, 90f);

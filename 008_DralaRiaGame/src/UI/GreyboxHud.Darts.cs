@@ -26,7 +26,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             // Intro and Done show only the status and progress, and the step tracking below is not
             // updated during them.
-            if (game.Current == DartsGame.Step.Intro || game.Current == DartsGame.Step.Done)
+            if (game.Current == DartsGame.Step.Waiting || game.Current == DartsGame.Step.Done)
             {
                 return;
             }
@@ -37,16 +37,16 @@ namespace DralaRia.Game.UI
             {
                 _dartsStep = game.Current;
                 _dartsStepAt = now;
-                if (game.Current == DartsGame.Step.MineIn)
+                if (game.Current == DartsGame.Step.Right)
                 {
                     // Particles left over from the previous exchange are cleared when the child's
                     // turn begins.
                     ClearBits();
                 }
             }
-            bool mineIn = game.Current == DartsGame.Step.MineIn;
-            bool won = game.Current == DartsGame.Step.MineAway;
-            bool lost = game.Current == DartsGame.Step.FoxAway;
+            bool mineIn = game.Current == DartsGame.Step.Right;
+            bool won = game.Current == DartsGame.Step.Right;
+            bool lost = game.Current == DartsGame.Step.Wrong;
             float y = body.y + 74f;
             float sign = Mathf.Min(900f, body.width - 60f);
             var ask = new Rect(body.center.x - sign / 2f, y, sign, _upright ? 96f : 60f);
@@ -87,7 +87,7 @@ namespace DralaRia.Game.UI
                 {
                     rowFox = panel;
                 }
-                bool live = side == 0 ? mineIn : game.Current == DartsGame.Step.FoxIn;
+                bool live = side == 0 ? mineIn : game.Current == DartsGame.Step.Fox;
                 bool stands = side == 0 ? won : lost;
                 var emblem = new Rect(panel.x, panel.y + panel.height * 0.19f, panel.width, panel.height * 0.79f);
                 if (stands || live)

@@ -18,7 +18,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             // A missing Round is treated like Intro, because the prompt and lane sizes below
             // depend on it.
-            if (game.Current == DefendGame.Step.Intro || game.Current == DefendGame.Step.Done || game.Round == null)
+            if (game.Current == DefendGame.Step.Waiting || game.Current == DefendGame.Step.Done || game.Round == null)
             {
                 return;
             }
@@ -26,7 +26,7 @@ namespace DralaRia.Game.UI
             {
                 _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
             }
-            bool run = game.Current == DefendGame.Step.Move;
+            bool run = game.Current == DefendGame.Step.Guarding;
             float y = body.y + 70f;
             // A catch.* prompt uses its defend.* variant when one exists.
             string askKey = game.Round.PromptKey ?? string.Empty;
@@ -62,7 +62,7 @@ namespace DralaRia.Game.UI
             }
             // The arena is at least 220 high, even if that runs past the bottom of the body.
             var arena = new Rect(body.x + 20f, y, body.width - 40f, Mathf.Max(220f, body.yMax - y - 6f));
-            Panel(arena, run ? Ink : game.Current == DefendGame.Step.Hit ? Done : Wrong, true);
+            Panel(arena, run ? Ink : game.Current == DefendGame.Step.Right ? Done : Wrong, true);
             Bar(new Rect(arena.x + 4f, arena.y + 4f, arena.width - 8f, arena.height - 8f), new Color(0.1f, 0.14f, 0.26f));
             float lane = (arena.width - 8f) / 3f;
             float kid = arena.y + arena.height * 0.84f;
@@ -82,7 +82,7 @@ namespace DralaRia.Game.UI
             }
             // floor strip where the kid stands, with a gun in their hand
             Bar(new Rect(arena.x + 4f, kid, arena.width - 8f, arena.yMax - 4f - kid), new Color(0.25f, 0.3f, 0.45f));
-            Bar(new Rect(arena.x + 4f, kid, arena.width - 8f, 5f), game.Current == DefendGame.Step.Mistake && game.Mistake != null && !game.MistakeShot ? Wrong : Done);
+            Bar(new Rect(arena.x + 4f, kid, arena.width - 8f, 5f), game.Current == DefendGame.Step.Wrong && game.Mistake != null && !game.MistakeShot ? Wrong : Done);
             float guy = arena.x + 4f + (game.Lane + 0.5f) * lane;
             float gun = Mathf.Min(lane * 0.5f, 120f);
             float barrel = Mathf.Clamp(arena.height * 0.05f, 16f, 30f);
@@ -111,7 +111,7 @@ namespace DralaRia.Game.UI
                 float x = Mathf.Clamp(pick - small / 2f, arena.x + 8f, arena.xMax - 8f - small);
                 DrawFloat(new Rect(x, Mathf.Max(arena.y + 6f, top - height), small, height), new Color(1f, 1f, 1f, 0.6f), thing.Label);
             }
-            if (game.Current == DefendGame.Step.Mistake && game.Mistake != null)
+            if (game.Current == DefendGame.Step.Wrong && game.Mistake != null)
             {
                 DrawFloat(new Rect(arena.center.x - small / 2f, arena.center.y - height / 2f, small, height), game.Answer && !game.MistakeShot ? Done : Wrong, game.Mistake);
             }

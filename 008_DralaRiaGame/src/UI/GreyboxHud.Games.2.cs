@@ -484,7 +484,7 @@ namespace DralaRia.Game.UI
             // The burst is centred on the piece's lowest brick edge.
             if (!playing && game.Shape.Count > 0 && Once("pieces.land", _piecesStepAt))
             {
-                Burst(done ? Bits.Star : Bits.Spark, new Vector2(blockX / game.Shape.Count, blockTop),
+                Burst(done ? Bits.Sparkles : Bits.Sparkles, new Vector2(blockX / game.Shape.Count, blockTop),
                     done ? 14 : 10, cell * (done ? 0.25f : 0.4f),
                     done ? Sun : new Color(0.8f, 0.8f, 0.9f, 0.8f), 1f);
             }

@@ -35,7 +35,7 @@ namespace DralaRia.Game.UI
             // The locals turned, cave and cell are only assigned further down, before the grid is
             // drawn. SquareOf and SquareAt capture them, so neither may be called above that
             // point. The compiler's definite-assignment check enforces this.
-            if (game.Round is not { } round || game.Current == CaveGame.Step.Warming || game.Current == CaveGame.Step.Done)
+            if (game.Round is not { } round || game.Current == CaveGame.Step.Waiting || game.Current == CaveGame.Step.Done)
                 return; // The lead-in and after both read off the painted cave.
 
             _catchAsk ??= new GUIStyle(_resultTitle)
@@ -45,8 +45,8 @@ namespace DralaRia.Game.UI
             // A sound on entering a step.
             if (game.Current != _caveStep)
             {
-                if (game.Current == CaveGame.Step.Collecting) ArtSound.Play("fx.collect");
-                else if (game.Current == CaveGame.Step.Watching) ArtSound.Play(game.Eaten ? "fx.crunch" : "fx.thud");
+                if (game.Current == CaveGame.Step.Right) ArtSound.Play("fx.collect");
+                else if (game.Current == CaveGame.Step.Wrong) ArtSound.Play(game.Eaten ? "fx.crunch" : "fx.thud");
                 _caveStep = game.Current;
                 _caveStepAt = now;
             }
@@ -56,9 +56,9 @@ namespace DralaRia.Game.UI
             // bursts and remembered positions change only on the repaint pass, so each fires once
             // per frame.
             var firing = Event.current.type == EventType.Repaint;
-            var choosing = game.Current == CaveGame.Step.Firing;
-            var hit = game.Current == CaveGame.Step.Watching;
-            var won = game.Current == CaveGame.Step.Collecting;
+            var choosing = game.Current == CaveGame.Step.Walking;
+            var hit = game.Current == CaveGame.Step.Wrong;
+            var won = game.Current == CaveGame.Step.Right;
             var good = game.Good;
 
             var top = body.y + 74f;
@@ -440,7 +440,7 @@ namespace DralaRia.Game.UI
             // Layout and input passes skip the sound logic, so a step change is seen exactly once.
             if (Event.current.type != EventType.Repaint) return; // Once per frame, on the repaint.
             var now = Time.unscaledTime;
-            var struck = game.Current is ChoiceGame.Step.Chosen or ChoiceGame.Step.Done;
+            var struck = game.Current is ChoiceGame.Step.Right or ChoiceGame.Step.Done;
             if (game.Current != _choiceStep)
             {
                 _choiceStep = game.Current;
@@ -449,7 +449,7 @@ namespace DralaRia.Game.UI
                 if (struck && format == ChoiceGame.Format.Pictures) ArtSound.Play("fx.plop", 0.8f);
                 if (struck && format == ChoiceGame.Format.Path) ArtSound.Play("fx.tock", 0.6f);
             }
-            if (format == ChoiceGame.Format.Question && game.Current == ChoiceGame.Step.Resolving)
+            if (format == ChoiceGame.Format.Question && game.Current == ChoiceGame.Step.Right)
             {
                 // Each time the rounded belt position changes, one window has passed the pointer.
                 // The -1 sentinel stops a tock on the first frame of resolving.

@@ -517,12 +517,12 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             var round = game.Round;
-            if (round is null || game.Current == HuntGame.Step.Done || game.Current == HuntGame.Step.Closed)
+            if (round is null || game.Current == HuntGame.Step.Done || game.Current == HuntGame.Step.Waiting)
             {
                 return;
             }
 
-            var looking = game.Current == HuntGame.Step.Looking;
+            var looking = game.Current == HuntGame.Step.Hunting;
             var right = game.Current == HuntGame.Step.Right;
             var y = body.y + 84f;
             // The clock shows only while looking, not during the right-answer step.

@@ -32,8 +32,8 @@ namespace DralaRia.Game.UI
             PaintRound round = game.Round;
             PaintOrder order = game.Order;
             if (round == null || order == null
-                || game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Intro
-                || game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Result)
+                || game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Waiting
+                || game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Done)
             {
                 return;
             }
@@ -44,12 +44,12 @@ namespace DralaRia.Game.UI
             if (game.Current != _paintStep)
             {
                 if (game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Right) ArtSound.Play("fx.collect", 1f, 1f);
-                else if (game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Failed) ArtSound.Play("fx.thud");
+                else if (game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Wrong) ArtSound.Play("fx.thud");
                 _paintStep = game.Current;
                 _paintStepAt = now;
             }
-            bool painting = game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Part;
-            bool failed = game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Failed;
+            bool painting = game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Brushing;
+            bool failed = game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Wrong;
             bool celebrate = game.Current == DralaRia.MiniGames.Painting.PaintGame.Step.Right;
 
             // A part only counts as painted when the next one arrives — but the player has to
@@ -445,7 +445,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 
             // How many tries are left, turning orange when only a couple remain.
-            if (game.Current != DralaRia.MiniGames.Games.PairsGame.Step.Make
+            if (game.Current != DralaRia.MiniGames.Games.PairsGame.Step.Choosing
                 && game.Current != DralaRia.MiniGames.Games.PairsGame.Step.Done)
             {
                 string mistakes = _text.Format("minigame.tries_left", game.TriesLeft.ToString());
@@ -472,7 +472,7 @@ namespace DralaRia.Game.UI
             {
                 _pairsStep = game.Current;
                 _pairsStepAt = now;
-                if (game.Current == DralaRia.MiniGames.Games.PairsGame.Step.Miss) ArtSound.Play("fx.boing", 0.5f, 0.8f);
+                if (game.Current == DralaRia.MiniGames.Games.PairsGame.Step.Mismatch) ArtSound.Play("fx.boing", 0.5f, 0.8f);
             }
 
             // Below the progress tally, which is the chrome's and is always drawn.
@@ -512,7 +512,7 @@ namespace DralaRia.Game.UI
                 Rect outer = new Rect(slot.center.x - width / 2f, slot.center.y - height / 2f, width, height);
                 float rise = matched && arrival < 0.8f
                     ? Mathf.Abs(Mathf.Sin(arrival * 8f)) * height * 0.1f * (1f - arrival / 0.8f) : 0f;
-                float shaking = game.Current == DralaRia.MiniGames.Games.PairsGame.Step.Miss && up && !matched
+                float shaking = game.Current == DralaRia.MiniGames.Games.PairsGame.Step.Mismatch && up && !matched
                     ? Shake(now - _pairsStepAt, 7f, 0.45f) : 0f;
                 // A turn takes 0.3 seconds; pop peaks at 10% larger halfway through.
                 float lifted = Mathf.Clamp01((now - _pairsFlippedAt[i]) / 0.3f);
@@ -525,8 +525,8 @@ namespace DralaRia.Game.UI
                     Burst(Bits.Sparkles, outer.center, 8, cell * 0.14f, Sun, 0.9f);
 
                 // The cursor is a gold panel behind the card.
-                if (i == game.Cursor && (game.Current == DralaRia.MiniGames.Games.PairsGame.Step.Find
-                    || game.Current == DralaRia.MiniGames.Games.PairsGame.Step.Miss))
+                if (i == game.Cursor && (game.Current == DralaRia.MiniGames.Games.PairsGame.Step.Choosing
+                    || game.Current == DralaRia.MiniGames.Games.PairsGame.Step.Mismatch))
                     Panel(new Rect(outer.x - 7f, outer.y - 7f, outer.width + 14f, outer.height + 14f), Sun, true);
 
                 // The flip: the card narrows to its edge and widens again, swapping faces halfway.
@@ -544,7 +544,7 @@ namespace DralaRia.Game.UI
                     Color tint = GUI.color;
                     // During the find step, pairs already matched are dimmed so the remaining
                     // cards stand out; GUI.color is restored after.
-                    if (matched && game.Current == DralaRia.MiniGames.Games.PairsGame.Step.Find)
+                    if (matched && game.Current == DralaRia.MiniGames.Games.PairsGame.Step.Choosing)
                         GUI.color = new Color(tint.r, tint.g, tint.b, tint.a * 0.6f);
                     ArtSprite(drawn, front, Color.white);
                     Rect icon = new Rect(drawn.x + drawn.width * 0.12f, drawn.y + drawn.height * 0.18f,

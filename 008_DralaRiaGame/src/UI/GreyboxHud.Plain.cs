@@ -123,9 +123,9 @@ namespace DralaRia.Game.UI
             float rowWidth = perRow == 1 ? body.width : (body.width - 30f) / 2f;
             for (int i = 0; i < count; i++)
             {
-                bool reveal = game.Current == EnglishQuizGame.Step.Wrong || game.Current == EnglishQuizGame.Step.Show;
+                bool reveal = game.Current == EnglishQuizGame.Step.Wrong || game.Current == EnglishQuizGame.Step.Right;
                 // On touch there is no keyboard cursor, so no option is highlighted as selected.
-                bool chosen = i == game.Selected && game.Current == EnglishQuizGame.Step.Answer && !TouchControls.Live;
+                bool chosen = i == game.Selected && game.Current == EnglishQuizGame.Step.Asking && !TouchControls.Live;
                 Color bg = chosen ? Sun : new Color(1f, 1f, 1f, 0.1f);
                 if (reveal && i == game.Answer)
                 {
@@ -421,7 +421,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             OrderPuzzle puzzle = game.Puzzle;
             // Nothing beyond status and progress is drawn once the puzzle is solved or skipped.
-            if (puzzle == null || game.Current == OrderGame.Step.Solved || game.Current == OrderGame.Step.NotNow)
+            if (puzzle == null || game.Current == OrderGame.Step.Done || game.Current == OrderGame.Step.Waiting)
             {
                 return;
             }
@@ -438,8 +438,8 @@ namespace DralaRia.Game.UI
                 return;
             }
 
-            bool picking = game.Current == OrderGame.Step.Pick;
-            bool explaining = game.Current == OrderGame.Step.Right || game.Current == OrderGame.Step.Reveal;
+            bool picking = game.Current == OrderGame.Step.Placing;
+            bool explaining = game.Current == OrderGame.Step.Right || game.Current == OrderGame.Step.Wrong;
 
             // Слово исчезает на ответе, поэтому время горит отдельной полоской, а не в подписи.
             float countdownY = body.y + 100f;
@@ -466,11 +466,11 @@ namespace DralaRia.Game.UI
                 Rect spot = new Rect(deck + slot * (cardWidth + 12f), deckTop, cardWidth, 74f);
                 // On a wrong answer every slot is filled so the full order can be seen; the slot
                 // at Taken.Count is the one that went wrong.
-                bool filled = slot < game.Taken.Count || game.Current == OrderGame.Step.Reveal;
+                bool filled = slot < game.Taken.Count || game.Current == OrderGame.Step.Wrong;
                 // A slot not yet taken shows the card of the same index, which is the intended
                 // order during the reveal.
                 int card = slot < game.Taken.Count ? game.Taken[slot] : slot;
-                Color tone = !filled ? new Color(1f, 1f, 1f, 0.08f) : game.Current == OrderGame.Step.Reveal && slot == game.Taken.Count ? Wrong : explaining ? Done : Sun;
+                Color tone = !filled ? new Color(1f, 1f, 1f, 0.08f) : game.Current == OrderGame.Step.Wrong && slot == game.Taken.Count ? Wrong : explaining ? Done : Sun;
                 Panel(spot, tone, filled);
                 UiText.Label(new Rect(spot.x - 2f, spot.y - 26f, 30f, CardPad), (slot + 1).ToString(), _small);
                 if (filled)
@@ -518,7 +518,7 @@ namespace DralaRia.Game.UI
             {
                 // During the reveal only the mistaken card stays on the mosaic; otherwise taken
                 // cards leave it.
-                if (game.Current == OrderGame.Step.Reveal ? card != game.Mistake : game.IsTaken(card))
+                if (game.Current == OrderGame.Step.Wrong ? card != game.Mistake : game.IsTaken(card))
                 {
                     continue;
                 }
@@ -548,8 +548,8 @@ namespace DralaRia.Game.UI
         /// </summary>
         private void DrawStrip(Rect body, OrderGame game, OrderPuzzle puzzle)
         {
-            bool picking = game.Current == OrderGame.Step.Pick;
-            bool reveal = game.Current == OrderGame.Step.Reveal;
+            bool picking = game.Current == OrderGame.Step.Placing;
+            bool reveal = game.Current == OrderGame.Step.Wrong;
             bool explaining = game.Current == OrderGame.Step.Right;
             int total = puzzle.Items.Count;
 

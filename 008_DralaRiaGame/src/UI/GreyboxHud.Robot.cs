@@ -31,7 +31,7 @@ namespace DralaRia.Game.UI
             DrawStatus (new Rect (body.x, body.y, body.width, MagnetTapRows * 4f + 8f), activity);
             DrawProgress (body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             var round = game.Round;
-            if (round is null || game.Current == RobotGame.Step.Entering || game.Current == RobotGame.Step.Done)
+            if (round is null || game.Current == RobotGame.Step.Waiting || game.Current == RobotGame.Step.Done)
             {
                 return;
             }
@@ -41,8 +41,8 @@ namespace DralaRia.Game.UI
             _tillInfo ??= new GUIStyle (_resultTitle)
                 { fontSize = PaddlesTapColumns, wordWrap = false, alignment = TextAnchor.MiddleCenter };
 
-            var building = game.Current == RobotGame.Step.Programming;
-            var stuck = game.Current == RobotGame.Step.Failed;
+            var building = game.Current == RobotGame.Step.Writing;
+            var stuck = game.Current == RobotGame.Step.Wrong;
             var top = body.y + 70f;
             var asked = new Rect (body.x + 30f, top, body.width - 60f, _upright ? 110f : 72f);
             Panel (new Rect (asked.x - 5f, asked.y - 5f, asked.width + 10f, asked.height + 10f), Sun, true);
@@ -88,7 +88,7 @@ namespace DralaRia.Game.UI
             // is the smaller of the row height and the width share.
             var size = Mathf.Min (slot, (Work.width - 6f * (places - 1)) / places);
             var y = Work.y;
-            DrawRobotProgram (new Rect (Work.x, y, Work.width, slot), game.Program, places, size, game.Current == RobotGame.Step.Running ? game.RunningBlock : -1, stuck ? Wrong : game.Current == RobotGame.Step.Won ? Done : Sun);
+            DrawRobotProgram (new Rect (Work.x, y, Work.width, slot), game.Program, places, size, game.Current == RobotGame.Step.Running ? game.RunningBlock : -1, stuck ? Wrong : game.Current == RobotGame.Step.Right ? Done : Sun);
 
             if (building && game.Program.Count > 0)
             {
@@ -319,7 +319,7 @@ namespace DralaRia.Game.UI
                 }
             }
 
-            var celebrating = game.Current == RobotGame.Step.Won;
+            var celebrating = game.Current == RobotGame.Step.Right;
             // Only drawn on repaint, because GUI.DrawTexture is a paint call; it is skipped during
             // the win celebration.
             if (!celebrating && Event.current.type == EventType.Repaint)
@@ -356,7 +356,7 @@ namespace DralaRia.Game.UI
             var bodySize = cell * GlideGrassTop;
             var body = new Rect (mark.x - bodySize / 2f, mark.y - bodySize / 2f, bodySize, bodySize);
             Panel (new Rect (body.x + 3f, body.y + 5f, body.width, body.height), new Color (0f, 0f, 0f, 0.25f), false);
-            Panel (body, game.Current == RobotGame.Step.Failed ? new Color (0.6f, 0.62f, 0.7f) : RobotBody, false);
+            Panel (body, game.Current == RobotGame.Step.Wrong ? new Color (0.6f, 0.62f, 0.7f) : RobotBody, false);
             var forward = Look (faced);
             // `across` is forward rotated 90°, and it places the two eyes on either side of the
             // visor.
@@ -391,7 +391,7 @@ namespace DralaRia.Game.UI
             DrawStatus (new Rect (body.x, body.y, body.width, 56f), activity);
             DrawProgress (body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             var round = game.Round;
-            if (round is null || game.Current == RobotGame.Step.Entering || game.Current == RobotGame.Step.Done)
+            if (round is null || game.Current == RobotGame.Step.Waiting || game.Current == RobotGame.Step.Done)
             {
                 return;
             }
@@ -401,8 +401,8 @@ namespace DralaRia.Game.UI
             if (game.Current != _robotStep)
             {
                 if (game.Current == RobotGame.Step.Running) ArtSound.Play ("fx.whoosh", 0.6f, 1f, 0.06f);
-                else if (game.Current == RobotGame.Step.Won) { ArtSound.Play ("fx.collect", 1f, 1f, 0.06f); ArtSound.Play ("fx.ring", 0.5f, 1.3f, 0.06f); }
-                else if (game.Current == RobotGame.Step.Failed) ArtSound.Play ("fx.zap", LinkBurstLife, 1f, 0.06f);
+                else if (game.Current == RobotGame.Step.Right) { ArtSound.Play ("fx.collect", 1f, 1f, 0.06f); ArtSound.Play ("fx.ring", 0.5f, 1.3f, 0.06f); }
+                else if (game.Current == RobotGame.Step.Wrong) ArtSound.Play ("fx.zap", LinkBurstLife, 1f, 0.06f);
                 _robotStep = game.Current;
                 _robotStepAt = now;
             }
@@ -417,7 +417,7 @@ namespace DralaRia.Game.UI
                     _robotBlockAt = now;
                     ArtSound.Play ("fx.pop", 0.7f, 1f + 0.04f * game.Program.Count, 0.06f);
                 }
-                else if (game.Program.Count < _robotBlocks && game.Current == RobotGame.Step.Programming)
+                else if (game.Program.Count < _robotBlocks && game.Current == RobotGame.Step.Writing)
                 {
                     ArtSound.Play ("fx.swish", 0.5f, 1f, 0.06f);
                 }
@@ -465,7 +465,7 @@ namespace DralaRia.Game.UI
             }
             DrawRobotBoardArt (World, game, now);
             Panel (new Rect (Desk.x - 8f, Desk.y - 8f, Desk.width + 16f, Desk.height + 16f), new Color (0.08f, 0.12f, 0.25f, 0.45f), false);
-            var rows = game.Current == RobotGame.Step.Failed ? 4 : 3;
+            var rows = game.Current == RobotGame.Step.Wrong ? 4 : 3;
             var slot = Mathf.Min (_upright ? 96f : 88f, (Desk.height - 12f * (rows - 1)) / rows);
             var places = round.Places;
             var size = Mathf.Min (slot, (Desk.width - 6f * (places - 1)) / places);
@@ -486,9 +486,9 @@ namespace DralaRia.Game.UI
                 {
                     Panel (new Rect (box.x - 5f, box.y - 5f, box.width + 10f, box.height + 10f), Color.white, true);
                 }
-                else if (game.Current == RobotGame.Step.Failed || game.Current == RobotGame.Step.Won)
+                else if (game.Current == RobotGame.Step.Wrong || game.Current == RobotGame.Step.Right)
                 {
-                    Panel (new Rect (box.x - 3f, box.y - 3f, box.width + 6f, box.height + 6f), game.Current == RobotGame.Step.Failed ? Wrong : Done, true);
+                    Panel (new Rect (box.x - 3f, box.y - 3f, box.width + 6f, box.height + 6f), game.Current == RobotGame.Step.Wrong ? Wrong : Done, true);
                 }
                 // The running block bobs upward. Its offset is negative because y grows downward.
                 var shake = lit ? -size * 0.06f - Mathf.Abs (Mathf.Sin (now * 10f)) * size * 0.04f : 0f;
@@ -502,14 +502,14 @@ namespace DralaRia.Game.UI
                 }
                 RobotBlockArt (at, game.Program[index], Color.white);
             }
-            if (game.Current == RobotGame.Step.Programming && game.Program.Count > 0)
+            if (game.Current == RobotGame.Step.Writing && game.Program.Count > 0)
             {
                 // Same row layout as the slots above, so this tap targets the newest block for
                 // undo.
                 Tap (new Rect (left + (game.Program.Count - 1) * (size + 6f), y, size, size), new TapAction { Option = 301 });
             }
             y += slot + 12f;
-            if (game.Current == RobotGame.Step.Failed)
+            if (game.Current == RobotGame.Step.Wrong)
             {
                 // Created here too because the art path may run before the plain path has ever
                 // built this style.
@@ -529,7 +529,7 @@ namespace DralaRia.Game.UI
 
             var table = game.Blocks;
             var choice = Mathf.Min (slot * 1.1f, (Desk.width - 14f * (table - 1)) / table);
-            var pallet = game.Current == RobotGame.Step.Programming && !TouchControls.Live;
+            var pallet = game.Current == RobotGame.Step.Writing && !TouchControls.Live;
             var at0 = Desk.center.x - (table * (choice + 14f) - 14f) / 2f;
             for (var index = 0; index < table; index++)
             {
@@ -541,8 +541,8 @@ namespace DralaRia.Game.UI
                 {
                     Panel (new Rect (box.x - 5f, box.y - 5f, box.width + 10f, box.height + 10f), Sun, true);
                 }
-                RobotBlockArt (box, index, game.Current == RobotGame.Step.Programming ? Color.white : new Color (1f, 1f, 1f, 0.45f));
-                if (game.Current == RobotGame.Step.Programming)
+                RobotBlockArt (box, index, game.Current == RobotGame.Step.Writing ? Color.white : new Color (1f, 1f, 1f, 0.45f));
+                if (game.Current == RobotGame.Step.Writing)
                 {
                     Tap (box, new TapAction { Option = index + 1 });
                 }
@@ -555,7 +555,7 @@ namespace DralaRia.Game.UI
             {
                 return;
             }
-            var ready = game.Current == RobotGame.Step.Programming && game.Program.Count > 0;
+            var ready = game.Current == RobotGame.Step.Writing && game.Program.Count > 0;
             if (pallet && game.Cursor >= table)
             {
                 Panel (new Rect (run.x - 5f, run.y - 5f, run.width + 10f, run.height + 10f), Color.white, true);

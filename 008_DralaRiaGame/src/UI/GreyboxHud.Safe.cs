@@ -29,7 +29,7 @@ namespace DralaRia.Game.UI
 
             var round = game.Round;
             // Outside a round, only the status and progress bars are drawn.
-            if (round == null || game.Current == SafeGame.Step.Intro || game.Current == SafeGame.Step.Done)
+            if (round == null || game.Current == SafeGame.Step.Waiting || game.Current == SafeGame.Step.Done)
             {
                 return;
             }
@@ -45,13 +45,13 @@ namespace DralaRia.Game.UI
             // frame; the shake, pulse and bursts all measure from _safeStepAt.
             if (game.Current != _safeStep)
             {
-                if (game.Current == SafeGame.Step.Permanent)
+                if (game.Current == SafeGame.Step.Right)
                 {
                     ArtSound.Play("fx.slide", 0.7f, 1f, 0.06f);
                     ArtSound.Play("fx.collect", 1f, 1f, 0.06f);
                     ArtSound.Play("fx.ring", 0.5f, 1f, 0.06f);
                 }
-                else if (game.Current == SafeGame.Step.Revealed)
+                else if (game.Current == SafeGame.Step.Wrong)
                 {
                     ArtSound.Play("fx.zap", 0.8f, 1f, 0.06f);
                     ArtSound.Play("fx.thud", 0.7f, 1f, 0.06f);
@@ -69,7 +69,7 @@ namespace DralaRia.Game.UI
                 ArtSound.Play("ui.tick", 0.8f, 0.9f + 0.04f * game.Keyed[game.Keyed.Count - 1], 0.06f);
             }
             // One little sound for each digit as it is shown, rising in pitch.
-            if (game.Current == SafeGame.Step.Shown && game.Shown != _safeShown)
+            if (game.Current == SafeGame.Step.Watching && game.Shown != _safeShown)
             {
                 // Only a rise in Shown is a new digit; a fall just resyncs without a sound or a
                 // new swell.
@@ -82,7 +82,7 @@ namespace DralaRia.Game.UI
                 }
                 _safeShown = game.Shown;
             }
-            else if (game.Current != SafeGame.Step.Shown)
+            else if (game.Current != SafeGame.Step.Watching)
             {
                 // Resetting outside the Shown step makes the next showing start counting from zero
                 // again.
@@ -92,9 +92,9 @@ namespace DralaRia.Game.UI
             // list in a fresh round plays no tick and the next press still counts as new.
             _safeKeyedSeen = game.Keyed.Count;
 
-            var taking = game.Current == SafeGame.Step.Wait;
-            var wrong = game.Current == SafeGame.Step.Revealed;
-            var opening = game.Current == SafeGame.Step.Permanent;
+            var taking = game.Current == SafeGame.Step.Keying;
+            var wrong = game.Current == SafeGame.Step.Wrong;
+            var opening = game.Current == SafeGame.Step.Right;
 
             // the session bar under the status bar, emptying toward a timed mistake
             var barTop = body.y + 74f;
@@ -169,7 +169,7 @@ namespace DralaRia.Game.UI
             var strip = new Rect(row.x, row.yMax + 10f, row.width, cell);
             var hole = MiniArt.Get(SafeArt, "light_green");
             var lost = MiniArt.Get(SafeArt, "light_red");
-            if (game.Current == SafeGame.Step.Shown)
+            if (game.Current == SafeGame.Step.Watching)
             {
                 // One big number, shown digit by digit.
                 var shown = game.Showing;
@@ -215,12 +215,12 @@ namespace DralaRia.Game.UI
                 var col = round.Backwards ? n - 1 - i : i;
                 // While showing, lights follow screen order i; otherwise they follow keyed order
                 // col. When the safe opens, every light is on.
-                var on = game.Current == SafeGame.Step.Shown ? i < game.Shown : col < game.Keyed.Count || opening;
+                var on = game.Current == SafeGame.Step.Watching ? i < game.Shown : col < game.Keyed.Count || opening;
                 var loss = wrong && col == game.Keyed.Count;
                 var rect = new Rect(beltLeft + i * (cell + touch), strip.y, cell, cell);
                 var tex = loss ? lost : hole;
                 // a light that is shown or keyed swells once and settles
-                var since = game.Current == SafeGame.Step.Shown && i == game.Shown - 1 ? now - _safeShownAt
+                var since = game.Current == SafeGame.Step.Watching && i == game.Shown - 1 ? now - _safeShownAt
                     : col == game.Keyed.Count - 1 && taking ? now - _safeKeyedAt : 9f;
                 if (since < 0.4f)
                 {
@@ -303,7 +303,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 
             var round = game.Round;
-            if (round == null || game.Current == SearchGame.Step.Intro || game.Current == SearchGame.Step.Done)
+            if (round == null || game.Current == SearchGame.Step.Waiting || game.Current == SearchGame.Step.Done)
             {
                 return;
             }
@@ -319,7 +319,7 @@ namespace DralaRia.Game.UI
             Panel(askBand, Ink);
             // The band is the question's own budget: a longer question drops a size
             // to fit.
-            var watched = game.Current == SearchGame.Step.Wanting;
+            var watched = game.Current == SearchGame.Step.Searching;
             // The prompt is looked up as a text key when one exists, else shown as written.
             var panelText = _text.Has(round.Prompt) ? _text.Get(round.Prompt) : round.Prompt;
             var askText = new Rect(askBand.x + 16f, askBand.y + 4f, askBand.width - 32f, askBand.height - 8f);

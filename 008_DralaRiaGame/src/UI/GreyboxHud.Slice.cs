@@ -17,15 +17,15 @@ namespace DralaRia.Game.UI
                 && MiniArt.Get(SliceArt, "whole_apple") != null;
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == SliceGame.Step.Intro || game.Current == SliceGame.Step.Results || game.Round == null) return;
+            if (game.Current == SliceGame.Step.Waiting || game.Current == SliceGame.Step.Done || game.Round == null) return;
             if (!inPile) { DrawSlicePlain(body, game); return; }
             if (_sliceText == null)
             {
                 _sliceText = new GUIStyle(_resultTitle) { fontSize = 40, wordWrap = false, alignment = TextAnchor.MiddleCenter };
             }
 
-            bool cutting = game.Current == SliceGame.Step.Cut;
-            bool arranging = game.Current == SliceGame.Step.Arrange || game.Current == SliceGame.Step.Place;
+            bool cutting = game.Current == SliceGame.Step.Slicing;
+            bool arranging = game.Current == SliceGame.Step.Right || game.Current == SliceGame.Step.Wrong;
             // A new round clears the cut times, thrown set and particles, so a fruit object from
             // an earlier round never keeps its old cut time or whoosh state.
             if (_sliceRound != game.Round)
@@ -185,7 +185,7 @@ namespace DralaRia.Game.UI
             }
             // Keyed on when the step began, the confetti bursts once each time the Arrange step is
             // entered.
-            if (game.Current == SliceGame.Step.Arrange && Once("slice.right", _sliceStepAt))
+            if (game.Current == SliceGame.Step.Right && Once("slice.right", _sliceStepAt))
             {
                 Burst(Bits.Confetti, new Vector2(wall.width * 0.3f, wall.height * 0.35f), 24, 16f, Sun, 1.6f);
                 Burst(Bits.Confetti, new Vector2(wall.width * 0.7f, wall.height * 0.35f), 24, 16f, Done, 1.6f);
@@ -373,8 +373,8 @@ namespace DralaRia.Game.UI
         {
             if (_catchAsk == null) _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
             if (_sliceText == null) _sliceText = new GUIStyle(_resultTitle) { fontSize = 40, wordWrap = false, alignment = TextAnchor.MiddleCenter };
-            bool cutting = game.Current == SliceGame.Step.Cut;
-            bool arranging = game.Current == SliceGame.Step.Arrange || game.Current == SliceGame.Step.Place;
+            bool cutting = game.Current == SliceGame.Step.Slicing;
+            bool arranging = game.Current == SliceGame.Step.Right || game.Current == SliceGame.Step.Wrong;
             float y = body.y + 70f;
             string key = game.Round.PromptKey ?? string.Empty;
             string asked = key.StartsWith("catch.") ? "slice." + key.Substring(6) : key;

@@ -13,13 +13,13 @@ namespace DralaRia.Game.UI
         {
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == FlapGame.Step.Lesson || game.Current == FlapGame.Step.Result || game.Round == null)
+            if (game.Current == FlapGame.Step.Waiting || game.Current == FlapGame.Step.Done || game.Round == null)
             {
                 return;
             }
 
             _catchAsk ??= new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
-            var flying = game.Current == FlapGame.Step.Flight;
+            var flying = game.Current == FlapGame.Step.Flying;
             var y = body.y + 70f;
             var promptKey = game.Round.PromptKey ?? string.Empty;
             // A "catch." prompt is tried first under the same suffix with "flap.", and the plain
@@ -102,13 +102,13 @@ namespace DralaRia.Game.UI
 
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == FlapGame.Step.Lesson || game.Current == FlapGame.Step.Result || game.Round == null)
+            if (game.Current == FlapGame.Step.Waiting || game.Current == FlapGame.Step.Done || game.Round == null)
             {
                 return;
             }
 
             _catchAsk ??= new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
-            var flying = game.Current == FlapGame.Step.Flight;
+            var flying = game.Current == FlapGame.Step.Flying;
             var now = Time.unscaledTime;
 
             // The game settles; the view reacts on its own clock — wing beats and
@@ -118,11 +118,11 @@ namespace DralaRia.Game.UI
             // crash and the carry animations measure from it.
             if (playback && game.Current != _flapStep)
             {
-                if (game.Current == FlapGame.Step.Carried)
+                if (game.Current == FlapGame.Step.Right)
                 {
                     ArtSound.Play("fx.collect", 1f, 1f, 0.06f);
                 }
-                else if (game.Current == FlapGame.Step.Dropped)
+                else if (game.Current == FlapGame.Step.Wrong)
                 {
                     ArtSound.Play("fx.thud", 1f, 1f, 0.06f);
                     ArtSound.Play("fx.squeak", 0.6f, 1.2f, 0.06f);
@@ -246,7 +246,7 @@ namespace DralaRia.Game.UI
             var bird = new Vector2(birdX - (flying && game.Through < game.Walls.Count ? 46f : 0f), (float)game.Y * field.height);
             var r = Mathf.Clamp(field.height * 0.045f, 16f, 30f);
             var way = MiniArt.Get(FlapArt, game.Speed < 0 ? "parrot_up" : "parrot_down") ?? MiniArt.Get(FlapArt, "parrot_up");
-            if (ArtFrameCount(FlapArt, "dragon_fly") >= 4 && game.Current != FlapGame.Step.Dropped)
+            if (ArtFrameCount(FlapArt, "dragon_fly") >= 4 && game.Current != FlapGame.Step.Wrong)
             {
                 // For 0.4 s after a wing beat the frames run 2, 3, 0, 1 at ten a second, starting
                 // mid-stroke, so the picture answers the tap; after that they loop on the clock,
@@ -284,7 +284,7 @@ namespace DralaRia.Game.UI
             }
             var bounce = (float)(0.22f * Wobble((float)(now - _flapBeatAt), 7f, 7f));
             var since = (float)(now - _flapStepAt);
-            if (game.Current == FlapGame.Step.Dropped)
+            if (game.Current == FlapGame.Step.Wrong)
             {
                 // A crash spins the bird a full 360° over half a second from the step change, with
                 // a shake on top. Once keys the confetti to the step time, so it bursts a single
@@ -295,7 +295,7 @@ namespace DralaRia.Game.UI
                     Burst(Bits.Confetti, bird, 16, r * 0.5f, new Color(0.9f, 0.25f, 0.2f));
                 }
             }
-            else if (game.Current == FlapGame.Step.Carried)
+            else if (game.Current == FlapGame.Step.Right)
             {
                 bounce = MergeSlideTime * Mathf.Sin(now * 14f);
                 if (Once("flap.right", _flapStepAt))
@@ -358,14 +358,14 @@ namespace DralaRia.Game.UI
         {
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == FlowGame.Step.Lesson || game.Current == FlowGame.Step.Result || game.Size == 0)
+            if (game.Current == FlowGame.Step.Waiting || game.Current == FlowGame.Step.Done || game.Size == 0)
             {
                 return;
             }
 
             _catchAsk ??= new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
             _flowNumber ??= new GUIStyle(_resultTitle) { fontSize = 40, alignment = TextAnchor.MiddleCenter };
-            var hunting = game.Current == FlowGame.Step.Hunt;
+            var hunting = game.Current == FlowGame.Step.Solving;
             var y = body.y + 70f;
             var ask = _text.Get("flow.ask");
             var signRect = new Rect(body.x + 30f, y, body.width - 60f, _upright ? 110f : 76f);
@@ -396,7 +396,7 @@ namespace DralaRia.Game.UI
             // past the body.
             var side = Mathf.Max(200f, Mathf.Min(body.width - 40f, body.yMax - y - 16f));
             var pen = new Rect(body.center.x - side / 2f, y, side, side);
-            Panel(new Rect(pen.x - 6f, pen.y - 6f, pen.width + 12f, pen.height + 12f), hunting ? Ink : game.Current == FlowGame.Step.Solved ? Done : Wrong, true);
+            Panel(new Rect(pen.x - 6f, pen.y - 6f, pen.width + 12f, pen.height + 12f), hunting ? Ink : game.Current == FlowGame.Step.Right ? Done : Wrong, true);
             var cell = side / n;
             for (var i = 0; i < n * n; i++) // The pen: cells to reach, rub and mark.
             {
@@ -410,7 +410,7 @@ namespace DralaRia.Game.UI
                 }
             }
             // After a failure the solution is drawn in place of the player's lines.
-            var shown = game.Current == FlowGame.Step.Failed ? game.Solution : game.Paths; // Line by line, as committed.
+            var shown = game.Current == FlowGame.Step.Wrong ? game.Solution : game.Paths; // Line by line, as committed.
             var lineSize = cell * 0.3f;
             for (var p = 0; p < shown.Length; p++)
             {

@@ -80,7 +80,7 @@ namespace DralaRia.Game.UI
         /// </summary>
         public void Keep()
         {
-            if (IsOpen) Finish(_kept, CharacterGender.Unstated);
+            if (IsOpen) Finish(_kept, CharacterGender.Unset);
         }
 
         public void Close()
@@ -104,7 +104,7 @@ namespace DralaRia.Game.UI
             }
             if (frame.BackPressed)
             {
-                Finish(_kept, CharacterGender.Unstated);
+                Finish(_kept, CharacterGender.Unset);
                 return;
             }
             if (frame.HintPressed && _suggest != null)
@@ -159,16 +159,16 @@ namespace DralaRia.Game.UI
             // Submitting the opened name again, after tidying, is accepted without the check, so a
             // name the player already owns is not reported as taken.
             var verdict = NameRules.Key(tidied) == NameRules.Key(_kept) && _kept.Length > 0
-                ? CharacterNameVerdict.Valid
+                ? CharacterNameVerdict.Ok
                 : (_check != null ? _check(tidied) : NameRules.CheckCharacterName(tidied, null));
             ProblemKey = Problem(verdict);
-            if (verdict != CharacterNameVerdict.Valid) return;
+            if (verdict != CharacterNameVerdict.Ok) return;
 
             Typed = tidied;
             // With askGender off, the name finishes the form and the gender stays Unstated.
             if (!_askGender)
             {
-                Finish(tidied, CharacterGender.Unstated);
+                Finish(tidied, CharacterGender.Unset);
                 return;
             }
 
@@ -193,7 +193,7 @@ namespace DralaRia.Game.UI
             if (frame.ChoiceNumber == 1 || frame.ChoiceNumber == 2) Column = frame.ChoiceNumber - 1;
             if (frame.UsePressed || frame.PressKey || frame.AltPressed || frame.ChoiceNumber == 1
                 || frame.ChoiceNumber == 2)
-                Finish(Typed, Column == 0 ? CharacterGender.Boy : CharacterGender.Girl);
+                Finish(Typed, Column == 0 ? CharacterGender.Man : CharacterGender.Woman);
         }
 
         void Finish(string name, CharacterGender gender)
@@ -212,11 +212,11 @@ namespace DralaRia.Game.UI
                 case CharacterNameVerdict.Empty: return "intro.char.empty";
                 case CharacterNameVerdict.TooShort: return "intro.char.short";
                 case CharacterNameVerdict.TooLong: return "intro.char.long";
-                case CharacterNameVerdict.Whitespace: return "intro.char.spaces";
-                case CharacterNameVerdict.DisallowedCharacter: return "intro.char.signs";
-                case CharacterNameVerdict.ContainsDigit: return "intro.char.digit";
-                case CharacterNameVerdict.LettersOnly: return "intro.char.letters";
-                case CharacterNameVerdict.AlreadyTaken: return "intro.char.taken";
+                case CharacterNameVerdict.HasSpaces: return "intro.char.spaces";
+                case CharacterNameVerdict.HasSigns: return "intro.char.signs";
+                case CharacterNameVerdict.NoDigit: return "intro.char.digit";
+                case CharacterNameVerdict.TooFewLetters: return "intro.char.letters";
+                case CharacterNameVerdict.Taken: return "intro.char.taken";
                 default: return null;
             }
         }
