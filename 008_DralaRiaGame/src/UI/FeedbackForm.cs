@@ -30,15 +30,15 @@ namespace DralaRia.Game.UI
         public static readonly FeedbackKind[] Kinds =
         {
             FeedbackKind.Bug,
-            FeedbackKind.Idea,
-            FeedbackKind.Comment,
+            FeedbackKind.Suggestion,
+            FeedbackKind.Complaint,
         };
 
         /// <summary>
         /// Starts on Comment, the neutral kind, found by value so reordering Kinds keeps that
         /// default.
         /// </summary>
-        private int _kind = Array.IndexOf(Kinds, FeedbackKind.Comment);
+        private int _kind = Array.IndexOf(Kinds, FeedbackKind.Complaint);
 
         /// The kind in hand.
         public FeedbackKind Kind => Kinds[_kind];

@@ -52,8 +52,8 @@ namespace DralaRia.Game.UI
             var prompt = new Rect(body.x + 20f, body.y + 96f, body.width - 40f, _upright ? 120f : 76f);
             // A picture question that has no picture of its own drops its prompt text onto the
             // falling card instead, so the prompt line is skipped.
-            bool slidePicture = game.QuestionFormat == ChoiceGame.Format.FromPicture && q.Picture == null;
-            bool writePicture = game.QuestionFormat == ChoiceGame.Format.Paddles;
+            bool slidePicture = game.QuestionFormat == ChoiceGame.Format.Bins && q.Picture == null;
+            bool writePicture = game.QuestionFormat == ChoiceGame.Format.Talk;
             if (!slidePicture && !writePicture)
             {
                 string promptText = Resolve(q.PromptKey, q.PromptArgs);
@@ -69,9 +69,9 @@ namespace DralaRia.Game.UI
                 // Below 30% of the time left, the bar turns to the wrong-answer colour.
                 TimeBar(new Rect(body.x + 80f, writePicture ? prompt.y + 2f : prompt.yMax + 4f, body.width - 160f, 12f), left, left < 0.3f ? Wrong : Sun);
             }
-            // Confirming and Walking are the two steps after an answer, so this flag tells every
+            // Right and Wrong are the two steps after an answer, so this flag tells every
             // drawer to show right and wrong colours.
-            bool youAsk = game.Current == ChoiceGame.Step.Right || game.Current == ChoiceGame.Step.Right;
+            bool youAsk = game.Current == ChoiceGame.Step.Right || game.Current == ChoiceGame.Step.Wrong;
             bool answerable = game.Current == ChoiceGame.Step.Asking;
             int count = q.OptionCount;
             // A lit Simon has nothing to read here: the buttons hold the whole answer.
@@ -80,7 +80,7 @@ namespace DralaRia.Game.UI
                 DrawLights(body, prompt, game, q, youAsk);
                 return;
             }
-            if (game.QuestionFormat == ChoiceGame.Format.FromPicture)
+            if (game.QuestionFormat == ChoiceGame.Format.Bins)
             {
                 DrawBins(body, prompt, game, q, youAsk, slidePicture);
                 DrawWhy(body, prompt.yMax + 26f, game, q);
@@ -91,7 +91,7 @@ namespace DralaRia.Game.UI
                 DrawTalk(body, prompt.y + CardDot, game, q, youAsk);
                 return;
             }
-            if (game.QuestionFormat == ChoiceGame.Format.Navigating)
+            if (game.QuestionFormat == ChoiceGame.Format.Gates)
             {
                 DrawGates(body, prompt.yMax + CardDot, game, q, youAsk);
                 DrawWhy(body, prompt.yMax + 26f, game, q);
@@ -100,9 +100,9 @@ namespace DralaRia.Game.UI
             // Each option layout returns the height it takes from the bottom of the body, and the
             // space above it is shared out further down.
             float optionsHeight;
-            if (game.QuestionFormat == ChoiceGame.Format.Conveyor)
+            if (game.QuestionFormat == ChoiceGame.Format.Belt)
                 optionsHeight = DrawBelt(body, game, q, youAsk);
-            else if (game.QuestionFormat == ChoiceGame.Format.Wordscape)
+            else if (game.QuestionFormat == ChoiceGame.Format.Tiles)
                 optionsHeight = DrawTiles(body, game, q, youAsk);
             else if (q.Typed)
                 optionsHeight = DrawTyping(body, game, q, youAsk);

@@ -80,7 +80,7 @@ namespace DralaRia.Game.UI
             if (picture == null || area.width <= 4f || area.height <= 4f) return;
             switch (picture.Kind)
             {
-                case PictureKind.Words:
+                case PictureKind.Text:
                     UiText.Label(area, Resolve(picture.Text, picture.TextArgs), FitStyle(_bigText, Resolve(picture.Text, picture.TextArgs), area));
                     break;
                 case PictureKind.Lines:
@@ -106,7 +106,7 @@ namespace DralaRia.Game.UI
                 case PictureKind.Clock:
                     DrawClock(area, picture.Values[0], picture.Values[1]);
                     break;
-                case PictureKind.Letter:
+                case PictureKind.ColorWord:
                     GUIStyle letterStyle = new GUIStyle(_bigText) { fontSize = 84 };
                     // The colour index is clamped, so an index outside the palette falls back to
                     // the first or last colour.
@@ -215,7 +215,7 @@ namespace DralaRia.Game.UI
                 for (int j = 0; j < rows; j++) UiText.Label(new Rect(left - cell, top + j * cell, cell, cell), (j + 1).ToString(), label);
             }
             Panel(new Rect(left - 8f, top - 8f, columns * cell + 16f, rows * cell + 16f), new UnityEngine.Color(0.12f, 0.14f, 0.28f, 0.85f), true);
-            if (picture.Mode == GridMode.SymmetryLines)
+            if (picture.Mode == GridMode.Lines)
             {
                 // The mirror lines — the figure itself stays out of it, on purpose.
                 UnityEngine.Color line = new UnityEngine.Color(0.95f, 0.95f, 1f);
@@ -229,8 +229,8 @@ namespace DralaRia.Game.UI
                 Rect rect = new Rect(left + (cell_i % columns) * cell + gap / 2f, top + (cell_i / columns) * cell + gap / 2f, cell - gap, cell - gap);
                 switch (picture.Mode)
                 {
-                    case GridMode.Squares:
-                    case GridMode.Discs:
+                    case GridMode.Letters:
+                    case GridMode.Board:
                     {
                         // Board squares alternate by the parity of column plus row, like a
                         // chessboard.
@@ -238,7 +238,7 @@ namespace DralaRia.Game.UI
                         Panel(rect, cell_i == picture.Highlight ? Sun : dark ? BoardDark : BoardLight, false);
                         // In Discs mode every cell gets a token. In Squares mode only −1 draws
                         // here, and an empty Squares cell maps to −2, which draws nothing.
-                        if (picture.Mode == GridMode.Discs || token == -1) DrawToken(rect, token == 0 && picture.Mode == GridMode.Squares ? -2 : token);
+                        if (picture.Mode == GridMode.Board || token == -1) DrawToken(rect, token == 0 && picture.Mode == GridMode.Letters ? -2 : token);
                         else if (token > 0)
                         {
                             GUIStyle letter = new GUIStyle(_cellText) { fontSize = Mathf.RoundToInt(cell * 0.6f), fontStyle = FontStyle.Bold };
@@ -247,7 +247,7 @@ namespace DralaRia.Game.UI
                         }
                         break;
                     }
-                    case GridMode.Counting:
+                    case GridMode.Colors:
                         if (token == -1) DrawToken(rect, -1);
                         else
                         {
@@ -256,7 +256,7 @@ namespace DralaRia.Game.UI
                             Panel(rect, token > 0 ? TokenColors[(token - 1) % TokenColors.Length] : Cell, false);
                         }
                         break;
-                    case GridMode.OnesBoard:
+                    case GridMode.Numbers:
                         Panel(rect, token == -1 ? Sun : new UnityEngine.Color(0.95f, 0.95f, 0.97f), false);
                         GUIStyle digit = new GUIStyle(_cellText) { fontSize = Mathf.RoundToInt(cell * 0.45f) };
                         digit.normal.textColor = CellInk;

@@ -199,7 +199,7 @@ namespace DralaRia.Game.UI
                 var item = picture.Items[i];
                 // A number item with exactly one value weighs 1 and every other item 3.5, so one
                 // lone number beside one picture takes 1/4.5 of the row, about 22 percent.
-                weights[i] = item.Kind == PictureKind.Number && item.Values.Length == 1 ? 1f : 3.5f;
+                weights[i] = item.Kind == PictureKind.Text && item.Values.Length == 1 ? 1f : 3.5f;
                 total += weights[i];
             }
             float x = area.x;

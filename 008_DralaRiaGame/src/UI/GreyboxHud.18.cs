@@ -392,7 +392,7 @@ namespace DralaRia.Game.UI
 				float circle = Mathf.Min(shell.width - 8f, shell.height / 2f - 6f);
 				bool redOn = lamp == CrossRound.Lamp.Red;
 				// The green lamp blinks at 2 Hz while the light is about to change.
-				bool greenOn = lamp == CrossRound.Lamp.Green || (lamp == CrossRound.Lamp.GoSoon && Mathf.Repeat((float)game.Elapsed, 0.5f) < 0.25f);
+				bool greenOn = lamp == CrossRound.Lamp.Green || (lamp == CrossRound.Lamp.Blink && Mathf.Repeat((float)game.Elapsed, 0.5f) < 0.25f);
 				Color previous = GUI.color;
 				GUI.color = redOn ? new Color(1f, 0.25f, 0.2f) : new Color(0.35f, 0.14f, 0.13f);
 				GUI.DrawTexture(new Rect(shell.center.x - circle / 2f, shell.y + 4f, circle, circle), _circleTexture);

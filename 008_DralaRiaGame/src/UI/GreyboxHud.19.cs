@@ -103,7 +103,7 @@ namespace DralaRia.Game.UI
                 }
                 // A decoy lamp counts as lit for the first 0.25 s of every 0.5 s, so it blinks. Go
                 // is always lit.
-                bool steady = lamp == CrossRound.Lamp.Green || (lamp == CrossRound.Lamp.Decoy && Mathf.Repeat((float)game.Elapsed, 0.5f) < 0.25f);
+                bool steady = lamp == CrossRound.Lamp.Green || (lamp == CrossRound.Lamp.Blink && Mathf.Repeat((float)game.Elapsed, 0.5f) < 0.25f);
                 Texture2D head = MiniArt.Get(CrossArt, lamp == CrossRound.Lamp.Red ? "light_stop" : "light_walk");
                 if (head != null)
                 {

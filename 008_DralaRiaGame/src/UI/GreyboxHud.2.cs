@@ -136,7 +136,7 @@ namespace DralaRia.Game.UI
         void DrawComboBadge(Rect card, ActivityController activity)
         {
             // On the meal screen the badge is a row of stars instead.
-            if (activity.Current == ActivityController.Screen.FoodAtStar)
+            if (activity.Current == ActivityController.Screen.Result)
             {
                 int earned = activity.Session.StarsBefore;
                 if (earned <= 0) { return; }

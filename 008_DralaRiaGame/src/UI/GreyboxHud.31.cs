@@ -152,7 +152,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
     private static MarkKind? MarkOf(NpcMarker marker) => marker switch
     {
         NpcMarker.NewMission => MarkKind.NewMission,
-        NpcMarker.NewStep or NpcMarker.FinishedStep => MarkKind.MissionStep,
+        NpcMarker.MissionStep => MarkKind.MissionStep,
         _ => null
     };
 

@@ -488,8 +488,8 @@ namespace DralaRia.Game.UI
             }
 
             // In the mastery test the whole melody is shown and no clouds are offered.
-            var ranked = game.Current == MelodyGame.Step.MasteryTest;
-            var challenge = game.Current == MelodyGame.Step.Challenging;
+            var ranked = game.Current == MelodyGame.Step.Wrong;
+            var challenge = game.Current == MelodyGame.Step.Choosing;
             var top = body.y + 84f;
             if (game.TimeLimit > 0 && challenge)
             {

@@ -442,7 +442,7 @@ namespace DralaRia.Game.UI
                 var linePeek = TalkLineStyle(reaction, lineArea.width, lineArea.height);
                 UiText.Label(lineArea, reaction, linePeek);
             }
-            else if (picture != null && picture.Kind == PictureKind.Speech)
+            else if (picture != null && picture.Kind == PictureKind.Text)
             {
                 string bubbleText = Resolve(picture.Text, picture.TextArgs);
                 var bodyStyle = new GUIStyle(_talkText) { fontSize = Big(28, 1.2f), alignment = TextAnchor.UpperLeft };
@@ -572,7 +572,7 @@ namespace DralaRia.Game.UI
         {
             string ask = Resolve(question.PromptKey, question.PromptArgs);
             var art = question.Picture;
-            if (art != null && art.Kind != PictureKind.Speech)
+            if (art != null && art.Kind != PictureKind.Text)
             {
                 return room;
             }

@@ -274,7 +274,7 @@ namespace DralaRia.Game.UI
             if (_upright || TouchControls.Live || card.x < 250f) return;
             var session = activity.Session;
             if (session.Game is not IStepRun run || session.Game is ReflectionGame) return;
-            if (activity.Current == ActivityController.Screen.Opening) return;
+            if (activity.Current == ActivityController.Screen.Intro) return;
             // One block per correct step needed to pass.
             int needed = Mathf.Clamp(run.PassCorrect, 1, 60);
             int have = Mathf.Clamp(run.CorrectSteps, 0, needed);

@@ -55,9 +55,9 @@ namespace DralaRia.Game.UI
                     _choiceSelected, Sun, true);
                 return;
             }
-            // In these two steps the pair words are printed above the choices, and the same flag
-            // is passed on to DrawChoices.
-            bool phoneFirst = game.Current == NumberMemoryGame.Step.Asking || game.Current == NumberMemoryGame.Step.Asking;
+            // While asking, the pair words are printed above the choices, and the same flag is
+            // passed on to DrawChoices.
+            bool phoneFirst = game.Current == NumberMemoryGame.Step.Asking;
             float top = body.y + 96f;
             UiText.Label(new Rect(body.x, top, body.width, 50f), _text.Get("minigame.number_memory.which"), _body);
             top += 60f;

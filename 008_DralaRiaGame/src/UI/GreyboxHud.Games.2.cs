@@ -556,7 +556,7 @@ namespace DralaRia.Game.UI
         {
             // Only the words format has art, and the red answer sprite must exist. Any other case
             // uses the plain quiz look.
-            if (game.QuestionFormat != ChoiceGame.Format.Words || MiniArt.Get(QuizArt, "answer_red") == null)
+            if (game.QuestionFormat != ChoiceGame.Format.Card || MiniArt.Get(QuizArt, "answer_red") == null)
             {
                 return false;
             }

@@ -425,11 +425,11 @@ namespace DralaRia.Game.UI
                 _lightsDressed = MiniBackdrop(body, LightsArt, "background");
                 return _lightsDressed;
             }
-            if (format is not (ChoiceGame.Format.Question or ChoiceGame.Format.Pictures
-                or ChoiceGame.Format.Path or ChoiceGame.Format.Lights)) return false;
+            if (format is not (ChoiceGame.Format.Belt or ChoiceGame.Format.Bins
+                or ChoiceGame.Format.Gates or ChoiceGame.Format.Card)) return false;
             if (MiniArt.Get(ChoiceArt, "card") == null) return false;
             _choiceDressed = MiniBackdrop(body, ChoiceArt,
-                format == ChoiceGame.Format.Lights ? "background" : "room");
+                format == ChoiceGame.Format.Card ? "background" : "room");
             if (_choiceDressed) ChoiceSounds(game, format);
             return _choiceDressed;
         }
@@ -445,11 +445,11 @@ namespace DralaRia.Game.UI
             {
                 _choiceStep = game.Current;
                 _choiceStepAt = now;
-                if (struck && format == ChoiceGame.Format.Question) ArtSound.Play("fx.thunk", 0.6f);
-                if (struck && format == ChoiceGame.Format.Pictures) ArtSound.Play("fx.plop", 0.8f);
-                if (struck && format == ChoiceGame.Format.Path) ArtSound.Play("fx.tock", 0.6f);
+                if (struck && format == ChoiceGame.Format.Belt) ArtSound.Play("fx.thunk", 0.6f);
+                if (struck && format == ChoiceGame.Format.Bins) ArtSound.Play("fx.plop", 0.8f);
+                if (struck && format == ChoiceGame.Format.Gates) ArtSound.Play("fx.tock", 0.6f);
             }
-            if (format == ChoiceGame.Format.Question && game.Current == ChoiceGame.Step.Right)
+            if (format == ChoiceGame.Format.Belt && game.Current == ChoiceGame.Step.Right)
             {
                 // Each time the rounded belt position changes, one window has passed the pointer.
                 // The -1 sentinel stops a tock on the first frame of resolving.

@@ -24,7 +24,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             // Status and progress are still shown once the game has ended or before a series
             // exists. Only the playing field is skipped.
-            if (game.Current == HopGame.Step.Done || game.Current == HopGame.Step.Closed
+            if (game.Current == HopGame.Step.Done || game.Current == HopGame.Step.Waiting
                 || game.Series is null)
             {
                 return;
@@ -39,8 +39,8 @@ namespace DralaRia.Game.UI
             // when the step began, and the break, bounce and star animations all time from it.
             if (game.Current != _hopStep)
             {
-                if (game.Current == HopGame.Step.Catching) ArtSound.Play("fx.collect");
-                else if (game.Current == HopGame.Step.DuelLanding)
+                if (game.Current == HopGame.Step.Right) ArtSound.Play("fx.collect");
+                else if (game.Current == HopGame.Step.Wrong)
                 {
                     ArtSound.Play("fx.crack");
                     ArtSound.Play("fx.fall", 0.6f);
@@ -50,9 +50,9 @@ namespace DralaRia.Game.UI
                 _hopStepAt = now;
             }
 
-            var catching = game.Current == HopGame.Step.Catching;
-            var duel = game.Current == HopGame.Step.DuelPick;
-            var landing = game.Current == HopGame.Step.DuelLanding;
+            var catching = game.Current == HopGame.Step.Right;
+            var duel = game.Current == HopGame.Step.Hopping;
+            var landing = game.Current == HopGame.Step.Wrong;
 
             // The sign: one quiet question, then the numbers themselves.
             var y = body.y + 70f;
@@ -342,7 +342,7 @@ namespace DralaRia.Game.UI
         {
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            if (game.Current == HopGame.Step.Done || game.Current == HopGame.Step.Closed
+            if (game.Current == HopGame.Step.Done || game.Current == HopGame.Step.Waiting
                 || game.Series is null)
             {
                 return;
@@ -356,9 +356,9 @@ namespace DralaRia.Game.UI
             _hopSeries ??= new GUIStyle(_resultTitle)
             { fontSize = 54, wordWrap = false, alignment = TextAnchor.MiddleCenter };
 
-            var catching = game.Current == HopGame.Step.Catching;
-            var duel = game.Current == HopGame.Step.DuelPick;
-            var landing = game.Current == HopGame.Step.DuelLanding;
+            var catching = game.Current == HopGame.Step.Right;
+            var duel = game.Current == HopGame.Step.Hopping;
+            var landing = game.Current == HopGame.Step.Wrong;
 
             // The sign: the question, then the numbers so far.
             var y = body.y + 70f;

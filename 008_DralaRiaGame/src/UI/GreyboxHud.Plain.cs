@@ -386,15 +386,15 @@ namespace DralaRia.Game.UI
         {
             switch (game.QuestionFormat)
             {
-                case ChoiceGame.Format.Conveyor:
+                case ChoiceGame.Format.Belt:
                     return "minigame.controls.belt";
-                case ChoiceGame.Format.Sorter:
+                case ChoiceGame.Format.Bins:
                     return "minigame.controls.bins";
-                case ChoiceGame.Format.Raven:
+                case ChoiceGame.Format.Tiles:
                     return "minigame.controls.tiles";
-                case ChoiceGame.Format.Relay:
+                case ChoiceGame.Format.Gates:
                     return "minigame.controls.gates";
-                case ChoiceGame.Format.Scenario:
+                case ChoiceGame.Format.Talk:
                     return "minigame.controls.talk";
                 default:
                     if (game.Question != null && game.Question.Typed)

@@ -474,9 +474,9 @@ namespace DralaRia.Game.UI
                 if (!string.IsNullOrEmpty(round.Stripes))
                 {
                     // The order is itself a clue here.
-                    return new Picture { Kind = PictureKind.Stripes, Values = order, Text = round.Stripes };
+                    return new Picture { Kind = PictureKind.Flag, Values = order, Text = round.Stripes };
                 }
-                return Picture.Of(PictureKind.Armada, order);
+                return Picture.Of(PictureKind.Row, order);
             }
             if (!string.IsNullOrEmpty(round.Show))
             {
