@@ -76,7 +76,8 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public static Keyboard current { get; private set; }
+        static Keyboard s_Current;
+        public static Keyboard current { get { InputSystem.Start(); return s_Current; } private set => s_Current = value; }
 
         public event Action<char> onTextInput;
 
@@ -192,7 +193,8 @@ namespace UnityEngine.InputSystem
             m_Scroll.Init(this, "scroll");
         }
 
-        public static Mouse current { get; private set; }
+        static Mouse s_Current;
+        public static Mouse current { get { InputSystem.Start(); return s_Current; } private set => s_Current = value; }
 
         public ButtonControl leftButton => m_Left;
         public ButtonControl rightButton => m_Right;
@@ -238,7 +240,8 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public static Touchscreen current { get; private set; }
+        static Touchscreen s_Current;
+        public static Touchscreen current { get { InputSystem.Start(); return s_Current; } private set => s_Current = value; }
 
         public ReadOnlyArray<TouchControl> touches => new ReadOnlyArray<TouchControl>(m_Touches);
 
@@ -294,8 +297,9 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public static Gamepad current { get; private set; }
-        public static ReadOnlyArray<Gamepad> all => new ReadOnlyArray<Gamepad>(s_All.ToArray());
+        static Gamepad s_Current;
+        public static Gamepad current { get { InputSystem.Start(); return s_Current; } private set => s_Current = value; }
+        public static ReadOnlyArray<Gamepad> all { get { InputSystem.Start(); return new ReadOnlyArray<Gamepad>(s_All.ToArray()); } }
 
         public ButtonControl this[GamepadButton button] => m_Buttons[button];
 
@@ -441,6 +445,9 @@ namespace UnityEngine.InputSystem
             AddDevice<Keyboard>("Keyboard");
             AddDevice<Mouse>("Mouse");
         }
+
+        /// <summary>Makes sure the desktop's keyboard and mouse are there (the static constructor adds them).</summary>
+        internal static void Start() { }
 
         internal static T First<T>() where T : InputDevice
         {

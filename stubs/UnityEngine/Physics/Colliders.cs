@@ -36,6 +36,13 @@ namespace UnityEngine
         internal override void OnAttached() => PhysicsWorld.Add(this);
         internal override void OnDestroyed() => PhysicsWorld.Remove(this);
 
+        /// <summary>A copy keeps the original's sizes and gets a shape of its own.</summary>
+        internal override void OnCopied()
+        {
+            m_Shape = null;
+            PhysicsWorld.Add(this);
+        }
+
         internal Shape m_Shape;
         internal int m_ShapeVersion;
 

@@ -121,6 +121,12 @@ namespace UnityEngine
 
         internal override void OnAttached() => PhysicsWorld.Add(this);
         internal override void OnDestroyed() => PhysicsWorld.Remove(this);
+
+        internal override void OnCopied()
+        {
+            m_HasPose = false;
+            PhysicsWorld.Add(this);
+        }
     }
 
     public sealed class HingeJoint : Joint
