@@ -11,6 +11,7 @@ namespace UnityEngine
         readonly Transform m_Transform;
         internal bool m_ActiveSelf = true;
         internal bool m_DontDestroyOnLoad;
+        internal int m_ColliderCount;
         int m_Layer;
         string m_Tag = "Untagged";
 

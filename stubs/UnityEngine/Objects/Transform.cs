@@ -32,6 +32,7 @@ namespace UnityEngine
             if (m_Dirty) return;
             m_Dirty = true;
             m_Version++;
+            if (m_GameObject != null && m_GameObject.m_ColliderCount > 0) PhysicsWorld.MarkStale(m_GameObject);
             m_InverseDirty = true;
             for (int i = 0; i < m_Children.Count; i++) m_Children[i].SetDirty();
         }

@@ -40,11 +40,16 @@ namespace UnityEngine
         internal override void OnCopied()
         {
             m_Shape = null;
+            m_InCells = false;
+            m_InLarge = false;
             PhysicsWorld.Add(this);
         }
 
         internal Shape m_Shape;
         internal int m_ShapeVersion;
+        internal (int, int, int, int) m_Cells;
+        internal bool m_InCells, m_InLarge;
+        internal int m_QueryStamp;
 
         internal bool Live => m_Enabled && !m_Destroyed && m_GameObject != null && m_GameObject.activeInHierarchy;
     }

@@ -42,7 +42,7 @@ namespace UnityStandIn
 
     internal static class PhysicsWorld
     {
-        static readonly List<Collider> s_Colliders = new List<Collider>();
+        static readonly HashSet<Collider> s_Colliders = new HashSet<Collider>();
         static readonly List<Rigidbody> s_Bodies = new List<Rigidbody>();
         static readonly List<Joint> s_Joints = new List<Joint>();
         static readonly HashSet<(int, int)> s_Ignored = new HashSet<(int, int)>();
@@ -50,8 +50,104 @@ namespace UnityStandIn
         static Dictionary<(Collider, Collider), Collision> s_Contacts = new Dictionary<(Collider, Collider), Collision>();
         static readonly Dictionary<Rigidbody, int> s_Still = new Dictionary<Rigidbody, int>();
 
-        internal static void Add(Collider c) => s_Colliders.Add(c);
-        internal static void Remove(Collider c) => s_Colliders.Remove(c);
+        internal static void Add(Collider c)
+        {
+            s_Colliders.Add(c);
+            c.gameObject.m_ColliderCount++;
+            s_Stale.Add(c);
+        }
+
+        internal static void Remove(Collider c)
+        {
+            if (!s_Colliders.Remove(c)) return;
+            c.gameObject.m_ColliderCount--;
+            s_Stale.Remove(c);
+            Unlink(c);
+        }
+
+        // ------------------------------------------------------------ the grid
+        // Colliders sit in the cells of a 16 m grid over x and z that their bounds cover (a very
+        // large one in a list of its own). A collider whose transform or settings changed is put
+        // back in its cells before the next query.
+
+        const float CellSize = 16f;
+        static readonly HashSet<Collider> s_Stale = new HashSet<Collider>();
+        static readonly Dictionary<long, List<Collider>> s_Cells = new Dictionary<long, List<Collider>>();
+        static readonly List<Collider> s_Large = new List<Collider>();
+        static int s_QueryStamp;
+
+        internal static void MarkStale(GameObject go)
+        {
+            foreach (var c in go.m_Components)
+                if (c is Collider collider && !collider.m_Destroyed) s_Stale.Add(collider);
+        }
+
+        internal static void MarkStale(Collider c)
+        {
+            if (s_Colliders.Contains(c)) s_Stale.Add(c);
+        }
+
+        static long Key(int x, int z) => ((long)x << 32) ^ (uint)z;
+
+        static void Unlink(Collider c)
+        {
+            if (c.m_InLarge) { s_Large.Remove(c); c.m_InLarge = false; }
+            if (!c.m_InCells) return;
+            var (x0, x1, z0, z1) = c.m_Cells;
+            for (int x = x0; x <= x1; x++)
+                for (int z = z0; z <= z1; z++)
+                    if (s_Cells.TryGetValue(Key(x, z), out var list)) list.Remove(c);
+            c.m_InCells = false;
+        }
+
+        static (int, int, int, int) Range(Bounds b) =>
+            ((int)Math.Floor(b.min.x / CellSize), (int)Math.Floor(b.max.x / CellSize), (int)Math.Floor(b.min.z / CellSize), (int)Math.Floor(b.max.z / CellSize));
+
+        static void Flush()
+        {
+            if (s_Stale.Count == 0) return;
+            var stale = new Collider[s_Stale.Count];
+            s_Stale.CopyTo(stale);
+            s_Stale.Clear();
+            foreach (var c in stale)
+            {
+                Unlink(c);
+                if (c.m_Destroyed || c.m_GameObject == null) continue;
+                var (x0, x1, z0, z1) = Range(Shape.Of(c).Bounds);
+                if ((long)(x1 - x0 + 1) * (z1 - z0 + 1) > 64) { s_Large.Add(c); c.m_InLarge = true; continue; }
+                for (int x = x0; x <= x1; x++)
+                    for (int z = z0; z <= z1; z++)
+                    {
+                        if (!s_Cells.TryGetValue(Key(x, z), out var list)) s_Cells[Key(x, z)] = list = new List<Collider>();
+                        list.Add(c);
+                    }
+                c.m_Cells = (x0, x1, z0, z1);
+                c.m_InCells = true;
+            }
+        }
+
+        /// <summary>The colliders whose cells meet the box (each once); their shapes are checked by the caller.</summary>
+        static List<Collider> Near(Bounds area)
+        {
+            Flush();
+            var found = new List<Collider>();
+            if (++s_QueryStamp == int.MaxValue) s_QueryStamp = 1;
+            foreach (var c in s_Large)
+                if (c.m_QueryStamp != s_QueryStamp) { c.m_QueryStamp = s_QueryStamp; found.Add(c); }
+            var (x0, x1, z0, z1) = Range(area);
+            if ((long)(x1 - x0 + 1) * (z1 - z0 + 1) > 4096)
+            {
+                foreach (var c in s_Colliders)
+                    if (c.m_QueryStamp != s_QueryStamp) { c.m_QueryStamp = s_QueryStamp; found.Add(c); }
+                return found;
+            }
+            for (int x = x0; x <= x1; x++)
+                for (int z = z0; z <= z1; z++)
+                    if (s_Cells.TryGetValue(Key(x, z), out var list))
+                        foreach (var c in list)
+                            if (c.m_QueryStamp != s_QueryStamp) { c.m_QueryStamp = s_QueryStamp; found.Add(c); }
+            return found;
+        }
         internal static void Add(Rigidbody b) => s_Bodies.Add(b);
         internal static void Remove(Rigidbody b) { s_Bodies.Remove(b); s_Still.Remove(b); }
         internal static void Add(Joint j) => s_Joints.Add(j);
@@ -65,7 +161,7 @@ namespace UnityStandIn
             if (body != null) body.m_Sleeping = false;
         }
 
-        static Collider[] s_StepColliders = new Collider[0];
+
 
         static (int, int) Pair(Collider a, Collider b)
         {
@@ -103,7 +199,7 @@ namespace UnityStandIn
             var sweep = new Bounds(origin, Vector3.one * radius * 2f);
             sweep.Encapsulate(origin + dir * reach);
             sweep.Expand(radius * 2f + 0.01f);
-            foreach (var c in s_Colliders.ToArray())
+            foreach (var c in Near(sweep))
             {
                 if (!Passes(c, mask, qti)) continue;
                 Shape s = Shape.Of(c);
@@ -133,7 +229,7 @@ namespace UnityStandIn
         internal static List<Collider> Overlap(Query q, int mask, QueryTriggerInteraction qti, int limit = int.MaxValue)
         {
             var found = new List<Collider>();
-            foreach (var c in s_Colliders.ToArray())
+            foreach (var c in Near(q.bounds))
             {
                 if (found.Count >= limit) break;
                 if (!Passes(c, mask, qti)) continue;
@@ -276,7 +372,6 @@ namespace UnityStandIn
             }
 
             var contacts = new Dictionary<(Collider, Collider), Collision>();
-            s_StepColliders = s_Colliders.ToArray();
             foreach (var body in bodies)
             {
                 if (body.m_Destroyed || body.isKinematic || body.m_Sleeping || !body.gameObject.activeInHierarchy) continue;
@@ -353,7 +448,7 @@ namespace UnityStandIn
                 foreach (var (_, p, r) in spheres) { area.Encapsulate(p + Vector3.one * r); area.Encapsulate(p - Vector3.one * r); }
                 Vector3 push = Vector3.zero;
                 bool any = false;
-                foreach (var other in s_StepColliders)
+                foreach (var other in Near(area))
                 {
                     if (!other.Live || other.isTrigger) continue;
                     Rigidbody otherBody = other.attachedRigidbody;
@@ -513,40 +608,35 @@ namespace UnityStandIn
         static void SendTriggers()
         {
             var now = new HashSet<(Collider, Collider)>();
-            Collider[] all = s_Colliders.ToArray();
-            var movers = new List<(Collider, List<(Collider, Vector3, float)>, Bounds)>();
-            foreach (var c in all)
+            var movers = new List<Collider>();
+            foreach (var body in s_Bodies.ToArray())
             {
-                if (!c.Live || c.attachedRigidbody == null) continue;
-                var spheres = new List<(Collider, Vector3, float)>();
-                AddSpheres(c, spheres);
-                movers.Add((c, spheres, Shape.Of(c).Bounds));
+                if (body.m_Destroyed || !body.gameObject.activeInHierarchy) continue;
+                foreach (var c in body.GetComponentsInChildren<Collider>())
+                    if (c.Live && c.attachedRigidbody == body) movers.Add(c);
             }
-            foreach (var trigger in all)
+            foreach (var mover in movers)
             {
-                if (!trigger.Live || !trigger.isTrigger) continue;
-                Shape s = Shape.Of(trigger);
-                Rigidbody triggerBody = trigger.attachedRigidbody;
-                foreach (var (other, spheres, bounds) in movers)
+                Rigidbody moverBody = mover.attachedRigidbody;
+                Bounds bounds = Shape.Of(mover).Bounds;
+                List<(Collider, Vector3, float)> spheres = null;
+                foreach (var other in Near(bounds))
                 {
-                    if (ReferenceEquals(other, trigger) || !bounds.Intersects(s.Bounds)) continue;
-                    if (triggerBody != null && other.attachedRigidbody == triggerBody) continue;
-                    if (now.Contains((trigger, other))) continue;
+                    if (ReferenceEquals(other, mover) || !other.Live) continue;
+                    // The mover meets a trigger, or (being a trigger) a collider that stands still.
+                    Collider trigger;
+                    if (other.isTrigger) trigger = other;
+                    else if (mover.isTrigger && other.attachedRigidbody == null) trigger = mover;
+                    else continue;
+                    Collider entering = ReferenceEquals(trigger, mover) ? other : mover;
+                    if (trigger.attachedRigidbody != null && trigger.attachedRigidbody == entering.attachedRigidbody) continue;
+                    if (now.Contains((trigger, entering))) continue;
+                    Shape s = Shape.Of(other);
+                    if (!s.Bounds.Intersects(bounds)) continue;
+                    if (spheres == null) { spheres = new List<(Collider, Vector3, float)>(); AddSpheres(mover, spheres); }
                     List<int> near = s.kind == Shape.Kind.Mesh ? s.Candidates(bounds) : null;
                     foreach (var (_, p, r) in spheres)
-                        if (s.Distance(p, near) <= r) { now.Add((trigger, other)); break; }
-                }
-                if (triggerBody == null) continue;
-                // A trigger that moves with a body also meets the still colliders.
-                foreach (var other in all)
-                {
-                    if (!other.Live || ReferenceEquals(other, trigger) || other.attachedRigidbody != null || !Shape.Of(other).Bounds.Intersects(s.Bounds)) continue;
-                    var spheres = new List<(Collider, Vector3, float)>();
-                    AddSpheres(trigger, spheres);
-                    Shape os = Shape.Of(other);
-                    List<int> near = os.kind == Shape.Kind.Mesh ? os.Candidates(s.Bounds) : null;
-                    foreach (var (_, p, r) in spheres)
-                        if (os.Distance(p, near) <= r) { now.Add((trigger, other)); break; }
+                        if (s.Distance(p, near) <= r) { now.Add((trigger, entering)); break; }
                 }
             }
             HashSet<(Collider, Collider)> before = s_Triggers;

@@ -46,7 +46,11 @@ namespace UnityStandIn
             return s;
         }
 
-        internal static void Changed(Collider c) => c.m_ShapeVersion++;
+        internal static void Changed(Collider c)
+        {
+            c.m_ShapeVersion++;
+            PhysicsWorld.MarkStale(c);
+        }
 
         static float MaxAbs(float a, float b) => Math.Max(Math.Abs(a), Math.Abs(b));
 
