@@ -133,7 +133,8 @@ namespace UnityStandIn
                 try
                 {
                     Broadcast(m => m.FixedUpdate);
-                    PhysicsWorld.Step(FixedDeltaTime);
+                    try { PhysicsWorld.Step(FixedDeltaTime); }
+                    catch (Exception e) { Debug.LogException(e); }
                     Coroutines.Resume(Coroutines.Phase.FixedUpdate);
                 }
                 finally { s_InFixed = false; }

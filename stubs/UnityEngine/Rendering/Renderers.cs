@@ -133,7 +133,7 @@ namespace UnityEngine
         public float size { get; set; } = 1f;
 
         public LOD[] GetLODs() => (LOD[])m_Lods.Clone();
-        public void SetLODs(LOD[] lods) { m_Lods = (LOD[])lods.Clone(); RecalculateBounds(); }
+        public void SetLODs(LOD[] lods) => m_Lods = (LOD[])lods.Clone();
 
         /// <summary>Fits the reference point and size to the renderers of every level.</summary>
         public void RecalculateBounds()
@@ -150,7 +150,10 @@ namespace UnityEngine
                     }
             if (!any) return;
             localReferencePoint = transform.InverseTransformPoint(all.center);
-            size = Math.Max(all.size.x, Math.Max(all.size.y, all.size.z));
+            // The size is in the group's own units.
+            Vector3 scale = transform.lossyScale;
+            float largest = Math.Max(Math.Abs(scale.x), Math.Max(Math.Abs(scale.y), Math.Abs(scale.z)));
+            size = Math.Max(all.size.x, Math.Max(all.size.y, all.size.z)) / (largest > 0f ? largest : 1f);
         }
     }
 
