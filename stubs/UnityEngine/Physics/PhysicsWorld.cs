@@ -531,7 +531,11 @@ namespace UnityStandIn
             else s_Still.Remove(body);
         }
 
-        /// <summary>A joint keeps its body where it was against the connected body (a locked one also keeps its turn).</summary>
+        /// <summary>
+        /// A joint holds its anchor on the connected anchor (on the connected body, or in the world)
+        /// along each locked axis, and a joint whose turns are all locked keeps the turn it had
+        /// against the connected body when it was made. A pull beyond breakForce breaks it.
+        /// </summary>
         static void HoldJoints(float dt)
         {
             foreach (var joint in s_Joints.ToArray())
@@ -541,32 +545,56 @@ namespace UnityStandIn
                 Rigidbody to = joint.connectedBody;
                 if (own == null) continue;
                 Transform t = own.transform;
+                Quaternion toRotation = to != null ? to.transform.rotation : Quaternion.identity;
                 if (!joint.m_HasPose || !ReferenceEquals(joint.m_PoseBody, to))
                 {
                     joint.m_HasPose = true;
                     joint.m_PoseBody = to;
-                    joint.m_LocalPosition = to != null ? to.transform.InverseTransformPoint(t.position) : t.position;
-                    joint.m_LocalRotation = to != null ? Quaternion.Inverse(to.transform.rotation) * t.rotation : t.rotation;
+                    joint.m_Steps = 0;
+                    joint.m_LocalRotation = Quaternion.Inverse(toRotation) * t.rotation;
+                    if (joint.autoConfigureConnectedAnchor)
+                    {
+                        Vector3 here = t.TransformPoint(joint.anchor);
+                        joint.connectedAnchor = to != null ? to.transform.InverseTransformPoint(here) : here;
+                    }
+                }
+                joint.m_Steps++;
+
+                var configurable = joint as ConfigurableJoint;
+                Vector3 target = to != null ? to.transform.TransformPoint(joint.connectedAnchor) : joint.connectedAnchor;
+                Vector3 error = target - t.TransformPoint(joint.anchor);
+                Vector3 toVelocity = to != null ? to.m_Velocity : Vector3.zero;
+                if (configurable != null)
+                {
+                    // Only the locked axes of the joint's frame are held.
+                    Vector3 x = t.rotation * joint.axis.normalized;
+                    Vector3 y = t.rotation * configurable.secondaryAxis.normalized;
+                    Vector3 z = Vector3.Cross(x, y).normalized;
+                    y = Vector3.Cross(z, x).normalized;
+                    Vector3 held = Vector3.zero, relative = own.m_Velocity - toVelocity, keep = own.m_Velocity;
+                    if (configurable.xMotion == ConfigurableJointMotion.Locked) { held += x * Vector3.Dot(error, x); keep -= x * Vector3.Dot(relative, x); }
+                    if (configurable.yMotion == ConfigurableJointMotion.Locked) { held += y * Vector3.Dot(error, y); keep -= y * Vector3.Dot(relative, y); }
+                    if (configurable.zMotion == ConfigurableJointMotion.Locked) { held += z * Vector3.Dot(error, z); keep -= z * Vector3.Dot(relative, z); }
+                    error = held;
+                    if (!own.isKinematic) own.m_Velocity = keep;
+                }
+                else if (!own.isKinematic) own.m_Velocity = toVelocity;
+
+                // The first steps pull the body onto the anchor; only later pulls count toward breaking.
+                if (joint.m_Steps > 10 && error.magnitude * own.mass / (dt * dt) > joint.breakForce)
+                {
+                    Object.Destroy(joint);
                     continue;
                 }
-                var configurable = joint as ConfigurableJoint;
-                bool holdPosition = configurable == null || configurable.PositionLocked;
-                bool holdRotation = configurable != null && configurable.RotationLocked;
-                if (configurable != null && !holdPosition && !holdRotation) continue;
-                Vector3 target = to != null ? to.transform.TransformPoint(joint.m_LocalPosition) : joint.m_LocalPosition;
-                if (holdPosition)
+                if (error.sqrMagnitude > 1e-12f && !own.isKinematic)
                 {
-                    Vector3 error = target - t.position;
-                    float force = error.magnitude * own.mass / (dt * dt);
-                    if (force > joint.breakForce) { Object.Destroy(joint); continue; }
-                    t.position = target;
-                    if (!own.isKinematic) own.m_Velocity = to != null ? to.m_Velocity : Vector3.zero;
+                    t.position += error;
                     own.m_Sleeping = false;
                 }
-                if (holdRotation)
+                if (configurable != null && configurable.RotationLocked && !own.isKinematic)
                 {
-                    t.rotation = to != null ? to.transform.rotation * joint.m_LocalRotation : joint.m_LocalRotation;
-                    if (!own.isKinematic) own.m_AngularVelocity = to != null ? to.m_AngularVelocity : Vector3.zero;
+                    t.rotation = toRotation * joint.m_LocalRotation;
+                    own.m_AngularVelocity = to != null ? to.m_AngularVelocity : Vector3.zero;
                 }
             }
         }

@@ -102,6 +102,7 @@ namespace UnityEngine
         public float bounciness { get; set; }
     }
 
+    [RequireComponent(typeof(Rigidbody))]
     public class Joint : Component
     {
         public Rigidbody connectedBody { get; set; }
@@ -113,11 +114,11 @@ namespace UnityEngine
         public float breakTorque { get; set; } = float.PositiveInfinity;
         public bool enableCollision { get; set; }
 
-        // The pose of the joint's body in the connected body's space, taken at the first step.
+        // The turn of the joint's body against the connected body, taken at the first step.
         internal bool m_HasPose;
         internal Rigidbody m_PoseBody;
-        internal Vector3 m_LocalPosition;
         internal Quaternion m_LocalRotation;
+        internal int m_Steps;
 
         internal override void OnAttached() => PhysicsWorld.Add(this);
         internal override void OnDestroyed() => PhysicsWorld.Remove(this);
@@ -168,7 +169,6 @@ namespace UnityEngine
         public ConfigurableJointMotion angularZMotion { get; set; } = ConfigurableJointMotion.Free;
         public Vector3 secondaryAxis { get; set; } = Vector3.up;
 
-        internal bool PositionLocked => xMotion == ConfigurableJointMotion.Locked && yMotion == ConfigurableJointMotion.Locked && zMotion == ConfigurableJointMotion.Locked;
         internal bool RotationLocked => angularXMotion == ConfigurableJointMotion.Locked && angularYMotion == ConfigurableJointMotion.Locked && angularZMotion == ConfigurableJointMotion.Locked;
     }
 
