@@ -234,11 +234,7 @@ namespace UnityStandIn
                 if (go.m_Destroyed || (!includeInactive && !go.activeInHierarchy)) continue;
                 if (go is T asGo) { found.Add(asGo); continue; }
                 foreach (var c in go.m_Components)
-                    if (c is T t && !c.m_Destroyed)
-                    {
-                        if (!includeInactive && c is Behaviour b && !b.enabled) continue;
-                        found.Add(t);
-                    }
+                    if (c is T t && !c.m_Destroyed) found.Add(t);
             }
             return found;
         }

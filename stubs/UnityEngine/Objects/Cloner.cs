@@ -50,6 +50,13 @@ namespace UnityStandIn
             root.name = original.name + "(Clone)";
             foreach (var copy in map.Values)
                 if (copy is Component c && !(c is Transform)) Remap(c, map);
+            // The copy starts where the original stands in the world, unless it is placed by its
+            // local values under the parent.
+            if (parent == null || worldPositionStays)
+            {
+                root.transform.SetPositionAndRotation(original.transform.position, original.transform.rotation);
+                root.transform.localScale = original.transform.lossyScale;
+            }
             if (parent != null) root.transform.SetParent(parent, worldPositionStays);
             foreach (var mb in scripts)
                 if (!mb.m_Destroyed && mb.gameObject.activeInHierarchy) Engine.Wake(mb);

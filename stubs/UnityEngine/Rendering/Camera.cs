@@ -99,6 +99,7 @@ namespace UnityEngine
         static List<Camera> Live()
         {
             List<Camera> all = Engine.FindObjects<Camera>(false);
+            all.RemoveAll(c => !c.enabled);
             all.Sort((a, b) => a.depth.CompareTo(b.depth));
             return all;
         }
