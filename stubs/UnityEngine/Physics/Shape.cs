@@ -273,6 +273,8 @@ namespace UnityStandIn
         /// <summary>How far p is from the shape: 0 or less inside it.</summary>
         internal float Distance(Vector3 p, List<int> candidates = null)
         {
+            // No triangle near: the mesh is out of reach.
+            if (kind == Kind.Mesh && candidates != null && candidates.Count == 0) return float.MaxValue;
             Vector3 q = Closest(p, out _, out bool inside, candidates);
             if (kind == Kind.Mesh) return inside ? -(p - q).magnitude : (p - q).magnitude;
             return inside ? 0f : (p - q).magnitude;
