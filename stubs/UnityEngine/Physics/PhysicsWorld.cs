@@ -366,7 +366,7 @@ namespace UnityStandIn
                 body.m_Force = Vector3.zero;
                 body.m_Torque = Vector3.zero;
 
-                t.position += v * dt;
+                t.position += Sweep(body, v * dt);
                 float turn = w.magnitude * dt * Mathf.Rad2Deg;
                 if (turn > 1e-5f) t.rotation = Quaternion.AngleAxis(turn, w.normalized) * t.rotation;
             }
@@ -435,6 +435,37 @@ namespace UnityStandIn
 
         static int Count(float half, float r) => Math.Min(4, Math.Max(1, (int)Math.Ceiling((half - r) * 2f / (r * 1.5f)) + 1));
         static float Along(float half, float r, int i, int n) => n == 1 ? 0f : -(half - r) + (half - r) * 2f * i / (n - 1);
+
+        /// <summary>
+        /// A fast body stops where its spheres first meet a solid collider on the way (a little
+        /// inside it, so the contact is felt), rather than passing through thin ground.
+        /// </summary>
+        static Vector3 Sweep(Rigidbody body, Vector3 delta)
+        {
+            float length = delta.magnitude;
+            List<(Collider, Vector3, float)> spheres = Spheres(body);
+            if (spheres.Count == 0) return delta;
+            float smallest = float.MaxValue;
+            foreach (var (_, _, r) in spheres) smallest = Math.Min(smallest, r);
+            if (length < smallest * 0.5f) return delta;
+            Vector3 dir = delta / length;
+            float allowed = length;
+            foreach (var (own, p, r) in spheres)
+            {
+                var swept = new Bounds(p, Vector3.one * r * 2f);
+                swept.Encapsulate(p + delta);
+                swept.Expand(r);
+                foreach (var other in Near(swept))
+                {
+                    if (!other.Live || other.isTrigger || other.attachedRigidbody == body) continue;
+                    if (s_Ignored.Count > 0 && s_Ignored.Contains(Pair(own, other))) continue;
+                    Shape s = Shape.Of(other);
+                    if (!s.Bounds.Intersects(swept)) continue;
+                    if (s.March(p, r, dir, allowed, null, out float d, out _, out bool started) && !started) allowed = Math.Min(allowed, d);
+                }
+            }
+            return dir * Math.Min(length, allowed + 0.02f);
+        }
 
         /// <summary>Pushes the body out of every solid collider it sinks into and takes away the speed into them.</summary>
         static void Resolve(Rigidbody body, float dt, Dictionary<(Collider, Collider), Collision> contacts)

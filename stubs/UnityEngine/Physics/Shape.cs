@@ -246,16 +246,11 @@ namespace UnityStandIn
                             {
                                 best = d;
                                 bestPoint = q;
-                                Vector3 face = Vector3.Cross(tris[i + 1] - tris[i], tris[i + 2] - tris[i]).normalized;
+                                // A mesh collider is two-sided, as Unity's: the way out is back to the
+                                // side the point is on (the face's own side when it lies on the face).
                                 Vector3 away = p - q;
-                                if (away.sqrMagnitude > 1e-10f)
-                                {
-                                    normal = away.normalized;
-                                    // Behind the face: the way out is through the face.
-                                    if (Vector3.Dot(away, face) < 0f) { normal = face; inside = true; }
-                                    else inside = false;
-                                }
-                                else { normal = face; inside = false; }
+                                normal = away.sqrMagnitude > 1e-10f ? away.normalized
+                                    : Vector3.Cross(tris[i + 1] - tris[i], tris[i + 2] - tris[i]).normalized;
                             }
                         }
                         return bestPoint;
@@ -276,7 +271,6 @@ namespace UnityStandIn
             // No triangle near: the mesh is out of reach.
             if (kind == Kind.Mesh && candidates != null && candidates.Count == 0) return float.MaxValue;
             Vector3 q = Closest(p, out _, out bool inside, candidates);
-            if (kind == Kind.Mesh) return inside ? -(p - q).magnitude : (p - q).magnitude;
             return inside ? 0f : (p - q).magnitude;
         }
 
