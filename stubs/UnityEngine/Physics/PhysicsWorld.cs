@@ -111,9 +111,11 @@ namespace UnityStandIn
             s_Stale.Clear();
             foreach (var c in stale)
             {
-                Unlink(c);
-                if (c.m_Destroyed || c.m_GameObject == null) continue;
+                if (c.m_Destroyed || c.m_GameObject == null) { Unlink(c); continue; }
                 var (x0, x1, z0, z1) = Range(Shape.Of(c).Bounds);
+                // Most moves (a turning fan) stay in the same cells.
+                if (c.m_InCells && c.m_Cells == (x0, x1, z0, z1)) continue;
+                Unlink(c);
                 if ((long)(x1 - x0 + 1) * (z1 - z0 + 1) > 64) { s_Large.Add(c); c.m_InLarge = true; continue; }
                 for (int x = x0; x <= x1; x++)
                     for (int z = z0; z <= z1; z++)
