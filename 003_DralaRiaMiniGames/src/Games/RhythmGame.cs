@@ -22,7 +22,9 @@ namespace DralaRia.MiniGames.Games
         /// <summary>How long the compared taps stay up before the verdict.</summary>
         public const double JudgedSeconds = 0.6;
         public const double RightPause = 1.2;
-        public const double WrongPause = 1.4;
+
+        /// <summary>Quiet after the pattern is played again on a wrong one.</summary>
+        public const double WrongPause = 0.6;
 
         /// <summary>How far from its slot a tap still counts, as a share of a slot either way.</summary>
         public const double Window = 0.5;
@@ -44,7 +46,6 @@ namespace DralaRia.MiniGames.Games
         private LimitFinder _finder;
         private int _passCorrect;
         private int _maxLevel;
-        private double _timer;
 
         /// <summary>The next slot, or count-in beat, whose cue has not sounded.</summary>
         private int _nextCue;
@@ -100,8 +101,7 @@ namespace DralaRia.MiniGames.Games
         public List<Cue> Cues { get; } = new List<Cue>();
 
         public int StepNumber =>
-            Math.Min(_finder.Step + (Current == Phase.Right || Current == Phase.Wrong || Current == Phase.Playback ? 0 : 1),
-                     _finder.TotalSteps);
+            Math.Min(_finder.Step + (Current == Phase.Right || Current == Phase.Wrong ? 0 : 1), _finder.TotalSteps);
         public int Steps => _finder.TotalSteps;
         public int StepsAnswered => _finder.Step;
         public int CorrectSteps => _finder.Correct;
@@ -110,7 +110,7 @@ namespace DralaRia.MiniGames.Games
         public int Pressure => _finder.Pressure;
 
         /// <summary>While the cursor runs along the slots.</summary>
-        private bool Running => Current == Phase.Listening || Current == Phase.Playing || Current == Phase.Playback;
+        private bool Running => Current == Phase.Listening || Current == Phase.Playing || Current == Phase.Wrong;
 
         public void Initialize(MiniGameSetup setup)
         {
@@ -137,7 +137,6 @@ namespace DralaRia.MiniGames.Games
         {
             if (State != MiniGameState.Ready) return;
             State = MiniGameState.Playing;
-            Enter(Phase.Intro);
         }
 
         public void PauseGame() { if (State == MiniGameState.Playing) State = MiniGameState.Paused; }
@@ -176,17 +175,12 @@ namespace DralaRia.MiniGames.Games
                     if (PhaseTime >= JudgedSeconds) Judge();
                     break;
                 case Phase.Right:
-                    _timer -= seconds;
-                    if (_timer <= 0) Next();
+                    if (PhaseTime >= RightPause) Next();
                     break;
                 case Phase.Wrong:
-                    _timer -= seconds;
-                    if (_timer <= 0) Enter(Phase.Playback);
-                    break;
-                case Phase.Playback:
                     // The pattern is played again beside the taps, so the right one is heard.
                     Sound(true, false);
-                    if (PhaseTime >= run) Next();
+                    if (PhaseTime >= run + WrongPause) Next();
                     break;
             }
         }
@@ -195,14 +189,17 @@ namespace DralaRia.MiniGames.Games
         /// enough, and counts as extra otherwise.</summary>
         public TapResult Tap()
         {
-            if (State != MiniGameState.Playing || Current != Phase.Playing) return TapResult.Ignored;
+            if (State != MiniGameState.Playing) return TapResult.Ignored;
+            // Seconds into the taps; the end of the count-in already counts, as a little early.
+            double at = Current == Phase.Yours ? PhaseTime - BeatsPerBar * BeatSeconds : PhaseTime;
+            if ((Current != Phase.Playing && Current != Phase.Yours) || at < -Window * SlotSeconds) return TapResult.Ignored;
             TapSerial++;
             int best = -1;
             double bestOff = 0;
             for (int slot = 0; slot < Slots; slot++)
             {
                 if (!Hits[slot] || _taken[slot] != null) continue;
-                double off = PhaseTime - slot * SlotSeconds;
+                double off = at - slot * SlotSeconds;
                 if (Math.Abs(off) <= Window * SlotSeconds && (best < 0 || Math.Abs(off) < Math.Abs(bestOff)))
                 {
                     best = slot;
@@ -256,7 +253,6 @@ namespace DralaRia.MiniGames.Games
         {
             bool right = ExtraTaps == 0 && !_hitResults.Contains(HitResult.Missed);
             _finder.Record(right);
-            _timer = right ? RightPause : WrongPause;
             Enter(right ? Phase.Right : Phase.Wrong);
         }
 
@@ -264,7 +260,6 @@ namespace DralaRia.MiniGames.Games
         {
             if (_finder.IsDone) { Finish(_finder.Correct >= _passCorrect); return; }
             NewPattern();
-            Enter(Phase.Intro);
         }
 
         private void Enter(Phase phase)
@@ -298,9 +293,7 @@ namespace DralaRia.MiniGames.Games
             _taken = new double?[hits.Length];
             _hitResults.Clear();
             ExtraTaps = 0;
-            Current = Phase.Intro;
-            PhaseTime = 0;
-            _nextCue = 0;
+            Enter(Phase.Intro);
         }
 
         private void Finish(bool passed)
@@ -335,9 +328,9 @@ namespace DralaRia.MiniGames.Games
 
         /// <summary>
         /// Intro, Listening (the pattern plays), Yours (the count-in), Playing (the taps), Judged
-        /// (the taps laid beside the notes), then Right or Wrong; a wrong one is followed by
-        /// Playback, the pattern played again. Play, Cheering, Showing and Extra name the same
-        /// phases as the sheets draw them.
+        /// (the taps laid beside the notes), then Right, or Wrong while the pattern is played back
+        /// beside the taps. Play, Cheering, Showing, Playback and Extra name the same phases as
+        /// the sheets draw them.
         /// </summary>
         public enum Phase
         {
@@ -348,11 +341,11 @@ namespace DralaRia.MiniGames.Games
             Judged,
             Right,
             Wrong,
-            Playback,
             Done,
             Play = Playing,
             Cheering = Right,
             Showing = Wrong,
+            Playback = Wrong,
             Extra = Wrong,
         }
     }

@@ -7,7 +7,6 @@ using DralaRia.Game.Bootstrap;
 using DralaRia.Game.Interaction;
 using DralaRia.Game.Sounds;
 using DralaRia.Game.Vehicles;
-using DralaRia.Game.Vehicles.Air;
 using DralaRia.Progression;
 
 namespace DralaRia.Game.World
@@ -269,7 +268,7 @@ namespace DralaRia.Game.World
             // Wheel animation is added only when the model exists, so the fallback scooter's
             // wheels do not spin.
             if (model != null)
-                root.AddComponent<VehicleWheels>().Init(drive, new[] { model.Part("WheelF"), model.Part("WheelB") }, new[] { true, false });
+                root.AddComponent<VehicleWheels>().Init(drive, new[] { model.Part("WheelF"), model.Part("WheelB") }, new[] { true, false }, 0.13f);
             var seat = Shapes.Group("Rider", t, new Vector3(0, 0.25f, 0.15f)).transform;
             root.AddComponent<Seat>().Init(ScooterId, "prompt.scooter", seat,
                 new Vector3(0.8f, 0.1f, 0), SeatPose.Standing, body, drive);
@@ -318,7 +317,7 @@ namespace DralaRia.Game.World
                 new Vector3(1.3f, -1.4f, 0), SeatPose.Standing, body, drive);
         }
 
-        (Transform, Transform, Transform, Transform[]) HorseModel(Transform horse, Vector3 at,
+        (Transform body, Transform neck, Transform tail, Transform[] legs) HorseModel(Transform horse, Vector3 at,
             Color coat, Color mane, bool saddle)
         {
             var hide = _palette.Get(coat);
