@@ -187,7 +187,7 @@ namespace DralaRia.Game.UI
             // The centre area is whatever remains between the explanation and the options, with a
             // 20 px margin.
             var drama = new Rect(body.x, topClear, body.width, body.yMax - optionsHeight - 20f - topClear);
-            string result = game.Current == ChoiceGame.Step.Right ? q.Solved : null;
+            string result = game.Current == ChoiceGame.Step.Wrong && q.Options != null ? q.Options[q.Answer] : null;
             if (result != null)
             {
                 var solved = new GUIStyle(FitStyle(_bigText, result, drama)) { normal = { textColor = Done } };
@@ -564,8 +564,8 @@ namespace DralaRia.Game.UI
         // A write-up's other "why": the grammar behind whatever rule this item drilled.
         private float DrawWhy(Rect body, float top, ChoiceGame game, Question question)
         {
-            // The explanation shows only during the Walking step; otherwise it takes no room.
-            if (game.Current != ChoiceGame.Step.Right) return 0f;
+            // The explanation shows only during the Wrong step; otherwise it takes no room.
+            if (game.Current != ChoiceGame.Step.Wrong) return 0f;
             return WhyCard(body, top, question.WhyKey, question.WhyArgs, false, true);
         }
 
