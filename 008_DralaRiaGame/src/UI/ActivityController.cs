@@ -978,7 +978,7 @@ namespace DralaRia.Game.UI
             if (game.Current == SpeedReadGame.Phase.Reading && _lastLit != game.StepNumber) { _lastLit = game.StepNumber; Cue?.Invoke("turn"); }
             if (frame.MenuStep != 0) game.MoveSelection(frame.MenuStep);
             var answered = Choose(frame, game.Choose, game.ChooseSelected);
-            // Inside the Answer phase, a right choice only clicks. A grading cue plays only when
+            // Inside the Checked phase, a right choice only clicks. A grading cue plays only when
             // the game moves into its final Right or Wrong phase. This controller never calls
             // Right or Wrong for this game.
             if (answered != null && game.Current == SpeedReadGame.Phase.Checked) Cue?.Invoke(answered.Value ? "click" : "error");

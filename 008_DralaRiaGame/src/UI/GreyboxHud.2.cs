@@ -306,7 +306,7 @@ namespace DralaRia.Game.UI
             // The bow sits on the left; the arrow runs from it towards the aimed height.
             Vector2 hub = new Vector2(field.x + 70f, field.center.y);
             float reach = targetX - 26f - hub.x;
-            // From Flight onwards the stored shot height is used, so the arrow stops following the
+            // From Flying onwards the stored shot height is used, so the arrow stops following the
             // live aim.
             float aimY = field.y + (float)(game.Current == ArcheryGame.Step.Flying || resolving
                 ? game.ShotY : game.AimY) * field.height;

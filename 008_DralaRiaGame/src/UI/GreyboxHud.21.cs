@@ -17,7 +17,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             var round = game.Round;
             // Nothing below the status and progress is drawn before a round exists or during the
-            // Ready and Celebrate steps.
+            // Waiting and Done steps.
             if (round == null || game.Current == DrumGame.Step.Waiting || game.Current == DrumGame.Step.Done) return;
             var tapping = game.Current == DrumGame.Step.Playing;
             var reveal = game.Current == DrumGame.Step.Wrong;

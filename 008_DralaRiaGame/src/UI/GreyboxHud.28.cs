@@ -17,7 +17,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 
             var ask = game.Ask;
-            // Passed and Failed leave only the status and progress drawn; the yard is not shown.
+            // Waiting and Done leave only the status and progress drawn; the yard is not shown.
             if (ask == null || game.Current == MiniGames.Land.LandGame.Step.Waiting
                 || game.Current == MiniGames.Land.LandGame.Step.Done)
             {

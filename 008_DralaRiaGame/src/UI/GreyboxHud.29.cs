@@ -323,7 +323,7 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             Link.LinkRound round = game.Round;
-            // Intro and Over draw only the status and progress, with no board.
+            // Waiting and Done draw only the status and progress, with no board.
             if (round == null || game.Current == Link.LinkGame.Step.Waiting || game.Current == Link.LinkGame.Step.Done)
             {
                 return;
@@ -670,7 +670,7 @@ namespace DralaRia.Game.UI
 
                 if (game.Current == Link.LinkGame.Step.Joining)
                 {
-                    // Entering Find clears leftover particles from the previous step before new
+                    // Entering Joining clears leftover particles from the previous step before new
                     // bursts are spawned.
                     ClearBits();
                 }

@@ -23,7 +23,7 @@ namespace DralaRia.Game.UI
             }
             DrawStatusArt(body, activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            // There is nothing to draw on the path before a round exists, during the Battle step,
+            // There is nothing to draw on the path before a round exists, during the Waiting step,
             // or once the game is Done.
             var round = game.Round; if (round == null || game.Current == MelodyGame.Step.Waiting || game.Current == MelodyGame.Step.Done) return;
             bool listening = game.Current == MelodyGame.Step.Listening;
@@ -238,8 +238,8 @@ namespace DralaRia.Game.UI
             if (!dressed) { DrawMemDuelPlain(body, game); return; }
             _cellText ??= new GUIStyle(_resultTitle) { fontSize = 34 };
             float now = Time.unscaledTime;
-            // Tracks when the current step began, so the win confetti fires once per Outcome step.
-            // Starting a Deal clears any leftover particles.
+            // Tracks when the current step began, so the win confetti fires once per Right step.
+            // Starting the Mine step clears any leftover particles.
             if (game.Current != _duelStep) { _duelStep = game.Current; _duelStepAt = now; if (game.Current == MemDuelGame.Step.Mine) ClearBits(); }
             bool deal = game.Current == MemDuelGame.Step.Mine;
             bool ended = game.Current == MemDuelGame.Step.Right || game.Current == MemDuelGame.Step.Wrong;

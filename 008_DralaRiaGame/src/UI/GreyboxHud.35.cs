@@ -208,7 +208,7 @@ namespace DralaRia.Game.UI
                 && MiniArt.Get(MergeArt, "tile_yellow") != null;
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            // Title and score steps show only the status and progress.
+            // Waiting and score steps show only the status and progress.
             if (game.Current == MergeGame.Step.Waiting || game.Current == MergeGame.Step.Done) return;
             if (!art)
             {

@@ -111,7 +111,7 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps,
                 game.PassCorrect);
-            // The Mode and Result steps, and a puzzle with no size, draw no grid, which also
+            // The Waiting and Done steps, and a puzzle with no size, draw no grid, which also
             // avoids dividing by size further down.
             if (game.Current == MiniGames.Nono.NonoGame.Step.Waiting
                 || game.Current == MiniGames.Nono.NonoGame.Step.Done
@@ -324,7 +324,7 @@ namespace DralaRia.Game.UI
                 }
                 // A negative _nonoMarksHeard means nothing has been heard yet, so the first frame
                 // only records the counts and stays silent. The counters are still updated outside
-                // PaintTask, so leaving and returning doesn't replay sounds.
+                // Solving, so leaving and returning doesn't replay sounds.
                 if (game.Current == MiniGames.Nono.NonoGame.Step.Solving && _nonoMarksHeard >= 0)
                 {
                     // A paint stamp takes priority over a new empty or note mark, so one frame

@@ -38,7 +38,7 @@ private void DrawSnake(UnityEngine.Rect body, SnakeGame game, ActivityController
                 _snakeSeenAt = now;
                 if (game.Current == SnakeGame.Step.Right) ArtSound.Play("fx.collect", 0.9f, 1f, 0.06f);
                 if (game.Current == SnakeGame.Step.Wrong) ArtSound.Play("fx.thud", 0.9f, 0.85f, 0.06f);
-                // Entering Guess clears any leftover particles from the previous round.
+                // Entering Steering clears any leftover particles from the previous round.
                 if (game.Current == SnakeGame.Step.Steering) ClearBits();
             }
             var answering = game.Current == SnakeGame.Step.Steering;
@@ -254,7 +254,7 @@ private void DrawSnake(UnityEngine.Rect body, SnakeGame game, ActivityController
             }
             // the coin pop, held at the head on a right answer
             var fade = now - _snakeSeenAt;
-            // The coin only shows during the first 0.9 s of the Eat step, timed from when the step
+            // The coin only shows during the first 0.9 s of the Right step, timed from when the step
             // began.
             if (game.Current == SnakeGame.Step.Right && count > 0 && fade < 0.9f)
             {
@@ -340,7 +340,7 @@ private void DrawSnake(UnityEngine.Rect body, SnakeGame game, ActivityController
             var h = Mathf.Min(w * mouth.height / mouth.width, size * 1.15f * chew);
             w = h * mouth.width / mouth.height;
             var forward = spots[0] + heading * size * 0.14f;
-            // The sideways shake is worked out from how long the Dizzy step has lasted.
+            // The sideways shake is worked out from how long the Wrong step has lasted.
             if (game.Current == SnakeGame.Step.Wrong) forward.x += Shake(now - _snakeSeenAt, size * 0.12f, 0.4f);
             var rect = new UnityEngine.Rect(forward.x - w / 2f, forward.y - h / 2f, w, h);
             // The GUI matrix is only changed during Repaint, and it is always restored after the

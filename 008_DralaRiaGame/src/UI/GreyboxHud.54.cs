@@ -725,8 +725,8 @@ namespace DralaRia.Game.UI
             }
 
             float since = time - _staffStepAt;
-            // The note is hidden during Read and RoundDone.
-            if (game.Current != StaffNotesGame.Step.Asking
+            // The note is hidden during Waiting and Done.
+            if (game.Current != StaffNotesGame.Step.Waiting
                 && game.Current
                 != StaffNotesGame.Step.Done)
             {

@@ -34,7 +34,7 @@ namespace DralaRia.Game.UI
                 _bubblesStepAt = now;
                 if (game.Current == BubblesGame.Step.Talking)
                 {
-                    // On entering Watch, the seen counters are set to the game's present totals.
+                    // On entering Talking, the seen counters are set to the game's present totals.
                     // Misses or pops from an earlier pass then do not replay their sounds, and
                     // stale positions cannot spawn bursts.
                     _bubblesLastAt.Clear();
@@ -479,7 +479,7 @@ namespace DralaRia.Game.UI
                 main = new Rect(body.x, body.y, body.width - 290f - 20f, body.height);
             }
             bool wordAsk = game.Asked == NumberCodeGame.Question.NumberToPair || game.Asked == NumberCodeGame.Question.NumberToWords;
-            // During Recall a single-number question may show its picture instead of the normal
+            // During Wrong a single-number question may show its picture instead of the normal
             // layout. This falls through when no picture or word exists.
             if (game.Current == NumberCodeGame.Step.Wrong && !wordAsk
                 && DrawNumberPicture(new Rect(main.x, main.y + 96f, main.width, main.height - 96f),

@@ -24,7 +24,7 @@ namespace DralaRia.Game.UI
             }
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            // Intro and Done show only the status and progress, and the step tracking below is not
+            // Waiting and Done show only the status and progress, and the step tracking below is not
             // updated during them.
             if (game.Current == DartsGame.Step.Waiting || game.Current == DartsGame.Step.Done)
             {

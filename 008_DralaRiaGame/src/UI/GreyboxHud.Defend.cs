@@ -16,7 +16,7 @@ namespace DralaRia.Game.UI
         {
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-            // A missing Round is treated like Intro, because the prompt and lane sizes below
+            // A missing Round is treated like Waiting, because the prompt and lane sizes below
             // depend on it.
             if (game.Current == DefendGame.Step.Waiting || game.Current == DefendGame.Step.Done || game.Round == null)
             {

@@ -84,7 +84,7 @@ namespace DralaRia.Game.UI
             }
             else if (game.Current != SafeGame.Step.Watching)
             {
-                // Resetting outside the Shown step makes the next showing start counting from zero
+                // Resetting outside the Watching step makes the next showing start counting from zero
                 // again.
                 _safeShown = 0;
             }

@@ -183,7 +183,7 @@ namespace DralaRia.Game.UI
                     if (!DrawSlashFrames(t, r, age, i * 37 % 40 - 20f)) DrawSlash(t, r, age);
                 }
             }
-            // Keyed on when the step began, the confetti bursts once each time the Arrange step is
+            // Keyed on when the step began, the confetti bursts once each time the Right step is
             // entered.
             if (game.Current == SliceGame.Step.Right && Once("slice.right", _sliceStepAt))
             {
