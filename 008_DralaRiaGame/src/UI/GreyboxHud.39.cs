@@ -441,7 +441,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
 
         bool taught = game.Current == StaffNotesGame.Step.Right
             || game.Current == StaffNotesGame.Step.Wrong;
-        if (game.Current != StaffNotesGame.Step.Asking && game.Current != StaffNotesGame.Step.Asking)
+        if (game.Current != StaffNotesGame.Step.Waiting && game.Current != StaffNotesGame.Step.Done)
         {
             int position = game.StaffPosition;
             // Position counts half-spaces up from the bottom line: 0 is on the bottom line, 1 is

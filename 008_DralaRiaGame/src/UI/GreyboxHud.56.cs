@@ -506,9 +506,9 @@ namespace DralaRia.Game.UI
             DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             TillRound till = game.Round;
-            // No round, or the counting and scene steps, means nothing is drawn beyond the status
+            // No round, or the waiting and done steps, means nothing is drawn beyond the status
             // line and progress.
-            if (till == null || game.Current == TillGame.Step.Paying || game.Current == TillGame.Step.Waiting)
+            if (till == null || game.Current == TillGame.Step.Waiting || game.Current == TillGame.Step.Done)
             {
                 return;
             }
