@@ -22,7 +22,7 @@ public sealed partial class GreyboxHud
         TouchControls.FollowsFingerFrame = Time.frameCount;
         DrawStatus(new Rect(body.x, body.y, body.width, 56f), activity);
         DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
-        // Once the game is Complete or Failed, only the status and progress stay on screen.
+        // Before the game starts and once it is done, only the status and progress stay on screen.
         if (game.Current == CoinRainGame.Step.Done || game.Current == CoinRainGame.Step.Waiting) { return; }
         float now = Time.unscaledTime;
         // The step sounds and the bit clearing run once per step change, not on every frame; the
