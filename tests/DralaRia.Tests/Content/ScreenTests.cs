@@ -1,0 +1,75 @@
+using DralaRia.Content;
+using Xunit;
+
+namespace DralaRia.Tests.Content
+{
+    public class ScreenTests
+    {
+        [Fact]
+        public void TheMapTurnsZoomsAndTilesAsTheScreenShowsIt()
+        {
+            var (east, north) = MapMath.MinimapToWorld(30f, 40f, 90f);
+            var (x, y) = MapMath.WorldToMinimap(east, north, 90f);
+            Assert.Equal((40f, -30f), (east, north), new Near());
+            Assert.Equal((30f, 40f), (x, y), new Near());
+
+            float px = 300f, py = 400f;
+            Assert.True(MapMath.ClampToCircle(ref px, ref py, 100f));
+            Assert.Equal((60f, 80f), (px, py), new Near());
+            Assert.Equal(72f, MapMath.Zoom(200f, 2f, 1000f), 3);
+            Assert.Equal(MapMath.MinSpan, MapMath.Zoom(200f, 10f, 30f));
+            Assert.Equal(450f, MapMath.ClampCentre(480f, 0f, 500f, 100f));
+            Assert.Equal(250f, MapMath.ClampCentre(10f, 0f, 500f, 900f));
+            Assert.Equal((-1, 0), MapMath.TileRange(-10f, 100f, 128f));
+            Assert.Equal(0, MapMath.DetailLevel(1f, 1f));
+            Assert.Equal(2, MapMath.DetailLevel(0.2f, 1f));
+            Assert.Equal((2, 330f), (MapMath.EighthOf(100f), MapMath.DialAngle(30f, 60f)));
+            Assert.Equal((10, 250, 1500), (MapMath.RoundedDistance(12.5f), MapMath.RoundedDistance(247f), MapMath.RoundedDistance(1520f)));
+            Assert.Equal(130f, MapMath.FollowCursor(100f, 180f, 60f, 10f));
+        }
+
+        [Fact]
+        public void MenuTextScalesWithHeightAndNarrowWindows()
+        {
+            Assert.Equal(1f, UiScale.Of(1920f, 1080f, UiScale.HudMinWidth));
+            Assert.Equal(700f / 820f, UiScale.Of(700f, 1080f, UiScale.HudMinWidth), 4);
+            Assert.Equal(0.5f, UiScale.Of(100f, 540f, 0f), 4);
+        }
+
+        [Fact]
+        public void VolumeLevelsMoveInStepsOfFive()
+        {
+            Assert.Equal(40, VolumeLevels.Snap(42));
+            Assert.Equal(45, VolumeLevels.Snap(43));
+            Assert.Equal(100, VolumeLevels.Move(95, 3));
+            Assert.Equal(0, VolumeLevels.Move(5, -2));
+            Assert.Equal(35, VolumeLevels.AtFraction(0.33f));
+            Assert.Equal(70, VolumeLevels.FromTenths(7));
+            Assert.Equal((1, 0, -1), (VolumeLevels.StepsFrom(0.5f), VolumeLevels.StepsFrom(0.005f), VolumeLevels.StepsFrom(-2f)));
+        }
+
+        [Fact]
+        public void ControlsLinesKeepOnlyTheDeviceInUse()
+        {
+            const string line = "W/Up / Left stick: walk · hold to run";
+            Assert.True(ControlsLine.Split(line, true, true, out var keys, out var action));
+            Assert.Equal(("W/Up / Left stick", "walk · hold to run"), (keys, action));
+            ControlsLine.Split(line, true, false, out keys, out action);
+            Assert.Equal(("W/Up", "walk · hold to run"), (keys, action));
+            ControlsLine.Split(line, false, true, out keys, out action);
+            Assert.Equal(("Left stick", "walk"), (keys, action));
+
+            Assert.False(ControlsLine.Split("Esc: menu", false, true, out _, out _));
+            Assert.True(ControlsLine.Split("Have fun", false, true, out keys, out action));
+            Assert.Null(keys);
+            Assert.Equal("Have fun", action);
+        }
+
+        sealed class Near : System.Collections.Generic.IEqualityComparer<(float, float)>
+        {
+            public bool Equals((float, float) a, (float, float) b) =>
+                System.Math.Abs(a.Item1 - b.Item1) < 0.001f && System.Math.Abs(a.Item2 - b.Item2) < 0.001f;
+            public int GetHashCode((float, float) value) => 0;
+        }
+    }
+}
