@@ -27,7 +27,9 @@ namespace DralaRia.Tests.Progression
             Assert.Equal(CharacterNameVerdict.Taken, flow.SubmitCharacterName("leo_7"));
             Assert.Equal(CharacterNameVerdict.Ok, flow.SubmitCharacterName("Ana9"));
             flow.ChooseGender(CharacterGender.Woman);
-            flow.ChooseLook(false);
+            flow.ChooseLook(true);
+            Assert.Equal(IntroFlow.Step.Modeling, flow.Current);
+            flow.FinishModeling();
             flow.ConfirmDescent(true);
             flow.Tick(IntroFlow.FarewellLineSeconds);
             flow.Tick(IntroFlow.FarewellLineSeconds);
