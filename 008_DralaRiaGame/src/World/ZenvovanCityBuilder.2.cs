@@ -43,7 +43,7 @@ namespace DralaRia.Game.World
                 }
             }
             // Tilted down toward the shore so the deck meets the ground behind the jetty start.
-            Shapes.Bevel("Ramp", transform, new Vector3(0f, 0.175f, -1.2f), new Vector3(3.2f, 0.15f, 3f), 0.04f, material, rotation: Quaternion.Euler(-9f, 0f, 0f));
+            Shapes.Bevel("Ramp", transform, new Vector3(0f, 0.175f, -1.2f), new Vector3(3.2f, 0.15f, 3f), 0.04f, material, localRotation: Quaternion.Euler(-9f, 0f, 0f));
             Transform transform2 = Shapes.Group("DockBell", transform, new Vector3(1f, 0.45f, num - 1.2f)).transform;
             for (int num6 = -1; num6 <= 1; num6 += 2)
             {
@@ -182,10 +182,10 @@ namespace DralaRia.Game.World
             Vector3 vector = this.OnGround(island.At(-22f, 0.8f)) + Vector3.up * 0.02f;
             NpcAppearance appearance = new NpcAppearance
             {
-                Body = this.ColourOf(keeper.Body),
-                Skin = this.ColourOf(keeper.Skin),
-                Hair = this.ColourOf(keeper.Hair),
-                Trousers = this.ColourOf(keeper.Trousers),
+                Body = ColourOf(keeper.Body),
+                Skin = ColourOf(keeper.Skin),
+                Hair = ColourOf(keeper.Hair),
+                Trousers = ColourOf(keeper.Trousers),
                 Goggles = false,
                 Height = keeper.Height,
                 Hat = keeper.Hat,
@@ -194,7 +194,7 @@ namespace DralaRia.Game.World
             };
             // The keeper faces the coast point toward the city; if that point is under the keeper,
             // the direction is near zero and ToCity is used instead.
-            Vector3 vector2 = this.Flat(island.Shape.PointAt(island.Centre + island.ToCity, island.Coast) - vector);
+            Vector3 vector2 = Flat(island.Shape.PointAt(island.Centre + island.ToCity, island.Coast) - vector);
             NpcFactory.Create(this._context, keeper.Id, keeper.NameKey, keeper.Dialogue, appearance, island.Root, vector, Quaternion.LookRotation((vector2.sqrMagnitude > 0.01f) ? vector2.normalized : island.ToCity));
             island.Take(vector, 2.5f);
             // Anchor pose recorded per island id; a rebuild of the same id replaces the earlier
@@ -319,7 +319,7 @@ namespace DralaRia.Game.World
             }
             vector = this.OnGround(vector);
             vector2 = this.OnGround(vector2);
-            Vector3 vector3 = this.Flat(vector2 - vector);
+            Vector3 vector3 = Flat(vector2 - vector);
             float num = vector3.magnitude;
             // Two islands with the same flat position would make the length zero here; the
             // division assumes distinct ends.
@@ -341,7 +341,7 @@ namespace DralaRia.Game.World
                 Quaternion quaternion = Quaternion.LookRotation(vector8.normalized, Vector3.up);
                 // Each deck piece is 0.08 longer than its segment so neighbouring pieces overlap
                 // across the bend with no visible gaps.
-                Shapes.Bevel("Deck", transform, vector7, new Vector3(3.6f, 0.2f, vector8.magnitude + 0.08f), 0.04f, material, rotation: quaternion);
+                Shapes.Bevel("Deck", transform, vector7, new Vector3(3.6f, 0.2f, vector8.magnitude + 0.08f), 0.04f, material, localRotation: quaternion);
                 for (int num5 = -1; num5 <= 1; num5 += 2)
                 {
                     Vector3 vector9 = vector7 + quaternion * new Vector3((float)num5 * 1.75f, 0.55f, 0f);
@@ -377,7 +377,7 @@ namespace DralaRia.Game.World
             {
                 return;
             }
-            this._timeWorlds.Add("present", new TimeWorlds.Landing(ZenvovanCityBuilder.TimeMachineArrival, this.FacingPlaza(ZenvovanCityBuilder.TimeMachineAt).eulerAngles.y, this._cityTimeShow));
+            this._timeWorlds.Add("present", new TimeWorlds.Landing(ZenvovanCityBuilder.TimeMachineArrival, FacingPlaza(ZenvovanCityBuilder.TimeMachineAt).eulerAngles.y, this._cityTimeShow));
             this._timeWorlds.Add("old_west", new TimeWorlds.Landing(ZenvovanCityBuilder.OldWestArrival, 0f, oldWest.MachineShow));
             // Both machines share the one registry, so each can send players to either era.
             this._cityTimeMachine.SetWorlds(this._timeWorlds);
