@@ -17,6 +17,17 @@ namespace DralaRia.Tests.Content
         }
 
         [Fact]
+        public void StringsLoadOverSpanishAndJoinArticles()
+        {
+            var spanish = LocalizationTable.FromJson("es", Shipped.Text("strings_es"));
+            var english = LocalizationTable.FromJson("en", Shipped.Text("strings_en"), spanish);
+
+            Assert.Equal("Llegando al menú del café", spanish.Format("ferry.arrive", spanish.Get("clue.menu.name")));
+            Assert.Equal("New place: Zennebex!", english.Format("discovery.new_place", "Zennebex"));
+            Assert.Equal(spanish.Get("ferry.arrive"), english.Get("ferry.arrive"));
+        }
+
+        [Fact]
         public void FirstNamesLoadAndTheLanguagesNamesMergeIn()
         {
             var names = ContentLoader.LoadFirstNames(Shipped.Text("names_es"));

@@ -9,13 +9,11 @@ namespace DralaRia.Tests.Content
         const char M = Contractions.Mark;
 
         [Fact]
-        public void TextFallsBackToSpanishAndJoinsArticlesWhenFormatted()
+        public void MissingKeysComposedPhrasesAndBadTemplates()
         {
             var spanish = LocalizationTable.FromJson("es", "{'go':'Vas a {0}.', 'hello':'Hola', 'place.park':'el parque', 'bad':'{0'}");
             var english = LocalizationTable.FromJson("en", "{'go':'You go to {0}.', 'go.place.park':'Off to the park!'}", spanish);
 
-            Assert.Equal("Vas al parque.", spanish.Format("go", spanish.Get("place.park")));
-            Assert.Equal("Hola", english.Get("hello"));
             Assert.Equal("#nothing", english.Get("nothing"));
             Assert.True(english.Has("hello"));
             Assert.Equal("Off to the park!", english.Compose("go", "place.park"));
