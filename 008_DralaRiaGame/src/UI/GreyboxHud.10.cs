@@ -1,46 +1,18 @@
 using System;
-using DralaRia.Core.Audio;
-using DralaRia.Core.Base;
-using DralaRia.Core.Content;
-using DralaRia.Core.Localization;
-using DralaRia.Core.Unity;
 using DralaRia.Dialogue;
 using DralaRia.Content;
 using DralaRia.Feedback;
-using DralaRia.Game.Audio;
-using DralaRia.Game.Controllers;
 using DralaRia.Game.Controls;
-using DralaRia.Game.Effects;
-using DralaRia.Game.Interfaces;
-using DralaRia.Game.Input;
-using DralaRia.Game.NPCs;
 using DralaRia.Game.Player;
-using DralaRia.Game.Scenes;
 using DralaRia.Progression;
 using DralaRia.MiniGames;
-using DralaRia.MiniGames.Bees;
 using DralaRia.MiniGames.Catch;
-using DralaRia.MiniGames.Cook;
-using DralaRia.MiniGames.Dentist;
-using DralaRia.MiniGames.Doctor;
-using DralaRia.MiniGames.Market;
-using DralaRia.MiniGames.Moles;
-using DralaRia.MiniGames.PaperPlane;
 using DralaRia.MiniGames.Piano;
-using DralaRia.MiniGames.Rhythm;
-using DralaRia.MiniGames.SmartReader;
-using DralaRia.MiniGames.Words;
 using DralaRia.Missions;
-using DralaRia.Missions.Steps;
 using DralaRia.Persistence;
-using DralaRia.Relationships;
-using DralaRia.Skills;
 using DralaRia.Stats;
-using DralaRia.World;
-using DralaRia.World.Objects;
 using UnityEngine;
 using UnityEngine.InputSystem.UI;
-using Works.Bellevex.Unity;
 
 namespace DralaRia.Game.UI;
 
@@ -75,16 +47,16 @@ public sealed partial class GreyboxHud : MonoBehaviour
         CatchRound round = game.Round;
         // Nothing past the status and progress is drawn while asking or during a rescue, or before
         // a round exists.
-        if (round == null || game.Current == CatchGame.Step.Asking || game.Current == CatchGame.Step.Rescue)
+        if (round == null || game.Current == CatchGame.Step.Waiting || game.Current == CatchGame.Step.Done)
         {
             return;
         }
 
         _cellText ??= new GUIStyle(_resultTitle) { fontSize = CatchTextSize };
         _catchAsk ??= new GUIStyle(_resultTitle) { fontSize = CatchAskSize, wordWrap = true, alignment = TextAnchor.MiddleCenter };
-        bool wells = game.Current == CatchGame.Step.Reach;
+        bool wells = game.Current == CatchGame.Step.Fishing;
         float y = body.y + CatchTopGap;
-        bool studying = game.Current == CatchGame.Step.Study;
+        bool studying = game.Current == CatchGame.Step.Studying;
         // The study step shows the study text only when a study key is set; otherwise it falls
         // back to the round prompt with its arguments.
         string ask = studying && !string.IsNullOrEmpty(round.StudyKey)
@@ -614,7 +586,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
         {
             _catchStep = game.Current;
             _catchStepAt = now;
-            if (game.Current == CatchGame.Step.Push)
+            if (game.Current == CatchGame.Step.Fishing)
             {
                 ArtSound.Play("fx.boing", LinkBurstLife, 0.7f, 0.06f);
             }

@@ -14,7 +14,7 @@ namespace DralaRia.Game.UI
             Color slot = Color.Lerp(_formatAccent, UnityEngine.Color.black, 0.45f);
 
             // A glowing coloured frame around the whole crate.
-            Panel(new Rect(bin.x - 6f, bin.y - 6f, bin.width + 12f, bin.height + 12f), highlight, soft: true);
+            Panel(new Rect(bin.x - 6f, bin.y - 6f, bin.width + 12f, bin.height + 12f), highlight, shadow: true);
 
             // The outer wall of the crate (darker front) and its partitions.
             Panel(bin, side, false);
@@ -40,17 +40,17 @@ namespace DralaRia.Game.UI
         void FallingCardPlain(Rect rect, Color rim)
         {
             // A glow in the rim colour behind the falling card.
-            Panel(new Rect(rect.x - 5f, rect.y - 5f, rect.width + 10f, rect.height + 10f), rim, soft: true);
+            Panel(new Rect(rect.x - 5f, rect.y - 5f, rect.width + 10f, rect.height + 10f), rim, shadow: true);
 
             // A plain white card.
-            Panel(rect, new Color(0.97f, 0.97f, 1f, 0.97f), soft: true);
+            Panel(rect, new Color(0.97f, 0.97f, 1f, 0.97f), shadow: true);
         }
         void DrawWoodTilePlain(Rect tile, bool lit)
         {
             Color face = lit ? Sun : Wood;
 
             // A dark shadow under the tile, then its face.
-            Panel(new Rect(tile.x, tile.y + 5f, tile.width, tile.height), WoodDark, soft: true);
+            Panel(new Rect(tile.x, tile.y + 5f, tile.width, tile.height), WoodDark, shadow: true);
             Panel(tile, face, false);
 
             // A few wavy grain lines across the face.
@@ -72,12 +72,12 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 
             FrogRound round = game.Round;
-            if (round == null || game.Current == FrogGame.Step.Idle || game.Current == FrogGame.Step.Earned)
+            if (round == null || game.Current == FrogGame.Step.Waiting || game.Current == FrogGame.Step.Done)
             {
                 return;
             }
 
-            bool hearing = game.Current == FrogGame.Step.Hearing;
+            bool hearing = game.Current == FrogGame.Step.Hopping;
             float top = body.y + 84f;
 
             // The countdown drains across the pond's width while the note is still to hear.
@@ -100,7 +100,7 @@ namespace DralaRia.Game.UI
 
             // The pond: a still-water window holding the lily pads.
             Rect pondArea = new Rect(body.x + 16f, top, body.width - 32f, Mathf.Max(220f, body.yMax - top - 76f - 18f));
-            Panel(new Rect(pondArea.x - 5f, pondArea.y - 5f, pondArea.width + 10f, pondArea.height + 10f), new Color(1f, 1f, 1f, 0.22f), soft: true);
+            Panel(new Rect(pondArea.x - 5f, pondArea.y - 5f, pondArea.width + 10f, pondArea.height + 10f), new Color(1f, 1f, 1f, 0.22f), shadow: true);
             Panel(pondArea, FrogWater);
 
             if (hearing)
@@ -167,7 +167,7 @@ namespace DralaRia.Game.UI
                     Vector2 core = new Vector2(centre.x, centre.y - (size * 0.34f));
                     Dot(new Rect(core.x - (apple * 1.1f), core.y - (apple * RightPopTime), apple, apple * LinkBurstLife), new Color(0.86f, 0.94f, 1f, RightPopTime));
                     Dot(new Rect(core.x + (apple * 0.1f), core.y - (apple * RightPopTime), apple, apple * LinkBurstLife), new Color(0.86f, 0.94f, 1f, RightPopTime));
-                    Dot(new Rect(core.x - (apple / 2f), core.y - (apple / 2f), apple, apple), game.Current == FrogGame.Step.Learned ? Sun : CellInk);
+                    Dot(new Rect(core.x - (apple / 2f), core.y - (apple / 2f), apple, apple), game.Current == FrogGame.Step.Right ? Sun : CellInk);
                 }
 
                 // The frog's head and eyes on its pad.
@@ -199,7 +199,7 @@ namespace DralaRia.Game.UI
 
             // A button to hear the pitch again.
             string replay = _text.Get("piano.again");
-            float width = PillSize(null, replay, _choice);
+            float width = PillSize(null, replay, _choice, 52f);
             Rect again = new Rect(body.center.x - (width / 2f), pondArea.yMax + 12f, width, 52f);
             Pill(again, null, replay, _choice, Ink, false);
             // Option 200 stands apart from the pad options, which run from 1 to the note count.
@@ -218,12 +218,12 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 
             FrogRound round = game.Round;
-            if (round == null || game.Current == FrogGame.Step.Idle || game.Current == FrogGame.Step.Earned)
+            if (round == null || game.Current == FrogGame.Step.Waiting || game.Current == FrogGame.Step.Done)
             {
                 return;
             }
 
-            bool hearing = game.Current == FrogGame.Step.Hearing;
+            bool hearing = game.Current == FrogGame.Step.Hopping;
             float now = Time.unscaledTime;
 
             // On each step change: a sound when hopping starts, and cleared particles when hearing starts.
@@ -236,7 +236,7 @@ namespace DralaRia.Game.UI
                     ArtSound.Play("fx.collect", LinkBurstLife, 1f, 0.06f);
                 }
 
-                if (game.Current == FrogGame.Step.Hearing)
+                if (game.Current == FrogGame.Step.Hopping)
                 {
                     ClearBits();
                 }
@@ -513,7 +513,7 @@ namespace DralaRia.Game.UI
             {
                 float width = Mathf.Min(body.width - 40f, 900f);
                 Rect drawn = new Rect(body.center.x - width / 2f, top, width, _upright ? 170f : 120f);
-                Panel(new Rect(drawn.x - 5f, drawn.y - 5f, drawn.width + 10f, drawn.height + 10f), _formatAccent, soft: true);
+                Panel(new Rect(drawn.x - 5f, drawn.y - 5f, drawn.width + 10f, drawn.height + 10f), _formatAccent, shadow: true);
                 Panel(drawn, Ink);
                 DrawPicture(new Rect(drawn.x + 10f, drawn.y + 8f, drawn.width - 20f, drawn.height - 16f), question.Picture);
                 top = drawn.yMax + 12f;
@@ -617,7 +617,7 @@ namespace DralaRia.Game.UI
                 Bar(new Rect(gateX + laneWidth / 2f - post, postTop, post, gateHeight), colour == Cell ? Rail : colour);
 
                 Rect sign = new Rect(gateX - laneWidth / 2f, postTop - (gateDepth * 0.5f), laneWidth, gateDepth);
-                Panel(new Rect(sign.x - 4f, sign.y - 4f, sign.width + 8f, sign.height + 8f), colour == Cell ? _formatAccent : colour, soft: true);
+                Panel(new Rect(sign.x - 4f, sign.y - 4f, sign.width + 8f, sign.height + 8f), colour == Cell ? _formatAccent : colour, shadow: true);
                 Panel(sign, new Color(0.97f, 0.97f, 1f, 0.98f), false);
                 Rect inner = new Rect(sign.x + 8f, sign.y + 4f, sign.width - 16f, sign.height - 8f);
                 if (numbered)
@@ -660,7 +660,7 @@ namespace DralaRia.Game.UI
             float runnerX = LaneX(Mathf.Clamp(answered && game.Chosen >= 0 ? game.Chosen : game.Selected, 0, count - 1), runnerDepth);
             // The runner jumps straight to its lane on the first draw and while listening, instead
             // of sliding there.
-            if (float.IsNaN(_gatesRunnerX) || game.Current == ChoiceGame.Step.Listening)
+            if (float.IsNaN(_gatesRunnerX) || game.Current == ChoiceGame.Step.Asking)
             {
                 _gatesRunnerX = runnerX;
             }

@@ -3,22 +3,11 @@ using System.Collections.Generic;
 using DralaRia.Content;
 using DralaRia.Dialogue.Runtime;
 using DralaRia.Game.Controls;
-using DralaRia.Game.Learning;
 using DralaRia.Missions.Runtime;
 using DralaRia.Missions.Definitions;
-using DralaRia.Missions.Phone;
 using DralaRia.Persistence;
-using DralaRia.MiniGames.Addition;
 using DralaRia.MiniGames.Area;
-using DralaRia.MiniGames.Circle;
 using DralaRia.MiniGames.Code;
-using DralaRia.MiniGames.Distance;
-using DralaRia.MiniGames.Money;
-using DralaRia.MiniGames.Monster;
-using DralaRia.MiniGames.Pattern;
-using DralaRia.MiniGames.Subtraction;
-using DralaRia.MiniGames.Time;
-using DralaRia.MiniGames.Weight;
 using DralaRia.Progression;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -48,7 +37,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
             // No board is drawn while the exercise is only offered, after it is done, or before a
             // task exists. Everything below may therefore read game.Task without a null check.
-            if (game.Current == AreaGame.Step.Offered || game.Current == AreaGame.Step.Done || game.Task == null)
+            if (game.Current == AreaGame.Step.Waiting || game.Current == AreaGame.Step.Done || game.Task == null)
             {
                 return;
             }
@@ -59,7 +48,7 @@ namespace DralaRia.Game.UI
             {
                 _areaStep = game.Current;
                 _areaStepAt = now;
-                if (game.Current == AreaGame.Step.Check || game.Current == AreaGame.Step.Draw)
+                if (game.Current == AreaGame.Step.Right || game.Current == AreaGame.Step.Painting)
                 {
                     ArtSound.Play("fx.splash", 0.6f, 1.0f, 0.06f);
                 }
@@ -100,8 +89,8 @@ namespace DralaRia.Game.UI
                     _areaSizeAt = now;
                 }
             }
-            bool painting = game.Current == AreaGame.Step.Paint;
-            bool checking = game.Current == AreaGame.Step.Check;
+            bool painting = game.Current == AreaGame.Step.Painting;
+            bool checking = game.Current == AreaGame.Step.Right;
             AreaTask task = game.Task;
 
             float topY = body.y + 70f;
@@ -197,7 +186,7 @@ namespace DralaRia.Game.UI
             }
             // In the Draw step, the task's target rectangle is outlined in task coordinates, drawn
             // as four bars over the grid.
-            if (game.Current == AreaGame.Step.Draw)
+            if (game.Current == AreaGame.Step.Painting)
             {
                 Rect outline = new Rect(board.x + task.X * cell, board.y + task.Y * cell, task.Width * cell, task.Height * cell);
                 float edge = Mathf.Max(6f, cell * MergeSlideTime);

@@ -1,22 +1,12 @@
 using DralaRia.Content;
-using DralaRia.Content.Runtime;
 using DralaRia.Feedback;
 using DralaRia.Game;
 using DralaRia.Game.Controls;
-using DralaRia.Game.NPCs;
 using DralaRia.Learning;
 using DralaRia.MiniGames.Catch;
-using DralaRia.MiniGames.DuelBeat;
 using DralaRia.MiniGames.Games;
-using DralaRia.MiniGames.Math;
-using DralaRia.MiniGames.Memory;
-using DralaRia.MiniGames.MolePoke;
 using DralaRia.MiniGames.Paddles;
-using DralaRia.MiniGames.Picross;
-using DralaRia.MiniGames.Quiz;
 using DralaRia.MiniGames.Raft;
-using DralaRia.MiniGames.Sequence;
-using DralaRia.MiniGames.Words;
 using DralaRia.Missions;
 using DralaRia.Progression;
 using DralaRia.Stats;
@@ -39,7 +29,7 @@ namespace DralaRia.Game.UI
             DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 
             CatchRound round = game.Round;
-            if (round == null || game.Current == RaftGame.Step.Idle || game.Current == RaftGame.Step.Launched) return;
+            if (round == null || game.Current == RaftGame.Step.Waiting || game.Current == RaftGame.Step.Done) return;
 
             if (_catchAsk == null)
                 _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
@@ -50,9 +40,9 @@ namespace DralaRia.Game.UI
             {
                 _raftStep = game.Current;
                 _raftStepAt = now;
-                if (game.Current == RaftGame.Step.Crashing) { ArtSound.Play("fx.thunk", 0.8f, 0.9f, 0.06f); ArtSound.Play("fx.collect", 0.8f, 1f, 0.06f); }
-                if (game.Current == RaftGame.Step.Clearing) ArtSound.Play(game.Sunk ? "fx.splash" : "fx.thunk", 0.9f, 0.75f, 0.06f);
-                if (game.Current == RaftGame.Step.Deciding) ClearBits();
+                if (game.Current == RaftGame.Step.Right) { ArtSound.Play("fx.thunk", 0.8f, 0.9f, 0.06f); ArtSound.Play("fx.collect", 0.8f, 1f, 0.06f); }
+                if (game.Current == RaftGame.Step.Wrong) ArtSound.Play(game.Sunk ? "fx.splash" : "fx.thunk", 0.9f, 0.75f, 0.06f);
+                if (game.Current == RaftGame.Step.Sailing) ClearBits();
             }
             // Bump sounds play only when the count rises; a drop (a new round resetting it) just
             // resyncs the seen count silently.
@@ -66,9 +56,9 @@ namespace DralaRia.Game.UI
                 _raftBumpsSeen = game.Bumps;
             }
             float age = now - _raftStepAt;
-            bool deciding = game.Current == RaftGame.Step.Deciding;
-            bool right = game.Current == RaftGame.Step.Crashing;
-            bool sunk = game.Current == RaftGame.Step.Clearing;
+            bool deciding = game.Current == RaftGame.Step.Sailing;
+            bool right = game.Current == RaftGame.Step.Right;
+            bool sunk = game.Current == RaftGame.Step.Wrong;
 
             float y = body.y + 74f;
             string ask = Resolve(round.PromptKey, round.PromptArgs);

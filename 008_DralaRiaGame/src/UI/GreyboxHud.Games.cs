@@ -2,20 +2,12 @@ using System;
 using DralaRia.Content;
 using DralaRia.Feedback;
 using DralaRia.Game.Controls;
-using DralaRia.MiniGames.Build;
 using DralaRia.MiniGames.Cave;
 using DralaRia.MiniGames.Catch;
-using DralaRia.MiniGames.Fill;
-using DralaRia.MiniGames.Flock;
-using DralaRia.MiniGames.Mixing;
 using DralaRia.MiniGames.Order;
 using DralaRia.MiniGames.Paddles;
-using DralaRia.MiniGames.Pairing;
-using DralaRia.MiniGames.Quiz;
 using DralaRia.MiniGames.Questions;
 using DralaRia.MiniGames.Runtime;
-using DralaRia.MiniGames.Timing;
-using DralaRia.MiniGames.Tokens;
 using UnityEngine;
 
 namespace DralaRia.Game.UI
@@ -43,7 +35,7 @@ namespace DralaRia.Game.UI
             // The locals turned, cave and cell are only assigned further down, before the grid is
             // drawn. SquareOf and SquareAt capture them, so neither may be called above that
             // point. The compiler's definite-assignment check enforces this.
-            if (game.Round is not { } round || game.Current == CaveGame.Step.Warming || game.Current == CaveGame.Step.Done)
+            if (game.Round is not { } round || game.Current == CaveGame.Step.Waiting || game.Current == CaveGame.Step.Done)
                 return; // The lead-in and after both read off the painted cave.
 
             _catchAsk ??= new GUIStyle(_resultTitle)
@@ -53,8 +45,8 @@ namespace DralaRia.Game.UI
             // A sound on entering a step.
             if (game.Current != _caveStep)
             {
-                if (game.Current == CaveGame.Step.Collecting) ArtSound.Play("fx.collect");
-                else if (game.Current == CaveGame.Step.Watching) ArtSound.Play(game.Eaten ? "fx.crunch" : "fx.thud");
+                if (game.Current == CaveGame.Step.Right) ArtSound.Play("fx.collect");
+                else if (game.Current == CaveGame.Step.Wrong) ArtSound.Play(game.Eaten ? "fx.crunch" : "fx.thud");
                 _caveStep = game.Current;
                 _caveStepAt = now;
             }
@@ -64,9 +56,9 @@ namespace DralaRia.Game.UI
             // bursts and remembered positions change only on the repaint pass, so each fires once
             // per frame.
             var firing = Event.current.type == EventType.Repaint;
-            var choosing = game.Current == CaveGame.Step.Firing;
-            var hit = game.Current == CaveGame.Step.Watching;
-            var won = game.Current == CaveGame.Step.Collecting;
+            var choosing = game.Current == CaveGame.Step.Walking;
+            var hit = game.Current == CaveGame.Step.Wrong;
+            var won = game.Current == CaveGame.Step.Right;
             var good = game.Good;
 
             var top = body.y + 74f;
@@ -433,11 +425,11 @@ namespace DralaRia.Game.UI
                 _lightsDressed = MiniBackdrop(body, LightsArt, "background");
                 return _lightsDressed;
             }
-            if (format is not (ChoiceGame.Format.Question or ChoiceGame.Format.Pictures
-                or ChoiceGame.Format.Path or ChoiceGame.Format.Lights)) return false;
+            if (format is not (ChoiceGame.Format.Belt or ChoiceGame.Format.Bins
+                or ChoiceGame.Format.Gates or ChoiceGame.Format.Card)) return false;
             if (MiniArt.Get(ChoiceArt, "card") == null) return false;
             _choiceDressed = MiniBackdrop(body, ChoiceArt,
-                format == ChoiceGame.Format.Lights ? "background" : "room");
+                format == ChoiceGame.Format.Card ? "background" : "room");
             if (_choiceDressed) ChoiceSounds(game, format);
             return _choiceDressed;
         }
@@ -448,16 +440,16 @@ namespace DralaRia.Game.UI
             // Layout and input passes skip the sound logic, so a step change is seen exactly once.
             if (Event.current.type != EventType.Repaint) return; // Once per frame, on the repaint.
             var now = Time.unscaledTime;
-            var struck = game.Current is ChoiceGame.Step.Chosen or ChoiceGame.Step.Done;
+            var struck = game.Current is ChoiceGame.Step.Right or ChoiceGame.Step.Done;
             if (game.Current != _choiceStep)
             {
                 _choiceStep = game.Current;
                 _choiceStepAt = now;
-                if (struck && format == ChoiceGame.Format.Question) ArtSound.Play("fx.thunk", 0.6f);
-                if (struck && format == ChoiceGame.Format.Pictures) ArtSound.Play("fx.plop", 0.8f);
-                if (struck && format == ChoiceGame.Format.Path) ArtSound.Play("fx.tock", 0.6f);
+                if (struck && format == ChoiceGame.Format.Belt) ArtSound.Play("fx.thunk", 0.6f);
+                if (struck && format == ChoiceGame.Format.Bins) ArtSound.Play("fx.plop", 0.8f);
+                if (struck && format == ChoiceGame.Format.Gates) ArtSound.Play("fx.tock", 0.6f);
             }
-            if (format == ChoiceGame.Format.Question && game.Current == ChoiceGame.Step.Resolving)
+            if (format == ChoiceGame.Format.Belt && game.Current == ChoiceGame.Step.Right)
             {
                 // Each time the rounded belt position changes, one window has passed the pointer.
                 // The -1 sentinel stops a tock on the first frame of resolving.

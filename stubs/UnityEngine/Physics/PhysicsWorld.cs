@@ -42,7 +42,7 @@ namespace UnityStandIn
 
     internal static class PhysicsWorld
     {
-        static readonly List<Collider> s_Colliders = new List<Collider>();
+        static readonly HashSet<Collider> s_Colliders = new HashSet<Collider>();
         static readonly List<Rigidbody> s_Bodies = new List<Rigidbody>();
         static readonly List<Joint> s_Joints = new List<Joint>();
         static readonly HashSet<(int, int)> s_Ignored = new HashSet<(int, int)>();
@@ -50,8 +50,106 @@ namespace UnityStandIn
         static Dictionary<(Collider, Collider), Collision> s_Contacts = new Dictionary<(Collider, Collider), Collision>();
         static readonly Dictionary<Rigidbody, int> s_Still = new Dictionary<Rigidbody, int>();
 
-        internal static void Add(Collider c) => s_Colliders.Add(c);
-        internal static void Remove(Collider c) => s_Colliders.Remove(c);
+        internal static void Add(Collider c)
+        {
+            s_Colliders.Add(c);
+            c.gameObject.m_ColliderCount++;
+            s_Stale.Add(c);
+        }
+
+        internal static void Remove(Collider c)
+        {
+            if (!s_Colliders.Remove(c)) return;
+            c.gameObject.m_ColliderCount--;
+            s_Stale.Remove(c);
+            Unlink(c);
+        }
+
+        // ------------------------------------------------------------ the grid
+        // Colliders sit in the cells of a 16 m grid over x and z that their bounds cover (a very
+        // large one in a list of its own). A collider whose transform or settings changed is put
+        // back in its cells before the next query.
+
+        const float CellSize = 16f;
+        static readonly HashSet<Collider> s_Stale = new HashSet<Collider>();
+        static readonly Dictionary<long, List<Collider>> s_Cells = new Dictionary<long, List<Collider>>();
+        static readonly List<Collider> s_Large = new List<Collider>();
+        static int s_QueryStamp;
+
+        internal static void MarkStale(GameObject go)
+        {
+            foreach (var c in go.m_Components)
+                if (c is Collider collider && !collider.m_Destroyed) s_Stale.Add(collider);
+        }
+
+        internal static void MarkStale(Collider c)
+        {
+            if (s_Colliders.Contains(c)) s_Stale.Add(c);
+        }
+
+        static long Key(int x, int z) => ((long)x << 32) ^ (uint)z;
+
+        static void Unlink(Collider c)
+        {
+            if (c.m_InLarge) { s_Large.Remove(c); c.m_InLarge = false; }
+            if (!c.m_InCells) return;
+            var (x0, x1, z0, z1) = c.m_Cells;
+            for (int x = x0; x <= x1; x++)
+                for (int z = z0; z <= z1; z++)
+                    if (s_Cells.TryGetValue(Key(x, z), out var list)) list.Remove(c);
+            c.m_InCells = false;
+        }
+
+        static (int, int, int, int) Range(Bounds b) =>
+            ((int)Math.Floor(b.min.x / CellSize), (int)Math.Floor(b.max.x / CellSize), (int)Math.Floor(b.min.z / CellSize), (int)Math.Floor(b.max.z / CellSize));
+
+        static void Flush()
+        {
+            if (s_Stale.Count == 0) return;
+            var stale = new Collider[s_Stale.Count];
+            s_Stale.CopyTo(stale);
+            s_Stale.Clear();
+            foreach (var c in stale)
+            {
+                if (c.m_Destroyed || c.m_GameObject == null) { Unlink(c); continue; }
+                var (x0, x1, z0, z1) = Range(Shape.Of(c).Bounds);
+                // Most moves (a turning fan) stay in the same cells.
+                if (c.m_InCells && c.m_Cells == (x0, x1, z0, z1)) continue;
+                Unlink(c);
+                if ((long)(x1 - x0 + 1) * (z1 - z0 + 1) > 64) { s_Large.Add(c); c.m_InLarge = true; continue; }
+                for (int x = x0; x <= x1; x++)
+                    for (int z = z0; z <= z1; z++)
+                    {
+                        if (!s_Cells.TryGetValue(Key(x, z), out var list)) s_Cells[Key(x, z)] = list = new List<Collider>();
+                        list.Add(c);
+                    }
+                c.m_Cells = (x0, x1, z0, z1);
+                c.m_InCells = true;
+            }
+        }
+
+        /// <summary>The colliders whose cells meet the box (each once); their shapes are checked by the caller.</summary>
+        static List<Collider> Near(Bounds area)
+        {
+            Flush();
+            var found = new List<Collider>();
+            if (++s_QueryStamp == int.MaxValue) s_QueryStamp = 1;
+            foreach (var c in s_Large)
+                if (c.m_QueryStamp != s_QueryStamp) { c.m_QueryStamp = s_QueryStamp; found.Add(c); }
+            var (x0, x1, z0, z1) = Range(area);
+            if ((long)(x1 - x0 + 1) * (z1 - z0 + 1) > 4096)
+            {
+                foreach (var c in s_Colliders)
+                    if (c.m_QueryStamp != s_QueryStamp) { c.m_QueryStamp = s_QueryStamp; found.Add(c); }
+                return found;
+            }
+            for (int x = x0; x <= x1; x++)
+                for (int z = z0; z <= z1; z++)
+                    if (s_Cells.TryGetValue(Key(x, z), out var list))
+                        foreach (var c in list)
+                            if (c.m_QueryStamp != s_QueryStamp) { c.m_QueryStamp = s_QueryStamp; found.Add(c); }
+            return found;
+        }
         internal static void Add(Rigidbody b) => s_Bodies.Add(b);
         internal static void Remove(Rigidbody b) { s_Bodies.Remove(b); s_Still.Remove(b); }
         internal static void Add(Joint j) => s_Joints.Add(j);
@@ -65,7 +163,7 @@ namespace UnityStandIn
             if (body != null) body.m_Sleeping = false;
         }
 
-        static Collider[] s_StepColliders = new Collider[0];
+
 
         static (int, int) Pair(Collider a, Collider b)
         {
@@ -103,7 +201,7 @@ namespace UnityStandIn
             var sweep = new Bounds(origin, Vector3.one * radius * 2f);
             sweep.Encapsulate(origin + dir * reach);
             sweep.Expand(radius * 2f + 0.01f);
-            foreach (var c in s_Colliders.ToArray())
+            foreach (var c in Near(sweep))
             {
                 if (!Passes(c, mask, qti)) continue;
                 Shape s = Shape.Of(c);
@@ -133,7 +231,7 @@ namespace UnityStandIn
         internal static List<Collider> Overlap(Query q, int mask, QueryTriggerInteraction qti, int limit = int.MaxValue)
         {
             var found = new List<Collider>();
-            foreach (var c in s_Colliders.ToArray())
+            foreach (var c in Near(q.bounds))
             {
                 if (found.Count >= limit) break;
                 if (!Passes(c, mask, qti)) continue;
@@ -270,13 +368,12 @@ namespace UnityStandIn
                 body.m_Force = Vector3.zero;
                 body.m_Torque = Vector3.zero;
 
-                t.position += v * dt;
+                t.position += Sweep(body, v * dt);
                 float turn = w.magnitude * dt * Mathf.Rad2Deg;
                 if (turn > 1e-5f) t.rotation = Quaternion.AngleAxis(turn, w.normalized) * t.rotation;
             }
 
             var contacts = new Dictionary<(Collider, Collider), Collision>();
-            s_StepColliders = s_Colliders.ToArray();
             foreach (var body in bodies)
             {
                 if (body.m_Destroyed || body.isKinematic || body.m_Sleeping || !body.gameObject.activeInHierarchy) continue;
@@ -341,6 +438,37 @@ namespace UnityStandIn
         static int Count(float half, float r) => Math.Min(4, Math.Max(1, (int)Math.Ceiling((half - r) * 2f / (r * 1.5f)) + 1));
         static float Along(float half, float r, int i, int n) => n == 1 ? 0f : -(half - r) + (half - r) * 2f * i / (n - 1);
 
+        /// <summary>
+        /// A fast body stops where its spheres first meet a solid collider on the way (a little
+        /// inside it, so the contact is felt), rather than passing through thin ground.
+        /// </summary>
+        static Vector3 Sweep(Rigidbody body, Vector3 delta)
+        {
+            float length = delta.magnitude;
+            List<(Collider, Vector3, float)> spheres = Spheres(body);
+            if (spheres.Count == 0) return delta;
+            float smallest = float.MaxValue;
+            foreach (var (_, _, r) in spheres) smallest = Math.Min(smallest, r);
+            if (length < smallest * 0.5f) return delta;
+            Vector3 dir = delta / length;
+            float allowed = length;
+            foreach (var (own, p, r) in spheres)
+            {
+                var swept = new Bounds(p, Vector3.one * r * 2f);
+                swept.Encapsulate(p + delta);
+                swept.Expand(r);
+                foreach (var other in Near(swept))
+                {
+                    if (!other.Live || other.isTrigger || other.attachedRigidbody == body) continue;
+                    if (s_Ignored.Count > 0 && s_Ignored.Contains(Pair(own, other))) continue;
+                    Shape s = Shape.Of(other);
+                    if (!s.Bounds.Intersects(swept)) continue;
+                    if (s.March(p, r, dir, allowed, null, out float d, out _, out bool started) && !started) allowed = Math.Min(allowed, d);
+                }
+            }
+            return dir * Math.Min(length, allowed + 0.02f);
+        }
+
         /// <summary>Pushes the body out of every solid collider it sinks into and takes away the speed into them.</summary>
         static void Resolve(Rigidbody body, float dt, Dictionary<(Collider, Collider), Collision> contacts)
         {
@@ -353,7 +481,7 @@ namespace UnityStandIn
                 foreach (var (_, p, r) in spheres) { area.Encapsulate(p + Vector3.one * r); area.Encapsulate(p - Vector3.one * r); }
                 Vector3 push = Vector3.zero;
                 bool any = false;
-                foreach (var other in s_StepColliders)
+                foreach (var other in Near(area))
                 {
                     if (!other.Live || other.isTrigger) continue;
                     Rigidbody otherBody = other.attachedRigidbody;
@@ -436,7 +564,11 @@ namespace UnityStandIn
             else s_Still.Remove(body);
         }
 
-        /// <summary>A joint keeps its body where it was against the connected body (a locked one also keeps its turn).</summary>
+        /// <summary>
+        /// A joint holds its anchor on the connected anchor (on the connected body, or in the world)
+        /// along each locked axis, and a joint whose turns are all locked keeps the turn it had
+        /// against the connected body when it was made. A pull beyond breakForce breaks it.
+        /// </summary>
         static void HoldJoints(float dt)
         {
             foreach (var joint in s_Joints.ToArray())
@@ -446,32 +578,56 @@ namespace UnityStandIn
                 Rigidbody to = joint.connectedBody;
                 if (own == null) continue;
                 Transform t = own.transform;
+                Quaternion toRotation = to != null ? to.transform.rotation : Quaternion.identity;
                 if (!joint.m_HasPose || !ReferenceEquals(joint.m_PoseBody, to))
                 {
                     joint.m_HasPose = true;
                     joint.m_PoseBody = to;
-                    joint.m_LocalPosition = to != null ? to.transform.InverseTransformPoint(t.position) : t.position;
-                    joint.m_LocalRotation = to != null ? Quaternion.Inverse(to.transform.rotation) * t.rotation : t.rotation;
+                    joint.m_Steps = 0;
+                    joint.m_LocalRotation = Quaternion.Inverse(toRotation) * t.rotation;
+                    if (joint.autoConfigureConnectedAnchor)
+                    {
+                        Vector3 here = t.TransformPoint(joint.anchor);
+                        joint.connectedAnchor = to != null ? to.transform.InverseTransformPoint(here) : here;
+                    }
+                }
+                joint.m_Steps++;
+
+                var configurable = joint as ConfigurableJoint;
+                Vector3 target = to != null ? to.transform.TransformPoint(joint.connectedAnchor) : joint.connectedAnchor;
+                Vector3 error = target - t.TransformPoint(joint.anchor);
+                Vector3 toVelocity = to != null ? to.m_Velocity : Vector3.zero;
+                if (configurable != null)
+                {
+                    // Only the locked axes of the joint's frame are held.
+                    Vector3 x = t.rotation * joint.axis.normalized;
+                    Vector3 y = t.rotation * configurable.secondaryAxis.normalized;
+                    Vector3 z = Vector3.Cross(x, y).normalized;
+                    y = Vector3.Cross(z, x).normalized;
+                    Vector3 held = Vector3.zero, relative = own.m_Velocity - toVelocity, keep = own.m_Velocity;
+                    if (configurable.xMotion == ConfigurableJointMotion.Locked) { held += x * Vector3.Dot(error, x); keep -= x * Vector3.Dot(relative, x); }
+                    if (configurable.yMotion == ConfigurableJointMotion.Locked) { held += y * Vector3.Dot(error, y); keep -= y * Vector3.Dot(relative, y); }
+                    if (configurable.zMotion == ConfigurableJointMotion.Locked) { held += z * Vector3.Dot(error, z); keep -= z * Vector3.Dot(relative, z); }
+                    error = held;
+                    if (!own.isKinematic) own.m_Velocity = keep;
+                }
+                else if (!own.isKinematic) own.m_Velocity = toVelocity;
+
+                // The first steps pull the body onto the anchor; only later pulls count toward breaking.
+                if (joint.m_Steps > 10 && error.magnitude * own.mass / (dt * dt) > joint.breakForce)
+                {
+                    Object.Destroy(joint);
                     continue;
                 }
-                var configurable = joint as ConfigurableJoint;
-                bool holdPosition = configurable == null || configurable.PositionLocked;
-                bool holdRotation = configurable != null && configurable.RotationLocked;
-                if (configurable != null && !holdPosition && !holdRotation) continue;
-                Vector3 target = to != null ? to.transform.TransformPoint(joint.m_LocalPosition) : joint.m_LocalPosition;
-                if (holdPosition)
+                if (error.sqrMagnitude > 1e-12f && !own.isKinematic)
                 {
-                    Vector3 error = target - t.position;
-                    float force = error.magnitude * own.mass / (dt * dt);
-                    if (force > joint.breakForce) { Object.Destroy(joint); continue; }
-                    t.position = target;
-                    if (!own.isKinematic) own.m_Velocity = to != null ? to.m_Velocity : Vector3.zero;
+                    t.position += error;
                     own.m_Sleeping = false;
                 }
-                if (holdRotation)
+                if (configurable != null && configurable.RotationLocked && !own.isKinematic)
                 {
-                    t.rotation = to != null ? to.transform.rotation * joint.m_LocalRotation : joint.m_LocalRotation;
-                    if (!own.isKinematic) own.m_AngularVelocity = to != null ? to.m_AngularVelocity : Vector3.zero;
+                    t.rotation = toRotation * joint.m_LocalRotation;
+                    own.m_AngularVelocity = to != null ? to.m_AngularVelocity : Vector3.zero;
                 }
             }
         }
@@ -513,40 +669,35 @@ namespace UnityStandIn
         static void SendTriggers()
         {
             var now = new HashSet<(Collider, Collider)>();
-            Collider[] all = s_Colliders.ToArray();
-            var movers = new List<(Collider, List<(Collider, Vector3, float)>, Bounds)>();
-            foreach (var c in all)
+            var movers = new List<Collider>();
+            foreach (var body in s_Bodies.ToArray())
             {
-                if (!c.Live || c.attachedRigidbody == null) continue;
-                var spheres = new List<(Collider, Vector3, float)>();
-                AddSpheres(c, spheres);
-                movers.Add((c, spheres, Shape.Of(c).Bounds));
+                if (body.m_Destroyed || !body.gameObject.activeInHierarchy) continue;
+                foreach (var c in body.GetComponentsInChildren<Collider>())
+                    if (c.Live && c.attachedRigidbody == body) movers.Add(c);
             }
-            foreach (var trigger in all)
+            foreach (var mover in movers)
             {
-                if (!trigger.Live || !trigger.isTrigger) continue;
-                Shape s = Shape.Of(trigger);
-                Rigidbody triggerBody = trigger.attachedRigidbody;
-                foreach (var (other, spheres, bounds) in movers)
+                Rigidbody moverBody = mover.attachedRigidbody;
+                Bounds bounds = Shape.Of(mover).Bounds;
+                List<(Collider, Vector3, float)> spheres = null;
+                foreach (var other in Near(bounds))
                 {
-                    if (ReferenceEquals(other, trigger) || !bounds.Intersects(s.Bounds)) continue;
-                    if (triggerBody != null && other.attachedRigidbody == triggerBody) continue;
-                    if (now.Contains((trigger, other))) continue;
+                    if (ReferenceEquals(other, mover) || !other.Live) continue;
+                    // The mover meets a trigger, or (being a trigger) a collider that stands still.
+                    Collider trigger;
+                    if (other.isTrigger) trigger = other;
+                    else if (mover.isTrigger && other.attachedRigidbody == null) trigger = mover;
+                    else continue;
+                    Collider entering = ReferenceEquals(trigger, mover) ? other : mover;
+                    if (trigger.attachedRigidbody != null && trigger.attachedRigidbody == entering.attachedRigidbody) continue;
+                    if (now.Contains((trigger, entering))) continue;
+                    Shape s = Shape.Of(other);
+                    if (!s.Bounds.Intersects(bounds)) continue;
+                    if (spheres == null) { spheres = new List<(Collider, Vector3, float)>(); AddSpheres(mover, spheres); }
                     List<int> near = s.kind == Shape.Kind.Mesh ? s.Candidates(bounds) : null;
                     foreach (var (_, p, r) in spheres)
-                        if (s.Distance(p, near) <= r) { now.Add((trigger, other)); break; }
-                }
-                if (triggerBody == null) continue;
-                // A trigger that moves with a body also meets the still colliders.
-                foreach (var other in all)
-                {
-                    if (!other.Live || ReferenceEquals(other, trigger) || other.attachedRigidbody != null || !Shape.Of(other).Bounds.Intersects(s.Bounds)) continue;
-                    var spheres = new List<(Collider, Vector3, float)>();
-                    AddSpheres(trigger, spheres);
-                    Shape os = Shape.Of(other);
-                    List<int> near = os.kind == Shape.Kind.Mesh ? os.Candidates(s.Bounds) : null;
-                    foreach (var (_, p, r) in spheres)
-                        if (os.Distance(p, near) <= r) { now.Add((trigger, other)); break; }
+                        if (s.Distance(p, near) <= r) { now.Add((trigger, entering)); break; }
                 }
             }
             HashSet<(Collider, Collider)> before = s_Triggers;
