@@ -58,6 +58,11 @@ namespace DralaRia.Tests.Game
 
             Assert.NotNull(player);
             Assert.False(player.GetComponent<KawaiiAvatar>().IsBoy);
+
+            // The world is taken down again, so a later test starts from an empty scene.
+            foreach (var t in Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+                if (t != null && t.parent == null) Object.Destroy(t.gameObject);
+            Engine.RunFrame(0.05f);
         }
     }
 }
