@@ -1,6 +1,11 @@
+using System;
+using System.Linq;
 using DralaRia.MiniGames.Area;
+using DralaRia.MiniGames.Glide;
 using DralaRia.MiniGames.Hop;
+using DralaRia.MiniGames.Rope;
 using DralaRia.MiniGames.Stand;
+using DralaRia.MiniGames.Till;
 using Xunit;
 
 namespace DralaRia.Tests.MiniGames
@@ -61,6 +66,67 @@ namespace DralaRia.Tests.MiniGames
             Assert.True(game.Paint());
             Assert.Equal(AreaGame.Step.Wrong, game.Current);
             Minis.Finished(game, 1, 1);
+        }
+
+        [Fact]
+        public void PayingTheExactAmountIsRightAndGoingOverWrong()
+        {
+            var game = Minis.Start<TillGame>(Minis.Factory(), "till.pay");
+            Minis.TickUntil(game, () => game.Current == TillGame.Step.Paying);
+            foreach (int piece in TillMaker.Fewest(game.Round.Target, game.Round.Drawer)) game.Put(game.Round.Drawer.IndexOf(piece));
+            Assert.Equal(TillGame.Step.Right, game.Current);
+            Minis.TickUntil(game, () => game.Current == TillGame.Step.Paying);
+            int biggest = game.Round.Drawer.IndexOf(game.Round.Drawer.Max());
+            while (game.Current == TillGame.Step.Paying) game.Put(biggest);
+            Assert.Equal(TillGame.Step.Wrong, game.Current);
+            Minis.Finished(game, 1, 1);
+        }
+
+        [Fact]
+        public void GlidingOntoTheAskedSquareIsRightAndOntoAnotherWrong()
+        {
+            var game = Minis.Start<GlideGame>(Minis.Factory(), "glide.line");
+            Glide(game, true);
+            Glide(game, false);
+            Minis.Finished(game, 1, 1);
+        }
+
+        static void Glide(GlideGame game, bool right)
+        {
+            int answered = game.StepsAnswered;
+            Minis.TickUntil(game, () => game.Current == GlideGame.Step.Falling);
+            int cell = right ? game.Target.Cell : game.Target.Cell == 0 ? 1 : game.Target.Cell - 1;
+            for (int frame = 0; frame < 50000 && game.StepsAnswered == answered; frame++)
+            {
+                game.Go();
+                if (frame % 10 == 0 && Math.Abs(game.X - cell) > 0.3) game.Push(Math.Sign(cell - game.X));
+                game.Tick(0.02);
+            }
+            Assert.Equal(right ? GlideGame.Step.Right : GlideGame.Step.Wrong, game.Current);
+        }
+
+        [Fact]
+        public void LettingGoInTheReleaseWindowLandsInTheMouthAndAtRestThreeTimesMisses()
+        {
+            var game = Minis.Start<RopeGame>(Minis.Factory(), RopeGame.Kind_);
+            Swing(game, true);
+            Swing(game, false);
+            Minis.Finished(game, 1, 1);
+        }
+
+        static void Swing(RopeGame game, bool right)
+        {
+            int answered = game.StepsAnswered;
+            double swung = 0;
+            for (int frame = 0; frame < 100000 && game.StepsAnswered == answered; frame++)
+            {
+                if (game.Current == RopeGame.Step.Swinging && game.Holding == 2) { game.Cut(1 - game.Round.Keep); swung = 0; }
+                else if (game.Current == RopeGame.Step.Swinging && (!right || swung >= game.Round.Best)) game.Cut(game.Selected);
+                if (game.Current != RopeGame.Step.Swinging) swung = 0;
+                game.Tick(RopeMaker.StepSeconds);
+                swung += RopeMaker.StepSeconds;
+            }
+            Assert.Equal(right ? RopeGame.Step.Right : RopeGame.Step.Wrong, game.Current);
         }
     }
 }
