@@ -3,6 +3,7 @@ using System.Linq;
 using DralaRia.MiniGames.Area;
 using DralaRia.MiniGames.Glide;
 using DralaRia.MiniGames.Hop;
+using DralaRia.MiniGames.Land;
 using DralaRia.MiniGames.Rope;
 using DralaRia.MiniGames.Stand;
 using DralaRia.MiniGames.Till;
@@ -127,6 +128,32 @@ namespace DralaRia.Tests.MiniGames
                 swung += RopeMaker.StepSeconds;
             }
             Assert.Equal(right ? RopeGame.Step.Right : RopeGame.Step.Wrong, game.Current);
+        }
+
+        [Fact]
+        public void FencingInAsManySquaresAsTheInterestEarnsIsRightAndOneMoreWrong()
+        {
+            var game = Minis.Start<LandGame>(Minis.Factory(), LandGame.Kind_);
+            Fence(game, game.Ask.Coins);
+            Assert.Equal(LandGame.Step.Right, game.Current);
+            Minis.TickUntil(game, () => game.Current == LandGame.Step.Walking);
+            Fence(game, game.Ask.Coins + 1);
+            Assert.Equal(LandGame.Step.Wrong, game.Current);
+            Minis.Finished(game, 1, 1);
+        }
+
+        /// <summary>Fences in whole columns from the left, top down, then the rest of the next one.</summary>
+        static void Fence(LandGame game, int squares)
+        {
+            for (int column = 1; squares > 0 && game.Current == LandGame.Step.Walking; column++)
+            {
+                while (game.X < column) game.Move(1, 0);
+                int down = Math.Min(squares, LandGame.Side);
+                for (int i = 0; i < down; i++) game.Move(0, 1);
+                game.Move(-1, 0);
+                while (game.Y > 0 && game.Current == LandGame.Step.Walking) game.Move(0, -1);
+                squares -= down;
+            }
         }
     }
 }
