@@ -32,7 +32,7 @@ namespace DralaRia.Tests.MiniGames
         public static readonly string[] BankSets =
         {
             "rivers_mountains", "prehistory", "planets", "landscapes", "flags", "capitals", "antonyms",
-            "fair_play", "voice", "en_dialogue", "rome", "egypt", "continents", "animals",
+            "fair_play", "voice", "en_dialogue", "rome", "egypt", "continents", "animals", "materials",
         };
 
         public static QuestionBank Bank()
