@@ -11,6 +11,7 @@ using DralaRia.MiniGames.Mines;
 using DralaRia.MiniGames.Nono;
 using DralaRia.MiniGames.Pantry;
 using DralaRia.MiniGames.Pieces;
+using DralaRia.MiniGames.Games;
 using Xunit;
 
 namespace DralaRia.Tests.MiniGames
@@ -238,6 +239,68 @@ namespace DralaRia.Tests.MiniGames
             game.Drop();
             Assert.Equal(PiecesGame.Step.Wrong, game.Current);
             Minis.Finished(game, 1, 1);
+        }
+
+        [Fact]
+        public void SlidingThePipesBackFillsTheTankAndIdleSlidesRunOutOfMoves()
+        {
+            var game = Minis.Start<SlideGame>(Minis.Factory(), "slide");
+            foreach (var (dx, dy) in Unscramble(game)) Assert.True(game.Slide(dx, dy));
+            Assert.Equal(SlideGame.Step.Filled, game.Current);
+
+            Minis.TickUntil(game, () => game.Current == SlideGame.Step.Sliding);
+            var (x, y) = Ways.First(w => game.Slide(w.Item1, w.Item2));
+            while (game.Current == SlideGame.Step.Sliding) { game.Slide(-x, -y); (x, y) = (-x, -y); }
+            Assert.Equal(SlideGame.Step.OutOfMoves, game.Current);
+            Minis.Finished(game, 1, 1);
+        }
+
+        static readonly (int, int)[] Ways = { (1, 0), (-1, 0), (0, 1), (0, -1) };
+
+        /// <summary>The fewest slides that fill the tank, found on a copy of the board's pipes.</summary>
+        static List<(int, int)> Unscramble(SlideGame game)
+        {
+            int w = game.Width, h = game.Height;
+            var tiles = Enumerable.Range(0, w * h).Select(i => game.Tile(i % w, i / w)).ToArray();
+            int start = game.Board.HoleX + game.Board.HoleY * w;
+            var seen = new HashSet<string> { start + ":" + string.Join(",", tiles) };
+            var queue = new Queue<(int[] Tiles, int Hole, List<(int, int)> Moves)>();
+            queue.Enqueue((tiles, start, new List<(int, int)>()));
+            while (queue.Count > 0)
+            {
+                var (board, hole, moves) = queue.Dequeue();
+                if (Filled(board, w, h, game.SourceRow, game.TankRow)) return moves;
+                foreach (var (dx, dy) in Ways)
+                {
+                    int x = hole % w - dx, y = hole / w - dy;
+                    if (x < 0 || y < 0 || x >= w || y >= h || moves.Count >= game.MovesLeft) continue;
+                    var next = (int[])board.Clone();
+                    (next[hole], next[x + y * w]) = (next[x + y * w], 0);
+                    if (seen.Add(x + y * w + ":" + string.Join(",", next))) queue.Enqueue((next, x + y * w, moves.Append((dx, dy)).ToList()));
+                }
+            }
+            throw new InvalidOperationException("No way to fill the tank.");
+        }
+
+        static bool Filled(int[] tiles, int w, int h, int source, int tank)
+        {
+            int[] open = { SlideBoard.North, SlideBoard.East, SlideBoard.South, SlideBoard.West }, dx = { 0, 1, 0, -1 }, dy = { -1, 0, 1, 0 };
+            var wet = new bool[tiles.Length];
+            var queue = new Queue<int>();
+            if ((tiles[source * w] & SlideBoard.West) != 0) { wet[source * w] = true; queue.Enqueue(source * w); }
+            while (queue.Count > 0)
+            {
+                int cell = queue.Dequeue();
+                for (int d = 0; d < 4; d++)
+                {
+                    int x = cell % w + dx[d], y = cell / w + dy[d];
+                    if ((tiles[cell] & open[d]) == 0 || x < 0 || y < 0 || x >= w || y >= h) continue;
+                    int next = x + y * w;
+                    if (!wet[next] && (tiles[next] & open[(d + 2) % 4]) != 0) { wet[next] = true; queue.Enqueue(next); }
+                }
+            }
+            int end = w - 1 + tank * w;
+            return wet[end] && (tiles[end] & SlideBoard.East) != 0;
         }
     }
 }
