@@ -48,7 +48,8 @@ namespace DralaRia.Tests.MiniGames
             var list = new WordList();
             foreach (var split in new[] { "ca-sa", "pe-rro", "ga-to", "me-sa", "si-lla", "lu-na", "sol", "flor", "ár-bol", "pla-ya",
                                           "ca-mi-no", "man-za-na", "pe-lo-ta", "li-bro", "ven-ta-na", "puer-ta", "co-che", "ra-tón",
-                                          "pa-to", "pla-to", "pe-sa", "ma-sa" })
+                                          "pa-to", "pla-to", "pe-sa", "ma-sa", "ma-no", "pe-lo", "bo-ca", "nu-be", "la-go", "río",
+                                          "mar", "tren", "bar-co", "cie-lo", "cam-po", "fue-go" })
                 list.Add(split, "n");
             return list;
         }

@@ -1,7 +1,9 @@
-using DralaRia.MiniGames.Runtime;
 using System.Collections.Generic;
+using System.Linq;
 using DralaRia.MiniGames.Definitions;
 using DralaRia.MiniGames.Games;
+using DralaRia.MiniGames.Hidden;
+using DralaRia.MiniGames.Runtime;
 using Xunit;
 
 namespace DralaRia.Tests.MiniGames
@@ -72,6 +74,24 @@ namespace DralaRia.Tests.MiniGames
             public bool WasOffered(string key) => Keys.Contains(key);
             public void Offered(string key) => Keys.Add(key);
             public void StartOver() => Keys.Clear();
+        }
+
+        [Fact]
+        public void TheHiddenWordTypedInIsRightAndSixOtherTriesAreWrong()
+        {
+            var game = Minis.Start<HiddenWordGame>(Minis.Factory(), HiddenWordGame.Kind);
+            foreach (char letter in game.Secret.Substring(game.Draft.Length)) game.Add(letter);
+            Assert.True(game.Submit());
+            Assert.Equal(HiddenWordGame.Step.Right, game.Current);
+            Minis.TickUntil(game, () => game.Current == HiddenWordGame.Step.Solving);
+            char other = game.Alphabet.First(c => !game.Secret.Contains(c));
+            while (game.Current == HiddenWordGame.Step.Solving)
+            {
+                while (game.Add(other)) { }
+                game.Submit();
+            }
+            Assert.Equal(HiddenWordGame.Tries, game.Rows.Count);
+            Minis.Finished(game, 1, 1);
         }
     }
 }
