@@ -40,6 +40,7 @@ namespace DralaRia.Tests.MiniGames
             var bank = new QuestionBank();
             foreach (var id in BankSets) bank.Add(Set(id));
             bank.Add(Set("word_types", i => new[] { "nombre", "verbo", "adjetivo" }[i % 3]));
+            bank.SetSkillGames(SkillContent.Make());
             return bank;
         }
 
