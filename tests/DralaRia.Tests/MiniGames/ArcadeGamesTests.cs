@@ -12,6 +12,7 @@ using DralaRia.MiniGames.Runtime;
 using DralaRia.MiniGames.Slice;
 using DralaRia.MiniGames.Whack;
 using DralaRia.MiniGames.Magnet;
+using DralaRia.MiniGames.Bubbles;
 using Xunit;
 
 namespace DralaRia.Tests.MiniGames
@@ -49,11 +50,14 @@ namespace DralaRia.Tests.MiniGames
         public void WhackHitsEveryGoodMole() => Play<WhackGame>("whack.fractions", g => g.Current == WhackGame.Step.Hitting,
             (g, right) => g.Whack(Array.FindIndex(g.Moles, m => m != null && g.Round.Fish[m.Item].Good == right)));
 
-        [Fact]
-        public void DefendShootsTheAnswer() => Play<DefendGame>("defend.continents", g => g.Current == DefendGame.Step.Guarding,
+        [Theory]
+        [InlineData("defend.continents")]
+        [InlineData("defend.passwords")]
+        public void DefendShootsTheAnswerOrEveryThreat(string kind) => Play<DefendGame>(kind, g => g.Current == DefendGame.Step.Guarding,
             (g, right) =>
             {
-                var target = g.Things.Where(t => t.Good == right && t.Y > 0.05).OrderByDescending(t => t.Y).FirstOrDefault();
+                // In answer mode the good thing is shot; otherwise the bad ones are, before they land.
+                var target = g.Things.Where(t => t.Good == (g.Answer == right) && t.Y > 0.05).OrderByDescending(t => t.Y).FirstOrDefault();
                 g.MoveTo(target?.Lane ?? g.Lane);
                 if (target != null) g.Shoot();
             });
@@ -127,6 +131,14 @@ namespace DralaRia.Tests.MiniGames
                     .Where(p => Clear(g.X, g.Y, p.x, p.y) && Clear(p.x, p.y, cupX, cupY))
                     .OrderBy(p => Math.Abs(p.x - g.X) + Math.Abs(p.y - g.Y)).First();
                 g.MagnetTo(via.x, via.y);
+            });
+
+        [Fact]
+        public void BubblesPopsEveryFillerWordAndNoOther() => Play<BubblesGame>("bubbles.fillers", g => g.Current == BubblesGame.Step.Talking,
+            (g, right) =>
+            {
+                g.Go();
+                g.Pop(g.Bubbles.FindIndex(b => g.Flying(b) && b.Filler == right && g.Height(b) > 0.1));
             });
     }
 }

@@ -7,6 +7,7 @@ using DralaRia.MiniGames.Land;
 using DralaRia.MiniGames.Rope;
 using DralaRia.MiniGames.Stand;
 using DralaRia.MiniGames.Till;
+using DralaRia.MiniGames.Shop;
 using Xunit;
 
 namespace DralaRia.Tests.MiniGames
@@ -154,6 +155,20 @@ namespace DralaRia.Tests.MiniGames
                 while (game.Y > 0 && game.Current == LandGame.Step.Walking) game.Move(0, -1);
                 squares -= down;
             }
+        }
+
+        [Fact]
+        public void HandingOverTheItemThatFitsTheWishesIsRightAndAnotherWrong()
+        {
+            var game = Minis.Start<ShopGame>(Minis.Factory(), "shop.serve");
+            Minis.TickUntil(game, () => game.Current == ShopGame.Step.Serving);
+            Assert.All(game.Wishes, wish => Assert.True(wish.Matches(game.Items[game.Target])));
+            game.Give(game.Target);
+            Assert.Equal(ShopGame.Step.Right, game.Current);
+            Minis.TickUntil(game, () => game.Current == ShopGame.Step.Serving);
+            game.Give(game.Target == 0 ? 1 : 0);
+            Assert.Equal(ShopGame.Step.Wrong, game.Current);
+            Minis.Finished(game, 1, 1);
         }
     }
 }
