@@ -4,6 +4,9 @@ using DralaRia.MiniGames.Painting;
 using DralaRia.MiniGames.Robot;
 using DralaRia.MiniGames.Search;
 using DralaRia.MiniGames.Trios;
+using System.Collections.Generic;
+using DralaRia.MiniGames.Runtime;
+using DralaRia.MiniGames.Spell;
 using Xunit;
 
 namespace DralaRia.Tests.MiniGames
@@ -94,6 +97,29 @@ namespace DralaRia.Tests.MiniGames
         {
             var word = game.Round.Words.First(w => w.Good == good);
             return game.Slide(word.Row * game.Round.Size + word.Col, word.EndRow * game.Round.Size + word.EndCol);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SpellingTheWordFromTheTrayIsRightAndMissesCostTheLives(bool ordered)
+        {
+            // Built as SpellGames.Register builds a game for a usable set (its set lists are empty, so
+            // the factory holds none).
+            var maker = new SpellMaker(Minis.Set("spelling"), "es", ordered);
+            Assert.True(maker.Usable);
+            var game = new SpellGame(SpellGames.Prefix + "spelling", maker);
+            game.Initialize(new MiniGameSetup(0.5, new Dictionary<string, double> { ["steps"] = 2, ["passCorrect"] = 1 }, 5));
+            game.StartGame();
+            foreach (char letter in game.Round.Letters)
+                game.Pick(Enumerable.Range(0, game.Round.Tray.Length).First(i => !game.Tried[i] && game.Round.Tray[i] == letter));
+            Assert.Equal(SpellGame.Step.Right, game.Current);
+
+            Minis.TickUntil(game, () => game.Current == SpellGame.Step.Spelling);
+            while (game.Current == SpellGame.Step.Spelling)
+                game.Pick(Enumerable.Range(0, game.Round.Tray.Length).First(i => !game.Tried[i] && !game.Fits(i)));
+            Assert.Equal(0, game.LivesLeft);
+            Minis.Finished(game, 1, 1);
         }
     }
 }
