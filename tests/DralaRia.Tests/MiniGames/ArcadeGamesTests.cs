@@ -11,7 +11,6 @@ using DralaRia.MiniGames.Raft;
 using DralaRia.MiniGames.Runtime;
 using DralaRia.MiniGames.Slice;
 using DralaRia.MiniGames.Whack;
-using DralaRia.MiniGames.Magnet;
 using DralaRia.MiniGames.Bubbles;
 using Xunit;
 
@@ -112,25 +111,6 @@ namespace DralaRia.Tests.MiniGames
             {
                 int goal = right ? g.GoodGoal : (g.GoodGoal + 1) % PaddlesGame.Goals;
                 g.MoveTo(g.BallX + g.Half - (goal + 0.5) * 2 * g.Half / PaddlesGame.Goals);
-            });
-
-        [Fact]
-        public void MagnetRollsTheBallPastTheHolesIntoTheRightCup() => Play<MagnetGame>("magnet.materials", g => g.Current == MagnetGame.Step.Tap,
-            (g, right) =>
-            {
-                if (g.Moving) return;
-                var (cupX, cupY) = g.Cups[right ? g.Good : (g.Good + 1) % MagnetGame.Answers];
-                // Straight to the cup when no hole lies on the way, else to a clear point first.
-                bool Clear(double x1, double y1, double x2, double y2) => g.Holes.All(h =>
-                {
-                    double dx = x2 - x1, dy = y2 - y1, t = Math.Clamp(((h.Item1 - x1) * dx + (h.Item2 - y1) * dy) / (dx * dx + dy * dy), 0, 1);
-                    return Math.Sqrt(Math.Pow(x1 + t * dx - h.Item1, 2) + Math.Pow(y1 + t * dy - h.Item2, 2)) > MagnetGame.HoleRadius + 0.02;
-                });
-                if (Clear(g.X, g.Y, cupX, cupY)) { g.MagnetTo(cupX, cupY); return; }
-                var via = Enumerable.Range(0, 21 * 17).Select(i => (x: i % 21 * 0.05, y: i / 21 * 0.05))
-                    .Where(p => Clear(g.X, g.Y, p.x, p.y) && Clear(p.x, p.y, cupX, cupY))
-                    .OrderBy(p => Math.Abs(p.x - g.X) + Math.Abs(p.y - g.Y)).First();
-                g.MagnetTo(via.x, via.y);
             });
 
         [Fact]

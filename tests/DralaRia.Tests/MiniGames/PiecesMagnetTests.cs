@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DralaRia.MiniGames.Magnet;
 using DralaRia.MiniGames.Pieces;
-using DralaRia.MiniGames.Questions;
 using DralaRia.MiniGames.Runtime;
 using Xunit;
 
@@ -39,10 +38,7 @@ namespace DralaRia.Tests.MiniGames
         [Fact]
         public void BallDrawnRoundTheHolesIntoTheRightCupIsRightAndThreeFallsLoseTheQuestion()
         {
-            var bank = Minis.Bank();
-            bank.Add(Minis.Set("materials"));
-            var factory = QuestionGames.Register(MiniGameFactory.WithBuiltInGames(), bank, null, Minis.List(), "es", null);
-            var game = Minis.Start<MagnetGame>(factory, "magnet.materials");
+            var game = Minis.Start<MagnetGame>(Minis.Factory(), "magnet.materials");
             var (cupX, cupY) = game.Cups[game.Good];
             // Along the left edge and the far edge, clear of the holes, then down into the cup.
             foreach (var (x, y) in new[] { (0.0, MagnetGame.StartY), (0.0, 0.0), (cupX, 0.0), (cupX, cupY) })

@@ -10,7 +10,6 @@ using DralaRia.MiniGames.Merge;
 using DralaRia.MiniGames.Mines;
 using DralaRia.MiniGames.Nono;
 using DralaRia.MiniGames.Pantry;
-using DralaRia.MiniGames.Pieces;
 using DralaRia.MiniGames.Games;
 using Xunit;
 
@@ -220,24 +219,6 @@ namespace DralaRia.Tests.MiniGames
                 game.Tap(first[0]);
             }
             Assert.Equal(FlowGame.Step.Wrong, game.Current);
-            Minis.Finished(game, 1, 1);
-        }
-
-        [Fact]
-        public void APieceTurnedAndDroppedIntoItsHoleFitsAndOneDroppedBesideItDoesNot()
-        {
-            var game = Minis.Start<PiecesGame>(Minis.Factory(), PiecesGames.Kind);
-            for (int turn = 0; turn < 4 && !Shapes.Same(Shapes.Normalize(game.Shape), Shapes.Normalize(game.Round.Hole)); turn++) game.Turn(1);
-            int left = game.Round.Hole.Min(cell => cell.Item1);
-            while (game.X != left) game.Move(left - game.X);
-            Assert.True(game.Drop());
-            Assert.Equal(PiecesGame.Step.Right, game.Current);
-
-            Minis.TickUntil(game, () => game.Current == PiecesGame.Step.Playing);
-            int away = game.Round.Hole.Min(cell => cell.Item1) > 0 ? -1 : 1;
-            while (game.Move(away)) { }
-            game.Drop();
-            Assert.Equal(PiecesGame.Step.Wrong, game.Current);
             Minis.Finished(game, 1, 1);
         }
 

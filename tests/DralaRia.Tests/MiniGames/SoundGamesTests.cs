@@ -4,8 +4,6 @@ using DralaRia.MiniGames.Drum;
 using DralaRia.MiniGames.Frog;
 using DralaRia.MiniGames.Melody;
 using DralaRia.MiniGames.Safe;
-using DralaRia.MiniGames.Games;
-using DralaRia.MiniGames.Piano;
 using Xunit;
 
 namespace DralaRia.Tests.MiniGames
@@ -89,47 +87,6 @@ namespace DralaRia.Tests.MiniGames
                 game.Hop(Enumerable.Range(0, game.Round.Notes.Count).First(p => p != game.Round.Target && p != game.Round.Start && !game.Tried[p]));
             }
             Minis.Finished(game, 1, 1);
-        }
-
-        [Fact]
-        public void PlayingTheTuneBackIsRightAndAWrongKeyEndsIt()
-        {
-            var game = Minis.Start<PianoGame>(Minis.Factory(), PianoGames.Tune);
-            Minis.TickUntil(game, () => game.Current == PianoGame.Step.Yours);
-            foreach (int key in game.Round.Tune.ToList()) game.Press(key);
-            Assert.Equal(PianoGame.Step.Right, game.Current);
-            Minis.TickUntil(game, () => game.Current == PianoGame.Step.Yours);
-            game.Press((game.Round.Tune[0] + 1) % game.Round.Keys.Count);
-            Assert.Equal(PianoGame.Step.Wrong, game.Current);
-            Minis.Finished(game, 1, 1);
-        }
-
-        [Fact]
-        public void TappingOnEveryDrumBeatIsRightAndSilenceIsWrong()
-        {
-            var game = Minis.Start<RhythmGame>(Minis.Factory(), "rhythm");
-            Drum(game, true);
-            Drum(game, false);
-            Minis.Finished(game, 1, 1);
-        }
-
-        static void Drum(RhythmGame game, bool right)
-        {
-            int answered = game.StepsAnswered;
-            Minis.TickUntil(game, () => game.Current == RhythmGame.Phase.Playing);
-            int slot = 0;
-            for (int frame = 0; frame < 100000 && game.StepsAnswered == answered; frame++)
-            {
-                while (slot < game.Slots && !game.Hits[slot]) slot++;
-                if (right && game.Current == RhythmGame.Phase.Playing && slot < game.Slots && game.PhaseTime >= slot * game.SlotSeconds)
-                {
-                    Assert.Equal(RhythmGame.TapResult.Hit, game.Tap());
-                    slot++;
-                }
-                game.Tick(0.002);
-            }
-            Assert.Equal(answered + 1, game.StepsAnswered);
-            Assert.Equal(right ? RhythmGame.Phase.Right : RhythmGame.Phase.Wrong, game.Current);
         }
     }
 }

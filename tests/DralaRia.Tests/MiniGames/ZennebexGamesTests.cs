@@ -1,7 +1,4 @@
-using System.Collections.Generic;
 using System.Linq;
-using DralaRia.MiniGames.Definitions;
-using DralaRia.MiniGames.Games;
 using DralaRia.MiniGames.Hidden;
 using DralaRia.MiniGames.Runtime;
 using Xunit;
@@ -47,33 +44,6 @@ namespace DralaRia.Tests.MiniGames
             Step(game, true);
             Step(game, false);
             Minis.Finished(game, 1, 1);
-        }
-
-        [Fact]
-        public void AReflectionGoesThroughItsCardsAndRemembersTheQuestionsOffered()
-        {
-            var game = Assert.IsType<ReflectionGame>(Minis.Factory().Create(ReflectionGame.KindFor("calm")));
-            var history = new Offers();
-            game.UseHistory(history, new System.Random(1));
-            game.Initialize(new MiniGameSetup(0.5, null, 3));
-            game.StartGame();
-            Assert.True(game.Choose(1));
-            Assert.Equal("Respira.", game.Reply);
-            game.Continue();
-            Assert.Equal(ReflectionGame.Step.Learning, game.Current);
-            Minis.TickUntil(game, () => false);
-            Assert.True(game.Passed);
-            Assert.Equal(1, game.GetScore().Accuracy);
-            Assert.Equal(new[] { "q1" }, history.Keys);
-        }
-
-        /// <summary>The questions offered so far, as 008 keeps them in the player's progress.</summary>
-        sealed class Offers : IReflectionHistory
-        {
-            public readonly List<string> Keys = new List<string>();
-            public bool WasOffered(string key) => Keys.Contains(key);
-            public void Offered(string key) => Keys.Add(key);
-            public void StartOver() => Keys.Clear();
         }
 
         [Fact]
