@@ -11,6 +11,7 @@ using DralaRia.MiniGames.Raft;
 using DralaRia.MiniGames.Runtime;
 using DralaRia.MiniGames.Slice;
 using DralaRia.MiniGames.Whack;
+using DralaRia.MiniGames.Bubbles;
 using Xunit;
 
 namespace DralaRia.Tests.MiniGames
@@ -48,11 +49,14 @@ namespace DralaRia.Tests.MiniGames
         public void WhackHitsEveryGoodMole() => Play<WhackGame>("whack.fractions", g => g.Current == WhackGame.Step.Hitting,
             (g, right) => g.Whack(Array.FindIndex(g.Moles, m => m != null && g.Round.Fish[m.Item].Good == right)));
 
-        [Fact]
-        public void DefendShootsTheAnswer() => Play<DefendGame>("defend.continents", g => g.Current == DefendGame.Step.Guarding,
+        [Theory]
+        [InlineData("defend.continents")]
+        [InlineData("defend.passwords")]
+        public void DefendShootsTheAnswerOrEveryThreat(string kind) => Play<DefendGame>(kind, g => g.Current == DefendGame.Step.Guarding,
             (g, right) =>
             {
-                var target = g.Things.Where(t => t.Good == right && t.Y > 0.05).OrderByDescending(t => t.Y).FirstOrDefault();
+                // In answer mode the good thing is shot; otherwise the bad ones are, before they land.
+                var target = g.Things.Where(t => t.Good == (g.Answer == right) && t.Y > 0.05).OrderByDescending(t => t.Y).FirstOrDefault();
                 g.MoveTo(target?.Lane ?? g.Lane);
                 if (target != null) g.Shoot();
             });
@@ -107,6 +111,14 @@ namespace DralaRia.Tests.MiniGames
             {
                 int goal = right ? g.GoodGoal : (g.GoodGoal + 1) % PaddlesGame.Goals;
                 g.MoveTo(g.BallX + g.Half - (goal + 0.5) * 2 * g.Half / PaddlesGame.Goals);
+            });
+
+        [Fact]
+        public void BubblesPopsEveryFillerWordAndNoOther() => Play<BubblesGame>("bubbles.fillers", g => g.Current == BubblesGame.Step.Talking,
+            (g, right) =>
+            {
+                g.Go();
+                g.Pop(g.Bubbles.FindIndex(b => g.Flying(b) && b.Filler == right && g.Height(b) > 0.1));
             });
     }
 }
