@@ -32,7 +32,7 @@ namespace DralaRia.Tests.MiniGames
         public static readonly string[] BankSets =
         {
             "rivers_mountains", "prehistory", "planets", "landscapes", "flags", "capitals", "antonyms",
-            "fair_play", "voice", "en_dialogue", "rome", "egypt", "continents", "animals",
+            "fair_play", "voice", "en_dialogue", "rome", "egypt", "continents", "animals", "materials",
         };
 
         public static QuestionBank Bank()
@@ -40,6 +40,7 @@ namespace DralaRia.Tests.MiniGames
             var bank = new QuestionBank();
             foreach (var id in BankSets) bank.Add(Set(id));
             bank.Add(Set("word_types", i => new[] { "nombre", "verbo", "adjetivo" }[i % 3]));
+            bank.SetSkillGames(SkillContent.Make());
             return bank;
         }
 
@@ -48,7 +49,8 @@ namespace DralaRia.Tests.MiniGames
             var list = new WordList();
             foreach (var split in new[] { "ca-sa", "pe-rro", "ga-to", "me-sa", "si-lla", "lu-na", "sol", "flor", "ár-bol", "pla-ya",
                                           "ca-mi-no", "man-za-na", "pe-lo-ta", "li-bro", "ven-ta-na", "puer-ta", "co-che", "ra-tón",
-                                          "pa-to", "pla-to", "pe-sa", "ma-sa" })
+                                          "pa-to", "pla-to", "pe-sa", "ma-sa", "ma-no", "pe-lo", "bo-ca", "nu-be", "la-go", "río",
+                                          "mar", "tren", "bar-co", "cie-lo", "cam-po", "fue-go" })
                 list.Add(split, "n");
             return list;
         }

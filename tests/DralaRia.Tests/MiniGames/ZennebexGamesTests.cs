@@ -1,3 +1,5 @@
+using System.Linq;
+using DralaRia.MiniGames.Hidden;
 using DralaRia.MiniGames.Runtime;
 using Xunit;
 
@@ -41,6 +43,24 @@ namespace DralaRia.Tests.MiniGames
             var game = Minis.Start<IMiniGame>(Minis.Factory(), kind);
             Step(game, true);
             Step(game, false);
+            Minis.Finished(game, 1, 1);
+        }
+
+        [Fact]
+        public void TheHiddenWordTypedInIsRightAndSixOtherTriesAreWrong()
+        {
+            var game = Minis.Start<HiddenWordGame>(Minis.Factory(), HiddenWordGame.Kind);
+            foreach (char letter in game.Secret.Substring(game.Draft.Length)) game.Add(letter);
+            Assert.True(game.Submit());
+            Assert.Equal(HiddenWordGame.Step.Right, game.Current);
+            Minis.TickUntil(game, () => game.Current == HiddenWordGame.Step.Solving);
+            char other = game.Alphabet.First(c => !game.Secret.Contains(c));
+            while (game.Current == HiddenWordGame.Step.Solving)
+            {
+                while (game.Add(other)) { }
+                game.Submit();
+            }
+            Assert.Equal(HiddenWordGame.Tries, game.Rows.Count);
             Minis.Finished(game, 1, 1);
         }
     }
