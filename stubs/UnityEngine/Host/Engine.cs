@@ -71,10 +71,12 @@ namespace UnityStandIn
         /// <summary>
         /// Builds the one scene with the given action (as the scene file would), remembers it for
         /// SceneManager.LoadScene, and then calls every [RuntimeInitializeOnLoadMethod] of the given
-        /// assemblies, as Unity does after the first scene has loaded.
+        /// assemblies, as Unity does after the first scene has loaded. A run ended by Shutdown
+        /// may be followed by a new one, as a player started again.
         /// </summary>
         public static void StartScene(Action buildScene, params Assembly[] scripts)
         {
+            QuitRequested = false;
             s_SceneBuilder = buildScene;
             buildScene?.Invoke();
             foreach (var assembly in scripts)
