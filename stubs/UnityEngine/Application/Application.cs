@@ -101,7 +101,7 @@ namespace UnityEngine
     {
         static readonly object s_Lock = new object();
 
-        public static bool isDebugBuild => false;
+        public static bool isDebugBuild => Settings.IsDebugBuild;
 
         public static void Log(object message) => Write(LogType.Log, message, null);
         public static void LogWarning(object message) => Write(LogType.Warning, message, null);
@@ -160,6 +160,8 @@ namespace UnityStandIn
         public static string AbsoluteUrl = "";
         public static string Version = "1.0";
         public static bool IsMobilePlatform;
+        /// <summary>Debug.isDebugBuild: a development build, as the player's --development sets it.</summary>
+        public static bool IsDebugBuild;
         public static int ScreenWidth = 1280;
         public static int ScreenHeight = 720;
 

@@ -1,0 +1,125 @@
+// Stand-in for the Unity player: the program that starts the game. It does the player's part and
+// no more: sets the data paths, builds the one scene (a GameObject with GameBootstrap), runs the
+// [RuntimeInitializeOnLoadMethod] entries after it loads, and runs frames as its input asks, until
+// Application.Quit, `quit` or the end of the input. Every other argument is left to the game
+// (Environment.GetCommandLineArgs), so `-autotour` reaches it.
+//   --data DIR       persistentDataPath (default PlayerData/)
+//   --input FILE     read the commands from FILE instead of standard input
+//   --scene NAME     text-scripts opens 009's TextScriptsTest scene instead of the game's
+//   --url URL        Application.absoluteURL
+//   --development    a development build (Debug.isDebugBuild)
+// Commands, one a line: frames N · press KEY · hold KEY N · type TEXT · click X Y · pad BUTTON ·
+// stick X Y N · screen · quit
+using System;
+using System.Globalization;
+using System.IO;
+using DralaRia.Experiments;
+using DralaRia.Game.Bootstrap;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
+using UnityEngine.UIElements;
+
+namespace UnityStandIn
+{
+    public static class Player
+    {
+        public static void Main(string[] args)
+        {
+            TextReader input = Start(args);
+            Run(input);
+            Engine.Shutdown();
+            Console.Out.Flush();
+        }
+
+        /// <summary>Sets the paths and flags from the arguments and opens the scene; returns where the commands come from.</summary>
+        public static TextReader Start(string[] args)
+        {
+            string inputFile = null, scene = null;
+            for (int i = 0; i < args.Length; i++)
+                switch (args[i])
+                {
+                    case "--data": Settings.PersistentDataPath = Path.GetFullPath(args[++i]); break;
+                    case "--input": inputFile = args[++i]; break;
+                    case "--scene": scene = args[++i]; break;
+                    case "--url": Settings.AbsoluteUrl = args[++i]; break;
+                    case "--development": Settings.IsDebugBuild = true; break;
+                }
+            // The data folder holds Resources/, as a project's Assets folder does; the game's
+            // "../Logs" is then the checkout's Logs/, which git ignores.
+            Settings.DataPath = Path.GetDirectoryName(Settings.ResourcesRoot);
+            if (scene == "text-scripts")
+                Engine.StartScene(() =>
+                {
+                    var go = new GameObject("TextScriptsTest");
+                    go.AddComponent<UIDocument>();
+                    go.AddComponent<TextScriptsTest>();
+                });
+            else
+                Engine.StartScene(() => new GameObject("GameBootstrap").AddComponent<GameBootstrap>(), typeof(GameBootstrap).Assembly);
+            return inputFile != null ? File.OpenText(inputFile) : Console.In;
+        }
+
+        /// <summary>Runs the commands until their end, `quit` or Application.Quit; false once the game should stop.</summary>
+        public static bool Run(TextReader commands)
+        {
+            string line;
+            while ((line = commands.ReadLine()) != null)
+            {
+                string[] w = line.Trim().Split(' ', 2);
+                string rest = w.Length > 1 ? w[1] : "";
+                string[] a = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                bool running = true;
+                try
+                {
+                    switch (w[0])
+                    {
+                        case "": break;
+                        case "frames": running = Frames(Int(a[0])); break;
+                        case "press": running = Press(down => InputFeed.SetKey(Enum.Parse<Key>(a[0], true), down), 1); break;
+                        case "hold": running = Press(down => InputFeed.SetKey(Enum.Parse<Key>(a[0], true), down), Int(a[1])); break;
+                        case "type": InputFeed.Type(rest); running = Frames(1); break;
+                        case "click":
+                            InputFeed.MoveMouse(Float(a[0]), Float(a[1]));
+                            running = Press(down => InputFeed.SetMouseButton(0, down), 1);
+                            break;
+                        case "pad": running = Press(down => InputFeed.SetPadButton(0, Enum.Parse<GamepadButton>(a[0], true), down), 1); break;
+                        case "stick": running = Press(down => InputFeed.SetStick(0, true, down ? new Vector2(Float(a[0]), Float(a[1])) : Vector2.zero), Int(a[2])); break;
+                        case "screen":
+                            Console.WriteLine("--- screen, frame " + Time.frameCount);
+                            foreach (GuiDraw draw in Gui.LastFrame) Console.WriteLine(draw);
+                            Console.WriteLine("---");
+                            break;
+                        case "quit": return false;
+                        default: Console.Error.WriteLine("Unknown command: " + line); break;
+                    }
+                }
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
+                {
+                    Console.Error.WriteLine("Bad command: " + line);
+                }
+                if (!running) return false;
+            }
+            return !Engine.QuitRequested;
+        }
+
+        /// <summary>Sets an input down, runs the frames, lets it go and runs one more frame so the release is seen.</summary>
+        static bool Press(Action<bool> set, int frames)
+        {
+            set(true);
+            bool running = Frames(frames);
+            set(false);
+            return running && Frames(1);
+        }
+
+        static bool Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+                if (!Engine.RunFrame()) return false;
+            return true;
+        }
+
+        static int Int(string s) => int.Parse(s, CultureInfo.InvariantCulture);
+        static float Float(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+    }
+}
