@@ -2,29 +2,11 @@ using System;
 using DralaRia.Content;
 using DralaRia.Core;
 using DralaRia.Game.Controls;
-using DralaRia.Game.Core;
 using DralaRia.Game.Interaction;
-using DralaRia.Game.Missions;
-using DralaRia.Game.MiniGames;
 using DralaRia.Game.Player;
-using DralaRia.Game.Progression;
 using DralaRia.Game.World;
-using DralaRia.Missions.Model;
 using DralaRia.MiniGames.Catch;
-using DralaRia.MiniGames.Chest;
-using DralaRia.MiniGames.Courts;
-using DralaRia.MiniGames.Explorer;
-using DralaRia.MiniGames.Match;
-using DralaRia.MiniGames.Memory;
 using DralaRia.MiniGames.Order;
-using DralaRia.MiniGames.Pick;
-using DralaRia.MiniGames.Pirate;
-using DralaRia.MiniGames.Puzzle;
-using DralaRia.MiniGames.Race;
-using DralaRia.MiniGames.Remix;
-using DralaRia.MiniGames.Tod;
-using DralaRia.MiniGames.Trust;
-using DralaRia.MiniGames.Types;
 using DralaRia.MiniGames.Whack;
 using DralaRia.Missions.Runtime;
 using UnityEngine;
@@ -105,8 +87,8 @@ public sealed partial class GreyboxHud : MonoBehaviour
         CatchRound round = game.Round;
         // During the briefing, the summary, or when there is no round, only the status and
         // progress are drawn. There is no field and there are no tap targets.
-        if (round == null || game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Briefing ||
-            game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Summary)
+        if (round == null || game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Waiting ||
+            game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Done)
         {
             return;
         }
@@ -116,7 +98,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
             _catchAsk = new GUIStyle(_resultTitle) { fontSize = 38, wordWrap = true, alignment = TextAnchor.MiddleCenter };
         }
 
-        bool choosing = game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Playing;
+        bool choosing = game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Hitting;
 
         float y = body.y + 70;
 
@@ -270,8 +252,8 @@ public sealed partial class GreyboxHud : MonoBehaviour
         DrawProgress(body, game.StepNumber, game.Steps, game.CorrectSteps, game.PassCorrect);
 
         CatchRound round = game.Round;
-        if (round == null || game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Briefing ||
-            game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Summary)
+        if (round == null || game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Waiting ||
+            game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Done)
         {
             HideArtCursor(false);
             return;
@@ -289,7 +271,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
                 ArtSound.Play("fx.boing", 0.9f, 0.7f, 0.06f);
             }
 
-            if (game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Playing)
+            if (game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Hitting)
             {
                 ClearBits();
             }
@@ -299,7 +281,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
         // moles hit since the last repaint.
         TrackWhack(game, now);
 
-        bool choosing = game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Playing;
+        bool choosing = game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Hitting;
         bool wrong = game.Current == DralaRia.MiniGames.Whack.WhackGame.Step.Wrong;
 
         float y = body.y + 74;
