@@ -26,6 +26,7 @@ namespace UnityEngine
         public bool HasCharacter(char c) => !char.IsControl(c);
     }
 
+    [RequireComponent(typeof(MeshRenderer))]
     public sealed class TextMesh : Component
     {
         public string text { get; set; } = "";
