@@ -45,7 +45,9 @@ namespace DralaRia.Game.Intro
 
         private void Update()
         {
-            if (_soul == null || _rig == null) return;
+            // Named destroys this only at the end of the frame, so the card must not open again
+            // in the frame the name was given.
+            if (_soul == null || _rig == null || !_soul.Unnamed) return;
             LocalPlayer player = _rig.Local;
             // The open card keeps the countdown from restarting while it shows.
             if (player.Naming.IsOpen) return;
