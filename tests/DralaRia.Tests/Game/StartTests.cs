@@ -1,42 +1,56 @@
 using System;
 using System.IO;
 using DralaRia.Game.Bootstrap;
+using DralaRia.Game.Characters;
 using DralaRia.Game.Player;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace DralaRia.Tests.Game
 {
+    /// <summary>The engine stand-in is one static world: its tests run alone.</summary>
+    [CollectionDefinition("Engine", DisableParallelization = true)]
+    public sealed class EngineCollection { }
+
     /// <summary>
     /// The game started as the player starts it (stubs/UnityPlayer), once for the class: through the
-    /// title and the soul's interview with a new character, who then comes down to the city.
+    /// title and the soul's interview with a new character (a girl), who then comes down to the city.
     /// </summary>
     public sealed class BootedGame
     {
         const string NewCharacter =
-            "frames 60\npress Enter\nframes 30\npress Escape\nframes 30\ntype Ana\npress Enter\nframes 30\n" +
-            "press Enter\nframes 30\npress Enter\nframes 30\npress Enter\nframes 30\npress Enter\nframes 30\n" +
+            "frames 60\npress Enter\nframes 30\npress Escape\nframes 30\ntype Marc\npress Enter\nframes 30\n" +
+            "press Enter\nframes 30\npress DownArrow\npress Enter\nframes 30\npress Enter\nframes 30\npress Enter\nframes 30\n" +
             "press Enter\nframes 600\n";
 
         public BootedGame()
         {
-            Player.Start(new[] { "--data", Path.Combine(Path.GetTempPath(), "dralaria-game-" + Guid.NewGuid().ToString("N")) });
+            Player.Start(new[] { "--data", Path.Combine(Path.GetTempPath(), "dralaria-start-" + Guid.NewGuid().ToString("N")) });
             Player.Run(new StringReader(NewCharacter));
         }
     }
 
+    [Collection("Engine")]
     public sealed class StartTests : IClassFixture<BootedGame>
     {
+        static PlayerRig First => Object.FindAnyObjectByType<LocalCoop>().FirstPlayer;
+
         [Fact]
-        public void A_new_character_lands_standing_in_the_built_city()
+        public void ANewCharacterLandsStandingInTheBuiltCity()
         {
             Transform city = GameObject.Find("ZenvovanCity").transform;
-            PlayerRig first = UnityEngine.Object.FindAnyObjectByType<LocalCoop>().FirstPlayer;
 
-            Assert.True(first.Motor.IsGrounded);
-            Vector3 feet = first.Root.transform.position;
+            Assert.True(First.Motor.IsGrounded);
+            Vector3 feet = First.Root.transform.position;
             Assert.Contains(Physics.RaycastAll(feet + Vector3.up, Vector3.down, 2f), hit => hit.transform.IsChildOf(city));
+        }
+
+        [Fact]
+        public void TheNewCharacterIsShownAsTheGenderChosen()
+        {
+            Assert.False(First.Root.GetComponent<KawaiiAvatar>().IsBoy);
         }
     }
 }
