@@ -60,8 +60,8 @@ namespace UnityStandIn
             return inputFile != null ? File.OpenText(inputFile) : Console.In;
         }
 
-        /// <summary>Runs the commands until their end, `quit` or Application.Quit; false once the game should stop.</summary>
-        public static bool Run(TextReader commands)
+        /// <summary>Runs the commands until their end, `quit` or Application.Quit.</summary>
+        public static void Run(TextReader commands)
         {
             string line;
             while ((line = commands.ReadLine()) != null)
@@ -69,28 +69,27 @@ namespace UnityStandIn
                 string[] w = line.Trim().Split(' ', 2);
                 string rest = w.Length > 1 ? w[1] : "";
                 string[] a = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                bool running = true;
                 try
                 {
                     switch (w[0])
                     {
                         case "": break;
-                        case "frames": running = Frames(Int(a[0])); break;
-                        case "press": running = Press(down => InputFeed.SetKey(Enum.Parse<Key>(a[0], true), down), 1); break;
-                        case "hold": running = Press(down => InputFeed.SetKey(Enum.Parse<Key>(a[0], true), down), Int(a[1])); break;
-                        case "type": InputFeed.Type(rest); running = Frames(1); break;
+                        case "frames": Frames(Int(a[0])); break;
+                        case "press": Press(down => InputFeed.SetKey(Enum.Parse<Key>(a[0], true), down), 1); break;
+                        case "hold": Press(down => InputFeed.SetKey(Enum.Parse<Key>(a[0], true), down), Int(a[1])); break;
+                        case "type": InputFeed.Type(rest); Frames(1); break;
                         case "click":
                             InputFeed.MoveMouse(Float(a[0]), Float(a[1]));
-                            running = Press(down => InputFeed.SetMouseButton(0, down), 1);
+                            Press(down => InputFeed.SetMouseButton(0, down), 1);
                             break;
-                        case "pad": running = Press(down => InputFeed.SetPadButton(0, Enum.Parse<GamepadButton>(a[0], true), down), 1); break;
-                        case "stick": running = Press(down => InputFeed.SetStick(0, true, down ? new Vector2(Float(a[0]), Float(a[1])) : Vector2.zero), Int(a[2])); break;
+                        case "pad": Press(down => InputFeed.SetPadButton(0, Enum.Parse<GamepadButton>(a[0], true), down), 1); break;
+                        case "stick": Press(down => InputFeed.SetStick(0, true, down ? new Vector2(Float(a[0]), Float(a[1])) : Vector2.zero), Int(a[2])); break;
                         case "screen":
                             Console.WriteLine("--- screen, frame " + Time.frameCount);
                             foreach (GuiDraw draw in Gui.LastFrame) Console.WriteLine(draw);
                             Console.WriteLine("---");
                             break;
-                        case "quit": return false;
+                        case "quit": return;
                         default: Console.Error.WriteLine("Unknown command: " + line); break;
                     }
                 }
@@ -98,25 +97,22 @@ namespace UnityStandIn
                 {
                     Console.Error.WriteLine("Bad command: " + line);
                 }
-                if (!running) return false;
+                if (Engine.QuitRequested) return;
             }
-            return !Engine.QuitRequested;
         }
 
         /// <summary>Sets an input down, runs the frames, lets it go and runs one more frame so the release is seen.</summary>
-        static bool Press(Action<bool> set, int frames)
+        static void Press(Action<bool> set, int frames)
         {
             set(true);
-            bool running = Frames(frames);
+            Frames(frames);
             set(false);
-            return running && Frames(1);
+            Frames(1);
         }
 
-        static bool Frames(int count)
+        static void Frames(int count)
         {
-            for (int i = 0; i < count; i++)
-                if (!Engine.RunFrame()) return false;
-            return true;
+            for (int i = 0; i < count && Engine.RunFrame(); i++) { }
         }
 
         static int Int(string s) => int.Parse(s, CultureInfo.InvariantCulture);
