@@ -18,7 +18,7 @@ namespace DralaRia.Tests.Game
     /// The game started as the player starts it (stubs/UnityPlayer), once for the class: through the
     /// title and the soul's interview with a new character (a girl), who then comes down to the city.
     /// </summary>
-    public sealed class BootedGame
+    public sealed class BootedGame : IDisposable
     {
         const string NewCharacter =
             "frames 60\npress Enter\nframes 30\npress Escape\nframes 30\ntype Marc\npress Enter\nframes 30\n" +
@@ -29,6 +29,14 @@ namespace DralaRia.Tests.Game
         {
             Player.Start(new[] { "--data", Path.Combine(Path.GetTempPath(), "dralaria-start-" + Guid.NewGuid().ToString("N")) });
             Player.Run(new StringReader(NewCharacter));
+        }
+
+        /// <summary>The world is taken down again, so a later test starts from an empty scene.</summary>
+        public void Dispose()
+        {
+            foreach (var t in Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None))
+                if (t != null && t.parent == null) Object.Destroy(t.gameObject);
+            Engine.RunFrame();
         }
     }
 
