@@ -222,6 +222,9 @@ namespace UnityStandIn
 
         internal static void Unregister(GameObject go) => s_DeadGameObjects++;
 
+        /// <summary>Takes an asset (a prefab) out of the scene.</summary>
+        internal static void Forget(GameObject go) => s_GameObjects.Remove(go);
+
         internal static IEnumerable<GameObject> AllGameObjects()
         {
             for (int i = 0; i < s_GameObjects.Count; i++)

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: Resources, read from the folder UnityStandIn.Settings.ResourcesRoot
 // (008_DralaRiaGame/Resources). A TextAsset comes from .json/.txt/.bytes; a texture, font, audio
-// clip, shader or material is a blank placeholder where such a file is there; anything else,
-// and anything missing, is null, as in Unity.
+// clip, shader, material or prefab is a blank placeholder where such a file is there; anything
+// else, and anything missing, is null, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -95,6 +95,7 @@ namespace UnityEngine
             if (type == typeof(AudioClip)) return AudioExtensions;
             if (type == typeof(Shader)) return new[] { ".shader", ".shadergraph" };
             if (type == typeof(Material)) return new[] { ".mat" };
+            if (type == typeof(GameObject)) return new[] { ".prefab" };
             if (type == typeof(Object)) return TextExtensions;
             return new string[0];
         }
@@ -121,6 +122,13 @@ namespace UnityEngine
             if (type == typeof(AudioClip)) return AudioClip.Create(name, 44100, 1, 44100, false);
             if (type == typeof(Shader)) return new Shader(name);
             if (type == typeof(Material)) return new Material(new Shader("Standard")) { name = name };
+            if (type == typeof(GameObject))
+            {
+                // A prefab is an asset, not a thing in the scene: only its copies are.
+                var prefab = new GameObject(name);
+                Engine.Forget(prefab);
+                return prefab;
+            }
             return null;
         }
 

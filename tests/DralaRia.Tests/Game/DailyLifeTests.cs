@@ -1,0 +1,206 @@
+using System.Linq;
+using DralaRia.Game.Animals;
+using DralaRia.Game.Bootstrap;
+using DralaRia.Game.Garden;
+using DralaRia.Game.Home;
+using DralaRia.Game.Interaction;
+using DralaRia.Game.Pets;
+using DralaRia.Game.Player;
+using DralaRia.Game.Sky;
+using DralaRia.Game.Work;
+using DralaRia.Game.World;
+using DralaRia.Missions.Runtime;
+using DralaRia.Progression.Sky;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace DralaRia.Tests.Game
+{
+    /// <summary>Home, album, garden, pets, work and the sky, each used from the player's keys.</summary>
+    [Collection("Engine")]
+    public class DailyLifeTests : IClassFixture<CityFixture>
+    {
+        readonly LocalPlayer _player;
+        readonly GameContext _context;
+
+        public DailyLifeTests(CityFixture city)
+        {
+            _player = city.Player;
+            _context = _player.GetComponent<Interactor>().Context;
+        }
+
+        /// <summary>Stands the player in front of the thing, as AutoTour does, and presses Use on it.</summary>
+        internal static void Use(LocalPlayer player, MonoBehaviour thing, float off = 1.6f)
+        {
+            Vector3 point = ((IInteractable)thing).InteractionPoint;
+            Vector3 side = thing.transform.forward; side.y = 0f;
+            foreach (Vector3 way in new[] { side, -side, Vector3.Cross(Vector3.up, side), -Vector3.Cross(Vector3.up, side) })
+            {
+                if (!Physics.Raycast(point + way.normalized * off + Vector3.up * 2f, Vector3.down, out RaycastHit hit, 8f, ~0, QueryTriggerInteraction.Ignore)) continue;
+                Vector3 at = hit.point + Vector3.up * 0.1f;
+                player.GetComponent<PlayerMotor>().Teleport(at, Quaternion.LookRotation(-way.normalized, Vector3.up));
+                break;
+            }
+            GameRun.Frames(6);
+            var cur = player.GetComponent<Interactor>().Current;
+            Assert.True(ReferenceEquals(thing, cur), $"current {cur?.InteractableId} {(cur as MonoBehaviour)?.GetType().Name}; player {player.transform.position} thing {point} active {thing.gameObject.activeInHierarchy}");
+            GameRun.Tap(Key.E);
+        }
+
+        static T Find<T>(System.Func<T, bool> which = null) where T : Object =>
+            Object.FindObjectsByType<T>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(t => which == null || which(t));
+
+        /// <summary>Goes into the far world where the thing stands, so that it switches on.</summary>
+        void Into(MonoBehaviour thing)
+        {
+            if (thing.gameObject.activeInHierarchy) return;
+            _player.GetComponent<PlayerMotor>().Teleport(thing.transform.position + Vector3.up, Quaternion.identity);
+            GameRun.Frames(10);
+        }
+
+        [Fact]
+        public void FurnitureIsRefusedWithoutCoinsThenBoughtAndTheOwnedBedSleepsTheNightAway()
+        {
+            var work = _context.Story.Progress.Work;
+            work.Spend(work.Coins);
+            FurnitureSpot bed = Find<FurnitureSpot>(f => f.InteractableId == "furniture.bed");
+            Into(bed);
+
+            Use(_player, bed);
+            Assert.False(_context.Story.Progress.Home.Owns("furniture.bed"));
+
+            work.Earn(5);
+            Use(_player, bed);
+            Assert.True(_context.Story.Progress.Home.Owns("furniture.bed"));
+            Assert.Equal(0, work.Coins);
+
+            var clock = _context.Story.Progress.Clock;
+            clock.Load(22f);
+            Use(_player, bed);
+            Assert.True(GameRun.Until(() => !clock.Hurrying, 400));
+            Assert.InRange(clock.Hour, 7.4f, 7.6f);
+        }
+
+        [Fact]
+        public void APhotographedIslandAnimalGoesIntoTheAlbum()
+        {
+            IslandAnimal rabbit = Find<IslandAnimal>(a => a.InteractableId == "animal.rabbit");
+            Use(_player, rabbit);
+            Assert.True(GameRun.Until(() => _context.Story.Progress.Album.Has("animal.rabbit"), 100));
+        }
+
+        [Fact]
+        public void ACropIsPlantedWateredGrownByTimeAndRainAndHarvested()
+        {
+            var book = _context.Story.Progress.Garden;
+            var work = _context.Story.Progress.Work;
+            GardenBed bed = Find<GardenBed>(b => b.InteractableId == "garden.0");
+
+            Use(_player, bed);
+            Assert.True(book.IsEmpty(0));                       // no mission done yet: refused
+            _context.Events.Publish(new MissionCompletedEvent("mission.welcome", null));
+            Use(_player, bed);
+            Assert.False(book.IsEmpty(0));
+
+            var clock = _context.Story.Progress.Clock;
+            clock.HurryTo(clock.Hour + 5f);
+            GameRun.Until(() => !clock.Hurrying, 300);
+            Assert.True(book.IsThirsty(0));
+            Use(_player, bed);
+            Assert.False(book.IsThirsty(0));
+
+            int coins = work.Coins;
+            clock.HurryTo(clock.Hour + bed.Crop.Hours);
+            GameRun.Until(() => book.Stage(0, bed.Crop.Hours) == 3, 600);
+            Use(_player, bed);
+            Assert.True(book.IsEmpty(0));
+            Assert.Equal(coins + bed.Crop.Pay, work.Coins);
+        }
+    
+        [Fact]
+        public void APetIsAdoptedWithANameAndShowsATrickOnceLearnt()
+        {
+            var book = _context.Story.Progress.Pet;
+            PetAdoption dog = Find<PetAdoption>(a => a.Kind.Id == "dog");
+            Use(_player, dog, 0.8f);
+            Assert.Equal("dog", book.Kind);
+            Assert.Contains(book.Name, dog.Kind.Names);
+
+            PetCompanion pet = Find<PetCompanion>();
+            Use(_player, pet);                                    // nothing learnt yet
+            _context.Events.Publish(new DralaRia.Game.Activities.ActivityPassedEvent(0, "activity.memory_lab", null));
+            Assert.Equal(1, book.TricksKnown);
+            Use(_player, pet);
+            Assert.True(pet.GetComponent<PetBody>().IsBusy);
+        }
+
+        [Fact]
+        public void AShiftIsStartedFinishedAndPaidAndAnotherQuit()
+        {
+            var work = _context.Story.Progress.Work;
+            JobBoard board = Find<JobBoard>(b => b.Kind == "delivery");
+            _context.Events.Publish(new MissionCompletedEvent("mission.welcome", null));
+            Use(_player, board);
+            Assert.True(board.Seat != null);
+            Transform stop = Find<Transform>(t => t.name == "JobStop");
+            Assert.True(stop.gameObject.activeSelf);
+
+            int coins = work.Coins;
+            Use(_player, board.Seat);
+            for (int i = 0; i < 3 && stop.gameObject.activeSelf; i++)
+            {
+                board.Vehicle.position = stop.position + Vector3.up;
+                GameRun.Frames(10);
+            }
+            Assert.False(stop.gameObject.activeSelf);
+            Assert.Equal(coins + 6, work.Coins);
+            GameRun.Tap(Key.E);                                   // out of the truck
+        }
+
+        [Fact]
+        public void TheTelescopeHurriesTheDayToNightAndShowsTheSky()
+        {
+            var clock = _context.Story.Progress.Clock;
+            clock.Load(10f);
+            Telescope telescope = Find<Telescope>();
+            Use(_player, telescope);
+            Assert.True(clock.Hurrying);
+            var weathers = new System.Collections.Generic.HashSet<Weather>();
+            Assert.True(GameRun.Until(() => { weathers.Add(_context.Sky.Weather); return !clock.Hurrying; }, 400));
+            Assert.True(clock.IsNight);
+            Assert.True(weathers.Count > 1);                      // eleven hours never pass in one weather
+            if (_context.Sky.Weather == Weather.Rain) return;     // the storm keeps the sky hidden
+            Use(_player, telescope);
+            Assert.True(_player.SkyView.IsShowing(Time.time));
+        }
+    
+        [Fact]
+        public void TheTimeMachineIsDialledToTheOldWestThenToRomeAndBackHome()
+        {
+            _context.Events.Publish(new UnlockGrantedEvent("zone.old_west"));
+            TimeMachine city = Find<TimeMachine>(m => m.InteractableId == "object.time_machine");
+            Dial(city, Key.LeftArrow, Key.LeftArrow, Key.Digit1, Key.Digit8, Key.Digit8, Key.Digit0);
+            Assert.True(GameRun.Until(() => _player.Arrival.IsShowing(Time.time), 400));
+            Assert.Equal("trip.old_west", _player.Arrival.Trip.Id);
+
+            TimeMachine west = Find<TimeMachine>(m => m.InteractableId == "object.time_machine_west");
+            Dial(west, Key.LeftArrow, Key.LeftArrow, Key.Digit0, Key.Digit0, Key.Digit4, Key.Digit4, Key.RightArrow, Key.UpArrow);
+            Assert.True(GameRun.Until(() => _player.Arrival.Trip.Id == "trip.rome", 400));
+
+            TimeMachine rome = Find<TimeMachine>(m => m.InteractableId == "time_machine.era.rome");
+            Dial(rome, Key.LeftArrow, Key.LeftArrow, Key.Digit2, Key.Digit0, Key.Digit2, Key.Digit5, Key.RightArrow, Key.UpArrow);
+            Assert.True(GameRun.Until(() => _player.Arrival.Trip.Id == "trip.present", 400));
+            Assert.True(Vector3.Distance(_player.transform.position, city.transform.position) < 40f);
+        }
+
+        void Dial(TimeMachine machine, params Key[] keys)
+        {
+            Use(_player, machine);
+            Assert.True(_player.TimeDial.IsOpen);
+            foreach (Key key in keys) GameRun.Tap(key);
+            GameRun.Tap(Key.E);
+        }
+    }
+}
