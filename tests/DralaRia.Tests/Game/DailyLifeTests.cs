@@ -123,12 +123,14 @@ namespace DralaRia.Tests.Game
         public void APetIsAdoptedWithANameAndShowsATrickOnceLearnt()
         {
             var book = _context.Story.Progress.Pet;
-            PetAdoption dog = Find<PetAdoption>(a => a.Kind.Id == "dog");
-            Use(_player, dog, 0.8f);
-            Assert.Equal("dog", book.Kind);
+            PetAdoption dog = Find<PetAdoption>(a => a.Kind.Id == "cat");
+            Use(_player, dog);
+            Assert.Equal("cat", book.Kind);
             Assert.Contains(book.Name, dog.Kind.Names);
 
             PetCompanion pet = Find<PetCompanion>();
+            _player.GetComponent<PlayerMotor>().Teleport(_player.transform.position + new Vector3(0f, 0f, 14f), Quaternion.identity);
+            GameRun.Frames(40);                                   // it follows out of the pen
             Use(_player, pet);                                    // nothing learnt yet
             _context.Events.Publish(new DralaRia.Game.Activities.ActivityPassedEvent(0, "activity.memory_lab", null));
             Assert.Equal(1, book.TricksKnown);
@@ -182,25 +184,27 @@ namespace DralaRia.Tests.Game
             _context.Events.Publish(new UnlockGrantedEvent("zone.old_west"));
             TimeMachine city = Find<TimeMachine>(m => m.InteractableId == "object.time_machine");
             Dial(city, Key.LeftArrow, Key.LeftArrow, Key.Digit1, Key.Digit8, Key.Digit8, Key.Digit0);
-            Assert.True(GameRun.Until(() => _player.Arrival.IsShowing(Time.time), 400));
+            Assert.True(GameRun.Until(() => _player.Arrival.IsShowing(Time.time), 200));
             Assert.Equal("trip.old_west", _player.Arrival.Trip.Id);
 
             TimeMachine west = Find<TimeMachine>(m => m.InteractableId == "object.time_machine_west");
             Dial(west, Key.LeftArrow, Key.LeftArrow, Key.Digit0, Key.Digit0, Key.Digit4, Key.Digit4, Key.RightArrow, Key.UpArrow);
-            Assert.True(GameRun.Until(() => _player.Arrival.Trip.Id == "trip.rome", 400));
+            Assert.True(GameRun.Until(() => _player.Arrival.Trip.Id == "trip.rome", 200));
 
             TimeMachine rome = Find<TimeMachine>(m => m.InteractableId == "time_machine.era.rome");
-            Dial(rome, Key.LeftArrow, Key.LeftArrow, Key.Digit2, Key.Digit0, Key.Digit2, Key.Digit5, Key.RightArrow, Key.UpArrow);
-            Assert.True(GameRun.Until(() => _player.Arrival.Trip.Id == "trip.present", 400));
+            Dial(rome, Key.LeftArrow, Key.LeftArrow, Key.Digit2, Key.Digit0, Key.Digit2, Key.Digit5, Key.RightArrow, Key.DownArrow);
+            Assert.True(GameRun.Until(() => _player.Arrival.Trip.Id == "trip.present", 200));
             Assert.True(Vector3.Distance(_player.transform.position, city.transform.position) < 40f);
         }
 
         void Dial(TimeMachine machine, params Key[] keys)
         {
+            GameRun.Frames(50);                                   // the arrival's burst dies down
             Use(_player, machine);
             Assert.True(_player.TimeDial.IsOpen);
             foreach (Key key in keys) GameRun.Tap(key);
             GameRun.Tap(Key.E);
+
         }
     }
 }
