@@ -138,27 +138,44 @@ namespace DralaRia.Tests.Game
             Assert.True(pet.GetComponent<PetBody>().IsBusy);
         }
 
-        [Fact]
-        public void AShiftIsStartedFinishedAndPaidAndAnotherQuit()
+        [Theory]
+        [InlineData("delivery", 6)]
+        [InlineData("fire", 8)]
+        public void AShiftIsTakenAtTheBoardDrivenToItsStopsAndPaid(string kind, int pay)
         {
             var work = _context.Story.Progress.Work;
-            JobBoard board = Find<JobBoard>(b => b.Kind == "delivery");
+            JobBoard board = Find<JobBoard>(b => b.Kind == kind);
+            Transform stop = Find<Transform>(t => t.name == "JobStop");
+            Use(_player, board);
+            Assert.False(stop.gameObject.activeSelf);             // no mission done yet: refused
+
             _context.Events.Publish(new MissionCompletedEvent("mission.welcome", null));
             Use(_player, board);
-            Assert.True(board.Seat != null);
-            Transform stop = Find<Transform>(t => t.name == "JobStop");
             Assert.True(stop.gameObject.activeSelf);
-
             int coins = work.Coins;
             Use(_player, board.Seat);
-            for (int i = 0; i < 3 && stop.gameObject.activeSelf; i++)
+            for (int i = 0; i < 60 && stop.gameObject.activeSelf; i++)
             {
                 board.Vehicle.position = stop.position + Vector3.up;
                 GameRun.Frames(10);
             }
+            GameRun.Tap(Key.E);                                   // out of the vehicle
+            Assert.Equal(coins + pay, work.Coins);
+        }
+
+        [Fact]
+        public void AShiftIsQuitAtItsBoardUnpaid()
+        {
+            var work = _context.Story.Progress.Work;
+            JobBoard board = Find<JobBoard>(b => b.Kind == "delivery");
+            Transform stop = Find<Transform>(t => t.name == "JobStop");
+            _context.Events.Publish(new MissionCompletedEvent("mission.welcome", null));
+            int coins = work.Coins;
+            Use(_player, board);
+            Assert.True(stop.gameObject.activeSelf);
+            Use(_player, board);
             Assert.False(stop.gameObject.activeSelf);
-            Assert.Equal(coins + 6, work.Coins);
-            GameRun.Tap(Key.E);                                   // out of the truck
+            Assert.Equal(coins, work.Coins);
         }
 
         [Fact]
