@@ -7,12 +7,14 @@ using DralaRia.Game.Interaction;
 using DralaRia.Game.Pets;
 using DralaRia.Game.Player;
 using DralaRia.Game.Sky;
+using DralaRia.Game.Sports;
 using DralaRia.Game.Work;
 using DralaRia.Game.World;
 using DralaRia.Missions.Runtime;
 using DralaRia.Progression.Sky;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityStandIn;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -222,6 +224,73 @@ namespace DralaRia.Tests.Game
             foreach (Key key in keys) GameRun.Tap(key);
             GameRun.Tap(Key.E);
 
+        }
+    
+        [Fact]
+        public void ASprintFromLineToLineIsTimedAndRemembered()
+        {
+            var book = _context.Story.Progress.Sports;
+            Transform start = Find<SprintLine>(l => l.transform.parent.name == "Start").transform.parent;
+            Transform finish = Find<SprintLine>(l => l.transform.parent.name == "Finish").transform.parent;
+            Vector3 way = (finish.position - start.position).normalized;
+            _player.GetComponent<PlayerMotor>().Teleport(start.position - way * 2f + Vector3.up * 0.1f, Quaternion.LookRotation(way));
+            GameRun.Frames(10);
+
+            InputFeed.SetKey(Key.W, true);
+            InputFeed.SetKey(Key.LeftShift, true);
+            bool ran = GameRun.Until(() => book.BestSprint > 0f, 300);
+            InputFeed.SetKey(Key.W, false);
+            InputFeed.SetKey(Key.LeftShift, false);
+            Assert.True(ran, "at " + _player.transform.position + " from " + start.position + " to " + finish.position);
+        }
+    
+        [Fact]
+        public void ABallCarriedIntoTheGoalAndOneThrownThroughTheHoopAreCounted()
+        {
+            var book = _context.Story.Progress.Sports;
+            int goals = book.Goals, baskets = book.Baskets;
+
+            BallGoal goal = Find<BallGoal>();
+            Grab("prop.football", goal.transform.position);
+            InputFeed.SetKey(Key.W, true);                        // into the net with it
+            GameRun.Until(() => book.Goals > goals, 100);
+            InputFeed.SetKey(Key.W, false);
+            LetGo();
+            Assert.Equal(goals + 1, book.Goals);
+
+            Hoop hoop = Find<Hoop>();
+            Transform ball = Grab("prop.basketball", hoop.transform.position);
+            Vector3 hands = ball.position - _player.transform.position;
+            _player.GetComponent<PlayerMotor>().Teleport(new Vector3(hoop.transform.position.x - hands.x, 0.1f, hoop.transform.position.z - hands.z), _player.transform.rotation);
+            GameRun.Frames(10);
+            InputFeed.SetKey(Key.Space, true);                    // jump, and let go in the air: straight up
+            GameRun.Frames(4);
+            InputFeed.SetKey(Key.Space, false);
+            LetGo();
+            Assert.True(GameRun.Until(() => book.Baskets > baskets, 100));
+        }
+
+        /// <summary>Stands beside the ball facing the way to go, and holds both hands on it.</summary>
+        Transform Grab(string id, Vector3 towards)
+        {
+            Grabbable ball = Find<Grabbable>(g => g.InteractableId == id);
+            Vector3 back = ball.transform.position - towards;
+            back.y = 0f;
+            back.Normalize();
+            _player.GetComponent<PlayerMotor>().Teleport(ball.transform.position + back * 0.9f + Vector3.up * 0.1f, Quaternion.LookRotation(-back));
+            GameRun.Frames(10);
+            InputFeed.SetMouseButton(0, true);
+            InputFeed.SetMouseButton(1, true);
+            GameRun.Frames(20);
+            Assert.True(ball.IsHeld);
+            return ball.transform;
+        }
+
+        static void LetGo()
+        {
+            InputFeed.SetMouseButton(0, false);
+            InputFeed.SetMouseButton(1, false);
+            GameRun.Frames(2);
         }
     }
 }
