@@ -198,6 +198,23 @@ namespace DralaRia.Tests.Game
         }
     
         [Fact]
+        public void AStormKeepsTheTelescopeFromShowingTheSky()
+        {
+            var clock = _context.Story.Progress.Clock;
+            bool storm = GameRun.Until(() =>
+            {
+                if (!clock.Hurrying) clock.HurryTo(clock.Hour + 12f);
+                return _context.Sky.Weather == Weather.Rain;
+            }, 1500);
+            clock.Load(clock.Hour);                               // the clock goes at its pace again
+            Assert.True(storm);
+
+            Use(_player, Find<Telescope>());
+            Assert.False(_player.SkyView.IsShowing(Time.time));
+            Assert.False(clock.Hurrying);
+        }
+
+        [Fact]
         public void TheTimeMachineIsDialledToTheOldWestThenToRomeAndBackHome()
         {
             _context.Events.Publish(new UnlockGrantedEvent("zone.old_west"));
