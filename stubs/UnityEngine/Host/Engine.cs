@@ -54,8 +54,19 @@ namespace UnityStandIn
         internal static int FrameCount => s_FrameCount;
         internal static double ScaledTimeExact => s_Time;
 
-        /// <summary>Simulated real time: the frame's start plus the wall time spent inside it.</summary>
-        internal static float RealtimeSinceStartup => (float)(s_Unscaled + (s_Clock.Elapsed.TotalSeconds - s_FrameStartReal));
+        /// <summary>
+        /// Simulated real time: the frame's start plus the wall time spent inside it. It never goes
+        /// back, so a frame that took long in wall time is not undone by the next simulated step.
+        /// </summary>
+        internal static float RealtimeSinceStartup
+        {
+            get
+            {
+                s_RealtimeShown = Math.Max(s_RealtimeShown, s_Unscaled + (s_Clock.Elapsed.TotalSeconds - s_FrameStartReal));
+                return (float)s_RealtimeShown;
+            }
+        }
+        static double s_RealtimeShown;
 
         internal static float TimeScale
         {
