@@ -29,7 +29,7 @@ namespace DralaRia.Game.Sky
         private const float RainFall = 16f;
         private const float RainbowDistance = 190f;
         private const float LampIntensity = 1.2f;
-        private const string VeilShaderResource = "LorreZa/Text3D";
+        private const string VeilShaderResource = "ZenvovanShaders/Text3D";
 
         private static readonly Color SunColour = new Color(1f, 0.94f, 0.82f);
         private static readonly Color DuskSun = new Color(1f, 0.6f, 0.36f);
