@@ -185,6 +185,8 @@ namespace DralaRia.Tests.Game
         {
             var clock = _context.Story.Progress.Clock;
             clock.Load(10f);
+            clock.HurryTo(11f);                                   // a shower left from before passes
+            GameRun.Until(() => !clock.Hurrying, 100);
             Telescope telescope = Find<Telescope>();
             Use(_player, telescope);
             Assert.True(clock.Hurrying);
