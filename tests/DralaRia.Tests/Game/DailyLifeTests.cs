@@ -219,7 +219,7 @@ namespace DralaRia.Tests.Game
         [Fact]
         public void TheTimeMachineIsDialledToTheOldWestThenToRomeAndBackHome()
         {
-            _context.Events.Publish(new UnlockGrantedEvent("zone.old_west"));
+            _context.Events.Publish(new MissionCompletedEvent("mission.first_game", null));  // it opens the Old West
             TimeMachine city = Find<TimeMachine>(m => m.InteractableId == "object.time_machine");
             Dial(city, Key.LeftArrow, Key.LeftArrow, Key.Digit1, Key.Digit8, Key.Digit8, Key.Digit0);
             Assert.True(GameRun.Until(() => _player.Arrival.IsShowing(Time.time), 200));
