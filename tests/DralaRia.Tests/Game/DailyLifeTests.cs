@@ -20,7 +20,7 @@ using Object = UnityEngine.Object;
 
 namespace DralaRia.Tests.Game
 {
-    /// <summary>Home, album, garden, pets, work and the sky, each used from the player's keys.</summary>
+    /// <summary>Home, album, garden, pets, work, sky, sports and time travel, each used from the player's keys.</summary>
     [Collection("Engine")]
     public class DailyLifeTests : IClassFixture<CityFixture>
     {
@@ -34,20 +34,19 @@ namespace DralaRia.Tests.Game
         }
 
         /// <summary>Stands the player in front of the thing, as AutoTour does, and presses Use on it.</summary>
-        internal static void Use(LocalPlayer player, MonoBehaviour thing, float off = 1.6f)
+        static void Use(LocalPlayer player, MonoBehaviour thing)
         {
             Vector3 point = ((IInteractable)thing).InteractionPoint;
             Vector3 side = thing.transform.forward; side.y = 0f;
             foreach (Vector3 way in new[] { side, -side, Vector3.Cross(Vector3.up, side), -Vector3.Cross(Vector3.up, side) })
             {
-                if (!Physics.Raycast(point + way.normalized * off + Vector3.up * 2f, Vector3.down, out RaycastHit hit, 8f, ~0, QueryTriggerInteraction.Ignore)) continue;
+                if (!Physics.Raycast(point + way.normalized * 1.6f + Vector3.up * 2f, Vector3.down, out RaycastHit hit, 8f, ~0, QueryTriggerInteraction.Ignore)) continue;
                 Vector3 at = hit.point + Vector3.up * 0.1f;
                 player.GetComponent<PlayerMotor>().Teleport(at, Quaternion.LookRotation(-way.normalized, Vector3.up));
                 break;
             }
             GameRun.Frames(6);
-            var cur = player.GetComponent<Interactor>().Current;
-            Assert.True(ReferenceEquals(thing, cur), $"current {cur?.InteractableId} {(cur as MonoBehaviour)?.GetType().Name}; player {player.transform.position} thing {point} active {thing.gameObject.activeInHierarchy}");
+            Assert.Same(thing, player.GetComponent<Interactor>().Current);
             GameRun.Tap(Key.E);
         }
 
@@ -60,6 +59,13 @@ namespace DralaRia.Tests.Game
             if (thing.gameObject.activeInHierarchy) return;
             _player.GetComponent<PlayerMotor>().Teleport(thing.transform.position + Vector3.up, Quaternion.identity);
             GameRun.Frames(10);
+        }
+
+        /// <summary>As a new save is: the work a finished mission allows is not there yet.</summary>
+        void NoMissionDone()
+        {
+            var work = _context.Story.Progress.Work;
+            work.Load(work.Coins, false, work.SaveDone());
         }
 
         [Fact]
@@ -99,7 +105,7 @@ namespace DralaRia.Tests.Game
             var book = _context.Story.Progress.Garden;
             var work = _context.Story.Progress.Work;
             GardenBed bed = Find<GardenBed>(b => b.InteractableId == "garden.0");
-
+            NoMissionDone();
             Use(_player, bed);
             Assert.True(book.IsEmpty(0));                       // no mission done yet: refused
             _context.Events.Publish(new MissionCompletedEvent("mission.welcome", null));
@@ -109,8 +115,8 @@ namespace DralaRia.Tests.Game
             var clock = _context.Story.Progress.Clock;
             clock.HurryTo(clock.Hour + 5f);
             GameRun.Until(() => !clock.Hurrying, 300);
-            Assert.True(book.IsThirsty(0));
-            Use(_player, bed);
+            Assert.True(book.Grown(0) > 4f);
+            if (book.IsThirsty(0)) Use(_player, bed);           // unless a shower came first
             Assert.False(book.IsThirsty(0));
 
             int coins = work.Coins;
@@ -120,15 +126,15 @@ namespace DralaRia.Tests.Game
             Assert.True(book.IsEmpty(0));
             Assert.Equal(coins + bed.Crop.Pay, work.Coins);
         }
-    
+
         [Fact]
         public void APetIsAdoptedWithANameAndShowsATrickOnceLearnt()
         {
             var book = _context.Story.Progress.Pet;
-            PetAdoption dog = Find<PetAdoption>(a => a.Kind.Id == "cat");
-            Use(_player, dog);
+            PetAdoption cat = Find<PetAdoption>(a => a.Kind.Id == "cat");
+            Use(_player, cat);
             Assert.Equal("cat", book.Kind);
-            Assert.Contains(book.Name, dog.Kind.Names);
+            Assert.Contains(book.Name, cat.Kind.Names);
 
             PetCompanion pet = Find<PetCompanion>();
             _player.GetComponent<PlayerMotor>().Teleport(_player.transform.position + new Vector3(0f, 0f, 14f), Quaternion.identity);
@@ -148,6 +154,7 @@ namespace DralaRia.Tests.Game
             var work = _context.Story.Progress.Work;
             JobBoard board = Find<JobBoard>(b => b.Kind == kind);
             Transform stop = Find<Transform>(t => t.name == "JobStop");
+            NoMissionDone();
             Use(_player, board);
             Assert.False(stop.gameObject.activeSelf);             // no mission done yet: refused
 
@@ -198,7 +205,7 @@ namespace DralaRia.Tests.Game
             Use(_player, telescope);
             Assert.True(_player.SkyView.IsShowing(Time.time));
         }
-    
+
         [Fact]
         public void AStormKeepsTheTelescopeFromShowingTheSky()
         {
@@ -244,7 +251,7 @@ namespace DralaRia.Tests.Game
             GameRun.Tap(Key.E);
 
         }
-    
+
         [Fact]
         public void ASprintFromLineToLineIsTimedAndRemembered()
         {
@@ -262,7 +269,7 @@ namespace DralaRia.Tests.Game
             InputFeed.SetKey(Key.LeftShift, false);
             Assert.True(ran, "at " + _player.transform.position + " from " + start.position + " to " + finish.position);
         }
-    
+
         [Fact]
         public void ABallCarriedIntoTheGoalAndOneThrownThroughTheHoopAreCounted()
         {
