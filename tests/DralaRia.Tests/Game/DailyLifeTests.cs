@@ -97,6 +97,8 @@ namespace DralaRia.Tests.Game
             IslandAnimal rabbit = Find<IslandAnimal>(a => a.InteractableId == "animal.rabbit");
             Use(_player, rabbit);
             Assert.True(GameRun.Until(() => _context.Story.Progress.Album.Has("animal.rabbit"), 100));
+            Transform frame = Find<AnimalAlbum>().transform.Find("Frame_animal.rabbit");
+            Assert.True(frame.Find("Photo").gameObject.activeSelf);   // on the wall at home
         }
 
         [Fact]
