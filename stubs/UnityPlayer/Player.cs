@@ -8,7 +8,7 @@
 //   --scene NAME     text-scripts opens 009's TextScriptsTest scene instead of the game's
 //   --url URL        Application.absoluteURL
 //   --development    a development build (Debug.isDebugBuild)
-// Commands, one a line: frames N · press KEY · hold KEY N · type TEXT · click X Y · pad BUTTON ·
+// Commands, one a line: frames N · press KEY · hold KEY[+KEY] N · type TEXT · click X Y · pad BUTTON ·
 // stick X Y N · screen · quit
 using System;
 using System.Globalization;
@@ -76,7 +76,11 @@ namespace UnityStandIn
                         case "": break;
                         case "frames": Frames(Int(a[0])); break;
                         case "press": Press(down => InputFeed.SetKey(Enum.Parse<Key>(a[0], true), down), 1); break;
-                        case "hold": Press(down => InputFeed.SetKey(Enum.Parse<Key>(a[0], true), down), Int(a[1])); break;
+                        case "hold":
+                            // Keys held together are joined with '+', e.g. hold LeftShift+W 60.
+                            Key[] keys = Array.ConvertAll(a[0].Split('+'), k => Enum.Parse<Key>(k, true));
+                            Press(down => { foreach (Key k in keys) InputFeed.SetKey(k, down); }, Int(a[1]));
+                            break;
                         case "type": InputFeed.Type(rest); Frames(1); break;
                         case "click":
                             InputFeed.MoveMouse(Float(a[0]), Float(a[1]));

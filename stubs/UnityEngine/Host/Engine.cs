@@ -54,8 +54,12 @@ namespace UnityStandIn
         internal static int FrameCount => s_FrameCount;
         internal static double ScaledTimeExact => s_Time;
 
-        /// <summary>Simulated real time: the frame's start plus the wall time spent inside it.</summary>
-        internal static float RealtimeSinceStartup => (float)(s_Unscaled + (s_Clock.Elapsed.TotalSeconds - s_FrameStartReal));
+        /// <summary>
+        /// Simulated real time: the frame's start plus the wall time spent inside it; it never goes
+        /// back, as in Unity, even after a frame that took longer than its step.
+        /// </summary>
+        internal static float RealtimeSinceStartup => (float)(s_RealSeen = Math.Max(s_RealSeen, s_Unscaled + (s_Clock.Elapsed.TotalSeconds - s_FrameStartReal)));
+        static double s_RealSeen;
 
         internal static float TimeScale
         {
