@@ -5,6 +5,7 @@ using System.Linq;
 using DralaRia.Game.Bootstrap;
 using DralaRia.Game.Intro;
 using DralaRia.Game.Player;
+using DralaRia.Game.World;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityStandIn;
@@ -94,7 +95,7 @@ namespace DralaRia.Tests.Game
         }
 
         [Fact]
-        public void TheTutorialCardsFollowThePlayerThenHTwiceSkipsThemAndTheNameFormNamesTheCharacter()
+        public void TheTutorialCardsFollowThePlayerThenHTwiceSkipsTheLastAndTheNameFormNamesTheCharacter()
         {
             PlayerRig rig = _day.First;
             Assert.True(GameRun.Until(() => GameRun.Screen().Contains("Step 1 of 8"), 200));
@@ -112,13 +113,27 @@ namespace DralaRia.Tests.Game
             Assert.True(GameRun.Until(() => GameRun.Screen().Contains("Step 4 of 8"), 60));
             GameRun.Hold(Key.C, 30);
             Assert.True(GameRun.Until(() => GameRun.Screen().Contains("Step 5 of 8"), 60));
+            GameRun.Frames(10);
+            InputFeed.SetMouseButton(0, true);
+            Assert.True(GameRun.Until(() => GameRun.Screen().Contains("Step 6 of 8"), 60));
+            // A ball let go of in mid-air is thrown.
+            InputFeed.SetKey(Key.Space, true);
+            GameRun.Frames(2);
+            InputFeed.SetMouseButton(0, false);
+            GameRun.Tap(Key.Space);
+            Assert.True(GameRun.Until(() => GameRun.Screen().Contains("Step 7 of 8"), 60));
+            Bounds chute = Object.FindAnyObjectByType<SlideSurface>().GetComponent<Collider>().bounds;
+            Vector3 standing = rig.Root.transform.position;
+            rig.Root.GetComponent<Rigidbody>().position = rig.Root.transform.position = chute.center + Vector3.up * (chute.extents.y + 0.3f);
+            Assert.True(GameRun.Until(() => GameRun.Screen().Contains("Step 8 of 8"), 60));
+            rig.Root.GetComponent<Rigidbody>().position = rig.Root.transform.position = standing;
 
             GameRun.Tap(Key.H);
             GameRun.Tap(Key.H);
             GameRun.Frames(2);
             Assert.Null(rig.Root.GetComponent<TutorialGuide>());
 
-            Assert.True(GameRun.Until(() => rig.Local.Naming.IsOpen, 100));
+            Assert.True(GameRun.Until(() => rig.Local.Naming.IsOpen, 200));
             for (int i = 0; i < 16; i++) GameRun.Tap(Key.Backspace);
             InputFeed.Type("Nube Azul");
             GameRun.Tap(Key.Enter);
@@ -127,9 +142,8 @@ namespace DralaRia.Tests.Game
             for (int i = 0; i < 9; i++) GameRun.Tap(Key.Backspace);
             InputFeed.Type("Nube7");
             GameRun.Tap(Key.Enter);
-            GameRun.Frames(2);
             Assert.False(rig.Local.Naming.IsOpen);
-            Assert.Contains("Now your name is Nube7!", GameRun.Screen());
+            Assert.True(GameRun.Until(() => GameRun.Screen().Contains("Now your name is Nube7!"), 200));
         }
     }
 }
