@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using DralaRia.Game.Bootstrap;
 using DralaRia.Game.Intro;
 using UnityEngine.InputSystem;
@@ -27,10 +28,12 @@ namespace DralaRia.Tests.Game
             return GameRun.Step() == step;
         }
 
+        static string GraphicsLine() => GameRun.Screen().Split('\n').Last(l => l.Contains("Graphics:"));
+
         static bool Tutored => Object.FindAnyObjectByType<TutorialGuide>() != null;
 
         [Fact]
-        public void EnglishChosenOnASpanishMachineReloadsInEnglishAndHoldsOnTheNextStart()
+        public void OnASpanishMachineTheTitleSwitchesToEnglishWhichHoldsOnTheNextStartThenChangesGraphicsAndQuits()
         {
             var culture = CultureInfo.CurrentUICulture;
             CultureInfo.CurrentUICulture = new CultureInfo("es-ES");
@@ -50,6 +53,14 @@ namespace DralaRia.Tests.Game
 
                 ToTitle(data);
                 Assert.Contains("Language", GameRun.Screen());
+                string graphics = GraphicsLine();
+                GameRun.Tap(Key.DownArrow);
+                GameRun.Tap(Key.DownArrow);
+                GameRun.Tap(Key.Enter);
+                Assert.NotEqual(graphics, GraphicsLine());
+                GameRun.Tap(Key.DownArrow);
+                GameRun.Tap(Key.Enter);
+                Assert.True(UnityStandIn.Engine.QuitRequested);
             }
             finally
             {
