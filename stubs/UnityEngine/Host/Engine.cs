@@ -55,11 +55,18 @@ namespace UnityStandIn
         internal static double ScaledTimeExact => s_Time;
 
         /// <summary>
-        /// Simulated real time: the frame's start plus the wall time spent inside it; it never goes
-        /// back, as in Unity, even after a frame that took longer than its step.
+        /// Simulated real time: the frame's start plus the wall time spent inside it. It never goes
+        /// back, so a frame that took long in wall time is not undone by the next simulated step.
         /// </summary>
-        internal static float RealtimeSinceStartup => (float)(s_RealSeen = Math.Max(s_RealSeen, s_Unscaled + (s_Clock.Elapsed.TotalSeconds - s_FrameStartReal)));
-        static double s_RealSeen;
+        internal static float RealtimeSinceStartup
+        {
+            get
+            {
+                s_RealtimeShown = Math.Max(s_RealtimeShown, s_Unscaled + (s_Clock.Elapsed.TotalSeconds - s_FrameStartReal));
+                return (float)s_RealtimeShown;
+            }
+        }
+        static double s_RealtimeShown;
 
         internal static float TimeScale
         {
