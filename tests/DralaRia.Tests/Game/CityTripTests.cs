@@ -1,0 +1,166 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using DralaRia.Game.Bootstrap;
+using DralaRia.Game.Interaction;
+using DralaRia.Game.Player;
+using DralaRia.Game.Vehicles;
+using DralaRia.Game.World;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace DralaRia.Tests.Game
+{
+    /// <summary>Getting about the city: seats, doors, the island boat, the map and the places found on the way.</summary>
+    [Collection("Engine")]
+    public class CityTripTests : IClassFixture<CityFixture>
+    {
+        readonly LocalPlayer _player;
+        readonly PlayerMotor _motor;
+        readonly GameContext _context;
+
+        public CityTripTests(CityFixture city)
+        {
+            _player = city.Player;
+            _motor = _player.GetComponent<PlayerMotor>();
+            _context = _player.GetComponent<Interactor>().Context;
+        }
+
+        /// <summary>Puts the player at a spot facing a point, as the game's own tour does, and lets them settle.</summary>
+        void Put(Vector3 at, Vector3 towards)
+        {
+            Vector3 facing = towards - at;
+            facing.y = 0f;
+            _motor.Teleport(at, Quaternion.LookRotation(facing.sqrMagnitude > 0.01f ? facing : Vector3.forward, Vector3.up));
+            GameRun.Frames(10);
+        }
+
+        static T[] All<T>() where T : Object => Object.FindObjectsByType<T>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+
+        /// <summary>Sits on the seat with Use, holds forward, and gets off with Use; gives how far the seat went.</summary>
+        float Ride(Seat seat, Key drive = Key.W)
+        {
+            Put(seat.ExitPosition, seat.InteractionPoint);
+            GameRun.Tap(Key.E);
+            Assert.True(_motor.Seat == seat, seat.InteractableId + " near " + _player.GetComponent<Interactor>().Current?.InteractableId + " at " + _player.transform.position);
+            Assert.True(_motor.Seat == seat, seat.InteractableId + " at " + seat.transform.position + ": not seated");
+            Vector3 from = seat.InteractionPoint;
+            float far = 0f;
+            InputFeed(drive, true);
+            for (int i = 0; i < 40; i++) { GameRun.Frames(1); far = Mathf.Max(far, Vector3.Distance(from, seat.InteractionPoint)); }
+            InputFeed(drive, false);
+            GameRun.Frames(20);
+            GameRun.Tap(Key.E);
+            Assert.False(_motor.IsSeated, seat.InteractableId + ": still seated");
+            return far;
+        }
+
+        /// <summary>Runs frames until the screen shows the text (toasts wait their turn).</summary>
+        static bool Shows(string text) => GameRun.Until(() => GameRun.Screen().Contains(text), 400);
+
+        static void InputFeed(Key key, bool down) => UnityStandIn.InputFeed.SetKey(key, down);
+
+        [Fact]
+        public void DriveACarAndRideTheSwingAndTheHorse()
+        {
+            Seat car = All<Seat>().First(s => s.InteractableId == "object.car" && s.gameObject.activeInHierarchy);
+            Seat scooter = All<Seat>().First(s => s.InteractableId == "object.scooter" && s.gameObject.activeInHierarchy);
+            Seat swing = All<Seat>().First(s => s.Control is SwingPump);
+            Seat horse = All<Seat>().First(s => s.GetComponent<HorseGait>() != null);
+
+            // A parked car is locked: Use lights the way to its key. The scooter drives as a car does.
+            Put(car.ExitPosition, car.InteractionPoint);
+            GameRun.Tap(Key.E);
+            Assert.False(_motor.IsSeated);
+            Assert.Contains(All<KeyBeacon>(), b => b.GetComponentsInChildren<Transform>().Any(t => t != b.transform && t.gameObject.activeSelf));
+            Assert.True(Ride(scooter) > 2f, "scooter");
+            Assert.True(Ride(swing) > 0.2f, "swing");
+            Assert.True(Ride(horse) > 2f, "horse");
+        }
+
+        [Fact]
+        public void ADoorLeadsIntoABuildingAndBackOut()
+        {
+            Doorway door = All<Doorway>().First(d => d.InteractableId == "door.MemoryLab");
+            Put(door.transform.position + door.transform.forward * 1.5f, door.transform.position);
+            GameRun.Tap(Key.E);
+            GameRun.Frames(10);
+            float inside = _player.transform.position.x;
+            GameRun.Tap(Key.Q);
+            GameRun.Frames(10);
+
+            Assert.True(inside < -1300f, "inside at x " + inside);
+            Assert.True(Vector3.Distance(_player.transform.position, door.transform.position) < 15f, "out at " + _player.transform.position);
+        }
+
+        [Fact]
+        public void ALockedDoorOpensAfterItsUnlock()
+        {
+            LockedDoor gate = All<LockedDoor>().First();
+            Put(gate.InteractionPoint + (gate.transform.forward + Vector3.up * 0.1f) * 1.5f, gate.InteractionPoint);
+            GameRun.Tap(Key.E);
+            Assert.True(gate.IsLocked);
+            Assert.True(Shows(_context.Text.Get("door.locked.power")), "no locked toast");
+
+            _context.Events.Publish(new UnlockGrantedEvent("zone.power_district"));
+            GameRun.Frames(40);
+
+            Assert.False(gate.IsLocked);
+            Assert.True(Shows(_context.Text.Get("door.opened")), "no opened toast");
+        }
+
+        [Fact]
+        public void RingingTheDockBellSailsTheBoatHome()
+        {
+            DockBell bell = All<DockBell>().First();
+            Put(bell.transform.position + Vector3.right * 1.2f, bell.transform.position);
+            GameRun.Tap(Key.E);
+
+            Assert.True(Shows(_context.Text.Get("island.boat_home")), "no home toast");
+            Assert.True(Vector3.Distance(_player.transform.position, bell.transform.position) > 30f, "still at " + _player.transform.position);
+        }
+
+        [Fact]
+        public void TheMapMovesItsCursorZoomsAndSetsAWaypointTheWayfindingShows()
+        {
+            Put(new Vector3(0f, 0.2f, -60f), Vector3.zero);
+            // The minimap is switched on in the menu's options, where the waypoint shows.
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.Digit7);
+            GameRun.Tap(Key.Digit3);
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.M);
+            Assert.True(_player.Map.IsOpen);
+            Vector2 cursor = _player.Map.Cursor;
+            float span = _player.Map.Span;
+            GameRun.Hold(Key.D, 10);
+            GameRun.Tap(Key.Equals);
+            GameRun.Tap(Key.E);
+            GameRun.Tap(Key.M);
+            GameRun.Frames(5);
+
+            Assert.True(_player.Map.Cursor.x > cursor.x);
+            Assert.True(_player.Map.Span < span);
+            Assert.Equal(_player.Map.Cursor, _player.Map.Waypoint);
+            Assert.False(_player.Map.IsOpen);
+            Assert.True(GameRun.Until(() => Regex.IsMatch(GameRun.Screen(), @"\] \d+ m$", RegexOptions.Multiline), 20), string.Join("\n", GameRun.Screen().Split('\n').Where(l => l.StartsWith("label"))));
+        }
+
+        [Fact]
+        public void EnteringAPlaceTheFirstTimeAndFindingAHiddenGem()
+        {
+            DiscoveryZone zone = All<DiscoveryZone>().First(z => z.LocationId == "location.memory_lab");
+            Put(new Vector3(0f, 0.2f, -60f), Vector3.zero);
+            Put(zone.transform.position + Vector3.up * 0.2f, Vector3.zero);
+            GameRun.Frames(5);
+            Assert.Contains("location.memory_lab", _player.DiscoveredLocations);
+            Assert.True(Shows(_context.Text.Format("discovery.new_place", _context.Text.Get(zone.NameKey))), "no new place toast");
+
+            HiddenSecret gem = All<HiddenSecret>().First();
+            Put(gem.transform.position, Vector3.zero);
+            GameRun.Frames(5);
+            Assert.Contains(gem.Id, _context.DiscoveredLocations);
+        }
+    }
+}
