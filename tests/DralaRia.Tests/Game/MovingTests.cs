@@ -161,5 +161,40 @@ namespace DralaRia.Tests.Game
             Assert.True(hanging);
             Assert.False(_motor.IsHanging);
         }
+
+        [Fact]
+        public void WornGadgetsPocketAPropAndRewindTheWalkOnF()
+        {
+            var wardrobe = _player.GetComponent<Interactor>().Context.Story.Progress.Wardrobe;
+            foreach (string id in new[] { "cosmetic.pocket_pack", "cosmetic.rewind_watch" })
+            {
+                wardrobe.Grant(_player.Index, id);
+                wardrobe.PutOn(_player.Index, id);
+            }
+            var crate = Object.FindObjectsByType<Grabbable>(FindObjectsSortMode.None)
+                .First(g => g.InteractableId == "prop.cup" && g.Body != null && !g.Body.isKinematic);
+            Put(crate.transform.position + Vector3.back * 0.7f + Vector3.down * 0.8f, Vector3.forward);
+            InputFeed.SetPadButton(0, GamepadButton.RightTrigger, true);
+            GameRun.Frames(20);
+            Grabbable held = _player.GetComponent<PlayerHands>().Held(HandSide.Right);
+            GameRun.Tap(Key.F);
+            InputFeed.SetPadButton(0, GamepadButton.RightTrigger, false);
+            bool pocketed = held != null && !held.gameObject.activeSelf;
+
+            Put(new Vector3(0f, 0.2f, -60f), Vector3.back);
+            Vector3 start = _player.transform.position;
+            GameRun.Hold(Key.W, 40);
+            Vector3 walked = _player.transform.position;
+            GameRun.Tap(Key.F);
+            GameRun.Frames(10);
+            bool outAgain = held != null && held.gameObject.activeSelf && Vector3.Distance(held.transform.position, walked) < 3f;
+            GameRun.Tap(Key.F);
+            GameRun.Frames(80);
+
+            Assert.True(held != null, "nothing in hand to pocket");
+            Assert.True(pocketed, "F did not pocket it");
+            Assert.True(outAgain, "F did not take it out again");
+            Assert.True(Flat(_player.transform.position, start) < Flat(walked, start) / 2f, "no rewind: from " + walked + " to " + _player.transform.position + ", started " + start);
+        }
     }
 }
