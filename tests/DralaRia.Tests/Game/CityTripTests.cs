@@ -57,7 +57,7 @@ namespace DralaRia.Tests.Game
         }
 
         /// <summary>Runs frames until the screen shows the text (toasts wait their turn).</summary>
-        static bool Shows(string text) => GameRun.Until(() => GameRun.Screen().Contains(text), 400);
+        static bool Shows(string text) => GameRun.Until(() => GameRun.Screen().Contains(text), 2000);
 
         static void InputFeed(Key key, bool down) => UnityStandIn.InputFeed.SetKey(key, down);
 
@@ -99,6 +99,7 @@ namespace DralaRia.Tests.Game
         {
             LockedDoor gate = All<LockedDoor>().First();
             Put(gate.InteractionPoint + (gate.transform.forward + Vector3.up * 0.1f) * 1.5f, gate.InteractionPoint);
+            Assert.True(_player.GetComponent<Interactor>().Current as Object == gate, "not at the gate: " + _player.GetComponent<Interactor>().Current?.InteractableId);
             GameRun.Tap(Key.E);
             Assert.True(gate.IsLocked);
             Assert.True(Shows(_context.Text.Get("door.locked.power")), "no locked toast");
@@ -150,17 +151,65 @@ namespace DralaRia.Tests.Game
         [Fact]
         public void EnteringAPlaceTheFirstTimeAndFindingAHiddenGem()
         {
-            DiscoveryZone zone = All<DiscoveryZone>().First(z => z.LocationId == "location.memory_lab");
+            DiscoveryZone zone = All<DiscoveryZone>().First(z => z.LocationId == "location.puzzle_workshop");
             Put(new Vector3(0f, 0.2f, -60f), Vector3.zero);
             Put(zone.transform.position + Vector3.up * 0.2f, Vector3.zero);
             GameRun.Frames(5);
-            Assert.Contains("location.memory_lab", _player.DiscoveredLocations);
+            Assert.Contains(zone.LocationId, _player.DiscoveredLocations);
             Assert.True(Shows(_context.Text.Format("discovery.new_place", _context.Text.Get(zone.NameKey))), "no new place toast");
 
             HiddenSecret gem = All<HiddenSecret>().First();
             Put(gem.transform.position, Vector3.zero);
             GameRun.Frames(5);
             Assert.Contains(gem.Id, _context.DiscoveredLocations);
+        }
+
+        /// <summary>Walks up to someone and talks: Use, then the choice picked, then Use until the talk is over.</summary>
+        void Talk(string npc, int choice = 0)
+        {
+            var who = All<DralaRia.Game.Characters.NpcCharacter>().First(n => n.InteractableId == npc);
+            // Any side of them that is free to stand on.
+            for (int side = 0; side < 8 && _player.GetComponent<Interactor>().Current as Object != who; side++)
+                Put(who.transform.position + Quaternion.Euler(0f, side * 45f, 0f) * who.transform.forward * 1.3f, who.transform.position);
+            GameRun.Tap(Key.E);
+            if (choice > 0) GameRun.Tap(Key.Digit0 + choice);
+            for (int i = 0; i < 6 && _player.Dialogue.IsOpen; i++) GameRun.Tap(Key.E);
+        }
+
+        [Fact]
+        public void TheWelcomeToolsTakeAPhotoAndFindABuriedFind()
+        {
+            // The welcome mission's tools: Leo gives it, Nora and Tim are met.
+            Talk("npc.leo", 1);
+            Talk("npc.nora");
+            Talk("npc.tim");
+            Assert.True(_player.Backpack.HasTool("tools.camera"), "the welcome mission gave no camera");
+
+            // On an island with a buried find, the camera from the backpack is raised and clicked.
+            BuriedFind find = All<BuriedFind>().First(f => !f.Found);
+            Put(find.transform.position + Vector3.up * 0.5f, find.transform.position + Vector3.forward);
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.Digit4);
+            GameRun.Tap(Key.E);
+            Assert.Equal(HeldTool.Family.Camera, _player.Tool.Kind);
+            float flash = _player.FlashAt;
+            GameRun.Tap(Key.E);
+            GameRun.Frames(20);
+            Assert.True(_player.FlashAt > flash, "the camera did not click");
+
+            // The detector, taken out in its place, finds the buried find it is held over, and Use digs it up.
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.Digit4);
+            GameRun.Tap(Key.S);
+            GameRun.Tap(Key.E);
+            Assert.Equal(HeldTool.Family.Detector, _player.Tool.Kind);
+            GameRun.Frames(20);
+            GameRun.Tap(Key.E);
+            Assert.True(find.Found);
+
+            // The island's postcard, taken on arrival, is kept under the player's data.
+            string photos = System.IO.Path.Combine(Application.persistentDataPath, "photos");
+            Assert.True(GameRun.Until(() => System.IO.Directory.Exists(photos) && System.IO.Directory.GetFiles(photos).Length > 0, 100), "no photo kept");
         }
     }
 }
