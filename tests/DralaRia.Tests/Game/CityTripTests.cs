@@ -164,6 +164,19 @@ namespace DralaRia.Tests.Game
             Assert.Contains(gem.Id, _context.DiscoveredLocations);
         }
 
+        [Fact]
+        public void AskingTheWayLightsAGuideBeaconThatGoesOutOnArrival()
+        {
+            GuideBeacon beacon = All<GuideBeacon>().First(b => b.name == "Beacon_location.library");
+            Talk("npc.nora", 1);
+            bool lit = beacon.IsLit;
+            Put(beacon.transform.position + Vector3.up * 0.2f, Vector3.zero);
+            GameRun.Frames(5);
+
+            Assert.True(lit);
+            Assert.False(beacon.IsLit);
+        }
+
         /// <summary>Walks up to someone and talks: Use, then the choice picked, then Use until the talk is over.</summary>
         void Talk(string npc, int choice = 0)
         {
