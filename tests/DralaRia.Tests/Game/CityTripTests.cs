@@ -39,17 +39,16 @@ namespace DralaRia.Tests.Game
         static T[] All<T>() where T : Object => Object.FindObjectsByType<T>(FindObjectsInactive.Include, FindObjectsSortMode.None);
 
         /// <summary>Sits on the seat with Use, holds forward, and gets off with Use; gives how far the seat went.</summary>
-        float Ride(Seat seat, Key drive = Key.W)
+        float Ride(Seat seat)
         {
             Put(seat.ExitPosition, seat.InteractionPoint);
             GameRun.Tap(Key.E);
-            Assert.True(_motor.Seat == seat, seat.InteractableId + " near " + _player.GetComponent<Interactor>().Current?.InteractableId + " at " + _player.transform.position);
-            Assert.True(_motor.Seat == seat, seat.InteractableId + " at " + seat.transform.position + ": not seated");
+            Assert.True(_motor.Seat == seat, seat.InteractableId + " not seated; near " + _player.GetComponent<Interactor>().Current?.InteractableId);
             Vector3 from = seat.InteractionPoint;
             float far = 0f;
-            InputFeed(drive, true);
+            UnityStandIn.InputFeed.SetKey(Key.W, true);
             for (int i = 0; i < 40; i++) { GameRun.Frames(1); far = Mathf.Max(far, Vector3.Distance(from, seat.InteractionPoint)); }
-            InputFeed(drive, false);
+            UnityStandIn.InputFeed.SetKey(Key.W, false);
             GameRun.Frames(20);
             GameRun.Tap(Key.E);
             Assert.False(_motor.IsSeated, seat.InteractableId + ": still seated");
@@ -58,8 +57,6 @@ namespace DralaRia.Tests.Game
 
         /// <summary>Runs frames until the screen shows the text (toasts wait their turn).</summary>
         static bool Shows(string text) => GameRun.Until(() => GameRun.Screen().Contains(text), 2000);
-
-        static void InputFeed(Key key, bool down) => UnityStandIn.InputFeed.SetKey(key, down);
 
         [Fact]
         public void DriveACarAndRideTheSwingAndTheHorse()
