@@ -1,0 +1,201 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using DralaRia.Feedback;
+using DralaRia.Game.Bootstrap;
+using DralaRia.Game.Characters;
+using DralaRia.Game.Interaction;
+using DralaRia.Game.Player;
+using DralaRia.Game.UI;
+using DralaRia.Game.World;
+using DralaRia.Missions.Runtime;
+using DralaRia.Online.Contracts;
+using DralaRia.Tests.Online;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityStandIn;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace DralaRia.Tests.Game
+{
+    /// <summary>
+    /// The city with the server stand-in listening where online.json points (127.0.0.1:5080), when
+    /// that port is free; otherwise the game runs offline and the test of sending is left out.
+    /// </summary>
+    public sealed class ServedCityFixture : IDisposable
+    {
+        public readonly BackendServer Server;
+        public readonly CityFixture City;
+
+        public ServedCityFixture()
+        {
+            try { using (var probe = new TcpListener(IPAddress.Loopback, 5080)) probe.Start(); Server = new BackendServer(urls: "http://127.0.0.1:5080"); }
+            catch (SocketException) { Server = null; }
+            City = new CityFixture();
+        }
+
+        public void Dispose()
+        {
+            City.Dispose();
+            Server?.Dispose();
+        }
+    }
+
+    /// <summary>Talking, missions, the wardrobe and reports: each reached as a player reaches it, by keys.</summary>
+    [Collection("Engine")]
+    public sealed class CharacterJobTests : IClassFixture<ServedCityFixture>
+    {
+        readonly ServedCityFixture _game;
+        LocalPlayer Player => _game.City.Player;
+        static GameContext Context => Object.FindAnyObjectByType<LocalCoop>().FirstPlayer.Interactor.Context;
+        static MissionTracker Missions => Context.Story.Progress.Missions;
+
+        public CharacterJobTests(ServedCityFixture game) { _game = game; }
+
+        /// <summary>Stands the player beside the thing, facing it, until the prompt points at it.</summary>
+        static void Reach(IInteractable thing)
+        {
+            PlayerRig rig = Object.FindAnyObjectByType<LocalCoop>().FirstPlayer;
+            for (int side = 0; side < 8; side++)
+            {
+                Vector3 point = thing.InteractionPoint;
+                Vector3 at = point + Quaternion.Euler(0f, side * 45f, 0f) * Vector3.forward * 1.4f;
+                at.y = rig.Root.transform.position.y > point.y ? point.y - 0.9f : point.y - 0.9f;
+                rig.Motor.Teleport(at + Vector3.up * 0.2f, Quaternion.LookRotation(new Vector3(point.x - at.x, 0f, point.z - at.z), Vector3.up));
+                GameRun.Frames(8);
+                if (rig.Interactor.Current == thing) return;
+            }
+            Assert.Fail("The prompt never pointed at " + thing.InteractableId);
+        }
+
+        static NpcCharacter Npc(string id) => Object.FindObjectsByType<NpcCharacter>(FindObjectsSortMode.None).First(n => n.InteractableId == id);
+
+        void Talk(string npc) { Reach(Npc(npc)); GameRun.Tap(Key.E); Assert.True(Player.Dialogue.IsOpen); }
+
+        void EndTalk() { for (int i = 0; i < 6 && Player.Dialogue.IsOpen; i++) GameRun.Tap(Key.E); Assert.False(Player.Dialogue.IsOpen); }
+
+        [Fact]
+        public void TalkingShowsTheLineAndTheArrowsAndUsePickAnAnswerThatEndsIt()
+        {
+            Talk("npc.inventor");
+            Assert.Contains(Gui.LastFrame, d => d.ToString().Contains(Context.Text.Get("dlg.inventor.hello")));
+            Assert.Contains(Gui.LastFrame, d => d.ToString().Contains(Context.Text.Get("dlg.choice.bye")));
+
+            GameRun.Tap(Key.DownArrow);
+            Assert.Equal(1, Player.Dialogue.Selected);
+            GameRun.Tap(Key.E);
+
+            Assert.False(Player.Dialogue.IsOpen);
+            Assert.False(Player.Feedback.IsOpen);
+        }
+
+        [Fact]
+        public void AMissionGivenInTalkIsShownFollowedPausedResumedAndPaysItsPrize()
+        {
+            Talk("npc.leo");
+            GameRun.Tap(Key.Digit1);
+            EndTalk();
+            Assert.Equal(MissionStatus.Active, Missions.GetStatus("mission.welcome"));
+            GameRun.Frames(10);
+            Assert.Contains(Gui.LastFrame, d => d.ToString().Contains(Context.Text.Get("mission.welcome.obj.nora")));
+
+            Talk("npc.nora");
+            EndTalk();
+            Assert.True(Missions.IsObjectiveActive("mission.welcome", "meet_tim"));
+
+            // Taking the café's mission puts this one aside.
+            Talk("npc.bm.cafe");
+            GameRun.Tap(Key.Digit1);
+            GameRun.Tap(Key.Digit1);
+            for (int i = 0; i < 4 && Player.Dialogue.HasChoices; i++) GameRun.Tap(Key.Digit2);
+            EndTalk();
+            Assert.Equal(MissionStatus.Paused, Missions.GetStatus("mission.welcome"));
+
+            Talk("npc.leo");
+            GameRun.Tap(Key.Digit1);
+            for (int i = 0; i < 4 && Player.Dialogue.HasChoices; i++) GameRun.Tap(Key.Digit2);
+            EndTalk();
+            Assert.Equal(MissionStatus.Active, Missions.GetStatus("mission.welcome"));
+
+            Talk("npc.tim");
+            EndTalk();
+            Assert.Equal(MissionStatus.Completed, Missions.GetStatus("mission.welcome"));
+            Assert.True(Context.Story.Progress.Wardrobe.Owns(Player.Index, "cosmetic.star_cap"));
+        }
+
+        [Fact]
+        public void TheWardrobePutsOnAndTakesOffAndChangesTheLookAndItIsSaved()
+        {
+            var progress = Context.Story.Progress;
+            progress.Wardrobe.Grant(Player.Index, "cosmetic.star_cap");
+            Reach(Object.FindAnyObjectByType<PhoneBooth>());
+            GameRun.Tap(Key.E);
+            Assert.True(Player.WardrobeMenu.IsOpen);
+
+            string category = Player.WardrobeMenu.Rows[1].Id;
+            string look = progress.Looks.Get(Player.Index, category)?.Id;
+            GameRun.Tap(Key.RightArrow);
+            Assert.NotEqual(look, progress.Looks.Get(Player.Index, category)?.Id);
+
+            GameRun.Tap(Key.Digit1);
+            GameRun.Tap(Key.E);
+            Assert.Equal(WardrobeMenu.Tab.Gear, Player.WardrobeMenu.Current);
+            GameRun.Tap(Key.DownArrow);
+            GameRun.Tap(Key.E);
+            Assert.True(progress.Wardrobe.IsWorn(Player.Index, "cosmetic.star_cap"));
+            GameRun.Tap(Key.E);
+            Assert.False(progress.Wardrobe.IsWorn(Player.Index, "cosmetic.star_cap"));
+            GameRun.Tap(Key.E);
+            GameRun.Tap(Key.Q);
+            Assert.False(Player.WardrobeMenu.IsOpen);
+
+            GameRun.Frames(60);
+            string saves = string.Concat(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "saves"), "*", SearchOption.AllDirectories).Select(File.ReadAllText));
+            Assert.Contains("cosmetic.star_cap", saves);
+            Assert.Contains(progress.Looks.Get(Player.Index, category).Id, saves);
+        }
+
+        [Fact]
+        public void AReportAtTheInventorIsTypedKeptSentReadBackAndRewarded()
+        {
+            Talk("npc.inventor");
+            GameRun.Tap(Key.Digit1);
+            GameRun.Frames(4);
+            Assert.True(Player.Feedback.IsOpen);
+
+            // An empty report is refused: up from the kinds is the Send button.
+            GameRun.Tap(Key.UpArrow);
+            GameRun.Tap(Key.E);
+            Assert.True(Player.Feedback.IsOpen);
+            Assert.Equal("feedback.form.too_short", Player.Feedback.MessageKey);
+
+            // Down to the letters: A, B, C, then down to the last row and right to its send key.
+            for (int i = 0; i < 2; i++) GameRun.Tap(Key.DownArrow);
+            GameRun.Tap(Key.E);
+            GameRun.Tap(Key.RightArrow);
+            GameRun.Tap(Key.E);
+            GameRun.Tap(Key.RightArrow);
+            GameRun.Tap(Key.E);
+            Assert.Equal("ABC", Player.Feedback.Text);
+            for (int i = 0; i < 5; i++) GameRun.Tap(Key.DownArrow);
+            GameRun.Tap(Key.E);
+            Assert.False(Player.Feedback.IsOpen);
+
+            var outbox = new FeedbackOutbox(Path.Combine(Application.persistentDataPath, "feedback"));
+            Assert.True(outbox.Load());
+            FeedbackReport report = Assert.Single(outbox.Reports);
+            Assert.Equal("ABC", report.Text);
+            if (_game.Server == null) return;
+
+            Assert.True(GameRun.Until(() => outbox.Load() && outbox.Reports[0].Status == FeedbackStatus.Received, 200));
+            lock (_game.Server.State.Gate)
+                _game.Server.State.Children.Values.SelectMany(c => c.Reports).Single(r => r.Id == report.Id).Status = FeedbackStatuses.Resolved;
+            Engine.RunFrame(301f);
+            Assert.True(GameRun.Until(() => outbox.Load() && outbox.Reports[0].RewardGranted, 200));
+            Assert.True(Context.Story.Progress.Wardrobe.Owns(Player.Index, outbox.Reports[0].RewardItem));
+        }
+    }
+}
