@@ -143,12 +143,13 @@ namespace DralaRia.Tests.Game
             GameRun.Tap(Key.Digit1);
             GameRun.Tap(Key.E);
             Assert.Equal(WardrobeMenu.Tab.Gear, Player.WardrobeMenu.Current);
-            GameRun.Tap(Key.DownArrow);
+            while (Player.WardrobeMenu.Rows[Player.WardrobeMenu.Selected].Id != "cosmetic.star_cap") GameRun.Tap(Key.DownArrow);
+            bool worn = progress.Wardrobe.IsWorn(Player.Index, "cosmetic.star_cap");
             GameRun.Tap(Key.E);
-            Assert.True(progress.Wardrobe.IsWorn(Player.Index, "cosmetic.star_cap"));
+            Assert.NotEqual(worn, progress.Wardrobe.IsWorn(Player.Index, "cosmetic.star_cap"));
             GameRun.Tap(Key.E);
-            Assert.False(progress.Wardrobe.IsWorn(Player.Index, "cosmetic.star_cap"));
-            GameRun.Tap(Key.E);
+            Assert.Equal(worn, progress.Wardrobe.IsWorn(Player.Index, "cosmetic.star_cap"));
+            if (!worn) GameRun.Tap(Key.E);
             GameRun.Tap(Key.Q);
             Assert.False(Player.WardrobeMenu.IsOpen);
 
@@ -166,22 +167,14 @@ namespace DralaRia.Tests.Game
             GameRun.Frames(4);
             Assert.True(Player.Feedback.IsOpen);
 
-            // An empty report is refused: up from the kinds is the Send button.
-            GameRun.Tap(Key.UpArrow);
-            GameRun.Tap(Key.E);
+            // Enter on an empty form is refused; typed words are sent with Enter.
+            GameRun.Tap(Key.Enter);
             Assert.True(Player.Feedback.IsOpen);
             Assert.Equal("feedback.form.too_short", Player.Feedback.MessageKey);
-
-            // Down to the letters: A, B, C, then down to the last row and right to its send key.
-            for (int i = 0; i < 2; i++) GameRun.Tap(Key.DownArrow);
-            GameRun.Tap(Key.E);
-            GameRun.Tap(Key.RightArrow);
-            GameRun.Tap(Key.E);
-            GameRun.Tap(Key.RightArrow);
-            GameRun.Tap(Key.E);
+            InputFeed.Type("ABC");
+            GameRun.Frames(2);
             Assert.Equal("ABC", Player.Feedback.Text);
-            for (int i = 0; i < 5; i++) GameRun.Tap(Key.DownArrow);
-            GameRun.Tap(Key.E);
+            GameRun.Tap(Key.Enter);
             Assert.False(Player.Feedback.IsOpen);
 
             var outbox = new FeedbackOutbox(Path.Combine(Application.persistentDataPath, "feedback"));
