@@ -186,8 +186,8 @@ namespace DralaRia.Tests.Game
             Assert.True(GameRun.Until(() => outbox.Load() && outbox.Reports[0].Status == FeedbackStatus.Received, 200));
             lock (_game.Server.State.Gate)
                 _game.Server.State.Children.Values.SelectMany(c => c.Reports).Single(r => r.Id == report.Id).Status = FeedbackStatuses.Resolved;
-            Engine.RunFrame(301f);
-            Assert.True(GameRun.Until(() => outbox.Load() && outbox.Reports[0].RewardGranted, 200));
+            // The desk asks again five minutes after its last look.
+            Assert.True(GameRun.Until(() => Engine.RunFrame(301f) && outbox.Load() && outbox.Reports[0].RewardGranted, 200));
             Assert.True(Context.Story.Progress.Wardrobe.Owns(Player.Index, outbox.Reports[0].RewardItem));
         }
     }
