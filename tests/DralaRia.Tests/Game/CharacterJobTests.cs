@@ -4,12 +4,14 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using DralaRia.Feedback;
+using DralaRia.Game.Activities;
 using DralaRia.Game.Bootstrap;
 using DralaRia.Game.Characters;
 using DralaRia.Game.Interaction;
 using DralaRia.Game.Player;
 using DralaRia.Game.UI;
 using DralaRia.Game.World;
+using DralaRia.Game.World.Tasks;
 using DralaRia.Missions.Runtime;
 using DralaRia.Online.Contracts;
 using DralaRia.Tests.Online;
@@ -75,6 +77,13 @@ namespace DralaRia.Tests.Game
 
         void Talk(string npc) { Reach(Npc(npc)); GameRun.Tap(Key.E); Assert.True(Player.Dialogue.IsOpen); }
 
+        /// <summary>Picks the answer written with this key by its number, when it is offered.</summary>
+        void Pick(string textKey)
+        {
+            int index = Player.Dialogue.Choices.ToList().FindIndex(c => c.TextKey == textKey);
+            if (index >= 0) GameRun.Tap(Key.Digit1 + index);
+        }
+
         void EndTalk() { for (int i = 0; i < 6 && Player.Dialogue.IsOpen; i++) GameRun.Tap(Key.E); Assert.False(Player.Dialogue.IsOpen); }
 
         [Fact]
@@ -124,6 +133,60 @@ namespace DralaRia.Tests.Game
             EndTalk();
             Assert.Equal(MissionStatus.Completed, Missions.GetStatus("mission.welcome"));
             Assert.True(Context.Story.Progress.Wardrobe.Owns(Player.Index, "cosmetic.star_cap"));
+        }
+
+        [Fact]
+        public void ASkillBuildingsGiverGivesItsTwoGamesItsHallTaskAndADeliveryToItsBasket()
+        {
+            const string mission = "mission.bm.market.01";
+            Talk("npc.market_keeper");
+            Pick("bm.choice.tell_me");
+            Pick("bm.choice.accept");
+            Pick("mission.choice.switch_yes");
+            EndTalk();
+            Assert.Equal(MissionStatus.Active, Missions.GetStatus(mission));
+            GameRun.Frames(10);
+            Assert.Contains(Gui.LastFrame, d => d.ToString().Contains(Context.Text.Get("bm.play.activity.market.till_pay")));
+
+            // Its two games are passed, and its hall sets out the balance.
+            foreach (string game in new[] { "activity.market.till_pay", "activity.market.till_change" })
+                Context.Events.Publish(new ActivityPassedEvent(Player.Index, game, "CompleteMiniGame"));
+            Assert.True(Missions.IsObjectiveActive(mission, "task"));
+            var hall = Object.FindObjectsByType<WorldTaskHall>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single();
+            Object.FindAnyObjectByType<LocalCoop>().FirstPlayer.Motor.Teleport(hall.transform.TransformPoint(new Vector3(0f, 0.1f, -4.2f)), hall.transform.rotation);
+            BalanceTask balance = null;
+            Assert.True(GameRun.Until(() => (balance = hall.GetComponentInChildren<BalanceTask>()) != null, 100));
+            var weights = balance.GetComponentsInChildren<Grabbable>().Where(g => g.Body != null).OrderBy(g => g.transform.localPosition.x).ToList();
+            WorldTaskHallTests.Put(weights[0], balance.transform.Find("PanRight").TransformPoint(new Vector3(-0.22f, 0.45f, 0f)));
+            WorldTaskHallTests.Put(weights[1], balance.transform.Find("PanRight").TransformPoint(new Vector3(0.22f, 0.45f, 0f)));
+            Assert.True(GameRun.Until(() => Missions.IsObjectiveActive(mission, "fetch"), 120));
+
+            // The weight lost on the square is carried in both hands to the giver's basket.
+            Grabbable item = null;
+            Assert.True(GameRun.Until(() => (item = Grabbable.All.FirstOrDefault(g => g.InteractableId == "item.bm.market.01" && g.isActiveAndEnabled)) != null, 40));
+            Reach(item.transform, 0.9f);
+            InputFeed.SetMouseButton(0, true);
+            GameRun.Frames(2);
+            InputFeed.SetMouseButton(0, false);
+            GameRun.Frames(2);
+            InputFeed.SetMouseButton(0, true);
+            Assert.True(GameRun.Until(() => item.IsHeld, 40));
+            Reach(Object.FindObjectsByType<GiverBasket>(FindObjectsSortMode.None).Single(b => b.name.Contains("market_keeper")).transform, 1.0f);
+            GameRun.Frames(10);
+            InputFeed.SetMouseButton(0, false);
+            Assert.True(GameRun.Until(() => Missions.GetStatus(mission) == MissionStatus.Completed, 100));
+            Assert.True(Player.Dialogue.IsOpen);
+            EndTalk();
+            Assert.True(Context.Story.Progress.Wardrobe.Owns(Player.Index, "cosmetic.scarf_blue"));
+        }
+
+        /// <summary>Stands the player this far in front of a thing, facing it.</summary>
+        static void Reach(Transform thing, float distance)
+        {
+            PlayerRig rig = Object.FindAnyObjectByType<LocalCoop>().FirstPlayer;
+            Vector3 at = thing.position - Vector3.forward * distance;
+            rig.Motor.Teleport(new Vector3(at.x, thing.position.y + 0.1f, at.z), Quaternion.identity);
+            GameRun.Frames(6);
         }
 
         [Fact]

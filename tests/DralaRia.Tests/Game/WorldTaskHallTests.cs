@@ -28,7 +28,8 @@ namespace DralaRia.Tests.Game
         static void Stand(Vector3 at, Transform facing) =>
             Rig.Motor.Teleport(at, Quaternion.LookRotation(new Vector3(facing.forward.x, 0f, facing.forward.z), Vector3.up));
 
-        static void Put(Component prop, Vector3 at)
+        /// <summary>Puts a prop where a player carrying it would set it down.</summary>
+        internal static void Put(Component prop, Vector3 at)
         {
             Rigidbody body = prop.GetComponent<Rigidbody>() ?? prop.GetComponentInParent<Rigidbody>();
             body.position = at;
