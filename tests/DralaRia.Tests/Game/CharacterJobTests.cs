@@ -115,13 +115,24 @@ namespace DralaRia.Tests.Game
             EndTalk();
             Assert.True(Missions.IsObjectiveActive("mission.welcome", "meet_tim"));
 
-            // Taking the café's mission puts this one aside.
+            // Taking the café's mission puts this one aside; its clue board is read and the
+            // answer given to the café's giver.
             Talk("npc.bm.cafe");
-            GameRun.Tap(Key.Digit1);
-            GameRun.Tap(Key.Digit1);
-            for (int i = 0; i < 4 && Player.Dialogue.HasChoices; i++) GameRun.Tap(Key.Digit2);
+            Pick("bm.choice.tell_me");
+            Pick("bm.choice.accept");
+            Pick("mission.choice.switch_yes");
             EndTalk();
             Assert.Equal(MissionStatus.Paused, Missions.GetStatus("mission.welcome"));
+            ClueBoard clue = null;
+            Assert.True(GameRun.Until(() => (clue = Object.FindObjectsByType<ClueBoard>(FindObjectsSortMode.None).FirstOrDefault(c => c.InteractableId == "clue.bm.cafe.01")) != null, 40));
+            Reach(clue);
+            GameRun.Tap(Key.E);
+            Assert.Contains(Gui.LastFrame, d => d.ToString().Contains(Context.Text.Get("bm.cafe.01.clue")));
+            EndTalk();
+            Talk("npc.bm.cafe");
+            Pick("bm.cafe.01.answer.0");
+            EndTalk();
+            Assert.Equal(MissionStatus.Completed, Missions.GetStatus("mission.bm.cafe.01"));
 
             Talk("npc.leo");
             GameRun.Tap(Key.Digit1);
