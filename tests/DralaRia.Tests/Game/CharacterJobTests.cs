@@ -245,8 +245,16 @@ namespace DralaRia.Tests.Game
             GameRun.Tap(Key.Enter);
             Assert.True(Player.Feedback.IsOpen);
             Assert.Equal("feedback.form.too_short", Player.Feedback.MessageKey);
-            InputFeed.Type("ABC");
-            GameRun.Frames(2);
+            // The letters are clicked on the form's own keyboard.
+            foreach (string letter in new[] { "A", "B", "C" })
+            {
+                Rect key = Gui.LastFrame.Last(d => d.Kind == "label" && d.Text == letter).ScreenRect;
+                InputFeed.MoveMouse(key.center.x, Screen.height - key.center.y);
+                InputFeed.SetMouseButton(0, true);
+                GameRun.Frames(1);
+                InputFeed.SetMouseButton(0, false);
+                GameRun.Frames(1);
+            }
             Assert.Equal("ABC", Player.Feedback.Text);
             GameRun.Tap(Key.Enter);
             Assert.False(Player.Feedback.IsOpen);
