@@ -34,7 +34,11 @@ namespace DralaRia.Tests.Game
 
         public ServedCityFixture()
         {
-            try { using (var probe = new TcpListener(IPAddress.Loopback, 5080)) probe.Start(); Server = new BackendServer(urls: "http://127.0.0.1:5080"); }
+            try
+            {
+                using (var probe = new TcpListener(IPAddress.Loopback, 5080)) probe.Start();
+                Server = new BackendServer(urls: "http://127.0.0.1:5080");
+            }
             catch (SocketException) { Server = null; }
             City = new CityFixture();
         }
@@ -65,7 +69,7 @@ namespace DralaRia.Tests.Game
             {
                 Vector3 point = thing.InteractionPoint;
                 Vector3 at = point + Quaternion.Euler(0f, side * 45f, 0f) * Vector3.forward * 1.4f;
-                at.y = rig.Root.transform.position.y > point.y ? point.y - 0.9f : point.y - 0.9f;
+                at.y = point.y - 0.9f;
                 rig.Motor.Teleport(at + Vector3.up * 0.2f, Quaternion.LookRotation(new Vector3(point.x - at.x, 0f, point.z - at.z), Vector3.up));
                 GameRun.Frames(8);
                 if (rig.Interactor.Current == thing) return;
@@ -135,8 +139,7 @@ namespace DralaRia.Tests.Game
             Assert.Equal(MissionStatus.Completed, Missions.GetStatus("mission.bm.cafe.01"));
 
             Talk("npc.leo");
-            GameRun.Tap(Key.Digit1);
-            for (int i = 0; i < 4 && Player.Dialogue.HasChoices; i++) GameRun.Tap(Key.Digit2);
+            Pick("dlg.leo.resume");
             EndTalk();
             Assert.Equal(MissionStatus.Active, Missions.GetStatus("mission.welcome"));
 
