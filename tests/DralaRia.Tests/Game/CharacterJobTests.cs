@@ -162,9 +162,20 @@ namespace DralaRia.Tests.Game
             GameRun.Frames(10);
             Assert.Contains(Gui.LastFrame, d => d.ToString().Contains(Context.Text.Get("bm.play.activity.market.till_pay")));
 
-            // Its two games are passed, and its hall sets out the balance.
+            // Its two games open at their rings in the market; each is passed (as a finished
+            // round reports it), and its hall then sets out the balance.
             foreach (string game in new[] { "activity.market.till_pay", "activity.market.till_change" })
+            {
+                ActivitySpot spot = Object.FindObjectsByType<ActivitySpot>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single(a => a.InteractableId == game);
+                Object.FindAnyObjectByType<LocalCoop>().FirstPlayer.Motor.Teleport(spot.transform.position + Vector3.up * 0.2f, spot.transform.rotation);
+                GameRun.Frames(10);
+                Reach(spot);
+                GameRun.Tap(Key.E);
+                Assert.True(Player.Activity.IsOpen);
+                GameRun.Tap(Key.Escape);
+                Assert.False(Player.Activity.IsOpen);
                 Context.Events.Publish(new ActivityPassedEvent(Player.Index, game, "CompleteMiniGame"));
+            }
             Assert.True(Missions.IsObjectiveActive(mission, "task"));
             var hall = Object.FindObjectsByType<WorldTaskHall>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single();
             Object.FindAnyObjectByType<LocalCoop>().FirstPlayer.Motor.Teleport(hall.transform.TransformPoint(new Vector3(0f, 0.1f, -4.2f)), hall.transform.rotation);
