@@ -103,7 +103,7 @@ namespace DralaRia.Tests.Game
             InputFeed.SetMouseButton(0, true);
             GameRun.Frames(1);
             InputFeed.SetMouseButton(0, false);
-            GameRun.Hold(Key.W, 60);
+            GameRun.Hold(Key.S, 90);
             Assert.True(GameRun.Until(() => GameRun.Screen().Contains("Step 2 of 8"), 60));
             GameRun.Tap(Key.Space);
             Assert.True(GameRun.Until(() => GameRun.Screen().Contains("Step 3 of 8"), 60));
