@@ -1179,7 +1179,7 @@ namespace DralaRia.Game.UI
         }
 
         public bool WantsText =>
-            IsOpen && Current == Screen.Playing &&
+            IsOpen && Current == Screen.Playing && !WaitsForOk &&
             (
                 Session.Game is ChoiceGame game && game.WantsText
                 || SpeedMemoryWantsKeys
