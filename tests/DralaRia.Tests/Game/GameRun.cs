@@ -56,6 +56,15 @@ namespace DralaRia.Tests.Game
             Engine.RunFrame(Frame);
         }
 
+        /// <summary>Puts player one a step from a point, facing it, as the game's own tour does.</summary>
+        public static void Beside(Vector3 point)
+        {
+            PlayerRig rig = Object.FindAnyObjectByType<LocalCoop>().FirstPlayer;
+            Vector3 at = point + Vector3.back * 1.2f;
+            rig.Motor.Teleport(at, Quaternion.LookRotation(Vector3.forward, Vector3.up));
+            Frames(2);
+        }
+
         /// <summary>Every text the last frame drew, one a line.</summary>
         public static string Screen() => string.Join("\n", Gui.LastFrame.Select(d => d.ToString()));
 

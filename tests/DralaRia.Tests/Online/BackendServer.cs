@@ -17,11 +17,11 @@ namespace DralaRia.Tests.Online
     {
         readonly WebApplication _app;
 
-        public BackendServer(int accessTokenSeconds = 900)
+        public BackendServer(int accessTokenSeconds = 900, string urls = "http://127.0.0.1:0")
         {
             _app = Program.Build(new[]
             {
-                "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default", "Warning",
+                "--urls", urls, "--Logging:LogLevel:Default", "Warning",
                 "--AccessTokenSeconds", accessTokenSeconds.ToString(CultureInfo.InvariantCulture),
             });
             _app.StartAsync().GetAwaiter().GetResult();

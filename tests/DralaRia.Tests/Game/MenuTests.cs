@@ -1,0 +1,134 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using DralaRia.Game.Story;
+using DralaRia.Game.Bootstrap;
+using DralaRia.Game.Sounds;
+using DralaRia.Game.UI;
+using DralaRia.Game.World;
+using DralaRia.Content;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
+using UnityStandIn;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace DralaRia.Tests.Game
+{
+    /// <summary>The star menu, the sound and a second player, on one game in the city (no server listening).</summary>
+    [Collection("Engine")]
+    public class MenuTests : IClassFixture<CityFixture>
+    {
+        readonly CityFixture _city;
+
+        public MenuTests(CityFixture city) { _city = city; }
+
+        GameContext Context => _city.Player.GetComponent<DralaRia.Game.Interaction.Interactor>().Context;
+
+        [Fact]
+        public void TheStarMenuShowsTheShelvesFillingKeepsASavePointAndChangesOptions()
+        {
+            var menu = _city.Player.Menu;
+            DiscoveryZone island = Object.FindObjectsByType<DiscoveryZone>(FindObjectsSortMode.None).First(z => z.LocationId.StartsWith(PlayerCollections.IslandPrefix));
+            GameRun.Beside(island.transform.position + Vector3.up * 12f);
+            GameRun.Frames(60);
+
+            GameRun.Tap(Key.Tab);
+            Assert.True(menu.IsOpen);
+            Assert.Contains("9.  Quit", GameRun.Screen());
+            GameRun.Tap(Key.Digit3);
+            Assert.Contains("1/1", GameRun.Screen());
+            GameRun.Tap(Key.Escape);
+
+            GameRun.Tap(Key.Digit5);
+            Assert.False(menu.IsOpen);
+            Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "saves", "profile_0_guardada.json")));
+
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.Digit7);
+            bool minimap = MinimapSetting.IsOn(0);
+            GameRun.Tap(Key.Digit3);
+            Assert.NotEqual(minimap, MinimapSetting.IsOn(0));
+            GameRun.Tap(Key.Escape);
+            GameRun.Tap(Key.Digit9);
+            Assert.Equal(GameMenu.Row.No, menu.Current);
+            GameRun.Tap(Key.Enter);
+            GameRun.Tap(Key.Tab);
+            Assert.False(menu.IsOpen);
+            // The online session is there, but nothing answers on its port: the game plays on.
+            Assert.NotNull(Context.Online);
+        }
+
+        [Fact]
+        public void MusicFollowsTheTownAndTheMinigameStepsSoundTheSurfaceAndTheVolumesAreKept()
+        {
+            var director = Object.FindAnyObjectByType<SoundDirector>();
+            var played = (System.Collections.Generic.Dictionary<string, float>)typeof(SoundLibrary)
+                .GetField("_lastPlayed", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Context.Sound);
+            float from = Time.unscaledTime;
+            GameRun.Hold(Key.W, 30);
+            Assert.Equal("music.town", director.CurrentMusic);
+            // The clips are missing art: what runs is the choice, the step of the ground underfoot.
+            Physics.Raycast(_city.Player.transform.position + Vector3.up * 0.3f, Vector3.down, out RaycastHit ground, 2f, ~0, QueryTriggerInteraction.Ignore);
+            Assert.True(played["player.step." + SurfaceMarker.Of(ground.collider)] > from);
+
+            ActivitySpot spot = Object.FindObjectsByType<ActivitySpot>(FindObjectsSortMode.None).First();
+            GameRun.Beside(spot.transform.position);
+            GameRun.Tap(Key.E);
+            Assert.True(_city.Player.Activity.IsOpen);
+            Assert.Equal("music.minigame", director.CurrentMusic);
+            GameRun.Tap(Key.Escape);
+            GameRun.Frames(2);
+            Assert.Equal("music.town", director.CurrentMusic);
+
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.Digit7);
+            int music = SoundVolumes.Music;
+            GameRun.Tap(Key.Digit1);
+            GameRun.Tap(Key.LeftArrow);
+            Assert.True(SoundVolumes.Music < music);
+            Assert.Equal(SoundVolumes.Music / 100f, Context.Sound.BusVolume(SoundBus.Music), 3);
+            Assert.Equal(SoundVolumes.Music, PlayerPrefs.GetInt("zenvovan.volume.music.percent"));
+            GameRun.Tap(Key.Tab);
+        }
+
+        [Fact]
+        public void ASecondPadJoinsRunsItsIntroBelowAndArrivesBesideTheFirstOnASplitScreen()
+        {
+            var coop = Object.FindAnyObjectByType<LocalCoop>();
+            Camera top = GameObject.Find("PlayerCamera1").GetComponent<Camera>();
+            InputFeed.Pad(1);
+            GameRun.Frames(2);
+            Press(1, GamepadButton.South);
+            Assert.Equal(0.5f, top.rect.y);
+            for (int i = 0; i < 400 && coop.PlayerCount < 2; i++)
+                switch (GameRun.Step())
+                {
+                    case "Birth": case "Forgetting": case "Descent": case "Modeling": Press(1, GamepadButton.East); break;
+                    case "RealName":
+                        foreach (var b in new[] { GamepadButton.South, GamepadButton.DpadRight, GamepadButton.South, GamepadButton.DpadRight, GamepadButton.South, GamepadButton.North }) Press(1, b);
+                        break;
+                    case "CharacterName": Press(1, GamepadButton.West); Press(1, GamepadButton.North); break;
+                    case null: case "Done": GameRun.Frames(1); break;
+                    default: Press(1, GamepadButton.South); break;
+                }
+            GameRun.Frames(100);
+
+            Assert.Equal(2, coop.PlayerCount);
+            var players = Context.Players.All;
+            Assert.True(Vector3.Distance(players[0].transform.position, players[1].transform.position) < 4f);
+            Assert.Equal(2, Object.FindObjectsByType<GreyboxHud>(FindObjectsSortMode.None).Count(h => h.enabled));
+            Assert.Equal(0.5f, top.rect.y);
+            Assert.Contains(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "saves"), "profile_*.json"), f => !f.EndsWith("profile_0.json") && !f.Contains("_guardada"));
+        }
+
+        static void Press(int pad, GamepadButton button)
+        {
+            InputFeed.SetPadButton(pad, button, true);
+            GameRun.Frames(1);
+            InputFeed.SetPadButton(pad, button, false);
+            GameRun.Frames(2);
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using System;
+using System.Linq;
+using DralaRia.Game.Bootstrap;
+using DralaRia.Game.Player;
+using DralaRia.Game.UI;
+using DralaRia.Tests.Online;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
+using UnityStandIn;
+using Xunit;
+using ZenvovanBackend;
+
+namespace DralaRia.Tests.Game
+{
+    /// <summary>The server stand-in on the address online.json names, then a game in the city.</summary>
+    public sealed class OnlineCityFixture : IDisposable
+    {
+        internal readonly BackendServer Server = new BackendServer(urls: "http://127.0.0.1:5080");
+        public readonly LocalPlayer Player = GameRun.IntoTheCity();
+
+        public void Dispose()
+        {
+            GameRun.Stop();
+            Server.Dispose();
+        }
+    }
+
+    [Collection("Engine")]
+    public class OnlineTests : IClassFixture<OnlineCityFixture>
+    {
+        readonly OnlineCityFixture _game;
+
+        public OnlineTests(OnlineCityFixture game) { _game = game; }
+
+        [Fact]
+        public void TheGuestSignsInUploadsStatsAndPlayTimeAndTheParentsEmailIsAskedForWhenQuiet()
+        {
+            var state = _game.Server.State;
+            string name = _game.Player.GetComponent<DralaRia.Game.Interaction.Interactor>().Context.Story.Progress.Soul.CharacterName;
+            GameRun.Frames(100);
+            lock (state.Gate) Assert.Contains(state.Children.Values, c => c.Nickname == name && c.Guest);
+
+            AccountForm form = _game.Player.Account;
+            for (int second = 0; second < 1000 && !form.IsOpen; second++) Engine.RunFrame(1f);
+            GameRun.Frames(20);
+            lock (state.Gate)
+            {
+                Install install = state.Installs.Values.Single();
+                Assert.NotNull(install.Snapshot);
+                Assert.True(install.PlayedMinutes > 0);
+            }
+
+            Assert.True(form.IsOpen);
+            GameRun.Tap(Key.Enter);
+            Assert.Equal(AccountForm.Step.Email, form.Current);
+            InputFeed.Type("mama");
+            GameRun.Tap(Key.Enter);
+            Assert.Equal("account.form.bad_email", form.MessageKey);
+            InputFeed.Pad(0);
+            for (int i = 0; i < 3; i++) Press(GamepadButton.DpadDown);
+            Press(GamepadButton.South);
+            InputFeed.Type("example.com");
+            GameRun.Tap(Key.Enter);
+            GameRun.Until(() => form.Current != AccountForm.Step.Sending, 200);
+            Assert.Equal(AccountForm.Step.Sent, form.Current);
+            lock (state.Gate) Assert.Contains(state.Children.Values, c => c.PendingEmail == "mama@example.com");
+        }
+
+        static void Press(GamepadButton button)
+        {
+            InputFeed.SetPadButton(0, button, true);
+            GameRun.Frames(1);
+            InputFeed.SetPadButton(0, button, false);
+            GameRun.Frames(1);
+        }
+    }
+}
