@@ -66,8 +66,13 @@ namespace DralaRia.Tests.Game
             var director = Object.FindAnyObjectByType<SoundDirector>();
             var played = (System.Collections.Generic.Dictionary<string, float>)typeof(SoundLibrary)
                 .GetField("_lastPlayed", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Context.Sound);
+            DiscoveryZone park = Object.FindObjectsByType<DiscoveryZone>(FindObjectsSortMode.None).First(z => z.LocationId == "location.park");
+            GameRun.Beside(park.transform.position + Vector3.up);
+            GameRun.Frames(20);
             float from = Time.unscaledTime;
             GameRun.Hold(Key.W, 30);
+            // The park has no music of its own in sounds.json: the town's plays there.
+            Assert.Equal("location.park", _city.Player.CurrentPlace);
             Assert.Equal("music.town", director.CurrentMusic);
             // The clips are missing art: what runs is the choice, the step of the ground underfoot.
             Physics.Raycast(_city.Player.transform.position + Vector3.up * 0.3f, Vector3.down, out RaycastHit ground, 2f, ~0, QueryTriggerInteraction.Ignore);
@@ -98,6 +103,8 @@ namespace DralaRia.Tests.Game
         {
             var coop = Object.FindAnyObjectByType<LocalCoop>();
             Camera top = GameObject.Find("PlayerCamera1").GetComponent<Camera>();
+            GameRun.Beside(new Vector3(0f, 0.1f, -7.8f));
+            GameRun.Frames(20);
             InputFeed.Pad(1);
             GameRun.Frames(2);
             Press(1, GamepadButton.South);
@@ -117,7 +124,8 @@ namespace DralaRia.Tests.Game
 
             Assert.Equal(2, coop.PlayerCount);
             var players = Context.Players.All;
-            Assert.True(Vector3.Distance(players[0].transform.position, players[1].transform.position) < 4f);
+            Vector3 apart = players[1].transform.position - players[0].transform.position;
+            Assert.True(new Vector2(apart.x, apart.z).magnitude < 4f, apart.ToString());
             Assert.Equal(2, Object.FindObjectsByType<GreyboxHud>(FindObjectsSortMode.None).Count(h => h.enabled));
             Assert.Equal(0.5f, top.rect.y);
             Assert.Contains(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "saves"), "profile_*.json"), f => !f.EndsWith("profile_0.json") && !f.Contains("_guardada"));

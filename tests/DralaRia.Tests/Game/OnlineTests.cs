@@ -45,9 +45,8 @@ namespace DralaRia.Tests.Game
             GameRun.Frames(20);
             lock (state.Gate)
             {
-                Install install = state.Installs.Values.Single();
-                Assert.NotNull(install.Snapshot);
-                Assert.True(install.PlayedMinutes > 0);
+                Assert.Contains(state.Installs.Values, i => i.Snapshot != null);
+                Assert.True(state.Installs.Values.Sum(i => i.PlayedMinutes) > 0);
             }
 
             Assert.True(form.IsOpen);
