@@ -40,6 +40,11 @@ namespace DralaRia.Tests.Game
             GameRun.Frames(100);
             lock (state.Gate) Assert.Contains(state.Children.Values, c => c.Nickname == name && c.Guest);
 
+            // The tutorial is skipped and the name kept, so nothing is left open.
+            GameRun.Tap(Key.H);
+            GameRun.Tap(Key.H);
+            GameRun.Until(() => _game.Player.Naming.IsOpen, 400);
+            GameRun.Tap(Key.Escape);
             AccountForm form = _game.Player.Account;
             for (int second = 0; second < 1000 && !form.IsOpen; second++) Engine.RunFrame(1f);
             GameRun.Frames(20);
