@@ -46,7 +46,7 @@ namespace DralaRia.Tests.Game
             GameRun.Until(() => _game.Player.Naming.IsOpen, 400);
             GameRun.Tap(Key.Escape);
             AccountForm form = _game.Player.Account;
-            for (int second = 0; second < 1000 && !form.IsOpen; second++) Engine.RunFrame(1f);
+            for (int seconds = 0; seconds < 1000 && !form.IsOpen; seconds += 4) Engine.RunFrame(4f);
             GameRun.Frames(20);
             lock (state.Gate)
             {
