@@ -40,10 +40,17 @@ namespace DralaRia.Tests.Game
             GameRun.Tap(Key.Digit3);
             Assert.Contains("1/1", GameRun.Screen());
             GameRun.Tap(Key.Escape);
+            GameRun.Tap(Key.Digit4);
+            Assert.True(menu.ShowingBackpack);
+            GameRun.Tap(Key.Escape);
 
             GameRun.Tap(Key.Digit5);
             Assert.False(menu.IsOpen);
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "saves", "profile_0_guardada.json")));
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.Digit2);
+            Assert.True(_city.Player.Map.IsOpen);
+            GameRun.Tap(Key.Escape);
 
             GameRun.Tap(Key.Tab);
             GameRun.Tap(Key.Digit7);
