@@ -54,10 +54,18 @@ namespace DralaRia.Tests.Game
 
             GameRun.Tap(Key.Tab);
             GameRun.Tap(Key.Digit7);
-            bool minimap = MinimapSetting.IsOn(0);
-            GameRun.Tap(Key.Digit3);
+            bool minimap = MinimapSetting.IsOn(0), toon = WorldToon.On, full = Screen.fullScreen;
+            GraphicsLevel graphics = GraphicsQuality.Level;
+            foreach (Key row in new[] { Key.Digit3, Key.Digit4, Key.Digit5, Key.Digit6 }) GameRun.Tap(row);
             Assert.NotEqual(minimap, MinimapSetting.IsOn(0));
-            GameRun.Tap(Key.Escape);
+            Assert.NotEqual(graphics, GraphicsQuality.Level);
+            Assert.NotEqual(toon, WorldToon.On);
+            Assert.NotEqual(full, Screen.fullScreen);
+            GameRun.Tap(Key.Digit8);
+            Assert.False(menu.IsOpen);
+            // The HUD has taken the request and opened its help page.
+            Assert.False(menu.HelpAsked);
+            GameRun.Tap(Key.Tab);
             GameRun.Tap(Key.Digit9);
             Assert.Equal(GameMenu.Row.No, menu.Current);
             GameRun.Tap(Key.Enter);
