@@ -13,7 +13,7 @@ using ZenvovanBackend;
 namespace DralaRia.Tests.Online
 {
     /// <summary>The server stand-in, started in this process on a free loopback port.</summary>
-    sealed class BackendServer : IDisposable
+    public sealed class BackendServer : IDisposable
     {
         readonly WebApplication _app;
 

@@ -1,0 +1,225 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using DralaRia.Game.Bootstrap;
+using DralaRia.Game.Interaction;
+using DralaRia.Game.Player;
+using DralaRia.Game.Vehicles;
+using DralaRia.Game.World;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace DralaRia.Tests.Game
+{
+    /// <summary>Getting about the city: seats, doors, the island boat, the map and the places found on the way.</summary>
+    [Collection("Engine")]
+    public class CityTripTests : IClassFixture<CityFixture>
+    {
+        readonly LocalPlayer _player;
+        readonly PlayerMotor _motor;
+        readonly GameContext _context;
+
+        public CityTripTests(CityFixture city)
+        {
+            _player = city.Player;
+            _motor = _player.GetComponent<PlayerMotor>();
+            _context = _player.GetComponent<Interactor>().Context;
+        }
+
+        /// <summary>Puts the player at a spot facing a point, as the game's own tour does, and lets them settle.</summary>
+        void Put(Vector3 at, Vector3 towards)
+        {
+            Vector3 facing = towards - at;
+            facing.y = 0f;
+            _motor.Teleport(at, Quaternion.LookRotation(facing.sqrMagnitude > 0.01f ? facing : Vector3.forward, Vector3.up));
+            GameRun.Frames(10);
+        }
+
+        static T[] All<T>() where T : Object => Object.FindObjectsByType<T>(FindObjectsInactive.Include, FindObjectsSortMode.None);
+
+        /// <summary>Sits on the seat with Use, holds forward, and gets off with Use; gives how far the seat went.</summary>
+        float Ride(Seat seat)
+        {
+            Put(seat.ExitPosition, seat.InteractionPoint);
+            GameRun.Tap(Key.E);
+            Assert.True(_motor.Seat == seat, seat.InteractableId + " not seated; near " + _player.GetComponent<Interactor>().Current?.InteractableId);
+            Vector3 from = seat.InteractionPoint;
+            float far = 0f;
+            UnityStandIn.InputFeed.SetKey(Key.W, true);
+            for (int i = 0; i < 40; i++) { GameRun.Frames(1); far = Mathf.Max(far, Vector3.Distance(from, seat.InteractionPoint)); }
+            UnityStandIn.InputFeed.SetKey(Key.W, false);
+            GameRun.Frames(20);
+            GameRun.Tap(Key.E);
+            Assert.False(_motor.IsSeated, seat.InteractableId + ": still seated");
+            return far;
+        }
+
+        /// <summary>Runs frames until the screen shows the text (toasts wait their turn).</summary>
+        static bool Shows(string text) => GameRun.Until(() => GameRun.Screen().Contains(text), 2000);
+
+        [Fact]
+        public void DriveACarAndRideTheSwingAndTheHorse()
+        {
+            Seat car = All<Seat>().First(s => s.InteractableId == "object.car" && s.gameObject.activeInHierarchy);
+            Seat scooter = All<Seat>().First(s => s.InteractableId == "object.scooter" && s.gameObject.activeInHierarchy);
+            Seat swing = All<Seat>().First(s => s.Control is SwingPump);
+            Seat horse = All<Seat>().First(s => s.GetComponent<HorseGait>() != null);
+
+            // A parked car is locked: Use lights the way to its key. The scooter drives as a car does.
+            Put(car.ExitPosition, car.InteractionPoint);
+            GameRun.Tap(Key.E);
+            Assert.False(_motor.IsSeated);
+            Assert.Contains(All<KeyBeacon>(), b => b.GetComponentsInChildren<Transform>().Any(t => t != b.transform && t.gameObject.activeSelf));
+            Assert.True(Ride(scooter) > 2f, "scooter");
+            Assert.True(Ride(swing) > 0.2f, "swing");
+            Assert.True(Ride(horse) > 2f, "horse");
+        }
+
+        [Fact]
+        public void ADoorLeadsIntoABuildingAndBackOut()
+        {
+            Doorway door = All<Doorway>().First(d => d.InteractableId == "door.MemoryLab");
+            Put(door.transform.position + door.transform.forward * 1.5f, door.transform.position);
+            GameRun.Tap(Key.E);
+            GameRun.Frames(10);
+            float inside = _player.transform.position.x;
+            GameRun.Tap(Key.Q);
+            GameRun.Frames(10);
+
+            Assert.True(inside < -1300f, "inside at x " + inside);
+            Assert.True(Vector3.Distance(_player.transform.position, door.transform.position) < 15f, "out at " + _player.transform.position);
+        }
+
+        [Fact]
+        public void ALockedDoorOpensAfterItsUnlock()
+        {
+            LockedDoor gate = All<LockedDoor>().First();
+            Put(gate.InteractionPoint + (gate.transform.forward + Vector3.up * 0.1f) * 1.5f, gate.InteractionPoint);
+            Assert.True(_player.GetComponent<Interactor>().Current as Object == gate, "not at the gate: " + _player.GetComponent<Interactor>().Current?.InteractableId);
+            GameRun.Tap(Key.E);
+            Assert.True(gate.IsLocked);
+            Assert.True(Shows(_context.Text.Get("door.locked.power")), "no locked toast");
+
+            _context.Events.Publish(new UnlockGrantedEvent("zone.power_district"));
+            GameRun.Frames(40);
+
+            Assert.False(gate.IsLocked);
+            Assert.True(Shows(_context.Text.Get("door.opened")), "no opened toast");
+        }
+
+        [Fact]
+        public void RingingTheDockBellSailsTheBoatHome()
+        {
+            DockBell bell = All<DockBell>().First();
+            Put(bell.transform.position + Vector3.right * 1.2f, bell.transform.position);
+            GameRun.Tap(Key.E);
+
+            Assert.True(Shows(_context.Text.Get("island.boat_home")), "no home toast");
+            Assert.True(Vector3.Distance(_player.transform.position, bell.transform.position) > 30f, "still at " + _player.transform.position);
+        }
+
+        [Fact]
+        public void TheMapMovesItsCursorZoomsAndSetsAWaypointTheWayfindingShows()
+        {
+            Put(new Vector3(0f, 0.2f, -60f), Vector3.zero);
+            // The minimap is switched on in the menu's options, where the waypoint shows.
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.Digit7);
+            GameRun.Tap(Key.Digit3);
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.M);
+            Assert.True(_player.Map.IsOpen);
+            Vector2 cursor = _player.Map.Cursor;
+            float span = _player.Map.Span;
+            GameRun.Hold(Key.D, 10);
+            GameRun.Tap(Key.Equals);
+            GameRun.Tap(Key.E);
+            GameRun.Tap(Key.M);
+            GameRun.Frames(5);
+
+            Assert.True(_player.Map.Cursor.x > cursor.x);
+            Assert.True(_player.Map.Span < span);
+            Assert.Equal(_player.Map.Cursor, _player.Map.Waypoint);
+            Assert.False(_player.Map.IsOpen);
+            Assert.True(GameRun.Until(() => Regex.IsMatch(GameRun.Screen(), @"\] \d+ m$", RegexOptions.Multiline), 20), string.Join("\n", GameRun.Screen().Split('\n').Where(l => l.StartsWith("label"))));
+        }
+
+        [Fact]
+        public void EnteringAPlaceTheFirstTimeAndFindingAHiddenGem()
+        {
+            DiscoveryZone zone = All<DiscoveryZone>().First(z => z.LocationId == "location.puzzle_workshop");
+            Put(new Vector3(0f, 0.2f, -60f), Vector3.zero);
+            Put(zone.transform.position + Vector3.up * 0.2f, Vector3.zero);
+            GameRun.Frames(5);
+            Assert.Contains(zone.LocationId, _player.DiscoveredLocations);
+            Assert.True(Shows(_context.Text.Format("discovery.new_place", _context.Text.Get(zone.NameKey))), "no new place toast");
+
+            HiddenSecret gem = All<HiddenSecret>().First();
+            Put(gem.transform.position, Vector3.zero);
+            GameRun.Frames(5);
+            Assert.Contains(gem.Id, _context.DiscoveredLocations);
+        }
+
+        [Fact]
+        public void AskingTheWayLightsAGuideBeaconThatGoesOutOnArrival()
+        {
+            GuideBeacon beacon = All<GuideBeacon>().First(b => b.name == "Beacon_location.library");
+            Talk("npc.nora", 1);
+            bool lit = beacon.IsLit;
+            Put(beacon.transform.position + Vector3.up * 0.2f, Vector3.zero);
+            GameRun.Frames(5);
+
+            Assert.True(lit);
+            Assert.False(beacon.IsLit);
+        }
+
+        /// <summary>Walks up to someone and talks: Use, then the choice picked, then Use until the talk is over.</summary>
+        void Talk(string npc, int choice = 0)
+        {
+            var who = All<DralaRia.Game.Characters.NpcCharacter>().First(n => n.InteractableId == npc);
+            // Any side of them that is free to stand on.
+            for (int side = 0; side < 8 && _player.GetComponent<Interactor>().Current as Object != who; side++)
+                Put(who.transform.position + Quaternion.Euler(0f, side * 45f, 0f) * who.transform.forward * 1.3f, who.transform.position);
+            GameRun.Tap(Key.E);
+            if (choice > 0) GameRun.Tap(Key.Digit0 + choice);
+            for (int i = 0; i < 6 && _player.Dialogue.IsOpen; i++) GameRun.Tap(Key.E);
+        }
+
+        [Fact]
+        public void TheWelcomeToolsTakeAPhotoAndFindABuriedFind()
+        {
+            // The welcome mission's tools: Leo gives it, Nora and Tim are met.
+            Talk("npc.leo", 1);
+            Talk("npc.nora");
+            Talk("npc.tim");
+            Assert.True(_player.Backpack.HasTool("tools.camera"), "the welcome mission gave no camera");
+
+            // On an island with a buried find, the camera from the backpack is raised and clicked.
+            BuriedFind find = All<BuriedFind>().First(f => !f.Found);
+            Put(find.transform.position + Vector3.up * 0.5f, find.transform.position + Vector3.forward);
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.Digit4);
+            GameRun.Tap(Key.E);
+            Assert.Equal(HeldTool.Family.Camera, _player.Tool.Kind);
+            float flash = _player.FlashAt;
+            GameRun.Tap(Key.E);
+            GameRun.Frames(20);
+            Assert.True(_player.FlashAt > flash, "the camera did not click");
+
+            // The detector, taken out in its place, finds the buried find it is held over, and Use digs it up.
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.Digit4);
+            GameRun.Tap(Key.S);
+            GameRun.Tap(Key.E);
+            Assert.Equal(HeldTool.Family.Detector, _player.Tool.Kind);
+            GameRun.Frames(20);
+            GameRun.Tap(Key.E);
+            Assert.True(find.Found);
+
+            // The island's postcard, taken on arrival, is kept under the player's data.
+            string photos = System.IO.Path.Combine(Application.persistentDataPath, "photos");
+            Assert.True(GameRun.Until(() => System.IO.Directory.Exists(photos) && System.IO.Directory.GetFiles(photos).Length > 0, 100), "no photo kept");
+        }
+    }
+}
