@@ -61,6 +61,8 @@ namespace DralaRia.Tests.Game
             Assert.NotEqual(graphics, GraphicsQuality.Level);
             Assert.NotEqual(toon, WorldToon.On);
             Assert.NotEqual(full, Screen.fullScreen);
+            // Put back as they were: the settings outlive this game.
+            foreach (Key row in new[] { Key.Digit3, Key.Digit4, Key.Digit4, Key.Digit5, Key.Digit6 }) GameRun.Tap(row);
             GameRun.Tap(Key.Digit8);
             Assert.False(menu.IsOpen);
             // The HUD has taken the request and opened its help page.
@@ -110,6 +112,7 @@ namespace DralaRia.Tests.Game
             Assert.True(SoundVolumes.Music < music);
             Assert.Equal(SoundVolumes.Music / 100f, Context.Sound.BusVolume(SoundBus.Music), 3);
             Assert.Equal(SoundVolumes.Music, PlayerPrefs.GetInt("zenvovan.volume.music.percent"));
+            GameRun.Tap(Key.RightArrow);
             GameRun.Tap(Key.Tab);
         }
 
@@ -122,6 +125,8 @@ namespace DralaRia.Tests.Game
             GameRun.Frames(20);
             InputFeed.Pad(1);
             GameRun.Frames(2);
+            try
+            {
             Press(1, GamepadButton.South);
             Assert.Equal(0.5f, top.rect.y);
             for (int i = 0; i < 400 && coop.PlayerCount < 2; i++)
@@ -144,6 +149,9 @@ namespace DralaRia.Tests.Game
             Assert.Equal(2, Object.FindObjectsByType<GreyboxHud>(FindObjectsSortMode.None).Count(h => h.enabled));
             Assert.Equal(0.5f, top.rect.y);
             Assert.Contains(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "saves"), "profile_*.json"), f => !f.EndsWith("profile_0.json") && !f.Contains("_guardada"));
+            }
+            // The pads are taken away again: the input system outlives this game.
+            finally { foreach (Gamepad pad in Gamepad.all.ToArray()) InputSystem.RemoveDevice(pad); }
         }
 
         static void Press(int pad, GamepadButton button)

@@ -63,6 +63,7 @@ namespace DralaRia.Tests.Game
             InputFeed.Pad(0);
             for (int i = 0; i < 3; i++) Press(GamepadButton.DpadDown);
             Press(GamepadButton.South);
+            InputSystem.RemoveDevice(Gamepad.all[0]);
             InputFeed.Type("example.com");
             GameRun.Tap(Key.Enter);
             GameRun.Until(() => form.Current != AccountForm.Step.Sending, 200);
