@@ -127,28 +127,28 @@ namespace DralaRia.Tests.Game
             GameRun.Frames(2);
             try
             {
-            Press(1, GamepadButton.South);
-            Assert.Equal(0.5f, top.rect.y);
-            for (int i = 0; i < 400 && coop.PlayerCount < 2; i++)
-                switch (GameRun.Step())
-                {
-                    case "Birth": case "Forgetting": case "Descent": case "Modeling": Press(1, GamepadButton.East); break;
-                    case "RealName":
-                        foreach (var b in new[] { GamepadButton.South, GamepadButton.DpadRight, GamepadButton.South, GamepadButton.DpadRight, GamepadButton.South, GamepadButton.North }) Press(1, b);
-                        break;
-                    case "CharacterName": Press(1, GamepadButton.West); Press(1, GamepadButton.North); break;
-                    case null: case "Done": GameRun.Frames(1); break;
-                    default: Press(1, GamepadButton.South); break;
-                }
-            GameRun.Frames(100);
+                Press(1, GamepadButton.South);
+                Assert.Equal(0.5f, top.rect.y);
+                for (int i = 0; i < 400 && coop.PlayerCount < 2; i++)
+                    switch (GameRun.Step())
+                    {
+                        case "Birth": case "Forgetting": case "Descent": case "Modeling": Press(1, GamepadButton.East); break;
+                        case "RealName":
+                            foreach (var b in new[] { GamepadButton.South, GamepadButton.DpadRight, GamepadButton.South, GamepadButton.DpadRight, GamepadButton.South, GamepadButton.North }) Press(1, b);
+                            break;
+                        case "CharacterName": Press(1, GamepadButton.West); Press(1, GamepadButton.North); break;
+                        case null: case "Done": GameRun.Frames(1); break;
+                        default: Press(1, GamepadButton.South); break;
+                    }
+                GameRun.Frames(100);
 
-            Assert.Equal(2, coop.PlayerCount);
-            var players = Context.Players.All;
-            Vector3 apart = players[1].transform.position - players[0].transform.position;
-            Assert.True(new Vector2(apart.x, apart.z).magnitude < 4f, apart.ToString());
-            Assert.Equal(2, Object.FindObjectsByType<GreyboxHud>(FindObjectsSortMode.None).Count(h => h.enabled));
-            Assert.Equal(0.5f, top.rect.y);
-            Assert.Contains(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "saves"), "profile_*.json"), f => !f.EndsWith("profile_0.json") && !f.Contains("_guardada"));
+                Assert.Equal(2, coop.PlayerCount);
+                var players = Context.Players.All;
+                Vector3 apart = players[1].transform.position - players[0].transform.position;
+                Assert.True(new Vector2(apart.x, apart.z).magnitude < 4f, apart.ToString());
+                Assert.Equal(2, Object.FindObjectsByType<GreyboxHud>(FindObjectsSortMode.None).Count(h => h.enabled));
+                Assert.Equal(0.5f, top.rect.y);
+                Assert.Contains(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "saves"), "profile_*.json"), f => !f.EndsWith("profile_0.json") && !f.Contains("_guardada"));
             }
             // The pads are taken away again: the input system outlives this game.
             finally { foreach (Gamepad pad in Gamepad.all.ToArray()) InputSystem.RemoveDevice(pad); }
