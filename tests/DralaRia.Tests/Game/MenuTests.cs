@@ -1,0 +1,165 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using DralaRia.Game.Story;
+using DralaRia.Game.Bootstrap;
+using DralaRia.Game.Sounds;
+using DralaRia.Game.UI;
+using DralaRia.Game.World;
+using DralaRia.Content;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
+using UnityStandIn;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace DralaRia.Tests.Game
+{
+    /// <summary>The star menu, the sound and a second player, on one game in the city (no server listening).</summary>
+    [Collection("Engine")]
+    public class MenuTests : IClassFixture<CityFixture>
+    {
+        readonly CityFixture _city;
+
+        public MenuTests(CityFixture city) { _city = city; }
+
+        GameContext Context => _city.Player.GetComponent<DralaRia.Game.Interaction.Interactor>().Context;
+
+        [Fact]
+        public void TheStarMenuShowsTheShelvesFillingKeepsASavePointAndChangesOptions()
+        {
+            var menu = _city.Player.Menu;
+            DiscoveryZone island = Object.FindObjectsByType<DiscoveryZone>(FindObjectsSortMode.None).First(z => z.LocationId.StartsWith(PlayerCollections.IslandPrefix));
+            GameRun.Beside(island.transform.position + Vector3.up * 12f);
+            GameRun.Frames(60);
+
+            GameRun.Tap(Key.Tab);
+            Assert.True(menu.IsOpen);
+            Assert.Contains("9.  Quit", GameRun.Screen());
+            GameRun.Tap(Key.Digit3);
+            Assert.Contains("1/1", GameRun.Screen());
+            GameRun.Tap(Key.Escape);
+            GameRun.Tap(Key.Digit4);
+            Assert.True(menu.ShowingBackpack);
+            GameRun.Tap(Key.Escape);
+
+            GameRun.Tap(Key.Digit5);
+            Assert.False(menu.IsOpen);
+            Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "saves", "profile_0_guardada.json")));
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.Digit2);
+            Assert.True(_city.Player.Map.IsOpen);
+            GameRun.Tap(Key.Escape);
+
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.Digit7);
+            bool minimap = MinimapSetting.IsOn(0), toon = WorldToon.On, full = Screen.fullScreen;
+            GraphicsLevel graphics = GraphicsQuality.Level;
+            foreach (Key row in new[] { Key.Digit3, Key.Digit4, Key.Digit5, Key.Digit6 }) GameRun.Tap(row);
+            Assert.NotEqual(minimap, MinimapSetting.IsOn(0));
+            Assert.NotEqual(graphics, GraphicsQuality.Level);
+            Assert.NotEqual(toon, WorldToon.On);
+            Assert.NotEqual(full, Screen.fullScreen);
+            // Put back as they were: the settings outlive this game.
+            foreach (Key row in new[] { Key.Digit3, Key.Digit4, Key.Digit4, Key.Digit5, Key.Digit6 }) GameRun.Tap(row);
+            GameRun.Tap(Key.Digit8);
+            Assert.False(menu.IsOpen);
+            // The HUD has taken the request and opened its help page.
+            Assert.False(menu.HelpAsked);
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.Digit9);
+            Assert.Equal(GameMenu.Row.No, menu.Current);
+            GameRun.Tap(Key.Enter);
+            GameRun.Tap(Key.Tab);
+            Assert.False(menu.IsOpen);
+            // The online session is there, but nothing answers on its port: the game plays on.
+            Assert.NotNull(Context.Online);
+        }
+
+        [Fact]
+        public void MusicFollowsTheTownAndTheMinigameStepsSoundTheSurfaceAndTheVolumesAreKept()
+        {
+            var director = Object.FindAnyObjectByType<SoundDirector>();
+            var played = (System.Collections.Generic.Dictionary<string, float>)typeof(SoundLibrary)
+                .GetField("_lastPlayed", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Context.Sound);
+            DiscoveryZone park = Object.FindObjectsByType<DiscoveryZone>(FindObjectsSortMode.None).First(z => z.LocationId == "location.park");
+            GameRun.Beside(park.transform.position + Vector3.up);
+            GameRun.Frames(20);
+            float from = Time.unscaledTime;
+            GameRun.Hold(Key.W, 30);
+            // The park has no music of its own in sounds.json: the town's plays there.
+            Assert.Equal("location.park", _city.Player.CurrentPlace);
+            Assert.Equal("music.town", director.CurrentMusic);
+            // The clips are missing art: what runs is the choice, the step of the ground underfoot.
+            Physics.Raycast(_city.Player.transform.position + Vector3.up * 0.3f, Vector3.down, out RaycastHit ground, 2f, ~0, QueryTriggerInteraction.Ignore);
+            Assert.True(played["player.step." + SurfaceMarker.Of(ground.collider)] > from);
+
+            ActivitySpot spot = Object.FindObjectsByType<ActivitySpot>(FindObjectsSortMode.None).First();
+            GameRun.Beside(spot.transform.position);
+            GameRun.Tap(Key.E);
+            Assert.True(_city.Player.Activity.IsOpen);
+            Assert.Equal("music.minigame", director.CurrentMusic);
+            GameRun.Tap(Key.Escape);
+            GameRun.Frames(2);
+            Assert.Equal("music.town", director.CurrentMusic);
+
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.Digit7);
+            int music = SoundVolumes.Music;
+            GameRun.Tap(Key.Digit1);
+            GameRun.Tap(Key.LeftArrow);
+            Assert.True(SoundVolumes.Music < music);
+            Assert.Equal(SoundVolumes.Music / 100f, Context.Sound.BusVolume(SoundBus.Music), 3);
+            Assert.Equal(SoundVolumes.Music, PlayerPrefs.GetInt("zenvovan.volume.music.percent"));
+            GameRun.Tap(Key.RightArrow);
+            GameRun.Tap(Key.Tab);
+        }
+
+        [Fact]
+        public void ASecondPadJoinsRunsItsIntroBelowAndArrivesBesideTheFirstOnASplitScreen()
+        {
+            var coop = Object.FindAnyObjectByType<LocalCoop>();
+            Camera top = GameObject.Find("PlayerCamera1").GetComponent<Camera>();
+            GameRun.Beside(new Vector3(0f, 0.1f, -7.8f));
+            GameRun.Frames(20);
+            InputFeed.Pad(1);
+            GameRun.Frames(2);
+            try
+            {
+                Press(1, GamepadButton.South);
+                Assert.Equal(0.5f, top.rect.y);
+                for (int i = 0; i < 400 && coop.PlayerCount < 2; i++)
+                    switch (GameRun.Step())
+                    {
+                        case "Birth": case "Forgetting": case "Descent": case "Modeling": Press(1, GamepadButton.East); break;
+                        case "RealName":
+                            foreach (var b in new[] { GamepadButton.South, GamepadButton.DpadRight, GamepadButton.South, GamepadButton.DpadRight, GamepadButton.South, GamepadButton.North }) Press(1, b);
+                            break;
+                        case "CharacterName": Press(1, GamepadButton.West); Press(1, GamepadButton.North); break;
+                        case null: case "Done": GameRun.Frames(1); break;
+                        default: Press(1, GamepadButton.South); break;
+                    }
+                GameRun.Frames(100);
+
+                Assert.Equal(2, coop.PlayerCount);
+                var players = Context.Players.All;
+                Vector3 apart = players[1].transform.position - players[0].transform.position;
+                Assert.True(new Vector2(apart.x, apart.z).magnitude < 4f, apart.ToString());
+                Assert.Equal(2, Object.FindObjectsByType<GreyboxHud>(FindObjectsSortMode.None).Count(h => h.enabled));
+                Assert.Equal(0.5f, top.rect.y);
+                Assert.Contains(Directory.GetFiles(Path.Combine(Application.persistentDataPath, "saves"), "profile_*.json"), f => !f.EndsWith("profile_0.json") && !f.Contains("_guardada"));
+            }
+            // The pads are taken away again: the input system outlives this game.
+            finally { foreach (Gamepad pad in Gamepad.all.ToArray()) InputSystem.RemoveDevice(pad); }
+        }
+
+        static void Press(int pad, GamepadButton button)
+        {
+            InputFeed.SetPadButton(pad, button, true);
+            GameRun.Frames(1);
+            InputFeed.SetPadButton(pad, button, false);
+            GameRun.Frames(2);
+        }
+    }
+}
