@@ -22,7 +22,7 @@ namespace UnityEngine
         public static string absoluteURL => Settings.AbsoluteUrl;
         public static string version => Settings.Version;
         public static string unityVersion => "6000.0 (stand-in)";
-        public static bool isEditor => false;
+        public static bool isEditor => Settings.IsEditor;
         public static bool isPlaying => true;
         public static bool isFocused => true;
         public static bool isMobilePlatform => Settings.IsMobilePlatform;
@@ -162,6 +162,8 @@ namespace UnityStandIn
         public static bool IsMobilePlatform;
         /// <summary>Debug.isDebugBuild: a development build, as the player's --development sets it.</summary>
         public static bool IsDebugBuild;
+        /// <summary>Application.isEditor: the game run in the editor's play mode (a test may ask for it).</summary>
+        public static bool IsEditor;
         public static int ScreenWidth = 1280;
         public static int ScreenHeight = 720;
 
