@@ -71,6 +71,47 @@ namespace DralaRia.Game.Tour
         static readonly FieldInfo CameraTarget;
         static readonly FieldInfo CameraPitch;
 
+        static AutoTour()
+        {
+            PadButtons = new[]
+            {
+                GamepadButton.South, GamepadButton.East, GamepadButton.West, GamepadButton.North,
+                GamepadButton.DpadUp, GamepadButton.DpadDown, GamepadButton.DpadLeft, GamepadButton.DpadRight,
+                GamepadButton.LeftShoulder, GamepadButton.RightShoulder, GamepadButton.LeftTrigger, GamepadButton.RightTrigger,
+                GamepadButton.LeftStick, GamepadButton.RightStick, GamepadButton.Start, GamepadButton.Select,
+            };
+            // The speed test reads these by index: 0-6 the render and memory counters, 7 the main
+            // thread and 8-15 the time markers (ns) of the table's columns.
+            PerfStats = new[]
+            {
+                (ProfilerCategory.Render, "Batches Count"),
+                (ProfilerCategory.Render, "SetPass Calls Count"),
+                (ProfilerCategory.Render, "Draw Calls Count"),
+                (ProfilerCategory.Render, "Triangles Count"),
+                (ProfilerCategory.Render, "Shadow Casters Count"),
+                (ProfilerCategory.Render, "Vertices Count"),
+                (ProfilerCategory.Memory, "GC Allocated In Frame"),
+                (ProfilerCategory.Internal, "Main Thread"),
+                (ProfilerCategory.Scripts, "Update.ScriptRunBehaviourUpdate"),
+                (ProfilerCategory.Scripts, "PreLateUpdate.ScriptRunBehaviourLateUpdate"),
+                (ProfilerCategory.Scripts, "FixedUpdate.ScriptRunBehaviourFixedUpdate"),
+                (ProfilerCategory.Physics, "FixedUpdate.PhysicsFixedUpdate"),
+                (ProfilerCategory.Render, "PostLateUpdate.FinishFrameRendering"),
+                (ProfilerCategory.Scripts, "Update.ScriptRunDelayedDynamicFrameRate"),
+                (ProfilerCategory.Gui, "GUI.Repaint"),
+                (ProfilerCategory.Gui, "PostLateUpdate.PlayerUpdateCanvases"),
+            };
+            // The tour reaches into a few private fields to set things up the way a player would
+            // find them: a hall's missions, device and reset button, and where a camera looks.
+            BindingFlags flags = BindingFlags();
+            HallMissionsField = typeof(WorldTaskHall).GetField("_missions", flags);
+            HallDeviceField = typeof(WorldTaskHall).GetField("_device", flags);
+            HallResetField = typeof(WorldTaskHall).GetField("_reset", flags);
+            DeviceComplete = typeof(WorldTaskDevice).GetMethod("Complete", flags);
+            CameraTarget = typeof(ThirdPersonCamera).GetField("target", flags);
+            CameraPitch = typeof(ThirdPersonCamera).GetField("_pitch", flags);
+        }
+
         Keyboard _keyboard;
         Gamepad _padOne;
         Gamepad _padTwo;

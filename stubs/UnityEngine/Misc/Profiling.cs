@@ -17,6 +17,12 @@ namespace Unity.Profiling
     {
         readonly string m_Name;
         public ProfilerCategory(string name) { m_Name = name; }
+        public static ProfilerCategory Render => new ProfilerCategory("Render");
+        public static ProfilerCategory Memory => new ProfilerCategory("Memory");
+        public static ProfilerCategory Internal => new ProfilerCategory("Internal");
+        public static ProfilerCategory Scripts => new ProfilerCategory("Scripts");
+        public static ProfilerCategory Physics => new ProfilerCategory("Physics");
+        public static ProfilerCategory Gui => new ProfilerCategory("GUI");
         public override string ToString() => m_Name ?? "";
     }
 
