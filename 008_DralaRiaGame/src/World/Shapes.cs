@@ -66,11 +66,13 @@ namespace DralaRia.Game.World
 
         static void FitCollider(GameObject go, PrimitiveType type, Vector3 scale)
         {
-            // Capsules and non-uniformly scaled spheres get a convex mesh collider that matches
-            // the mesh rather than the default primitive collider.
+            // Capsules, non-uniformly scaled spheres and cylinders flatter than they are wide
+            // (whose capsule collider would swell into a ball as wide as them) get a convex mesh
+            // collider that matches the mesh rather than the default primitive collider.
             bool ellipsoid = type == PrimitiveType.Sphere
                 && (!Mathf.Approximately(scale.x, scale.y) || !Mathf.Approximately(scale.y, scale.z));
-            if (type != PrimitiveType.Capsule && !ellipsoid) return;
+            bool disc = type == PrimitiveType.Cylinder && 2f * scale.y < Mathf.Max(scale.x, scale.z);
+            if (type != PrimitiveType.Capsule && !ellipsoid && !disc) return;
 
             // Timed, since a convex mesh is built per instance.
             using (LoadTimes.Measure("Shapes.ConvexCollider"))
