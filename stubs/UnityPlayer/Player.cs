@@ -2,7 +2,7 @@
 // no more: sets the data paths, builds the one scene (a GameObject with GameBootstrap), runs the
 // [RuntimeInitializeOnLoadMethod] entries after it loads, and runs frames as its input asks, until
 // Application.Quit, `quit` or the end of the input. Every other argument is left to the game
-// (Environment.GetCommandLineArgs), so `-autotour` reaches it.
+// (Environment.GetCommandLineArgs), so `-autotour` reaches it; the walk-through then runs by itself.
 //   --data DIR       persistentDataPath (default PlayerData/)
 //   --input FILE     read the commands from FILE instead of standard input
 //   --scene NAME     text-scripts opens 009's TextScriptsTest scene instead of the game's
@@ -27,7 +27,10 @@ namespace UnityStandIn
         public static void Main(string[] args)
         {
             TextReader input = Start(args);
-            Run(input);
+            // The game's own walk-through drives itself: without an --input file the frames run
+            // on until it quits.
+            if (Array.IndexOf(args, "-autotour") >= 0 && Array.IndexOf(args, "--input") < 0) Frames(int.MaxValue);
+            else Run(input);
             Engine.Shutdown();
             Console.Out.Flush();
         }
