@@ -149,6 +149,31 @@ namespace DralaRia.Tests.Content
         }
 
         [Fact]
+        public void EveryIdOneFileNamesIsInTheFileThatDefinesIt()
+        {
+            var activities = ContentLoader.LoadActivities(Shipped.Text("activities"));
+            var dialogues = ContentLoader.LoadDialogues(Shipped.Text("dialogues"));
+            var cosmetics = ContentLoader.LoadCosmetics(Shipped.Text("cosmetics"));
+            var missions = BuildingMissionsLoader.Load(Shipped.Text("building_missions"));
+            var buildings = SkillBuildingsLoader.Load(Shipped.Text("skill_buildings"));
+            var trips = TimeTripsLoader.Load(Shipped.Text("time_trips"));
+            var eras = EraWorldLoader.Load(Shipped.Text("era_worlds"), trips);
+            var islands = ArchipelagoLoader.Load(Shipped.Text("archipelago"), IslandLayout.Load(Shipped.Text("island")));
+
+            Assert.All(missions.Missions.SelectMany(m => m.Games.Concat(m.FutureGames)), id => Assert.True(activities.Contains(id), id));
+            Assert.All(buildings.Buildings.SelectMany(b => b.Stations, (b, station) => (b.NameKey, station)),
+                s => Assert.Contains(activities.All, a => a.Place == s.NameKey && a.TitleKey == s.station));
+            Assert.All(buildings.Buildings.Select(b => b.Giver).Concat(eras.Worlds.SelectMany(w => w.Folk.Append(w.Guide))).Concat(islands.Islands.Select(i => i.Keeper)),
+                giver => Assert.True(dialogues.Contains(giver.Dialogue), giver.Dialogue));
+            Assert.All(missions.Buildings.Where(b => b.Giver.Existing), b => Assert.Contains(buildings.Buildings, s => s.Giver.Id == b.Giver.Id && s.Giver.Dialogue == b.Giver.Dialogue));
+            Assert.All(trips.Trips, t => Assert.True(EraWorldCatalog.BuiltInWorlds.Contains(t.World) || eras.Find(t.World) != null, t.World));
+            Assert.All(missions.Prizes.Where(p => p.Kind == "wear").Select(p => p.Id)
+                    .Concat(ContentLoader.LoadMissions(Shipped.Text("missions")).SelectMany(m => m.Prizes).Where(p => p.Kind == "wear").Select(p => p.Id))
+                    .Concat(DralaRia.Feedback.FeedbackRewards.FromJson(Shipped.Text("feedback")).All.Select(r => r.Item)),
+                id => Assert.True(cosmetics.Contains(id), id));
+        }
+
+        [Fact]
         public void CosmeticsAndAppearanceLoad()
         {
             Assert.Equal(Listed("cosmetics", "cosmetics"), ContentLoader.LoadCosmetics(Shipped.Text("cosmetics")).All.Count);
