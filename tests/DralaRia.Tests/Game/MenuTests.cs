@@ -88,9 +88,9 @@ namespace DralaRia.Tests.Game
             GameRun.Frames(20);
             float from = Time.unscaledTime;
             GameRun.Hold(Key.W, 30);
-            // The park has no music of its own in sounds.json: the town's plays there.
+            // The park has music of its own in sounds.json, and it is what plays there.
             Assert.Equal("location.park", _city.Player.CurrentPlace);
-            Assert.Equal("music.town", director.CurrentMusic);
+            Assert.Equal("music.location.park", director.CurrentMusic);
             // The clips are missing art: what runs is the choice, the step of the ground underfoot.
             Physics.Raycast(_city.Player.transform.position + Vector3.up * 0.3f, Vector3.down, out RaycastHit ground, 2f, ~0, QueryTriggerInteraction.Ignore);
             Assert.True(played["player.step." + SurfaceMarker.Of(ground.collider)] > from);
@@ -102,7 +102,7 @@ namespace DralaRia.Tests.Game
             Assert.Equal("music.minigame", director.CurrentMusic);
             GameRun.Tap(Key.Escape);
             GameRun.Frames(2);
-            Assert.Equal("music.town", director.CurrentMusic);
+            Assert.Equal(_city.Player.CurrentPlace == null ? "music.town" : "music." + _city.Player.CurrentPlace, director.CurrentMusic);
 
             GameRun.Tap(Key.Tab);
             GameRun.Tap(Key.Digit7);
