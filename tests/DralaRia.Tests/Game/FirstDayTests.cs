@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using DralaRia.Game.Bootstrap;
+using DralaRia.Game.Characters;
 using DralaRia.Game.Intro;
 using DralaRia.Game.Player;
 using DralaRia.Game.World;
@@ -95,7 +96,7 @@ namespace DralaRia.Tests.Game
         }
 
         [Fact]
-        public void TheTutorialCardsFollowThePlayerThenHTwiceSkipsTheLastAndTheNameFormNamesTheCharacter()
+        public void TheTutorialCardsFollowThePlayerToTheTalkWithTheInventorAndTheNameFormNamesTheCharacter()
         {
             PlayerRig rig = _day.First;
             Assert.True(GameRun.Until(() => GameRun.Screen().Contains("Step 1 of 8"), 200));
@@ -127,11 +128,11 @@ namespace DralaRia.Tests.Game
             rig.Root.GetComponent<Rigidbody>().position = rig.Root.transform.position = chute.center + Vector3.up * (chute.extents.y + 0.3f);
             Assert.True(GameRun.Until(() => GameRun.Screen().Contains("Step 8 of 8"), 60));
             rig.Root.GetComponent<Rigidbody>().position = rig.Root.transform.position = standing;
-
-            GameRun.Tap(Key.H);
-            GameRun.Tap(Key.H);
-            GameRun.Frames(2);
+            GameRun.Beside(Object.FindObjectsByType<NpcCharacter>(FindObjectsSortMode.None).First(n => n.InteractableId == "npc.inventor").transform.position);
+            GameRun.Tap(Key.E);
+            Assert.True(GameRun.Until(() => GameRun.Screen().Contains("Tutorial complete!"), 100));
             Assert.Null(rig.Root.GetComponent<TutorialGuide>());
+            GameRun.Tap(Key.Escape);
 
             Assert.True(GameRun.Until(() => rig.Local.Naming.IsOpen, 200));
             for (int i = 0; i < 16; i++) GameRun.Tap(Key.Backspace);
