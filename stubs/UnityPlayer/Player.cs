@@ -9,7 +9,7 @@
 //   --url URL        Application.absoluteURL
 //   --development    a development build (Debug.isDebugBuild)
 // Commands, one a line: frames N · press KEY · hold KEY[+KEY] N · type TEXT · click X Y · pad BUTTON ·
-// stick X Y N · screen · quit
+// stick X Y N · screen · quit. In hold a KEY may be a mouse button: LeftButton, RightButton, MiddleButton.
 using System;
 using System.Globalization;
 using System.IO;
@@ -80,9 +80,10 @@ namespace UnityStandIn
                         case "frames": Frames(Int(a[0])); break;
                         case "press": Press(down => InputFeed.SetKey(Enum.Parse<Key>(a[0], true), down), 1); break;
                         case "hold":
-                            // Keys held together are joined with '+', e.g. hold LeftShift+W 60.
-                            Key[] keys = Array.ConvertAll(a[0].Split('+'), k => Enum.Parse<Key>(k, true));
-                            Press(down => { foreach (Key k in keys) InputFeed.SetKey(k, down); }, Int(a[1]));
+                            // Keys held together are joined with '+', e.g. hold LeftShift+W 60; the mouse
+                            // buttons are LeftButton, RightButton and MiddleButton, e.g. hold LeftButton+Space 4.
+                            Action<bool>[] held = Array.ConvertAll(a[0].Split('+'), Holder);
+                            Press(down => { foreach (Action<bool> h in held) h(down); }, Int(a[1]));
                             break;
                         case "type": InputFeed.Type(rest); Frames(1); break;
                         case "click":
@@ -106,6 +107,17 @@ namespace UnityStandIn
                 }
                 if (Engine.QuitRequested) return;
             }
+        }
+
+        static readonly string[] MouseButtons = { "LeftButton", "RightButton", "MiddleButton" };
+
+        /// <summary>What holds down (true) or lets go of (false) the key or mouse button of this name.</summary>
+        static Action<bool> Holder(string name)
+        {
+            int button = Array.FindIndex(MouseButtons, b => b.Equals(name, StringComparison.OrdinalIgnoreCase));
+            if (button >= 0) return down => InputFeed.SetMouseButton(button, down);
+            Key key = Enum.Parse<Key>(name, true);
+            return down => InputFeed.SetKey(key, down);
         }
 
         /// <summary>Sets an input down, runs the frames, lets it go and runs one more frame so the release is seen.</summary>
