@@ -132,6 +132,9 @@ namespace UnityStandIn
             s_FrameCount++;
             s_UnscaledDelta = deltaSeconds;
             s_Unscaled += deltaSeconds;
+            // Real time goes on from where the last frame left it, so a long frame is not made up
+            // for by frames in which it stands still.
+            s_RealtimeShown += deltaSeconds;
             s_DeltaTime = Math.Min(deltaSeconds, MaximumDeltaTime) * s_TimeScale;
             s_Time += s_DeltaTime;
 
