@@ -1,0 +1,227 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using DralaRia.Game.Bootstrap;
+using DralaRia.Game.Interaction;
+using DralaRia.Game.Player;
+using DralaRia.Game.UI;
+using DralaRia.Game.World;
+using DralaRia.MiniGames.Definitions;
+using DralaRia.MiniGames.Questions;
+using DralaRia.MiniGames.Runtime;
+using DralaRia.Progression.Activities;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityStandIn;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace DralaRia.Tests.Game
+{
+    /// <summary>One game in the city in Spanish, the language the game is written in (the number, image and English-word games are Spanish only).</summary>
+    public sealed class SpanishCityFixture : IDisposable
+    {
+        public readonly LocalPlayer Player;
+
+        public SpanishCityFixture()
+        {
+            Settings.PersistentDataPath = Path.Combine(Path.GetTempPath(), "dralaria-test-" + Guid.NewGuid().ToString("N"));
+            LanguageSetting.Choose("es");
+            Player = GameRun.IntoTheCity(Settings.PersistentDataPath);
+        }
+
+        public void Dispose() => GameRun.Stop();
+    }
+
+    /// <summary>The games at the activity spots: walked up to, opened with Use, played through the HUD to the result.</summary>
+    [Collection("Engine")]
+    public class ActivitySpotTests : IClassFixture<SpanishCityFixture>
+    {
+        readonly LocalPlayer _player;
+        readonly GameContext _context;
+        ActivityController Activity => _player.Activity;
+
+        public ActivitySpotTests(SpanishCityFixture city)
+        {
+            _player = city.Player;
+            _context = _player.GetComponent<Interactor>().Context;
+        }
+
+        /// <summary>Keys a child tries on a game it does not know yet: digits, arrows, OK, jump, typed digits.</summary>
+        static readonly Key[] Tries = { Key.Digit1, Key.Enter, Key.RightArrow, Key.Digit2, Key.Space, Key.E, Key.DownArrow, Key.Digit3, Key.LeftArrow, Key.UpArrow };
+
+        /// <summary>
+        /// Families whose one step outlasts a few hundred untaught keys (steering, boards to
+        /// solve, rounds without a clock): each wants a player of its own, not written yet.
+        /// </summary>
+        static readonly string[] OwnPlayerWanted = { "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search", "jug", "magnet", "cave", "land", "code", "link", "frog" };
+
+        /// <summary>One activity of each game family the shipped catalog places.</summary>
+        public static IEnumerable<object[]> Families()
+        {
+            var catalog = DralaRia.Content.ContentLoader.LoadActivities(File.ReadAllText(Path.Combine(Settings.ResourcesRoot, "ZenvovanContent", "activities.json")));
+            return catalog.All.GroupBy(a => a.Game.Split('.')[0]).Where(g => !OwnPlayerWanted.Contains(g.Key)).Select(g => new object[] { g.First().Id });
+        }
+
+        /// <summary>Stands in front of the activity's spot as a player walks up to it, and presses Use.</summary>
+        void Open(string activityId)
+        {
+            if (Activity.IsOpen) Activity.Close();
+            _player.TestBench.Close();
+            Assert.True(_context.Activities.Catalog.TryGet(activityId, out ActivityDefinition definition));
+            var spot = Object.FindObjectsByType<ActivitySpot>(FindObjectsInactive.Include, FindObjectsSortMode.None)
+                .First(s => s.InteractableId == definition.Spot);
+            _player.GetComponent<PlayerMotor>().Teleport(spot.InteractionPoint - spot.transform.forward - Vector3.up, spot.transform.rotation);
+            GameRun.Frames(3);
+            Assert.Same(spot, _player.GetComponent<Interactor>().Current as ActivitySpot);
+            GameRun.Tap(Key.E);
+            Assert.True(Activity.IsOpen, activityId + " did not open");
+            Assert.Equal(ActivityController.Screen.Intro, Activity.Current);
+        }
+
+        [Theory]
+        [MemberData(nameof(Families))]
+        public void EachFamilyOpensAtItsSpotAndPlaysThroughTheHudToItsResult(string activityId)
+        {
+            Open(activityId);
+            string intro = GameRun.Screen();
+            // One step, as the test station runs it, so the whole run fits in a short test.
+            Activity.EnableTesting(1);
+            GameRun.Tap(Key.E);
+            Assert.Equal(ActivityController.Screen.Playing, Activity.Current);
+            string game = Activity.Session.Game.GetType().Name;
+            for (int i = 0; i < 500 && Activity.Current == ActivityController.Screen.Playing; i++)
+            {
+                GameRun.Tap(Tries[i % Tries.Length]);
+                if (Activity.WantsText) InputFeed.Type(i % 3 == 0 ? "1\n" : "a");
+            }
+            Assert.True(Activity.Current == ActivityController.Screen.Result, game + " never reached its result; it stands at " + Activity.Session.Game.GetType().GetProperty("Current")?.GetValue(Activity.Session.Game) + ", status " + Activity.StatusKey + ", answers " + Activity.AnswerSerial + "; last screen:\n" + string.Join("\n", Gui.LastFrame.Where(d => !string.IsNullOrEmpty(d.Text)).Select(d => d.Text)));
+            Assert.NotEqual(intro, GameRun.Screen());
+            GameRun.Tap(Key.Escape);
+        }
+
+        int Seat => _player.Index;
+        int Coins => _context.Story.Progress.Work.Coins;
+
+        /// <summary>Answers the choice questions as a player does (digit, arrows and OK, or typing), the first ones wrong, until the result shows.</summary>
+        void PlayChoices(int wrongs)
+        {
+            ChoiceGame game = null;
+            for (int i = 0; i < 400 && Activity.Current == ActivityController.Screen.Playing; i++)
+            {
+                game = (ChoiceGame)Activity.Session.Game;
+                if (Activity.WaitsForOk) GameRun.Tap(Key.E);
+                else if (game.Current != ChoiceGame.Step.Asking || game.Question == null) GameRun.Frames(1);
+                else if (game.WantsText)
+                {
+                    InputFeed.Type(Activity.AnswerSerial < wrongs ? "x" : game.Question.Options[game.Question.Answer]);
+                    GameRun.Tap(Key.Enter);
+                }
+                else
+                {
+                    int option = (game.Question.Answer + (Activity.AnswerSerial < wrongs ? 1 : 0)) % (game.Question.Options?.Count ?? game.Question.OptionPictures.Count);
+                    // Number answers are picked with the arrows and OK; the others by their digit.
+                    if (!ActivityController.NumberAnswers(game)) GameRun.Tap(Key.Digit1 + option);
+                    else GameRun.Tap(game.Selected == option ? Key.E : game.Selected < option ? Key.RightArrow : Key.LeftArrow);
+                }
+            }
+            Assert.True(Activity.Current == ActivityController.Screen.Result, game?.Kind + " stands at " + game?.Current + " (" + game?.QuestionFormat + ")");
+        }
+
+        [Theory]
+        [InlineData("activity.mental_gym.q_true_false", Key.Digit1, GameVote.Liked)]
+        [InlineData("activity.zennebex_institute.q_word_types", Key.Escape, GameVote.Skipped)]
+        public void AStarredGamePaysItsCoinsAndThenAsksWhetherItWasLiked(string activityId, Key answer, GameVote vote)
+        {
+            Open(activityId);
+            int coins = Coins, before = _context.Activities.Stars(Activity.Session.Definition.Spot, Seat);
+            GameRun.Tap(Key.E);
+            PlayChoices(wrongs: 1);
+
+            int stars = _context.Activities.Stars(Activity.Session.Definition.Spot, Seat);
+            Assert.InRange(stars, 1, 3);
+            Assert.Equal(coins + 2 * (stars - before), Coins);
+            Assert.True(Activity.AsksVote);
+            GameRun.Tap(answer);
+            Assert.False(Activity.AsksVote);
+            Assert.Equal(ActivityController.Screen.Result, Activity.Current);
+            Assert.Equal(vote, _context.Activities.Votes.Get(Seat, activityId));
+            GameRun.Tap(Key.Escape);
+            Assert.False(Activity.IsOpen);
+        }
+
+        [Fact]
+        public void AFishingSpotOnTheJettyPutsTheCatchInTheBackpack()
+        {
+            Open("activity.harbour.fish_true_false");
+            GameRun.Tap(Key.E);
+            PlayChoices(wrongs: 0);
+            Assert.True(Activity.Session.Game.Passed);
+
+            Assert.NotEmpty(_context.Story.Backpack.Caught());
+            GameRun.Tap(Key.Escape);
+        }
+
+        [Fact]
+        public void AChallengeOpensOnceThreeGamesOfItsPlaceHaveStars()
+        {
+            if (Activity.IsOpen) Activity.Close();
+            _player.TestBench.Close();
+            var challenge = Object.FindObjectsByType<ChallengeSpot>(FindObjectsInactive.Include, FindObjectsSortMode.None)
+                .First(c => c.InteractableId == "challenge.door.MentalGym");
+            foreach (string id in new[] { "activity.mental_gym.q_true_false", "activity.mental_gym.q_stroop", "activity.mental_gym.q_flanker" })
+            {
+                Open(id);
+                Activity.EnableTesting(1);
+                GameRun.Tap(Key.E);
+                PlayChoices(wrongs: 0);
+                GameRun.Tap(Key.Escape);
+                if (Activity.IsOpen) GameRun.Tap(Key.Escape);
+            }
+
+            _player.GetComponent<PlayerMotor>().Teleport(challenge.transform.position - challenge.transform.forward, challenge.transform.rotation);
+            GameRun.Frames(3);
+            Assert.Same(challenge, _player.GetComponent<Interactor>().Current as ChallengeSpot);
+            GameRun.Tap(Key.E);
+            Assert.NotNull(Activity.Challenge);
+            GameRun.Tap(Key.E);
+            PlayChoices(wrongs: 0);
+            Assert.Equal(1, Activity.Challenge.StagesDone);
+            GameRun.Tap(Key.Escape);
+        }
+
+        [Fact]
+        public void TheTestBenchRunsAGameInTestModeRatesItAndWritesItsNote()
+        {
+            if (Activity.IsOpen) Activity.Close();
+            _player.TestBench.Close();
+            var station = Object.FindObjectsByType<TestStation>(FindObjectsInactive.Include, FindObjectsSortMode.None).First();
+            _player.GetComponent<PlayerMotor>().Teleport(station.transform.TransformPoint(new Vector3(0f, 0.1f, 1.2f)), Quaternion.LookRotation(-station.transform.forward));
+            GameRun.Frames(3);
+            Assert.Same(station, _player.GetComponent<Interactor>().Current as TestStation);
+            GameRun.Tap(Key.E);
+            var bench = _player.TestBench;
+            Assert.Equal(TestBench.Stage.Pick, bench.Current);
+
+            InputFeed.Type(_context.Text.Get("activity.trios_word_types.title"));
+            GameRun.Tap(Key.LeftArrow);
+            GameRun.Tap(Key.Enter);
+            Assert.Equal("activity.zennebex_institute.trios_word_types", bench.Playing.Id);
+            Assert.True(Activity.Testing);
+            GameRun.Tap(Key.E);
+            for (int i = 0; i < 300 && Activity.Current == ActivityController.Screen.Playing; i++) GameRun.Tap(Tries[i % Tries.Length]);
+            GameRun.Tap(Key.Escape);
+            Assert.Equal(TestBench.Stage.Notes, bench.Current);
+
+            GameRun.Tap(Key.RightArrow);
+            GameRun.Tap(Key.RightArrow);
+            InputFeed.Type("bien");
+            GameRun.Tap(Key.Enter);
+            Assert.Equal("test.bench.kept", bench.MessageKey);
+            string notes = string.Join("\n", Directory.GetFiles(TestStation.NotesFolder()).Select(File.ReadAllText));
+            Assert.Contains("activity.zennebex_institute.trios_word_types", notes);
+            Assert.Contains("bien", notes);
+        }
+    }
+}
