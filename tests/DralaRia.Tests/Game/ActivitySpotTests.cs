@@ -7,7 +7,14 @@ using DralaRia.Game.Interaction;
 using DralaRia.Game.Player;
 using DralaRia.Game.UI;
 using DralaRia.Game.World;
+using DralaRia.MiniGames.Cave;
+using DralaRia.MiniGames.Code;
 using DralaRia.MiniGames.Definitions;
+using DralaRia.MiniGames.Frog;
+using DralaRia.MiniGames.Jug;
+using DralaRia.MiniGames.Land;
+using DralaRia.MiniGames.Link;
+using DralaRia.MiniGames.Magnet;
 using DralaRia.MiniGames.Questions;
 using DralaRia.MiniGames.Runtime;
 using DralaRia.Progression.Activities;
@@ -223,5 +230,132 @@ namespace DralaRia.Tests.Game
             Assert.Contains("activity.zennebex_institute.trios_word_types", notes);
             Assert.Contains("bien", notes);
         }
+
+        /// <summary>
+        /// Opens the activity at its spot for a run of three steps and plays it as a player who
+        /// knows the answers and misses the first step: OK through each answer pause, else the
+        /// key <paramref name="pick"/> gives for the game and whether this step is to be missed
+        /// (none: a frame passes), to the result.
+        /// </summary>
+        void PlayKnowing<T>(string activityId, Func<T, bool, Key?> pick) where T : IStepRun
+        {
+            Open(activityId);
+            Activity.EnableTesting(3);
+            GameRun.Tap(Key.E);
+            for (int i = 0; i < 3000 && Activity.Current == ActivityController.Screen.Playing; i++)
+            {
+                var game = (T)Activity.Session.Game;
+                if (Activity.WaitsForOk) GameRun.Tap(Key.E);
+                else if (pick(game, game.StepsAnswered == 0) is Key key) GameRun.Tap(key);
+                else GameRun.Frames(1);
+            }
+            Assert.Equal(ActivityController.Screen.Result, Activity.Current);
+            var run = (IStepRun)Activity.Session.Game;
+            Assert.Equal((3, 2), (run.StepsAnswered, run.CorrectSteps));
+            Assert.True(Activity.Session.Game.Passed);
+            GameRun.Tap(Key.Escape);
+        }
+
+        static Key Arrow(int dx, int dy) => dx < 0 ? Key.LeftArrow : dx > 0 ? Key.RightArrow : dy < 0 ? Key.UpArrow : Key.DownArrow;
+
+        [Fact]
+        public void JugsArePouredAlongTheShortestWayAfterRunningOutOfMoves() => PlayKnowing<JugGame>("activity.science_lab.jug_pour", (jug, miss) =>
+        {
+            if (jug.Current != JugGame.Step.Pouring) return null;
+            // A miss fills the first jug and pours it away until the moves run out.
+            int from = jug.Amounts[0] == 0 ? 0 : 1, to = from == 0 ? 1 : jug.Sink;
+            if (!miss)
+            {
+                int[] next = jug.Puzzle.Way[jug.Puzzle.Moves - jug.MovesLeft + 1];
+                (from, to) = Enumerable.Range(0, jug.Sink).SelectMany(f => Enumerable.Range(1, jug.Sink).Select(t => (f, t)))
+                    .First(p => JugMaker.Move(jug.Puzzle.Capacities, jug.Amounts, p.f - 1, p.t == jug.Sink ? -1 : p.t - 1)?.SequenceEqual(next) == true);
+            }
+            int place = jug.Selected < 0 ? from : to;
+            return place != jug.Cursor ? Arrow(place - jug.Cursor, 0) : Key.E;
+        });
+
+        [Fact]
+        public void AMagnetDrawsTheBallRoundTheHolesIntoTheRightCupAfterAWrongOne() => PlayKnowing<MagnetGame>("activity.science_lab.magnet_materials", (magnet, miss) =>
+        {
+            if (magnet.Current != MagnetGame.Step.Tap || magnet.Moving) return null;
+            // The fewest magnet steps from where the ball rests to its cup, each straight roll
+            // clear of the holes and the other cups.
+            int cup = (magnet.Good + (miss ? 1 : 0)) % MagnetGame.Answers;
+            (double, double) At((int i, int j) c) => (magnet.MagnetX + c.i * MagnetGame.StepX, magnet.MagnetY + c.j * MagnetGame.StepY);
+            var first = new Dictionary<(int, int), Key> { [(0, 0)] = Key.None };
+            var queue = new Queue<(int, int)>(new[] { (0, 0) });
+            while (queue.Count > 0)
+            {
+                var (i, j) = queue.Dequeue();
+                foreach (var (di, dj) in new[] { (0, -1), (-1, 0), (1, 0), (0, 1) })
+                {
+                    var (a, b) = (At((i, j)), At((i + di, j + dj)));
+                    Key step = (i, j) == (0, 0) ? Arrow(di, dj) : first[(i, j)];
+                    if (Gap(a, b, magnet.Cups[cup]) < magnet.Cup - 0.01) return step;
+                    if (first.ContainsKey((i + di, j + dj)) || b.Item1 < 0 || b.Item1 > 1 || b.Item2 < 0 || b.Item2 > MagnetGame.Depth
+                        || magnet.Holes.Any(h => Gap(a, b, h) < MagnetGame.HoleRadius + 0.01) || magnet.Cups.Any(c => Gap(a, b, c) < magnet.Cup + 0.01)) continue;
+                    first[(i + di, j + dj)] = step;
+                    queue.Enqueue((i + di, j + dj));
+                }
+            }
+            return null;
+        });
+
+        /// <summary>How near the straight roll from a to b comes to p.</summary>
+        static double Gap((double x, double y) a, (double x, double y) b, (double x, double y) p)
+        {
+            double dx = b.x - a.x, dy = b.y - a.y, t = Math.Clamp(((p.x - a.x) * dx + (p.y - a.y) * dy) / (dx * dx + dy * dy), 0, 1);
+            return Math.Sqrt(Math.Pow(a.x + t * dx - p.x, 2) + Math.Pow(a.y + t * dy - p.y, 2));
+        }
+
+        [Fact]
+        public void ACaveIsWalkedToTheRightGemAfterAWrongOne() => PlayKnowing<CaveGame>("activity.explorers_house.cave_rivers_mountains", (cave, miss) =>
+        {
+            if (cave.Current != CaveGame.Step.Walking) return null;
+            int gem = cave.Gems[(cave.Good + (miss ? 1 : 0)) % cave.Gems.Count];
+            int next = cave.Towards(cave.X + cave.Y * CaveGame.Columns, gem, roundGems: true);
+            return next < 0 ? null : Arrow(next % CaveGame.Columns - cave.X, next / CaveGame.Columns - cave.Y);
+        });
+
+        [Fact]
+        public void LandIsFencedInRowsToTheSumAfterTakingTooMuch() => PlayKnowing<LandGame>("activity.market.land_interest", (land, miss) =>
+        {
+            if (land.Current != LandGame.Step.Walking) return null;
+            // Rows are fenced from the left path while the guard is well below; a miss fences the
+            // second row whole, which wins the first with it.
+            int row = land.Won / 10 + (miss ? 2 : 1), length = miss ? 10 : Math.Min(10, land.Ask.Coins - land.Won);
+            if (land.Fence.Count > 0) return land.X < length || length == 10 ? Key.RightArrow : Key.UpArrow;
+            if ((land.X, land.Y) == (0, row)) return land.GuardY >= row + 4 ? Key.RightArrow : null;
+            return land.X > 0 ? Key.LeftArrow : land.Y < row ? Key.DownArrow : Key.UpArrow;
+        });
+
+        [Fact]
+        public void ACodeIsTypedAfterSpendingEveryGuessOnOthers() => PlayKnowing<CodeGame>("activity.puzzle_workshop.code_lock", (code, miss) =>
+        {
+            if (code.Current != CodeGame.Step.Guessing) return null;
+            int[] guess = miss
+                ? Enumerable.Range(0, 10000).Select(n => Enumerable.Range(0, code.Length).Select(i => n / (int)Math.Pow(code.Digits, i) % code.Digits + 1).ToArray())
+                    .First(d => d.Distinct().Count() == code.Length && !d.SequenceEqual(code.Secret) && !code.Tries.Any(t => t.Digits.SequenceEqual(d)))
+                : code.Secret;
+            return code.Draft.Count < code.Length ? Key.Digit1 + guess[code.Draft.Count] - 1 : Key.E;
+        });
+
+        [Fact]
+        public void TermsAreLinkedToTheirMatchesAfterAWrongLink() => PlayKnowing<LinkGame>("activity.academy.link_times", (link, miss) =>
+        {
+            if (link.Current == LinkGame.Step.Studying) return Key.E;
+            if (link.Current != LinkGame.Step.Joining) return null;
+            int side = link.PickedLeft < 0 ? 0 : 1;
+            int row = side == 0 ? link.LeftDone.IndexOf(false) : (link.Round.Partner[link.PickedLeft] + (miss ? 1 : 0)) % link.Round.Right.Count;
+            return link.CursorSide != side ? Arrow(side - link.CursorSide, 0) : link.CursorRow != row ? Key.DownArrow : Key.E;
+        });
+
+        [Fact]
+        public void TheFrogHopsToTheFlysPadAfterMissingItsTries() => PlayKnowing<FrogGame>("activity.sports_centre.frog_hop", (frog, miss) =>
+        {
+            if (frog.Current != FrogGame.Step.Hopping || frog.Sounding) return null;
+            int pad = miss ? Enumerable.Range(0, frog.Round.Notes.Count).First(p => p != frog.Round.Start && p != frog.Round.Target && !frog.Tried[p]) : frog.Round.Target;
+            return Key.Digit1 + pad;
+        });
     }
 }
