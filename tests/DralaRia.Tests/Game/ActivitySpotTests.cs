@@ -238,7 +238,7 @@ namespace DralaRia.Tests.Game
         /// Opens the activity at its spot for a run of three steps and plays it as a player who
         /// knows the answers and misses the first step: OK through each answer pause, else the
         /// key <paramref name="pick"/> gives for the game and whether this step is to be missed
-        /// (none: a frame passes), to the result.
+        /// (none: a frame passes), to the result, which passes with a star.
         /// </summary>
         void PlayKnowing<T>(string activityId, Func<T, bool, Key?> pick) where T : IStepRun
         {
@@ -256,9 +256,11 @@ namespace DralaRia.Tests.Game
             var run = (IStepRun)Activity.Session.Game;
             Assert.Equal((3, 2), (run.StepsAnswered, run.CorrectSteps));
             Assert.True(Activity.Session.Game.Passed);
+            Assert.InRange(_context.Activities.Stars(Activity.Session.Definition.Spot, Seat), 1, 3);
             GameRun.Tap(Key.Escape);
         }
 
+        /// <summary>The arrow key for a step sideways or, without one, up or down.</summary>
         static Key Arrow(int dx, int dy) => dx < 0 ? Key.LeftArrow : dx > 0 ? Key.RightArrow : dy < 0 ? Key.UpArrow : Key.DownArrow;
 
         [Fact]
