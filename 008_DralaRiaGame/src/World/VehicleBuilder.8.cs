@@ -56,6 +56,9 @@ namespace DralaRia.Game.World {
         // The kit car's bounds are measured in its own root space, so the collider fits whatever
         // the kit placed. Scale stays at its default, and LocalSize doubles as WorldSize.
         Bounds local = LocalBounds(root, root);
+        // A kit car with no mesh in it measures an empty box; it keeps a plain car's size, so it
+        // still rests on the road.
+        if (local.size == Vector3.zero) local = new Bounds(new Vector3(0f, 0.75f, 0f), new Vector3(1.9f, 1.5f, 4.2f));
         BoxCollider hull = group.gameObject.AddComponent<BoxCollider>();
         hull.center = local.center;
         hull.size = local.size;
