@@ -4,6 +4,7 @@ using DralaRia.Game.Bootstrap;
 using DralaRia.Game.Interaction;
 using DralaRia.Game.Player;
 using DralaRia.Game.Vehicles;
+using DralaRia.Game.Work;
 using DralaRia.Game.World;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -74,6 +75,66 @@ namespace DralaRia.Tests.Game
             Assert.True(Ride(scooter) > 2f, "scooter");
             Assert.True(Ride(swing) > 0.2f, "swing");
             Assert.True(Ride(horse) > 2f, "horse");
+        }
+
+        [Fact]
+        public void TheTaxiDrivesWithItsKeyAndABoatSails()
+        {
+            // The taxi's key is picked up where it lies hidden; Use at the taxi unlocks it and gets in.
+            Seat taxi = All<JobBoard>().First(b => b.Kind == "taxi").Seat;
+            Grabbable key = All<Grabbable>().First(g => g.InteractableId == VehicleBuilder.CarKeyPrefix + 4);
+            Put(key.transform.position + Vector3.back * 0.8f, key.transform.position);
+            UnityStandIn.InputFeed.SetMouseButton(0, true);
+            GameRun.Frames(20);
+            Assert.True(key.IsHeld, "the taxi's key was not picked up");
+            float driven = Ride(taxi);
+            UnityStandIn.InputFeed.SetMouseButton(0, false);
+            Seat boat = All<Seat>().First(s => s.Control is BoatPhysics && s.gameObject.activeInHierarchy);
+
+            Assert.True(driven > 2f, "taxi " + driven);
+            Assert.True(Ride(boat) > 2f, "boat");
+        }
+
+        [Fact]
+        public void TheHelicopterLiftsOffFliesAndLandsToLetThePilotOut()
+        {
+            Seat helicopter = All<Seat>().First(s => s.InteractableId == VehicleBuilder.HelicopterId);
+            Put(helicopter.ExitPosition, helicopter.InteractionPoint);
+            GameRun.Tap(Key.E);
+            Assert.True(_motor.Seat == helicopter, "not in the pilot's seat");
+            Vector3 pad = helicopter.transform.position;
+            GameRun.Hold(Key.Space, 80);
+            float lifted = helicopter.transform.position.y - pad.y;
+            GameRun.Hold(Key.W, 40);
+            float flown = Vector3.Distance(helicopter.transform.position, pad);
+            GameRun.Tap(Key.E);
+            bool heldIn = _motor.IsSeated;                        // no getting out up there
+            GameRun.Hold(Key.LeftCtrl, 200);
+            GameRun.Tap(Key.E);
+
+            Assert.True(lifted > 3f, "lifted " + lifted);
+            Assert.True(flown > 6f, "flown " + flown);
+            Assert.True(heldIn);
+            Assert.False(_motor.IsSeated, "still seated at " + helicopter.transform.position);
+        }
+
+        [Fact]
+        public void TheCafesSecondMissionWinsTheBikeWhichIsThenRidden()
+        {
+            Seat bike = All<Seat>().First(s => s.name == "PrizeRide_bike");
+            Assert.False(bike.gameObject.activeInHierarchy);      // out in the garage once won
+            foreach (string mission in new[] { "bm.cafe.01", "bm.cafe.02" })
+            {
+                Talk("npc.bm.cafe", 0, "bm.choice.tell_me", "bm.choice.accept", "mission.choice.switch_yes");
+                ClueBoard clue = null;
+                Assert.True(GameRun.Until(() => (clue = Object.FindObjectsByType<ClueBoard>(FindObjectsSortMode.None).FirstOrDefault(c => c.InteractableId == "clue." + mission)) != null, 40), "no clue for " + mission);
+                Use(clue);
+                Talk("npc.bm.cafe", 0, mission + ".answer.0");
+            }
+
+            Assert.True(_context.Story.Progress.Missions.HasPrize("ride.cafe.bike"));
+            Assert.True(GameRun.Until(() => bike.gameObject.activeInHierarchy, 20));
+            Assert.True(Ride(bike) > 1f, "bike");
         }
 
         [Fact]
@@ -175,14 +236,26 @@ namespace DralaRia.Tests.Game
         }
 
         /// <summary>Walks up to someone and talks: Use, then the choice picked, then Use until the talk is over.</summary>
-        void Talk(string npc, int choice = 0)
+        void Talk(string npc, int choice = 0, params string[] picks)
         {
-            var who = All<DralaRia.Game.Characters.NpcCharacter>().First(n => n.InteractableId == npc);
-            // Any side of them that is free to stand on.
-            for (int side = 0; side < 8 && _player.GetComponent<Interactor>().Current as Object != who; side++)
-                Put(who.transform.position + Quaternion.Euler(0f, side * 45f, 0f) * who.transform.forward * 1.3f, who.transform.position);
+            Use(All<DralaRia.Game.Characters.NpcCharacter>().First(n => n.InteractableId == npc), choice, picks);
+        }
+
+        /// <summary>
+        /// Stands on any free side of the thing and presses Use; picks the choice by its number, or
+        /// those written with these text keys when they are offered; then Use until the talk is over.
+        /// </summary>
+        void Use(MonoBehaviour thing, int choice = 0, params string[] picks)
+        {
+            for (int side = 0; side < 8 && _player.GetComponent<Interactor>().Current as Object != thing; side++)
+                Put(thing.transform.position + Quaternion.Euler(0f, side * 45f, 0f) * thing.transform.forward * 1.3f, thing.transform.position);
             GameRun.Tap(Key.E);
             if (choice > 0) GameRun.Tap(Key.Digit0 + choice);
+            foreach (string pick in picks)
+            {
+                int index = _player.Dialogue.Choices.ToList().FindIndex(c => c.TextKey == pick);
+                if (index >= 0) GameRun.Tap(Key.Digit1 + index);
+            }
             for (int i = 0; i < 6 && _player.Dialogue.IsOpen; i++) GameRun.Tap(Key.E);
         }
 

@@ -151,6 +151,7 @@ namespace DralaRia.Tests.Game
         [Theory]
         [InlineData("delivery", 6)]
         [InlineData("fire", 8)]
+        [InlineData("taxi", 5)]
         public void AShiftIsTakenAtTheBoardDrivenToItsStopsAndPaid(string kind, int pay)
         {
             var work = _context.Story.Progress.Work;
