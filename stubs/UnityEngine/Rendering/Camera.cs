@@ -96,10 +96,15 @@ namespace UnityEngine
             return n;
         }
 
+        // Every camera not yet destroyed, so that finding the live ones does not scan the scene.
+        static readonly List<Camera> s_Cameras = new List<Camera>();
+
+        internal override void OnAttached() => s_Cameras.Add(this);
+        internal override void OnDestroyed() => s_Cameras.Remove(this);
+
         static List<Camera> Live()
         {
-            List<Camera> all = Engine.FindObjects<Camera>(false);
-            all.RemoveAll(c => !c.enabled);
+            List<Camera> all = s_Cameras.FindAll(c => c.isActiveAndEnabled);
             all.Sort((a, b) => a.depth.CompareTo(b.depth));
             return all;
         }
