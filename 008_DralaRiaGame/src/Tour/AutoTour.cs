@@ -1169,6 +1169,8 @@ namespace DralaRia.Game.Tour
             yield return Press(Key.F1);
             if (rig.Root.GetComponent<TutorialGuide>() != null)
             {
+                // The guide asks on the first press and lets go on the second.
+                yield return Press(Key.H);
                 yield return Press(Key.H);
                 yield return new WaitForSecondsRealtime(1f);
                 yield return Photograph("controls", "after H (skip tutorial)", body, body.position.y - 1f, 0.6f);
