@@ -47,7 +47,7 @@ namespace DralaRia.Tests.Game
             Assert.True(File.Exists(Path.Combine(output, "report.md")));
             Assert.Superset(new[] { "intro", "controls", "map", "physics", "tasks", "world", "two players" }.ToHashSet(),
                 stops.Select(s => (string)s["area"]).ToHashSet());
-            Assert.DoesNotContain(problems, p => p.Contains("the tour itself failed") || p.Contains("no player"));
+            Assert.DoesNotContain(problems, p => p.Contains("the tour itself failed") || p.Contains("no player") || p.Contains("did not skip the tutorial"));
             Assert.Equal(0, (int)report["errors"]);
         }
     }
