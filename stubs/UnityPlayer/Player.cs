@@ -8,7 +8,7 @@
 //   --scene NAME     text-scripts opens 009's TextScriptsTest scene instead of the game's
 //   --url URL        Application.absoluteURL
 //   --development    a development build (Debug.isDebugBuild)
-// Commands, one a line: frames N · press KEY · hold KEY[+KEY] N · type TEXT · click X Y · pad BUTTON ·
+// Commands, one a line: frames N · press KEY · hold KEY[+KEY] N · type TEXT · click X Y · pad BUTTON [N] ·
 // stick X Y N · screen · quit
 using System;
 using System.Globalization;
@@ -89,7 +89,8 @@ namespace UnityStandIn
                             InputFeed.MoveMouse(Float(a[0]), Float(a[1]));
                             Press(down => InputFeed.SetMouseButton(0, down), 1);
                             break;
-                        case "pad": Press(down => InputFeed.SetPadButton(0, Enum.Parse<GamepadButton>(a[0], true), down), 1); break;
+                        // pad BUTTON [N]: the Nth pad (0, the first, when not given); a second pad is how another player joins.
+                        case "pad": Press(down => InputFeed.SetPadButton(a.Length > 1 ? Int(a[1]) : 0, Enum.Parse<GamepadButton>(a[0], true), down), 1); break;
                         case "stick": Press(down => InputFeed.SetStick(0, true, down ? new Vector2(Float(a[0]), Float(a[1])) : Vector2.zero), Int(a[2])); break;
                         case "screen":
                             Console.WriteLine("--- screen, frame " + Time.frameCount);

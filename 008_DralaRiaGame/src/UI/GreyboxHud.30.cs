@@ -644,8 +644,10 @@ namespace DralaRia.Game.UI
             if (_player.Menu.HelpAsked)
             {
                 // The request is cleared before help opens, so one key press shows help only once.
+                // The player asked for it, so it does not step aside for toasts.
                 _player.Menu.HelpAsked = false;
                 ShowHelp(12f);
+                _helpAsked = true;
             }
             // Painting is throttled to once every MinimapEvery seconds of unscaled time, so
             // pausing does not stop it.

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using DralaRia.Game.Story;
 using DralaRia.Game.Bootstrap;
+using DralaRia.Game.Player;
 using DralaRia.Game.Sounds;
 using DralaRia.Game.UI;
 using DralaRia.Game.World;
@@ -24,12 +25,15 @@ namespace DralaRia.Tests.Game
 
         public MenuTests(CityFixture city) { _city = city; }
 
-        GameContext Context => _city.Player.GetComponent<DralaRia.Game.Interaction.Interactor>().Context;
+        /// <summary>Player one of the game now running: the title and language rows reload the scene.</summary>
+        static LocalPlayer Player => Object.FindAnyObjectByType<LocalCoop>().FirstPlayer.Local;
+
+        GameContext Context => Player.GetComponent<DralaRia.Game.Interaction.Interactor>().Context;
 
         [Fact]
         public void TheStarMenuShowsTheShelvesFillingKeepsASavePointAndChangesOptions()
         {
-            var menu = _city.Player.Menu;
+            var menu = Player.Menu;
             DiscoveryZone island = Object.FindObjectsByType<DiscoveryZone>(FindObjectsSortMode.None).First(z => z.LocationId.StartsWith(PlayerCollections.IslandPrefix));
             GameRun.Beside(island.transform.position + Vector3.up * 12f);
             GameRun.Frames(60);
@@ -49,9 +53,16 @@ namespace DralaRia.Tests.Game
             Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "saves", "profile_0_guardada.json")));
             GameRun.Tap(Key.Tab);
             GameRun.Tap(Key.Digit2);
-            Assert.True(_city.Player.Map.IsOpen);
+            Assert.True(Player.Map.IsOpen);
             GameRun.Tap(Key.Escape);
 
+            // Two places found on the way: their news waits in the toast queue while the options change.
+            foreach (DiscoveryZone place in Object.FindObjectsByType<DiscoveryZone>(FindObjectsSortMode.None)
+                .Where(z => z.LocationId.StartsWith("location.") && z.transform.position.y == 0f && !Context.Story.Progress.HasDiscovered(z.LocationId)).Take(2))
+            {
+                GameRun.Beside(place.transform.position + Vector3.up);
+                GameRun.Frames(5);
+            }
             GameRun.Tap(Key.Tab);
             GameRun.Tap(Key.Digit7);
             bool minimap = MinimapSetting.IsOn(0), toon = WorldToon.On, full = Screen.fullScreen;
@@ -65,8 +76,9 @@ namespace DralaRia.Tests.Game
             foreach (Key row in new[] { Key.Digit3, Key.Digit4, Key.Digit4, Key.Digit5, Key.Digit6 }) GameRun.Tap(row);
             GameRun.Tap(Key.Digit8);
             Assert.False(menu.IsOpen);
-            // The HUD has taken the request and opened its help page.
+            // The HUD has taken the request, and its help page shows before the news has all been told.
             Assert.False(menu.HelpAsked);
+            Assert.True(GameRun.Until(() => GameRun.Screen().Contains(Context.Text.Get("hud.help_title")), 240));
             GameRun.Tap(Key.Tab);
             GameRun.Tap(Key.Digit9);
             Assert.Equal(GameMenu.Row.No, menu.Current);
@@ -89,16 +101,16 @@ namespace DralaRia.Tests.Game
             float from = Time.unscaledTime;
             GameRun.Hold(Key.W, 30);
             // The park has no music of its own in sounds.json: the town's plays there.
-            Assert.Equal("location.park", _city.Player.CurrentPlace);
+            Assert.Equal("location.park", Player.CurrentPlace);
             Assert.Equal("music.town", director.CurrentMusic);
             // The clips are missing art: what runs is the choice, the step of the ground underfoot.
-            Physics.Raycast(_city.Player.transform.position + Vector3.up * 0.3f, Vector3.down, out RaycastHit ground, 2f, ~0, QueryTriggerInteraction.Ignore);
+            Physics.Raycast(Player.transform.position + Vector3.up * 0.3f, Vector3.down, out RaycastHit ground, 2f, ~0, QueryTriggerInteraction.Ignore);
             Assert.True(played["player.step." + SurfaceMarker.Of(ground.collider)] > from);
 
             ActivitySpot spot = Object.FindObjectsByType<ActivitySpot>(FindObjectsSortMode.None).First();
             GameRun.Beside(spot.transform.position);
             GameRun.Tap(Key.E);
-            Assert.True(_city.Player.Activity.IsOpen);
+            Assert.True(Player.Activity.IsOpen);
             Assert.Equal("music.minigame", director.CurrentMusic);
             GameRun.Tap(Key.Escape);
             GameRun.Frames(2);
@@ -152,6 +164,53 @@ namespace DralaRia.Tests.Game
             }
             // The pads are taken away again: the input system outlives this game.
             finally { foreach (Gamepad pad in Gamepad.all.ToArray()) InputSystem.RemoveDevice(pad); }
+        }
+
+        [Fact]
+        public void TheLanguageChosenInTheMenuIsKeptAndTheGameComesBackInIt()
+        {
+            string was = Context.Text.Language, other = was == "en" ? "es" : "en";
+            bool chosen = LanguageSetting.Chosen;
+            try
+            {
+                PickLanguage(other);
+                Assert.Equal(other, PlayerPrefs.GetString("zenvovan.language", null));
+                Assert.Equal(other, Context.Text.Language);
+            }
+            // Put back as it was: the other tests here read the menu in the language they booted in.
+            finally
+            {
+                PickLanguage(was);
+                if (!chosen) { PlayerPrefs.DeleteKey("zenvovan.language"); PlayerPrefs.Save(); }
+            }
+        }
+
+        [Fact]
+        public void TitleGoesBackToTheTitleScreenFromWhereThePlayerContinues()
+        {
+            string resume = Context.Text.Get("title.continue");
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.Digit8);
+            GameRun.Tap(Key.RightArrow);
+            GameRun.Tap(Key.Enter);
+            // Frames alone: GameRun.Until would answer the title screen at once.
+            for (int i = 0; i < 3000 && GameRun.Step() != "Title"; i++) GameRun.Frames(1);
+            GameRun.Frames(2);
+            Assert.Contains(resume, GameRun.Screen());
+            Assert.True(GameRun.Until(() => GameRun.Step() == null && Object.FindAnyObjectByType<LocalCoop>()?.FirstPlayer != null));
+        }
+
+        /// <summary>Options, Language: steps to the language with the arrows and accepts it, then waits for the game to come back.</summary>
+        void PickLanguage(string code)
+        {
+            var languages = Context.Session.Languages.All;
+            if (Context.Text.Language == code) return;
+            GameRun.Tap(Key.Tab);
+            GameRun.Tap(Key.Digit7);
+            GameRun.Tap(Key.Digit7);
+            for (int i = 0; i < languages.Count && languages[Player.Menu.LanguagePick].Code != code; i++) GameRun.Tap(Key.RightArrow);
+            GameRun.Tap(Key.Enter);
+            Assert.True(GameRun.Until(() => GameRun.Step() == null && Object.FindAnyObjectByType<LocalCoop>()?.FirstPlayer != null));
         }
 
         static void Press(int pad, GamepadButton button)
