@@ -19,40 +19,18 @@ namespace DralaRia.Tests.MiniGames
     /// <summary>The games played on a catch maker's rounds: take the right things as they come, leave the rest.</summary>
     public class ArcadeGamesTests
     {
-        /// <summary>Plays one step: the move for each frame, until the step is settled; then checks how.</summary>
-        static void Step<T>(T game, Func<T, bool> playing, Action<T, bool> move, bool right) where T : IMiniGame
-        {
-            var run = (IStepRun)game;
-            int answered = run.StepsAnswered, correct = run.CorrectSteps;
-            Minis.TickUntil(game, () => playing(game));
-            for (int frame = 0; frame < 30000 && run.StepsAnswered == answered; frame++)
-            {
-                move(game, right);
-                if (run.StepsAnswered == answered) game.Tick(0.02);
-            }
-            Assert.Equal(correct + (right ? 1 : 0), run.CorrectSteps);
-        }
-
-        static void Play<T>(string kind, Func<T, bool> playing, Action<T, bool> move) where T : class, IMiniGame
-        {
-            var game = Minis.Start<T>(Minis.Factory(), kind);
-            Step(game, playing, move, true);
-            Step(game, playing, move, false);
-            Minis.Finished(game, 1, 1);
-        }
-
         [Fact]
-        public void CatchTakesEveryGoodFish() => Play<CatchGame>("catch.sums", g => g.Current == CatchGame.Step.Fishing,
+        public void CatchTakesEveryGoodFish() => Minis.Play<CatchGame>("catch.sums", g => g.Current == CatchGame.Step.Fishing,
             (g, right) => g.Take(g.Round.Fish.FindIndex(f => f.Good == right && !g.Caught[g.Round.Fish.IndexOf(f)])));
 
         [Fact]
-        public void WhackHitsEveryGoodMole() => Play<WhackGame>("whack.fractions", g => g.Current == WhackGame.Step.Hitting,
+        public void WhackHitsEveryGoodMole() => Minis.Play<WhackGame>("whack.fractions", g => g.Current == WhackGame.Step.Hitting,
             (g, right) => g.Whack(Array.FindIndex(g.Moles, m => m != null && g.Round.Fish[m.Item].Good == right)));
 
         [Theory]
         [InlineData("defend.continents")]
         [InlineData("defend.passwords")]
-        public void DefendShootsTheAnswerOrEveryThreat(string kind) => Play<DefendGame>(kind, g => g.Current == DefendGame.Step.Guarding,
+        public void DefendShootsTheAnswerOrEveryThreat(string kind) => Minis.Play<DefendGame>(kind, g => g.Current == DefendGame.Step.Guarding,
             (g, right) =>
             {
                 // In answer mode the good thing is shot; otherwise the bad ones are, before they land.
@@ -62,7 +40,7 @@ namespace DralaRia.Tests.MiniGames
             });
 
         [Fact]
-        public void FlapFliesThroughTheGoodHalfOfEveryWall() => Play<FlapGame>("flap.kinds", g => g.Current == FlapGame.Step.Flying,
+        public void FlapFliesThroughTheGoodHalfOfEveryWall() => Minis.Play<FlapGame>("flap.kinds", g => g.Current == FlapGame.Step.Flying,
             (g, right) =>
             {
                 var wall = g.Walls.First(w => w.Through == 0);
@@ -72,11 +50,11 @@ namespace DralaRia.Tests.MiniGames
             });
 
         [Fact]
-        public void SliceCutsEveryGoodThing() => Play<SliceGame>("slice.fractions", g => g.Current == SliceGame.Step.Slicing,
+        public void SliceCutsEveryGoodThing() => Minis.Play<SliceGame>("slice.fractions", g => g.Current == SliceGame.Step.Slicing,
             (g, right) => g.Slice(g.Things.FindIndex(t => t.Good == right && g.CanSlice(t))));
 
         [Fact]
-        public void BricksCatchesTheGoodDrops() => Play<BricksGame>("bricks.sums", g => g.Current == BricksGame.Step.Playing,
+        public void BricksCatchesTheGoodDrops() => Minis.Play<BricksGame>("bricks.sums", g => g.Current == BricksGame.Step.Playing,
             (g, right) =>
             {
                 var drop = g.Drops.Where(d => d.Good == right).OrderByDescending(d => d.Y).FirstOrDefault();
@@ -85,11 +63,11 @@ namespace DralaRia.Tests.MiniGames
             });
 
         [Fact]
-        public void CaveWalksToTheRightGem() => Play<CaveGame>("cave.rivers_mountains", g => g.Current == CaveGame.Step.Walking,
+        public void CaveWalksToTheRightGem() => Minis.Play<CaveGame>("cave.rivers_mountains", g => g.Current == CaveGame.Step.Walking,
             (g, right) => { if (!g.Walking) g.WalkToGem(right ? g.Good : g.Good == 0 ? 1 : 0); });
 
         [Fact]
-        public void RaftLandsOnTheRightBank() => Play<RaftGame>("raft.prehistory", g => g.Current == RaftGame.Step.Sailing,
+        public void RaftLandsOnTheRightBank() => Minis.Play<RaftGame>("raft.prehistory", g => g.Current == RaftGame.Step.Sailing,
             (g, right) =>
             {
                 int want = right ? g.GoodLane : (g.GoodLane + 1) % RaftGame.Lanes;
@@ -98,7 +76,7 @@ namespace DralaRia.Tests.MiniGames
             });
 
         [Fact]
-        public void OrbitLaunchesAtTheRightStation() => Play<OrbitGame>("orbit.planets", g => g.Current == OrbitGame.Step.Playing,
+        public void OrbitLaunchesAtTheRightStation() => Minis.Play<OrbitGame>("orbit.planets", g => g.Current == OrbitGame.Step.Playing,
             (g, right) =>
             {
                 int at = g.StationAt(g.Angle);
@@ -106,7 +84,7 @@ namespace DralaRia.Tests.MiniGames
             });
 
         [Fact]
-        public void PaddlesSendTheBallToTheRightGoal() => Play<PaddlesGame>("paddles.landscapes", g => g.Current == PaddlesGame.Step.Playing,
+        public void PaddlesSendTheBallToTheRightGoal() => Minis.Play<PaddlesGame>("paddles.landscapes", g => g.Current == PaddlesGame.Step.Playing,
             (g, right) =>
             {
                 int goal = right ? g.GoodGoal : (g.GoodGoal + 1) % PaddlesGame.Goals;
@@ -114,7 +92,7 @@ namespace DralaRia.Tests.MiniGames
             });
 
         [Fact]
-        public void BubblesPopsEveryFillerWordAndNoOther() => Play<BubblesGame>("bubbles.fillers", g => g.Current == BubblesGame.Step.Talking,
+        public void BubblesPopsEveryFillerWordAndNoOther() => Minis.Play<BubblesGame>("bubbles.fillers", g => g.Current == BubblesGame.Step.Talking,
             (g, right) =>
             {
                 g.Go();

@@ -106,6 +106,29 @@ namespace DralaRia.Tests.MiniGames
             }
         }
 
+        /// <summary>Plays one step: the move for each tick, until the step is settled (or ten minutes went by); then checks how.</summary>
+        public static void Step<T>(T game, Func<T, bool> playing, Action<T, bool> move, bool right, double tick = 0.02) where T : IMiniGame
+        {
+            var run = (IStepRun)game;
+            int answered = run.StepsAnswered, correct = run.CorrectSteps;
+            TickUntil(game, () => playing(game));
+            for (double t = 0; t < 600 && run.StepsAnswered == answered; t += tick)
+            {
+                move(game, right);
+                if (run.StepsAnswered == answered) game.Tick(tick);
+            }
+            Assert.Equal(correct + (right ? 1 : 0), run.CorrectSteps);
+        }
+
+        /// <summary>A short run of two steps, the first played right and the second wrong, to its end.</summary>
+        public static void Play<T>(string kind, Func<T, bool> playing, Action<T, bool> move, double tick = 0.02) where T : class, IMiniGame
+        {
+            var game = Start<T>(Factory(), kind);
+            Step(game, playing, move, true, tick);
+            Step(game, playing, move, false, tick);
+            Finished(game, 1, 1);
+        }
+
         /// <summary>Ticks past the last answer's pause and checks the run ended with the steps it had, scored.</summary>
         public static void Finished(IMiniGame game, int right, int wrong)
         {

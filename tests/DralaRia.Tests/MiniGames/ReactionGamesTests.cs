@@ -15,26 +15,7 @@ namespace DralaRia.Tests.MiniGames
     /// <summary>The timing and chasing games: act at the right moment, on the right thing.</summary>
     public class ReactionGamesTests
     {
-        static void Step<T>(T game, Func<T, bool> playing, Action<T, bool> move, bool right) where T : IMiniGame
-        {
-            var run = (IStepRun)game;
-            int answered = run.StepsAnswered, correct = run.CorrectSteps;
-            Minis.TickUntil(game, () => playing(game));
-            for (int frame = 0; frame < 50000 && run.StepsAnswered == answered; frame++)
-            {
-                move(game, right);
-                if (run.StepsAnswered == answered) game.Tick(0.01);
-            }
-            Assert.Equal(correct + (right ? 1 : 0), run.CorrectSteps);
-        }
-
-        static void Play<T>(string kind, Func<T, bool> playing, Action<T, bool> move) where T : class, IMiniGame
-        {
-            var game = Minis.Start<T>(Minis.Factory(), kind);
-            Step(game, playing, move, true);
-            Step(game, playing, move, false);
-            Minis.Finished(game, 1, 1);
-        }
+        static void Play<T>(string kind, Func<T, bool> playing, Action<T, bool> move) where T : class, IMiniGame => Minis.Play(kind, playing, move, 0.01);
 
         [Fact]
         public void CrossingOnlyWhenItIsSafe() => Play<CrossGame>("cross.street", g => g.Current == CrossGame.Step.Looking,
