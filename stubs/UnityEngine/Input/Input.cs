@@ -158,9 +158,10 @@ namespace UnityEngine.InputSystem
             }
         }
 
+        /// <summary>A removed current keyboard hands over to one still there (as pads do), so typing on it reaches Keyboard.current again.</summary>
         internal static void Forget(Keyboard k)
         {
-            if (current == k) current = null;
+            if (current == k) current = InputSystem.First<Keyboard>();
         }
     }
 
