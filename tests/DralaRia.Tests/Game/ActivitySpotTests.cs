@@ -7,9 +7,17 @@ using DralaRia.Game.Interaction;
 using DralaRia.Game.Player;
 using DralaRia.Game.UI;
 using DralaRia.Game.World;
+using DralaRia.MiniGames.BigFish;
 using DralaRia.MiniGames.Definitions;
+using DralaRia.MiniGames.FoodChain;
+using DralaRia.MiniGames.Games;
+using DralaRia.MiniGames.MemDuel;
+using DralaRia.MiniGames.Mines;
+using DralaRia.MiniGames.Nono;
 using DralaRia.MiniGames.Questions;
+using DralaRia.MiniGames.Robot;
 using DralaRia.MiniGames.Runtime;
+using DralaRia.MiniGames.Search;
 using DralaRia.Progression.Activities;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -55,7 +63,7 @@ namespace DralaRia.Tests.Game
         /// Families whose one step outlasts a few hundred untaught keys (steering, boards to
         /// solve, rounds without a clock): each wants a player of its own, not written yet.
         /// </summary>
-        static readonly string[] OwnPlayerWanted = { "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search", "jug", "magnet", "cave", "land", "code", "link", "frog" };
+        static readonly string[] OwnPlayerWanted = { "jug", "magnet", "cave", "land", "code", "link", "frog" };
 
         /// <summary>One activity of each game family the shipped catalog places.</summary>
         public static IEnumerable<object[]> Families()
@@ -222,6 +230,51 @@ namespace DralaRia.Tests.Game
             string notes = string.Join("\n", Directory.GetFiles(TestStation.NotesFolder()).Select(File.ReadAllText));
             Assert.Contains("activity.zennebex_institute.trios_word_types", notes);
             Assert.Contains("bien", notes);
+        }
+
+        /// <summary>Opens the activity at its spot and starts a run of the given length, as the test station does.</summary>
+        T Begin<T>(string activityId, int steps)
+        {
+            Open(activityId);
+            Activity.EnableTesting(steps);
+            GameRun.Tap(Key.E);
+            return (T)Activity.Session.Game;
+        }
+
+        /// <summary>Plays until the result shows: OK through each answer pause, else one move of the player.</summary>
+        void PlayToResult(Action move, int moves = 4000)
+        {
+            for (int i = 0; i < moves && Activity.Current == ActivityController.Screen.Playing; i++)
+                if (Activity.WaitsForOk) GameRun.Tap(Key.E);
+                else move();
+            Assert.Equal(ActivityController.Screen.Result, Activity.Current);
+            Assert.Contains(false, Activity.AnswerOrder);
+            Assert.Contains(true, Activity.AnswerOrder);
+        }
+
+        /// <summary>Whether the player has given its one wrong answer yet.</summary>
+        bool Missed => Activity.AnswerOrder.Contains(false);
+
+        /// <summary>Walks a grid's cursor to a cell with the arrows, columns first, and presses OK there.</summary>
+        static void PressAt(Func<int> cursor, int width, int cell)
+        {
+            for (int i = 0; i < 40 && cursor() != cell; i++)
+                GameRun.Tap(cursor() % width != cell % width ? (cursor() % width < cell % width ? Key.RightArrow : Key.LeftArrow) : cursor() < cell ? Key.DownArrow : Key.UpArrow);
+            GameRun.Tap(Key.E);
+        }
+
+        [Fact]
+        public void PairsAreFoundWithTheArrowsAfterOneMiss()
+        {
+            var game = Begin<PairsGame>("activity.memory_lab_pairs", 1);
+            PlayToResult(() =>
+            {
+                if (game.Current != PairsGame.Step.Choosing) { GameRun.Frames(1); return; }
+                var left = Enumerable.Range(0, game.CardCount).Where(c => !game.IsMatched(c)).ToList();
+                int other = left.Skip(1).First(c => game.Symbol(c) == game.Symbol(left[0]) == Missed);
+                PressAt(() => game.Cursor, game.Width, left[0]);
+                PressAt(() => game.Cursor, game.Width, other);
+            });
         }
     }
 }
