@@ -242,12 +242,12 @@ namespace DralaRia.Tests.Game
         }
 
         /// <summary>Plays until the result shows: OK through each answer pause, else one move of the player.</summary>
-        void PlayToResult(Action move, int moves = 4000)
+        void PlayToResult(Action move, int moves = 300)
         {
             for (int i = 0; i < moves && Activity.Current == ActivityController.Screen.Playing; i++)
                 if (Activity.WaitsForOk) GameRun.Tap(Key.E);
                 else move();
-            Assert.Equal(ActivityController.Screen.Result, Activity.Current);
+            Assert.True(Activity.Current == ActivityController.Screen.Result, "it stands at " + Activity.Session.Game.GetType().GetProperty("Current")?.GetValue(Activity.Session.Game) + ", answers " + string.Join(",", Activity.AnswerOrder));
             Assert.Contains(false, Activity.AnswerOrder);
             Assert.Contains(true, Activity.AnswerOrder);
         }
@@ -274,6 +274,69 @@ namespace DralaRia.Tests.Game
                 int other = left.Skip(1).First(c => game.Symbol(c) == game.Symbol(left[0]) == Missed);
                 PressAt(() => game.Cursor, game.Width, left[0]);
                 PressAt(() => game.Cursor, game.Width, other);
+            });
+        }
+
+        [Fact]
+        public void MinesAreClearedWithTheArrowsAfterOneSprungTrap()
+        {
+            var game = Begin<MinesGame>("activity.puzzle_workshop.mines_clues", 3);
+            PlayToResult(() =>
+            {
+                if (game.Current != MinesGame.Step.Solving) { GameRun.Frames(1); return; }
+                PressAt(() => game.Cursor, game.Size, Enumerable.Range(0, game.Size * game.Size).First(c => !game.Opened[c] && game.Trap[c] != Missed));
+            });
+        }
+
+        [Fact]
+        public void ANonogramIsPaintedWithTheArrowsAfterOneLostBoard()
+        {
+            var game = Begin<NonoGame>("activity.puzzle_workshop.nono_picture", 3);
+            PlayToResult(() =>
+            {
+                if (game.Current != NonoGame.Step.Solving) { GameRun.Frames(1); return; }
+                PressAt(() => game.Cursor, game.Size, Enumerable.Range(0, game.Size * game.Size).First(c => !game.Painted[c] && !game.Empty[c] && game.Picture[c] == Missed));
+            });
+        }
+
+        [Fact]
+        public void AMemoryDuelIsWonWithTheArrowsAfterOneLostToTheFox()
+        {
+            var game = Begin<MemDuelGame>("activity.memory_lab.memduel_times", 3);
+            PlayToResult(() =>
+            {
+                if (game.Current != MemDuelGame.Step.Mine) { GameRun.Frames(1); return; }
+                var left = Enumerable.Range(0, game.Cards.Count).Where(c => game.Owner[c] == 0).ToList();
+                int first = game.Open.Count > 0 ? game.Open[0] : left[0];
+                int other = left.Where(c => c != first).OrderBy(c => game.PairOf[c] == game.PairOf[first] == Missed ? 0 : 1).First();
+                if (game.Open.Count == 0) PressAt(() => game.Selected, MemDuelGame.Columns, first);
+                PressAt(() => game.Selected, MemDuelGame.Columns, other);
+            });
+        }
+
+        [Fact]
+        public void AWordIsFoundInTheSearchWithTheArrowsAfterOneDecoy()
+        {
+            var game = Begin<SearchGame>("activity.hawkins_centre.search_describe_character", 3);
+            PlayToResult(() =>
+            {
+                if (game.Current != SearchGame.Step.Searching) { GameRun.Frames(1); return; }
+                var word = game.Round.Words.OrderBy(w => w.Good == Missed ? 0 : 1).First();
+                PressAt(() => game.CursorRow * game.Round.Size + game.CursorCol, game.Round.Size, word.Row * game.Round.Size + word.Col);
+                PressAt(() => game.CursorRow * game.Round.Size + game.CursorCol, game.Round.Size, word.EndRow * game.Round.Size + word.EndCol);
+            });
+        }
+
+        [Fact]
+        public void TheRobotIsProgrammedWithTheDigitsAndSentOffAfterOneMiss()
+        {
+            var game = Begin<RobotGame>("activity.explorers_house.robot_guide", 3);
+            PlayToResult(() =>
+            {
+                if (game.Current != RobotGame.Step.Writing) { GameRun.Frames(1); return; }
+                foreach (int block in Missed ? game.Round.Solution : new List<int> { RobotMaker.Left })
+                    GameRun.Tap(Key.Digit1 + block);
+                PressAt(() => game.Cursor, game.Blocks + 1, game.Blocks);
             });
         }
     }
