@@ -241,15 +241,15 @@ namespace DralaRia.Tests.Game
             return (T)Activity.Session.Game;
         }
 
-        /// <summary>Plays until the result shows: OK through each answer pause, else one move of the player.</summary>
-        void PlayToResult(Action move, int moves = 300)
+        /// <summary>Plays until the result shows (OK through each answer pause, else one move of the player), with a step won and, where the game grades each step, one lost.</summary>
+        void PlayToResult(Action move, int moves = 300, bool graded = true)
         {
             for (int i = 0; i < moves && Activity.Current == ActivityController.Screen.Playing; i++)
                 if (Activity.WaitsForOk) GameRun.Tap(Key.E);
                 else move();
             Assert.True(Activity.Current == ActivityController.Screen.Result, "it stands at " + Activity.Session.Game.GetType().GetProperty("Current")?.GetValue(Activity.Session.Game) + ", answers " + string.Join(",", Activity.AnswerOrder));
-            Assert.Contains(false, Activity.AnswerOrder);
             Assert.Contains(true, Activity.AnswerOrder);
+            if (graded) Assert.Contains(false, Activity.AnswerOrder);
         }
 
         /// <summary>Whether the player has given its one wrong answer yet.</summary>
@@ -300,18 +300,21 @@ namespace DralaRia.Tests.Game
         }
 
         [Fact]
-        public void AMemoryDuelIsWonWithTheArrowsAfterOneLostToTheFox()
+        public void AMemoryDuelIsWonWithTheArrowsAfterOneMissThatHandsTheFoxATurn()
         {
-            var game = Begin<MemDuelGame>("activity.memory_lab.memduel_times", 3);
+            var game = Begin<MemDuelGame>("activity.memory_lab.memduel_times", 1);
+            bool missed = false;
             PlayToResult(() =>
             {
-                if (game.Current != MemDuelGame.Step.Mine) { GameRun.Frames(1); return; }
+                if (game.Current != MemDuelGame.Step.Mine) { GameRun.Frames(5); return; }
                 var left = Enumerable.Range(0, game.Cards.Count).Where(c => game.Owner[c] == 0).ToList();
                 int first = game.Open.Count > 0 ? game.Open[0] : left[0];
-                int other = left.Where(c => c != first).OrderBy(c => game.PairOf[c] == game.PairOf[first] == Missed ? 0 : 1).First();
+                int other = left.Where(c => c != first).OrderBy(c => game.PairOf[c] == game.PairOf[first] == missed ? 0 : 1).First();
                 if (game.Open.Count == 0) PressAt(() => game.Selected, MemDuelGame.Columns, first);
                 PressAt(() => game.Selected, MemDuelGame.Columns, other);
-            });
+                missed |= game.PairOf[first] != game.PairOf[other];
+            }, graded: false);
+            Assert.True(missed && game.Passed);
         }
 
         [Fact]
@@ -338,6 +341,47 @@ namespace DralaRia.Tests.Game
                     GameRun.Tap(Key.Digit1 + block);
                 PressAt(() => game.Cursor, game.Blocks + 1, game.Blocks);
             });
+        }
+
+        /// <summary>
+        /// Keeps the net in the middle of the tank and takes it a row up or down (the arrows move it
+        /// 0.12) to meet the nearest swimmer it wants, keeping out of the rows where one it must not
+        /// touch is about to pass.
+        /// </summary>
+        static void Steer(double netY, IEnumerable<(double X, double Y, int Direction, double Speed, bool Wanted)> swimmers)
+        {
+            var coming = swimmers.Select(s => (s.Y, s.Wanted, Time: s.Direction * (0.5 - s.X) / s.Speed)).Where(s => s.Time > -0.12).ToList();
+            int RowOf(double y) => Math.Clamp((int)Math.Round((y - 0.5) / 0.12), -3, 3);
+            bool Safe(int row) => !coming.Any(s => !s.Wanted && Math.Abs(s.Y - (0.5 + 0.12 * row)) < 0.14 && s.Time < 0.5);
+            int at = RowOf(netY);
+            int? goal = coming.Where(s => s.Wanted && Safe(RowOf(s.Y))).OrderBy(s => s.Time).Select(s => (int?)RowOf(s.Y)).FirstOrDefault();
+            int to = goal ?? (Safe(at) ? at : Enumerable.Range(-3, 7).Where(Safe).OrderBy(r => Math.Abs(r - at)).FirstOrDefault());
+            int next = at + Math.Sign(to - at);
+            if (next == at || !Safe(next)) { GameRun.Frames(1); return; }
+            GameRun.Tap(next > at ? Key.DownArrow : Key.UpArrow);
+            GameRun.Frames(3);
+        }
+
+        [Fact]
+        public void TheBigFishGrowsOnSmallerFishSteeredWithTheArrowsAfterMeetingABiggerOne()
+        {
+            var game = Begin<BigFishGame>("activity.market.bigfish_sums", 3);
+            PlayToResult(() =>
+            {
+                if (game.Current != BigFishGame.Step.Swimming) { GameRun.Frames(1); return; }
+                Steer(game.Y, game.Fish.Select(f => (f.X, f.Y, f.Direction, f.Speed, f.Tenths < game.Me == Missed)).ToList());
+            }, 3000);
+        }
+
+        [Fact]
+        public void TheFoodChainAnimalEatsItsFoodSteeredWithTheArrowsAfterMeetingItsHunter()
+        {
+            var game = Begin<FoodChainGame>("activity.farm.foodchain_roam", 3);
+            PlayToResult(() =>
+            {
+                if (game.Current != FoodChainGame.Step.Roaming) { GameRun.Frames(1); return; }
+                Steer(game.Y, game.Creatures.Select(c => (c.X, c.Y, c.Direction, c.Speed, c.Hunter != Missed)).ToList());
+            }, 3000);
         }
     }
 }
