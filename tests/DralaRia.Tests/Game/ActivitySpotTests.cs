@@ -65,11 +65,14 @@ namespace DralaRia.Tests.Game
         /// </summary>
         static readonly string[] OwnPlayerWanted = { "jug", "magnet", "cave", "land", "code", "link", "frog" };
 
+        /// <summary>Families played to their result below by a player of their own, who knows the answers.</summary>
+        static readonly string[] OwnPlayer = { "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search" };
+
         /// <summary>One activity of each game family the shipped catalog places.</summary>
         public static IEnumerable<object[]> Families()
         {
             var catalog = DralaRia.Content.ContentLoader.LoadActivities(File.ReadAllText(Path.Combine(Settings.ResourcesRoot, "ZenvovanContent", "activities.json")));
-            return catalog.All.GroupBy(a => a.Game.Split('.')[0]).Where(g => !OwnPlayerWanted.Contains(g.Key)).Select(g => new object[] { g.First().Id });
+            return catalog.All.GroupBy(a => a.Game.Split('.')[0]).Where(g => !OwnPlayerWanted.Contains(g.Key) && !OwnPlayer.Contains(g.Key)).Select(g => new object[] { g.First().Id });
         }
 
         /// <summary>Stands in front of the activity's spot as a player walks up to it, and presses Use.</summary>
