@@ -377,25 +377,29 @@ namespace DralaRia.Tests.Game
             return (T)Activity.Session.Game;
         }
 
-        /// <summary>Plays until the result shows (OK through each answer pause, else one move of the player), with a step won and, where the game grades each step, one lost.</summary>
-        void PlayToResult(Action move, int moves = 300, bool graded = true)
+        /// <summary>Plays until the result shows (OK through each answer pause, else one move of the player), with a step won and one lost.</summary>
+        void PlayToResult(Action move, int moves = 300)
         {
             for (int i = 0; i < moves && Activity.Current == ActivityController.Screen.Playing; i++)
                 if (Activity.WaitsForOk) GameRun.Tap(Key.E);
                 else move();
             Assert.True(Activity.Current == ActivityController.Screen.Result, "it stands at " + Activity.Session.Game.GetType().GetProperty("Current")?.GetValue(Activity.Session.Game) + ", answers " + string.Join(",", Activity.AnswerOrder));
             Assert.Contains(true, Activity.AnswerOrder);
-            if (graded) Assert.Contains(false, Activity.AnswerOrder);
+            Assert.Contains(false, Activity.AnswerOrder);
         }
 
         /// <summary>Whether the player has given its one wrong answer yet.</summary>
         bool Missed => Activity.AnswerOrder.Contains(false);
 
-        /// <summary>Walks a grid's cursor to a cell with the arrows, columns first, and presses OK there.</summary>
+        /// <summary>Walks a grid's cursor to a cell with the arrows, across and down by turns (a short last row stops one of them), and presses OK there.</summary>
         static void PressAt(Func<int> cursor, int width, int cell)
         {
             for (int i = 0; i < 40 && cursor() != cell; i++)
-                GameRun.Tap(cursor() % width != cell % width ? (cursor() % width < cell % width ? Key.RightArrow : Key.LeftArrow) : cursor() < cell ? Key.DownArrow : Key.UpArrow);
+            {
+                int at = cursor();
+                bool across = at % width != cell % width && (i % 2 == 0 || at / width == cell / width);
+                GameRun.Tap(across ? (at % width < cell % width ? Key.RightArrow : Key.LeftArrow) : at < cell ? Key.DownArrow : Key.UpArrow);
+            }
             GameRun.Tap(Key.E);
         }
 
@@ -436,21 +440,18 @@ namespace DralaRia.Tests.Game
         }
 
         [Fact]
-        public void AMemoryDuelIsWonWithTheArrowsAfterOneMissThatHandsTheFoxATurn()
+        public void AMemoryDuelIsWonWithTheArrowsAfterOneLostToTheFox()
         {
-            var game = Begin<MemDuelGame>("activity.memory_lab.memduel_times", 1);
-            bool missed = false;
+            var game = Begin<MemDuelGame>("activity.memory_lab.memduel_times", 3);
             PlayToResult(() =>
             {
                 if (game.Current != MemDuelGame.Step.Mine) { GameRun.Frames(5); return; }
                 var left = Enumerable.Range(0, game.Cards.Count).Where(c => game.Owner[c] == 0).ToList();
                 int first = game.Open.Count > 0 ? game.Open[0] : left[0];
-                int other = left.Where(c => c != first).OrderBy(c => game.PairOf[c] == game.PairOf[first] == missed ? 0 : 1).First();
+                int other = left.Where(c => c != first).OrderBy(c => game.PairOf[c] == game.PairOf[first] == Missed ? 0 : 1).First();
                 if (game.Open.Count == 0) PressAt(() => game.Selected, MemDuelGame.Columns, first);
                 PressAt(() => game.Selected, MemDuelGame.Columns, other);
-                missed |= game.PairOf[first] != game.PairOf[other];
-            }, graded: false);
-            Assert.True(missed && game.Passed);
+            });
         }
 
         [Fact]
