@@ -7,16 +7,24 @@ using DralaRia.Game.Interaction;
 using DralaRia.Game.Player;
 using DralaRia.Game.UI;
 using DralaRia.Game.World;
+using DralaRia.MiniGames.BigFish;
 using DralaRia.MiniGames.Cave;
 using DralaRia.MiniGames.Code;
 using DralaRia.MiniGames.Definitions;
+using DralaRia.MiniGames.FoodChain;
 using DralaRia.MiniGames.Frog;
+using DralaRia.MiniGames.Games;
 using DralaRia.MiniGames.Jug;
 using DralaRia.MiniGames.Land;
 using DralaRia.MiniGames.Link;
 using DralaRia.MiniGames.Magnet;
+using DralaRia.MiniGames.MemDuel;
+using DralaRia.MiniGames.Mines;
+using DralaRia.MiniGames.Nono;
 using DralaRia.MiniGames.Questions;
+using DralaRia.MiniGames.Robot;
 using DralaRia.MiniGames.Runtime;
+using DralaRia.MiniGames.Search;
 using DralaRia.Progression.Activities;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -60,18 +68,15 @@ namespace DralaRia.Tests.Game
 
         /// <summary>
         /// Families whose one step outlasts a few hundred untaught keys (steering, boards to
-        /// solve, rounds without a clock): each wants a player of its own, not written yet.
+        /// solve, rounds without a clock), played below by a player of their own, who knows the answers.
         /// </summary>
-        static readonly string[] OwnPlayerWanted = { "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search" };
-
-        /// <summary>Families played below by a player of their own, who knows the answers.</summary>
-        static readonly string[] OwnPlayer = { "jug", "magnet", "cave", "land", "code", "link", "frog" };
+        static readonly string[] OwnPlayer = { "jug", "magnet", "cave", "land", "code", "link", "frog", "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search" };
 
         /// <summary>One activity of each game family the shipped catalog places.</summary>
         public static IEnumerable<object[]> Families()
         {
             var catalog = DralaRia.Content.ContentLoader.LoadActivities(File.ReadAllText(Path.Combine(Settings.ResourcesRoot, "ZenvovanContent", "activities.json")));
-            return catalog.All.GroupBy(a => a.Game.Split('.')[0]).Where(g => !OwnPlayerWanted.Contains(g.Key) && !OwnPlayer.Contains(g.Key)).Select(g => new object[] { g.First().Id });
+            return catalog.All.GroupBy(a => a.Game.Split('.')[0]).Where(g => !OwnPlayer.Contains(g.Key)).Select(g => new object[] { g.First().Id });
         }
 
         /// <summary>Stands in front of the activity's spot as a player walks up to it, and presses Use.</summary>
@@ -362,5 +367,158 @@ namespace DralaRia.Tests.Game
             int pad = miss ? Enumerable.Range(0, frog.Round.Notes.Count).First(p => p != frog.Round.Start && p != frog.Round.Target && !frog.Tried[p]) : frog.Round.Target;
             return Key.Digit1 + pad;
         });
+
+        /// <summary>Opens the activity at its spot and starts a run of the given length, as the test station does.</summary>
+        T Begin<T>(string activityId, int steps)
+        {
+            Open(activityId);
+            Activity.EnableTesting(steps);
+            GameRun.Tap(Key.E);
+            return (T)Activity.Session.Game;
+        }
+
+        /// <summary>Plays until the result shows (OK through each answer pause, else one move of the player), with a step won and one lost.</summary>
+        void PlayToResult(Action move, int moves = 300)
+        {
+            for (int i = 0; i < moves && Activity.Current == ActivityController.Screen.Playing; i++)
+                if (Activity.WaitsForOk) GameRun.Tap(Key.E);
+                else move();
+            Assert.True(Activity.Current == ActivityController.Screen.Result, "it stands at " + Activity.Session.Game.GetType().GetProperty("Current")?.GetValue(Activity.Session.Game) + ", answers " + string.Join(",", Activity.AnswerOrder));
+            Assert.Contains(true, Activity.AnswerOrder);
+            Assert.Contains(false, Activity.AnswerOrder);
+        }
+
+        /// <summary>Whether the player has given its one wrong answer yet.</summary>
+        bool Missed => Activity.AnswerOrder.Contains(false);
+
+        /// <summary>Walks a grid's cursor to a cell with the arrows, across and down by turns (a short last row stops one of them), and presses OK there.</summary>
+        static void PressAt(Func<int> cursor, int width, int cell)
+        {
+            for (int i = 0; i < 40 && cursor() != cell; i++)
+            {
+                int at = cursor();
+                bool across = at % width != cell % width && (i % 2 == 0 || at / width == cell / width);
+                GameRun.Tap(across ? (at % width < cell % width ? Key.RightArrow : Key.LeftArrow) : at < cell ? Key.DownArrow : Key.UpArrow);
+            }
+            GameRun.Tap(Key.E);
+        }
+
+        [Fact]
+        public void PairsAreFoundWithTheArrowsAfterOneMiss()
+        {
+            var game = Begin<PairsGame>("activity.memory_lab_pairs", 1);
+            PlayToResult(() =>
+            {
+                if (game.Current != PairsGame.Step.Choosing) { GameRun.Frames(1); return; }
+                var left = Enumerable.Range(0, game.CardCount).Where(c => !game.IsMatched(c)).ToList();
+                int other = left.Skip(1).First(c => game.Symbol(c) == game.Symbol(left[0]) == Missed);
+                PressAt(() => game.Cursor, game.Width, left[0]);
+                PressAt(() => game.Cursor, game.Width, other);
+            });
+        }
+
+        [Fact]
+        public void MinesAreClearedWithTheArrowsAfterOneSprungTrap()
+        {
+            var game = Begin<MinesGame>("activity.puzzle_workshop.mines_clues", 3);
+            PlayToResult(() =>
+            {
+                if (game.Current != MinesGame.Step.Solving) { GameRun.Frames(1); return; }
+                PressAt(() => game.Cursor, game.Size, Enumerable.Range(0, game.Size * game.Size).First(c => !game.Opened[c] && game.Trap[c] != Missed));
+            });
+        }
+
+        [Fact]
+        public void ANonogramIsPaintedWithTheArrowsAfterOneLostBoard()
+        {
+            var game = Begin<NonoGame>("activity.puzzle_workshop.nono_picture", 3);
+            PlayToResult(() =>
+            {
+                if (game.Current != NonoGame.Step.Solving) { GameRun.Frames(1); return; }
+                PressAt(() => game.Cursor, game.Size, Enumerable.Range(0, game.Size * game.Size).First(c => !game.Painted[c] && !game.Empty[c] && game.Picture[c] == Missed));
+            });
+        }
+
+        [Fact]
+        public void AMemoryDuelIsWonWithTheArrowsAfterOneLostToTheFox()
+        {
+            var game = Begin<MemDuelGame>("activity.memory_lab.memduel_times", 3);
+            PlayToResult(() =>
+            {
+                if (game.Current != MemDuelGame.Step.Mine) { GameRun.Frames(5); return; }
+                var left = Enumerable.Range(0, game.Cards.Count).Where(c => game.Owner[c] == 0).ToList();
+                int first = game.Open.Count > 0 ? game.Open[0] : left[0];
+                int other = left.Where(c => c != first).OrderBy(c => game.PairOf[c] == game.PairOf[first] == Missed ? 0 : 1).First();
+                if (game.Open.Count == 0) PressAt(() => game.Selected, MemDuelGame.Columns, first);
+                PressAt(() => game.Selected, MemDuelGame.Columns, other);
+            });
+        }
+
+        [Fact]
+        public void AWordIsFoundInTheSearchWithTheArrowsAfterOneDecoy()
+        {
+            var game = Begin<SearchGame>("activity.hawkins_centre.search_describe_character", 3);
+            PlayToResult(() =>
+            {
+                if (game.Current != SearchGame.Step.Searching) { GameRun.Frames(1); return; }
+                var word = game.Round.Words.OrderBy(w => w.Good == Missed ? 0 : 1).First();
+                PressAt(() => game.CursorRow * game.Round.Size + game.CursorCol, game.Round.Size, word.Row * game.Round.Size + word.Col);
+                PressAt(() => game.CursorRow * game.Round.Size + game.CursorCol, game.Round.Size, word.EndRow * game.Round.Size + word.EndCol);
+            });
+        }
+
+        [Fact]
+        public void TheRobotIsProgrammedWithTheDigitsAndSentOffAfterOneMiss()
+        {
+            var game = Begin<RobotGame>("activity.explorers_house.robot_guide", 3);
+            PlayToResult(() =>
+            {
+                if (game.Current != RobotGame.Step.Writing) { GameRun.Frames(1); return; }
+                foreach (int block in Missed ? game.Round.Solution : new List<int> { RobotMaker.Left })
+                    GameRun.Tap(Key.Digit1 + block);
+                PressAt(() => game.Cursor, game.Blocks + 1, game.Blocks);
+            });
+        }
+
+        /// <summary>
+        /// Keeps the net in the middle of the tank and takes it a row up or down (the arrows move it
+        /// 0.12) to meet the nearest swimmer it wants, keeping out of the rows where one it must not
+        /// touch is about to pass.
+        /// </summary>
+        static void Steer(double netY, IEnumerable<(double X, double Y, int Direction, double Speed, bool Wanted)> swimmers)
+        {
+            var coming = swimmers.Select(s => (s.Y, s.Wanted, Time: s.Direction * (0.5 - s.X) / s.Speed)).Where(s => s.Time > -0.12).ToList();
+            int RowOf(double y) => Math.Clamp((int)Math.Round((y - 0.5) / 0.12), -3, 3);
+            bool Safe(int row) => !coming.Any(s => !s.Wanted && Math.Abs(s.Y - (0.5 + 0.12 * row)) < 0.14 && s.Time < 0.5);
+            int at = RowOf(netY);
+            int? goal = coming.Where(s => s.Wanted && Safe(RowOf(s.Y))).OrderBy(s => s.Time).Select(s => (int?)RowOf(s.Y)).FirstOrDefault();
+            int to = goal ?? (Safe(at) ? at : Enumerable.Range(-3, 7).Where(Safe).OrderBy(r => Math.Abs(r - at)).FirstOrDefault());
+            int next = at + Math.Sign(to - at);
+            if (next == at || !Safe(next)) { GameRun.Frames(1); return; }
+            GameRun.Tap(next > at ? Key.DownArrow : Key.UpArrow);
+            GameRun.Frames(3);
+        }
+
+        [Fact]
+        public void TheBigFishGrowsOnSmallerFishSteeredWithTheArrowsAfterMeetingABiggerOne()
+        {
+            var game = Begin<BigFishGame>("activity.market.bigfish_sums", 3);
+            PlayToResult(() =>
+            {
+                if (game.Current != BigFishGame.Step.Swimming) { GameRun.Frames(1); return; }
+                Steer(game.Y, game.Fish.Select(f => (f.X, f.Y, f.Direction, f.Speed, f.Tenths < game.Me == Missed)).ToList());
+            }, 3000);
+        }
+
+        [Fact]
+        public void TheFoodChainAnimalEatsItsFoodSteeredWithTheArrowsAfterMeetingItsHunter()
+        {
+            var game = Begin<FoodChainGame>("activity.farm.foodchain_roam", 3);
+            PlayToResult(() =>
+            {
+                if (game.Current != FoodChainGame.Step.Roaming) { GameRun.Frames(1); return; }
+                Steer(game.Y, game.Creatures.Select(c => (c.X, c.Y, c.Direction, c.Speed, c.Hunter != Missed)).ToList());
+            }, 3000);
+        }
     }
 }
