@@ -106,7 +106,7 @@ namespace DralaRia.Tests.Game
             GameRun.Tap(Key.E);
             Assert.Equal(ActivityController.Screen.Playing, Activity.Current);
             string game = Activity.Session.Game.GetType().Name;
-            for (int i = 0; i < 500 && Activity.Current == ActivityController.Screen.Playing; i++)
+            for (int i = 0; i < 1500 && Activity.Current == ActivityController.Screen.Playing; i++)
             {
                 GameRun.Tap(Tries[i % Tries.Length]);
                 if (Activity.WantsText) InputFeed.Type(i % 3 == 0 ? "1\n" : "a");
