@@ -371,6 +371,8 @@ namespace DralaRia.Tests.Game
         /// <summary>Opens the activity at its spot and starts a run of the given length, as the test station does.</summary>
         T Begin<T>(string activityId, int steps)
         {
+            // The mouse rests in the corner: a pointer left over the tank or the pond by an earlier test steers them.
+            InputFeed.MoveMouse(0f, 0f);
             Open(activityId);
             Activity.EnableTesting(steps);
             GameRun.Tap(Key.E);
