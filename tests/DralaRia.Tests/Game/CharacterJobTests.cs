@@ -205,6 +205,47 @@ namespace DralaRia.Tests.Game
             Assert.True(Context.Story.Progress.Wardrobe.Owns(Player.Index, "cosmetic.scarf_blue"));
         }
 
+        [Fact]
+        public void TheStorekeeperGivesTheGoldRushAfterTheSheriffsErrandAndTheMinesNuggetsAreWeighedIn()
+        {
+            const string mission = "mission.gold_rush";
+            NpcCharacter sheriff = Object.FindObjectsByType<NpcCharacter>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(n => n.InteractableId == "npc.sheriff");
+            Object.FindAnyObjectByType<LocalCoop>().FirstPlayer.Motor.Teleport(sheriff.transform.position + Vector3.up, Quaternion.identity);
+            GameRun.Frames(10);
+            Talk("npc.sheriff");
+            Pick("dlg.sheriff.yes");
+            Pick("mission.choice.switch_yes");
+            EndTalk();
+            Talk("npc.storekeeper");
+            Assert.Contains(Gui.LastFrame, d => d.ToString().Contains(Context.Text.Get("dlg.storekeeper.hello")));  // no gold yet
+            EndTalk();
+            Talk("npc.sheriff");
+            EndTalk();
+            Assert.Equal(MissionStatus.Completed, Missions.GetStatus("mission.west_store"));
+
+            Talk("npc.storekeeper");
+            Pick("dlg.storekeeper.yes");
+            Pick("mission.choice.switch_yes");
+            EndTalk();
+            Assert.Equal(MissionStatus.Active, Missions.GetStatus(mission));
+
+            // Each nugget by the mine is held and carried onto the scale beside the bank.
+            Transform scale = Object.FindObjectsByType<DeliverySlot>(FindObjectsSortMode.None).Single(s => s.name == "ScaleSlot").transform;
+            for (int i = 1; i <= 3; i++)
+            {
+                Grabbable nugget = null;
+                Assert.True(GameRun.Until(() => (nugget = Grabbable.All.FirstOrDefault(g => g.InteractableId == "item.gold_nugget" && g.isActiveAndEnabled)) != null, 40));
+                Reach(nugget.transform, 0.9f);
+                InputFeed.SetMouseButton(0, true);
+                Assert.True(GameRun.Until(() => nugget.IsHeld, 40));
+                Reach(scale, 1.0f);
+                Assert.True(GameRun.Until(() => Missions.GetProgress(mission, "find_gold") == i || Missions.GetStatus(mission) == MissionStatus.Completed, 40));
+                InputFeed.SetMouseButton(0, false);
+                GameRun.Frames(4);
+            }
+            Assert.Equal(MissionStatus.Completed, Missions.GetStatus(mission));
+        }
+
         /// <summary>Stands the player this far in front of a thing, facing it.</summary>
         static void Reach(Transform thing, float distance)
         {
