@@ -205,6 +205,52 @@ namespace DralaRia.Tests.Game
             Assert.True(Context.Story.Progress.Wardrobe.Owns(Player.Index, "cosmetic.scarf_blue"));
         }
 
+        [Fact]
+        public void TheProfessorsMachineTakesTwoChipsAndTheBlueGearAndItsLeverStartsIt()
+        {
+            const string mission = "mission.brain_machine";
+            // Her first game comes first; it is passed as a finished round reports it.
+            if (Missions.GetStatus("mission.first_game") != MissionStatus.Completed)
+            {
+                Talk("npc.professor_brain");
+                Pick("dlg.professor_brain.yes");
+                Pick("mission.choice.switch_yes");
+                EndTalk();
+                Context.Events.Publish(new ActivityPassedEvent(Player.Index, "activity.academy_coins", "CompleteMiniGame"));
+                Assert.Equal(MissionStatus.Completed, Missions.GetStatus("mission.first_game"));
+            }
+            Talk("npc.professor_brain");
+            Pick("dlg.professor_brain.yes");
+            Pick("mission.choice.switch_yes");
+            EndTalk();
+            Assert.Equal(MissionStatus.Active, Missions.GetStatus(mission));
+
+            // The chips beside the two buildings, then the gear from the café, are carried onto the tray.
+            PowerBox machine = Object.FindObjectsByType<PowerBox>(FindObjectsSortMode.None).Single(p => p.InteractableId == "object.brain_machine");
+            foreach (string itemId in new[] { "item.brain_chip", "item.brain_chip", "item.blue_gear" })
+            {
+                Grabbable item = null;
+                Assert.True(GameRun.Until(() => (item = Grabbable.All.FirstOrDefault(g => g.InteractableId == itemId && g.isActiveAndEnabled)) != null, 40));
+                Reach(item.transform, 0.9f);
+                InputFeed.SetMouseButton(0, true);
+                GameRun.Frames(2);
+                InputFeed.SetMouseButton(0, false);
+                GameRun.Frames(2);
+                InputFeed.SetMouseButton(0, true);
+                Assert.True(GameRun.Until(() => item.IsHeld, 40));
+                Reach(machine.transform.Find("TraySlot"), 1.0f);
+                Assert.True(GameRun.Until(() => item == null || !item.gameObject.activeSelf, 40));
+                InputFeed.SetMouseButton(0, false);
+                GameRun.Frames(4);
+            }
+            Assert.True(Missions.IsObjectiveActive(mission, "start"));
+
+            Reach(machine);
+            GameRun.Tap(Key.E);
+            Assert.True(GameRun.Until(() => Missions.GetStatus(mission) == MissionStatus.Completed, 40));
+            Assert.True(GameRun.Until(() => machine.transform.Find("Brain/Thinking").gameObject.activeSelf, 10));
+        }
+
         /// <summary>Stands the player this far in front of a thing, facing it.</summary>
         static void Reach(Transform thing, float distance)
         {
