@@ -205,6 +205,45 @@ namespace DralaRia.Tests.Game
             Assert.True(Context.Story.Progress.Wardrobe.Owns(Player.Index, "cosmetic.scarf_blue"));
         }
 
+        [Fact]
+        public void TheElectriciansMissionFillsThePowerBoxItsLeverStartsItAndThePowerDistrictsGateOpens()
+        {
+            const string mission = "mission.power_outage";
+            Talk("npc.electrician");
+            Pick("dlg.electrician.yes");
+            Pick("mission.choice.switch_yes");
+            EndTalk();
+            Assert.Equal(MissionStatus.Active, Missions.GetStatus(mission));
+
+            // Three batteries from around town, then the part from the café, each carried to the tray.
+            PowerBox box = Object.FindObjectsByType<PowerBox>(FindObjectsSortMode.None).Single(b => b.InteractableId == "object.generator");
+            PlayerRig rig = Object.FindAnyObjectByType<LocalCoop>().FirstPlayer;
+            foreach (string id in new[] { "item.battery", "item.battery", "item.battery", "item.generator_part" })
+            {
+                Grabbable item = null;
+                Assert.True(GameRun.Until(() => (item = Grabbable.All.FirstOrDefault(g => g.InteractableId == id && g.isActiveAndEnabled)) != null, 120));
+                Reach(item.transform, 0.9f);
+                InputFeed.SetMouseButton(0, true);
+                GameRun.Frames(2);
+                InputFeed.SetMouseButton(0, false);
+                GameRun.Frames(2);
+                InputFeed.SetMouseButton(0, true);
+                Assert.True(GameRun.Until(() => item.IsHeld, 40));
+                rig.Motor.Teleport(box.transform.TransformPoint(new Vector3(0f, 0.2f, 1.9f)), Quaternion.LookRotation(-box.transform.forward, Vector3.up));
+                Assert.True(GameRun.Until(() => item == null || !item.gameObject.activeSelf, 60));
+                InputFeed.SetMouseButton(0, false);
+                GameRun.Frames(4);
+            }
+            Assert.True(Missions.IsObjectiveActive(mission, "start_generator"));
+            LockedDoor gate = Object.FindObjectsByType<LockedDoor>(FindObjectsSortMode.None).Single(d => d.InteractableId == "door.power_district");
+            Assert.True(gate.IsLocked);
+
+            Reach(box);
+            GameRun.Tap(Key.E);
+            Assert.Equal(MissionStatus.Completed, Missions.GetStatus(mission));
+            Assert.True(GameRun.Until(() => !gate.IsLocked, 20));
+        }
+
         /// <summary>Stands the player this far in front of a thing, facing it.</summary>
         static void Reach(Transform thing, float distance)
         {
