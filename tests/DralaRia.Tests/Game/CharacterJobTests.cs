@@ -206,6 +206,93 @@ namespace DralaRia.Tests.Game
         }
 
         [Fact]
+        public void TheStorekeeperGivesTheGoldRushAfterTheSheriffsErrandAndTheMinesNuggetsAreWeighedIn()
+        {
+            const string mission = "mission.gold_rush";
+            NpcCharacter sheriff = Object.FindObjectsByType<NpcCharacter>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(n => n.InteractableId == "npc.sheriff");
+            Object.FindAnyObjectByType<LocalCoop>().FirstPlayer.Motor.Teleport(sheriff.transform.position + Vector3.up, Quaternion.identity);
+            GameRun.Frames(10);
+            Talk("npc.sheriff");
+            Pick("dlg.sheriff.yes");
+            Pick("mission.choice.switch_yes");
+            EndTalk();
+            Talk("npc.storekeeper");
+            Assert.Contains(Gui.LastFrame, d => d.ToString().Contains(Context.Text.Get("dlg.storekeeper.hello")));  // no gold yet
+            EndTalk();
+            Talk("npc.sheriff");
+            EndTalk();
+            Assert.Equal(MissionStatus.Completed, Missions.GetStatus("mission.west_store"));
+
+            Talk("npc.storekeeper");
+            Pick("dlg.storekeeper.yes");
+            Pick("mission.choice.switch_yes");
+            EndTalk();
+            Assert.Equal(MissionStatus.Active, Missions.GetStatus(mission));
+
+            // Each nugget by the mine is held and carried onto the scale beside the bank.
+            Transform scale = Object.FindObjectsByType<DeliverySlot>(FindObjectsSortMode.None).Single(s => s.name == "ScaleSlot").transform;
+            for (int i = 1; i <= 3; i++)
+            {
+                Grabbable nugget = null;
+                Assert.True(GameRun.Until(() => (nugget = Grabbable.All.FirstOrDefault(g => g.InteractableId == "item.gold_nugget" && g.isActiveAndEnabled)) != null, 40));
+                Reach(nugget.transform, 0.9f);
+                InputFeed.SetMouseButton(0, true);
+                Assert.True(GameRun.Until(() => nugget.IsHeld, 40));
+                Reach(scale, 1.0f);
+                Assert.True(GameRun.Until(() => Missions.GetProgress(mission, "find_gold") == i || Missions.GetStatus(mission) == MissionStatus.Completed, 40));
+                InputFeed.SetMouseButton(0, false);
+                GameRun.Frames(4);
+            }
+            Assert.Equal(MissionStatus.Completed, Missions.GetStatus(mission));
+        }
+
+        [Fact]
+        public void TheProfessorsMachineTakesTwoChipsAndTheBlueGearAndItsLeverStartsIt()
+        {
+            const string mission = "mission.brain_machine";
+            // Her first game comes first; it is passed as a finished round reports it.
+            if (Missions.GetStatus("mission.first_game") != MissionStatus.Completed)
+            {
+                Talk("npc.professor_brain");
+                Pick("dlg.professor_brain.yes");
+                Pick("mission.choice.switch_yes");
+                EndTalk();
+                Context.Events.Publish(new ActivityPassedEvent(Player.Index, "activity.academy_coins", "CompleteMiniGame"));
+                Assert.Equal(MissionStatus.Completed, Missions.GetStatus("mission.first_game"));
+            }
+            Talk("npc.professor_brain");
+            Pick("dlg.professor_brain.yes");
+            Pick("mission.choice.switch_yes");
+            EndTalk();
+            Assert.Equal(MissionStatus.Active, Missions.GetStatus(mission));
+
+            // The chips beside the two buildings, then the gear from the café, are carried onto the tray.
+            PowerBox machine = Object.FindObjectsByType<PowerBox>(FindObjectsSortMode.None).Single(p => p.InteractableId == "object.brain_machine");
+            foreach (string itemId in new[] { "item.brain_chip", "item.brain_chip", "item.blue_gear" })
+            {
+                Grabbable item = null;
+                Assert.True(GameRun.Until(() => (item = Grabbable.All.FirstOrDefault(g => g.InteractableId == itemId && g.isActiveAndEnabled)) != null, 40));
+                Reach(item.transform, 0.9f);
+                InputFeed.SetMouseButton(0, true);
+                GameRun.Frames(2);
+                InputFeed.SetMouseButton(0, false);
+                GameRun.Frames(2);
+                InputFeed.SetMouseButton(0, true);
+                Assert.True(GameRun.Until(() => item.IsHeld, 40));
+                Reach(machine.transform.Find("TraySlot"), 1.0f);
+                Assert.True(GameRun.Until(() => item == null || !item.gameObject.activeSelf, 40));
+                InputFeed.SetMouseButton(0, false);
+                GameRun.Frames(4);
+            }
+            Assert.True(Missions.IsObjectiveActive(mission, "start"));
+
+            Reach(machine);
+            GameRun.Tap(Key.E);
+            Assert.True(GameRun.Until(() => Missions.GetStatus(mission) == MissionStatus.Completed, 40));
+            Assert.True(GameRun.Until(() => machine.transform.Find("Brain/Thinking").gameObject.activeSelf, 10));
+        }
+
+        [Fact]
         public void TheElectriciansMissionFillsThePowerBoxItsLeverStartsItAndThePowerDistrictsGateOpens()
         {
             const string mission = "mission.power_outage";
@@ -234,7 +321,7 @@ namespace DralaRia.Tests.Game
                 InputFeed.SetMouseButton(0, false);
                 GameRun.Frames(4);
             }
-            Assert.True(Missions.IsObjectiveActive(mission, "start_generator"));
+            Assert.True(Missions.IsObjectiveActive(mission, "start"));
             LockedDoor gate = Object.FindObjectsByType<LockedDoor>(FindObjectsSortMode.None).Single(d => d.InteractableId == "door.power_district");
             Assert.True(gate.IsLocked);
 
