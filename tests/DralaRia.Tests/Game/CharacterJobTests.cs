@@ -269,21 +269,7 @@ namespace DralaRia.Tests.Game
             // The chips beside the two buildings, then the gear from the café, are carried onto the tray.
             PowerBox machine = Object.FindObjectsByType<PowerBox>(FindObjectsSortMode.None).Single(p => p.InteractableId == "object.brain_machine");
             foreach (string itemId in new[] { "item.brain_chip", "item.brain_chip", "item.blue_gear" })
-            {
-                Grabbable item = null;
-                Assert.True(GameRun.Until(() => (item = Grabbable.All.FirstOrDefault(g => g.InteractableId == itemId && g.isActiveAndEnabled)) != null, 40));
-                Reach(item.transform, 0.9f);
-                InputFeed.SetMouseButton(0, true);
-                GameRun.Frames(2);
-                InputFeed.SetMouseButton(0, false);
-                GameRun.Frames(2);
-                InputFeed.SetMouseButton(0, true);
-                Assert.True(GameRun.Until(() => item.IsHeld, 40));
-                Reach(machine.transform.Find("TraySlot"), 1.0f);
-                Assert.True(GameRun.Until(() => item == null || !item.gameObject.activeSelf, 40));
-                InputFeed.SetMouseButton(0, false);
-                GameRun.Frames(4);
-            }
+                CarryOntoTray(itemId, () => Reach(machine.transform.Find("TraySlot"), 1.0f));
             Assert.True(Missions.IsObjectiveActive(mission, "start"));
 
             Reach(machine);
@@ -306,21 +292,7 @@ namespace DralaRia.Tests.Game
             PowerBox box = Object.FindObjectsByType<PowerBox>(FindObjectsSortMode.None).Single(b => b.InteractableId == "object.generator");
             PlayerRig rig = Object.FindAnyObjectByType<LocalCoop>().FirstPlayer;
             foreach (string id in new[] { "item.battery", "item.battery", "item.battery", "item.generator_part" })
-            {
-                Grabbable item = null;
-                Assert.True(GameRun.Until(() => (item = Grabbable.All.FirstOrDefault(g => g.InteractableId == id && g.isActiveAndEnabled)) != null, 120));
-                Reach(item.transform, 0.9f);
-                InputFeed.SetMouseButton(0, true);
-                GameRun.Frames(2);
-                InputFeed.SetMouseButton(0, false);
-                GameRun.Frames(2);
-                InputFeed.SetMouseButton(0, true);
-                Assert.True(GameRun.Until(() => item.IsHeld, 40));
-                rig.Motor.Teleport(box.transform.TransformPoint(new Vector3(0f, 0.2f, 1.9f)), Quaternion.LookRotation(-box.transform.forward, Vector3.up));
-                Assert.True(GameRun.Until(() => item == null || !item.gameObject.activeSelf, 60));
-                InputFeed.SetMouseButton(0, false);
-                GameRun.Frames(4);
-            }
+                CarryOntoTray(id, () => rig.Motor.Teleport(box.transform.TransformPoint(new Vector3(0f, 0.2f, 1.9f)), Quaternion.LookRotation(-box.transform.forward, Vector3.up)));
             Assert.True(Missions.IsObjectiveActive(mission, "start"));
             LockedDoor gate = Object.FindObjectsByType<LockedDoor>(FindObjectsSortMode.None).Single(d => d.InteractableId == "door.power_district");
             Assert.True(gate.IsLocked);
@@ -332,6 +304,27 @@ namespace DralaRia.Tests.Game
         }
 
         /// <summary>Stands the player this far in front of a thing, facing it.</summary>
+        /// <summary>
+        /// Takes hold of the next such item that shows up, as a player clicks it, is brought before
+        /// a tray holding it, and lets go once the tray has taken it.
+        /// </summary>
+        static void CarryOntoTray(string itemId, Action toTray)
+        {
+            Grabbable item = null;
+            Assert.True(GameRun.Until(() => (item = Grabbable.All.FirstOrDefault(g => g.InteractableId == itemId && g.isActiveAndEnabled)) != null, 120));
+            Reach(item.transform, 0.9f);
+            InputFeed.SetMouseButton(0, true);
+            GameRun.Frames(2);
+            InputFeed.SetMouseButton(0, false);
+            GameRun.Frames(2);
+            InputFeed.SetMouseButton(0, true);
+            Assert.True(GameRun.Until(() => item.IsHeld, 40));
+            toTray();
+            Assert.True(GameRun.Until(() => item == null || !item.gameObject.activeSelf, 60));
+            InputFeed.SetMouseButton(0, false);
+            GameRun.Frames(4);
+        }
+
         static void Reach(Transform thing, float distance)
         {
             PlayerRig rig = Object.FindAnyObjectByType<LocalCoop>().FirstPlayer;
