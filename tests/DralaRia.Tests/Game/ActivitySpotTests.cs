@@ -14,6 +14,7 @@ using DralaRia.MiniGames.Definitions;
 using DralaRia.MiniGames.FoodChain;
 using DralaRia.MiniGames.Frog;
 using DralaRia.MiniGames.Games;
+using DralaRia.MiniGames.Hunt;
 using DralaRia.MiniGames.Jug;
 using DralaRia.MiniGames.Land;
 using DralaRia.MiniGames.Link;
@@ -70,7 +71,7 @@ namespace DralaRia.Tests.Game
         /// Families whose one step outlasts a few hundred untaught keys (steering, boards to
         /// solve, rounds without a clock), played below by a player of their own, who knows the answers.
         /// </summary>
-        static readonly string[] OwnPlayer = { "jug", "magnet", "cave", "land", "code", "link", "frog", "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search" };
+        static readonly string[] OwnPlayer = { "jug", "magnet", "cave", "land", "code", "link", "frog", "hunt", "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search" };
 
         /// <summary>One activity of each game family the shipped catalog places.</summary>
         public static IEnumerable<object[]> Families()
@@ -358,6 +359,16 @@ namespace DralaRia.Tests.Game
             int side = link.PickedLeft < 0 ? 0 : 1;
             int row = side == 0 ? link.LeftDone.IndexOf(false) : (link.Round.Partner[link.PickedLeft] + (miss ? 1 : 0)) % link.Round.Right.Count;
             return link.CursorSide != side ? Arrow(side - link.CursorSide, 0) : link.CursorRow != row ? Key.DownArrow : Key.E;
+        });
+
+        [Fact]
+        public void TokensAreHuntedAfterTouchingAnOddOne() => PlayKnowing<HuntGame>("activity.explorers_house.hunt_tokens", (hunt, miss) =>
+        {
+            if (hunt.Current != HuntGame.Step.Hunting) return null;
+            var cells = hunt.Round.Cells;
+            int cell = Enumerable.Range(0, cells.Length).First(c => miss ? cells[c] != hunt.Round.Target : cells[c] == hunt.Round.Target && !hunt.Found(c));
+            int columns = hunt.Round.Columns;
+            return cell != hunt.Cursor ? Arrow(cell % columns - hunt.Cursor % columns, cell / columns - hunt.Cursor / columns) : Key.E;
         });
 
         [Fact]
