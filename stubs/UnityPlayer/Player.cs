@@ -93,6 +93,8 @@ namespace UnityStandIn
                         // pad BUTTON [N]: the Nth pad (0, the first, when not given); a second pad is how another player joins.
                         case "pad": Press(down => InputFeed.SetPadButton(a.Length > 1 ? Int(a[1]) : 0, Enum.Parse<GamepadButton>(a[0], true), down), 1); break;
                         case "stick": Press(down => InputFeed.SetStick(0, true, down ? new Vector2(Float(a[0]), Float(a[1])) : Vector2.zero), Int(a[2])); break;
+                        // look X Y N: the first pad's right stick, which turns the camera.
+                        case "look": Press(down => InputFeed.SetStick(0, false, down ? new Vector2(Float(a[0]), Float(a[1])) : Vector2.zero), Int(a[2])); break;
                         case "screen":
                             Console.WriteLine("--- screen, frame " + Time.frameCount);
                             foreach (GuiDraw draw in Gui.LastFrame) Console.WriteLine(draw);
