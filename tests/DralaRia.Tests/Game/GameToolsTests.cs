@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using DralaRia.Experiments;
 using DralaRia.Game.Bootstrap;
+using DralaRia.Game.Characters;
+using DralaRia.Game.Interaction;
 using DralaRia.Game.Player;
 using DralaRia.Game.World;
 using DralaRia.MiniGames.Nono;
@@ -133,6 +135,44 @@ namespace DralaRia.Tests.Game
                 Assert.Contains("नमस्ते, तुम्हारा नाम क्या है? 2026", screen);
             }
             finally { GameRun.Stop(); }
+        }
+    }
+
+    /// <summary>The gadgets a player wins: the welcome mission's prizes are put on and work on F.</summary>
+    [Collection("Engine")]
+    public sealed class GadgetPrizeTests : IClassFixture<CityFixture>
+    {
+        readonly LocalPlayer _player;
+
+        public GadgetPrizeTests(CityFixture city) { _player = city.Player; }
+
+        /// <summary>Stands beside the person, presses Use, picks the first answer and reads on to the end.</summary>
+        void Talk(string npc)
+        {
+            GameRun.Beside(Object.FindObjectsByType<NpcCharacter>(FindObjectsSortMode.None).First(n => n.InteractableId == npc).transform.position);
+            GameRun.Tap(Key.E);
+            GameRun.Tap(Key.Digit1);
+            for (int i = 0; i < 6 && _player.Dialogue.IsOpen; i++) GameRun.Tap(Key.E);
+        }
+
+        [Fact]
+        public void TheWelcomePrizesPortalBeltLaysAPortalOnFAndTakesYouBack()
+        {
+            foreach (string npc in new[] { "npc.leo", "npc.nora", "npc.tim" }) Talk(npc);
+            var wardrobe = _player.GetComponent<Interactor>().Context.Story.Progress.Wardrobe;
+            Assert.True(wardrobe.IsWorn(_player.Index, "cosmetic.portal_belt") && wardrobe.IsWorn(_player.Index, "cosmetic.rewind_watch"));
+
+            _player.GetComponent<PlayerMotor>().Teleport(new Vector3(0f, 0.2f, -60f), Quaternion.LookRotation(Vector3.back));
+            GameRun.Frames(20);
+            Vector3 start = _player.transform.position;
+            GameRun.Tap(Key.F);
+            GameRun.Hold(Key.W, 40);
+            float walked = Vector3.Distance(start, _player.transform.position);
+            GameRun.Tap(Key.F);
+            GameRun.Frames(5);
+
+            Assert.True(walked > 3f, "walked only " + walked);
+            Assert.InRange(Vector3.Distance(start, _player.transform.position), 0f, 1f);
         }
     }
 }
