@@ -146,7 +146,7 @@ namespace DralaRia.Tests.Game
         }
 
         [Fact]
-        public void AJumpWithAHandOutHangsFromALedge()
+        public void AJumpWithAHandOutHangsFromALedgeAndClimbsOff()
         {
             var door = Object.FindObjectsByType<DralaRia.Game.World.Doorway>(FindObjectsSortMode.None).First(d => d.InteractableId == "door.Academy");
             Vector3 wall = door.transform.position + door.transform.right * 4f;
@@ -155,11 +155,17 @@ namespace DralaRia.Tests.Game
             InputFeed.SetPadButton(0, GamepadButton.LeftTrigger, true);
             Rise(() => InputFeed.SetPadButton(0, GamepadButton.South, true), () => InputFeed.SetPadButton(0, GamepadButton.South, false));
             bool hanging = _motor.IsHanging;
+            float hungAt = _player.transform.position.y, top = hungAt;
+            // Letting go and jumping straight away climbs on up.
             InputFeed.SetPadButton(0, GamepadButton.LeftTrigger, false);
+            GameRun.Frames(1);
+            GameRun.Tap(Key.Space);
+            for (int i = 0; i < 10; i++) { GameRun.Frames(1); top = Mathf.Max(top, _player.transform.position.y); }
             GameRun.Frames(20);
 
             Assert.True(hanging);
             Assert.False(_motor.IsHanging);
+            Assert.True(top > hungAt + 0.3f, "hung at " + hungAt + ", climbed to " + top);
         }
 
         [Fact]
