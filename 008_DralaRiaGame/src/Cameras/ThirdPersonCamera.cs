@@ -405,7 +405,7 @@ namespace DralaRia.Game.Cameras
             // LiftFor returns an absolute pitch, or 0 when no rise is needed; only the amount
             // above the orbit pitch is kept as lift, e.g. LiftFor 33 at orbit 18 gives a tilt of
             // 15.
-            float wantedTilt = wantedLift > orbitPitch ? wantedLift - orbitPitch : 0f;
+            float wantedTilt = wantedLift > 0f && wantedLift > orbitPitch ? wantedLift - orbitPitch : 0f;
             _lift = snap ? wantedTilt : Mathf.Lerp(_lift, wantedTilt, 1f - Mathf.Exp(-6f * dt));
 
             Quaternion aim = Quaternion.Euler(orbitPitch + _lift, _yaw, 0f);

@@ -106,6 +106,8 @@ namespace DralaRia.Tests.Game
             InputFeed.SetStick(0, false, Vector2.up);
             bool under = false;
             for (int i = 0; i < 40 && !under; i++) { GameRun.Frames(1); under = view.IsUnderwater; }
+            GameRun.Frames(20);
+            under &= view.IsUnderwater;                      // and stays there while looking up
             InputFeed.SetStick(0, false, Vector2.zero);
             Put(new Vector3(0f, 0.2f, -60f), Vector3.back);
 
