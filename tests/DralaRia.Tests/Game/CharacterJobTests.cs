@@ -303,6 +303,27 @@ namespace DralaRia.Tests.Game
             Assert.True(GameRun.Until(() => !gate.IsLocked, 20));
         }
 
+        [Fact]
+        public void TheMusicTeachersThreeInstrumentsGoOnTheStageAndItsLeverStartsTheConcert()
+        {
+            const string mission = "mission.music_house";
+            Talk("npc.music_teacher");
+            Pick("dlg.music_teacher.yes");
+            Pick("mission.choice.switch_yes");
+            EndTalk();
+            Assert.Equal(MissionStatus.Active, Missions.GetStatus(mission));
+
+            PowerBox stage = Object.FindObjectsByType<PowerBox>(FindObjectsSortMode.None).Single(b => b.InteractableId == "object.music_stage");
+            for (int i = 0; i < 3; i++)
+                CarryOntoTray("item.instrument", () => Reach(stage.transform.Find("StageSlot"), 1.0f));
+            Assert.True(Missions.IsObjectiveActive(mission, "start"));
+
+            Reach(stage);
+            GameRun.Tap(Key.E);
+            Assert.Equal(MissionStatus.Completed, Missions.GetStatus(mission));
+            Assert.True(GameRun.Until(() => stage.transform.Find("FloatingNotes").gameObject.activeSelf, 20));
+        }
+
         /// <summary>Stands the player this far in front of a thing, facing it.</summary>
         /// <summary>
         /// Takes hold of the next such item that shows up, as a player clicks it, is brought before
