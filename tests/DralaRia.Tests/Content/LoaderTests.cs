@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using DralaRia.Content;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -167,6 +168,10 @@ namespace DralaRia.Tests.Content
                 giver => Assert.True(dialogues.Contains(giver.Dialogue), giver.Dialogue));
             Assert.All(missions.Buildings.Where(b => b.Giver.Existing), b => Assert.Contains(buildings.Buildings, s => s.Giver.Id == b.Giver.Id && s.Giver.Dialogue == b.Giver.Dialogue));
             Assert.All(trips.Trips, t => Assert.True(EraWorldCatalog.BuiltInWorlds.Contains(t.World) || eras.Find(t.World) != null, t.World));
+            // Each ring gate's prize is the reward of the building mission its board names.
+            foreach (object gate in typeof(DralaRia.Game.World.ZenvovanCityBuilder).GetFields(BindingFlags.NonPublic | BindingFlags.Static)
+                         .Where(f => f.FieldType.Name == "RingGate").Select(f => f.GetValue(null)))
+                Assert.Equal(gate.GetType().GetField("Mission").GetValue(gate), missions.WinnerOf((string)gate.GetType().GetField("Prize").GetValue(gate))?.Number);
             Assert.All(missions.Prizes.Where(p => p.Kind == "wear").Select(p => p.Id)
                     .Concat(ContentLoader.LoadMissions(Shipped.Text("missions")).SelectMany(m => m.Prizes).Where(p => p.Kind == "wear").Select(p => p.Id))
                     .Concat(DralaRia.Feedback.FeedbackRewards.FromJson(Shipped.Text("feedback")).All.Select(r => r.Item)),
