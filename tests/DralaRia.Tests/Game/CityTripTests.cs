@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DralaRia.Game.Bootstrap;
@@ -6,6 +7,8 @@ using DralaRia.Game.Player;
 using DralaRia.Game.Vehicles;
 using DralaRia.Game.Work;
 using DralaRia.Game.World;
+using DralaRia.Missions.Definitions;
+using DralaRia.Missions.Runtime;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -135,6 +138,27 @@ namespace DralaRia.Tests.Game
             Assert.True(_context.Story.Progress.Missions.HasPrize("ride.cafe.bike"));
             Assert.True(GameRun.Until(() => bike.gameObject.activeInHierarchy, 20));
             Assert.True(Ride(bike) > 1f, "bike");
+        }
+
+        [Fact]
+        public void TheExplorersThirtiethMissionWinsTheSailboatTheFerryGateWaitsFor()
+        {
+            // A save with the first 29 of the explorers' missions done, loaded as the tour loads one;
+            // the giver offers the 30th, and its games and fetch report as the game reports them.
+            MissionTracker tracker = _context.Story.Progress.Missions;
+            List<MissionDefinition> chain = tracker.Definitions.Where(d => d.Giver == "npc.bm.explorers_house").ToList();
+            MissionDefinition thirtieth = chain.Last();
+            tracker.Load(tracker.States.Concat(chain.Take(29).Select(m => new MissionState { MissionId = m.Id, Status = MissionStatus.Completed })).ToList());
+            bool wonBefore = tracker.HasPrize("ride.explorers.sailboat");
+            Talk("npc.bm.explorers_house", 0, "bm.choice.tell_me", "bm.choice.accept", "mission.choice.switch_yes");
+            Assert.Equal(MissionStatus.Active, tracker.GetStatus(thirtieth.Id));
+            foreach (var step in thirtieth.Objectives) tracker.Signal(new MissionSignal(step.Type, step.Target));
+            GameObject bay = All<Transform>().First(t => t.name == "Bay_ride.explorers.sailboat").Find("Shown").gameObject;
+
+            Assert.Equal(("mission.bm.explorers_house.30", false), (thirtieth.Id, wonBefore));
+            Assert.True(tracker.HasPrize("ride.explorers.sailboat"));
+            Assert.True(Shows(_context.Text.Format("toast.prize.ride", _context.Text.Get("ride.explorers.sailboat"))), "no prize toast");
+            Assert.True(GameRun.Until(() => bay.activeInHierarchy, 20), "the sailboat is not in the garage");
         }
 
         [Fact]
