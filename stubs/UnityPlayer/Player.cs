@@ -85,6 +85,9 @@ namespace UnityStandIn
                             Action<bool>[] held = Array.ConvertAll(a[0].Split('+'), Holder);
                             Press(down => { foreach (Action<bool> h in held) h(down); }, Int(a[1]));
                             break;
+                        // down KEY / up KEY: holds a key or mouse button across the commands between them.
+                        case "down": Holder(a[0])(true); Frames(1); break;
+                        case "up": Holder(a[0])(false); Frames(1); break;
                         case "type": InputFeed.Type(rest); Frames(1); break;
                         case "click":
                             InputFeed.MoveMouse(Float(a[0]), Float(a[1]));
