@@ -162,6 +162,21 @@ namespace DralaRia.Tests.Game
         }
 
         [Fact]
+        public void TheCityTrainLetsNoOneOnInTheCityWithoutTheSteamTrain()
+        {
+            // The line from the city's station out to its island, waited for at the city's end.
+            Transform line = All<Transform>().First(t => t.name == "CityTrain");
+            TrainRun train = line.GetComponentInChildren<TrainRun>();
+            Seat seat = line.GetComponentsInChildren<Seat>().First();
+            Assert.True(GameRun.Until(() => !train.Moving && new Vector2(seat.transform.position.x, seat.transform.position.z).magnitude < 300f, 3000), "the train never stops at the city");
+            Put(seat.ExitPosition, seat.InteractionPoint);
+            GameRun.Tap(Key.E);
+
+            Assert.False(_motor.IsSeated);
+            Assert.True(Shows(_context.Text.Format("toast.needs_prize", _context.Text.Get("ride.history.steam_train.name"), _context.Text.Get("place.history_museum"), "40")), "no gate toast");
+        }
+
+        [Fact]
         public void ADoorLeadsIntoABuildingAndBackOut()
         {
             Doorway door = All<Doorway>().First(d => d.InteractableId == "door.MemoryLab");
