@@ -24,6 +24,8 @@ namespace DralaRia.Tests.Game
         public BootedGame()
         {
             Player.Start(new[] { "--data", Path.Combine(Path.GetTempPath(), "dralaria-start-" + Guid.NewGuid().ToString("N")) });
+            // The player waits for the title, which shows once the world is loaded.
+            for (int i = 0; i < 3000 && GameRun.Step() != "Title"; i++) GameRun.Frames(1);
             Player.Run(new StringReader(NewCharacter));
         }
 
