@@ -421,7 +421,7 @@ namespace DralaRia.Game.World
                                 wet = true;
                             }
                         }
-                        if (!wet && SecretClear(root.TransformPoint(spot + Vector3.up * 1.2f), 1.6f))
+                        if (!wet && SecretClear(root.TransformPoint(spot + Vector3.up * 1.2f)))
                         {
                             local = spot;
                             return true;

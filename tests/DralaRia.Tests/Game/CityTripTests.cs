@@ -262,6 +262,19 @@ namespace DralaRia.Tests.Game
         }
 
         [Fact]
+        public void AWorldOfThePastHidesThreeGemsOnItsLand()
+        {
+            Transform era = All<Transform>().First(t => t.name.StartsWith("Era_"));
+            Put(era.TransformPoint(new Vector3(0f, 0.1f, -72f)), era.position);
+            Assert.True(GameRun.Until(() => era.GetComponentsInChildren<HiddenSecret>().Length == 3, 300), "no gems in " + era.name);
+
+            HiddenSecret gem = era.GetComponentsInChildren<HiddenSecret>()[0];
+            Put(gem.transform.position + new Vector3(0f, -0.9f, -3f), gem.transform.position);
+            GameRun.Hold(Key.W, 30);
+            Assert.Contains(gem.Id, _context.DiscoveredLocations);
+        }
+
+        [Fact]
         public void AskingTheWayLightsAGuideBeaconThatGoesOutOnArrival()
         {
             GuideBeacon beacon = All<GuideBeacon>().First(b => b.name == "Beacon_location.library");
