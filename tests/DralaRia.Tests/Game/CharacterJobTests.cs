@@ -260,71 +260,56 @@ namespace DralaRia.Tests.Game
                 Context.Events.Publish(new ActivityPassedEvent(Player.Index, "activity.academy_coins", "CompleteMiniGame"));
                 Assert.Equal(MissionStatus.Completed, Missions.GetStatus("mission.first_game"));
             }
-            Talk("npc.professor_brain");
-            Pick("dlg.professor_brain.yes");
-            Pick("mission.choice.switch_yes");
-            EndTalk();
-            Assert.Equal(MissionStatus.Active, Missions.GetStatus(mission));
-
             // The chips beside the two buildings, then the gear from the café, are carried onto the tray.
-            PowerBox machine = Object.FindObjectsByType<PowerBox>(FindObjectsSortMode.None).Single(p => p.InteractableId == "object.brain_machine");
-            foreach (string itemId in new[] { "item.brain_chip", "item.brain_chip", "item.blue_gear" })
-                CarryOntoTray(itemId, () => Reach(machine.transform.Find("TraySlot"), 1.0f));
-            Assert.True(Missions.IsObjectiveActive(mission, "start"));
-
-            Reach(machine);
-            GameRun.Tap(Key.E);
-            Assert.True(GameRun.Until(() => Missions.GetStatus(mission) == MissionStatus.Completed, 40));
+            PowerBox machine = FillAndStart("npc.professor_brain", "dlg.professor_brain.yes", mission, "object.brain_machine",
+                new[] { "item.brain_chip", "item.brain_chip", "item.blue_gear" }, box => () => Reach(box.transform.Find("TraySlot"), 1.0f));
             Assert.True(GameRun.Until(() => machine.transform.Find("Brain/Thinking").gameObject.activeSelf, 10));
         }
 
         [Fact]
         public void TheElectriciansMissionFillsThePowerBoxItsLeverStartsItAndThePowerDistrictsGateOpens()
         {
-            const string mission = "mission.power_outage";
-            Talk("npc.electrician");
-            Pick("dlg.electrician.yes");
-            Pick("mission.choice.switch_yes");
-            EndTalk();
-            Assert.Equal(MissionStatus.Active, Missions.GetStatus(mission));
-
-            // Three batteries from around town, then the part from the café, each carried to the tray.
-            PowerBox box = Object.FindObjectsByType<PowerBox>(FindObjectsSortMode.None).Single(b => b.InteractableId == "object.generator");
-            PlayerRig rig = Object.FindAnyObjectByType<LocalCoop>().FirstPlayer;
-            foreach (string id in new[] { "item.battery", "item.battery", "item.battery", "item.generator_part" })
-                CarryOntoTray(id, () => rig.Motor.Teleport(box.transform.TransformPoint(new Vector3(0f, 0.2f, 1.9f)), Quaternion.LookRotation(-box.transform.forward, Vector3.up)));
-            Assert.True(Missions.IsObjectiveActive(mission, "start"));
             LockedDoor gate = Object.FindObjectsByType<LockedDoor>(FindObjectsSortMode.None).Single(d => d.InteractableId == "door.power_district");
             Assert.True(gate.IsLocked);
 
-            Reach(box);
-            GameRun.Tap(Key.E);
-            Assert.Equal(MissionStatus.Completed, Missions.GetStatus(mission));
+            // Three batteries from around town, then the part from the café, each carried to the tray.
+            PlayerRig rig = Object.FindAnyObjectByType<LocalCoop>().FirstPlayer;
+            FillAndStart("npc.electrician", "dlg.electrician.yes", "mission.power_outage", "object.generator",
+                new[] { "item.battery", "item.battery", "item.battery", "item.generator_part" },
+                box => () => rig.Motor.Teleport(box.transform.TransformPoint(new Vector3(0f, 0.2f, 1.9f)), Quaternion.LookRotation(-box.transform.forward, Vector3.up)));
             Assert.True(GameRun.Until(() => !gate.IsLocked, 20));
         }
 
         [Fact]
         public void TheMusicTeachersThreeInstrumentsGoOnTheStageAndItsLeverStartsTheConcert()
         {
-            const string mission = "mission.music_house";
-            Talk("npc.music_teacher");
-            Pick("dlg.music_teacher.yes");
+            PowerBox stage = FillAndStart("npc.music_teacher", "dlg.music_teacher.yes", "mission.music_house", "object.music_stage",
+                new[] { "item.instrument", "item.instrument", "item.instrument" }, box => () => Reach(box.transform.Find("StageSlot"), 1.0f));
+            Assert.True(GameRun.Until(() => stage.transform.Find("FloatingNotes").gameObject.activeSelf, 20));
+        }
+
+        /// <summary>
+        /// Takes the mission from its giver, carries each item onto the power box's tray and pulls
+        /// its lever; the mission is then done.
+        /// </summary>
+        PowerBox FillAndStart(string giver, string yes, string mission, string boxId, string[] items, Func<PowerBox, Action> toTray)
+        {
+            Talk(giver);
+            Pick(yes);
             Pick("mission.choice.switch_yes");
             EndTalk();
             Assert.Equal(MissionStatus.Active, Missions.GetStatus(mission));
 
-            PowerBox stage = Object.FindObjectsByType<PowerBox>(FindObjectsSortMode.None).Single(b => b.InteractableId == "object.music_stage");
-            for (int i = 0; i < 3; i++)
-                CarryOntoTray("item.instrument", () => Reach(stage.transform.Find("StageSlot"), 1.0f));
+            PowerBox box = Object.FindObjectsByType<PowerBox>(FindObjectsSortMode.None).Single(b => b.InteractableId == boxId);
+            foreach (string itemId in items) CarryOntoTray(itemId, toTray(box));
             Assert.True(Missions.IsObjectiveActive(mission, "start"));
 
-            Reach(stage);
+            Reach(box);
             GameRun.Tap(Key.E);
-            Assert.Equal(MissionStatus.Completed, Missions.GetStatus(mission));
-            Assert.True(GameRun.Until(() => stage.transform.Find("FloatingNotes").gameObject.activeSelf, 20));
+            Assert.True(GameRun.Until(() => Missions.GetStatus(mission) == MissionStatus.Completed, 40));
+            return box;
         }
 
-        /// <summary>Stands the player this far in front of a thing, facing it.</summary>
         /// <summary>
         /// Takes hold of the next such item that shows up, as a player clicks it, is brought before
         /// a tray holding it, and lets go once the tray has taken it.
@@ -346,6 +331,7 @@ namespace DralaRia.Tests.Game
             GameRun.Frames(4);
         }
 
+        /// <summary>Stands the player this far in front of a thing, facing it.</summary>
         static void Reach(Transform thing, float distance)
         {
             PlayerRig rig = Object.FindAnyObjectByType<LocalCoop>().FirstPlayer;
