@@ -26,6 +26,7 @@ using DralaRia.MiniGames.Questions;
 using DralaRia.MiniGames.Robot;
 using DralaRia.MiniGames.Runtime;
 using DralaRia.MiniGames.Search;
+using DralaRia.MiniGames.Snake;
 using DralaRia.Progression.Activities;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -71,7 +72,7 @@ namespace DralaRia.Tests.Game
         /// Families whose one step outlasts a few hundred untaught keys (steering, boards to
         /// solve, rounds without a clock), played below by a player of their own, who knows the answers.
         /// </summary>
-        static readonly string[] OwnPlayer = { "jug", "magnet", "cave", "land", "code", "link", "frog", "hunt", "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search" };
+        static readonly string[] OwnPlayer = { "jug", "magnet", "cave", "land", "code", "link", "frog", "hunt", "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search", "snake" };
 
         /// <summary>One activity of each game family the shipped catalog places.</summary>
         public static IEnumerable<object[]> Families()
@@ -377,6 +378,33 @@ namespace DralaRia.Tests.Game
             if (frog.Current != FrogGame.Step.Hopping || frog.Sounding) return null;
             int pad = miss ? Enumerable.Range(0, frog.Round.Notes.Count).First(p => p != frog.Round.Start && p != frog.Round.Target && !frog.Tried[p]) : frog.Round.Target;
             return Key.Digit1 + pad;
+        });
+
+        [Fact]
+        public void TheSnakeIsSteeredToItsFoodInOrderAfterBitingTheWrongOne() => PlayKnowing<SnakeGame>("activity.study_hall.snake_numbers", (snake, miss) =>
+        {
+            if (snake.Current != SnakeGame.Step.Steering) return null;
+            // The one to bite: the next in order, or on a miss any other still on the grass.
+            int goal = miss ? snake.Food.Where((f, i) => f >= 0 && i != snake.Eaten).First() : snake.Food[snake.Eaten];
+            // Squares counted out from it over the grass, round the body and the other food.
+            var far = new Dictionary<int, int> { [goal] = 0 };
+            var way = new Queue<int>(far.Keys);
+            (int dx, int dy)[] sides = { (1, 0), (-1, 0), (0, 1), (0, -1) };
+            int Beside(int square, (int dx, int dy) side)
+            {
+                int x = square % SnakeGame.Columns + side.dx, y = square / SnakeGame.Columns + side.dy;
+                return x >= 0 && y >= 0 && x < SnakeGame.Columns && y < SnakeGame.Rows ? y * SnakeGame.Columns + x : -1;
+            }
+            while (way.Count > 0)
+            {
+                int square = way.Dequeue();
+                foreach (var side in sides)
+                    if (Beside(square, side) is var next && next >= 0 && !far.ContainsKey(next) && !snake.Body.Contains(next) && !snake.Food.Contains(next))
+                    { far[next] = far[square] + 1; way.Enqueue(next); }
+            }
+            var step = sides.Where(s => Beside(snake.Body[0], s) is var next && next >= 0 && next != snake.Body[1])
+                .OrderBy(s => far.TryGetValue(Beside(snake.Body[0], s), out int d) ? d : int.MaxValue).First();
+            return Arrow(step.dx, step.dy);
         });
 
         /// <summary>Opens the activity at its spot and starts a run of the given length, as the test station does.</summary>
