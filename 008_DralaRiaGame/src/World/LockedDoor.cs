@@ -107,8 +107,9 @@ namespace DralaRia.Game.World
             }
             var shakeOffset = new Vector3(
                 Mathf.Sin(Time.time * 60f) * 0.04f * (_shake / 0.5f), 0f, 0f);
-            // Opening slides the panel 4.2 units down from its closed position.
-            var raised = -_open * 4.2f;
+            // Opening slides the panel its own height down from its closed position, so no sill
+            // is left standing in the way.
+            var raised = -_open * panel.localScale.y;
             panel.localPosition = _closedPosition + shakeOffset + new Vector3(0f, raised, 0f);
         }
 

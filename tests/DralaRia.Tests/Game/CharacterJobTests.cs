@@ -278,6 +278,13 @@ namespace DralaRia.Tests.Game
                 new[] { "item.battery", "item.battery", "item.battery", "item.generator_part" },
                 box => () => rig.Motor.Teleport(box.transform.TransformPoint(new Vector3(0f, 0.2f, 1.9f)), Quaternion.LookRotation(-box.transform.forward, Vector3.up)));
             Assert.True(GameRun.Until(() => !gate.IsLocked, 20));
+
+            // The gate sinks into the ground, and the district is walked into.
+            Transform district = gate.transform.parent;
+            GameRun.Frames(120);
+            rig.Motor.Teleport(district.TransformPoint(new Vector3(0f, 0.2f, 14f)), Quaternion.LookRotation(-district.forward, Vector3.up));
+            GameRun.Hold(Key.W, 90);
+            Assert.InRange(district.InverseTransformPoint(rig.Motor.transform.position).z, -5f, 11f);
         }
 
         [Fact]
