@@ -8,6 +8,7 @@ using DralaRia.Game.Player;
 using DralaRia.Game.UI;
 using DralaRia.Game.World;
 using DralaRia.MiniGames.BigFish;
+using DralaRia.MiniGames.Bricks;
 using DralaRia.MiniGames.Cave;
 using DralaRia.MiniGames.Code;
 using DralaRia.MiniGames.Definitions;
@@ -72,7 +73,7 @@ namespace DralaRia.Tests.Game
         /// Families whose one step outlasts a few hundred untaught keys (steering, boards to
         /// solve, rounds without a clock), played below by a player of their own, who knows the answers.
         /// </summary>
-        static readonly string[] OwnPlayer = { "jug", "magnet", "cave", "land", "code", "link", "frog", "hunt", "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search", "snake" };
+        static readonly string[] OwnPlayer = { "jug", "magnet", "cave", "land", "code", "link", "frog", "hunt", "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search", "snake", "bricks" };
 
         /// <summary>One activity of each game family the shipped catalog places.</summary>
         public static IEnumerable<object[]> Families()
@@ -405,6 +406,18 @@ namespace DralaRia.Tests.Game
             var step = sides.Where(s => Beside(snake.Body[0], s) is var next && next >= 0 && next != snake.Body[1])
                 .OrderBy(s => far.TryGetValue(Beside(snake.Body[0], s), out int d) ? d : int.MaxValue).First();
             return Arrow(step.dx, step.dy);
+        });
+
+        [Fact]
+        public void TheTrayCatchesTheRightDropsMovedWithTheArrowsAfterCatchingAWrongOne() => PlayKnowing<BricksGame>("activity.study_hall.bricks_sums", (bricks, miss) =>
+        {
+            if (bricks.Current != BricksGame.Step.Playing) return null;
+            if (!bricks.Moving) return Key.RightArrow;
+            // The tray waits under the lowest drop it wants, and steps aside from one it doesn't that is about to land on it.
+            var wanted = bricks.Drops.Where(d => d.Good != miss).OrderByDescending(d => d.Y).FirstOrDefault();
+            var landing = bricks.Drops.FirstOrDefault(d => d.Good == miss && d.Y > BricksGame.TrayY - 0.2 && d.Y < BricksGame.TrayY && Math.Abs(d.X - bricks.TrayX) < BricksGame.TrayHalf + 0.05);
+            double goal = landing != null ? landing.X + (landing.X < 0.5 ? 0.3 : -0.3) : wanted?.X ?? bricks.TrayX;
+            return Math.Abs(goal - bricks.TrayX) < 0.06 ? null : goal < bricks.TrayX ? Key.LeftArrow : Key.RightArrow;
         });
 
         /// <summary>Opens the activity at its spot and starts a run of the given length, as the test station does.</summary>
