@@ -11,6 +11,7 @@ using DralaRia.MiniGames.BigFish;
 using DralaRia.MiniGames.Bricks;
 using DralaRia.MiniGames.Cave;
 using DralaRia.MiniGames.Code;
+using DralaRia.MiniGames.Flow;
 using DralaRia.MiniGames.Definitions;
 using DralaRia.MiniGames.FoodChain;
 using DralaRia.MiniGames.Frog;
@@ -73,7 +74,7 @@ namespace DralaRia.Tests.Game
         /// Families whose one step outlasts a few hundred untaught keys (steering, boards to
         /// solve, rounds without a clock), played below by a player of their own, who knows the answers.
         /// </summary>
-        static readonly string[] OwnPlayer = { "jug", "magnet", "cave", "land", "code", "link", "frog", "hunt", "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search", "snake", "bricks" };
+        static readonly string[] OwnPlayer = { "jug", "magnet", "cave", "land", "code", "link", "frog", "hunt", "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search", "snake", "bricks", "flow" };
 
         /// <summary>One activity of each game family the shipped catalog places.</summary>
         public static IEnumerable<object[]> Families()
@@ -253,7 +254,7 @@ namespace DralaRia.Tests.Game
             Open(activityId);
             Activity.EnableTesting(3);
             GameRun.Tap(Key.E);
-            for (int i = 0; i < 3000 && Activity.Current == ActivityController.Screen.Playing; i++)
+            for (int i = 0; i < 6000 && Activity.Current == ActivityController.Screen.Playing; i++)
             {
                 var game = (T)Activity.Session.Game;
                 if (Activity.WaitsForOk) GameRun.Tap(Key.E);
@@ -270,6 +271,9 @@ namespace DralaRia.Tests.Game
 
         /// <summary>The arrow key for a step sideways or, without one, up or down.</summary>
         static Key Arrow(int dx, int dy) => dx < 0 ? Key.LeftArrow : dx > 0 ? Key.RightArrow : dy < 0 ? Key.UpArrow : Key.DownArrow;
+
+        /// <summary>The arrow key for a step from one square of a board to another.</summary>
+        static Key Towards(int from, int to, int columns) => Arrow(to % columns - from % columns, to / columns - from / columns);
 
         [Fact]
         public void JugsArePouredAlongTheShortestWayAfterRunningOutOfMoves() => PlayKnowing<JugGame>("activity.science_lab.jug_pour", (jug, miss) =>
@@ -418,6 +422,27 @@ namespace DralaRia.Tests.Game
             var landing = bricks.Drops.FirstOrDefault(d => d.Good == miss && d.Y > BricksGame.TrayY - 0.2 && d.Y < BricksGame.TrayY && Math.Abs(d.X - bricks.TrayX) < BricksGame.TrayHalf + 0.05);
             double goal = landing != null ? landing.X + (landing.X < 0.5 ? 0.3 : -0.3) : wanted?.X ?? bricks.TrayX;
             return Math.Abs(goal - bricks.TrayX) < 0.06 ? null : goal < bricks.TrayX ? Key.LeftArrow : Key.RightArrow;
+        });
+
+        [Fact]
+        public void ColoursAreJoinedAlongTheirWaysAfterRubbingOutTooOften() => PlayKnowing<FlowGame>("activity.puzzle_workshop.flow_pairs", (flow, miss) =>
+        {
+            if (flow.Current != FlowGame.Step.Solving) return null;
+            if (miss)
+            {
+                // A miss draws the first colour a square out from its dot, lets go, and starts it
+                // again from the dot, until the erasures run out.
+                var first = flow.Solution[0];
+                if (flow.Selected == 0) return flow.Paths[0].Count == 1 ? Towards(flow.Cursor, first[1], flow.Size) : Key.E;
+                return flow.Cursor != first[0] ? Towards(flow.Cursor, first[0], flow.Size) : Key.E;
+            }
+            // Each colour in turn is picked up at its dot and drawn along the board's own way.
+            int colour = Enumerable.Range(0, flow.Pairs).First(c => !flow.Joined(c));
+            var way = flow.Solution[colour];
+            var path = flow.Paths[colour];
+            if (flow.Selected == colour && flow.Cursor == path[^1]) return Towards(flow.Cursor, way[path.Count], flow.Size);
+            int start = path.Count == 0 ? way[0] : path[^1];
+            return flow.Cursor != start ? Towards(flow.Cursor, start, flow.Size) : Key.E;
         });
 
         /// <summary>Opens the activity at its spot and starts a run of the given length, as the test station does.</summary>
