@@ -74,7 +74,7 @@ namespace DralaRia.Tests.Game
         /// Families whose one step outlasts a few hundred untaught keys (steering, boards to
         /// solve, rounds without a clock), played below by a player of their own, who knows the answers.
         /// </summary>
-        static readonly string[] OwnPlayer = { "jug", "magnet", "cave", "land", "code", "link", "frog", "hunt", "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search", "snake", "bricks", "flow" };
+        static readonly string[] OwnPlayer = { "jug", "magnet", "cave", "land", "code", "link", "frog", "hunt", "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search", "snake", "bricks", "flow", "circuit" };
 
         /// <summary>One activity of each game family the shipped catalog places.</summary>
         public static IEnumerable<object[]> Families()
@@ -443,6 +443,18 @@ namespace DralaRia.Tests.Game
             if (flow.Selected == colour && flow.Cursor == path[^1]) return Towards(flow.Cursor, way[path.Count], flow.Size);
             int start = path.Count == 0 ? way[0] : path[^1];
             return flow.Cursor != start ? Towards(flow.Cursor, start, flow.Size) : Key.E;
+        });
+
+        [Fact]
+        public void TheLampIsLitByTurningTheWayRightAfterTakingAHint() => PlayKnowing<CircuitGame>("activity.puzzle_workshop", (circuit, miss) =>
+        {
+            if (circuit.Current != CircuitGame.Step.Solving) return null;
+            // A miss asks for a hint first: the lamp lit with it counts as wrong.
+            if (miss && circuit.Board.HintsUsed == 0) return Key.H;
+            // The first tile of the way that is not turned right yet, walked to and turned.
+            var (x, y) = Enumerable.Range(0, circuit.Width * circuit.Height).Select(i => (x: i % circuit.Width, y: i / circuit.Width))
+                .First(t => circuit.Board.OnPath(t.x, t.y) && circuit.Tile(t.x, t.y) != circuit.Board.SolutionTile(t.x, t.y));
+            return (x, y) != (circuit.CursorX, circuit.CursorY) ? Arrow(x - circuit.CursorX, y - circuit.CursorY) : Key.E;
         });
 
         /// <summary>Opens the activity at its spot and starts a run of the given length, as the test station does.</summary>
