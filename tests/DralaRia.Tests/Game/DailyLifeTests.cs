@@ -165,6 +165,7 @@ namespace DralaRia.Tests.Game
             Use(_player, board);
             Assert.True(stop.gameObject.activeSelf);
             int coins = work.Coins;
+            Vector3 yard = board.Vehicle.position;
             Use(_player, board.Seat);
             for (int i = 0; i < 60 && stop.gameObject.activeSelf; i++)
             {
@@ -173,6 +174,7 @@ namespace DralaRia.Tests.Game
             }
             GameRun.Tap(Key.E);                                   // out of the vehicle
             Assert.Equal(coins + pay, work.Coins);
+            board.Vehicle.position = yard;                        // back to its yard: left by the pet pen, its seat comes before the pet
         }
 
         [Fact]
