@@ -272,6 +272,7 @@ namespace DralaRia.Tests.Game
             bool ran = GameRun.Until(() => book.BestSprint > 0f, 300);
             InputFeed.SetKey(Key.W, false);
             InputFeed.SetKey(Key.LeftShift, false);
+            GameRun.Frames(20);                                   // slows to a stop, so no later teleport slides on with the run
             Assert.True(ran, "at " + _player.transform.position + " from " + start.position + " to " + finish.position);
         }
 
