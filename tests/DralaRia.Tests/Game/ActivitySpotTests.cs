@@ -542,7 +542,7 @@ namespace DralaRia.Tests.Game
                 int other = left.Where(c => c != first).OrderBy(c => game.PairOf[c] == game.PairOf[first] == Missed ? 0 : 1).First();
                 if (game.Open.Count == 0) PressAt(() => game.Selected, MemDuelGame.Columns, first);
                 PressAt(() => game.Selected, MemDuelGame.Columns, other);
-            });
+            }, 600);
         }
 
         [Fact]
