@@ -280,10 +280,15 @@ namespace DralaRia.Tests.Game
             GuideBeacon beacon = All<GuideBeacon>().First(b => b.name == "Beacon_location.library");
             Talk("npc.nora", 1);
             bool lit = beacon.IsLit;
+            // The lit beacon's pin shows on the map.
+            GameRun.Tap(Key.M);
+            bool pinned = GameRun.Screen().Split('\n').Any(l => l.StartsWith("texture") && l.EndsWith("] pin"));
+            GameRun.Tap(Key.M);
             Put(beacon.transform.position + Vector3.up * 0.2f, Vector3.zero);
             GameRun.Frames(5);
 
             Assert.True(lit);
+            Assert.True(pinned, "no pin on the map");
             Assert.False(beacon.IsLit);
         }
 
