@@ -24,7 +24,28 @@ namespace DralaRia.Tests.Content
 
             Assert.Equal("Llegando al menú del café", spanish.Format("ferry.arrive", spanish.Get("clue.menu.name")));
             Assert.Equal("New place: Zennebex!", english.Format("discovery.new_place", "Zennebex"));
-            Assert.Equal(spanish.Get("ferry.arrive"), english.Get("ferry.arrive"));
+            Assert.Equal(spanish.Get("order.alphabet.ask"), english.Get("order.alphabet.ask"));
+        }
+
+        [Fact]
+        public void EnglishHasEveryLineButThoseOfTheGamesOnlySpanishGets()
+        {
+            // The number and image games, and the makers that need the Spanish word list or the number
+            // words, are registered only in Spanish.
+            string[] spanishOnly =
+            {
+                "minigame.controls.number_code", "minigame.number_code.", "q.why.number_code.",
+                "minigame.controls.number_memory", "minigame.number_memory.", "q.why.number_memory.",
+                "minigame.controls.word_images", "minigame.word_images_", "q.why.word_images",
+                "order.alphabet.", "q.why.order.alphabet", "q.code_reverse.", "q.why.code_reverse.",
+                "q.dates.code", "q.dates.study", "q.syllables.", "q.why.syllables.",
+                "q.rhyme.ask.full", "q.why.rhymes.full", "q.why.rhymes.stressed"
+            };
+            var english = JObject.Parse(Shipped.Text("strings_en"));
+            var missing = JObject.Parse(Shipped.Text("strings_es")).Properties().Select(p => p.Name)
+                .Where(key => english.Property(key) == null && !spanishOnly.Any(family => key.StartsWith(family, StringComparison.Ordinal)));
+
+            Assert.Empty(missing);
         }
 
         [Fact]
