@@ -280,9 +280,10 @@ namespace DralaRia.Tests.Game
             GuideBeacon beacon = All<GuideBeacon>().First(b => b.name == "Beacon_location.library");
             Talk("npc.nora", 1);
             bool lit = beacon.IsLit;
-            // The lit beacon's pin shows on the map.
+            // The lit beacon's pin shows on the map: 48 units square, drawn at 32 pixels on the 1280 x 720
+            // screen (the places' pins are smaller).
             GameRun.Tap(Key.M);
-            bool pinned = GameRun.Screen().Split('\n').Any(l => l.StartsWith("texture") && l.EndsWith("] pin"));
+            bool pinned = GameRun.Screen().Split('\n').Any(l => l.StartsWith("texture") && l.EndsWith(" 32x32] pin"));
             GameRun.Tap(Key.M);
             Put(beacon.transform.position + Vector3.up * 0.2f, Vector3.zero);
             GameRun.Frames(5);
