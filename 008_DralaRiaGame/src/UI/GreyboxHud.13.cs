@@ -187,7 +187,7 @@ namespace DralaRia.Game.UI
             // The centre area is whatever remains between the explanation and the options, with a
             // 20 px margin.
             var drama = new Rect(body.x, topClear, body.width, body.yMax - optionsHeight - 20f - topClear);
-            string result = game.Current == ChoiceGame.Step.Wrong && q.Options != null ? q.Options[q.Answer] : null;
+            string result = game.Current == ChoiceGame.Step.Wrong && q.Options != null ? ResolveOption(q.Options[q.Answer]) : null;
             if (result != null)
             {
                 var solved = new GUIStyle(FitStyle(_bigText, result, drama)) { normal = { textColor = Done } };

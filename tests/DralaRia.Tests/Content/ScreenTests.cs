@@ -1,8 +1,18 @@
+using System.Linq;
 using DralaRia.Content;
+using DralaRia.Game.Interaction;
+using DralaRia.Game.Player;
+using DralaRia.Game.World;
+using DralaRia.MiniGames.Questions;
+using DralaRia.Tests.Game;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityStandIn;
 using Xunit;
 
 namespace DralaRia.Tests.Content
 {
+    [Collection("Engine")]
     public class ScreenTests
     {
         [Fact]
@@ -63,6 +73,32 @@ namespace DralaRia.Tests.Content
             Assert.True(ControlsLine.Split("Have fun", false, true, out keys, out action));
             Assert.Null(keys);
             Assert.Equal("Have fun", action);
+        }
+
+        [Fact]
+        public void AChoiceGameAnsweredWrongShowsTheRightAnswersText()
+        {
+            LocalPlayer player = GameRun.IntoTheCity();
+            try
+            {
+                var text = player.GetComponent<Interactor>().Context.Text;
+                var spot = Object.FindObjectsByType<ActivitySpot>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(s => s.InteractableId == "activity.mental_gym.q_true_false");
+                player.GetComponent<PlayerMotor>().Teleport(spot.InteractionPoint - spot.transform.forward - Vector3.up, spot.transform.rotation);
+                GameRun.Frames(3);
+                GameRun.Tap(Key.E);
+                GameRun.Tap(Key.E);
+                var game = (ChoiceGame)player.Activity.Session.Game;
+                Assert.True(GameRun.Until(() => game.Current == ChoiceGame.Step.Asking && game.Question != null, 200));
+                GameRun.Tap(Key.Digit1 + (game.Question.Answer + 1) % game.Question.Options.Count);
+
+                Assert.Equal(ChoiceGame.Step.Wrong, game.Current);
+                string answer = game.Question.Options[game.Question.Answer];
+                var drawn = Gui.LastFrame.Select(d => d.Text).ToList();
+                Assert.DoesNotContain(answer, drawn);
+                // Once on its pill and once, large, as the answer.
+                Assert.Equal(2, drawn.Count(t => t == text.Get(answer)));
+            }
+            finally { GameRun.Stop(); }
         }
 
         sealed class Near : System.Collections.Generic.IEqualityComparer<(float, float)>
