@@ -1,5 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using DralaRia.Content;
+using DralaRia.MiniGames.Questions;
+using DralaRia.MiniGames.Runtime;
+using DralaRia.MiniGames.Snake;
+using DralaRia.MiniGames.Whack;
 using Xunit;
 
 namespace DralaRia.Tests.Content
@@ -47,6 +53,28 @@ namespace DralaRia.Tests.Content
             Assert.False(languages.Find("ar").FontCanWrite);
             Assert.Throws<FormatException>(() => LanguageList.Load("{languages:[{code:'en', name:'English'}]}"));
             Assert.Throws<FormatException>(() => LanguageList.Load("{languages:[{code:'es', name:'Español'}, {code:'ES', name:'Otra'}]}"));
+        }
+
+        [Fact]
+        public void EveryPromptTheWhackAndSnakeGamesAskShowsAsTextInBothLanguages()
+        {
+            var spanish = LocalizationTable.FromJson("es", Shipped.Text("strings_es"));
+            var english = LocalizationTable.FromJson("en", Shipped.Text("strings_en"), spanish);
+            var games = QuestionGames.Register(MiniGameFactory.WithBuiltInGames(null), ZennebexContentLoader.LoadQuestionBanks(Shipped.Text("question_banks")),
+                null, ZennebexContentLoader.LoadWordList(Shipped.Text("spanish_words")), "es", null);
+            var asked = new HashSet<string>();
+            foreach (string kind in ContentLoader.LoadActivities(Shipped.Text("activities")).All.Select(a => a.Game).Where(g => g.StartsWith("whack.") || g.StartsWith("snake.")))
+                for (int level = 1; level <= 12; level++)
+                    for (int seed = 0; seed < 40; seed++)
+                    {
+                        var game = games.Create(kind);
+                        game.Initialize(new MiniGameSetup(0.5, new Dictionary<string, double> { ["startLevel"] = level }, seed));
+                        // The snake's sign asks for "snake." and the puzzle's prompt, as the HUD does.
+                        asked.Add(game is SnakeGame snake ? "snake." + snake.Puzzle.PromptKey : ((WhackGame)game).PromptKey);
+                    }
+
+            Assert.Contains("whack.en.colours", asked);
+            Assert.All(asked, key => Assert.True(spanish.Has(key) && english.Has(key), key));
         }
     }
 }
