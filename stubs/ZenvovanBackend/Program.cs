@@ -1,8 +1,9 @@
-// Stand-in for the game's online server: only the endpoints the game calls, doing the work in memory.
+// Stand-in for the game's online server: only the endpoints the game calls and one for the team, doing the work in memory.
 // Start: dotnet run --project stubs/ZenvovanBackend -- --urls http://127.0.0.1:5080
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using DralaRia.Feedback;
@@ -181,6 +182,8 @@ namespace ZenvovanBackend
                         UpdatedAt = DateTime.UtcNow,
                     };
                     child.Reports.Add(status);
+                    // The team reads what comes in here, with the id it answers to.
+                    app.Logger.LogInformation("Report {Id} ({Kind}) from {Nickname}: {Text}", report.Id, report.Kind, child.Nickname, report.Text);
                     return Results.Ok(status);
                 }
             });
@@ -192,6 +195,23 @@ namespace ZenvovanBackend
                     Child child = state.Bearer(BearerToken(http));
                     if (child == null) return Results.Unauthorized();
                     return Results.Ok(new FeedbackListResponse { Reports = child.Reports.ToList() });
+                }
+            });
+
+            // ----- staff ------------------------------------------------------------
+
+            // The team's side: a report's status set by hand, {"status":"resolved"}, from this machine only.
+            app.MapPut("v1/staff/feedback/{id}", (HttpContext http, string id, FeedbackStatusDto change) =>
+            {
+                if (!IPAddress.IsLoopback(http.Connection.RemoteIpAddress)) return Results.NotFound();
+                if (!FeedbackStatuses.All.Contains(change.Status)) return Error(400, ApiErrorCodes.InvalidRequest, "That is not a status.");
+                lock (state.Gate)
+                {
+                    FeedbackStatusDto report = state.Children.Values.SelectMany(c => c.Reports).FirstOrDefault(r => r.Id == id);
+                    if (report == null) return Results.NotFound();
+                    report.Status = change.Status;
+                    report.UpdatedAt = DateTime.UtcNow;
+                    return Results.Ok(report);
                 }
             });
 

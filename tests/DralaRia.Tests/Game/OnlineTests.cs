@@ -1,14 +1,24 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Json;
+using DralaRia.Feedback;
 using DralaRia.Game.Bootstrap;
+using DralaRia.Game.Characters;
 using DralaRia.Game.Player;
+using DralaRia.Game.Story;
 using DralaRia.Game.UI;
+using DralaRia.Online.Contracts;
 using DralaRia.Tests.Online;
+using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.LowLevel;
 using UnityStandIn;
 using Xunit;
 using ZenvovanBackend;
+using Object = UnityEngine.Object;
 
 namespace DralaRia.Tests.Game
 {
@@ -77,6 +87,53 @@ namespace DralaRia.Tests.Game
             GameRun.Frames(1);
             InputFeed.SetPadButton(0, button, false);
             GameRun.Frames(1);
+        }
+    }
+
+    /// <summary>A report at the inventor that the team marks resolved with the stand-in's staff call, as curl would.</summary>
+    [Collection("Engine")]
+    public class OnlineFeedbackTests : IClassFixture<OnlineCityFixture>
+    {
+        readonly OnlineCityFixture _game;
+
+        public OnlineFeedbackTests(OnlineCityFixture game) { _game = game; }
+
+        [Fact]
+        public void AReportTheTeamResolvesEarnsItsPrizeOnce()
+        {
+            PlayerRig rig = Object.FindAnyObjectByType<LocalCoop>().FirstPlayer;
+            NpcCharacter inventor = Object.FindObjectsByType<NpcCharacter>(FindObjectsSortMode.None).First(n => n.InteractableId == "npc.inventor");
+            for (int side = 0; side < 8 && rig.Interactor.Current as Object != inventor; side++)
+            {
+                Vector3 at = inventor.transform.position + Quaternion.Euler(0f, side * 45f, 0f) * Vector3.forward * 1.4f;
+                rig.Motor.Teleport(at + Vector3.up * 0.2f, Quaternion.LookRotation(inventor.transform.position - at, Vector3.up));
+                GameRun.Frames(8);
+            }
+            GameRun.Tap(Key.E);
+            GameRun.Tap(Key.Digit1);
+            GameRun.Frames(4);
+            InputFeed.Type("The bridge is gone");
+            GameRun.Tap(Key.Enter);
+            FeedbackOutbox outbox = inventor.GetComponent<FeedbackDesk>().Outbox;
+            Assert.True(GameRun.Until(() => outbox.Reports.Count == 1 && outbox.Reports[0].Status == FeedbackStatus.Received, 200), "the report was not taken in");
+            FeedbackReport report = outbox.Reports[0];
+
+            using (var staff = new HttpClient { BaseAddress = _game.Server.Uri })
+                Assert.Equal(HttpStatusCode.OK, staff.PutAsJsonAsync("v1/staff/feedback/" + report.Id, new { status = FeedbackStatuses.Resolved }).GetAwaiter().GetResult().StatusCode);
+            // The desk asks again five minutes after its last look: six looks, the prize's news counted each time it shows.
+            var text = rig.Interactor.Context.Text;
+            string from = text.Format("feedback.reward.from", text.Get("npc.inventor.name"), "");
+            var shown = new HashSet<float>();
+            for (int frame = 0; frame < 300; frame++)
+            {
+                Engine.RunFrame(frame % 50 == 0 ? 301f : GameRun.Frame);
+                if (rig.Local.Toasts.Current?.StartsWith(from) == true) shown.Add(rig.Local.Toasts.ShownAt);
+            }
+
+            Assert.Equal(FeedbackStatus.Resolved, report.Status);
+            Assert.True(report.RewardGranted);
+            Assert.True(rig.Interactor.Context.Story.Progress.Wardrobe.Owns(rig.Local.Index, report.RewardItem));
+            Assert.Single(shown);
         }
     }
 }
