@@ -204,6 +204,10 @@ namespace DralaRia.Game.Tour
         /// checked for a free capsule.</summary>
         private static Vector3 ClearSpotNear(Vector3 spot)
         {
+            // A pin with no floor under it may lie inside raised land (an island's sits 2 below
+            // the island's centre): it is lifted to the lowest floor above it.
+            if (!Physics.Raycast(spot + Vector3.up * 2.5f, Vector3.down, 6f, ~0, QueryTriggerInteraction.Ignore))
+                spot.y = Physics.RaycastAll(spot + Vector3.up * 100f, Vector3.down, 100f, ~0, QueryTriggerInteraction.Ignore).Select(h => h.point.y).DefaultIfEmpty(spot.y).Min();
             // Rings are 0, 3, 5, 7, 10 and 14 units out. Ring 0 tests only the pin, and each other
             // ring tests 12 points 30 degrees apart, starting on -z.
             foreach (float ring in new[] { 0f, 3f, 5f, 7f, 10f, 14f })

@@ -11,6 +11,7 @@ using DralaRia.Missions.Definitions;
 using DralaRia.Missions.Runtime;
 using UnityEngine;
 using UnityEngine.InputSystem;
+using UnityStandIn;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -345,6 +346,34 @@ namespace DralaRia.Tests.Game
             // The island's postcard, taken on arrival, is kept under the player's data.
             string photos = System.IO.Path.Combine(Application.persistentDataPath, "photos");
             Assert.True(GameRun.Until(() => System.IO.Directory.Exists(photos) && System.IO.Directory.GetFiles(photos).Length > 0, 100), "no photo kept");
+        }
+    }
+
+    /// <summary>The game opened from a link to an island, as the web page passes its address.</summary>
+    [Collection("Engine")]
+    public sealed class IslandLinkTests
+    {
+        [Fact]
+        public void ALinkToAnIslandStandsThePlayerOnItsLandNotInTheSea()
+        {
+            try
+            {
+                Settings.AbsoluteUrl = "https://127.0.0.1/?go=location.island.fishing";
+                GameRun.Start();
+                PlayerRig rig = null;
+                Assert.True(GameRun.Until(() => (rig = Object.FindAnyObjectByType<LocalCoop>()?.FirstPlayer) != null
+                    && rig.Local.DiscoveredLocations.Contains("location.island.fishing")), "never reached the island");
+                GameRun.Frames(120);
+
+                // The island's land is 6 above the sea.
+                Assert.False(rig.Motor.IsSwimming, "in the sea at " + rig.Root.transform.position);
+                Assert.True(rig.Motor.IsGrounded && rig.Root.transform.position.y > 5f, "not on the island at " + rig.Root.transform.position);
+            }
+            finally
+            {
+                GameRun.Stop();
+                Settings.AbsoluteUrl = "";
+            }
         }
     }
 }
