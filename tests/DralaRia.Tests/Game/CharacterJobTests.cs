@@ -12,6 +12,7 @@ using DralaRia.Game.Player;
 using DralaRia.Game.UI;
 using DralaRia.Game.World;
 using DralaRia.Game.World.Tasks;
+using DralaRia.MiniGames.Till;
 using DralaRia.Missions.Runtime;
 using DralaRia.Online.Contracts;
 using DralaRia.Tests.Online;
@@ -162,8 +163,9 @@ namespace DralaRia.Tests.Game
             GameRun.Frames(10);
             Assert.Contains(Gui.LastFrame, d => d.ToString().Contains(Context.Text.Get("bm.play.activity.market.till_pay")));
 
-            // Its two games open at their rings in the market; each is passed (as a finished
-            // round reports it), and its hall then sets out the balance.
+            // Its two games open at their rings in the market; each is played a round, as the test
+            // station runs it, paid with the fewest pieces (the cursor moved along the drawer, each
+            // piece put in with Use), and its hall then sets out the balance.
             foreach (string game in new[] { "activity.market.till_pay", "activity.market.till_change" })
             {
                 ActivitySpot spot = Object.FindObjectsByType<ActivitySpot>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single(a => a.InteractableId == game);
@@ -172,9 +174,18 @@ namespace DralaRia.Tests.Game
                 Reach(spot);
                 GameRun.Tap(Key.E);
                 Assert.True(Player.Activity.IsOpen);
+                Player.Activity.EnableTesting(1);
+                GameRun.Tap(Key.E);
+                var till = (TillGame)Player.Activity.Session.Game;
+                foreach (int piece in TillMaker.Fewest(till.Round.Target, till.Round.Drawer))
+                {
+                    while (till.Round.Drawer[till.Cursor] != piece) GameRun.Tap(till.Round.Drawer[till.Cursor] < piece ? Key.RightArrow : Key.LeftArrow);
+                    GameRun.Tap(Key.E);
+                }
+                Assert.True(GameRun.Until(() => Player.Activity.Current == ActivityController.Screen.Result, 200));
+                Assert.True(till.Passed);
                 GameRun.Tap(Key.Escape);
                 Assert.False(Player.Activity.IsOpen);
-                Context.Events.Publish(new ActivityPassedEvent(Player.Index, game, "CompleteMiniGame"));
             }
             Assert.True(Missions.IsObjectiveActive(mission, "task"));
             var hall = Object.FindObjectsByType<WorldTaskHall>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single();
