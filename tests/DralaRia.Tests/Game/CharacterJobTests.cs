@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Net.Http.Json;
 using System.Net.Sockets;
 using DralaRia.Feedback;
 using DralaRia.Game.Activities;
@@ -12,6 +14,7 @@ using DralaRia.Game.Player;
 using DralaRia.Game.UI;
 using DralaRia.Game.World;
 using DralaRia.Game.World.Tasks;
+using DralaRia.MiniGames.Games;
 using DralaRia.MiniGames.Till;
 using DralaRia.Missions.Runtime;
 using DralaRia.Online.Contracts;
@@ -268,7 +271,19 @@ namespace DralaRia.Tests.Game
                 Pick("dlg.professor_brain.yes");
                 Pick("mission.choice.switch_yes");
                 EndTalk();
-                Context.Events.Publish(new ActivityPassedEvent(Player.Index, "activity.academy_coins", "CompleteMiniGame"));
+                // Played a round at its spot, the right sum picked with the arrows and Use.
+                ActivitySpot spot = Object.FindObjectsByType<ActivitySpot>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single(a => a.InteractableId == "activity.academy_coins");
+                Object.FindAnyObjectByType<LocalCoop>().FirstPlayer.Motor.Teleport(spot.transform.position + Vector3.up * 0.2f, spot.transform.rotation);
+                GameRun.Frames(10);
+                Reach(spot);
+                GameRun.Tap(Key.E);
+                Player.Activity.EnableTesting(1);
+                GameRun.Tap(Key.E);
+                var coins = (CoinsGame)Player.Activity.Session.Game;
+                while (coins.Selected != coins.Answer) GameRun.Tap(Key.DownArrow);
+                GameRun.Tap(Key.E);
+                Assert.True(GameRun.Until(() => Player.Activity.Current == ActivityController.Screen.Result, 200));
+                GameRun.Tap(Key.Escape);
                 Assert.Equal(MissionStatus.Completed, Missions.GetStatus("mission.first_game"));
             }
             // The chips beside the two buildings, then the gear from the café, are carried onto the tray.
@@ -424,8 +439,8 @@ namespace DralaRia.Tests.Game
             if (_game.Server == null) return;
 
             Assert.True(GameRun.Until(() => outbox.Load() && outbox.Reports[0].Status == FeedbackStatus.Received, 200));
-            lock (_game.Server.State.Gate)
-                _game.Server.State.Children.Values.SelectMany(c => c.Reports).Single(r => r.Id == report.Id).Status = FeedbackStatuses.Resolved;
+            using (var staff = new HttpClient { BaseAddress = _game.Server.Uri })
+                Assert.Equal(HttpStatusCode.OK, staff.PutAsJsonAsync("v1/staff/feedback/" + report.Id, new { status = FeedbackStatuses.Resolved }).GetAwaiter().GetResult().StatusCode);
             // The desk asks again five minutes after its last look.
             Assert.True(GameRun.Until(() => Engine.RunFrame(301f) && outbox.Load() && outbox.Reports[0].RewardGranted, 200));
             Assert.True(Context.Story.Progress.Wardrobe.Owns(Player.Index, outbox.Reports[0].RewardItem));
