@@ -74,7 +74,7 @@ namespace DralaRia.Tests.Game
         /// Families whose one step outlasts a few hundred untaught keys (steering, boards to
         /// solve, rounds without a clock), played below by a player of their own, who knows the answers.
         /// </summary>
-        static readonly string[] OwnPlayer = { "jug", "magnet", "cave", "land", "code", "link", "frog", "hunt", "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search", "snake", "bricks", "flow", "circuit" };
+        static readonly string[] OwnPlayer = { "jug", "magnet", "cave", "land", "code", "link", "frog", "hunt", "bigfish", "robot", "mines", "nono", "foodchain", "pairs", "memduel", "search", "snake", "bricks", "flow", "circuit", "schulte" };
 
         /// <summary>One activity of each game family the shipped catalog places.</summary>
         public static IEnumerable<object[]> Families()
@@ -455,6 +455,15 @@ namespace DralaRia.Tests.Game
             var (x, y) = Enumerable.Range(0, circuit.Width * circuit.Height).Select(i => (x: i % circuit.Width, y: i / circuit.Width))
                 .First(t => circuit.Board.OnPath(t.x, t.y) && circuit.Tile(t.x, t.y) != circuit.Board.SolutionTile(t.x, t.y));
             return (x, y) != (circuit.CursorX, circuit.CursorY) ? Arrow(x - circuit.CursorX, y - circuit.CursorY) : Key.E;
+        });
+
+        [Fact]
+        public void TheNumbersArePressedInTheirOrderAfterTooManyWrongOnes() => PlayKnowing<SchulteGame>("activity.zennebex_schulte", (schulte, miss) =>
+        {
+            if (schulte.Current != SchulteGame.Step.Searching) return null;
+            // The next number's cell, walked to and pressed; a miss presses one that is not next until the mistakes run out.
+            int cell = Enumerable.Range(0, schulte.CellCount).First(c => !schulte.IsFound(c) && (schulte.Cell(c) == schulte.Next) != miss);
+            return cell != schulte.Cursor ? Towards(schulte.Cursor, cell, schulte.Size) : Key.E;
         });
 
         /// <summary>Opens the activity at its spot and starts a run of the given length, as the test station does.</summary>
