@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using DralaRia.Feedback;
@@ -200,10 +199,9 @@ namespace ZenvovanBackend
 
             // ----- staff ------------------------------------------------------------
 
-            // The team's side: a report's status set by hand, {"status":"resolved"}, from this machine only.
-            app.MapPut("v1/staff/feedback/{id}", (HttpContext http, string id, FeedbackStatusDto change) =>
+            // The team's side: a report's status set by hand, {"status":"resolved"}.
+            app.MapPut("v1/staff/feedback/{id}", (string id, FeedbackStatusDto change) =>
             {
-                if (!IPAddress.IsLoopback(http.Connection.RemoteIpAddress)) return Results.NotFound();
                 if (!FeedbackStatuses.All.Contains(change.Status)) return Error(400, ApiErrorCodes.InvalidRequest, "That is not a status.");
                 lock (state.Gate)
                 {
