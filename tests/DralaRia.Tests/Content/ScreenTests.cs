@@ -101,6 +101,38 @@ namespace DralaRia.Tests.Content
             finally { GameRun.Stop(); }
         }
 
+        [Fact]
+        public void TheColourGameExplainsAWrongAnswerWithTheColourTheWordIsDrawnIn()
+        {
+            LocalPlayer player = GameRun.IntoTheCity();
+            try
+            {
+                var text = player.GetComponent<Interactor>().Context.Text;
+                var spot = Object.FindObjectsByType<ActivitySpot>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(s => s.InteractableId == "activity.mental_gym.q_stroop");
+                player.GetComponent<PlayerMotor>().Teleport(spot.InteractionPoint - spot.transform.forward - Vector3.up, spot.transform.rotation);
+                GameRun.Frames(3);
+                GameRun.Tap(Key.E);
+                GameRun.Tap(Key.E);
+                var game = (ChoiceGame)player.Activity.Session.Game;
+                // A word drawn in its own colour is answered right, until one is drawn in another.
+                Question question = null;
+                while (GameRun.Until(() => game.Current == ChoiceGame.Step.Asking && game.Question != question, 400))
+                {
+                    question = game.Question;
+                    if (question.Picture.Text != Token.ColorKey(question.Picture.Values[0])) break;
+                    GameRun.Tap(Key.Digit1 + question.Answer);
+                }
+                GameRun.Tap(Key.Digit1 + (question.Answer + 1) % question.Options.Count);
+
+                Assert.Equal(ChoiceGame.Step.Wrong, game.Current);
+                string drawnIn = text.Get(Token.ColorKey(question.Picture.Values[0]));
+                string says = text.Get(question.Picture.Text);
+                string why = Gui.LastFrame.Select(d => d.Text).First(t => t != null && t.Length > drawnIn.Length + says.Length && t.Contains(drawnIn) && t.Contains(says));
+                Assert.Contains(text.Language == "en" ? "The ink is " + drawnIn : "escrita en " + drawnIn, why);
+            }
+            finally { GameRun.Stop(); }
+        }
+
         sealed class Near : System.Collections.Generic.IEqualityComparer<(float, float)>
         {
             public bool Equals((float, float) a, (float, float) b) =>
