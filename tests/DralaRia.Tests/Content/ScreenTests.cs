@@ -82,12 +82,7 @@ namespace DralaRia.Tests.Content
             try
             {
                 var text = player.GetComponent<Interactor>().Context.Text;
-                var spot = Object.FindObjectsByType<ActivitySpot>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(s => s.InteractableId == "activity.mental_gym.q_true_false");
-                player.GetComponent<PlayerMotor>().Teleport(spot.InteractionPoint - spot.transform.forward - Vector3.up, spot.transform.rotation);
-                GameRun.Frames(3);
-                GameRun.Tap(Key.E);
-                GameRun.Tap(Key.E);
-                var game = (ChoiceGame)player.Activity.Session.Game;
+                var game = PlayAt(player, "activity.mental_gym.q_true_false");
                 Assert.True(GameRun.Until(() => game.Current == ChoiceGame.Step.Asking && game.Question != null, 200));
                 GameRun.Tap(Key.Digit1 + (game.Question.Answer + 1) % game.Question.Options.Count);
 
@@ -108,12 +103,7 @@ namespace DralaRia.Tests.Content
             try
             {
                 var text = player.GetComponent<Interactor>().Context.Text;
-                var spot = Object.FindObjectsByType<ActivitySpot>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(s => s.InteractableId == "activity.mental_gym.q_stroop");
-                player.GetComponent<PlayerMotor>().Teleport(spot.InteractionPoint - spot.transform.forward - Vector3.up, spot.transform.rotation);
-                GameRun.Frames(3);
-                GameRun.Tap(Key.E);
-                GameRun.Tap(Key.E);
-                var game = (ChoiceGame)player.Activity.Session.Game;
+                var game = PlayAt(player, "activity.mental_gym.q_stroop");
                 // A word drawn in its own colour is answered right, until one is drawn in another.
                 Question question = null;
                 while (GameRun.Until(() => game.Current == ChoiceGame.Step.Asking && game.Question != question, 400))
@@ -131,6 +121,17 @@ namespace DralaRia.Tests.Content
                 Assert.Contains(text.Language == "en" ? "The ink is " + drawnIn : "escrita en " + drawnIn, why);
             }
             finally { GameRun.Stop(); }
+        }
+
+        /// <summary>Walks up to an activity's spot and starts its choice game, as a player does with E.</summary>
+        static ChoiceGame PlayAt(LocalPlayer player, string activityId)
+        {
+            var spot = Object.FindObjectsByType<ActivitySpot>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(s => s.InteractableId == activityId);
+            player.GetComponent<PlayerMotor>().Teleport(spot.InteractionPoint - spot.transform.forward - Vector3.up, spot.transform.rotation);
+            GameRun.Frames(3);
+            GameRun.Tap(Key.E);
+            GameRun.Tap(Key.E);
+            return (ChoiceGame)player.Activity.Session.Game;
         }
 
         sealed class Near : System.Collections.Generic.IEqualityComparer<(float, float)>
