@@ -65,25 +65,9 @@ namespace DralaRia.Tests.Game
 
         public CharacterJobTests(ServedCityFixture game) { _game = game; }
 
-        /// <summary>Stands the player beside the thing, facing it, until the prompt points at it.</summary>
-        static void Reach(IInteractable thing)
-        {
-            PlayerRig rig = Object.FindAnyObjectByType<LocalCoop>().FirstPlayer;
-            for (int side = 0; side < 8; side++)
-            {
-                Vector3 point = thing.InteractionPoint;
-                Vector3 at = point + Quaternion.Euler(0f, side * 45f, 0f) * Vector3.forward * 1.4f;
-                at.y = point.y - 0.9f;
-                rig.Motor.Teleport(at + Vector3.up * 0.2f, Quaternion.LookRotation(new Vector3(point.x - at.x, 0f, point.z - at.z), Vector3.up));
-                GameRun.Frames(8);
-                if (rig.Interactor.Current == thing) return;
-            }
-            Assert.Fail("The prompt never pointed at " + thing.InteractableId);
-        }
-
         static NpcCharacter Npc(string id) => Object.FindObjectsByType<NpcCharacter>(FindObjectsSortMode.None).First(n => n.InteractableId == id);
 
-        void Talk(string npc) { Reach(Npc(npc)); GameRun.Tap(Key.E); Assert.True(Player.Dialogue.IsOpen); }
+        void Talk(string npc) { GameRun.Reach(Npc(npc)); GameRun.Tap(Key.E); Assert.True(Player.Dialogue.IsOpen); }
 
         /// <summary>Picks the answer written with this key by its number, when it is offered.</summary>
         void Pick(string textKey)
@@ -133,7 +117,7 @@ namespace DralaRia.Tests.Game
             Assert.Equal(MissionStatus.Paused, Missions.GetStatus("mission.welcome"));
             ClueBoard clue = null;
             Assert.True(GameRun.Until(() => (clue = Object.FindObjectsByType<ClueBoard>(FindObjectsSortMode.None).FirstOrDefault(c => c.InteractableId == "clue.bm.cafe.01")) != null, 40));
-            Reach(clue);
+            GameRun.Reach(clue);
             GameRun.Tap(Key.E);
             Assert.Contains(Gui.LastFrame, d => d.ToString().Contains(Context.Text.Get("bm.cafe.01.clue")));
             EndTalk();
@@ -174,7 +158,7 @@ namespace DralaRia.Tests.Game
                 ActivitySpot spot = Object.FindObjectsByType<ActivitySpot>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single(a => a.InteractableId == game);
                 Object.FindAnyObjectByType<LocalCoop>().FirstPlayer.Motor.Teleport(spot.transform.position + Vector3.up * 0.2f, spot.transform.rotation);
                 GameRun.Frames(10);
-                Reach(spot);
+                GameRun.Reach(spot);
                 GameRun.Tap(Key.E);
                 Assert.True(Player.Activity.IsOpen);
                 Player.Activity.EnableTesting(1);
@@ -275,7 +259,7 @@ namespace DralaRia.Tests.Game
                 ActivitySpot spot = Object.FindObjectsByType<ActivitySpot>(FindObjectsInactive.Include, FindObjectsSortMode.None).Single(a => a.InteractableId == "activity.academy_coins");
                 Object.FindAnyObjectByType<LocalCoop>().FirstPlayer.Motor.Teleport(spot.transform.position + Vector3.up * 0.2f, spot.transform.rotation);
                 GameRun.Frames(10);
-                Reach(spot);
+                GameRun.Reach(spot);
                 GameRun.Tap(Key.E);
                 Player.Activity.EnableTesting(1);
                 GameRun.Tap(Key.E);
@@ -337,7 +321,7 @@ namespace DralaRia.Tests.Game
             foreach (string itemId in items) CarryOntoTray(itemId, toTray(box));
             Assert.True(Missions.IsObjectiveActive(mission, "start"));
 
-            Reach(box);
+            GameRun.Reach(box);
             GameRun.Tap(Key.E);
             Assert.True(GameRun.Until(() => Missions.GetStatus(mission) == MissionStatus.Completed, 40));
             return box;
@@ -378,7 +362,7 @@ namespace DralaRia.Tests.Game
         {
             var progress = Context.Story.Progress;
             progress.Wardrobe.Grant(Player.Index, "cosmetic.star_cap");
-            Reach(Object.FindAnyObjectByType<PhoneBooth>());
+            GameRun.Reach(Object.FindAnyObjectByType<PhoneBooth>());
             GameRun.Tap(Key.E);
             Assert.True(Player.WardrobeMenu.IsOpen);
 

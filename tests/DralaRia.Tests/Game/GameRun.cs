@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using DralaRia.Game.Bootstrap;
+using DralaRia.Game.Interaction;
 using DralaRia.Game.Intro;
 using DralaRia.Game.Player;
 using UnityEngine;
@@ -54,6 +55,22 @@ namespace DralaRia.Tests.Game
             Frames(frames);
             InputFeed.SetKey(key, false);
             Engine.RunFrame(Frame);
+        }
+
+        /// <summary>Stands the player beside the thing, facing it, until the prompt points at it.</summary>
+        public static void Reach(IInteractable thing)
+        {
+            PlayerRig rig = Object.FindAnyObjectByType<LocalCoop>().FirstPlayer;
+            for (int side = 0; side < 8; side++)
+            {
+                Vector3 point = thing.InteractionPoint;
+                Vector3 at = point + Quaternion.Euler(0f, side * 45f, 0f) * Vector3.forward * 1.4f;
+                at.y = point.y - 0.9f;
+                rig.Motor.Teleport(at + Vector3.up * 0.2f, Quaternion.LookRotation(new Vector3(point.x - at.x, 0f, point.z - at.z), Vector3.up));
+                Frames(8);
+                if (rig.Interactor.Current == thing) return;
+            }
+            Assert.Fail("The prompt never pointed at " + thing.InteractableId);
         }
 
         /// <summary>Puts player one a step from a point, facing it, as the game's own tour does.</summary>

@@ -152,14 +152,7 @@ namespace DralaRia.Tests.Game
         /// </summary>
         void Talk(string npc)
         {
-            NpcCharacter person = Object.FindObjectsByType<NpcCharacter>(FindObjectsSortMode.None).First(n => n.InteractableId == npc);
-            var interactor = _player.GetComponent<Interactor>();
-            for (int side = 0; side < 8 && interactor.Current as Object != person; side++)
-            {
-                Vector3 at = person.transform.position + Quaternion.Euler(0f, side * 45f, 0f) * Vector3.back * 1.2f;
-                _player.GetComponent<PlayerMotor>().Teleport(at, Quaternion.LookRotation(person.transform.position - at, Vector3.up));
-                GameRun.Frames(2);
-            }
+            GameRun.Reach(Object.FindObjectsByType<NpcCharacter>(FindObjectsSortMode.None).First(n => n.InteractableId == npc));
             GameRun.Tap(Key.E);
             GameRun.Tap(Key.Digit1);
             for (int i = 0; i < 6 && _player.Dialogue.IsOpen; i++) GameRun.Tap(Key.E);

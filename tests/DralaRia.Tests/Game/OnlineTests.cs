@@ -103,12 +103,7 @@ namespace DralaRia.Tests.Game
         {
             PlayerRig rig = Object.FindAnyObjectByType<LocalCoop>().FirstPlayer;
             NpcCharacter inventor = Object.FindObjectsByType<NpcCharacter>(FindObjectsSortMode.None).First(n => n.InteractableId == "npc.inventor");
-            for (int side = 0; side < 8 && rig.Interactor.Current as Object != inventor; side++)
-            {
-                Vector3 at = inventor.transform.position + Quaternion.Euler(0f, side * 45f, 0f) * Vector3.forward * 1.4f;
-                rig.Motor.Teleport(at + Vector3.up * 0.2f, Quaternion.LookRotation(inventor.transform.position - at, Vector3.up));
-                GameRun.Frames(8);
-            }
+            GameRun.Reach(inventor);
             GameRun.Tap(Key.E);
             GameRun.Tap(Key.Digit1);
             GameRun.Frames(4);
