@@ -110,14 +110,20 @@ namespace DralaRia.Tests.Game
             GameRun.Tap(Key.E);
             Assert.Equal(ActivityController.Screen.Playing, Activity.Current);
             string game = Activity.Session.Game.GetType().Name;
-            for (int i = 0; i < 1500 && Activity.Current == ActivityController.Screen.Playing; i++)
+            PlayUntaught(1500);
+            Assert.True(Activity.Current == ActivityController.Screen.Result, game + " never reached its result; it stands at " + Activity.Session.Game.GetType().GetProperty("Current")?.GetValue(Activity.Session.Game) + ", status " + Activity.StatusKey + ", answers " + Activity.AnswerSerial + "; last screen:\n" + string.Join("\n", Gui.LastFrame.Where(d => !string.IsNullOrEmpty(d.Text)).Select(d => d.Text)));
+            Assert.NotEqual(intro, GameRun.Screen());
+            GameRun.Tap(Key.Escape);
+        }
+
+        /// <summary>Plays as a child who does not know the game yet, at most <paramref name="taps"/> keys, typing where it asks for text.</summary>
+        void PlayUntaught(int taps)
+        {
+            for (int i = 0; i < taps && Activity.Current == ActivityController.Screen.Playing; i++)
             {
                 GameRun.Tap(Tries[i % Tries.Length]);
                 if (Activity.WantsText) InputFeed.Type(i % 3 == 0 ? "1\n" : "a");
             }
-            Assert.True(Activity.Current == ActivityController.Screen.Result, game + " never reached its result; it stands at " + Activity.Session.Game.GetType().GetProperty("Current")?.GetValue(Activity.Session.Game) + ", status " + Activity.StatusKey + ", answers " + Activity.AnswerSerial + "; last screen:\n" + string.Join("\n", Gui.LastFrame.Where(d => !string.IsNullOrEmpty(d.Text)).Select(d => d.Text)));
-            Assert.NotEqual(intro, GameRun.Screen());
-            GameRun.Tap(Key.Escape);
         }
 
         int Seat => _player.Index;
@@ -205,7 +211,10 @@ namespace DralaRia.Tests.Game
             GameRun.Tap(Key.E);
             Assert.NotNull(Activity.Challenge);
             GameRun.Tap(Key.E);
-            PlayChoices(wrongs: 0);
+            // The stage is any starred game of the gym, in the order the challenge draws: the
+            // family test above may have starred the darts or the clock.
+            if (Activity.Session.Game is ChoiceGame) PlayChoices(wrongs: 0);
+            else PlayUntaught(6000);
             Assert.Equal(1, Activity.Challenge.StagesDone);
             GameRun.Tap(Key.Escape);
         }
