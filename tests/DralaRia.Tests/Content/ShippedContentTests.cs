@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using DralaRia.Content;
+using DralaRia.MiniGames.Questions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -93,6 +94,19 @@ namespace DralaRia.Tests.Content
             Assert.NotEmpty(ZennebexContentLoader.LoadWordList(Shipped.Text("spanish_words")).Nouns());
             Assert.NotEmpty(ZennebexContentLoader.LoadWordGames(Shipped.Text("word_games_en")).Words);
             Assert.NotEmpty(ZennebexContentLoader.LoadQuestionBanks(Shipped.Text("question_banks")).Sets);
+        }
+
+        [Fact]
+        public void TheSeasonsGameAnswersEachMonthWithItsOwnSeason()
+        {
+            string[] seasons = { "invierno", "invierno", "primavera", "primavera", "primavera", "verano", "verano", "verano", "otoño", "otoño", "otoño", "invierno" };
+            string[] months = { "enero", "febrero", "marzo", "abril", "mayo", "junio", "julio", "agosto", "septiembre", "octubre", "noviembre", "diciembre" };
+            var maker = QuestionGames.All(ZennebexContentLoader.LoadQuestionBanks(Shipped.Text("question_banks")), null)["seasons_harvest"]();
+            for (int seed = 0; seed < 24; seed++)
+            {
+                var question = maker.Make(1, new Random(seed));
+                Assert.Equal(seasons[Array.IndexOf(months, question.PromptArgs[0])], question.Options[question.Answer]);
+            }
         }
 
         [Fact]
