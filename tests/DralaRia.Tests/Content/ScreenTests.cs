@@ -4,6 +4,7 @@ using DralaRia.Game.Interaction;
 using DralaRia.Game.Player;
 using DralaRia.Game.World;
 using DralaRia.MiniGames.Questions;
+using DralaRia.MiniGames.Spot;
 using DralaRia.Tests.Game;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -82,7 +83,7 @@ namespace DralaRia.Tests.Content
             try
             {
                 var text = player.GetComponent<Interactor>().Context.Text;
-                var game = PlayAt(player, "activity.mental_gym.q_true_false");
+                var game = PlayAt<ChoiceGame>(player, "activity.mental_gym.q_true_false");
                 Assert.True(GameRun.Until(() => game.Current == ChoiceGame.Step.Asking && game.Question != null, 200));
                 GameRun.Tap(Key.Digit1 + (game.Question.Answer + 1) % game.Question.Options.Count);
 
@@ -103,7 +104,7 @@ namespace DralaRia.Tests.Content
             try
             {
                 var text = player.GetComponent<Interactor>().Context.Text;
-                var game = PlayAt(player, "activity.mental_gym.q_stroop");
+                var game = PlayAt<ChoiceGame>(player, "activity.mental_gym.q_stroop");
                 // A word drawn in its own colour is answered right, until one is drawn in another.
                 Question question = null;
                 while (GameRun.Until(() => game.Current == ChoiceGame.Step.Asking && game.Question != question, 400))
@@ -123,15 +124,32 @@ namespace DralaRia.Tests.Content
             finally { GameRun.Stop(); }
         }
 
-        /// <summary>Walks up to an activity's spot and starts its choice game, as a player does with E.</summary>
-        static ChoiceGame PlayAt(LocalPlayer player, string activityId)
+        [Fact]
+        public void TheTreasureSignNamesTheSquareTheTreasureIsIn()
+        {
+            LocalPlayer player = GameRun.IntoTheCity();
+            try
+            {
+                var game = PlayAt<SpotGame>(player, "activity.explorers_house.spot_treasure");
+                Assert.True(GameRun.Until(() => game.Current == SpotGame.Step.Looking, 400));
+                GameRun.Frames(1);
+
+                var round = game.Round;
+                string square = round.ColumnLabels[game.Asked.Cell % round.Columns] + round.RowLabels[game.Asked.Cell / round.Columns];
+                Assert.Contains(Gui.LastFrame.Select(d => d.Text), t => t != null && t != square && t.Contains(square));
+            }
+            finally { GameRun.Stop(); }
+        }
+
+        /// <summary>Walks up to an activity's spot and starts its game, as a player does with E.</summary>
+        static T PlayAt<T>(LocalPlayer player, string activityId)
         {
             var spot = Object.FindObjectsByType<ActivitySpot>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(s => s.InteractableId == activityId);
             player.GetComponent<PlayerMotor>().Teleport(spot.InteractionPoint - spot.transform.forward - Vector3.up, spot.transform.rotation);
             GameRun.Frames(3);
             GameRun.Tap(Key.E);
             GameRun.Tap(Key.E);
-            return (ChoiceGame)player.Activity.Session.Game;
+            return (T)player.Activity.Session.Game;
         }
 
         sealed class Near : System.Collections.Generic.IEqualityComparer<(float, float)>
