@@ -52,7 +52,7 @@ namespace DralaRia.MiniGames.Catch
 			};
 			// Names are compared ignoring case, so the same food under two groups shows once.
 			var shown = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-			foreach (Food food in goods) if (round.Fish.Count < most && shown.Add(food.Name)) round.Fish.Add(new CatchFish { Label = food.Name, Good = true });
+			foreach (Food food in goods) if (shown.Add(food.Name) && round.Fish.Count < most) round.Fish.Add(new CatchFish { Label = food.Name, Good = true });
 			// Wrong fish fill up to the level's total count.
 			foreach (Food food in others) if (round.Fish.Count < Counts[level - 1] && shown.Add(food.Name)) round.Fish.Add(new CatchFish { Label = food.Name, Good = false });
 			round.Fish.Mix(random);
