@@ -246,9 +246,9 @@ namespace DralaRia.MiniGames.Games
         {
             int done = _finder.Step;
             double value = done == 0 ? 0 : (double)_finder.Correct / done;
-            // Tries beyond two per pair, over all boards, count as guessing.
-            int flips = _totalTries - _totalPairs * 2;
-            return new MiniGameScore(value, done - _finder.Correct, 0, 0, flips >= 10 ? new[] { "guessing" } : null, done > 0 ? _finder.LimitShare : -1);
+            // Tries beyond one per pair, over all boards, count as guessing.
+            int extraTries = _totalTries - _totalPairs;
+            return new MiniGameScore(value, done - _finder.Correct, 0, 0, extraTries >= 10 ? new[] { "guessing" } : null, done > 0 ? _finder.LimitShare : -1);
         }
 
         private void StartPreview()
