@@ -23,7 +23,7 @@ public sealed class QuickMathMaker : QuestionMaker
             case 3: a = Ask.Between(random, 5, 9); b = Ask.Between(random, 10 - a + 1, 9); op = "+"; break;
             // b starts at a - 9, so the ones digit of a is smaller than b and the subtraction
             // needs a borrow; for a = 13, b runs from 4 to 9.
-            case 4: a = Ask.Between(random, 11, 19); b = Ask.Between(random, a - 9, 9); op = "−"; break;
+            case 4: a = Ask.Between(random, 11, 18); b = Ask.Between(random, a - 9, 9); op = "−"; break;
             // The ones digits are at most 4 and 5, so their sum stays below 10 and no carry is
             // needed.
             case 5: a = 10 * Ask.Between(random, 1, 5) + Ask.Between(random, 0, 4); b = 10 * Ask.Between(random, 1, 4) + Ask.Between(random, 0, 5); op = "+"; break;
