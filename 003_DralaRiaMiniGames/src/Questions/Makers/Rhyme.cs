@@ -117,10 +117,10 @@ namespace DralaRia.MiniGames.Questions.Makers
         {
             // Order matters: "qu" is turned to "k" before the bare "c" rule, and soft "ce"/"ci"
             // become s before any other c turns to k.
-            string sound = text.Replace("ll", "y").Replace("v", "b").Replace("h", string.Empty)
+            string sound = text.Replace("ll", "y").Replace("v", "b").Replace("ch", "\u0001").Replace("h", string.Empty)
                 .Replace("qu", "k").Replace("z", "s")
                 .Replace("ce", "se").Replace("ci", "si").Replace("ge", "je").Replace("gi", "ji")
-                .Replace("c", "k").Replace("gü", "gu");
+                .Replace("c", "k").Replace("gü", "gu").Replace("\u0001", "ch");
 
             // A final y sounds as i, so "hoy" and "oi" match.
             return sound.EndsWith("y", StringComparison.OrdinalIgnoreCase) ? sound.Substring(0, sound.Length - 1) + "i" : sound;
