@@ -189,7 +189,7 @@ namespace DralaRia.MiniGames.Rope
 
         public void ResumeGame()
         {
-            if (State == MiniGameState.Playing)
+            if (State == MiniGameState.Paused)
             {
                 State = MiniGameState.Playing;
             }
