@@ -46,6 +46,7 @@ namespace DralaRia.Game.Bootstrap
         Story.StorySaver _saver;
         SecondPlayerJoin _join;
         LoadingScreen _loading;
+        static bool _rosterUnread;
 
         const float SlowPart = 1f;
         const int MapSettleFrames = 4;
@@ -270,6 +271,7 @@ namespace DralaRia.Game.Bootstrap
         /// <summary>A save that failed to read still plays as a first time and is not overwritten unless the player starts over.</summary>
         static DralaRia.Persistence.Model.ProfileRoster LoadRoster(DralaRia.Persistence.Storage.RosterStore rosters, UnityLog log)
         {
+            _rosterUnread = false;
             try
             {
                 // The load blocks on the main thread. Any failure, including a broken file, gives
@@ -279,6 +281,7 @@ namespace DralaRia.Game.Bootstrap
             catch (Exception ex)
             {
                 log.Error("Could not read the list of characters: " + ex.Message);
+                _rosterUnread = true;
                 return new DralaRia.Persistence.Model.ProfileRoster();
             }
         }
@@ -309,9 +312,11 @@ namespace DralaRia.Game.Bootstrap
                 return;
             }
             // The roster is written only once the character has descended, so an unfinished first
-            // intro adds no entry.
-            if (_progress.Soul.Descended)
+            // intro adds no entry, and a list that could not be read is written over only by a
+            // character who came down in this run.
+            if (_progress.Soul.Descended && (!_rosterUnread || intro.WentDown))
             {
+                _rosterUnread = false;
                 roster.Put(slot, _progress.Soul.CharacterName);
                 roster.LastSlot = slot;
                 try
@@ -361,7 +366,8 @@ namespace DralaRia.Game.Bootstrap
                     roster.Put(slot, name);
                     try
                     {
-                        rosters.SaveAsync(roster).GetAwaiter().GetResult();
+                        // A list that could not be read is kept as it is; the name is in the save.
+                        if (!_rosterUnread) rosters.SaveAsync(roster).GetAwaiter().GetResult();
                     }
                     catch (Exception ex)
                     {

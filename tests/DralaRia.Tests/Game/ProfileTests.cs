@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using DralaRia.Game.Bootstrap;
 using DralaRia.Game.Intro;
@@ -115,6 +116,26 @@ namespace DralaRia.Tests.Game
                 CultureInfo.CurrentUICulture = culture;
                 GameRun.Stop();
             }
+        }
+
+        [Fact]
+        public void AListOfCharactersThatCannotBeReadIsNotWrittenOverByCarryingOn()
+        {
+            try
+            {
+                GameRun.IntoTheCity();
+                string data = UnityStandIn.Settings.PersistentDataPath;
+                GameRun.Stop();
+                string roster = Path.Combine(data, "saves", "roster.json");
+                File.WriteAllText(roster, "{ broken");
+
+                ToTitle(data);
+                GameRun.Tap(Key.Enter);
+                Assert.True(GameRun.Until(() => GameRun.Step() == null && Object.FindAnyObjectByType<LocalCoop>()?.FirstPlayer != null, 600));
+
+                Assert.Equal("{ broken", File.ReadAllText(roster));
+            }
+            finally { GameRun.Stop(); }
         }
     }
 }
