@@ -86,9 +86,14 @@ namespace DralaRia.Game.Cameras
             if (Time.time - _areaTime > 2f)
             {
                 _areaTime = Time.time;
-                _area = _renderers[0].bounds;
-                for (int i = 1; i < _renderers.Length; i++)
-                    _area.Encapsulate(_renderers[i].bounds);
+                bool found = false;
+                for (int i = 0; i < _renderers.Length; i++)
+                {
+                    if (_renderers[i] == null) continue;
+                    if (found) _area.Encapsulate(_renderers[i].bounds);
+                    else _area = _renderers[i].bounds;
+                    found = true;
+                }
                 // The 0.5 padding covers movement between the two-second refreshes.
                 _area.Expand(0.5f);
             }
