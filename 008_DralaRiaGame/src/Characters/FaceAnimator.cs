@@ -39,11 +39,12 @@ namespace DralaRia.Game.Characters
             // Clearing first restores brows and shown parts, so the new expression starts from the
             // resting face.
             ClearExpression();
-            // Scan runs before the Expression child is added; the count change it causes triggers
-            // one more rescan in Update, which skips it.
+            // Scan runs before the Expression child is added; the count is then re-recorded so
+            // Update does not rescan and undo the brow pose.
             Scan();
             _expression = new GameObject("Expression");
             _expression.transform.SetParent(_face, false);
+            _seenChildren = _face.childCount;
             switch (feeling)
             {
                 case "happy":
@@ -179,8 +180,9 @@ namespace DralaRia.Game.Characters
             else
             {
                 if (_talkMouth != null) _talkMouth.SetActive(false);
-                foreach (var part in _mouth)
-                    if (part != null) part.SetActive(true);
+                if (_expression == null)
+                    foreach (var part in _mouth)
+                        if (part != null) part.SetActive(true);
             }
         }
 
@@ -204,7 +206,13 @@ namespace DralaRia.Game.Characters
         {
             foreach (var (brow, pos, rot) in _brows)
                 if (brow != null) brow.SetLocalPositionAndRotation(pos, rot);
-            if (_expression != null) Destroy(_expression);
+            if (_expression != null)
+            {
+                // Taken off the face first, so the child count drops now rather than at the end
+                // of the frame, after a new expression has recorded it.
+                _expression.transform.SetParent(null, false);
+                Destroy(_expression);
+            }
             _expression = null;
             foreach (var part in _mouth) if (part != null) part.SetActive(true);
             foreach (var part in _eyeObjects) if (part != null) part.SetActive(true);
