@@ -200,6 +200,13 @@ namespace DralaRia.Game.Characters
 
             if (!Build())
             {
+                if (_model != null)
+                {
+                    GiveBack();
+                    Destroy(_model);
+                    _model = null;
+                    DropMaterials();
+                }
                 enabled = false;
                 return;
             }
