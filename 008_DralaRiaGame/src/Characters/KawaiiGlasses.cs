@@ -9,7 +9,7 @@ namespace DralaRia.Game.Characters
     // Half the width of the rim, in millimetres:
     //   Sun          54
     //   Squares      52
-    //   Star         45
+    //   Star         61
     //   Anything else 50
     public static class KawaiiGlasses
     {
@@ -58,7 +58,7 @@ namespace DralaRia.Game.Characters
             {
                 case "sun": return 0.054f;
                 case "square": return 0.052f;
-                case "star": return 0.045f;
+                case "star": return 0.061f;
                 default: return 0.05f;
             }
         }
