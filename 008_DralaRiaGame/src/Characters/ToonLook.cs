@@ -94,6 +94,8 @@ namespace DralaRia.Game.Characters
             // One converted material per source keeps batching and sharing intact. Converting per
             // slot would multiply materials.
             var converted = new Dictionary<Material, Material>();
+            // Materials on meshes that got no bake of their own keep reading their usual normals.
+            var notBaked = new HashSet<Material>();
 
             foreach (Renderer renderer in root.GetComponentsInChildren<Renderer>(true))
             {
@@ -116,15 +118,22 @@ namespace DralaRia.Game.Characters
 
                 if (smoothOutlines)
                 {
+                    Mesh outlineMesh = null;
                     if (renderer is SkinnedMeshRenderer skinned && skinned.sharedMesh != null)
-                        skinned.sharedMesh = OutlineReady(skinned.sharedMesh);
+                        skinned.sharedMesh = outlineMesh = OutlineReady(skinned.sharedMesh);
                     else if (renderer.TryGetComponent(out MeshFilter filter) && filter.sharedMesh != null)
-                        filter.sharedMesh = OutlineReady(filter.sharedMesh);
+                        filter.sharedMesh = outlineMesh = OutlineReady(filter.sharedMesh);
+                    if (outlineMesh == null || !Baked.ContainsValue(outlineMesh)
+                        || !outlineMesh.HasVertexAttribute(VertexAttribute.TexCoord3))
+                        foreach (Material material in materials)
+                            if (material != null) notBaked.Add(material);
                 }
             }
 
             // Tell the converted materials to read the baked smoothed normals.
             if (smoothOutlines) UseSmoothOutlineNormals(root);
+            foreach (Material material in notBaked)
+                material.SetFloat("_OutlineSmoothNormals", 0f);
         }
 
         /// <summary>
