@@ -55,11 +55,20 @@ namespace DralaRia.Game.Online
             // Cancellation aborts the request.
             var done = new TaskCompletionSource<bool>();
             // Disposing the registration once the request completes keeps a later cancellation
-            // from aborting a request that has already finished.
-            using (cancellationToken.Register(() => { web.Abort(); done.TrySetCanceled(); }))
+            // from ending the wait for a request that has already finished.
+            using (cancellationToken.Register(() => done.TrySetCanceled()))
             {
                 web.SendWebRequest().completed += _ => done.TrySetResult(true);
-                await done.Task;
+                try
+                {
+                    await done.Task;
+                }
+                catch (OperationCanceledException)
+                {
+                    // The await resumes on the thread that started the request, where Abort is allowed.
+                    web.Abort();
+                    throw;
+                }
             }
 
             // A response code of 0 means no HTTP response came back at all, so it is raised as a
