@@ -89,7 +89,7 @@ namespace DralaRia.Game.Story
             // is retried next tick.
             if (_writing != null && !_writing.IsCompleted) return;
 
-            // A failed earlier write is only logged here; its changes are not marked dirty again.
+            // A failed earlier write is logged here and its changes are marked dirty again.
             ReportFailure();
 
             // Cleared before WriteTo, so a change raised during the write marks the save dirty for
@@ -106,8 +106,9 @@ namespace DralaRia.Game.Story
             if (_disabled) return;
             try
             {
-                // A failure of the write in flight skips the pending write and is logged below.
-                _writing?.GetAwaiter().GetResult();
+                // A failure of the write in flight is logged and its changes are written below.
+                try { _writing?.GetAwaiter().GetResult(); } catch (Exception) { }
+                ReportFailure();
                 if (!_dirty) return;
                 _dirty = false;
                 _progress.WriteTo(_save);
@@ -115,6 +116,8 @@ namespace DralaRia.Game.Story
             }
             catch (Exception exception)
             {
+                // The changes it carried are left dirty, for the next write to carry.
+                _dirty = true;
                 _log.Error($"Could not save the game: {exception.Message}");
             }
         }
@@ -131,7 +134,8 @@ namespace DralaRia.Game.Story
             {
                 // Writes even when nothing changed, so the slot is certainly current before a
                 // snapshot is read.
-                _writing?.GetAwaiter().GetResult();
+                try { _writing?.GetAwaiter().GetResult(); } catch (Exception) { }
+                ReportFailure();
                 _dirty = false;
                 _dueAt = -1f;
                 _progress.WriteTo(_save);
@@ -140,6 +144,8 @@ namespace DralaRia.Game.Story
             }
             catch (Exception exception)
             {
+                // The changes it carried are left dirty, for the next write to carry.
+                _dirty = true;
                 _log.Error($"Could not save the game: {exception.Message}");
                 return false;
             }
@@ -174,6 +180,7 @@ namespace DralaRia.Game.Story
             if (_writing == null || !_writing.IsFaulted) return;
             _log.Error($"Could not save the game: {_writing.Exception?.GetBaseException().Message}");
             _writing = null;
+            _dirty = true;
         }
     }
 }

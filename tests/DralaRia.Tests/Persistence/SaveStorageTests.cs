@@ -2,12 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
+using DralaRia.Core.Events;
+using DralaRia.Core.Logging;
 using DralaRia.Core.Services;
+using DralaRia.Game.Story;
 using DralaRia.Learning.Profile;
+using DralaRia.Missions.Definitions;
 using DralaRia.Missions.Runtime;
 using DralaRia.Persistence;
 using DralaRia.Persistence.Model;
 using DralaRia.Persistence.Storage;
+using DralaRia.Progression.Cosmetics;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -96,6 +101,25 @@ namespace DralaRia.Tests.Persistence
             await storage.WriteAsync(RosterStore.Slot, "{ broken");
             await Assert.ThrowsAnyAsync<JsonException>(() => Service(storage).LoadOrCreateAsync("profile_0"));
             await Assert.ThrowsAnyAsync<JsonException>(() => new RosterStore(storage).LoadAsync());
+        }
+
+        [Fact]
+        public void ProgressFromAnAutosaveThatFailedIsWrittenByTheFlush()
+        {
+            var events = new EventBus(NullLog.Instance);
+            var progress = new StoryProgress(events, new MissionTracker(new List<MissionDefinition>(), events), new CosmeticCatalog());
+            var saver = new StorySaver(new FileSaveStorage(_folder), progress, NullLog.Instance);
+            saver.Load();
+            progress.Soul.Descend("Ana", "Luna");
+            // A file where the saves folder goes makes the autosave fail; it is gone before the flush.
+            File.WriteAllText(_folder, "");
+            saver.Tick(0f);
+            saver.Tick(2f);
+            File.Delete(_folder);
+
+            saver.Flush();
+
+            Assert.Contains("Luna", File.ReadAllText(Path.Combine(_folder, "profile_0.json")));
         }
     }
 }
