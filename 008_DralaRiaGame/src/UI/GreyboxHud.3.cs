@@ -22,8 +22,8 @@ public sealed partial class GreyboxHud : MonoBehaviour
     private void DrawArchery(Rect body, ArcheryGame game, ActivityController activity)
     {
         // The archery range: one target per answer on the right, the bow on the left, the question on a wooden sign,
-        // the arrows left and the timer under it. Without the target, bow or background art the plain screen is drawn.
-        if (MiniArt.Get(ArcheryArt, "target") == null || MiniArt.Get(ArcheryArt, "bow") == null || !MiniBackdrop(body, ArcheryArt, "background"))
+        // the arrows left and the timer under it. Without the target, bow, arrow or background art the plain screen is drawn.
+        if (MiniArt.Get(ArcheryArt, "target") == null || MiniArt.Get(ArcheryArt, "bow") == null || MiniArt.Get(ArcheryArt, "arrow") == null || !MiniBackdrop(body, ArcheryArt, "background"))
         {
             DrawArcheryPlain(body, game, activity);
             return;
