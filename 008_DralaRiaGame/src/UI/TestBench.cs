@@ -274,6 +274,7 @@ namespace DralaRia.Game.UI
 
         public void Scroll(int rows)
         {
+            if (_shown.Count == 0) { Selected = Top = 0; return; }
             Top = Mathf.Clamp(Top + rows, 0, Mathf.Max(0, _shown.Count - RowsShown));
             // Keep the selected item on screen rather than scrolling it away.
             Selected = Mathf.Clamp(Selected, Top, Mathf.Min(_shown.Count - 1, Top + RowsShown - 1));

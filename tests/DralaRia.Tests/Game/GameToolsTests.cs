@@ -116,6 +116,22 @@ namespace DralaRia.Tests.Game
             Assert.InRange((context.Story.Progress.Clock.Hour - hour + 24f) % 24f, 3f, 3.2f);
             Assert.True(context.TryAllRides);
         }
+
+        [Fact]
+        public void AScrollOverASearchThatFoundNothingLeavesTheBenchToOpenAgain()
+        {
+            var entries = _player.Local.TestBench.Entries;
+            var bench = new DralaRia.Game.UI.TestBench();
+            bench.Open(entries, (entry, rounds) => false, kept => { });
+            foreach (char key in "qqqq") bench.TypeKey(key);
+            Assert.Empty(bench.Shown);
+            bench.Scroll(3);
+            bench.Close();
+
+            bench.Open(entries, (entry, rounds) => false, kept => { });
+
+            Assert.Equal(0, bench.Selected);
+        }
     }
 
     [Collection("Engine")]
