@@ -330,7 +330,7 @@ namespace DralaRia.Game.Vehicles
             Vector3 delta = target - PhysicsCompat.GetVelocity(_body);
             Vector3 accel = Vector3.ClampMagnitude(new Vector3(delta.x, 0f, delta.z), acceleration * dt);
             float vertical = Mathf.Clamp(delta.y, -acceleration * dt, acceleration * dt);
-            _body.AddForce(new Vector3(accel.x, vertical, accel.z), ForceMode.Acceleration);
+            _body.AddForce(new Vector3(accel.x, vertical, accel.z), ForceMode.VelocityChange);
         }
 
         private void Turn(float dt)

@@ -123,6 +123,27 @@ namespace DralaRia.Tests.Game
         }
 
         [Fact]
+        public void TheTritonClimbsAtHerClimbSpeedWhenJumpIsHeld()
+        {
+            // A Triton of her own above the helicopter pad, its driver holding jump: she goes up at about 6 m/s.
+            Seat helicopter = All<Seat>().First(s => s.InteractableId == VehicleBuilder.HelicopterId);
+            var go = new GameObject("TestTriton");
+            go.transform.position = helicopter.transform.position + Vector3.up * 8f;
+            go.AddComponent<Rigidbody>();
+            TritonPhysics triton = go.AddComponent<TritonPhysics>();
+            triton.Init(null, float.MaxValue, null, go.transform);
+            triton.Enter();
+            triton.Drive(new DralaRia.Game.Controls.PlayerInputFrame { JumpHeld = true }, GameRun.Frame);
+            float from = go.transform.position.y;
+            GameRun.Frames(40);
+            float climbed = go.transform.position.y - from;
+            Object.Destroy(go);
+
+            Assert.Equal(TritonPhysics.Mode.Air, triton.Current);
+            Assert.True(climbed > 5f, "climbed " + climbed);
+        }
+
+        [Fact]
         public void TheCafesSecondMissionWinsTheBikeWhichIsThenRidden()
         {
             Seat bike = All<Seat>().First(s => s.name == "PrizeRide_bike");
