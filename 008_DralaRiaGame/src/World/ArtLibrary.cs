@@ -93,7 +93,8 @@ namespace DralaRia.Game.World
             // The scale that makes the mesh height equal the catalog height. For example, 2 units
             // tall at 4 m gives a factor of 2, applied to X and Z.
             float factor = model.HeightMeters / bounds.size.y;
-            return new Vector2(bounds.size.x, bounds.size.z) * factor;
+            Vector3 size = Quaternion.Euler(0f, model.FrontYaw, 0f) * bounds.size;
+            return new Vector2(Mathf.Abs(size.x), Mathf.Abs(size.z)) * factor;
         }
 
         public ArtPiece Spawn(string id, Transform parent, Vector3 position, float yaw,
