@@ -186,7 +186,7 @@ namespace DralaRia.Game.World
                     float len = radius * 20f * Mathf.Deg2Rad + 0.05f;
                     k.Solid(PrimitiveType.Cube, Stone3,
                         Mathf.Sin(rad) * radius, h * 0.5f, 1.7f - Mathf.Cos(rad) * radius,
-                        len, h, 0.58f, a);
+                        len, h, 0.58f, -a);
                 }
             }
         }
