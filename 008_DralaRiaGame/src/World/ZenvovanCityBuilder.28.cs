@@ -55,7 +55,7 @@ namespace DralaRia.Game.World
             {
                 Transform wall = Facing(theme, "Aquariums", island, aquarium);
                 wall.Rotate(0f, 180f, 0f);
-                Shapes.Bevel("Back", wall, new Vector3(0f, 1.8f, SeaLevel),
+                Shapes.Bevel("Back", wall, new Vector3(0f, 1.8f, -0.6f),
                     new Vector3(10f, 3.6f, 0.8f), 0.06f, white);
                 Shapes.Visual(PrimitiveType.Cube, "Roof", wall, new Vector3(0f, 3.75f, 0.6f),
                     new Vector3(10.4f, 0.2f, 3.2f), white);
