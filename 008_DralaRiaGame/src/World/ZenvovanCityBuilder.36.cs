@@ -513,7 +513,7 @@ namespace DralaRia.Game.World
             // Parented to the island it serves, so it comes and goes with that island; otherwise to
             // the railway's group.
             var station = Shapes.Group("Station_" + name, owner != null ? owner : group).transform;
-            station.SetPositionAndRotation(at + left * 3f, Quaternion.LookRotation(forward));
+            station.SetPositionAndRotation(at + left * 3f, Quaternion.LookRotation(-forward));
 
             float top = PlatformRise;
             var concrete = _palette.Get(new Color(0.85f, 0.8f, 0.7f), false);
