@@ -218,8 +218,8 @@ public sealed class BellsGame : IMiniGame, IStepRun, IAnswerPause, IExplainsMist
             case Step.Wrong:
             {
                 RingRow(seconds);
-                // Unlike Right, a wrong row waits on the one-second timer, not on the whole row
-                // having rung.
+                // Unlike Right, a wrong row waits on the timer, which only EndAnswerPause zeroes,
+                // not on the whole row having rung.
                 if (_timer <= 0) Next();
                 break;
             }
@@ -353,7 +353,7 @@ public sealed class BellsGame : IMiniGame, IStepRun, IAnswerPause, IExplainsMist
         Rang = -1;
         _clock = 0;
         _rung = 0;
-        // Only Tick's Wrong step counts this down.
+        // Nothing counts this down; Tick's Wrong step waits for EndAnswerPause to zero it.
         _timer = 1.0;
     }
 

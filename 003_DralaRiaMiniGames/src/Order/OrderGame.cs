@@ -139,8 +139,8 @@ public sealed class OrderGame : IMiniGame, IStepRun, IAnswerPause, IExplainsMist
     public int BoardRows => Puzzle != null && Puzzle.Strip ? Math.Max(1, Puzzle.Items.Count) : Rows;
 
     /// <summary>
-    /// Fades from 1 to 0 over the first 1.5 seconds of a right answer on a strip; 1.8 seconds of
-    /// pause leaves 0.3 at zero.
+    /// Rises from 0 to 1 over the last 1.5 seconds of a right answer on a strip; 1.8 seconds of
+    /// pause keeps it at zero for the first 0.3.
     /// </summary>
     public double StripLight => Current == Step.Right && Puzzle != null && Puzzle.Strip
         ? Math.Min(1, Math.Max(0, 1 - _timer / 1.5))

@@ -197,7 +197,7 @@ namespace DralaRia.MiniGames.Safe
         public void Move(int dx, int dy)
         {
             if (State != MiniGameState.Playing || Current != Step.Keying) return;
-            // Keys 1-9 sit in three columns from the top row 7-8-9 down, and 0 takes row 3;
+            // Keys 1-9 sit in three columns from the top row 1-2-3 down, and 0 takes row 3;
             // (Cursor - 1) / 3 gives row 0 for 1-3, so dy moves toward 0 as it grows.
             int col = Cursor == 0 ? 1 : (Cursor - 1) % 3;
             int row = Cursor == 0 ? 3 : (Cursor - 1) / 3;

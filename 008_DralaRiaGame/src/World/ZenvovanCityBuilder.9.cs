@@ -81,8 +81,8 @@ namespace DralaRia.Game.World
             {
                 const float deckHeight = 0.55f;
                 // The quay end is given in hull-local space: -position.z brings z back to the
-                // theme's z = 0 line, then it steps a further 2.4 out on the plank side, at deck
-                // height 0.55.
+                // theme's z = 0 line (the middle of the 5-wide wharf), then it steps 2.4 back
+                // toward the ship, 0.1 inside the wharf's near edge, at deck height 0.55.
                 Vector3 from = new Vector3(0f, deckHeight, -position.z - plankSide * 2.4f);
                 // The ship end sits just inside the rail on the same side, 0.3 in from the hull
                 // edge, at 2.45 up.
