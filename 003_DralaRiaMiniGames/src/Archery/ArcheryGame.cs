@@ -143,7 +143,7 @@ namespace DralaRia.MiniGames.Archery
         {
             _setup = setup ?? throw new ArgumentNullException(nameof(setup));
             _random = new Random(setup.Seed);
-            _maxLevel = setup.GetInt("maxLevel", 6, 1, 6);
+            _maxLevel = setup.GetInt("maxLevel", LevelCount, 1, LevelCount);
             // Content levels cannot exceed what the maker offers, even if the setup asks for more.
             _contentLevels = setup.GetInt("contentLevels", _maker.Levels, 1, _maker.Levels);
             ResetGame();

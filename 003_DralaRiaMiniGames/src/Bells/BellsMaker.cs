@@ -32,7 +32,7 @@ public sealed class BellsMaker
         // Out-of-range levels are clamped to 1–8.
         level = Math.Max(1, Math.Min(Levels, level));
         var row = level - 1;
-        var rnd = new BellsRound();
+        var round = new BellsRound();
 
         var note = 57 + random.Next(8);
         var notes = new List<int>();
@@ -47,15 +47,15 @@ public sealed class BellsMaker
         // are at least three, some order always differs.
         do
         {
-            rnd.Notes = new List<int>(notes);
-            for (var i = rnd.Notes.Count - 1; i > 0; i--)
+            round.Notes = new List<int>(notes);
+            for (var i = round.Notes.Count - 1; i > 0; i--)
             {
                 // Fisher–Yates: each swap partner is drawn from positions up to i, giving every
                 // order the same chance.
                 var j = random.Next(i + 1);
-                (rnd.Notes[i], rnd.Notes[j]) = (rnd.Notes[j], rnd.Notes[i]);
+                (round.Notes[i], round.Notes[j]) = (round.Notes[j], round.Notes[i]);
             }
-        } while (BellsGame.InOrder(rnd.Notes));
-        return rnd;
+        } while (BellsGame.InOrder(round.Notes));
+        return round;
     }
 }

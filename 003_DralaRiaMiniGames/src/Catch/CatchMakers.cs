@@ -119,23 +119,23 @@ namespace DralaRia.MiniGames.Catch
                 case 0:
                     // "a + b" needs both parts to be at least 1, so the value must be at least 2.
                     if (value < 2) return null;
-                    int a1 = random.Next(1, value); return a1 + " + " + (value - a1);
+                    int part = random.Next(1, value); return part + " + " + (value - part);
                 case 1:
-                    int k1 = random.Next(1, level <= 4 ? 10 : 30);
-                    return (value + k1) + " − " + k1;
+                    int taken = random.Next(1, level <= 4 ? 10 : 30);
+                    return (value + taken) + " − " + taken;
                 case 2:
                     var divisors = new List<int>();
                     // This keeps only factor pairs where both factors lie in 2..12. For example,
                     // 24 gives 2×12, 3×8, 4×6, 6×4, 8×3 and 12×2.
                     for (int d = 2; d <= 12; d++) if (value % d == 0 && value / d >= 2 && value / d <= 12) divisors.Add(d);
                     if (divisors.Count == 0) return null;
-                    int d2 = divisors[random.Next(divisors.Count)];
-                    return d2 + " × " + (value / d2);
+                    int factor = divisors[random.Next(divisors.Count)];
+                    return factor + " × " + (value / factor);
                 case 3:
-                    int d3 = random.Next(2, 10);
+                    int divisor = random.Next(2, 10);
                     // The dividend is capped at 144 (12 × 12), so every division undoes a
                     // times-table fact.
-                    return value * d3 <= 144 ? (value * d3) + " ÷ " + d3 : null;
+                    return value * divisor <= 144 ? (value * divisor) + " ÷ " + divisor : null;
                 default:
                     if (random.Next(2) == 0)
                     {
@@ -147,8 +147,8 @@ namespace DralaRia.MiniGames.Catch
                     }
                     // The first term is drawn below value + b, so both added terms are at least 1
                     // before b is taken away.
-                    int b = random.Next(2, 20), cc = random.Next(1, value + b);
-                    return cc + " + " + (value + b - cc) + " − " + b;
+                    int b = random.Next(2, 20), first = random.Next(1, value + b);
+                    return first + " + " + (value + b - first) + " − " + b;
             }
         }
     }
@@ -448,37 +448,37 @@ namespace DralaRia.MiniGames.Catch
             level = Math.Max(1, Math.Min(Levels, level));
             int wanted = Counts[level - 1];
 
-            // tB is the top and tT the bottom of the asked fraction. A sign of 0 asks for equal, 1
-            // for more and −1 for less.
-            int tB; int tT; int sign; int horizon;
+            // askedTop is the top and askedBottom the bottom of the asked fraction. A sign of 0 asks
+            // for equal, 1 for more and −1 for less.
+            int askedTop; int askedBottom; int sign; int horizon;
             switch (level)
             {
-                case 1: tB = 1; tT = 2; sign = 0; horizon = 10; break;
-                case 2: tB = 1; tT = random.Next(3, 5); sign = 0; horizon = 16; break;
-                case 3: var r3 = random.Next(0, 3); tB = r3 == 0 ? 2 : r3 == 1 ? 3 : 1; tT = r3 == 0 ? 3 : r3 == 1 ? 4 : 5; sign = 0; horizon = 20; break;
-                case 4: tB = 1; tT = 2; sign = 1; horizon = 8; break;
-                case 5: tB = 1; tT = 2; sign = -1; horizon = 10; break;
+                case 1: askedTop = 1; askedBottom = 2; sign = 0; horizon = 10; break;
+                case 2: askedTop = 1; askedBottom = random.Next(3, 5); sign = 0; horizon = 16; break;
+                case 3: var r3 = random.Next(0, 3); askedTop = r3 == 0 ? 2 : r3 == 1 ? 3 : 1; askedBottom = r3 == 0 ? 3 : r3 == 1 ? 4 : 5; sign = 0; horizon = 20; break;
+                case 4: askedTop = 1; askedBottom = 2; sign = 1; horizon = 8; break;
+                case 5: askedTop = 1; askedBottom = 2; sign = -1; horizon = 10; break;
                 // Level 6 compares with the whole 1 (1/1), so tops run up to twice the bottom, and
                 // whole-number fractions such as 4/2 stay in.
-                case 6: tB = 1; tT = 1; sign = random.Next(2) == 0 ? 1 : -1; horizon = 9; break;
-                case 7: var r7 = random.Next(0, 4); tB = r7 == 0 ? 2 : r7 == 1 ? 4 : r7 == 2 ? 6 : 3; tT = r7 == 0 ? 4 : r7 == 1 ? 6 : r7 == 2 ? 8 : 9; sign = 0; horizon = 24; break;
-                case 8: var r8 = random.Next(0, 5); tB = r8 == 0 ? 6 : r8 == 1 ? 8 : r8 == 2 ? 9 : r8 == 3 ? 4 : 10; tT = r8 == 0 ? 9 : r8 == 1 ? 12 : r8 == 2 ? 12 : r8 == 3 ? 10 : 15; sign = 0; horizon = 30; break;
-                case 9: tB = 2; tT = 3; sign = random.Next(2) == 0 ? 1 : -1; horizon = 12; break;
-                default: tB = 3; tT = 4; sign = random.Next(2) == 0 ? 1 : -1; horizon = 16; break;
+                case 6: askedTop = 1; askedBottom = 1; sign = random.Next(2) == 0 ? 1 : -1; horizon = 9; break;
+                case 7: var r7 = random.Next(0, 4); askedTop = r7 == 0 ? 2 : r7 == 1 ? 4 : r7 == 2 ? 6 : 3; askedBottom = r7 == 0 ? 4 : r7 == 1 ? 6 : r7 == 2 ? 8 : 9; sign = 0; horizon = 24; break;
+                case 8: var r8 = random.Next(0, 5); askedTop = r8 == 0 ? 6 : r8 == 1 ? 8 : r8 == 2 ? 9 : r8 == 3 ? 4 : 10; askedBottom = r8 == 0 ? 9 : r8 == 1 ? 12 : r8 == 2 ? 12 : r8 == 3 ? 10 : 15; sign = 0; horizon = 30; break;
+                case 9: askedTop = 2; askedBottom = 3; sign = random.Next(2) == 0 ? 1 : -1; horizon = 12; break;
+                default: askedTop = 3; askedBottom = 4; sign = random.Next(2) == 0 ? 1 : -1; horizon = 16; break;
             }
 
             // A bottom of 1 is shown as a plain number.
-            string fraction = tT == 1 ? Shoal.Write(tB) : Write(tB, tT);
+            string fraction = askedBottom == 1 ? Shoal.Write(askedTop) : Write(askedTop, askedBottom);
 
             var right = new List<string>();
             var wrong = new List<string>();
             for (int bottom = 2; bottom <= horizon; bottom++)
                 for (int top = 1; top <= (level == 6 ? 2 * bottom : bottom) && top <= horizon + 6; top++)
                 {
-                    if (top == tB && bottom == tT) continue;
+                    if (top == askedTop && bottom == askedBottom) continue;
                     int picture = top % bottom;
                     if (picture == 0 && level != 6) continue;
-                    int order = Compare(top, bottom, tB, tT);
+                    int order = Compare(top, bottom, askedTop, askedBottom);
                     bool isRight = sign == 0 ? order == 0 : order == sign;
                     // In more or less rounds an equal fraction would be neither good nor wrong, so
                     // it is left out.
@@ -491,13 +491,13 @@ namespace DralaRia.MiniGames.Catch
                 // Fractions like the given one, for the mistakes: share the wrong ones between
                 // those and the plain mistakes, so the child is not beaten by one trick.
                 var like = new List<string>();
-                for (int k = 1; k * tT <= horizon; k++)
+                for (int k = 1; k * askedBottom <= horizon; k++)
                     foreach (int moved in new[] { -1, 1 })
                     {
                         // These are near misses one step off an equal form. For 1/2 with k = 3
                         // they are 2/6 and 4/6.
-                        int top = k * tB + moved; int bottom = k * tT;
-                        if (top >= 1 && top < bottom && Compare(top, bottom, tB, tT) != 0 && (top != tB || bottom != tT))
+                        int top = k * askedTop + moved; int bottom = k * askedBottom;
+                        if (top >= 1 && top < bottom && Compare(top, bottom, askedTop, askedBottom) != 0 && (top != askedTop || bottom != askedBottom))
                             like.Add(Write(top, bottom));
                     }
                 // About half of the wrong places come from near misses. For wanted 6 that is 3.

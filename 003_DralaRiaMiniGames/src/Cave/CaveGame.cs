@@ -179,7 +179,7 @@ namespace DralaRia.MiniGames.Cave
         public bool Move(int dx, int dy)
         {
             _goal = -1;
-            return Step_(dx, dy);
+            return TakeStep(dx, dy);
         }
 
         public void WalkTo(int square)
@@ -201,7 +201,7 @@ namespace DralaRia.MiniGames.Cave
         /// <summary>True once the party has moved since it was last put at the start; the dragon stands until then.</summary>
         public bool Moved { get { return _moved; } }
 
-        private bool Step_(int dx, int dy)
+        private bool TakeStep(int dx, int dy)
         {
             if (State != MiniGameState.Playing || Current != Step.Walking) return false;
             // A diagonal press keeps only its sideways part, so the party moves one square and
@@ -249,7 +249,7 @@ namespace DralaRia.MiniGames.Cave
                             // A step that fails, or one that ended in a catch (Caught went up and
                             // the party is back at the start), ends the walk, since the path it
                             // was following no longer holds.
-                            if (direct < 0 || !Step_(direct % Columns - X, direct / Columns - Y) || Caught != before) _goal = -1;
+                            if (direct < 0 || !TakeStep(direct % Columns - X, direct / Columns - Y) || Caught != before) _goal = -1;
                             else if (X + Y * Columns == _goal) _goal = -1;
                         }
                     }
@@ -267,11 +267,11 @@ namespace DralaRia.MiniGames.Cave
                 case Step.Wrong:
                     // A wrong step waits for EndAnswerPause to set the timer to zero; this case
                     // never counts it down by itself.
-                    if (_timer <= 0) Next_();
+                    if (_timer <= 0) Next();
                     break;
                 case Step.Right:
                     _timer -= seconds;
-                    if (_timer <= 0) Next_();
+                    if (_timer <= 0) Next();
                     break;
             }
         }
@@ -382,7 +382,7 @@ namespace DralaRia.MiniGames.Cave
             _timer = right ? RightPause : 1;
         }
 
-        private void Next_()
+        private void Next()
         {
             if (_finder.IsDone) { Finish(_finder.Correct >= _passCorrect); return; }
             NewRound(); Current = Step.Walking;

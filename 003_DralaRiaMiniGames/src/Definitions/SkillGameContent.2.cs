@@ -237,8 +237,8 @@ namespace DralaRia.MiniGames.Definitions
             for (var level = 1; level <= 3; level++)
             {
                 var shareable = ShareItems.FindAll(i => i.Level == level && i.Yes).Count;
-                var private_ = ShareItems.FindAll(i => i.Level == level && !i.Yes).Count;
-                Need(shareable >= 8 && private_ >= 8, $"eight things to share and eight not to at level {level}");
+                var notShareable = ShareItems.FindAll(i => i.Level == level && !i.Yes).Count;
+                Need(shareable >= 8 && notShareable >= 8, $"eight things to share and eight not to at level {level}");
             }
             foreach (var group in FoodGroups)
                 Need(Foods.FindAll(f => f.Group == group).Count >= 5, $"five foods of the group {group}");

@@ -379,18 +379,18 @@ public sealed class FlowGame : IMiniGame, IStepRun, IAnswerPause, IExplainsMista
         // at the goal dot, or at the first occupied square.
         for (int cx = ex + dx, cy = ey + dy; ; cx += dx, cy += dy)
         {
-            var square2 = cy * Size + cx;
-            if (square2 == target)
+            var next = cy * Size + cx;
+            if (next == target)
             {
-                run.Add(square2);  // reaching the other dot ends the run
+                run.Add(next);  // reaching the other dot ends the run
                 break;
             }
 
-            if (DotAt(square2) >= 0 || PathAt(square2) >= 0)
+            if (DotAt(next) >= 0 || PathAt(next) >= 0)
                 return false;  // blocked by a dot or any coloured path
 
-            run.Add(square2);
-            if (square2 == square)
+            run.Add(next);
+            if (next == square)
                 break;  // stop on the square that was tapped
         }
 

@@ -134,7 +134,7 @@ namespace DralaRia.MiniGames.Games
         /// taller every four levels up to 8 rows, gets one more pipe per level, and its
         /// random chance rises with the level up to 0.7.
         /// </summary>
-        public static (int width, int height, int pipes, double pDisc) Shape(int level)
+        public static (int width, int height, int pipes, double detour) Shape(int level)
         {
             // Out-of-range levels are clamped first, so level 0 builds like level 1 and level 99
             // like level 60. Level 1 gives a 3 by 3 board with 3 pipes and a 0.2 chance. Level 60

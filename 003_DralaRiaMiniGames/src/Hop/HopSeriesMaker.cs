@@ -91,7 +91,7 @@ namespace DralaRia.MiniGames.Hop
             }
         }
 
-        private static string W(long n) { return n.ToString(CultureInfo.InvariantCulture); }
+        private static string Text(long n) { return n.ToString(CultureInfo.InvariantCulture); }
 
         /// <summary>
         /// Steps are used in turn: term i adds steps[(i - 1) % steps.Length]. Explanations are kept
@@ -115,12 +115,12 @@ namespace DralaRia.MiniGames.Hop
                         why[i - shown] = "q.why.what_next.turns";
                         // For the turns rule, the step just taken is passed first and steps[i %
                         // 2], the other step, second.
-                        args[i - shown] = new[] { W(step), W(steps[i % 2]), W(t[i - 1]), W(t[i]) };
+                        args[i - shown] = new[] { Text(step), Text(steps[i % 2]), Text(t[i - 1]), Text(t[i]) };
                     }
                     else
                     {
                         why[i - shown] = step > 0 ? "q.why.what_next.add" : "q.why.what_next.sub";
-                        args[i - shown] = new[] { W(Math.Abs(step)), W(t[i - 1]), W(t[i]) };
+                        args[i - shown] = new[] { Text(Math.Abs(step)), Text(t[i - 1]), Text(t[i]) };
                     }
                 }
             }
@@ -142,8 +142,8 @@ namespace DralaRia.MiniGames.Hop
                     // ×2 has a word for what it asks (doubling), so only other factors are passed along
                     why[i - shown] = by == 2 ? "q.why.what_next.double" : "q.why.what_next.mul";
                     args[i - shown] = by == 2
-                        ? new[] { W(t[i - 1]), W(t[i]) }
-                        : new[] { W(by), W(t[i - 1]), W(t[i]) };
+                        ? new[] { Text(t[i - 1]), Text(t[i]) }
+                        : new[] { Text(by), Text(t[i - 1]), Text(t[i]) };
                 }
             }
             return new HopSeries { Terms = t, Shown = shown, WhyKeys = why, WhyArgs = args };
@@ -168,7 +168,7 @@ namespace DralaRia.MiniGames.Hop
                     why[i - shown] = "q.why.what_next.grow";
                     // The first three steps are spelled out so the explanation can show the growth
                     // before the step in question.
-                    args[i - shown] = new[] { W(grow), W(first), W(first + grow), W(first + 2 * grow), W(step), W(t[i - 1]), W(t[i]) };
+                    args[i - shown] = new[] { Text(grow), Text(first), Text(first + grow), Text(first + 2 * grow), Text(step), Text(t[i - 1]), Text(t[i]) };
                 }
             }
             return new HopSeries { Terms = t, Shown = shown, WhyKeys = why, WhyArgs = args };
@@ -188,7 +188,7 @@ namespace DralaRia.MiniGames.Hop
                 if (i >= shown)
                 {
                     why[i - shown] = "q.why.what_next.squares";
-                    args[i - shown] = new[] { W(k), W(k * k) };
+                    args[i - shown] = new[] { Text(k), Text(k * k) };
                 }
             }
             return new HopSeries { Terms = t, Shown = shown, WhyKeys = why, WhyArgs = args };
@@ -209,7 +209,7 @@ namespace DralaRia.MiniGames.Hop
                 if (i >= shown)
                 {
                     why[i - shown] = "q.why.what_next.two";
-                    args[i - shown] = new[] { W(t[i - 2]), W(t[i - 1]), W(t[i]) };
+                    args[i - shown] = new[] { Text(t[i - 2]), Text(t[i - 1]), Text(t[i]) };
                 }
             }
             return new HopSeries { Terms = t, Shown = shown, WhyKeys = why, WhyArgs = args };

@@ -166,10 +166,10 @@ namespace DralaRia.MiniGames.Jug
                         ways[v] = way;
                     }
 
-                for (int from2 = -1; from2 < caps.Length; from2++)
+                for (int source = -1; source < caps.Length; source++)
                     for (int to = -1; to < caps.Length; to++)
                     {
-                        var next = Move(caps, state, from2, to);
+                        var next = Move(caps, state, source, to);
                         if (next == null) continue;
                         string key = Key(next);
                         // A state already seen was reached in as few pours or fewer, so it is not

@@ -220,8 +220,8 @@ public sealed class LandGame : IMiniGame, IStepRun, IAnswerPause, IExplainsMista
         // reached and the round is still on.
         if ((dx != 0 || dy != 0) &&
             (Math.Abs(dx) >= Math.Abs(dy)
-                ? Step_(Math.Sign(dx), 0) || dy != 0 && Step_(0, Math.Sign(dy))
-                : Step_(0, Math.Sign(dy)) || dx != 0 && Step_(Math.Sign(dx), 0)) &&
+                ? TakeStep(Math.Sign(dx), 0) || dy != 0 && TakeStep(0, Math.Sign(dy))
+                : TakeStep(0, Math.Sign(dy)) || dx != 0 && TakeStep(Math.Sign(dx), 0)) &&
             Lost == lost && (X != _goalX || Y != _goalY) && Current == Step.Walking)
         {
             return;
@@ -233,10 +233,10 @@ public sealed class LandGame : IMiniGame, IStepRun, IAnswerPause, IExplainsMista
     public bool Move(int dx, int dy)
     {
         StopWalk(); // A key takes over from a walk.
-        return Step_(dx, dy);
+        return TakeStep(dx, dy);
     }
 
-    private bool Step_(int dx, int dy)
+    private bool TakeStep(int dx, int dy)
     {
         if (State != MiniGameState.Playing || Current != Step.Walking)
         {
@@ -342,7 +342,7 @@ public sealed class LandGame : IMiniGame, IStepRun, IAnswerPause, IExplainsMista
                 _timer -= seconds;
                 if (_timer <= 0)
                 {
-                    Next_();
+                    Next();
                 }
 
                 break;
@@ -351,7 +351,7 @@ public sealed class LandGame : IMiniGame, IStepRun, IAnswerPause, IExplainsMista
                 // since the timer is not counted down here.
                 if (_timer <= 0)
                 {
-                    Next_();
+                    Next();
                 }
 
                 break;
@@ -483,7 +483,7 @@ public sealed class LandGame : IMiniGame, IStepRun, IAnswerPause, IExplainsMista
         _timer = right ? RightPause : 1.0;
     }
 
-    private void Next_()
+    private void Next()
     {
         if (_finder!.IsDone)
         {

@@ -17,7 +17,7 @@ namespace DralaRia.MiniGames.Link
 
         // Opposite pairs. The third number is the family: 1 for a primary and its opposite, 3 for the colours
         // between.
-        private static readonly (int Item1, int Item2, int Item3)[] Wheel =
+        private static readonly (int Color, int Opposite, int Family)[] Wheel =
         {
             (0xE53935, 0x43A047, 1), (0x1E63D6, 0xFB8C00, 1), (0xFDD835, 0x8E24AA, 1),
             (0xFFB300, 0x5E35B1, 3), (0xF4511E, 0x00897B, 3), (0xC2185B, 0xC0CA33, 3)
@@ -31,7 +31,7 @@ namespace DralaRia.MiniGames.Link
             level = Math.Max(1, Math.Min(Levels, level));
             // Levels one and two use the primaries' family, level three the between family, and
             // four and five all six pairs.
-            var parts = Wheel.Where(p => level <= 2 ? p.Item3 == 1 : level == 3 ? p.Item3 == 3 : true)
+            var parts = Wheel.Where(p => level <= 2 ? p.Family == 1 : level == 3 ? p.Family == 3 : true)
                              .ToList();
             LinkRound.Mix(parts, random);
             // How many pairs the round deals.

@@ -120,9 +120,9 @@ namespace DralaRia.MiniGames.Maze {
         }
 
         public MiniGameScore GetScore() {
-            int viewed = _finder.Step, limit = _finder.Correct;
-            return new MiniGameScore(viewed == 0 ? 0 : (double)limit / viewed,
-                viewed - limit, 0, 0, null, viewed > 0 ? _finder.LimitShare : -1);
+            int viewed = _finder.Step, correct = _finder.Correct;
+            return new MiniGameScore(viewed == 0 ? 0 : (double)correct / viewed,
+                viewed - correct, 0, 0, null, viewed > 0 ? _finder.LimitShare : -1);
         }
 
         void Record(bool right) {

@@ -205,11 +205,11 @@ namespace DralaRia.MiniGames.Melody {
         }
 
         public MiniGameScore GetScore() {
-            int viewed = _finder.Step, limit = _finder.Correct;
+            int viewed = _finder.Step, correct = _finder.Correct;
             // Share right, number wrong, and the finder's limit share, or -1 when no step has been
             // answered.
-            return new MiniGameScore(viewed == 0 ? 0 : (double)limit / viewed,
-                viewed - limit, 0, 0, null, viewed > 0 ? _finder.LimitShare : -1);
+            return new MiniGameScore(viewed == 0 ? 0 : (double)correct / viewed,
+                viewed - correct, 0, 0, null, viewed > 0 ? _finder.LimitShare : -1);
         }
 
         void Due(double at, int note) {

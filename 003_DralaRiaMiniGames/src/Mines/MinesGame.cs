@@ -114,9 +114,9 @@ namespace DralaRia.MiniGames.Mines
             }
         }
 
-        public static int SizeOf(int level) => Sizes[Math.Max(1, Math.Min(8, level)) - 1];
+        public static int SizeOf(int level) => Sizes[Math.Max(1, Math.Min(Levels, level)) - 1];
 
-        public static int TrapsOf(int level) => TrapCounts[Math.Max(1, Math.Min(8, level)) - 1];
+        public static int TrapsOf(int level) => TrapCounts[Math.Max(1, Math.Min(Levels, level)) - 1];
 
         /// <summary>
         /// Up to eight neighbours, fewer at edges and corners: square 0 of a 4-grid has 1, 4 and 5.

@@ -174,9 +174,9 @@ namespace DralaRia.MiniGames.Nono
         /// <summary>
         /// Levels outside 1 to 8 are clamped, so level 0 gets size 4 and level 12 gets size 8.
         /// </summary>
-        public static int SizeOf(int level) => Sizes[Math.Max(1, Math.Min(8, level)) - 1];
+        public static int SizeOf(int level) => Sizes[Math.Max(1, Math.Min(Levels, level)) - 1];
 
-        public static int MistakesOf(int level) => MistakeLimits[Math.Max(1, Math.Min(8, level)) - 1];
+        public static int MistakesOf(int level) => MistakeLimits[Math.Max(1, Math.Min(Levels, level)) - 1];
 
         public static List<bool[]> DrawingsOf(int size)
         {

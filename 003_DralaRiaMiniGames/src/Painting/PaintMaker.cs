@@ -201,7 +201,7 @@ public sealed class PaintMaker
             order.Kind = warm ? PaintOrder.Sort.Warm : PaintOrder.Sort.Cool;
             order.WhyKey = warm ? "q.why.catch.warm" : "q.why.catch.cool";
         }
-        static bool Fliped(PaintOrder o) =>
+        static bool IsPlain(PaintOrder o) =>
                o.Kind == PaintOrder.Sort.Warm
             || o.Kind == PaintOrder.Sort.Cool;
         // Shuffled after filling, so the answer colours do not always sit first.
@@ -239,11 +239,11 @@ public sealed class PaintMaker
             for (int i = 0; i < round.Orders.Count; i++)
             {
                 if (Fit(round.Scene, i, IsWarmOrder(round.Orders[i]))) continue;
-                if (!Fliped(round.Orders[i]))
+                if (!IsPlain(round.Orders[i]))
                 {
                     int donor = -1;
                     for (int j = 0; j < round.Orders.Count && donor < 0; j++)
-                        if (j != i && Fliped(round.Orders[j]) && Fits[round.Scene][j] == '*')
+                        if (j != i && IsPlain(round.Orders[j]) && Fits[round.Scene][j] == '*')
                             donor = j;
                     // With no free plain order to swap with, the mix or opposite stays in a place
                     // that does not fit it.
@@ -257,16 +257,16 @@ public sealed class PaintMaker
 
             foreach (bool warm in new[] { true, false })
             {
-                if (round.Orders.Exists(o => Fliped(o) && IsWarmOrder(o) == warm)) continue;
+                if (round.Orders.Exists(o => IsPlain(o) && IsWarmOrder(o) == warm)) continue;
                 var free = new List<int>();
                 for (int i = 0; i < round.Orders.Count; i++)
-                    if (Fliped(round.Orders[i]) && Fits[round.Scene][i] == '*') free.Add(i);
+                    if (IsPlain(round.Orders[i]) && Fits[round.Scene][i] == '*') free.Add(i);
                 // A side is only given one more plain order when that leaves the other side with
                 // at least one: two free places, or one free place whose kind another plain order
                 // shares.
                 if (free.Count < 2
                     && !(free.Count == 1 && round.Orders.Exists(o =>
-                           o != round.Orders[free[0]] && Fliped(o) && o.Kind == round.Orders[free[0]].Kind)))
+                           o != round.Orders[free[0]] && IsPlain(o) && o.Kind == round.Orders[free[0]].Kind)))
                     continue;
                 Set(round.Orders[free[random.Next(free.Count)]], warm);
             }
@@ -286,14 +286,14 @@ public sealed class PaintMaker
         {
             int c = round.Palette[i];
             // Marked only now because the scene loop can change kinds.
-            bool its = order.Kind switch
+            bool answers = order.Kind switch
             {
                 PaintOrder.Sort.Warm => IsWarm(c),
                 PaintOrder.Sort.Cool => IsCool(c),
                 PaintOrder.Sort.Mix => c == Mixed(order.A, order.B),
                 _ => c == Opposite(order.A),
             };
-            if (its) order.Right.Add(i);
+            if (answers) order.Right.Add(i);
         }
 
         return round;

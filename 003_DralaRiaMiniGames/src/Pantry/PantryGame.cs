@@ -272,12 +272,12 @@ public sealed class PantryGame : IMiniGame, IStepRun, IAnswerPause, IExplainsMis
         if (height >= Rows && !Held.Same(At(column, Rows - 1))) return null;
 
         // The first shelf whose top jar the held one could join.
-        int written = -1;
+        int joinable = -1;
         // Only the lowest such shelf is kept; it becomes MissedColumn if this drop is a miss.
-        for (int w = 0; w < Columns && written < 0; w++)
-        { int t = Height(w); if (t > 0 && Held.Same(At(w, t - 1))) written = w; }
+        for (int w = 0; w < Columns && joinable < 0; w++)
+        { int t = Height(w); if (t > 0 && Held.Same(At(w, t - 1))) joinable = w; }
         // A miss: some shelf could have taken the jar, but this one does not.
-        bool missed = written >= 0 && (height == 0 || !Held.Same(At(column, height - 1)));
+        bool missed = joinable >= 0 && (height == 0 || !Held.Same(At(column, height - 1)));
 
         // The held jar joins every equal jar below it, doubling each time.
         bool joined = false;
@@ -322,7 +322,7 @@ public sealed class PantryGame : IMiniGame, IStepRun, IAnswerPause, IExplainsMis
         if (missed)
         {
             Misses++;
-            MissedColumn = written;
+            MissedColumn = joinable;
             SinceMiss = 0;
             // The step is lost right here; the full-shelf check is skipped.
             if (Misses >= MostMisses) { MissedOut = true; Record(false); return false; }
@@ -382,11 +382,11 @@ public sealed class PantryGame : IMiniGame, IStepRun, IAnswerPause, IExplainsMis
                 // EndAnswerPause.
                 if (_timer > 0) break;
 
-                Next_();
+                NextStep();
                 break;
             case Step.Right:
                 _timer -= seconds;
-                if (_timer <= 0) Next_();
+                if (_timer <= 0) NextStep();
                 break;
         }
     }
@@ -488,7 +488,7 @@ public sealed class PantryGame : IMiniGame, IStepRun, IAnswerPause, IExplainsMis
         _timer = correct ? RightPause : 1;
     }
 
-    void Next_()
+    void NextStep()
     {
         // After the finder's last step the run finishes, and it is passed by reaching the setup's
         // count of right steps.

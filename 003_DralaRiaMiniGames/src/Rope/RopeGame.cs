@@ -338,7 +338,7 @@ namespace DralaRia.MiniGames.Rope
                     // EndAnswerPause.
                     if (_timer <= 0)
                     {
-                        Next_();
+                        Next();
                     }
 
                     break;
@@ -347,7 +347,7 @@ namespace DralaRia.MiniGames.Rope
                     _timer -= seconds;
                     if (_timer <= 0)
                     {
-                        Next_();
+                        Next();
                     }
 
                     break;
@@ -420,10 +420,10 @@ namespace DralaRia.MiniGames.Rope
         {
             _finder.Record(right);
             Current = right ? Step.Right : Step.Wrong;
-            _timer = right ? 1.4 : 1.0;
+            _timer = right ? RightPause : 1.0;
         }
 
-        void Next_()
+        void Next()
         {
             if (_finder.IsDone)
             {

@@ -282,20 +282,20 @@ namespace DralaRia.MiniGames.Rope
             Hang(round, round.Keep, out length, out angle);
             
             // Mid-swing, so neither end of the search wins by position.
-            var turnw = 0.0;
+            var turnRate = 0.0;
             var quarter = 2 * Math.PI * Math.Sqrt(length / Gravity);
             // The random start lies between 12 % and 88 % of a period, away from the swing's still
             // ends.
             var steps = (int)(quarter * (0.12 + 0.76 * random.NextDouble()) / StepSeconds);
             for (var i = 0; i < steps; i++)
             {
-                Swing(ref angle, ref turnw, length);
+                Swing(ref angle, ref turnRate, length);
             }
             
             var x = round.NailX[round.Keep] + length * Math.Sin(angle);
             var y = round.NailY[round.Keep] + length * Math.Cos(angle);
-            var vx = length * turnw * Math.Cos(angle);
-            var vy = -length * turnw * Math.Sin(angle);
+            var vx = length * turnRate * Math.Cos(angle);
+            var vy = -length * turnRate * Math.Sin(angle);
             // A nearly vertical release flies too short to place a mouth usefully, so the try is
             // dropped.
             if (Math.Abs(vx) < 0.12)

@@ -56,7 +56,7 @@ namespace DralaRia.MiniGames.Runtime
         public int Answered { get; private set; }
 
         /// <summary>Steps in the whole challenge: four a stage.</summary>
-        public int Total => StageCount * 4;
+        public int Total => StageCount * StageSteps;
 
         /// <summary>Correct needed to win the place: three quarters, rounded up, taken over the whole
         /// rather than any single stage.</summary>

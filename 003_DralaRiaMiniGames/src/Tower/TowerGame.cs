@@ -195,11 +195,11 @@ public sealed class TowerGame : IMiniGame, IStepRun, IAnswerPause, IExplainsMist
                 if (_fall >= FallSeconds) Land();
                 break;
             case Step.Wrong:
-                if (_timer <= 0d) Next_();
+                if (_timer <= 0d) Next();
                 break;
             case Step.Right:
                 _timer -= seconds;
-                if (_timer <= 0d) Next_();
+                if (_timer <= 0d) Next();
                 break;
         }
     }
@@ -274,7 +274,7 @@ public sealed class TowerGame : IMiniGame, IStepRun, IAnswerPause, IExplainsMist
         _timer = right ? RightPause : 1d;
     }
 
-    private void Next_()
+    private void Next()
     {
         if (_finder.IsDone) { Finish(_finder.Correct >= _passCorrect); return; }
         NewRound();

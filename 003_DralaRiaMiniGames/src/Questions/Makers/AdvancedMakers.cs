@@ -210,12 +210,12 @@ namespace DralaRia.MiniGames.Questions.Makers {
             // Single letters (I, X, C, M, V, L, D) are explained as the number they stand for;
             // 5000 and above would fall through to the sum, but numbers stop at 3999.
             if (lead == 1 || (lead == 5 && base10 < 1000)) return question.Because("q.why.roman.letter", Roman(number), number);
-            var word2 = new List<string>();
-            var multiplied2 = new List<int>();
+            var addedLetters = new List<string>();
+            var addedValues = new List<int>();
             var left = lead;
-            if (left >= 5) { word2.Add(Roman(5 * base10)); multiplied2.Add(5 * base10); left -= 5; }
-            for (var i = 0; i < left; i++) { word2.Add(Roman(base10)); multiplied2.Add(base10); }
-            return question.Because("q.why.roman.add", Roman(number), string.Join(" + ", word2), string.Join(" + ", multiplied2), number);
+            if (left >= 5) { addedLetters.Add(Roman(5 * base10)); addedValues.Add(5 * base10); left -= 5; }
+            for (var i = 0; i < left; i++) { addedLetters.Add(Roman(base10)); addedValues.Add(base10); }
+            return question.Because("q.why.roman.add", Roman(number), string.Join(" + ", addedLetters), string.Join(" + ", addedValues), number);
         }
 
         private static int Lead(int part) {

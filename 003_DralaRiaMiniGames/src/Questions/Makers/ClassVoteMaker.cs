@@ -139,7 +139,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                         var firstIndex = ranked[0];
                         var secondIndex = ranked[1];
                         var scenario = new[] { ballots[firstIndex], ballots[secondIndex] };
-                        var lines2 = new List<Picture>();
+                        var moveLines = new List<Picture>();
                         // swap decides which of the top two receives the third-placed name's
                         // votes. The fourth-placed votes go to the other one.
                         var swap = random.Next(2);
@@ -147,14 +147,14 @@ namespace DralaRia.MiniGames.Questions.Makers
                         {
                             var to = loser == ranked[2] ? swap : 1 - swap;
                             scenario[to] += ballots[loser];
-                            lines2.Add(Facts.Line("q.vote.line.moves", choices[loser], to == 0 ? choices[firstIndex] : choices[secondIndex]));
+                            moveLines.Add(Facts.Line("q.vote.line.moves", choices[loser], to == 0 ? choices[firstIndex] : choices[secondIndex]));
                         }
                         if (scenario[0] == scenario[1]) continue;   // a tie has no winner — another count
                         // for the first twenty counts, favour a second round that changes the leader
                         if (group < 20 && scenario[0] > scenario[1] && random.Next(2) == 0) continue;
                         for (var i = 0; i < 4; i++) lines.Add(Facts.Line("q.vote.line.votes", choices[i], ballots[i].ToString()));
                         lines.Add(Facts.Line("q.vote.line.second_round"));
-                        lines.AddRange(lines2);
+                        lines.AddRange(moveLines);
                         var winner = scenario[0] > scenario[1] ? choices[firstIndex] : choices[secondIndex];
                         var leaned = new[] { 0, 0 };
                         leaned[swap] = ballots[ranked[2]];

@@ -62,10 +62,10 @@ public sealed class CompareMaker : QuestionMaker
                     text = Ask.Number(hundredths, 100);
                     break;
                 case 6:
-                    int f = Ask.Between(random, 1, 9), g2 = Ask.Between(random, 1, 9);
+                    int first = Ask.Between(random, 1, 9), second = Ask.Between(random, 1, 9);
                     bool multiply = random.Next(2) == 0;
-                    value = multiply ? f * g2 : f + g2;
-                    text = f + (multiply ? " × " : " + ") + g2;
+                    value = multiply ? first * second : first + second;
+                    text = first + (multiply ? " × " : " + ") + second;
                     break;
                 case 7:
                     value = Ask.Between(random, -20, 20);
@@ -86,9 +86,9 @@ public sealed class CompareMaker : QuestionMaker
                     text = changed.ToString();
                     break;
                 case 10:
-                    int t4 = Ask.Between(random, 11, 29), f4 = Ask.Between(random, 3, 9);
-                    value = t4 * f4;
-                    text = $"{t4} × {f4}";
+                    int twoDigit = Ask.Between(random, 11, 29), oneDigit = Ask.Between(random, 3, 9);
+                    value = twoDigit * oneDigit;
+                    text = $"{twoDigit} × {oneDigit}";
                     break;
                 case 11:
                     int den = Ask.Between(random, 5, 20), num = Ask.Between(random, 1, den - 1);

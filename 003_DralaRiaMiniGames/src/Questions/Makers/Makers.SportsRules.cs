@@ -202,35 +202,35 @@ public sealed class RhythmMovesMaker : QuestionMaker {
                 var per = unit.FindAll(m => m == move).Count;
                 var lines = new List<Picture> { Facts.Line("q.move.line.seq", string.Join(" · ", unit)) };
                 int repeats;
-                int bpm = 0, spb = 0;
+                int bpm = 0, seconds = 0;
                 if (level == 3) {
                     repeats = Ask.Between(random, 3, 8);
                     lines.Add(Facts.Line("q.move.line.repeat", repeats.ToString()));
                 } else {
                     do {
                         bpm = Ask.Pick(new[] { 90, 120 }, random);
-                        spb = Ask.Pick(new[] { 40, 60, 80 }, random);
-                    } while (bpm * spb / 120 % unit.Count != 0);
-                    repeats = (bpm * spb / 120) / unit.Count;
+                        seconds = Ask.Pick(new[] { 40, 60, 80 }, random);
+                    } while (bpm * seconds / 120 % unit.Count != 0);
+                    repeats = (bpm * seconds / 120) / unit.Count;
                     lines.Add(Facts.Line("q.move.line.series"));
-                    lines.Add(Facts.Line("q.move.line.tempo", bpm.ToString(), spb.ToString()));
+                    lines.Add(Facts.Line("q.move.line.tempo", bpm.ToString(), seconds.ToString()));
                 }
                 // The answer is the number of whole units times the occurrences of the move in one
                 // unit. With 10 units and 2 per unit, the answer is 20.
                 var answer = repeats * per;
                 var q = new Question { PromptKey = "q.move.ask.count", PromptArgs = new[] { move }, Picture = Facts.Of(lines), TimeLimit = level == 7 ? 40 : 0 };
                 if (level == 3) q.Because("q.why.move_rhythm.count", move, per, repeats, answer);
-                else q.Because("q.why.move_rhythm.count_song", bpm, spb, bpm * spb / 60, bpm * spb / 120, unit.Count, repeats, move, per, answer);
+                else q.Because("q.why.move_rhythm.count_song", bpm, seconds, bpm * seconds / 60, bpm * seconds / 120, unit.Count, repeats, move, per, answer);
                 return Ask.WithNumbers(q, answer, new[] { repeats, repeats * unit.Count, answer + per, answer - per }, 4, random);
             }
             case 4: {
                 var bpm = Ask.Pick(new[] { 90, 120 }, random);
-                var spb = Ask.Pick(new[] { 20, 30, 40, 50 }, random);
+                var seconds = Ask.Pick(new[] { 20, 30, 40, 50 }, random);
                 // Beats are bpm times seconds over 60. Every listed pair divides evenly, for
                 // example 90 × 50 / 60 = 75.
-                var answer = bpm * spb / 60;
-                var lines = new List<Picture> { Facts.Line("q.move.line.beat"), Facts.Line("q.move.line.tempo", bpm.ToString(), spb.ToString()) };
-                return Ask.WithNumbers(new Question { PromptKey = "q.move.ask.moves", Picture = Facts.Of(lines) }.Because("q.why.move_rhythm.beats", bpm, spb, answer), answer, new[] { bpm, answer * 2, answer / 2, answer + 10 }, 4, random);
+                var answer = bpm * seconds / 60;
+                var lines = new List<Picture> { Facts.Line("q.move.line.beat"), Facts.Line("q.move.line.tempo", bpm.ToString(), seconds.ToString()) };
+                return Ask.WithNumbers(new Question { PromptKey = "q.move.ask.moves", Picture = Facts.Of(lines) }.Because("q.why.move_rhythm.beats", bpm, seconds, answer), answer, new[] { bpm, answer * 2, answer / 2, answer + 10 }, 4, random);
             }
             default: {
                 var size = level == 6 ? 5 : 7;

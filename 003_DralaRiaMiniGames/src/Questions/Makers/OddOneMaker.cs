@@ -166,7 +166,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                 }
 
                 int other = int.Parse(options[odd == 0 ? 1 : 0]);
-                int root0 = (int)Math.Round(Math.Sqrt(other));
+                int otherRoot = (int)Math.Round(Math.Sqrt(other));
                 // Taking the square root as a double can round wrong, so both loops adjust it to
                 // the largest root whose square is at most target.
                 int below = (int)Math.Sqrt(target);
@@ -181,12 +181,12 @@ namespace DralaRia.MiniGames.Questions.Makers
                     below++;
                 }
 
-                return question.Because("q.why.odd_one.square", root0, other, target, below, below * below, below + 1, (below + 1) * (below + 1));
+                return question.Because("q.why.odd_one.square", otherRoot, other, target, below, below * below, below + 1, (below + 1) * (below + 1));
             }
 
             // The divisor the other numbers share: 2 on level 5, a small one
             // on 6 and 7, a larger one on 10.
-            int divisor1 = level == 7 ? Ask.Pick(new int[] { 4, 6, 7, 9 }, random)
+            int shared = level == 7 ? Ask.Pick(new int[] { 4, 6, 7, 9 }, random)
                 : level == 6 ? Ask.Pick(new int[] { 3, 5, 10 }, random)
                 : level == 5 ? 2
                 : Ask.Pick(new int[] { 11, 12, 13, 15, 17 }, random);
@@ -198,12 +198,12 @@ namespace DralaRia.MiniGames.Questions.Makers
                 // On levels 5 and 6 the odd one is taken from 1 to 60; on later levels it stays
                 // within the range of the multiples.
                 int number = k == odd
-                    ? Ask.Between(random, 1, level <= 6 ? 60 : divisor1 * span)
-                    : divisor1 * Ask.Between(random, 1, span);
+                    ? Ask.Between(random, 1, level <= 6 ? 60 : shared * span)
+                    : shared * Ask.Between(random, 1, span);
 
                 // The odd number is redrawn until it is not a multiple, and any repeat is redrawn
                 // as well.
-                if ((k != odd || number % divisor1 != 0) && used.Add(number))
+                if ((k != odd || number % shared != 0) && used.Add(number))
                 {
                     options.Add(number.ToString());
                 }
@@ -213,7 +213,7 @@ namespace DralaRia.MiniGames.Questions.Makers
                 }
             }
 
-            Question odd1 = new Question
+            Question multiplesQuestion = new Question
             {
                 PromptKey = "q.odd_one.numbers",
                 Options = options,
@@ -222,18 +222,18 @@ namespace DralaRia.MiniGames.Questions.Makers
                 TimeLimit = level <= 6 ? 0 : level == 7 ? 15 : 8
             };
 
-            int target1 = int.Parse(options[odd]);
+            int oddNumber = int.Parse(options[odd]);
 
-            if (divisor1 == 2)
+            if (shared == 2)
             {
-                return odd1.Because("q.why.odd_one.even", target1, target1 / 2);
+                return multiplesQuestion.Because("q.why.odd_one.even", oddNumber, oddNumber / 2);
             }
 
             // Explained with one number that shares the divisor and the odd
             // one's remainder.
-            int other2 = int.Parse(options[odd == 0 ? 1 : 0]);
+            int multiple = int.Parse(options[odd == 0 ? 1 : 0]);
 
-            return odd1.Because("q.why.odd_one.multiple", divisor1, other2 / divisor1, other2, target1, target1 / divisor1, target1 % divisor1);
+            return multiplesQuestion.Because("q.why.odd_one.multiple", shared, multiple / shared, multiple, oddNumber, oddNumber / shared, oddNumber % shared);
         }
     }
 }

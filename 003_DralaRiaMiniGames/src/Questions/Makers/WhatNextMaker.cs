@@ -230,12 +230,12 @@ public sealed class WhatNextMaker : QuestionMaker
         foreach (int n in numbers) shown.Add(n == int.MinValue ? "?" : n.ToString());
 
         // Close misses: the last step added on again, and numbers next to the answer.
-        int step2 = numbers[last - 1] - numbers[last - 2];
+        int lastStep = numbers[last - 1] - numbers[last - 2];
 
         // Up to level 8 there is no clock; from 9 up the answer is picked against a shrinking clock.
         return Ask.WithNumbers(new Question { PromptKey = "q.what_next.ask", Picture = Picture.TextOf(string.Join(", ", shown)), TimeLimit = level <= 8 ? 0 : 30 - 4 * (level - 9), ChooseOnly = level > 8 }
                 .Because("q.why.what_next." + why, args),
-            answer, new[] { numbers[last - 1] + step2, answer + 1, answer - 1, answer + step2, numbers[last - 1] + 1 }, 4, random);
+            answer, new[] { numbers[last - 1] + lastStep, answer + 1, answer - 1, answer + lastStep, numbers[last - 1] + 1 }, 4, random);
     }
 
     private static object[] Rule(string why, List<int> s, int x, int y)
@@ -262,9 +262,9 @@ public sealed class WhatNextMaker : QuestionMaker
             case "add_mul": return new object[] { x, y, before, last };
             default: // cubes
                 // The root of the last cube: for 7 numbers it is root + 6.
-                int base0 = x + n - 1;
+                int lastRoot = x + n - 1;
 
-                return new object[] { x, s[0], base0, last };
+                return new object[] { x, s[0], lastRoot, last };
         }
     }
 }
