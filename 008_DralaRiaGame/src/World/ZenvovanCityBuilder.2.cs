@@ -14,60 +14,60 @@ namespace DralaRia.Game.World
         {
             // Start a few units inside the coast, facing the city, so the first planks sit on land
             // and the jetty runs out over the water toward the city.
-            Vector3 vector = island.Shape.PointAt(island.Centre + island.ToCity, island.Coast - 3f);
-            Vector3 end = vector + island.ToCity * 22f;
+            Vector3 start = island.Shape.PointAt(island.Centre + island.ToCity, island.Coast - 3f);
+            Vector3 end = start + island.ToCity * JettyLength;
             Quaternion rotation = Quaternion.LookRotation(island.ToCity, Vector3.up);
-            Transform transform = Shapes.Group("Jetty", island.Root, vector, rotation).transform;
-            Material material = this._palette.Get(GreyboxPalette.Wood);
-            Material material2 = this._palette.Get(new Color(0.45f, 0.3f, 0.18f));
-            float num = (end - vector).magnitude;
+            Transform jetty = Shapes.Group("Jetty", island.Root, start, rotation).transform;
+            Material wood = this._palette.Get(GreyboxPalette.Wood);
+            Material darkWood = this._palette.Get(new Color(0.45f, 0.3f, 0.18f));
+            float length = (end - start).magnitude;
             // One 1.9-long plank every 2 units leaves a 0.1 gap; the last plank can overhang the
             // end by up to 1 unit.
-            for (float num2 = 0f; num2 < num; num2 += 2f)
+            for (float plankAt = 0f; plankAt < length; plankAt += 2f)
             {
-                Shapes.Bevel("Plank", transform, new Vector3(0f, 0.45f, num2 + 1f), new Vector3(3.2f, 0.18f, 1.9f), 0.04f, material);
+                Shapes.Bevel("Plank", jetty, new Vector3(0f, JettyDeckY, plankAt + 1f), new Vector3(3.2f, 0.18f, 1.9f), 0.04f, wood);
             }
             // Posts go in pairs every 4 units starting at 2, so a 22-long jetty gets posts at 2,
             // 6, 10, 14, 18 and 22.
-            for (float num3 = 2f; num3 <= num; num3 += 4f)
+            for (float postAt = 2f; postAt <= length; postAt += 4f)
             {
-                for (int num4 = -1; num4 <= 1; num4 += 2)
+                for (int side = -1; side <= 1; side += 2)
                 {
-                    float y = this.OnGround(transform.TransformPoint(new Vector3((float)num4 * 1.5f, 0f, num3))).y;
+                    float y = this.OnGround(jetty.TransformPoint(new Vector3((float)side * 1.5f, 0f, postAt))).y;
                     // Post height reaches from the ground or seabed up to just under the planks at
                     // 0.25; with ground at -3 the post is 3.25 tall and centred at -1.375.
-                    float num5 = 0.25f - y;
+                    float postHeight = 0.25f - y;
                     // Cylinder height is twice its Y scale, so half the span is used as the scale
                     // to fill exactly from ground to deck.
-                    Shapes.Solid(PrimitiveType.Cylinder, "Post", transform, new Vector3((float)num4 * 1.5f, y + num5 / 2f, num3), new Vector3(0.24f, num5 / 2f, 0.24f), material2);
+                    Shapes.Solid(PrimitiveType.Cylinder, "Post", jetty, new Vector3((float)side * 1.5f, y + postHeight / 2f, postAt), new Vector3(0.24f, postHeight / 2f, 0.24f), darkWood);
                 }
             }
             // Tilted down toward the shore so the deck meets the ground behind the jetty start.
-            Shapes.Bevel("Ramp", transform, new Vector3(0f, 0.175f, -1.2f), new Vector3(3.2f, 0.15f, 3f), 0.04f, material, localRotation: Quaternion.Euler(-9f, 0f, 0f));
-            Transform transform2 = Shapes.Group("DockBell", transform, new Vector3(1f, 0.45f, num - 1.2f)).transform;
-            for (int num6 = -1; num6 <= 1; num6 += 2)
+            Shapes.Bevel("Ramp", jetty, new Vector3(0f, 0.175f, -1.2f), new Vector3(3.2f, 0.15f, 3f), 0.04f, wood, localRotation: Quaternion.Euler(-9f, 0f, 0f));
+            Transform bellFrame = Shapes.Group("DockBell", jetty, new Vector3(1f, JettyDeckY, length - 1.2f)).transform;
+            for (int side = -1; side <= 1; side += 2)
             {
-                Shapes.Solid(PrimitiveType.Cube, "Post", transform2, new Vector3((float)num6 * 0.7f, 1.3f, 0f), new Vector3(0.18f, 2.6f, 0.18f), material2);
+                Shapes.Solid(PrimitiveType.Cube, "Post", bellFrame, new Vector3((float)side * 0.7f, 1.3f, 0f), new Vector3(0.18f, 2.6f, 0.18f), darkWood);
             }
-            Shapes.Solid(PrimitiveType.Cube, "Beam", transform2, new Vector3(0f, 2.65f, 0f), new Vector3(1.7f, 0.22f, 0.26f), material2);
+            Shapes.Solid(PrimitiveType.Cube, "Beam", bellFrame, new Vector3(0f, 2.65f, 0f), new Vector3(1.7f, 0.22f, 0.26f), darkWood);
             // The swing pivot sits just below the beam so the bell hangs from it; the bell parts
             // are children of this pivot, which is handed to the dock bell to move.
-            Transform transform3 = Shapes.Group("Swing", transform2, new Vector3(0f, 2.5f, 0f)).transform;
-            Material material3 = this._palette.Get(new Color(0.85f, 0.62f, 0.3f));
-            Shapes.Visual(PrimitiveType.Cylinder, "Bell", transform3, new Vector3(0f, -0.42f, 0f), new Vector3(0.6f, 0.3f, 0.6f), material3, null, true);
-            Shapes.Visual(PrimitiveType.Sphere, "BellTop", transform3, new Vector3(0f, -0.15f, 0f), new Vector3(0.56f, 0.34f, 0.56f), material3, null, true);
-            GameObject gameObject = Shapes.Group("BellRope", transform2, new Vector3(0f, 1.1f, 0f));
+            Transform swing = Shapes.Group("Swing", bellFrame, new Vector3(0f, 2.5f, 0f)).transform;
+            Material brass = this._palette.Get(new Color(0.85f, 0.62f, 0.3f));
+            Shapes.Visual(PrimitiveType.Cylinder, "Bell", swing, new Vector3(0f, -0.42f, 0f), new Vector3(0.6f, 0.3f, 0.6f), brass, null, true);
+            Shapes.Visual(PrimitiveType.Sphere, "BellTop", swing, new Vector3(0f, -0.15f, 0f), new Vector3(0.56f, 0.34f, 0.56f), brass, null, true);
+            GameObject bellRope = Shapes.Group("BellRope", bellFrame, new Vector3(0f, 1.1f, 0f));
             // The collider on the rope group is what players hit to ring the bell; it covers most
             // of the frame height.
-            gameObject.AddComponent<BoxCollider>().size = new Vector3(1.6f, 2.2f, 0.8f);
+            bellRope.AddComponent<BoxCollider>().size = new Vector3(1.6f, 2.2f, 0.8f);
             // The bell id is built from the shortened island id, so each island's bell id stays
             // distinct as long as shortened ids are distinct.
-            gameObject.AddComponent<DockBell>().Init(this._context, "bell." + ZenvovanCityBuilder.Short(island.Data.Id), transform3, this.CityLanding(island));
+            bellRope.AddComponent<DockBell>().Init(this._context, "bell." + ZenvovanCityBuilder.Short(island.Data.Id), swing, this.CityLanding(island));
             // Boats take a yaw angle in degrees rather than a rotation, so the jetty's heading is
             // passed as its Y Euler angle.
-            float y2 = rotation.eulerAngles.y;
-            LoadTimes.Scope scope = LoadTimes.Measure("jetty.Boat");
-            // The scope is disposed in finally so load timing is recorded even if boat building
+            float heading = rotation.eulerAngles.y;
+            LoadTimes.Scope boatScope = LoadTimes.Measure("jetty.Boat");
+            // The boatScope is disposed in finally so load timing is recorded even if boat building
             // throws.
             try
             {
@@ -75,48 +75,48 @@ namespace DralaRia.Game.World
                 // caravel on top of either.
                 if (island.Data.Ring >= 3)
                 {
-                    this._vehicles.Boat(island.Root, VehicleBuilder.BoatKind.Motorboat, transform.TransformPoint(new Vector3(3.6f, 0f, num - 8f)), y2, -0.6f);
+                    this._vehicles.Boat(island.Root, VehicleBuilder.BoatKind.Motorboat, jetty.TransformPoint(new Vector3(3.6f, 0f, length - 8f)), heading, -0.6f);
                 }
                 else
                 {
-                    this._vehicles.Boat(island.Root, VehicleBuilder.BoatKind.Kayak, transform.TransformPoint(new Vector3(3f, 0f, num - 7f)), y2, -0.6f);
+                    this._vehicles.Boat(island.Root, VehicleBuilder.BoatKind.Kayak, jetty.TransformPoint(new Vector3(3f, 0f, length - 7f)), heading, -0.6f);
                 }
                 if (island.Theme == "shipyard")
                 {
-                    this._vehicles.Boat(island.Root, VehicleBuilder.BoatKind.Caravel, transform.TransformPoint(new Vector3(9.5f, 0f, num - 2f)), y2, -0.6f);
+                    this._vehicles.Boat(island.Root, VehicleBuilder.BoatKind.Caravel, jetty.TransformPoint(new Vector3(9.5f, 0f, length - 2f)), heading, -0.6f);
                 }
             }
             finally
             {
-                scope.Dispose();
+                boatScope.Dispose();
             }
             // Rails with life rings every 8 units from 6, stopping 3 short of the end so they stay
             // clear of the bell at the far end.
-            for (float num7 = 6f; num7 < num - 3f; num7 += 8f)
+            for (float railAt = 6f; railAt < length - 3f; railAt += 8f)
             {
-                Shapes.Solid(PrimitiveType.Cube, "Rail", transform, new Vector3(-1.55f, 1f, num7), new Vector3(0.12f, 0.9f, 0.12f), material2);
-                Shapes.Visual(PrimitiveType.Cylinder, "LifeRing", transform, new Vector3(-1.66f, 1.15f, num7), new Vector3(0.7f, 0.06f, 0.7f), this._palette.Get(new Color(1f, 0.4f, 0.25f)), Quaternion.Euler(0f, 0f, 90f));
+                Shapes.Solid(PrimitiveType.Cube, "Rail", jetty, new Vector3(-1.55f, 1f, railAt), new Vector3(0.12f, 0.9f, 0.12f), darkWood);
+                Shapes.Visual(PrimitiveType.Cylinder, "LifeRing", jetty, new Vector3(-1.66f, 1.15f, railAt), new Vector3(0.7f, 0.06f, 0.7f), this._palette.Get(new Color(1f, 0.4f, 0.25f)), Quaternion.Euler(0f, 0f, 90f));
             }
-            Transform transform4 = Shapes.Group("NameSign", transform, new Vector3(-3.4f, 0f, -2.5f)).transform;
-            for (int num8 = -1; num8 <= 1; num8 += 2)
+            Transform sign = Shapes.Group("NameSign", jetty, new Vector3(-3.4f, 0f, -2.5f)).transform;
+            for (int side = -1; side <= 1; side += 2)
             {
-                Shapes.Solid(PrimitiveType.Cylinder, "SignPost", transform4, new Vector3((float)num8 * 1.6f, 1.1f, 0f), new Vector3(0.16f, 1.1f, 0.16f), material2);
+                Shapes.Solid(PrimitiveType.Cylinder, "SignPost", sign, new Vector3((float)side * 1.6f, 1.1f, 0f), new Vector3(0.16f, 1.1f, 0.16f), darkWood);
             }
-            Shapes.Bevel("SignBoard", transform4, new Vector3(0f, 2.2f, 0f), new Vector3(4.2f, 1.1f, 0.14f), 0.05f, this._palette.Get(new Color(0.96f, 0.9f, 0.75f)));
-            LoadTimes.Scope scope2 = LoadTimes.Measure("jetty.Name");
+            Shapes.Bevel("SignBoard", sign, new Vector3(0f, 2.2f, 0f), new Vector3(4.2f, 1.1f, 0.14f), 0.05f, this._palette.Get(new Color(0.96f, 0.9f, 0.75f)));
+            LoadTimes.Scope nameScope = LoadTimes.Measure("jetty.Name");
             try
             {
-                Shapes.ExtrudedLabel(this._context.Text.Get(island.Data.NameKey), transform4, new Vector3(0f, 2.2f, 0.09f), 0.55f, new Color(0.3f, 0.2f, 0.12f), new Color(0.2f, 0.13f, 0.08f), 0.04f, this._context.Fonts.Heavy);
+                Shapes.ExtrudedLabel(this._context.Text.Get(island.Data.NameKey), sign, new Vector3(0f, 2.2f, 0.09f), 0.55f, new Color(0.3f, 0.2f, 0.12f), new Color(0.2f, 0.13f, 0.08f), 0.04f, this._context.Fonts.Heavy);
             }
             finally
             {
-                scope2.Dispose();
+                nameScope.Dispose();
             }
             // Reserve the jetty's length so later props on this island keep off it: a circle at
             // the midpoint with radius half the length plus 2.
-            island.Take(Vector3.Lerp(vector, end, 0.5f), num / 2f + 2f);
+            island.Take(Vector3.Lerp(start, end, 0.5f), length / 2f + 2f);
             // Also reserve the landward approach behind the ramp.
-            island.Take(vector - island.ToCity * 3f, 6f);
+            island.Take(start - island.ToCity * 3f, 6f);
         }
 
         /// <summary>
@@ -126,60 +126,60 @@ namespace DralaRia.Game.World
         private Pose CityLanding(BuiltIsland island)
         {
             Pose pose = this._sea.ShoreOf(this._sea.Island, island.Centre);
-            Vector3 vector = pose.rotation * Vector3.forward;
-            return new Pose(this.OnGround(pose.position + vector * 5f) + Vector3.up * 0.15f, pose.rotation);
+            Vector3 facing = pose.rotation * Vector3.forward;
+            return new Pose(this.OnGround(pose.position + facing * 5f) + Vector3.up * 0.15f, pose.rotation);
         }
 
         private void IslandHelipad(BuiltIsland island)
         {
             // Volcano islands put the pad near the rim at 0.97 of the reach instead of 0.62.
-            Vector3 vector = island.At(115f, (island.Theme == "volcano") ? 0.97f : 0.62f);
-            float num = float.MinValue;
+            Vector3 padAt = island.At(115f, (island.Theme == "volcano") ? 0.97f : 0.62f);
+            float highest = float.MinValue;
             // Sample the centre plus eight points 40 degrees apart on a 4.8 radius and take the
             // highest ground, so the 10-wide pad clears every bump under it.
             for (int i = 0; i < 9; i++)
             {
-                Vector3 vector2 = vector + Quaternion.Euler(0f, (float)i * 40f, 0f) * Vector3.forward * ((i == 0) ? 0f : 4.8f);
-                num = Mathf.Max(num, this.GroundAt(vector2.x, vector2.z));
+                Vector3 sample = padAt + Quaternion.Euler(0f, (float)i * 40f, 0f) * Vector3.forward * ((i == 0) ? 0f : 4.8f);
+                highest = Mathf.Max(highest, this.GroundAt(sample.x, sample.z));
             }
             // The pad never sits below sea level; it always sits 0.5 above the highest sample or
             // above zero.
-            float num2 = Mathf.Max(0f, num) + 0.5f;
+            float padTop = Mathf.Max(0f, highest) + 0.5f;
             // Y is cleared so the group sits at sea level and all child heights are absolute.
-            vector.y = 0f;
-            Transform transform = Shapes.Group("Helipad", island.Root, vector, Quaternion.LookRotation(island.ToCity)).transform;
-            float y = this.OnGround(vector).y;
-            Shapes.Solid(PrimitiveType.Cylinder, "Pad", transform, new Vector3(0f, num2 - 0.15f, 0f), new Vector3(10f, 0.15f, 10f), this._palette.Get(new Color(0.42f, 0.45f, 0.5f)));
+            padAt.y = 0f;
+            Transform helipad = Shapes.Group("Helipad", island.Root, padAt, Quaternion.LookRotation(island.ToCity)).transform;
+            float y = this.OnGround(padAt).y;
+            Shapes.Solid(PrimitiveType.Cylinder, "Pad", helipad, new Vector3(0f, padTop - 0.15f, 0f), new Vector3(10f, 0.15f, 10f), this._palette.Get(new Color(0.42f, 0.45f, 0.5f)));
             // Base spans from 1 below the ground at the centre up to 0.3 under the pad top,
             // filling the gap; e.g. top 2.5 and ground 1 gives a base from 0 to 2.2, centre 1.1, Y
             // scale 1.1.
-            Shapes.Solid(PrimitiveType.Cylinder, "Base", transform, new Vector3(0f, (num2 - 0.3f + y - 1f) / 2f, 0f), new Vector3(7f, (num2 - 0.3f - y + 1f) / 2f, 7f), this._palette.Get(GreyboxPalette.Stone));
-            Material material = this._palette.Get(GreyboxPalette.White);
+            Shapes.Solid(PrimitiveType.Cylinder, "Base", helipad, new Vector3(0f, (padTop - 0.3f + y - 1f) / 2f, 0f), new Vector3(7f, (padTop - 0.3f - y + 1f) / 2f, 7f), this._palette.Get(GreyboxPalette.Stone));
+            Material white = this._palette.Get(GreyboxPalette.White);
             for (int j = -1; j <= 1; j += 2)
             {
-                Shapes.Visual(PrimitiveType.Cube, "H", transform, new Vector3((float)j * 1.1f, num2 + 0.01f, 0f), new Vector3(0.55f, 0.02f, 3.4f), material);
+                Shapes.Visual(PrimitiveType.Cube, "H", helipad, new Vector3((float)j * 1.1f, padTop + 0.01f, 0f), new Vector3(0.55f, 0.02f, 3.4f), white);
             }
-            Shapes.Visual(PrimitiveType.Cube, "H", transform, new Vector3(0f, num2 + 0.01f, 0f), new Vector3(1.8f, 0.02f, 0.55f), material);
-            Material color = this._palette.Get(new Color(1f, 0.83f, 0.15f));
+            Shapes.Visual(PrimitiveType.Cube, "H", helipad, new Vector3(0f, padTop + 0.01f, 0f), new Vector3(1.8f, 0.02f, 0.55f), white);
+            Material yellow = this._palette.Get(new Color(1f, 0.83f, 0.15f));
             // 20 dashes, 18 degrees apart, form the yellow ring of radius 4 around the H.
             for (int k = 0; k < 20; k++)
             {
-                float num3 = (float)k * 18f;
-                Shapes.Visual(PrimitiveType.Cube, "Ring", transform, Quaternion.Euler(0f, num3, 0f) * new Vector3(0f, num2 + 0.01f, 4f), new Vector3(0.65f, 0.02f, 0.3f), color, Quaternion.Euler(0f, num3, 0f));
+                float angle = (float)k * 18f;
+                Shapes.Visual(PrimitiveType.Cube, "Ring", helipad, Quaternion.Euler(0f, angle, 0f) * new Vector3(0f, padTop + 0.01f, 4f), new Vector3(0.65f, 0.02f, 0.3f), yellow, Quaternion.Euler(0f, angle, 0f));
             }
-            Material color2 = this._palette.Get(new Color(0.3f, 1f, 0.45f), glow: true);
+            Material green = this._palette.Get(new Color(0.3f, 1f, 0.45f), glow: true);
             for (int l = 0; l < 6; l++)
             {
                 // Six lights offset 30 degrees so none lines up with the pad's forward axis.
-                Shapes.Visual(PrimitiveType.Cylinder, "EdgeLight", transform, Quaternion.Euler(0f, (float)l * 60f + 30f, 0f) * new Vector3(0f, num2 + 0.05f, 4.7f), new Vector3(0.2f, 0.07f, 0.2f), color2);
+                Shapes.Visual(PrimitiveType.Cylinder, "EdgeLight", helipad, Quaternion.Euler(0f, (float)l * 60f + 30f, 0f) * new Vector3(0f, padTop + 0.05f, 4.7f), new Vector3(0.2f, 0.07f, 0.2f), green);
             }
-            island.Take(vector, 6.5f);
+            island.Take(padAt, 6.5f);
         }
 
         private void IslandKeeper(BuiltIsland island)
         {
             SkillBuildingGiver keeper = island.Data.Keeper;
-            Vector3 vector = this.OnGround(island.At(-22f, 0.8f)) + Vector3.up * 0.02f;
+            Vector3 spot = this.OnGround(island.At(-22f, 0.8f)) + Vector3.up * 0.02f;
             NpcAppearance appearance = new NpcAppearance
             {
                 Body = ColourOf(keeper.Body),
@@ -194,20 +194,20 @@ namespace DralaRia.Game.World
             };
             // The keeper faces the coast point toward the city; if that point is under the keeper,
             // the direction is near zero and ToCity is used instead.
-            Vector3 vector2 = Flat(island.Shape.PointAt(island.Centre + island.ToCity, island.Coast) - vector);
-            NpcFactory.Create(this._context, keeper.Id, keeper.NameKey, keeper.Dialogue, appearance, island.Root, vector, Quaternion.LookRotation((vector2.sqrMagnitude > 0.01f) ? vector2.normalized : island.ToCity));
-            island.Take(vector, 2.5f);
+            Vector3 facing = Flat(island.Shape.PointAt(island.Centre + island.ToCity, island.Coast) - spot);
+            NpcFactory.Create(this._context, keeper.Id, keeper.NameKey, keeper.Dialogue, appearance, island.Root, spot, Quaternion.LookRotation((facing.sqrMagnitude > 0.01f) ? facing.normalized : island.ToCity));
+            island.Take(spot, 2.5f);
             // Anchor pose recorded per island id; a rebuild of the same id replaces the earlier
             // entry. The spot is reserved so other props keep clear.
-            Vector3 vector3 = this.OnGround(island.At(0f, (island.Theme == "volcano") ? 0.93f : 0.72f));
-            this._islandAnchors[island.Data.Id] = new Pose(vector3, Quaternion.LookRotation(island.ToCity));
-            island.Take(vector3, 6f);
+            Vector3 anchor = this.OnGround(island.At(0f, (island.Theme == "volcano") ? 0.93f : 0.72f));
+            this._islandAnchors[island.Data.Id] = new Pose(anchor, Quaternion.LookRotation(island.ToCity));
+            island.Take(anchor, 6f);
         }
 
         private void IslandCoastTrees(BuiltIsland island)
         {
-            string text = ZenvovanCityBuilder.IslandTrees(island.Theme);
-            if (text == null)
+            string treeGroup = ZenvovanCityBuilder.IslandTrees(island.Theme);
+            if (treeGroup == null)
             {
                 return;
             }
@@ -215,38 +215,38 @@ namespace DralaRia.Game.World
             System.Random random = new System.Random(island.Data.Seed * 31 + 7);
             // Tree count scales with coast size: jungle is dense, future sparse; e.g. coast 40
             // gives 64, 10 or 32 trees.
-            int num = Mathf.RoundToInt(island.Coast * ((island.Theme == "jungle") ? 1.6f : ((island.Theme == "future") ? 0.25f : 0.8f)));
-            int num2 = 0;
+            int wanted = Mathf.RoundToInt(island.Coast * ((island.Theme == "jungle") ? 1.6f : ((island.Theme == "future") ? 0.25f : 0.8f)));
+            int planted = 0;
             // At most six tries per wanted tree, so crowded islands end up with fewer trees
             // instead of looping forever.
-            for (int i = 0; i < num * 6 && num2 < num; i++)
+            for (int i = 0; i < wanted * 6 && planted < wanted; i++)
             {
                 float reach = (island.Theme == "jungle") ? (0.25f + 0.65f * (float)random.NextDouble()) : (0.55f + 0.38f * (float)random.NextDouble());
-                Vector3 vector = island.At((float)random.NextDouble() * 360f, reach);
-                if (!island.IsFree(vector, 2.2f))
+                Vector3 spot = island.At((float)random.NextDouble() * 360f, reach);
+                if (!island.IsFree(spot, 2.2f))
                 {
                     continue;
                 }
-                vector = this.OnGround(vector);
+                spot = this.OnGround(spot);
                 // Points below sea level are skipped so no tree stands in water.
-                if (vector.y < 0f)
+                if (spot.y < 0f)
                 {
                     continue;
                 }
-                string name = this._art.Pick(text, random.Next(1000));
+                string name = this._art.Pick(treeGroup, random.Next(1000));
                 // Without a matching art piece a plain tree is built instead, and that fallback
                 // gets no wind sway.
-                ArtPiece artPiece = (name != null) ? this._art.Spawn(name, island.Root, vector, random.Next(360), ArtCollision.Tree, 0.85f + 0.35f * (float)random.NextDouble()) : null;
+                ArtPiece artPiece = (name != null) ? this._art.Spawn(name, island.Root, spot, random.Next(360), ArtCollision.Tree, 0.85f + 0.35f * (float)random.NextDouble()) : null;
                 if (artPiece != null)
                 {
                     this._wind.Add(artPiece.Visual, 1.4f, 1.1f);
                 }
                 else
                 {
-                    this.Tree(vector);
+                    this.Tree(spot);
                 }
-                island.Take(vector, 1.6f);
-                num2++;
+                island.Take(spot, 1.6f);
+                planted++;
             }
         }
 
@@ -309,64 +309,64 @@ namespace DralaRia.Game.World
         {
             // Ends lie 2 units inside each coast, along the line between centres, so the deck
             // starts on land.
-            Vector3 vector = a.Shape.PointAt(b.Centre, a.Coast - 2f);
-            Vector3 vector2 = b.Shape.PointAt(a.Centre, b.Coast - 2f);
+            Vector3 endA = a.Shape.PointAt(b.Centre, a.Coast - 2f);
+            Vector3 endB = b.Shape.PointAt(a.Centre, b.Coast - 2f);
             // The arch adds 3.4 at the middle through a half sine on top of a straight slope
             // between the ends; at k=0 and 1 the height is just 0.25 above each end.
             float Height(float k)
             {
-                return Mathf.Lerp(vector.y, vector2.y, k) + 0.25f + 3.4f * Mathf.Sin(Mathf.PI * k);
+                return Mathf.Lerp(endA.y, endB.y, k) + 0.25f + 3.4f * Mathf.Sin(Mathf.PI * k);
             }
-            vector = this.OnGround(vector);
-            vector2 = this.OnGround(vector2);
-            Vector3 vector3 = Flat(vector2 - vector);
-            float num = vector3.magnitude;
+            endA = this.OnGround(endA);
+            endB = this.OnGround(endB);
+            Vector3 span = Flat(endB - endA);
+            float length = span.magnitude;
             // Two islands with the same flat position would make the length zero here; the
             // division assumes distinct ends.
-            Vector3 vector4 = vector3 / num;
-            Transform transform = Shapes.Group("Bridge_" + ZenvovanCityBuilder.Short(a.Data.Id) + "_" + ZenvovanCityBuilder.Short(b.Data.Id), group).transform;
-            Material material = this._palette.Get(new Color(0.8f, 0.55f, 0.32f));
-            Material material2 = this._palette.Get(new Color(0.45f, 0.3f, 0.18f));
+            Vector3 direction = span / length;
+            Transform bridge = Shapes.Group("Bridge_" + ZenvovanCityBuilder.Short(a.Data.Id) + "_" + ZenvovanCityBuilder.Short(b.Data.Id), group).transform;
+            Material deck = this._palette.Get(new Color(0.8f, 0.55f, 0.32f));
+            Material darkWood = this._palette.Get(new Color(0.45f, 0.3f, 0.18f));
             // Segments about 3 units long; a 20-unit span gives 7 segments of about 2.86.
-            for (int num2 = Mathf.CeilToInt(num / 3f), i = 0; i < num2; i++)
+            for (int segments = Mathf.CeilToInt(length / 3f), i = 0; i < segments; i++)
             {
-                float num3 = (float)i / (float)num2;
-                float num4 = (float)(i + 1) / (float)num2;
-                Vector3 vector5 = vector + vector4 * (num * num3);
-                Vector3 vector6 = vector + vector4 * (num * num4);
-                vector5.y = Height(num3);
-                vector6.y = Height(num4);
-                Vector3 vector7 = (vector5 + vector6) / 2f;
-                Vector3 vector8 = vector6 - vector5;
-                Quaternion quaternion = Quaternion.LookRotation(vector8.normalized, Vector3.up);
+                float from = (float)i / (float)segments;
+                float to = (float)(i + 1) / (float)segments;
+                Vector3 segmentStart = endA + direction * (length * from);
+                Vector3 segmentEnd = endA + direction * (length * to);
+                segmentStart.y = Height(from);
+                segmentEnd.y = Height(to);
+                Vector3 middle = (segmentStart + segmentEnd) / 2f;
+                Vector3 piece = segmentEnd - segmentStart;
+                Quaternion turn = Quaternion.LookRotation(piece.normalized, Vector3.up);
                 // Each deck piece is 0.08 longer than its segment so neighbouring pieces overlap
                 // across the bend with no visible gaps.
-                Shapes.Bevel("Deck", transform, vector7, new Vector3(3.6f, 0.2f, vector8.magnitude + 0.08f), 0.04f, material, localRotation: quaternion);
-                for (int num5 = -1; num5 <= 1; num5 += 2)
+                Shapes.Bevel("Deck", bridge, middle, new Vector3(3.6f, 0.2f, piece.magnitude + 0.08f), 0.04f, deck, localRotation: turn);
+                for (int side = -1; side <= 1; side += 2)
                 {
-                    Vector3 vector9 = vector7 + quaternion * new Vector3((float)num5 * 1.75f, 0.55f, 0f);
-                    Shapes.Solid(PrimitiveType.Cube, "Rail", transform, vector9, new Vector3(0.12f, 0.12f, vector8.magnitude + 0.1f), material2, quaternion);
+                    Vector3 railAt = middle + turn * new Vector3((float)side * 1.75f, 0.55f, 0f);
+                    Shapes.Solid(PrimitiveType.Cube, "Rail", bridge, railAt, new Vector3(0.12f, 0.12f, piece.magnitude + 0.1f), darkWood, turn);
                     // Balusters and piles only on even segments, halving their count.
                     if (i % 2 == 0)
                     {
-                        Shapes.Solid(PrimitiveType.Cube, "Baluster", transform, vector7 + quaternion * new Vector3((float)num5 * 1.75f, 0.28f, 0f), new Vector3(0.12f, 0.6f, 0.12f), material2, quaternion);
-                        float num6 = this.GroundAt(vector7.x, vector7.z);
+                        Shapes.Solid(PrimitiveType.Cube, "Baluster", bridge, middle + turn * new Vector3((float)side * 1.75f, 0.28f, 0f), new Vector3(0.12f, 0.6f, 0.12f), darkWood, turn);
+                        float ground = this.GroundAt(middle.x, middle.z);
                         // A pile is only placed where the deck is at least 1.2 above the ground,
                         // so short piles are never buried near the ends.
-                        if (!(num6 > vector7.y - 1.2f))
+                        if (!(ground > middle.y - 1.2f))
                         {
-                            Vector3 vector10 = vector7 + quaternion * new Vector3((float)num5 * 1.6f, 0f, 0f);
-                            float num7 = vector7.y - 0.1f - num6;
-                            Shapes.Solid(PrimitiveType.Cylinder, "Pile", transform, new Vector3(vector10.x, num6 + num7 / 2f, vector10.z), new Vector3(0.36f, num7 / 2f, 0.36f), material2);
+                            Vector3 pileAt = middle + turn * new Vector3((float)side * 1.6f, 0f, 0f);
+                            float pileHeight = middle.y - 0.1f - ground;
+                            Shapes.Solid(PrimitiveType.Cylinder, "Pile", bridge, new Vector3(pileAt.x, ground + pileHeight / 2f, pileAt.z), new Vector3(0.36f, pileHeight / 2f, 0.36f), darkWood);
                         }
                     }
                 }
             }
             // Batched only after all pieces exist, since pieces added later would not be merged.
-            Batching.Combine(transform.gameObject);
+            Batching.Combine(bridge.gameObject);
             // Reserve both landings so later props don't block the bridge ends.
-            a.Take(vector, 4f);
-            b.Take(vector2, 4f);
+            a.Take(endA, 4f);
+            b.Take(endB, 4f);
         }
 
         private void ConnectTimeMachines(OldWestBuilder oldWest)
@@ -387,7 +387,7 @@ namespace DralaRia.Game.World
         private void BuildBrainMachineCorner(Transform academy, Vector3 size)
         {
             // Half the academy depth: the professor and machine stand just past its front.
-            float num = size.z / 2f;
+            float halfDepth = size.z / 2f;
             NpcAppearance appearance = new NpcAppearance
             {
                 Body = GreyboxPalette.White,
@@ -399,68 +399,68 @@ namespace DralaRia.Game.World
                 Glasses = "round",
                 Neck = "bowtie"
             };
-            Vector3 worldPoint = academy.TransformPoint(new Vector3(-6.4f, 0.02f, num + 4.4f));
+            Vector3 worldPoint = academy.TransformPoint(new Vector3(-6.4f, 0.02f, halfDepth + 4.4f));
             NpcFactory.Create(this._context, "npc.professor_brain", "npc.professor_brain.name", "dlg.professor_brain", appearance, this._root, worldPoint, academy.rotation);
-            this.BrainMachine(academy, new Vector3(5.4f, 0f, num + 3.4f), Quaternion.Euler(0f, -25f, 0f));
+            this.BrainMachine(academy, new Vector3(5.4f, 0f, halfDepth + 3.4f), Quaternion.Euler(0f, -25f, 0f));
         }
 
         private void BrainMachine(Transform parent, Vector3 localPosition, Quaternion localRotation)
         {
-            Transform transform = Shapes.Group("BrainMachine", parent, localPosition, localRotation).transform;
-            Material material = this._palette.Get(new Color(0.55f, 0.4f, 0.9f));
-            Material material2 = this._palette.Get(GreyboxPalette.Dark);
-            Shapes.Bevel("Cabinet", transform, new Vector3(0f, 0.55f, 0f), new Vector3(2.4f, 1.1f, 1.2f), 0.12f, material);
-            Shapes.Bevel("Panel", transform, new Vector3(0f, 0.5f, 0.58f), new Vector3(1.9f, 0.8f, 0.1f), 0.06f, this._palette.Get(new Color(0.42f, 0.3f, 0.75f)), false);
-            for (int num = 0; num < 4; num++)
+            Transform machine = Shapes.Group("BrainMachine", parent, localPosition, localRotation).transform;
+            Material purple = this._palette.Get(new Color(0.55f, 0.4f, 0.9f));
+            Material dark = this._palette.Get(GreyboxPalette.Dark);
+            Shapes.Bevel("Cabinet", machine, new Vector3(0f, 0.55f, 0f), new Vector3(2.4f, 1.1f, 1.2f), 0.12f, purple);
+            Shapes.Bevel("Panel", machine, new Vector3(0f, 0.5f, 0.58f), new Vector3(1.9f, 0.8f, 0.1f), 0.06f, this._palette.Get(new Color(0.42f, 0.3f, 0.75f)), false);
+            for (int bulb = 0; bulb < 4; bulb++)
             {
-                Shapes.Visual(PrimitiveType.Sphere, "Bulb" + num, transform, new Vector3(-0.6f + (float)num * 0.4f, 0.55f, 0.64f), Vector3.one * 0.14f, this._palette.Get((num % 2 == 0) ? ZenvovanCityBuilder.ChipGlow : new Color(1f, 0.5f, 0.8f), glow: true));
+                Shapes.Visual(PrimitiveType.Sphere, "Bulb" + bulb, machine, new Vector3(-0.6f + (float)bulb * 0.4f, 0.55f, 0.64f), Vector3.one * 0.14f, this._palette.Get((bulb % 2 == 0) ? ZenvovanCityBuilder.ChipGlow : new Color(1f, 0.5f, 0.8f), glow: true));
             }
-            Shapes.Visual(PrimitiveType.Cylinder, "LampMast", transform, new Vector3(-1f, 1.6f, -0.35f), new Vector3(0.1f, 0.5f, 0.1f), material2);
-            GameObject gameObject = Shapes.Visual(PrimitiveType.Sphere, "Lamp", transform, new Vector3(-1f, 2.2f, -0.35f), Vector3.one * 0.4f, this._palette.Get(new Color(1f, 0.3f, 0.25f), glow: true));
-            Shapes.Bevel("Tray", transform, new Vector3(0f, 1.2f, 0.1f), new Vector3(2.1f, 0.2f, 0.9f), 0.05f, material2);
+            Shapes.Visual(PrimitiveType.Cylinder, "LampMast", machine, new Vector3(-1f, 1.6f, -0.35f), new Vector3(0.1f, 0.5f, 0.1f), dark);
+            GameObject lamp = Shapes.Visual(PrimitiveType.Sphere, "Lamp", machine, new Vector3(-1f, 2.2f, -0.35f), Vector3.one * 0.4f, this._palette.Get(new Color(1f, 0.3f, 0.25f), glow: true));
+            Shapes.Bevel("Tray", machine, new Vector3(0f, 1.2f, 0.1f), new Vector3(2.1f, 0.2f, 0.9f), 0.05f, dark);
             // One chip model per socket, hidden until the power box shows it on delivery.
-            GameObject[] array = new GameObject[2];
-            for (int num2 = 0; num2 < 2; num2++)
+            GameObject[] chips = new GameObject[2];
+            for (int socket = 0; socket < 2; socket++)
             {
-                float num3 = -0.45f + (float)num2 * 0.9f;
-                Shapes.Visual(PrimitiveType.Cube, "Socket" + num2, transform, new Vector3(num3, 1.31f, 0.25f), new Vector3(0.55f, 0.03f, 0.55f), this._palette.Get(new Color(0.35f, 0.36f, 0.42f)));
-                array[num2] = Shapes.Group("Chip", transform, new Vector3(num3, 1.34f, 0.25f));
-                this.ChipParts(array[num2].transform);
-                array[num2].SetActive(false);
+                float socketX = -0.45f + (float)socket * 0.9f;
+                Shapes.Visual(PrimitiveType.Cube, "Socket" + socket, machine, new Vector3(socketX, 1.31f, 0.25f), new Vector3(0.55f, 0.03f, 0.55f), this._palette.Get(new Color(0.35f, 0.36f, 0.42f)));
+                chips[socket] = Shapes.Group("Chip", machine, new Vector3(socketX, 1.34f, 0.25f));
+                this.ChipParts(chips[socket].transform);
+                chips[socket].SetActive(false);
             }
-            Shapes.Visual(PrimitiveType.Cylinder, "GearPost", transform, new Vector3(0f, 1.45f, -0.25f), new Vector3(0.12f, 0.25f, 0.12f), material2);
-            GameObject gameObject2 = Shapes.Group("InstalledGear", transform, new Vector3(0f, 1.75f, -0.25f), Quaternion.Euler(90f, 0f, 0f));
-            GearParts(gameObject2.transform, Vector3.zero, Quaternion.identity, ZenvovanCityBuilder.BlueGear);
-            gameObject2.AddComponent<Spinner>().degreesPerSecond = new Vector3(0f, 90f, 0f);
+            Shapes.Visual(PrimitiveType.Cylinder, "GearPost", machine, new Vector3(0f, 1.45f, -0.25f), new Vector3(0.12f, 0.25f, 0.12f), dark);
+            GameObject gear = Shapes.Group("InstalledGear", machine, new Vector3(0f, 1.75f, -0.25f), Quaternion.Euler(90f, 0f, 0f));
+            GearParts(gear.transform, Vector3.zero, Quaternion.identity, ZenvovanCityBuilder.BlueGear);
+            gear.AddComponent<Spinner>().degreesPerSecond = new Vector3(0f, 90f, 0f);
             // The installed gear starts hidden and spinning; it shows only once the gear is
             // delivered.
-            gameObject2.SetActive(false);
-            GameObject slotObject = Shapes.Group("TraySlot", transform, new Vector3(0f, 1.6f, 0.5f));
+            gear.SetActive(false);
+            GameObject slotObject = Shapes.Group("TraySlot", machine, new Vector3(0f, 1.6f, 0.5f));
             slotObject.AddComponent<BoxCollider>().size = new Vector3(2.8f, 1.6f, 2.2f);
             DeliverySlot deliverySlot = slotObject.AddComponent<DeliverySlot>();
-            Transform leverTransform = Shapes.Group("Lever", transform, new Vector3(1.32f, 0.7f, 0f)).transform;
+            Transform leverTransform = Shapes.Group("Lever", machine, new Vector3(1.32f, 0.7f, 0f)).transform;
             Shapes.Visual(PrimitiveType.Cylinder, "Arm", leverTransform, new Vector3(0f, 0.4f, 0f), new Vector3(0.1f, 0.4f, 0.1f), this._palette.Get(GreyboxPalette.Stone));
             Shapes.Visual(PrimitiveType.Sphere, "Knob", leverTransform, new Vector3(0f, 0.85f, 0f), Vector3.one * 0.26f, this._palette.Get(new Color(1f, 0.5f, 0.8f)));
-            Shapes.Visual(PrimitiveType.Cylinder, "DomeBase", transform, new Vector3(0.75f, 1.38f, -0.32f), new Vector3(0.6f, 0.08f, 0.6f), material2);
-            Shapes.Visual(PrimitiveType.Sphere, "Dome", transform, new Vector3(0.75f, 1.72f, -0.32f), new Vector3(0.62f, 0.62f, 0.62f), this._palette.Get(new Color(0.75f, 0.92f, 1f)), null, true);
-            Transform transform2 = Shapes.Group("Brain", transform, new Vector3(0.75f, 1.7f, -0.32f)).transform;
-            Material material3 = this._palette.Get(new Color(0.85f, 0.55f, 0.65f));
-            for (int num4 = -1; num4 <= 1; num4 += 2)
+            Shapes.Visual(PrimitiveType.Cylinder, "DomeBase", machine, new Vector3(0.75f, 1.38f, -0.32f), new Vector3(0.6f, 0.08f, 0.6f), dark);
+            Shapes.Visual(PrimitiveType.Sphere, "Dome", machine, new Vector3(0.75f, 1.72f, -0.32f), new Vector3(0.62f, 0.62f, 0.62f), this._palette.Get(new Color(0.75f, 0.92f, 1f)), null, true);
+            Transform brain = Shapes.Group("Brain", machine, new Vector3(0.75f, 1.7f, -0.32f)).transform;
+            Material pink = this._palette.Get(new Color(0.85f, 0.55f, 0.65f));
+            for (int side = -1; side <= 1; side += 2)
             {
-                for (int num5 = 0; num5 < 3; num5++)
+                for (int lobe = 0; lobe < 3; lobe++)
                 {
-                    Shapes.Visual(PrimitiveType.Sphere, "Lobe", transform2, new Vector3((float)num4 * 0.08f, (float)(num5 % 2) * 0.05f, -0.1f + (float)num5 * 0.1f), new Vector3(0.17f, 0.15f, 0.17f), material3, null, true);
+                    Shapes.Visual(PrimitiveType.Sphere, "Lobe", brain, new Vector3((float)side * 0.08f, (float)(lobe % 2) * 0.05f, -0.1f + (float)lobe * 0.1f), new Vector3(0.17f, 0.15f, 0.17f), pink, null, true);
                 }
             }
-            GameObject gameObject3 = Shapes.Group("Thinking", transform2, Vector3.zero);
-            for (int num6 = -1; num6 <= 1; num6 += 2)
+            GameObject thinking = Shapes.Group("Thinking", brain, Vector3.zero);
+            for (int side = -1; side <= 1; side += 2)
             {
-                for (int num7 = 0; num7 < 3; num7++)
+                for (int lobe = 0; lobe < 3; lobe++)
                 {
-                    Shapes.Visual(PrimitiveType.Sphere, "Glow", gameObject3.transform, new Vector3((float)num6 * 0.08f, (float)(num7 % 2) * 0.05f + 0.01f, -0.1f + (float)num7 * 0.1f), new Vector3(0.18f, 0.16f, 0.18f), this._palette.Get(new Color(1f, 0.5f, 0.8f), glow: true), null, true);
+                    Shapes.Visual(PrimitiveType.Sphere, "Glow", thinking.transform, new Vector3((float)side * 0.08f, (float)(lobe % 2) * 0.05f + 0.01f, -0.1f + (float)lobe * 0.1f), new Vector3(0.18f, 0.16f, 0.18f), this._palette.Get(new Color(1f, 0.5f, 0.8f), glow: true), null, true);
                 }
             }
-            Spinner spinner = transform2.gameObject.AddComponent<Spinner>();
+            Spinner spinner = brain.gameObject.AddComponent<Spinner>();
             spinner.degreesPerSecond = new Vector3(0f, 60f, 0f);
             spinner.bobAmplitude = 0.03f;
             PowerBoxInput[] inputs = new PowerBoxInput[2]
@@ -471,14 +471,14 @@ namespace DralaRia.Game.World
                     // to fill both sockets.
                     ItemId = "item.brain_chip",
                     ObjectiveId = "find_chips",
-                    Models = array,
+                    Models = chips,
                     NotNeededKey = "brain.chip_not_needed"
                 },
                 new PowerBoxInput
                 {
                     ItemId = "item.blue_gear",
                     ObjectiveId = "install_gear",
-                    Models = new GameObject[1] { gameObject2 },
+                    Models = new GameObject[1] { gear },
                     NotNeededKey = "brain.gear_not_needed"
                 }
             };
@@ -489,25 +489,25 @@ namespace DralaRia.Game.World
                 Running = "prompt.brain_running",
                 NotReady = "brain.not_ready"
             };
-            transform.gameObject.AddComponent<PowerBox>().Init(this._context, "object.brain_machine", "mission.brain_machine", inputs, leverTransform, gameObject.GetComponent<Renderer>(), deliverySlot, texts);
+            machine.gameObject.AddComponent<PowerBox>().Init(this._context, "object.brain_machine", "mission.brain_machine", inputs, leverTransform, lamp.GetComponent<Renderer>(), deliverySlot, texts);
             StoryProgress progress = this._context.Story.Progress;
             // The brain glow and spin run only after the mission is completed; the condition reads
             // story progress each time it is checked.
-            transform.gameObject.AddComponent<ConditionalShow>().Init(() => progress.IsMissionCompleted("mission.brain_machine"), new GameObject[1] { gameObject3 }, new Behaviour[1] { spinner });
+            machine.gameObject.AddComponent<ConditionalShow>().Init(() => progress.IsMissionCompleted("mission.brain_machine"), new GameObject[1] { thinking }, new Behaviour[1] { spinner });
         }
 
         private void ChipParts(Transform parent)
         {
-            Material material = this._palette.Get(new Color(1f, 0.8f, 0.3f));
+            Material gold = this._palette.Get(new Color(1f, 0.8f, 0.3f));
             Shapes.Visual(PrimitiveType.Cube, "Board", parent, new Vector3(0f, 0.04f, 0f), new Vector3(0.36f, 0.07f, 0.36f), this._palette.Get(new Color(0.12f, 0.3f, 0.25f)));
-            for (int num = 0; num < 4; num++)
+            for (int edge = 0; edge < 4; edge++)
             {
                 // Three pins on each of four sides, rotated 90 degrees apart, giving twelve pins
                 // around the board.
-                Quaternion quaternion = Quaternion.Euler(0f, (float)num * 90f, 0f);
-                for (int num2 = -1; num2 <= 1; num2++)
+                Quaternion turn = Quaternion.Euler(0f, (float)edge * 90f, 0f);
+                for (int pin = -1; pin <= 1; pin++)
                 {
-                    Shapes.Visual(PrimitiveType.Cube, "Pin", parent, quaternion * new Vector3((float)num2 * 0.1f, 0.03f, 0.21f), new Vector3(0.04f, 0.02f, 0.08f), material, quaternion);
+                    Shapes.Visual(PrimitiveType.Cube, "Pin", parent, turn * new Vector3((float)pin * 0.1f, 0.03f, 0.21f), new Vector3(0.04f, 0.02f, 0.08f), gold, turn);
                 }
             }
             Shapes.Visual(PrimitiveType.Cube, "Core", parent, new Vector3(0f, 0.09f, 0f), new Vector3(0.18f, 0.04f, 0.18f), this._palette.Get(ZenvovanCityBuilder.ChipGlow, glow: true));
