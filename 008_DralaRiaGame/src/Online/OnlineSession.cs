@@ -49,9 +49,7 @@ namespace DralaRia.Game.Online
         /// Play time goes up every five minutes regardless.
         private const float FirstPingSeconds = 60f;
         private const float PingEverySeconds = 300f;
-        /// <summary>
-        /// NewHttp hard-codes the same 20 seconds rather than using this constant.
-        /// </summary>
+        /// <summary>How long NewHttp's client waits for an answer.</summary>
         private const int TimeoutSeconds = 20;
 
         /// The parent is asked only between things — never while a menu or an
@@ -136,7 +134,7 @@ namespace DralaRia.Game.Online
         /// An ordinary connection to the server with a timeout.
         private static System.Net.Http.HttpClient NewHttp(Uri server)
         {
-            return new System.Net.Http.HttpClient { BaseAddress = server, Timeout = TimeSpan.FromSeconds(20) };
+            return new System.Net.Http.HttpClient { BaseAddress = server, Timeout = TimeSpan.FromSeconds(TimeoutSeconds) };
         }
 
         private void Setup(OnlineSettings settings, ILog log)

@@ -372,7 +372,7 @@ namespace DralaRia.Game.UI
                 GUI.matrix = saved * Matrix4x4.Translate(pivot) * Matrix4x4.Rotate(Quaternion.Euler(0f, 0f, tilt)) * Matrix4x4.Translate(-pivot);
             }
             Dot(new Rect(foot.x - wide * 0.42f, foot.y - tall * 0.05f, wide * 0.84f, tall * 0.08f), new Color(0.2f, 0.1f, 0.05f, 0.3f));
-            var at = new Vector2(frame.x + frame.width * 0.5f, frame.y + frame.height * ClockFaceY);
+            var at = new Vector2(frame.x + frame.width * ClockFaceX, frame.y + frame.height * ClockFaceY);
             float d = frame.width * ClockFaceRadius;
             // While the ring art plays it replaces the clock sprite; its size is derived from the
             // face radius, so d / 0.33 makes the ring about three face radii wide.

@@ -587,10 +587,10 @@ namespace DralaRia.Game.UI
                 if (Controls.TouchControls.Live)
                 {
                     // With ten columns a tap gives an option from 1 to 10, from left to right.
-                    float colW3 = field.width / 10f;
+                    float columnWidth = field.width / 10f;
                     for (int i = 0; i < 10; i++)
                     {
-                        Tap(new Rect(field.x + i * colW3, field.y, colW3, field.height), new TapAction { Option = i + 1 });
+                        Tap(new Rect(field.x + i * columnWidth, field.y, columnWidth, field.height), new TapAction { Option = i + 1 });
                     }
                 }
             }

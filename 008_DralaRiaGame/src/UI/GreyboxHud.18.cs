@@ -114,14 +114,14 @@ namespace DralaRia.Game.UI
 			// Columns and rows fit whole cards with an 8 pixel gutter; adding one gutter to the
 			// available size accounts for there being one fewer gutter than cards. For example
 			// 1000 pixels with 190 pixel cards gives (1008 / 198) floored, which is 5 columns.
-			int columns = Mathf.Max(1, Mathf.FloorToInt((grid.width + 8f) / ((warm ? PictureSlotWidth : 190f) + 8f)));
-			int rows = Mathf.Max(1, Mathf.FloorToInt((grid.height + 8f) / (cardHeight + 8f)));
+			int columns = Mathf.Max(1, Mathf.FloorToInt((grid.width + SlotGap) / ((warm ? PictureSlotWidth : 190f) + SlotGap)));
+			int rows = Mathf.Max(1, Mathf.FloorToInt((grid.height + SlotGap) / (cardHeight + SlotGap)));
 			int perPage = columns * rows;
 			int page = CollectionNudges.Pages(current.Total, perPage);
 			// The menu page is kept inside the page count for this shelf before it is read, since
 			// the page count changes with the focused shelf and the screen size.
 			menu.KeepPageWithin(page);
-			float cardWidth = (grid.width - 8f * (columns - 1)) / columns;
+			float cardWidth = (grid.width - SlotGap * (columns - 1)) / columns;
 			int first = menu.Page * perPage;
 			// The loop stops at the shelf total as well as the page size, so the last page may be
 			// partly filled.
@@ -129,8 +129,8 @@ namespace DralaRia.Game.UI
 			{
 				CollectionSlot it = current.Slots[first + i];
 				Rect slot = new Rect(
-					grid.x + (i % columns) * (cardWidth + 8f),
-					grid.y + (i / columns) * (cardHeight + 8f),
+					grid.x + (i % columns) * (cardWidth + SlotGap),
+					grid.y + (i / columns) * (cardHeight + SlotGap),
 					cardWidth,
 					cardHeight);
 				if (it.Owned)

@@ -47,7 +47,7 @@ namespace DralaRia.Game.UI
                 // Moving on by 1 to 3 places mod 4 always gives a different line from the last
                 // wrong answer, so two misses in a row never show the same words. The index stays
                 // in 0..3.
-                if (!_answerRight) { _kindLine = (_kindLine + 1 + Random.Range(0, 3)) % 4; }
+                if (!_answerRight) { _kindLine = (_kindLine + 1 + Random.Range(0, 3)) % KindLines; }
             }
             float age = Time.time - _answerAt;
             // A negative age is skipped, along with any age past the pop's own lifetime.

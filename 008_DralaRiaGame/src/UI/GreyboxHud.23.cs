@@ -444,19 +444,19 @@ namespace DralaRia.Game.UI
                 // scaled to match.
                 if (pictureW > at.width * 1.25f) { pictureW = at.width * 1.25f; pictureH = pictureW * art.height / (float)art.width; }
                 Rect note = new(at.center.x - pictureW / 2f, at.center.y + at.height * 0.35f - pictureH, pictureW, pictureH);
-                var words2 = new GUIStyle(_foodPlateText)
+                var tagStyle = new GUIStyle(_foodPlateText)
                 {
                     fontSize = Mathf.Clamp(Mathf.RoundToInt(at.height * 0.36f), _upright ? 26 : TowerDropTap, 28),
                 };
-                float tagW = words2.CalcSize(new(words)).x + 28f;
-                float tagH = words2.fontSize * 1.45f;
+                float tagW = tagStyle.CalcSize(new(words)).x + 28f;
+                float tagH = tagStyle.fontSize * 1.45f;
                 Rect tag = new(at.center.x - tagW / 2f, note.yMax - tagH * 0.3f, tagW, tagH);
                 // A soft shadow under the picture.
                 Dot(new(at.center.x - pictureW * 0.38f, note.yMax - pictureH * 0.08f,
                     pictureW * 0.76f, pictureH * 0.14f), new(0f, 0.15f, 0f, 0.22f * tint.a));
                 ArtSprite(note, art, tint);
                 ArtSliceSource(tag, badge, new(0f, 0f, badge.width, badge.height), 50f, CardPad, 50f, CardPad, tag.height / badge.height);
-                UiText.Label(new(tag.x + 8f, tag.y, tag.width - 16f, tag.height), words, words2);
+                UiText.Label(new(tag.x + 8f, tag.y, tag.width - 16f, tag.height), words, tagStyle);
                 return;
             }
             var style = new GUIStyle(_foodPlateText)
@@ -470,10 +470,10 @@ namespace DralaRia.Game.UI
                 at = new(at.center.x - full / 2f, at.y, full, at.height);
             float scale = at.height / badge.height;
             ArtSliceSource(at, badge, new(0f, 0f, badge.width, badge.height), 50f, CardPad, 50f, CardPad, scale);
-            Rect words3 = new(at.x + at.width * MergeSlideTime, at.y + at.height * MoleDizzy, at.width * 0.76f, at.height * 0.68f);
-            while (style.fontSize > 18 && style.CalcSize(new(words)).x > words3.width)
+            Rect wordsRect = new(at.x + at.width * MergeSlideTime, at.y + at.height * MoleDizzy, at.width * 0.76f, at.height * 0.68f);
+            while (style.fontSize > 18 && style.CalcSize(new(words)).x > wordsRect.width)
                 style.fontSize -= 2;
-            UiText.Label(words3, words, style);
+            UiText.Label(wordsRect, words, style);
         }
 
         private void DrawBeltBodyPlain(Rect belt, float travel)

@@ -268,49 +268,49 @@ namespace DralaRia.Game.UI
             float keyH = Mathf.Min(74, (body.yMax - keyY - 6) / keyRows);
             float cell = Mathf.Min(86, (body.width - CardPad) / 10);
             var keyStyle = new GUIStyle(_hiddenLetter);
-            for (int slot2 = 0; slot2 <= game.TryKey; slot2++)
+            for (int keyIndex = 0; keyIndex <= game.TryKey; keyIndex++)
             {
-                Rect c2;
+                Rect keyRect;
                 string lab;
                 Color ink;
-                if (slot2 < keys)
+                if (keyIndex < keys)
                 {
-                    int row = slot2 / 10;
-                    int inRow = slot2 % 10;
+                    int row = keyIndex / 10;
+                    int inRow = keyIndex % 10;
                     int rowLen = Mathf.Min(10, keys - row * 10);
-                    c2 = new Rect(body.center.x - rowLen * cell / 2 + inRow * cell + 2, keyY + row * keyH + 2,
+                    keyRect = new Rect(body.center.x - rowLen * cell / 2 + inRow * cell + 2, keyY + row * keyH + 2,
                         cell - 4, keyH - 4);
-                    lab = game.Alphabet[slot2].ToString();
-                    ink = HiddenInk(game.KeyMark(game.Alphabet[slot2]));
+                    lab = game.Alphabet[keyIndex].ToString();
+                    ink = HiddenInk(game.KeyMark(game.Alphabet[keyIndex]));
                 }
                 else
                 {
                     float w = Mathf.Min(body.width / 2 - 20, ScoreWidth);
-                    bool erase = slot2 == game.EraseKey;
-                    c2 = new Rect(erase ? body.center.x - w - 6 : body.center.x + 6,
+                    bool erase = keyIndex == game.EraseKey;
+                    keyRect = new Rect(erase ? body.center.x - w - 6 : body.center.x + 6,
                         keyY + (keyRows - 1) * keyH + 4, w, keyH - 6);
                     lab = erase ? _text.Get("code.erase") : _text.Get("code.try");
                     ink = erase ? new Color(0.85f, CardPopSeconds, 0.5f)
                         : game.Draft.Length == game.Length ? HiddenGreen : new Color(0.6f, 0.72f, 0.62f);
                 }
-                Panel(c2, ink, false);
-                var inside = new Rect(c2.x + 4, c2.y + 2, c2.width - 8, c2.height - 4);
+                Panel(keyRect, ink, false);
+                var inside = new Rect(keyRect.x + 4, keyRect.y + 2, keyRect.width - 8, keyRect.height - 4);
                 // Every letter key is sized on the widest glyph, so all letters show the same face.
-                var ks = new GUIStyle(FitStyle(keyStyle, slot2 < keys ? "W" : lab, inside))
+                var ks = new GUIStyle(FitStyle(keyStyle, keyIndex < keys ? "W" : lab, inside))
                 {
-                    normal = { textColor = slot2 < keys && (game.KeyMark(game.Alphabet[slot2]) < 0 || game.KeyMark(game.Alphabet[slot2]) == 1)
+                    normal = { textColor = keyIndex < keys && (game.KeyMark(game.Alphabet[keyIndex]) < 0 || game.KeyMark(game.Alphabet[keyIndex]) == 1)
                         ? CellInk : Color.white },
                 };
                 UiText.Label(inside, lab, ks);
                 if (typing)
                 {
-                    Tap(c2, new TapAction { Option = slot2 + 1 });
-                    if (!TouchControls.Live && slot2 == game.Cursor)
+                    Tap(keyRect, new TapAction { Option = keyIndex + 1 });
+                    if (!TouchControls.Live && keyIndex == game.Cursor)
                     {
-                        Bar(new Rect(c2.x - 2, c2.y - 2, c2.width + 4, 4), Sun);
-                        Bar(new Rect(c2.x - 2, c2.yMax - 2, c2.width + 4, 4), Sun);
-                        Bar(new Rect(c2.x - 2, c2.y - 2, 4, c2.height + 4), Sun);
-                        Bar(new Rect(c2.xMax - 2, c2.y - 2, 4, c2.height + 4), Sun);
+                        Bar(new Rect(keyRect.x - 2, keyRect.y - 2, keyRect.width + 4, 4), Sun);
+                        Bar(new Rect(keyRect.x - 2, keyRect.yMax - 2, keyRect.width + 4, 4), Sun);
+                        Bar(new Rect(keyRect.x - 2, keyRect.y - 2, 4, keyRect.height + 4), Sun);
+                        Bar(new Rect(keyRect.xMax - 2, keyRect.y - 2, 4, keyRect.height + 4), Sun);
                     }
                 }
             }
@@ -525,34 +525,34 @@ namespace DralaRia.Game.UI
             float mid = pad.center.x;
             // Slots 0 through Alphabet.Length-1 are letters, and the slots after them are the
             // erase and try keys, up to TryKey. Tap options are the slot plus 1.
-            for (int slot2 = 0; slot2 <= game.TryKey; slot2++)
+            for (int keyIndex = 0; keyIndex <= game.TryKey; keyIndex++)
             {
-                Rect c2;
-                if (slot2 < keys)
+                Rect keyRect;
+                if (keyIndex < keys)
                 {
-                    int row = slot2 / 10;
-                    int inRow = slot2 % 10;
+                    int row = keyIndex / 10;
+                    int inRow = keyIndex % 10;
                     // The last row can be short and is centred on its own. For example, 26 letters
                     // leave 6 keys in the third row.
                     int rowLen = Mathf.Min(10, keys - row * 10);
-                    c2 = new Rect(mid - rowLen * cell / 2 + inRow * cell + 2, keyY + row * keyH + 2,
+                    keyRect = new Rect(mid - rowLen * cell / 2 + inRow * cell + 2, keyY + row * keyH + 2,
                         cell - 4, keyH - 4);
-                    int mark = game.KeyMark(game.Alphabet[slot2]);
+                    int mark = game.KeyMark(game.Alphabet[keyIndex]);
                     // A marked key shows the tile art for its mark and falls back to the plain key
                     // art when that tile art is missing.
                     Texture2D cap = mark >= 0
                         ? MiniArt.Get(HiddenArt, HiddenTile(mark)) ?? MiniArt.Get(HiddenArt, "key")
                         : MiniArt.Get(HiddenArt, "key");
-                    if (typing && !TouchControls.Live && slot2 == game.Cursor)
+                    if (typing && !TouchControls.Live && keyIndex == game.Cursor)
                     {
-                        Panel(new Rect(c2.x - 4, c2.y - 4, c2.width + 8, c2.height + 8), Sun, true);
+                        Panel(new Rect(keyRect.x - 4, keyRect.y - 4, keyRect.width + 8, keyRect.height + 8), Sun, true);
                     }
-                    ArtSprite(c2, cap, Color.white);
-                    HiddenLetter(c2, game.Alphabet[slot2].ToString(), mark < 0 ? -1 : mark);
+                    ArtSprite(keyRect, cap, Color.white);
+                    HiddenLetter(keyRect, game.Alphabet[keyIndex].ToString(), mark < 0 ? -1 : mark);
                 }
                 else
                 {
-                    bool erase = slot2 == game.EraseKey;
+                    bool erase = keyIndex == game.EraseKey;
                     Texture2D art = MiniArt.Get(HiddenArt, erase ? "key_erase" : "key_try");
                     float maxW = Mathf.Min(pad.width / 2 - 10, 360);
                     float tall = keyH - 6;
@@ -560,30 +560,30 @@ namespace DralaRia.Game.UI
                     // never wider than half the pad or 360.
                     float w = art != null ? Mathf.Min(maxW, tall * art.width / art.height) : maxW;
                     float top = keyY + (keyRows - 1) * keyH + 4;
-                    c2 = new Rect(erase ? mid - w - 8 : mid + 8, top, w, tall);
-                    if (typing && !TouchControls.Live && slot2 == game.Cursor)
+                    keyRect = new Rect(erase ? mid - w - 8 : mid + 8, top, w, tall);
+                    if (typing && !TouchControls.Live && keyIndex == game.Cursor)
                     {
-                        Panel(new Rect(c2.x - 4, c2.y - 4, c2.width + 8, c2.height + 8), Sun, true);
+                        Panel(new Rect(keyRect.x - 4, keyRect.y - 4, keyRect.width + 8, keyRect.height + 8), Sun, true);
                     }
                     bool ready = erase || game.Draft.Length == game.Length;
                     if (art != null)
                     {
-                        ArtSprite(c2, art, ready ? Color.white : new Color(0.75f, 0.75f, 0.75f, 0.6f));
+                        ArtSprite(keyRect, art, ready ? Color.white : new Color(0.75f, 0.75f, 0.75f, 0.6f));
                     }
                     string lab = _text.Get(erase ? "code.erase" : "code.try");
                     if (erase)
                     {
-                        var labRect = new Rect(c2.x + c2.width * 0.08f, c2.y + c2.height * MergeSlideTime,
-                            c2.width * 0.52f, c2.height * 0.7f);
+                        var labRect = new Rect(keyRect.x + keyRect.width * 0.08f, keyRect.y + keyRect.height * MergeSlideTime,
+                            keyRect.width * 0.52f, keyRect.height * 0.7f);
                         var es = new GUIStyle(FitStyle(_hiddenLetter, lab, labRect));
                         es.normal.textColor = SignInk;
                         UiText.Label(labRect, lab, es);
                     }
                     else
                     {
-                        var labRect = new Rect(c2.x + c2.width * 0.42f, c2.y + c2.height * 0.1f,
-                            c2.width * CardPopSeconds, c2.height * LinkBurstLife);
-                        int size = Mathf.Clamp(Mathf.RoundToInt(c2.height * CardPopSeconds), TowerDropTap, 44);
+                        var labRect = new Rect(keyRect.x + keyRect.width * 0.42f, keyRect.y + keyRect.height * 0.1f,
+                            keyRect.width * CardPopSeconds, keyRect.height * LinkBurstLife);
+                        int size = Mathf.Clamp(Mathf.RoundToInt(keyRect.height * CardPopSeconds), TowerDropTap, 44);
                         var ts = new GUIStyle(_hiddenLetter) { fontSize = size, wordWrap = false };
                         // The try label steps down 2 points at a time until it fits the label box,
                         // and never goes below 14.
@@ -597,7 +597,7 @@ namespace DralaRia.Game.UI
                 }
                 if (typing)
                 {
-                    Tap(c2, new TapAction { Option = slot2 + 1 });
+                    Tap(keyRect, new TapAction { Option = keyIndex + 1 });
                 }
             }
             Texture2D envelope = MiniArt.Get(HiddenArt, "envelope");

@@ -165,7 +165,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
         {
             // The dots start just past the arrow and run to the target, spaced 14 apart. The
             // offset repeats every 14 at 40 per second, so the dots seem to march along the aim.
-            for (float age2 = arrowLength + Mathf.Repeat(now * 40f, 14f); age2 < reach; age2 += 14f) { Dot(new Rect(hub.x + way.x * age2 - 3f, hub.y + way.y * age2 - 3f, 6f, 6f), new Color(1f, 1f, 1f, 0.75f)); }
+            for (float along = arrowLength + Mathf.Repeat(now * 40f, 14f); along < reach; along += 14f) { Dot(new Rect(hub.x + way.x * along - 3f, hub.y + way.y * along - 3f, 6f, 6f), new Color(1f, 1f, 1f, 0.75f)); }
             Arrow(arrowLength * 0.85f);               // nocked against the string
         }
         else if (flying) { Arrow(Mathf.Max(arrowLength, (float)game.Flown * reach)); }

@@ -334,12 +334,12 @@ namespace DralaRia.Game.UI
                 }
                 else
                 {
-                    var back2 = owner == 2 ? MiniArt.Get(DuelArt, "card_taken_fox") : owner == 1 ? MiniArt.Get(DuelArt, "card_taken_kid") : back;
-                    if (owner != 0 && back2 != null)
+                    var takenBack = owner == 2 ? MiniArt.Get(DuelArt, "card_taken_fox") : owner == 1 ? MiniArt.Get(DuelArt, "card_taken_kid") : back;
+                    if (owner != 0 && takenBack != null)
                     {
                         float grow = card.width * 0.06f;
                         var glow = new Rect(card.x - grow, card.y - grow, card.width + 2 * grow, card.height + 2 * grow);
-                        ArtNineSlice(glow, back2, 0.2f, inset + grow * 1.6f, Color.white);
+                        ArtNineSlice(glow, takenBack, 0.2f, inset + grow * 1.6f, Color.white);
                     }
                     else ArtNineSlice(card, back, 0.12f, inset, Color.white);
                     // The word is hidden while the card is narrow, so the text does not squeeze as
@@ -348,10 +348,10 @@ namespace DralaRia.Game.UI
                     {
                         var rect = new Rect(card.x + inset + 2, card.y + inset, card.width - 2 * inset - 4, card.height - 2 * inset);
                         var face = new GUIStyle(_cellText) { alignment = TextAnchor.MiddleCenter, wordWrap = false, fontSize = Mathf.Clamp(Mathf.RoundToInt(r.height * 0.4f), 20, 56) };
-                        string shown2 = game.Cards[i];
-                        while (face.fontSize > 14 && face.CalcSize(new GUIContent(shown2)).x > rect.width) face.fontSize -= 2;
+                        string cardText = game.Cards[i];
+                        while (face.fontSize > 14 && face.CalcSize(new GUIContent(cardText)).x > rect.width) face.fontSize -= 2;
                         face.normal.textColor = CellInk;
-                        UiText.Label(rect, shown2, face);
+                        UiText.Label(rect, cardText, face);
                     }
                 }
             }

@@ -377,11 +377,11 @@ namespace DralaRia.Game.UI
             Rect badgeRect = new(card.center.x - badgeW / 2f, _titleEnd > card.center.x - badgeW / 2f - 8f ? card.yMax - 28f : card.y - 28f, badgeW, 56f);
             Panel(badgeRect, Done);
             UiText.Label(badgeRect, badge, TagStyle(Done));
-            if (age > 2f) return;
+            if (age > PassedMessageSeconds) return;
 
             float t = Ease(Mathf.Clamp01(age / 0.3f));
             Color keep = GUI.color;
-            GUI.color = new Color(1f, 1f, 1f, keep.a * Mathf.Clamp01((2f - age) / 0.5f));
+            GUI.color = new Color(1f, 1f, 1f, keep.a * Mathf.Clamp01((PassedMessageSeconds - age) / 0.5f));
             float h = 120f * Mathf.Lerp(0.6f, 1f, t);
             Rect banner = new(card.x + 80f, card.y + 140f, card.width - 160f, h);
             Panel(banner, new Color(0.25f, 0.62f, 0.38f, 0.95f), shadow: true);

@@ -136,7 +136,7 @@ public sealed partial class GreyboxHud : MonoBehaviour
         EnsureMissionCardStyles();
         // The objectives are re-read at most every 0.25 s of unscaled time, not every frame. A
         // negative _objectivesAt forces the first read.
-        if (_objectivesAt < 0f || Time.unscaledTime - _objectivesAt >= 0.25f) RefreshObjectives();
+        if (_objectivesAt < 0f || Time.unscaledTime - _objectivesAt >= ObjectivesRefreshSeconds) RefreshObjectives();
 
         string paused = _objectivesPaused;
         float pausedHeight = _objectivesPausedHeight;

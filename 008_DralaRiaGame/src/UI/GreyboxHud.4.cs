@@ -318,7 +318,7 @@ namespace DralaRia.Game.UI
         /// <summary>
         /// A decaying sine shake that is zero outside 0 to duration, so callers can pass any age.
         /// </summary>
-        private static float Shake(float age, float strength, float duration = 0.35f)
+        private static float Shake(float age, float strength, float duration = ShakeTime)
         {
             return age < 0f || age > duration ? 0f : Mathf.Sin(age * 70f) * strength * (1f - age / duration);
         }
@@ -516,7 +516,7 @@ namespace DralaRia.Game.UI
             // nothing is drawn. This way the change is still shown once they go away.
             if (!menuOpen && (ToastShowing || _showHelp && !_helpAsked && !TouchControls.Live))
             {
-                _backpackShowUntil = Time.time + 8f;
+                _backpackShowUntil = Time.time + BackpackShowSeconds;
                 return;
             }
             List<ValueTuple<string, bool>> lines = new List<ValueTuple<string, bool>>();
@@ -576,7 +576,7 @@ namespace DralaRia.Game.UI
         private void AddRows(List<ValueTuple<string, bool>> lines, List<string> names)
         {
             // At most 8 names per group. The rest are summed up in a "+n" row.
-            int shown = Mathf.Min(names.Count, 8);
+            int shown = Mathf.Min(names.Count, BackpackMaxRows);
             for (int i = 0; i < shown; i++)
             {
                 lines.Add(new ValueTuple<string, bool>(names[i], false));
@@ -608,7 +608,7 @@ namespace DralaRia.Game.UI
             string signature = string.Join("|", _backpackTools) + "#" + string.Join("|", _backpackGifts) + "#" + string.Join("|", _backpackFish);
             if (_backpackSignature != null && signature != _backpackSignature)
             {
-                _backpackShowUntil = Time.time + 8f;
+                _backpackShowUntil = Time.time + BackpackShowSeconds;
             }
             _backpackSignature = signature;
         }

@@ -555,13 +555,13 @@ namespace DralaRia.Game.UI
                 wordWrap = true
             };
             letters.normal.textColor = CellInk;
-            GUIStyle badte = new GUIStyle(_small)
+            GUIStyle letterStyle = new GUIStyle(_small)
             {
                 alignment = TextAnchor.MiddleCenter,
                 fontSize = 28,
                 fontStyle = FontStyle.Bold
             };
-            badte.normal.textColor = CellInk;
+            letterStyle.normal.textColor = CellInk;
             for (int index = 0; index < count; index++)
             {
                 Rect chip = new Rect(body.x + 20f + (index % perRow) * (width + 10f),
@@ -576,7 +576,7 @@ namespace DralaRia.Game.UI
                 Panel(chip, new Color(0.95f, 0.96f, 0.98f), false);
                 Rect dot = new Rect(chip.x + 6f, chip.y + 6f, chip.height - 12f, chip.height - 12f);
                 Dot(dot, CaveGem[index]);
-                UiText.Label(dot, CaveLetter[index], badte);
+                UiText.Label(dot, CaveLetter[index], letterStyle);
                 string choice = labels[index] ?? string.Empty;
                 Rect text = new Rect(dot.xMax + 8f, chip.y + 4f, chip.width - dot.width - 22f,
                     chip.height - 8f);

@@ -363,13 +363,13 @@ namespace DralaRia.Game.UI
                 }
                 ArtSpriteTurned(she, station,
                     anchor, Mathf.Sin(now * 0.8f + mark) * 5f, Color.white);
-                var thing = Mathf.Clamp(area * 0.18f, _upright ? CardDot : 13f, _upright ? 32f : 26f);
-                var tag = new Vector2(anchor.x, anchor.y + areaHeight * 0.5f + thing * 0.6f);
-                Disc(tag, thing + 3f, Color.white);  // the tag
-                Disc(tag, thing, CaveGem[mark]);
-                OutlinedLabel(new Rect(tag.x - thing, tag.y - thing,
-                    thing * 2f, thing * 2f), CaveLetter[mark],
-                    Mathf.Clamp(Mathf.RoundToInt(thing * 1.2f), 14, 34), Color.white);
+                var tagRadius = Mathf.Clamp(area * 0.18f, _upright ? CardDot : 13f, _upright ? 32f : 26f);
+                var tag = new Vector2(anchor.x, anchor.y + areaHeight * 0.5f + tagRadius * 0.6f);
+                Disc(tag, tagRadius + 3f, Color.white);  // the tag
+                Disc(tag, tagRadius, CaveGem[mark]);
+                OutlinedLabel(new Rect(tag.x - tagRadius, tag.y - tagRadius,
+                    tagRadius * 2f, tagRadius * 2f), CaveLetter[mark],
+                    Mathf.Clamp(Mathf.RoundToInt(tagRadius * 1.2f), 14, 34), Color.white);
             }
 
             // Out runs from 0 on the lane to 1 at the stations' ring, stopping short by one and a

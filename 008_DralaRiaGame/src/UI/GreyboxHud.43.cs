@@ -535,10 +535,10 @@ namespace DralaRia.Game.UI
                     0.25f + 0.12f * part);
                 if (filled)
                 {
-                    Color tins2 = PaintColor(round.Palette[game.Painted[part]]);
+                    Color paint = PaintColor(round.Palette[game.Painted[part]]);
                     // The most recently painted part fades in as the brush progresses; earlier
                     // parts show their full colour.
-                    color = part == painted - 1 ? Color.Lerp(color, tins2, (float)game.BrushProgress) : tins2;
+                    color = part == painted - 1 ? Color.Lerp(color, paint, (float)game.BrushProgress) : paint;
                 }
                 else if (offering)
                 {

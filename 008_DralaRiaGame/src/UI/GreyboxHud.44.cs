@@ -234,7 +234,7 @@ namespace DralaRia.Game.UI
             }
             // The miss sound is keyed on the miss count, so each miss sounds exactly once.
             if (game.Misses > 0 && game.SinceMiss < 0.3 && Once("pantry.miss", game.Misses)) { ArtSound.Play("fx.rattle"); ArtSound.Play("fx.thud", 0.5f); }
-            float flinch = game.SinceMiss < 0.35 ? Shake((float)game.SinceMiss, 5f, 0.35f) : 0f;
+            float flinch = game.SinceMiss < 0.35 ? Shake((float)game.SinceMiss, 5f, ShakeTime) : 0f;
             for (int column2 = 0; column2 < 4; column2++)
             {
                 Rect cell = new Rect(grid.x + column2 * slot, grid.y, slot, grid.height);

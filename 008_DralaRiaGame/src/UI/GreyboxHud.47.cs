@@ -68,9 +68,9 @@ namespace DralaRia.Game.UI
 			if (!win)
 			{
 				Rect star = At(round.Star);
-				float star0 = 0.72f + Mathf.Sin(now * 4f) * 0.05f;
-				Texture2D origin = MiniArt.Get(RobotArt, "star");
-				ArtSpriteTurned(new Rect(star.center.x - cell * star0 / 2f, star.center.y - cell * star0 * 0.47f, cell * star0, cell * star0 * 0.94f), origin, star.center, Mathf.Sin(now * 2f) * 6f, Color.white);
+				float starScale = 0.72f + Mathf.Sin(now * 4f) * 0.05f;
+				Texture2D starArt = MiniArt.Get(RobotArt, "star");
+				ArtSpriteTurned(new Rect(star.center.x - cell * starScale / 2f, star.center.y - cell * starScale * 0.47f, cell * starScale, cell * starScale * 0.94f), starArt, star.center, Mathf.Sin(now * 2f) * 6f, Color.white);
 			}
 
 			//	A step is shown sliding from the old cell to the new one.

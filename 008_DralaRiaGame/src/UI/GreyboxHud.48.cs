@@ -22,8 +22,8 @@ namespace DralaRia.Game.UI
             // Both the tile and the frame textures are dereferenced further down without null
             // checks, so if either is missing, or the backdrop cannot be drawn, the plain layout
             // is used instead.
-            if (MiniArt.Get("Search", "tile") == null || MiniArt.Get("Search", "board_frame") == null
-                || !MiniBackdrop(body, "Search", "background"))
+            if (MiniArt.Get(SearchArt, "tile") == null || MiniArt.Get(SearchArt, "board_frame") == null
+                || !MiniBackdrop(body, SearchArt, "background"))
             {
                 // The art cursor is shown again before leaving, so it is not left hidden over a
                 // screen that never reaches the magnifier code.
@@ -153,7 +153,7 @@ namespace DralaRia.Game.UI
                 // the card narrowed the stage.
                 stage = new Rect(body.x + 2f, stage.y, body.width - 4f, stage.height);
             }
-            Texture2D board = MiniArt.Get("Search", "board_frame");
+            Texture2D board = MiniArt.Get(SearchArt, "board_frame");
             // Frame borders are scaled by the stage's short side against 700 px, clamped to 0.3 to
             // 0.7. For example, a 560 px short side gives a scale of 0.8, which is clamped to 0.7.
             float mapScale = Mathf.Clamp(Mathf.Min(stage.width, stage.height) / 700f, 0.30f, 0.7f);
@@ -204,10 +204,10 @@ namespace DralaRia.Game.UI
                     }
                 }
             }
-            Texture2D tile = MiniArt.Get("Search", "tile");
-            Texture2D held = MiniArt.Get("Search", "tile_first") ?? tile;
-            Texture2D good = MiniArt.Get("Search", "tile_found") ?? tile;
-            Texture2D bad = MiniArt.Get("Search", "tile_wrong") ?? tile;
+            Texture2D tile = MiniArt.Get(SearchArt, "tile");
+            Texture2D held = MiniArt.Get(SearchArt, "tile_first") ?? tile;
+            Texture2D good = MiniArt.Get(SearchArt, "tile_found") ?? tile;
+            Texture2D bad = MiniArt.Get(SearchArt, "tile_wrong") ?? tile;
             bool showCursor = asking && !TouchControls.Live;
             GUIStyle letter = new GUIStyle(_searchLetter) { fontSize = Mathf.Clamp(Mathf.RoundToInt(cell * 0.55f), 14, 54) };
             letter.normal.textColor = SignInk;
@@ -252,7 +252,7 @@ namespace DralaRia.Game.UI
             Vector2 end = Center(answer.EndRow, answer.EndCol);
             if (!asking)
             {
-                Texture2D ink = MiniArt.Get("Search", "found_capsule");
+                Texture2D ink = MiniArt.Get(SearchArt, "found_capsule");
                 if (ink != null)
                 {
                     // The capsule grows along the word over 0.3 s after the step starts.
@@ -275,7 +275,7 @@ namespace DralaRia.Game.UI
             }
             if (rewarding)
             {
-                Texture2D sparkle = MiniArt.Get("Search", "book_sparkle");
+                Texture2D sparkle = MiniArt.Get(SearchArt, "book_sparkle");
                 Vector2 glow = (anchor + end) / 2f;
                 float mark = Mathf.Clamp01(age / 0.9f);
                 if (sparkle != null)
@@ -295,12 +295,12 @@ namespace DralaRia.Game.UI
                     Burst(Bits.Sparkles, glow, 10, Mathf.Max(10f, cell * 0.35f), Sun, cell / 50f);
                 }
             }
-            Texture2D hedgehog = MiniArt.Get("Search", rewarding ? "hedgehog_happy" : "hedgehog_thinking") ?? MiniArt.Get("Search", "hedgehog_thinking");
+            Texture2D hedgehog = MiniArt.Get(SearchArt, rewarding ? "hedgehog_happy" : "hedgehog_thinking") ?? MiniArt.Get(SearchArt, "hedgehog_thinking");
             // Animated frames are used only when at least four exist: frame 2 for the reward, 3
             // for Learned, and 0 and 1 alternating at about 3 frames per second otherwise.
-            if (ArtFrameCount("Search", "hedgehog") >= 4)
+            if (ArtFrameCount(SearchArt, "hedgehog") >= 4)
             {
-                hedgehog = MiniArt.Get("Search", "anim/hedgehog_" + (rewarding ? 2 : busy ? 3 : (int)Mathf.Floor(now * 3f) % 2)) ?? hedgehog;
+                hedgehog = MiniArt.Get(SearchArt, "anim/hedgehog_" + (rewarding ? 2 : busy ? 3 : (int)Mathf.Floor(now * 3f) % 2)) ?? hedgehog;
             }
             if (hedgehog != null)
             {
@@ -320,7 +320,7 @@ namespace DralaRia.Game.UI
             // question with no touch controls. The magnifier stands in for it there.
             bool active = asking && !TouchControls.Live && field.Contains(cursor.mousePosition);
             HideArtCursor(active);
-            Texture2D soft = MiniArt.Get("Search", "magnifier");
+            Texture2D soft = MiniArt.Get(SearchArt, "magnifier");
             if (active && soft != null)
             {
                 float d = Mathf.Clamp(cell * 1.6f, 70f, 150f);

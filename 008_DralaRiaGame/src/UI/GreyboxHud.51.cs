@@ -261,13 +261,13 @@ private void DrawSnake(UnityEngine.Rect body, SnakeGame game, ActivityController
                 var anim = MiniArt.Get(SnakeArt, "star_coin");
                 // The animated coin burst is used while its frames are playing at 14 fps.
                 // Otherwise the single coin sprite pops and climbs.
-                var anim2 = ArtFramePlaying(SnakeArt, "coin_burst", fade, 14f) ? ArtFrame(SnakeArt, "coin_burst", fade, 14f, false) : null;
-                if (anim2 != null)
+                var coinBurst = ArtFramePlaying(SnakeArt, "coin_burst", fade, 14f) ? ArtFrame(SnakeArt, "coin_burst", fade, 14f, false) : null;
+                if (coinBurst != null)
                 {
-                    var w2 = size * 0.9f * 1.6f;
-                    var h2 = w2 * anim2.height / anim2.width;                       // the opened frame, in its own shape
-                    var at2 = spots[0] + Vector2.up * (-size * 0.6f);
-                    ArtSprite(new UnityEngine.Rect(at2.x - w2 / 2f, at2.y - h2 / 2f, w2, h2), anim2, Color.white);
+                    var burstWidth = size * 0.9f * 1.6f;
+                    var burstHeight = burstWidth * coinBurst.height / coinBurst.width;                       // the opened frame, in its own shape
+                    var burstAt = spots[0] + Vector2.up * (-size * 0.6f);
+                    ArtSprite(new UnityEngine.Rect(burstAt.x - burstWidth / 2f, burstAt.y - burstHeight / 2f, burstWidth, burstHeight), coinBurst, Color.white);
                 }
                 else
                 {

@@ -402,8 +402,8 @@ namespace DralaRia.Game.UI
             float answeredAge = Time.unscaledTime - _talkAnsweredAt;
             var reaction = answered
                 ? Resolve(game.Current == ChoiceGame.Step.Right
-                    ? "q.talk.react.good." + seed / 7 % 4
-                    : game.Chosen < 0 ? "q.talk.react.none" : "q.talk.react.bad." + seed / 7 % 4, null)
+                    ? "q.talk.react.good." + seed / 7 % TalkReactions
+                    : game.Chosen < 0 ? "q.talk.react.none" : "q.talk.react.bad." + seed / 7 % TalkReactions, null)
                 : null;
             DrawTalkPerson(pupil, seed, mood, answeredAge, asking, false);
             var bubble = new Rect(pupil.xMax + 18f, prompt.y, prompt.xMax - pupil.xMax - 18f, prompt.height);

@@ -365,8 +365,8 @@ namespace DralaRia.Game.UI
             // The toast yields to the card when a mission is followed or any mission is paused.
             bool hasCard = withCard && (_missions?.FollowedMission(Seat) != null || PausedLine() != null);
             float now = Time.time;
-            float show = Mathf.Clamp01((now - _toasts.ShownAt) / 0.25f); // fade in
-            float fade = Mathf.Clamp01((_toasts.ShownUntil - now) / 0.35f); // fade out
+            float show = Mathf.Clamp01((now - _toasts.ShownAt) / ToastFadeIn); // fade in
+            float fade = Mathf.Clamp01((_toasts.ShownUntil - now) / ToastFadeOut); // fade out
             // The lower of the eased fade-in and the linear fade-out, so a toast shorter than the
             // fades never reaches full opacity.
             float alpha = Mathf.Min(Ease(show), fade);

@@ -123,10 +123,10 @@ namespace DralaRia.Game.UI
                     ArtSprite(new Rect(d.At.x - s / 2f, d.At.y - sy / 2f, s, sy), breaking, d.Colour == 1 ? new Color(1f, 0.85f, 0.65f) : Color.white);
                 }
                 if (dust == null) continue;
-                float s2 = brickWidth * (0.8f + 0.5f * Ease(age));
+                float dustSize = brickWidth * (0.8f + 0.5f * Ease(age));
                 // Dust grows and fades with the square of its age, so it is fully clear at 0.6
                 // seconds.
-                ArtSprite(new Rect(d.At.x - s2 / 2f, d.At.y - s2 * 0.37f, s2, s2 * dust.height / dust.width), dust, new Color(1f, 1f, 1f, 1f - age * age));
+                ArtSprite(new Rect(d.At.x - dustSize / 2f, d.At.y - dustSize * 0.37f, dustSize, dustSize * dust.height / dust.width), dust, new Color(1f, 1f, 1f, 1f - age * age));
             }
             float trayW = room.width * 0.11f * 2; // twice the size
             float trayH = Mathf.Clamp(room.height * 0.035f, 12, 24);

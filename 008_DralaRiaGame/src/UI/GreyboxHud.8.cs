@@ -134,7 +134,7 @@ namespace DralaRia.Game.UI
             float breath = moving ? Mathf.Abs(Mathf.Sin(now * 6f)) * catH * 0.04f : 0f;
             // The shake and the tilt below both decay from the last slip time. A miss or wrong pop
             // jolts the cat, and a new word gives a smaller lean the other way.
-            var catAt = new Vector2(glass.center.x + Shake(now - _bubblesOuchAt, 8f, 0.35f), glass.yMax - 4f);
+            var catAt = new Vector2(glass.center.x + Shake(now - _bubblesOuchAt, 8f, ShakeTime), glass.yMax - 4f);
             float catTilt = 0.08f * Wobble(now - _bubblesWordAt, 7f, 7f)
                             - MergeSlideTime * Wobble(now - _bubblesOuchAt, 6f, 6f);
             if (winning)
@@ -221,15 +221,15 @@ namespace DralaRia.Game.UI
                         new Color(Sun.r, Sun.g, Sun.b, 0.55f));
                 }
                 ArtSprite(word, artBubble, Color.white);
-                var at2 = new Rect(word.x + 10f, word.y, word.width - 20f, word.height);
+                var wordRect = new Rect(word.x + 10f, word.y, word.width - 20f, word.height);
                 labelStyle.normal.textColor = new Color(1f, 1f, 1f, 0.9f);
                 // Four copies offset ±2 px diagonally give the label a light outline under the
                 // ink-coloured pass.
                 for (int s = 0; s < 4; s++)
-                    UiText.Label(new Rect(at2.x + (s % 2 == 0 ? -2f : 2f), at2.y + (s < 2 ? -2f : 2f),
-                        at2.width, at2.height), shown.Text, labelStyle);
+                    UiText.Label(new Rect(wordRect.x + (s % 2 == 0 ? -2f : 2f), wordRect.y + (s < 2 ? -2f : 2f),
+                        wordRect.width, wordRect.height), shown.Text, labelStyle);
                 labelStyle.normal.textColor = CellInk;
-                UiText.Label(at2, shown.Text, labelStyle);
+                UiText.Label(wordRect, shown.Text, labelStyle);
                 if (inGlass)
                     Tap(new Rect(word.x - 8f, word.y - 8f, word.width + 16f, word.height + 16f),
                         new TapAction { Option = 100 + index });

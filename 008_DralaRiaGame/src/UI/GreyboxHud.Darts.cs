@@ -65,10 +65,10 @@ namespace DralaRia.Game.UI
             // The 0.32 offset matches the dart's flight time in DrawDartThrow, so the board shakes
             // when the dart lands and not when it is thrown.
             float thrown = now - _dartsThrownAt - 0.32f;
-            var board2 = board;
-            board2.x += Shake(thrown, boardW * 0.025f, 0.3f);
-            board2.y += Shake(thrown + 0.02f, boardW * 0.015f, 0.3f);
-            ArtSprite(board2, MiniArt.Get(DartsArt, "dartboard"), Color.white);
+            var shakenBoard = board;
+            shakenBoard.x += Shake(thrown, boardW * 0.025f, 0.3f);
+            shakenBoard.y += Shake(thrown + 0.02f, boardW * 0.015f, 0.3f);
+            ArtSprite(shakenBoard, MiniArt.Get(DartsArt, "dartboard"), Color.white);
             Rect row = default;
             Rect rowFox = default;
             for (int side = 0; side < 2; side++)
@@ -146,29 +146,29 @@ namespace DralaRia.Game.UI
                 // These fractions place the nine slots on the strip art: the first starts at 5.92%
                 // plus a 0.68% inset, and each next one is 9.77% further. Only nine slots are
                 // drawn even if the Strip list is longer.
-                var number2 = new Rect(line.x + line.width * (0.0592f + 0.0977f * i + 0.0068f), line.y + line.height * 0.257f, line.width * 0.084f, line.height * 0.507f);
+                var numberCell = new Rect(line.x + line.width * (StripFirst + StripCell * i + 0.0068f), line.y + line.height * 0.257f, line.width * 0.084f, line.height * 0.507f);
                 // The glow on the thrown slot stays off during the child's turn, so the previous
                 // throw is not highlighted while the child aims.
-                bool away2 = game.Thrown > 0 && game.Strip[i] == game.Thrown && !mineIn;
-                if (away2)
+                bool thrownHere = game.Thrown > 0 && game.Strip[i] == game.Thrown && !mineIn;
+                if (thrownHere)
                 {
                     // the slot that just moved glows sun or alarm
-                    Panel(number2, game.Bust ? new Color(Wrong.r, Wrong.g, Wrong.b, 0.75f) : new Color(Sun.r, Sun.g, Sun.b, 0.8f), false);
+                    Panel(numberCell, game.Bust ? new Color(Wrong.r, Wrong.g, Wrong.b, 0.75f) : new Color(Sun.r, Sun.g, Sun.b, 0.8f), false);
                 }
                 else if (mineIn && i == game.Under)
                 {
-                    Panel(number2, new Color(1f, 0.93f, 0.55f, 0.55f), false);
+                    Panel(numberCell, new Color(1f, 0.93f, 0.55f, 0.55f), false);
                 }
-                int size = Mathf.Clamp(Mathf.RoundToInt(Mathf.Min(number2.width * 0.8f, number2.height) * 0.62f), 18, 54);
-                if (away2 && away < 0.4f)
+                int size = Mathf.Clamp(Mathf.RoundToInt(Mathf.Min(numberCell.width * 0.8f, numberCell.height) * 0.62f), 18, 54);
+                if (thrownHere && away < 0.4f)
                 {
                     // For the first 0.4 s the thrown number swells and shrinks back once, peaking
                     // at 35% larger.
                     size = Mathf.RoundToInt(size * (1f + 0.35f * Mathf.Sin(away / 0.4f * Mathf.PI)));
                 }
-                var number3 = new GUIStyle(_cellText) { alignment = TextAnchor.MiddleCenter, fontSize = size, wordWrap = false };
-                number3.normal.textColor = SignInk;
-                UiText.Label(number2, game.Strip[i].ToString(), number3);
+                var numberStyle = new GUIStyle(_cellText) { alignment = TextAnchor.MiddleCenter, fontSize = size, wordWrap = false };
+                numberStyle.normal.textColor = SignInk;
+                UiText.Label(numberCell, game.Strip[i].ToString(), numberStyle);
             }
             float bandH = Mathf.Clamp(body.yMax - line.yMax - 12f, 56f, _upright ? 130f : 110f);
             float bandW = band != null ? bandH * band.width / band.height : bandH * 1.1f;
@@ -177,8 +177,8 @@ namespace DralaRia.Game.UI
             {
                 // The nine slot pitches make up the pointer's full sweep, so Pointer is treated as
                 // a 0 to 1 fraction across the slots.
-                float tiny = line.width * 0.0977f * 9f;
-                float picker = line.x + line.width * 0.0592f + (float)game.Pointer * tiny;
+                float tiny = line.width * StripCell * 9f;
+                float picker = line.x + line.width * StripFirst + (float)game.Pointer * tiny;
                 // A tick sounds only when the pointer moves from one slot to another, never on the
                 // first frame of a turn, and it plays slightly higher on later slots.
                 if (game.Under != _dartsUnder && _dartsUnder >= 0)
@@ -228,7 +228,7 @@ namespace DralaRia.Game.UI
                 }
             }
             // Mascot lower right: confident, sad or cheering.
-            var zone2 = default(Rect);
+            var foxRect = default(Rect);
             var look = MiniArt.Get(DartsArt, lost ? "fox_cheering" : (won ? "fox_sad" : "fox_confident"));
             if (look != null)
             {
@@ -236,15 +236,15 @@ namespace DralaRia.Game.UI
                 float foxW = foxH * look.width / look.height;
                 float foxX = Mathf.Max(body.center.x + line.width * 0.36f, body.xMax - foxW - 10f);
                 // The fox is drawn only if it is big enough, fits inside the body, and stays clear
-                // of the button and its label. Otherwise zone2 stays empty, and the fox's darts
+                // of the button and its label. Otherwise foxRect stays empty, and the fox's darts
                 // start from its panel instead.
                 if (foxH >= 110f && foxX + foxW <= body.xMax + 4f && foxX > zone.xMax + 180f)
                 {
                     float lift = lost ? Mathf.Abs(Mathf.Sin((now - _dartsStepAt) * 8f)) * foxH * 0.1f : Mathf.Sin(now * 2f) * 3f;
-                    zone2 = new Rect(foxX, body.yMax - foxH - lift + 6f, foxW, foxH);
+                    foxRect = new Rect(foxX, body.yMax - foxH - lift + 6f, foxW, foxH);
                     float lean = 0.02f * Mathf.Sin(now * 2.4f) - (won ? 0.04f : 0f);
                     float jump = !game.LastMine && away < 0.3f ? -10f * Mathf.Sin(away / 0.3f * Mathf.PI) : 0f;
-                    ArtSquash(zone2, look, new Vector2(zone2.center.x, zone2.yMax), 1f - lean, 1f + lean, jump, Color.white);
+                    ArtSquash(foxRect, look, new Vector2(foxRect.center.x, foxRect.yMax), 1f - lean, 1f + lean, jump, Color.white);
                 }
             }
             // Throws is part of the key, so a repeat throw with the same values still counts as
@@ -263,7 +263,7 @@ namespace DralaRia.Game.UI
                     // button and fox rects from this same frame.
                     _dartsFrom = game.LastMine
                         ? (zone.width > 0f ? zone.center : new Vector2(body.center.x, body.yMax))
-                        : zone2.width > 0f ? new Vector2(zone2.x + zone2.width * 0.3f, zone2.y + zone2.height * 0.35f) : new Vector2(rowFox.center.x, rowFox.yMax);
+                        : foxRect.width > 0f ? new Vector2(foxRect.x + foxRect.width * 0.3f, foxRect.y + foxRect.height * 0.35f) : new Vector2(rowFox.center.x, rowFox.yMax);
                 }
             }
             if (game.Thrown > 0)

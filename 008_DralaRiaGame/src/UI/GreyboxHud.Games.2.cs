@@ -518,9 +518,9 @@ namespace DralaRia.Game.UI
                 if (body.xMax - (grid.xMax + cell * 0.5f) > w + 20f)
                 {
                     // She bounces when the piece lands and shakes on a miss.
-                    float throw0 = now - _piecesStepAt;
-                    float lift = done ? Mathf.Abs(Mathf.Sin(throw0 * 8f)) * h * 0.08f : Mathf.Sin(now * 2f) * 2f;
-                    float nope = fail ? Mathf.Sin(now * 35f) * 5f * Mathf.Clamp01(1f - throw0 / 0.8f) : 0f;
+                    float sinceStep = now - _piecesStepAt;
+                    float lift = done ? Mathf.Abs(Mathf.Sin(sinceStep * 8f)) * h * 0.08f : Mathf.Sin(now * 2f) * 2f;
+                    float nope = fail ? Mathf.Sin(now * 35f) * 5f * Mathf.Clamp01(1f - sinceStep / 0.8f) : 0f;
                     ArtSprite(new Rect(Mathf.Min(grid.xMax + cell * 0.5f + 30f, body.xMax - w - 10f) + nope, grid.yMax + cell * 0.5f - h - lift, w, h), owl, Color.white);
                 }
             }

@@ -299,9 +299,9 @@ namespace DralaRia.Game.UI
             {
                 Texture2D scampering = MiniArt.Get(CaveArt, won ? "mouse_happy" : "mouse")
                                     ?? MiniArt.Get(CaveArt, "mouse");
-                var since2 = (now - _caveMouseAt) / 0.15f;
-                var moh = SquareAt(CaveAlong(_caveMouseFrom, _caveMouse, since2));
-                var travelling = since2 >= 0f && since2 < 1f;
+                var hopShare = (now - _caveMouseAt) / 0.15f;
+                var moh = SquareAt(CaveAlong(_caveMouseFrom, _caveMouse, hopShare));
+                var travelling = hopShare >= 0f && hopShare < 1f;
                 var steer = _caveMouse - _caveMouseFrom;
                 var ahead = turned ? steer.y : steer.x;
                 if (travelling && Mathf.Abs(ahead) > 0.01f) _caveLeft = ahead < 0f;
@@ -312,25 +312,25 @@ namespace DralaRia.Game.UI
                 // The width follows the sprite's own aspect. This uses the walk frame when
                 // striding, since its size can differ from the standing art.
                 var widthm = heightm * scampering.width / scampering.height;
-                var hop = travelling ? Mathf.Sin(since2 * Mathf.PI) * cell * 0.16f : 0f;
+                var hop = travelling ? Mathf.Sin(hopShare * Mathf.PI) * cell * 0.16f : 0f;
                 var lollop = won ? Mathf.Abs(Mathf.Sin(step * 8f)) * cell * 0.1f : 0f;
                 var tremble = game.SinceCaught < 0.8 ? Mathf.Sin(now * 40f) * cell * 0.05f : 0f;
                 var spin = turned ? steer.y : steer.x;
-                var lean = travelling ? spin * 10f * Mathf.Sin(since2 * Mathf.PI) : 0f;
+                var lean = travelling ? spin * 10f * Mathf.Sin(hopShare * Mathf.PI) : 0f;
                 // After a hop the explorer settles with a damped wobble that starts at the moment
                 // the 0.15 second hop ends.
-                var bounce = travelling ? 0.12f * Mathf.Sin(since2 * Mathf.PI)
+                var bounce = travelling ? 0.12f * Mathf.Sin(hopShare * Mathf.PI)
                              : -0.14f * Wobble(now - _caveMouseAt - 0.15f, 9f, 6);
                 if (won) bounce = 0.12f * Mathf.Sin(step * 16f);
                 else if (!travelling && choosing) bounce += Mathf.Sin(now * 3f) * 0.02f;
-                var feet2 = new Rect(moh.center.x - widthm / 2f + tremble, moh.yMax - heightm - lollop - hop, widthm, heightm);
+                var figure = new Rect(moh.center.x - widthm / 2f + tremble, moh.yMax - heightm - lollop - hop, widthm, heightm);
                 // Walk sheet faces right; flipped, the hop tips keep the way they were carried.
                 var matrix = GUI.matrix;
                 // The flip only happens while the walk sheet is in use. Because the lean is
                 // negated under the flip, the tilt still points the way the explorer travels.
                 if (striding != null && _caveLeft)
-                    GUIUtility.ScaleAroundPivot(new Vector2(-1f, 1f), new Vector2(feet2.center.x, feet2.yMax));
-                ArtStretch(feet2, scampering, new Vector2(feet2.center.x, feet2.yMax),
+                    GUIUtility.ScaleAroundPivot(new Vector2(-1f, 1f), new Vector2(figure.center.x, figure.yMax));
+                ArtStretch(figure, scampering, new Vector2(figure.center.x, figure.yMax),
                     bounce, striding != null && _caveLeft ? -lean : lean,
                     game.SinceCaught < 0.8 ? new Color(1f, 0.7f, 0.7f) : Color.white);
                 GUI.matrix = matrix;
@@ -347,9 +347,9 @@ namespace DralaRia.Game.UI
                 if (won && sparkle != null && step < 1f)
                 {
                     var work = step;
-                    var top2 = cell * (0.8f + 0.6f * Ease(work));
-                    ArtSprite(new Rect(moh.center.x - top2 / 2f, moh.y - top2 * 0.6f,
-                        top2, top2 * sparkle.height / sparkle.width),
+                    var sparkleSize = cell * (0.8f + 0.6f * Ease(work));
+                    ArtSprite(new Rect(moh.center.x - sparkleSize / 2f, moh.y - sparkleSize * 0.6f,
+                        sparkleSize, sparkleSize * sparkle.height / sparkle.width),
                         sparkle, new Color(1, 1, 1, 1 - work * work));
                 }
             }

@@ -209,8 +209,8 @@ namespace DralaRia.Game.World
             unchecked
             {
                 var hash = (x * 668265261) ^ (y * 374761393) ^ (seed * unchecked((int)0x9E3779B9));
-                hash = (hash ^ (int)((uint)hash >> 15)) * unchecked((int)0x2c1b3c6d);
-                hash = (hash ^ (int)((uint)hash >> 12)) * unchecked((int)0x297a2d39);
+                hash = (hash ^ (int)((uint)hash >> 15)) * 0x2c1b3c6d;
+                hash = (hash ^ (int)((uint)hash >> 12)) * 0x297a2d39;
                 // The low 24 bits are divided by their maximum to give a value from 0 to 1.
                 return ((uint)((hash ^ (int)((uint)hash >> 15)) & 0xFFFFFF) / 16777215f);
             }

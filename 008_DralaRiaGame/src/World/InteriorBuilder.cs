@@ -515,19 +515,19 @@ public sealed class InteriorBuilder
         {
             // Side signs run along z from 3.2 downwards in steps of 3.6. At k = 3 a sign stands at
             // -7.6. The loop counts k down so numbering runs towards the back wall.
-            slots.Add((new UnityEngine.Vector3(-StationRadius, 0f, BoardWidth - k * 3.6f), pastRight));
+            slots.Add((new UnityEngine.Vector3(-StationRadius, 0f, BoardWidth - k * WallGap), pastRight));
         }
         for (int i = 0; i < southCount; i++)
         {
             // The row is centred on x = 0. Five signs stand at -7.2, -3.6, 0, 3.6 and 7.2, all at
             // z 9.1.
-            float x = (i - (southCount - 1) / 2f) * 3.6f;
+            float x = (i - (southCount - 1) / 2f) * WallGap;
             slots.Add((new UnityEngine.Vector3(x, 0f, StationRadius + 0.5f), facingNorth));
         }
         for (int k = 0; k < left; k++)
         {
             // The +x wall counts k upwards, so numbering continues away from the back wall.
-            slots.Add((new UnityEngine.Vector3(StationRadius, 0f, BoardWidth - k * 3.6f), pastLeft));
+            slots.Add((new UnityEngine.Vector3(StationRadius, 0f, BoardWidth - k * WallGap), pastLeft));
         }
         return slots;
     }

@@ -282,13 +282,13 @@ namespace DralaRia.Game.World
         /// <summary>サマルカンドの広場の絨毯（縁取りと房のあるラグ）。</summary>
         private static void SamarkandRug(Kit k)
         {
-            Color boh = new Color(0.7f, 0.15f, 0.18f);
+            Color crimson = new Color(0.7f, 0.15f, 0.18f);
             Color teal = new Color(0.12f, 0.25f, 0.55f);
             Color gold = new Color(0.95f, 0.75f, 0.3f);
             k.Cube(teal, 0, 0.012f, 0, 2, 0.012f, 3);
-            k.Cube(boh, 0, 0.02f, 0, 1.7f, 0.012f, 2.7f);
+            k.Cube(crimson, 0, 0.02f, 0, 1.7f, 0.012f, 2.7f);
             k.Cube(gold, 0, 0.028f, 0, 1.2f, 0.012f, 2.2f);
-            k.Cube(boh, 0, 0.034f, 0, 1.1f, 0.012f, 2.1f);
+            k.Cube(crimson, 0, 0.034f, 0, 1.1f, 0.012f, 2.1f);
             // The second pass turns the same square 45 degrees, so the two together form an
             // eight-pointed star.
             for (int i = 0; i < 2; i++) { k.Cube(teal, 0, 0.04f, 0, 0.6f, 0.012f, 0.6f, 0, i * 45f, 0); }

@@ -396,16 +396,16 @@ namespace DralaRia.Game.World
                     return true;
 
                 case "car_sedan/spoiler":
-                    // w0 sets the spoiler's y from the height argument; the mounts, wing and
+                    // spoilerY sets the spoiler's y from the height argument; the mounts, wing and
                     // endplates are all placed above it.
-                    float w0 = -height * 0.35f;
+                    float spoilerY = -height * 0.35f;
                     for (int neg = -1; neg <= 1; neg += 2)
-                        k.Cube(trim, neg * width * 0.3f, w0 + 0.12f, -length * 0.44f, 0.05f, 0.24f, 0.08f, 0f, 0f, 0f);
+                        k.Cube(trim, neg * width * 0.3f, spoilerY + 0.12f, -length * 0.44f, 0.05f, 0.24f, 0.08f, 0f, 0f, 0f);
                     // The wing is 0.85 of the width, so endplates at ±0.425 × width sit on its
                     // tips.
-                    k.Cube(color, 0f, w0 + 0.26f, -length * 0.45f, width * 0.85f, 0.04f, 0.28f, -8f, 0f, 0f);
+                    k.Cube(color, 0f, spoilerY + 0.26f, -length * 0.45f, width * 0.85f, 0.04f, 0.28f, -8f, 0f, 0f);
                     for (int side = -1; side <= 1; side += 2)
-                        k.Cube(color, side * width * 0.425f, w0 + 0.24f, -length * 0.45f, 0.03f, 0.14f, 0.3f, 0f, 0f, 0f);
+                        k.Cube(color, side * width * 0.425f, spoilerY + 0.24f, -length * 0.45f, 0.03f, 0.14f, 0.3f, 0f, 0f, 0f);
                     return true;
 
                 case "car_van/awning":

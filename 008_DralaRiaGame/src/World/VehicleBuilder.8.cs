@@ -210,11 +210,11 @@ namespace DralaRia.Game.World {
       }
 
       // Rear doors hinged at the outer edges; with a model they take over its door parts.
-      GameObject rear0 = Shapes.Group("Rear", root, new Vector3(0f, 0.7f, -front), null);
+      GameObject rearDoors = Shapes.Group("Rear", root, new Vector3(0f, 0.7f, -front), null);
       float doorH = cabH;
       Transform[] panels = new Transform[2];
       foreach (int side in new[] { -1, 1 }) {
-        Transform panelRoot = Shapes.Group(side < 0 ? "DoorL" : "DoorR", rear0.transform, new Vector3(side * width / 2f, 0f, 0f)).transform;
+        Transform panelRoot = Shapes.Group(side < 0 ? "DoorL" : "DoorR", rearDoors.transform, new Vector3(side * width / 2f, 0f, 0f)).transform;
         Hull(Shapes.Bevel("Wing", panelRoot, new Vector3(-side * width / 4f, doorH / 2f, -0.05f), new Vector3(width / 2f - 0.02f, doorH, 0.08f), 0.03f, plastic), useParts);
         if (useParts)
           Shapes.Visual(PrimitiveType.Cube, "Handle", panelRoot, new Vector3(-side * (width / 2f - 0.15f), doorH / 2f, -0.11f), new Vector3(0.05f, 0.3f, 0.05f), rubber, null);
@@ -224,9 +224,9 @@ namespace DralaRia.Game.World {
       }
       // The ramp slopes from the bed's rear edge down to the ground.
       float openDeg = Mathf.Atan2(0.7f, 1.7f) * Mathf.Rad2Deg;
-      GameObject ramp = Shapes.Group("Ramp", rear0.transform, new Vector3(0f, -0.35f, -0.85f), Quaternion.Euler(-openDeg, 0f, 0f));
+      GameObject ramp = Shapes.Group("Ramp", rearDoors.transform, new Vector3(0f, -0.35f, -0.85f), Quaternion.Euler(-openDeg, 0f, 0f));
       Shapes.Bevel("Plate", ramp.transform, Vector3.zero, new Vector3(1.4f, 0.06f, Mathf.Sqrt(1.7f * 1.7f + 0.7f * 0.7f)), 0.02f, _palette.Get(GreyboxPalette.Stone));
-      BoxCollider rearTrigger = rear0.AddComponent<BoxCollider>();
+      BoxCollider rearTrigger = rearDoors.AddComponent<BoxCollider>();
       // The trigger sits just behind the rear opening, as a thin box the full truck width.
       rearTrigger.isTrigger = true; rearTrigger.center = new Vector3(0f, 0.8f, -0.2f); rearTrigger.size = new Vector3(width, 1.6f, 0.4f);
 
@@ -255,17 +255,17 @@ namespace DralaRia.Game.World {
           _palette.Get(new Color(0.23f, 0.51f, 1f), true), _palette.Get(new Color(0.16f, 0.22f, 0.42f), false),
           new Vector3(-0.55f, 2.7f, 1.45f), "vehicle.siren.hilo", null);
       // The door id carries the vehicle index, so each truck's doors get a distinct id.
-      rear0.AddComponent<CargoDoors>().Init((ambulance ? "object.ambulance_doors." : "object.truck_doors.") + index, panels[0], panels[1], ramp, car);
+      rearDoors.AddComponent<CargoDoors>().Init((ambulance ? "object.ambulance_doors." : "object.truck_doors.") + index, panels[0], panels[1], ramp, car);
 
       // Driver anchor in the cab, left of centre.
       Transform driver = Shapes.Group("Driver", root, new Vector3(-0.45f, 0.9f, cabCenterZ), null).transform;
       // The exit spot is on the cab's left, 0.8 past the side. It is 0.8 below the root, matching
       // the driver anchor height of 0.9 and then 0.1 above ground.
-      Vector3 side2 = new Vector3(-(width / 2f + 0.8f), 0.1f - 0.9f, 0f); // cab-left, neither wedged in the wheel nor out on the step
+      Vector3 exitOffset = new Vector3(-(width / 2f + 0.8f), 0.1f - 0.9f, 0f); // cab-left, neither wedged in the wheel nor out on the step
       string keyId = CarKeyPrefix + (ambulance ? "ambulance" : "truck") + index;
       Seat seat = group.AddComponent<Seat>();
       CarLock truckLock = new CarLock(keyId);
-      seat.Init(CarId, "prompt.drive", driver, side2, SeatPose.Hidden, body, car, truckLock);
+      seat.Init(CarId, "prompt.drive", driver, exitOffset, SeatPose.Hidden, body, car, truckLock);
       seat.CameraDistance = 9f;
       if (ambulance) seat.HintKey = "toast.ambulance_hint";
       // Key slot indices are offset so that cars (0..), trucks (20+) and fire trucks (30+) do not
@@ -322,11 +322,11 @@ namespace DralaRia.Game.World {
       if (cannon != null) { hose = group.AddComponent<FireHose>(); hose.Init(root, cannon, _palette, _sounds); }
 
       Transform driver = Shapes.Group("Driver", root, new Vector3(-0.45f, 1f, 2.3f)).transform;
-      Vector3 side2 = new Vector3(-1.95f, -0.9f, 0f);
+      Vector3 exitOffset = new Vector3(-1.95f, -0.9f, 0f);
       string keyId = CarKeyPrefix + "fire" + index;
       Seat seat = group.AddComponent<Seat>();
       CarLock carLock = new CarLock(keyId);
-      seat.Init(CarId, "prompt.drive", driver, side2, SeatPose.Hidden, body, car, carLock);
+      seat.Init(CarId, "prompt.drive", driver, exitOffset, SeatPose.Hidden, body, car, carLock);
       seat.CameraDistance = 9.5f;
       // The fire truck passes its model id, while cargo trucks pass null, even when they are
       // model-based.

@@ -348,7 +348,7 @@ namespace DralaRia.Game.World
             var stageRotation = Quaternion.Inverse(pier.transform.rotation) * Quaternion.LookRotation(ahead);
             var stageCenter = new Vector3(0f, deck, length);
             // The 16 m stage is laid crosswise at the far end of the walk.
-            walk.Box(stageCenter, stageRotation, new Vector3(3f, 0.2f, 16f));
+            walk.Box(stageCenter, stageRotation, new Vector3(StageWidth, 0.2f, StageLength));
             for (float s = -7.5f; s <= 8f; s += 5f)
             {
                 var crossAt = stageCenter + stageRotation * new Vector3(0f, 0f, s);

@@ -160,7 +160,7 @@ namespace DralaRia.Game.World
         {
             // An id matches at most one branch. Buildings with no match get no extras.
             if (id == ObservatoryId) { BuildTelescope(building, front); BuildRocketPad(building, front); }
-            if (id == "location.farm") BuildFarmGarden(building, front);
+            if (id == FarmId) BuildFarmGarden(building, front);
             if (id == SportsCentreId) BuildSportsGround(building, front);
         }
         /// <summary>The garden plot at the farm: a picket fence with a gap for the gate, a

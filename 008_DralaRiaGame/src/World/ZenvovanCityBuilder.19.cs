@@ -26,17 +26,17 @@ namespace DralaRia.Game.World
             Material piling = _palette.Get(Color.Lerp(GreyboxPalette.Wood, GreyboxPalette.Dark, 0.35f));
             // The ramp is tilted about 6.8° so it slopes from the shore down onto the deck.
             Shapes.Solid(PrimitiveType.Cube, "Ramp", jetRoot, new Vector3(0f, 0.025f, -1f),
-                new Vector3(3f, 0.2f, SmallBayStep),
+                new Vector3(JettyWidth, 0.2f, SmallBayStep),
                 deck, Quaternion.Euler(-6.8f, 0f, 0f));
             Shapes.Solid(PrimitiveType.Cube, "Deck", jetRoot, new Vector3(0f, 0.1f, jetLength / 2f),
-                new Vector3(3f, 0.3f, jetLength), deck);
+                new Vector3(JettyWidth, 0.3f, jetLength), deck);
             Shapes.Solid(PrimitiveType.Cube, "End", jetRoot, new Vector3(0f, 0.1f, jetLength + 2f),
                 new Vector3(10f, 0.3f, 4f), deck);
             // Dark strips every 1.2 units draw plank seams just above the deck surface.
             for (float plank = 0.6f; plank < jetLength; plank += 1.2f)
             {
                 Shapes.Visual(PrimitiveType.Cube, "Gap", jetRoot, new Vector3(0f, JettyDeck + 0.003f, plank),
-                    new Vector3(3f, 0.006f, 0.05f),
+                    new Vector3(JettyWidth, 0.006f, 0.05f),
                     piling);
             }
             int beam = 0;

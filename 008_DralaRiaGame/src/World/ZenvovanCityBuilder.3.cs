@@ -532,7 +532,7 @@ namespace DralaRia.Game.World
 				var id = "buried.island." + Short(island.Data.Id) + ".";
 				var placed = 0;
 				// up to 12 attempts at 3 finds per island, trying a few heights at each distance
-				for (var attempt = 0; attempt < 12 && placed < 3; attempt++)
+				for (var attempt = 0; attempt < 12 && placed < BuriedPerIsland; attempt++)
 				{
 					// Distance grows 120 with each find placed and 25 with each attempt, cycling
 					// over four steps. Example: the second find (placed 1) on attempt 6 tries 75 +
@@ -555,7 +555,7 @@ namespace DralaRia.Game.World
 				}
 				// Moves on by three per island even when fewer were placed, so the numbers of
 				// later islands do not shift.
-				n += 3;
+				n += BuriedPerIsland;
 			}
 		}
 

@@ -685,7 +685,7 @@ namespace DralaRia.Game.World
         /// </summary>
         private void BuildPetShelter()
         {
-            var farm = _skillBuildings.Find("location.farm");
+            var farm = _skillBuildings.Find(ShelterBeside);
             // Without a farm there is no pen to build on, so no shelter is made.
             if (farm == null)
             {

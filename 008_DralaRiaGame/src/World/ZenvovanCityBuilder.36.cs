@@ -68,7 +68,7 @@ namespace DralaRia.Game.World
                 // At least 4 points per span, else one every 3 m; a 20 m span gives ceil(6.67) = 7
                 // points. Each span ends just short of the next station, which opens the next
                 // span, so the loop has no repeated point.
-                int between = Mathf.Max(4, Mathf.CeilToInt(Vector3.Distance(here, next) / 3f));
+                int between = Mathf.Max(4, Mathf.CeilToInt(Vector3.Distance(here, next) / RailStep));
                 for (int k = 0; k < between; k++)
                 {
                     float t = k / (float)between;
@@ -106,7 +106,7 @@ namespace DralaRia.Game.World
                     Mathf.Atan2(side.z, side.x) * Mathf.Rad2Deg,
                     _island.Coast - 1f);
                 // One segment per 3 m of flat distance; heights are set later by TrackHeights.
-                int segments = Mathf.CeilToInt(Flat(side - centre).magnitude / 3f);
+                int segments = Mathf.CeilToInt(Flat(side - centre).magnitude / RailStep);
                 line = new List<Vector3>();
                 for (int i = 0; i <= segments; i++)
                     line.Add(Vector3.Lerp(Flat(centre), Flat(side), i / (float)segments));
@@ -195,11 +195,11 @@ namespace DralaRia.Game.World
             for (int i = 0; i < n; i++)
             {
                 float under = GroundAt(points[i].x, points[i].z);
-                ground[i] = Mathf.Max(0.3f, under + 0.3f);
+                ground[i] = Mathf.Max(RailOnGround, under + RailOnGround);
                 // Station points are pinned at 0.3, the same as ground level with no rise; over
                 // water deeper than 1.5 the rail starts at viaduct height, otherwise it sits 0.3
                 // above the ground, never below 0.3.
-                height[i] = flat.Contains(i) ? 0.3f : under < -1.5f ? RailOnViaduct : ground[i];
+                height[i] = flat.Contains(i) ? RailOnGround : under < -1.5f ? RailOnViaduct : ground[i];
             }
 
             for (int pass = 0; pass < (loop ? 2 : 1); pass++)
@@ -513,7 +513,7 @@ namespace DralaRia.Game.World
             // Parented to the island it serves, so it comes and goes with that island; otherwise to
             // the railway's group.
             var station = Shapes.Group("Station_" + name, owner != null ? owner : group).transform;
-            station.SetPositionAndRotation(at + left * 3f, Quaternion.LookRotation(-forward));
+            station.SetPositionAndRotation(at + left * PlatformAside, Quaternion.LookRotation(-forward));
 
             float top = PlatformRise;
             var concrete = _palette.Get(new Color(0.85f, 0.8f, 0.7f), false);
@@ -533,7 +533,7 @@ namespace DralaRia.Game.World
             }
             float bottom = drop - 0.3f;
 
-            Shapes.Solid(PrimitiveType.Cube, "Platform", station, new Vector3(0f, (top + bottom) / 2f, 0f), new Vector3(3f, top - bottom, PlatformLength), concrete);
+            Shapes.Solid(PrimitiveType.Cube, "Platform", station, new Vector3(0f, (top + bottom) / 2f, 0f), new Vector3(PlatformWidth, top - bottom, PlatformLength), concrete);
             Shapes.Visual(PrimitiveType.Cube, "Edge", station, new Vector3(-1.25f, top + 0.005f, 0f), new Vector3(0.3f, 0.01f, PlatformLength), stripe);
 
             for (int end = -1; end <= 1; end += 2)
@@ -553,12 +553,12 @@ namespace DralaRia.Game.World
                     float slope = Mathf.Atan2(rise, run) * Mathf.Rad2Deg;
                     float length = Mathf.Sqrt(rise * rise + run * run);
                     Shapes.Solid(PrimitiveType.Cube, "Ramp", station, new Vector3(0f, (top + outside) / 2f - RailGradient, end * (15f + run / 2f - 0.05f)),
-                        new Vector3(3f, JettyDeck, length), concrete,
+                        new Vector3(PlatformWidth, JettyDeck, length), concrete,
                         Quaternion.Euler(end * slope, 0f, 0f));
                 }
                 else
                 {
-                    Shapes.Solid(PrimitiveType.Cube, "EndRail", station, new Vector3(0f, top + 0.5f, end * 14.9f), new Vector3(3f, 0.12f, 0.12f), dark);
+                    Shapes.Solid(PrimitiveType.Cube, "EndRail", station, new Vector3(0f, top + 0.5f, end * 14.9f), new Vector3(PlatformWidth, 0.12f, 0.12f), dark);
                     for (int side = -1; side <= 1; side += 2)
                         Shapes.Solid(PrimitiveType.Cube, "EndPost", station, new Vector3(side * 1.4f, top + JettyDeck, end * 14.9f), new Vector3(0.12f, 0.5f, 0.12f), dark);
                 }

@@ -175,8 +175,8 @@ namespace DralaRia.Game.World
         /// </summary>
         private static string[] SecretIds(string place)
         {
-            string[] ids = new string[3];
-            for (int i = 0; i < 3; i++)
+            string[] ids = new string[SecretsPerPlace];
+            for (int i = 0; i < SecretsPerPlace; i++)
             {
                 ids[i] = "secret." + place + "." + (i + 1);
             }
@@ -371,7 +371,7 @@ namespace DralaRia.Game.World
         {
             Physics.SyncTransforms();
             string[] ids = SecretIds("era." + world.Id);
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < SecretsPerPlace; i++)
             {
                 float bearing = 45f + (float)world.Slot * 23f + (float)i * 120f;
                 Vector3 spot;
@@ -459,7 +459,7 @@ namespace DralaRia.Game.World
             spinner.bobAmplitude = 0.15f;
             // The reach volume sits 1 above the ground and gets the whole id set along with its
             // own id.
-            Shapes.Group("Reach", secret, new Vector3(0f, 1f, 0f)).AddComponent<HiddenSecret>().Init(this._context, ids[index], placeKey, ids, gem, 1.5f);
+            Shapes.Group("Reach", secret, new Vector3(0f, 1f, 0f)).AddComponent<HiddenSecret>().Init(this._context, ids[index], placeKey, ids, gem, SecretReach);
         }
 
         /// <summary>

@@ -330,7 +330,7 @@ namespace DralaRia.Game.World
             var across = spot.X < 0f ? 1f : -1f;
             // Only the side comes from the giver. The distance is always ShowcaseAcross and the
             // stage sits 0.6 further along Z than the giver.
-            var place = new MissionSpot { Anchor = spot.Anchor, X = across * ShowcaseAcross, Z = spot.Z + 0.6f };
+            var place = new MissionSpot { Anchor = spot.Anchor, X = across * ShowcaseAcross, Z = spot.Z + ShowcaseOut };
             // If the spot cannot be placed in the world, nothing is built for this showcase.
             if (!SpotInWorld(place, out var position, out var rotation, $"the showcase of '{building.Id}'"))
             {

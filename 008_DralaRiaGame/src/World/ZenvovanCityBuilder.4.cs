@@ -352,8 +352,8 @@ public sealed partial class ZenvovanCityBuilder
     {
         Material timber = _palette.Get(new Color(0.55f, 0.38f, 0.22f), false);
         Material earth = _palette.Get(new Color(0.30f, 0.22f, 0.15f), false);
-        Color[] canvas0 = { new Color(0.80f, 0.20f, 0.18f), new Color(0.20f, 0.45f, 0.75f), new Color(0.95f, 0.75f, 0.20f), new Color(0.25f, 0.60f, 0.35f), new Color(0.95f, 0.95f, 0.90f) };
-        Color[] goods0 = { new Color(0.95f, 0.50f, 0.15f), new Color(0.85f, 0.15f, 0.20f), new Color(0.90f, 0.85f, 0.30f), new Color(0.40f, 0.70f, 0.25f), new Color(0.60f, 0.35f, 0.60f) };
+        Color[] canvasColours = { new Color(0.80f, 0.20f, 0.18f), new Color(0.20f, 0.45f, 0.75f), new Color(0.95f, 0.75f, 0.20f), new Color(0.25f, 0.60f, 0.35f), new Color(0.95f, 0.95f, 0.90f) };
+        Color[] goodsColours = { new Color(0.95f, 0.50f, 0.15f), new Color(0.85f, 0.15f, 0.20f), new Color(0.90f, 0.85f, 0.30f), new Color(0.40f, 0.70f, 0.25f), new Color(0.60f, 0.35f, 0.60f) };
 
         // The pick bands are <18 stall, <38 tree, <50 barrels, <62 bench, <74 cart, <80 well, <90
         // flowerbed, and the rest lamps, out of the 0 to 99 range of pick.
@@ -366,7 +366,7 @@ public sealed partial class ZenvovanCityBuilder
                 // The random offset rotates through the goods colours, so neighbouring goods
                 // always differ in colour.
                 Shapes.Visual(PrimitiveType.Sphere, "Goods", spot, new Vector3(-1.2f + g * 0.48f, 1.12f, (g % 2) * 0.3f - 0.15f),
-                    Vector3.one * 0.32f, _palette.Get(goods0[(g + random.Next(5)) % 5]));
+                    Vector3.one * 0.32f, _palette.Get(goodsColours[(g + random.Next(5)) % 5]));
             }
 
             for (int side = -1; side <= 1; side += 2)
@@ -379,7 +379,7 @@ public sealed partial class ZenvovanCityBuilder
             }
 
             // One cloth colour per stall, striped with white.
-            Color canvas = canvas0[random.Next(5)];
+            Color canvas = canvasColours[random.Next(5)];
 
             for (int post = 0; post < 4; post++)
             {
@@ -420,7 +420,7 @@ public sealed partial class ZenvovanCityBuilder
                 Shapes.Visual(PrimitiveType.Cube, "Leg", spot, new Vector3(leg * 0.85f, 0.2f, 0f), new Vector3(0.1f, 0.4f, 0.45f), earth);
                 Shapes.Solid(PrimitiveType.Cylinder, "Pot", spot, new Vector3(leg * 1.5f, 0.3f, 0f), new Vector3(0.6f, 0.3f, 0.6f), _palette.Get(new Color(0.75f, 0.40f, 0.25f), false));
                 Shapes.Visual(PrimitiveType.Sphere, "Flowers", spot, new Vector3(leg * 1.5f, 0.75f, 0f), new Vector3(0.7f, 0.5f, 0.7f),
-                    _palette.Get(goods0[random.Next(5)], false));
+                    _palette.Get(goodsColours[random.Next(5)], false));
             }
         }
         else if (pick < 74)
@@ -442,7 +442,7 @@ public sealed partial class ZenvovanCityBuilder
             {
                 Shapes.Visual(PrimitiveType.Sphere, "Load", spot,
                     new Vector3(-0.35f + (bundle % 2) * 0.7f, 1.2f, -0.4f + (bundle / 2) * 0.8f),
-                    Vector3.one * 0.55f, _palette.Get(goods0[random.Next(5)]));
+                    Vector3.one * 0.55f, _palette.Get(goodsColours[random.Next(5)]));
             }
         }
         else if (pick < 80)
@@ -469,7 +469,7 @@ public sealed partial class ZenvovanCityBuilder
             for (int f = 0; f < 6; f++)
             {
                 Shapes.Visual(PrimitiveType.Sphere, "Flower", spot, new Vector3(-1.6f + f * 0.65f, 0.85f, 0.3f), Vector3.one * 0.22f,
-                    _palette.Get(goods0[(f + random.Next(5)) % 5]));
+                    _palette.Get(goodsColours[(f + random.Next(5)) % 5]));
             }
 
             Shapes.Solid(PrimitiveType.Cube, "Bed", spot, new Vector3(0f, 0.1f, 0f), new Vector3(4.4f, 0.2f, 1.4f), _palette.Get(new Color(0.42f, 0.30f, 0.20f), false));

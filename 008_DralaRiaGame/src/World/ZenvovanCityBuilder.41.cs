@@ -191,8 +191,8 @@ namespace DralaRia.Game.World
                 if (plot.Contains(spot.x, spot.z, 2.5)) return true;
             for (var side = 0; side < 4; side++)
                 if (_rings.RowArea(side).Contains(spot.x, spot.z, 2.5)) return true;
-            foreach (var spot2 in _rings.KeepClear)
-                if (new Vector2(spot.x - spot2.X, spot.z - spot2.Z).magnitude < spot2.Radius + 2.5f) return true;
+            foreach (var keepClear in _rings.KeepClear)
+                if (new Vector2(spot.x - keepClear.X, spot.z - keepClear.Z).magnitude < keepClear.Radius + 2.5f) return true;
             foreach (var (from, to) in _ringPaths)
                 if (NearSegment(spot, from, to, 3.5f)) return true;
             foreach (var (center, radius, toA, toB) in _thirdRingPlots)

@@ -248,7 +248,7 @@ namespace DralaRia.Game.World
                     }
                     break;
                 }
-                case "location.farm":
+                case FarmId:
                 {
                     // Bales by the barn.
                     var straw = _palette.Get(new Color(0.95f, 0.8f, 0.35f));
@@ -407,7 +407,7 @@ namespace DralaRia.Game.World
                     Vector3 around = Quaternion.Euler(0f, side * offset, 0f) * ray;
                     // The end is set 5 units inside the coast line, which keeps it on the island
                     // rather than in the surf.
-                    Vector3 foot = island.Shape.PointAt(island.Centre + around, island.Coast - 5f);
+                    Vector3 foot = island.Shape.PointAt(island.Centre + around, island.Coast - PortalInland);
                     // A spot must pass both checks: the ground around it must be free within 6,
                     // and its way out toward the other island must be clear.
                     if (island.IsFree(foot, 6f) && !TunnelBlocked(island, foot, other)) return foot;
@@ -415,7 +415,7 @@ namespace DralaRia.Game.World
             _context.Log.Warn("Archipelago: no free way down to the sea for the tunnel on " + island.Data.Id
                 + "; it goes the straight way.");
             // This fallback is the straight-line point, used without the free or clear checks.
-            return island.Shape.PointAt(island.Centre + ray, island.Coast - 5f);
+            return island.Shape.PointAt(island.Centre + ray, island.Coast - PortalInland);
         }
 
         private bool TunnelBlocked(BuiltIsland island, Vector3 spot, BuiltIsland other)
@@ -423,7 +423,7 @@ namespace DralaRia.Game.World
             Vector3 ray = Flat(other.Centre - spot).normalized;
             // The box covers the run from the inset coast out past the shelf, with 40% and 4 more
             // added. With ShelfEnd 30 and Coast 20, that gives (30 - 20 + 5) * 1.4 + 4 = 25.
-            float length = (island.Shape.ShelfEnd - island.Coast + 5f) * 1.4f + 4f;
+            float length = (island.Shape.ShelfEnd - island.Coast + PortalInland) * 1.4f + 4f;
             // The centre is shifted so the box starts 2 units behind the spot and covers the
             // tube's path ahead of it.
             Vector3 centre = spot + ray * (length / 2f - 2f);

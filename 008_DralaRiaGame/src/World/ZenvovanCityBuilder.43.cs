@@ -68,7 +68,7 @@ namespace DralaRia.Game.World
             // One sample roughly every 2 m plus the end point, and never fewer than two so the
             // first and last samples are a and b. Example: a 9 m run gives CeilToInt(4.5) + 1 = 6
             // points, spaced 1.8 m apart.
-            int count = Mathf.Max(2, Mathf.CeilToInt(length / 2f) + 1);
+            int count = Mathf.Max(2, Mathf.CeilToInt(length / TubeStep) + 1);
             Vector3[] points = new Vector3[count];
             for (int i = 0; i < count; i++)
             {
@@ -132,11 +132,11 @@ namespace DralaRia.Game.World
                 // across it.
                 void Add(MeshBoxes boxes, Vector3 local, Vector3 size) => boxes.Box(middle + turn * local, turn, size);
 
-                Add(shell, new Vector3(0f, -0.15f, 0f), new Vector3(outer, 0.3f, depth));
-                Add(shell, new Vector3(0f, TubeHeight + 0.15f, 0f), new Vector3(outer, 0.3f, depth));
+                Add(shell, new Vector3(0f, -0.15f, 0f), new Vector3(outer, TubeWall, depth));
+                Add(shell, new Vector3(0f, TubeHeight + 0.15f, 0f), new Vector3(outer, TubeWall, depth));
                 for (int s = -1; s <= 1; s += 2)
                 {
-                    Add(shell, new Vector3(s * 4.5f / 2f, 1.7f, 0f), new Vector3(0.3f, TubeHeight, depth));
+                    Add(shell, new Vector3(s * 4.5f / 2f, 1.7f, 0f), new Vector3(TubeWall, TubeHeight, depth));
                     // Very short segments get no window strip, because its length would be
                     // spanLength - 0.8 and would be near zero or negative.
                     if (spanLength > 1.2f)

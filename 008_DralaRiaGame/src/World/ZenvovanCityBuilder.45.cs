@@ -43,13 +43,13 @@ namespace DralaRia.Game.World
             Shapes.Visual(PrimitiveType.Cube, "H", parent, new Vector3(0f, rim, 0f),
                 new Vector3(2.2f, 0.02f, 0.7f), paint);
 
-            Material meeting = _palette.Get(new Color(0.3f, 1f, 0.45f), true);
+            Material edgeGlow = _palette.Get(new Color(0.3f, 1f, 0.45f), true);
             for (int i = 0; i < 8; i++)
             {
                 // Eight lights, 45 degrees apart and offset by 22.5, so none falls on the main
                 // axes of the H.
                 Vector3 at = Quaternion.Euler(0f, i * 45f + 22.5f, 0f) * new Vector3(0f, rim + 0.06f, 6.75f);
-                Shapes.Visual(PrimitiveType.Sphere, "EdgeLight", parent, at, new Vector3(0.22f, 0.08f, 0.22f), meeting);
+                Shapes.Visual(PrimitiveType.Sphere, "EdgeLight", parent, at, new Vector3(0.22f, 0.08f, 0.22f), edgeGlow);
             }
 
             Transform sock = Shapes.Group("Windsock", parent, new Vector3(-7.6f, 0f, 5.2f)).transform;

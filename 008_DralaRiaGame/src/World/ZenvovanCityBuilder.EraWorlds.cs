@@ -323,9 +323,9 @@ public sealed partial class ZenvovanCityBuilder
     /// along +z. Slot 7, for example, is column 1, row 1: (-1600 - spacing, 0, 1000 + spacing).
     /// </summary>
     private static UnityEngine.Vector3 EraCentre(int slot) => new(
-        -1600f - EraPlotSpacing * (slot % 6),
+        -1600f - EraPlotSpacing * (slot % EraPlotsPerRow),
         0f,
-        1000f + EraPlotSpacing * (slot / 6));
+        1000f + EraPlotSpacing * (slot / EraPlotsPerRow));
 
     /// <summary>Builds every era in the catalogue, one per step.</summary>
     private System.Collections.Generic.IEnumerable<float> BuildEras()

@@ -400,8 +400,8 @@ namespace DralaRia.Game.World
         private bool Crowded(Vector3 spot, float margin)
         {
             // Height is dropped, so every distance in this check is measured flat on the ground.
-            var out2 = new Vector3(spot.x, 0, spot.z);
-            var radius = out2.magnitude;
+            var flat = new Vector3(spot.x, 0, spot.z);
+            var radius = flat.magnitude;
             // Too close to the pitch in the middle, or out on the ring road.
             if (radius < PitchLength + margin || radius > RingRoad - RoadTile / 2f - margin)
             {
@@ -411,7 +411,7 @@ namespace DralaRia.Game.World
             foreach (var (start, length) in PathTargets)
             {
                 var along = new Vector3(start.x, 0, start.z).normalized;
-                var project = Vector3.Dot(out2, along);
+                var project = Vector3.Dot(flat, along);
                 // A path counts from the centre out to start.magnitude - length. Spots whose
                 // projection falls behind the centre or past that end plus the margin are ignored.
                 var end = start.magnitude - length;
@@ -422,7 +422,7 @@ namespace DralaRia.Game.World
 
                 // The spot is crowded if it lies within 1.6 plus the margin of the path's centre
                 // line.
-                if ((out2 - along * project).magnitude < 1.6f + margin)
+                if ((flat - along * project).magnitude < 1.6f + margin)
                 {
                     return true;
                 }
@@ -430,7 +430,7 @@ namespace DralaRia.Game.World
 
             foreach (var (location, reach) in Footprints)
             {
-                if ((out2 - location).magnitude < reach + margin)
+                if ((flat - location).magnitude < reach + margin)
                 {
                     return true;
                 }

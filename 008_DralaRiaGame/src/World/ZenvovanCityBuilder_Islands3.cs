@@ -163,7 +163,7 @@ public sealed partial class ZenvovanCityBuilder
         // later Combine of the mill never merges them and they keep spinning.
         Transform sails = Shapes.Group("Sails", theme, mill.TransformPoint(new Vector3(0f, 10.4f, 2f)),
             mill.rotation).transform;
-        Material actual = _palette.Get(new Color(0.95f, 0.93f, 0.88f));
+        Material sailcloth = _palette.Get(new Color(0.95f, 0.93f, 0.88f));
         Material spar = _palette.Get(new Color(0.4f, 0.28f, 0.18f));
         for (int i = 0; i < 4; i++)
         {
@@ -171,7 +171,7 @@ public sealed partial class ZenvovanCityBuilder
             Shapes.Visual(PrimitiveType.Cube, "Spar", sails, arm * new Vector3(0f, 4f, 0f),
                 new Vector3(0.25f, 8f, 0.2f), spar, arm);
             Shapes.Visual(PrimitiveType.Cube, "Sail", sails, arm * new Vector3(0.75f, 4.6f, 0.05f),
-                new Vector3(1.3f, 6.5f, 0.05f), actual, arm);
+                new Vector3(1.3f, 6.5f, 0.05f), sailcloth, arm);
         }
         // The spin is about local z, which is the mill's facing since the group copies
         // mill.rotation.
