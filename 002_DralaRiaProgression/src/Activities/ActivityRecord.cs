@@ -65,7 +65,7 @@ namespace DralaRia.Progression.Activities
         public bool HasPlayed => LastQuestions > 0;
 
         /// <summary>
-        /// The stars a run earns (spec §2): none for a run not passed, three
+        /// The stars a run earns: none for a run not passed, three
         /// for a flawless run, otherwise one below the midpoint between the
         /// pass mark and a full score and two from there up.
         /// </summary>
@@ -87,7 +87,7 @@ namespace DralaRia.Progression.Activities
 
     /// <summary>
     /// Which activities each seat has passed, with its run lengths, standings
-    /// and the items it has been offered, for the save (spec §15).
+    /// and the items it has been offered, for the save.
     /// </summary>
     public sealed class ActivityRecord
     {

@@ -4,7 +4,7 @@ namespace DralaRia.Progression.Animals
     using System.Collections.Generic;
 
     /// <summary>
-    /// Photographs taken of the animals (spec §15): by animal, a first time or
+    /// Photographs taken of the animals: by animal, a first time or
     /// not, how many.
     /// </summary>
     public sealed class AnimalBook

@@ -5,7 +5,7 @@ namespace DralaRia.Progression.Appearance
     using System.Globalization;
 
     /// <summary>
-    /// What can be put on each seat's models (spec §10).
+    /// What can be put on each seat's models.
     ///
     /// A category carries its menu of options and the option each seat tends
     /// to wear. That last word is ADVISORY: every seat's options stay on the
@@ -61,7 +61,7 @@ namespace DralaRia.Progression.Appearance
         }
     }
 
-    /// <summary>What can be put on the seats' models (spec §10).</summary>
+    /// <summary>What can be put on the seats' models.</summary>
     public sealed class AppearanceCatalog
     {
         private readonly List<AppearanceCategory> _categories = new List<AppearanceCategory>();
@@ -113,7 +113,7 @@ namespace DralaRia.Progression.Appearance
     }
 
     /// <summary>
-    /// The look book — what each seat's models wear (spec §10): a per-seat map
+    /// The look book — what each seat's models wear: a per-seat map
     /// from category to option id, with every category's default where
     /// nothing else has been asked.
     ///

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace DralaRia.Missions.Definitions
 {
     /// <summary>
-    /// Design 16.2: sequential in the early game, optionally
+    /// Sequential in the early game, optionally
     /// non-sequential later (list several and mark none sequential).
     /// No going back: a completed mission never becomes active again.
     /// </summary>
@@ -13,7 +13,7 @@ namespace DralaRia.Missions.Definitions
 
         /// <summary>
         /// Localization key of what the mission is called, shown on
-        /// the clipboard when it stands in the world (item 18.2.5).
+        /// the clipboard when it stands in the world.
         /// </summary>
         public string TitleKey { get; set; }
         /// <summary>
@@ -23,8 +23,7 @@ namespace DralaRia.Missions.Definitions
         public bool Sequential { get; set; } = true;
 
         /// <summary>
-        /// Which NPC asks for this mission. Walking up to them is how
-        /// it starts (item 18.2.7).
+        /// Which NPC asks for this mission. Walking up to them is how it starts.
         /// </summary>
         public string Giver { get; set; }
         /// <summary>
@@ -36,7 +35,7 @@ namespace DralaRia.Missions.Definitions
         /// <summary>Missions that must be completed first.</summary>
         public List<string> After { get; set; } = new List<string>();
 
-        /// <summary>What finishing the mission earns the player (item 15.9).</summary>
+        /// <summary>What finishing the mission earns the player.</summary>
         public List<string> Unlocks { get; set; } = new List<string>();
 
         /// <summary>The prize ids this mission hands out, for the backpack.</summary>
@@ -54,10 +53,9 @@ namespace DralaRia.Missions.Definitions
             new List<PrizeDefinition>();
 
         /// <summary>
-        /// What the giver asks for before handing the mission over
-        /// (design 16.8, step A, item 15.16). Evaluated by the game
-        /// through <c>MissionTracker.RequirementCheck</c> — this package only
-        /// carries the data.
+        /// What the giver asks for before handing the mission over. Evaluated
+        /// by the game through <c>MissionTracker.RequirementCheck</c> — this
+        /// package only carries the data.
         /// </summary>
         public ConditionDefinition Requires { get; set; }
     }

@@ -6,7 +6,7 @@ namespace DralaRia.Missions.Definitions
 
         /// <summary>
         /// TalkTo, Collect, EnterBuilding, ReachBus, or any other type
-        /// string — never enum-ize this (design 16.2).
+        /// string — never enum-ize this.
         /// </summary>
         public string Type { get; set; }
 

@@ -69,7 +69,7 @@ namespace DralaRia.Missions.Runtime
         public MissionResumedEvent(string missionId) { MissionId = missionId; }
     }
 
-    /// <summary>The items stored for a mission have changed (item 15.5).</summary>
+    /// <summary>The items stored for a mission have changed.</summary>
     public readonly struct MissionItemsStoredEvent : IGameEvent
     {
         /// <summary>

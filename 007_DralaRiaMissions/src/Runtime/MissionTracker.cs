@@ -6,7 +6,7 @@ using DralaRia.Missions.Definitions;
 namespace DralaRia.Missions.Runtime
 {
     /// <summary>
-    /// The whole flow of a level (design 16.2): what has to be done
+    /// The whole flow of a level: what has to be done
     /// before what, and what is done now.
     /// </summary>
     public sealed class MissionTracker
@@ -374,7 +374,7 @@ namespace DralaRia.Missions.Runtime
 
         /// <summary>
         /// True when every mission this one follows has finished and
-        /// every prize it needs has been won (item 15.3).
+        /// every prize it needs has been won.
         /// </summary>
         public bool IsChainReady(string missionId)
         {
@@ -557,7 +557,7 @@ namespace DralaRia.Missions.Runtime
             Changed();
         }
 
-        // --- mission items (15.5) ---------------------------------------
+        // --- mission items ----------------------------------------------
 
         /// <summary>How many still have to be taken in to finish the objective.</summary>
         public int ItemsToPlace(string missionId, string objectiveId,

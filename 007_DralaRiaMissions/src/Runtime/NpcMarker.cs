@@ -1,7 +1,7 @@
 namespace DralaRia.Missions.Runtime
 {
     /// <summary>
-    /// What stands above an NPC's head (item 16.16): a mark for
+    /// What stands above an NPC's head: a mark for
     /// a mission on offer, another for the one in hand.
     ///
     /// <para>
