@@ -121,14 +121,14 @@ namespace DralaRia.Feedback
             }
             catch (JsonException)
             {
-                var wrongPath = indexPath + ".broken";
+                var brokenPath = indexPath + ".broken";
                 // Only one broken copy is kept; File.Move throws if the target exists, so the
                 // older copy is deleted first.
-                if (File.Exists(wrongPath))
+                if (File.Exists(brokenPath))
                 {
-                    File.Delete(wrongPath);
+                    File.Delete(brokenPath);
                 }
-                File.Move(indexPath, wrongPath);
+                File.Move(indexPath, brokenPath);
                 return false;
             }
         }

@@ -101,7 +101,7 @@ namespace DralaRia.Content
 
             // Duplicates are keyed by mission Id, not by building and number. The messages name
             // building and number only so a reader can find the mission.
-            HashSet<string> completed = new HashSet<string>(StringComparer.Ordinal);
+            HashSet<string> missionIds = new HashSet<string>(StringComparer.Ordinal);
             foreach (BuildingMission mission in catalog.Missions)
             {
                 string where = mission.Building + " " + mission.Number;
@@ -117,7 +117,7 @@ namespace DralaRia.Content
                     throw new FormatException("Mission " + where + ": numbers start at 1.");
                 }
 
-                if (!completed.Add(mission.Id))
+                if (!missionIds.Add(mission.Id))
                 {
                     throw new FormatException("Mission " + where + " is there twice.");
                 }

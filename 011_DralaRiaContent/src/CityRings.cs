@@ -416,7 +416,7 @@ namespace DralaRia.Content
 
             // The house reaches 7 m either side of its middle and must end inside the row; with
             // defaults 22 + 7 = 29 is within 144 - 6 = 138.
-            if (Math.Abs(HomeAlong) + 7.0 > RowEnd)
+            if (Math.Abs(HomeAlong) + HomeHalfStretch > RowEnd)
             {
                 throw new FormatException("Your house must stand on the south street.");
             }

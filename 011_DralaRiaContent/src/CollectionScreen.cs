@@ -35,12 +35,12 @@ namespace DralaRia.Content
             {
                 // The first mission whose prefix matches wins, so overlapping prefixes depend on
                 // the catalogue's order.
-                foreach (var mission in missions.Buildings)
+                foreach (var building in missions.Buildings)
                 {
-                    if (!string.IsNullOrEmpty(mission.ActivityPrefix)
-                        && activityId.StartsWith(mission.ActivityPrefix, StringComparison.Ordinal))
+                    if (!string.IsNullOrEmpty(building.ActivityPrefix)
+                        && activityId.StartsWith(building.ActivityPrefix, StringComparison.Ordinal))
                     {
-                        return mission.Place;
+                        return building.Place;
                     }
                 }
             }

@@ -19,7 +19,7 @@ namespace DralaRia.Content
         /// This is the same character as Mark, held as a string so that String.Replace can strip
         /// it.
         /// </summary>
-        private const string M = "\u0001";
+        private const string MarkText = "\u0001";
 
         /// <summary>
         /// The set has fewer upper-case accented vowels than lower-case ones, so an upper-case word
@@ -91,7 +91,7 @@ namespace DralaRia.Content
                 }
             }
 
-            return text.Replace(M, string.Empty);
+            return text.Replace(MarkText, string.Empty);
         }
 
         /// <summary>

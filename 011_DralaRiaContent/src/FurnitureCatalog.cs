@@ -53,8 +53,8 @@ namespace DralaRia.Content
                 throw new FormatException("'" + item.Id + "' must cost something.");
             }
 
-            // More than 8 along X or 6 along Z is outside the room.
-            if (Math.Abs(item.X) > 8f || Math.Abs(item.Z) > 6f)
+            // More than the room's half width along X or half depth along Z is outside the room.
+            if (Math.Abs(item.X) > HomeRoom.HalfWidth || Math.Abs(item.Z) > HomeRoom.HalfDepth)
             {
                 throw new FormatException("'" + item.Id + "' is outside the room.");
             }

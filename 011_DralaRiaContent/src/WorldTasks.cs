@@ -65,13 +65,11 @@ namespace DralaRia.Content
                 case Piano:
                     return PianoRules.Parse(task.Notes) != null ? null : "the tune is 3 to 8 notes of C D E F G A B c";
                 case Truck:
-                    return task.Crates >= 3 && task.Crates <= TruckRules.MaxCrates ? null : "3 to " + TruckRules.MaxCrates + " crates";
+                    return task.Crates >= TruckRules.Across && task.Crates <= TruckRules.MaxCrates ? null : "3 to " + TruckRules.MaxCrates + " crates";
                 case Letters:
                     return string.IsNullOrWhiteSpace(task.Word) ? "the word's text key" : null;
                 case Pizza:
-                    // Slice limits here are literal numbers; the message reads MaxSlices, so both
-                    // must change together.
-                    if (task.Slices < 2 || task.Slices > 8) return "2 to " + PizzaRules.MaxSlices + " slices";
+                    if (task.Slices < 2 || task.Slices > PizzaRules.MaxSlices) return "2 to " + PizzaRules.MaxSlices + " slices";
                     return PizzaRules.Needed(task.Slices, task.Share) >= 1 ? null
                         : "a share under the whole pizza that a number of its slices makes";
                 case Target:
@@ -218,21 +216,21 @@ namespace DralaRia.Content
             // Only the sign counts; a larger ease still moves one step.
             ease = ease < 0 ? -1 : 1;
             // A copy, so the map's own data stays as written.
-            var s = new TaskStep { Kind = task.Kind, Target = task.Target, Weights = new List<int>(task.Weights),
-                                   Notes = task.Notes, Crates = task.Crates, Word = task.Word,
-                                   Values = new List<int>(task.Values), Slices = task.Slices, Share = task.Share,
-                                   Route = task.Route };
+            var adapted = new TaskStep { Kind = task.Kind, Target = task.Target, Weights = new List<int>(task.Weights),
+                                         Notes = task.Notes, Crates = task.Crates, Word = task.Word,
+                                         Values = new List<int>(task.Values), Slices = task.Slices, Share = task.Share,
+                                         Route = task.Route };
             switch (task.Kind)
             {
                 case WorldTaskKinds.Truck:
                     // Truck: two crates a step, kept from Across (3) to MaxCrates (12).
-                    s.Crates = Math.Max(TruckRules.Across, Math.Min(TruckRules.MaxCrates, task.Crates + 2 * ease));
+                    adapted.Crates = Math.Max(TruckRules.Across, Math.Min(TruckRules.MaxCrates, task.Crates + 2 * ease));
                     break;
                 case WorldTaskKinds.Piano:
                     // Piano: only made easier, cut two notes at a time but never shorter than
                     // Across (3), the same as the shortest tune.
                     if (ease < 0 && task.Notes != null && task.Notes.Length > TruckRules.Across)
-                        s.Notes = task.Notes.Substring(0, Math.Max(TruckRules.Across, task.Notes.Length - 2));
+                        adapted.Notes = task.Notes.Substring(0, Math.Max(TruckRules.Across, task.Notes.Length - 2));
                     break;
                 case WorldTaskKinds.Target:
                     if (task.Values.Count > 0)
@@ -240,12 +238,12 @@ namespace DralaRia.Content
                         // Easier takes away the largest panel and harder adds the smallest; when
                         // that breaks a rule the target stays as written.
                         int delta = ease < 0 ? -task.Values.Max() : task.Values.Min();
-                        s.Target = task.Target + delta;
-                        if (WorldTaskKinds.Problem(s) != null) s.Target = task.Target;
+                        adapted.Target = task.Target + delta;
+                        if (WorldTaskKinds.Problem(adapted) != null) adapted.Target = task.Target;
                     }
                     break;
             }
-            return s;
+            return adapted;
         }
 
         /// <summary>-1 when any trend went down, 1 when there were trends and all went up, otherwise 0.</summary>

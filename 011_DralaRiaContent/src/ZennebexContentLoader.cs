@@ -193,8 +193,7 @@ namespace DralaRia.Content
 
             // As in the missions loader, a json "null" literal comes back null and is reported as
             // unreadable.
-            T book = JsonConvert.DeserializeObject<T>(json, SaveSerializer.Settings) ?? throw new FormatException("The " + what + " content could not be read.");
-            return book;
+            return JsonConvert.DeserializeObject<T>(json, SaveSerializer.Settings) ?? throw new FormatException("The " + what + " content could not be read.");
         }
 
         /// <summary>The reading texts file.</summary>

@@ -69,35 +69,35 @@ namespace UnityStandIn
             string line;
             while ((line = commands.ReadLine()) != null)
             {
-                string[] w = line.Trim().Split(' ', 2);
-                string rest = w.Length > 1 ? w[1] : "";
-                string[] a = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                string[] parts = line.Trim().Split(' ', 2);
+                string rest = parts.Length > 1 ? parts[1] : "";
+                string[] arguments = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 try
                 {
-                    switch (w[0])
+                    switch (parts[0])
                     {
                         case "": break;
-                        case "frames": Frames(Int(a[0])); break;
-                        case "press": Press(down => InputFeed.SetKey(Enum.Parse<Key>(a[0], true), down), 1); break;
+                        case "frames": Frames(Int(arguments[0])); break;
+                        case "press": Press(down => InputFeed.SetKey(Enum.Parse<Key>(arguments[0], true), down), 1); break;
                         case "hold":
                             // Keys held together are joined with '+', e.g. hold LeftShift+W 60; the mouse
                             // buttons are LeftButton, RightButton and MiddleButton, e.g. hold LeftButton+Space 4.
-                            Action<bool>[] held = Array.ConvertAll(a[0].Split('+'), Holder);
-                            Press(down => { foreach (Action<bool> h in held) h(down); }, Int(a[1]));
+                            Action<bool>[] held = Array.ConvertAll(arguments[0].Split('+'), Holder);
+                            Press(down => { foreach (Action<bool> h in held) h(down); }, Int(arguments[1]));
                             break;
                         // down KEY / up KEY: holds a key or mouse button across the commands between them.
-                        case "down": Holder(a[0])(true); Frames(1); break;
-                        case "up": Holder(a[0])(false); Frames(1); break;
+                        case "down": Holder(arguments[0])(true); Frames(1); break;
+                        case "up": Holder(arguments[0])(false); Frames(1); break;
                         case "type": InputFeed.Type(rest); Frames(1); break;
                         case "click":
-                            InputFeed.MoveMouse(Float(a[0]), Float(a[1]));
+                            InputFeed.MoveMouse(Float(arguments[0]), Float(arguments[1]));
                             Press(down => InputFeed.SetMouseButton(0, down), 1);
                             break;
                         // pad BUTTON [N]: the Nth pad (0, the first, when not given); a second pad is how another player joins.
-                        case "pad": Press(down => InputFeed.SetPadButton(a.Length > 1 ? Int(a[1]) : 0, Enum.Parse<GamepadButton>(a[0], true), down), 1); break;
-                        case "stick": Press(down => InputFeed.SetStick(0, true, down ? new Vector2(Float(a[0]), Float(a[1])) : Vector2.zero), Int(a[2])); break;
+                        case "pad": Press(down => InputFeed.SetPadButton(arguments.Length > 1 ? Int(arguments[1]) : 0, Enum.Parse<GamepadButton>(arguments[0], true), down), 1); break;
+                        case "stick": Press(down => InputFeed.SetStick(0, true, down ? new Vector2(Float(arguments[0]), Float(arguments[1])) : Vector2.zero), Int(arguments[2])); break;
                         // look X Y N: the first pad's right stick, which turns the camera.
-                        case "look": Press(down => InputFeed.SetStick(0, false, down ? new Vector2(Float(a[0]), Float(a[1])) : Vector2.zero), Int(a[2])); break;
+                        case "look": Press(down => InputFeed.SetStick(0, false, down ? new Vector2(Float(arguments[0]), Float(arguments[1])) : Vector2.zero), Int(arguments[2])); break;
                         case "screen":
                             Console.WriteLine("--- screen, frame " + Time.frameCount);
                             foreach (GuiDraw draw in Gui.LastFrame) Console.WriteLine(draw);

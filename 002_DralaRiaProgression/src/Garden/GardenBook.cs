@@ -96,13 +96,13 @@ namespace DralaRia.Progression.Garden
                 var before = StageOf(bed.Grown, total);
                 // This holds whether the bed had water before, so running dry is reported once
                 // only.
-                var thirsty = bed.Water > 0f;
+                var hadWater = bed.Water > 0f;
                 // Growth is capped by the water left: 3 hours given with 2 of water grows 2 and
                 // leaves 0.
                 bed.Grown = Math.Min(total, bed.Grown + Math.Min(hours, bed.Water));
                 bed.Water = Math.Max(0f, bed.Water - hours);
 
-                if (StageOf(bed.Grown, total) != before || thirsty && bed.Water <= 0f) changed = true;
+                if (StageOf(bed.Grown, total) != before || hadWater && bed.Water <= 0f) changed = true;
             }
 
             if (changed) Changed?.Invoke();
@@ -139,7 +139,7 @@ namespace DralaRia.Progression.Garden
 
                 var crop = new Bed { Crop = entry.Value };
                 // Growth is not capped here; StageOf treats anything at or past the total as ripe.
-                if (grown != null && grown.TryGetValue(entry.Key, out var how)) crop.Grown = Math.Max(0f, how);
+                if (grown != null && grown.TryGetValue(entry.Key, out var grownHours)) crop.Grown = Math.Max(0f, grownHours);
                 // Water is clamped to 0 to MaxWater, so a bed with no saved water starts dry.
                 if (water != null && water.TryGetValue(entry.Key, out var wet)) crop.Water = Math.Max(0f, Math.Min(MaxWater, wet));
                 _beds[bed] = crop;

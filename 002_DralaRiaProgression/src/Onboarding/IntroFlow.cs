@@ -86,7 +86,7 @@ namespace DralaRia.Progression.Onboarding
             _taken = taken;
             _soul = soul ?? new Soul();
             Characters = characters ?? Array.Empty<string>();
-            _current = current;
+            _currentCharacter = current;
             // The step order in Step matters: Born and Forgotten compare against it with < and >.
             Current = askLanguage ? Step.Language : Step.Title;
             Gender = _soul.Gender;
@@ -95,7 +95,7 @@ namespace DralaRia.Progression.Onboarding
         public Step Current { get; private set; }
 
         /// <summary>The character being played now, or -1.</summary>
-        private readonly int _current;
+        private readonly int _currentCharacter;
 
         /// <summary>True once Join has opened the character list, so Back knows what it is backing out of.</summary>
         private bool _joining;
@@ -250,7 +250,7 @@ namespace DralaRia.Progression.Onboarding
                 return;
             }
 
-            if (index == _current)
+            if (index == _currentCharacter)
             {
                 // The character already being played: carry it on.
                 ContinueNow();

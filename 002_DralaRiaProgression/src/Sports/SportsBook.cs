@@ -71,8 +71,8 @@ namespace DralaRia.Progression.Sports
             if (seconds <= 0f) return (0f, 0);
             // Rounded to one decimal first so both figures agree: 100 m in 12 s is 8.3 m/s, and
             // 8.3 × 3.6 = 29.88 shows as 30 km/h.
-            float ms = (float)Math.Round(metres / seconds, 1, MidpointRounding.AwayFromZero);
-            return (ms, (int)Math.Round(ms * 3.6f, MidpointRounding.AwayFromZero));
+            float metresPerSecond = (float)Math.Round(metres / seconds, 1, MidpointRounding.AwayFromZero);
+            return (metresPerSecond, (int)Math.Round(metresPerSecond * 3.6f, MidpointRounding.AwayFromZero));
         }
     }
 }
