@@ -9,7 +9,7 @@ namespace DralaRia.MiniGames.Hop
         /// </summary>
         public int Shown { get; set; }
 
-        /// <summary>Why each step mistake happened (spec §15.2), null where there is none.</summary>
+        /// <summary>Why each step mistake happened, null where there is none.</summary>
         public string[] WhyKeys { get; set; }
         /// <summary>
         /// Matches WhyKeys place for place; the arguments for each key.

@@ -5,7 +5,7 @@ using DralaRia.MiniGames.Runtime;
 namespace DralaRia.MiniGames.Hunt
 {
     /// <summary>
-    /// Hunting tokens (spec §9.1.1, §15.1): find every token matching the one shown,
+    /// Hunting tokens: find every token matching the one shown,
     /// touching each once. A wrong touch ends the round and shows what should have
     /// been touched, instead of letting the child tap onwards to guess the rule.
     /// </summary>
@@ -65,14 +65,14 @@ namespace DralaRia.MiniGames.Hunt
 
         public bool ShowingAnswer => State == MiniGameState.Playing && Current == Step.Wrong;
 
-        /// <summary>Ends the pause at once (spec §15.2: the key is always the way out).</summary>
+        /// <summary>Ends the pause at once (the key is always the way out).</summary>
         public void EndAnswerPause()
         {
             if (State == MiniGameState.Playing && Current == Step.Wrong)
                 _timer = 0;
         }
 
-        /// <summary>§15.2: why the mistake happened, showing what was really there to touch.</summary>
+        /// <summary>Why the mistake happened, showing what was really there to touch.</summary>
         public string WhyKey =>
             Current == Step.Wrong && Round != null ? "q.why.count_targets" : null;
 

@@ -16,7 +16,7 @@ namespace DralaRia.MiniGames.Hunt
         public int[] Cells = Array.Empty<int>();
     }
 
-    /// <summary>Makes hunting rounds (spec §9.1.1, §15.1).</summary>
+    /// <summary>Makes hunting rounds.</summary>
     public sealed class HuntMaker
     {
         public int Levels => 12;

@@ -4,7 +4,7 @@ using DralaRia.MiniGames.Runtime;
 namespace DralaRia.MiniGames.Jug
 {
     /// <summary>
-    /// Water Jugs (spec §9.1.1): an amount made with pours alone, within a number of moves.
+    /// Water Jugs: an amount made with pours alone, within a number of moves.
     /// </summary>
     public sealed class JugGame : IMiniGame, IStepRun, IAnswerPause, IExplainsMistake
     {
@@ -71,7 +71,7 @@ namespace DralaRia.MiniGames.Jug
             if (ShowingAnswer) _timer = 0;
         }
 
-        /// <summary>§15.2: the shortest way to make the amount, shown only after a miss.</summary>
+        /// <summary>The shortest way to make the amount, shown only after a miss.</summary>
         public string WhyKey =>
             Current == Step.Wrong && Puzzle != null ? "q.why.jug" : null;
 

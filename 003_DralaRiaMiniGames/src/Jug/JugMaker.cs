@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace DralaRia.MiniGames.Jug
 {
-    /// <summary>Makes Water Jugs rounds and finds their solutions (spec §9.1.1).</summary>
+    /// <summary>Makes Water Jugs rounds and finds their solutions.</summary>
     public static class JugMaker
     {
         /// <summary>The number of levels.</summary>

@@ -233,7 +233,7 @@ namespace DralaRia.Game.Bootstrap
 
         /// <summary>
         /// A player standing in their own menu stops time entirely for that
-        /// player (PLAY_SOLO_COOP.md § 3.10): readings, forms and wheels wait for as
+        /// player: readings, forms and wheels wait for as
         /// long as they are thought about. Two players stay in motion around the
         /// thinking partner, so this is the single-player case only.
         /// </summary>

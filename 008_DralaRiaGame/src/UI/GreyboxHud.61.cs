@@ -10,12 +10,12 @@ using DialogueChoice = DralaRia.Dialogue.Definitions.DialogueChoice;
 
 namespace DralaRia.Game.UI
 {
-    // The playable build's HUD, as one look (DESIGN §6/§11): soft dark plates with
+    // The playable build's HUD, as one look: soft dark plates with
     // a drop shadow and fixed slots so nothing jumps. Each seat has its own HUD in
     // a split game.
     public sealed partial class GreyboxHud : MonoBehaviour
     {
-        // A reply row: taller under touch text, tallest in the upright layout (DESIGN §13.5).
+        // A reply row: taller under touch text, tallest in the upright layout.
         float ChoiceRow
         {
             get
@@ -25,13 +25,13 @@ namespace DralaRia.Game.UI
             }
         }
         float ChoiceGap => _touchText ? 14f : 10f; // and a finger misses the next one far more
-                                          // often than a mouse does (DESIGN §13.5)
+                                          // often than a mouse does
 
         void OnGUI()
         {
             if (_text == null) return;
             EnsureStyles();
-            // This pane of the screen (DESIGN §13): the whole screen for single-player,
+            // This pane of the screen: the whole screen for single-player,
             // the pane's rect in a split game.
             var pane = new Rect(_viewport.x * Screen.width, (1f - _viewport.yMax) * Screen.height,
                 _viewport.width * Screen.width, _viewport.height * Screen.height);
@@ -44,7 +44,7 @@ namespace DralaRia.Game.UI
             float scale = _split
                 ? pane.height / ReferenceHeight
                 : UiScale.Of(pane.width, pane.height, 820f, sizeForTouch ? 900f : ReferenceHeight);
-            if (_split) scale *= SplitTextBoost; // DESIGN §13.6
+            if (_split) scale *= SplitTextBoost;
             GUI.matrix = Matrix4x4.TRS(new Vector3(pane.x, pane.y, 0f), Quaternion.identity,
                 new Vector3(scale, scale, 1f));
             // Width and height are in HUD units after scaling, so every draw below lays out
@@ -56,9 +56,9 @@ namespace DralaRia.Game.UI
             // wide.
             SetTouchText(sizeForTouch, sizeForTouch && pane.height > pane.width * 1.15f, pane.height < 1000f);
             // Returns before any draw, leaving the matrix set but nothing on screen.
-            if (_player != null && _player.Feedback.HidesHud) return; // DESIGN §12.6
+            if (_player != null && _player.Feedback.HidesHud) return;
 
-            // The full map (DESIGN §12.3) and the apartment's activity ask each
+            // The full map and the apartment's activity ask each
             // replace the whole HUD, the way the talk box does - the map, so nothing
             // half-visible is left behind it, and the activity, so the ask is all a
             // far-off apartment shows of the game.
@@ -111,7 +111,7 @@ namespace DralaRia.Game.UI
                 DrawLens(width, height);
                 DrawDetector(width, height);
                 // The prompts keep clear of touch buttons within 340 units either side of centre.
-                float prompts = ClearOfTouchBelow(width / 2f - 340f, width / 2f + 340f, height); // DESIGN §13.4-.5
+                float prompts = ClearOfTouchBelow(width / 2f - 340f, width / 2f + 340f, height);
                 // Row top plus 58 units of the bottom-left block; _bottomLeftTop is set further
                 // down, so this reads last frame's value.
                 if (TouchControls.Live && width < 1300f) // a narrow touch screen: keep above the
@@ -146,9 +146,9 @@ namespace DralaRia.Game.UI
 
             // The help page is never drawn while touch controls are live.
             if (_showHelp && !HelpWaits && !TouchControls.Live) DrawHelp();
-            DrawPhotoFlash(width, height); // the shot just taken (DESIGN §13.11)
+            DrawPhotoFlash(width, height); // the shot just taken
 
-            // Click to play (DESIGN §9.4): only while the mouse is free and nothing
+            // Click to play: only while the mouse is free and nothing
             // else on screen wants it.
             bool mouseNeeded = _input != null && _input.UsesKeyboardMouse && !_input.CursorLocked
                 && !TouchControls.Live && !wardrobeOpen && !otherModal
@@ -162,7 +162,7 @@ namespace DralaRia.Game.UI
             }
 
             // Drawn last so the menu lands over every other HUD element.
-            if (menuOpen) DrawGameMenu(width, height); // DESIGN §11 - over everything but the fade
+            if (menuOpen) DrawGameMenu(width, height); // over everything but the fade
             GUI.color = Color.white;
         }
 
@@ -219,7 +219,7 @@ namespace DralaRia.Game.UI
             if (_dialogue.HasChoices)
                 foreach (DialogueChoice choice in _dialogue.Choices) labels.Add(_text.Get(choice.TextKey));
 
-            // The writing reveals a letter at a time (DESIGN §13.10), so the Use step
+            // The writing reveals a letter at a time, so the Use step
             // waits for the whole line, and a press before then finishes it (Dialogue.
             // OnAdvance) - the UI only picks which text, and how much, to show.
             string line = _dialogue.WrittenLine ?? _text.Get(_dialogue.CurrentLineKey);
@@ -231,11 +231,11 @@ namespace DralaRia.Game.UI
                 return;
             }
 
-            // The whole box is an advance button on touch (DESIGN §13.5) - a finger's
-            // target, any kind of one, is a generous rectangle (DESIGN §13.4).
+            // The whole box is an advance button on touch - a finger's
+            // target, any kind of one, is a generous rectangle.
             Tap(box, new TapAction { Use = true });
 
-            // Next line / Close, with the key to press beside it (DESIGN §11) - the pill is
+            // Next line / Close, with the key to press beside it - the pill is
             // pressable as well as the bind it shows. Bobbing toward the key while there is
             // still more to read, so the eye knows where Use goes next.
             float bob = Mathf.Abs(Mathf.Sin(Time.unscaledTime * 4f)) * 6f;
@@ -247,8 +247,8 @@ namespace DralaRia.Game.UI
                 KeyText("input.use"), pill, _small, new Color(1f, 1f, 1f, 0.08f), false);
         }
 
-        // Drawn with margins and drop shadow, bottom centred (DESIGN §13.3). Returns the
-        // box, so a choice list's tap targets (DESIGN §13.5) can read where its pills start.
+        // Drawn with margins and drop shadow, bottom centred. Returns the
+        // box, so a choice list's tap targets can read where its pills start.
         Rect DrawTalkBox(float width, float height, string title, Color tagColor, string line, int choices)
         {
             float boxWidth = Mathf.Min(1240f, width - 80f);
@@ -256,7 +256,7 @@ namespace DralaRia.Game.UI
             float lineHeight = choices > 0
                 ? Mathf.Max(94f, _body.CalcHeight(new GUIContent(line), boxWidth - 96f) + 8f)  // +8: descenders - a teaching line cut off mid-word read as broken
                 : 0f;
-            // DESIGN §13.13: the box has to sit fully above the touch buttons below it.
+            // The box has to sit fully above the touch buttons below it.
             float bottom = ClearOfTouchBelow(width / 2f - boxWidth / 2f, width / 2f + boxWidth / 2f, height - 64f);
             // A long line must not push the replies off screen - cap the line area at
             // what fits above the touch buttons.
@@ -282,7 +282,7 @@ namespace DralaRia.Game.UI
                 choices > 0 ? lineHeight : box.height - 118f), line, _body);
             if (choices > 0)
             {
-                // Steps through the choices (DESIGN §11).
+                // Steps through the choices.
                 string label = _text.Get("prompt.choose"), step = KeyText("input.choose");
                 float w = PillSize(step, label, _small, 52f);
                 Pill(new Rect(box.xMax - w - 28f, box.y - 26f, w, 52f), step, label, _small, Ink, false);
@@ -291,7 +291,7 @@ namespace DralaRia.Game.UI
         }
 
         // Each reply is a pill with its digit chip for keyboard players, and a button
-        // on touch (DESIGN §13.5).
+        // on touch.
         void DrawChoices(Rect box, IReadOnlyList<string> labels, int selectedIndex)
         {
             bool typed = _input != null && _input.UsesKeyboardMouse && !TouchControls.Live;
@@ -323,7 +323,7 @@ namespace DralaRia.Game.UI
                     : null;
                 Pill(row, chip, labels[i], selected ? _choiceSelected : _choice,
                     selected ? Sun : new Color(1f, 1f, 1f, 0.1f), true);
-                // Every reply among the first nine is a button on touch (DESIGN §13.5).
+                // Every reply among the first nine is a button on touch.
                 if (i < 9) Tap(row, new TapAction { Choice = i + 1 });
                 if (selected && !TouchControls.Live)
                 {
@@ -335,7 +335,7 @@ namespace DralaRia.Game.UI
             }
         }
 
-        // The paused missions' line (DESIGN §12.10); null when there are none.
+        // The paused missions' line; null when there are none.
         string PausedLine()
         {
             if (_missions == null) return null;
@@ -355,7 +355,7 @@ namespace DralaRia.Game.UI
             return _text.Format("hud.paused_missions", names);
         }
 
-        // Toasts (DESIGN §12.12): a card at the top edge that fades and slides in,
+        // Toasts: a card at the top edge that fades and slides in,
         // kept clear of the mission card when one shows, and below the tutorial card
         // and the top touch buttons.
         void DrawToast(float width, bool withCard = false)
@@ -410,7 +410,7 @@ namespace DralaRia.Game.UI
             GUI.color = Color.white;
         }
 
-        // DESIGN §13.13 - keeps a top-edge card below the touch buttons in the upper
+        // Keeps a top-edge card below the touch buttons in the upper
         // half of the screen that share its columns.
         float BelowTopTouchButtons(float top, float xMin, float xMax)
         {
@@ -435,12 +435,12 @@ namespace DralaRia.Game.UI
         {
             // A split pane ignores the tutorial card, so top cards start at the given top.
             if (!Intro.TutorialGuide.CardShown || _split) return top;
-            // DESIGN §12.9: the tutorial card holds the screen's top slot, so other
+            // The tutorial card holds the screen's top slot, so other
             // cards follow below it and the two never collide.
             return Intro.TutorialGuide.CardBottom + 16f;
         }
 
-        // The quick help page: every control, named as it stands now (DESIGN §11),
+        // The quick help page: every control, named as it stands now,
         // and the line that closes it at the bottom.
         void DrawHelp()
         {
@@ -485,7 +485,7 @@ namespace DralaRia.Game.UI
                 togKey != null ? togKey + ": " + togName : togName, _footer);
         }
 
-        // The pane's player, top right in that player's colour (DESIGN §13.7).
+        // The pane's player, top right in that player's colour.
         void DrawPlayerTag(float width)
         {
             string text = _text.Format("hud.player_tag", (_player.Index + 1).ToString());
@@ -496,7 +496,7 @@ namespace DralaRia.Game.UI
             UiText.Label(card, text, _tag);
         }
 
-        // The coin line (DESIGN §11): shown for a while after the balance changes, and
+        // The coin line: shown for a while after the balance changes, and
         // with the help page; quiet otherwise.
         void DrawCoins(float height)
         {
@@ -518,8 +518,8 @@ namespace DralaRia.Game.UI
             Pill(new Rect(30f, height - 84f, coinWidth, 54f), null, text, _small, Ink, true, icon);
         }
 
-        // How to start co-op - bottom-right, where nothing else lives in the corner
-        // (DESIGN §5.12). Softer: it's a hint, not the work.
+        // How to start co-op - bottom-right, where nothing else lives in the corner.
+        // Softer: it's a hint, not the work.
         void DrawJoinHint(float width, float height)
         {
             float w = _small.CalcSize(new GUIContent(_joinHint)).x + 56f;
@@ -529,7 +529,7 @@ namespace DralaRia.Game.UI
         }
 
         // A control's bind as chip text, its brackets stripped; on touch it names the
-        // glyph a button wears instead (DESIGN §13.1).
+        // glyph a button wears instead.
         string KeyText(string key) => TouchControls.Pick(_text, key).Trim('[', ']', ' ');
 
         // A pill centred on centerX. A line too wide for the room squeezes its font and
@@ -577,7 +577,7 @@ namespace DralaRia.Game.UI
         void Pill(Rect rect, string chip, string text, GUIStyle style, Color background, bool shadow, Texture icon = null)
         {
             Panel(rect, background, shadow);
-            // A pill showing the Use key is pressable on touch (DESIGN §13.5), as the
+            // A pill showing the Use key is pressable on touch, as the
             // dialogue box already is.
             if (chip != null && TapTargets.Accepting && chip == KeyText("input.use"))
                 Tap(rect, new TapAction { Use = true });
@@ -606,7 +606,7 @@ namespace DralaRia.Game.UI
         }
 
         // How far down, in this HUD's coordinates, a touch button claims the column
-        // between xMin and xMax - the action prompt slides under it instead (DESIGN §13.4).
+        // between xMin and xMax - the action prompt slides under it instead.
         float ClearOfTouchBelow(float xMin, float xMax, float bottom)
         {
             if (!TouchControls.Live) return bottom;
@@ -629,7 +629,7 @@ namespace DralaRia.Game.UI
             // Each button can only lower the bottom, never raise it, so the result is the highest
             // top edge among the overlapping buttons.
             foreach (TouchButtonSpot spot in live.Spots) bottom = Below(spot.X, spot.Y, spot.Radius);
-            float cx, cy; (cx, cy) = live.StickHome; // wherever the pad is (DESIGN §13.5)
+            float cx, cy; (cx, cy) = live.StickHome; // wherever the pad is
             // The stick counts only while its resting pad is shown; a hidden stick claims no
             // space.
             if (live.ShowsResting) bottom = Below(cx, cy, live.StickRadius);

@@ -9,13 +9,13 @@ using UnityEngine;
 namespace DralaRia.Game.World;
 
 /// <summary>
-///     Grey-box realisation of the Zenvovan City layout (world.md §1.2, world.md §2.5).
+///     Grey-box realisation of the Zenvovan City layout.
 ///     Every landmark and station is the real gameplay trigger it will be when final art arrives; button-box
 ///     visually, the future asset replaces the inside without touching the collider or the script.
 /// </summary>
 public sealed partial class ZenvovanCityBuilder
 {
-    /// <summary>One buried find (world.md §8): the hole marks the spot, the box is the treasure inside.</summary>
+    /// <summary>One buried find: the hole marks the spot, the box is the treasure inside.</summary>
     private void Buried(Transform group, Vector3 ground, string id, int pick)
     {
         Transform spot = Shapes.Group($"Buried_{id}", group, Vector3.zero).transform;
@@ -49,7 +49,7 @@ public sealed partial class ZenvovanCityBuilder
     }
 
     /// <summary>
-    ///     The Zennebex Institute (world.md §1.2.10): an open book on the roof with numbers swirling over it,
+    ///     The Zennebex Institute: an open book on the roof with numbers swirling over it,
     ///     and six activity stations inside.
     /// </summary>
     private void BuildZennebexInstitute(Vector3 position)
@@ -125,7 +125,7 @@ public sealed partial class ZenvovanCityBuilder
     }
 
     // ----------------------------------------------------------------------------------------------------------
-    // Every world in the catalogue is its own place (world.md §2.5). The era's theme decides what kind of life
+    // Every world in the catalogue is its own place. The era's theme decides what kind of life
     // is scattered over it: a town, the wild, a mining outpost in space, a polar camp, or nothing at all.
     private static ZenvovanCityBuilder.EraLifeKind LifeOf(string theme)
     {
