@@ -154,7 +154,7 @@ namespace UnityStandIn
         /// <summary>Application.dataPath: the game's own data folder (logs are written beside it).</summary>
         public static string DataPath = Path.GetFullPath(Path.Combine("PlayerData", "Game_Data"));
 
-        /// <summary>The folder Resources.Load reads from; found by looking upward for 008_DralaRiaGame/Resources.</summary>
+        /// <summary>The folder Resources.Load reads from; found by looking upward for DralaRia.Game/Resources.</summary>
         public static string ResourcesRoot = FindResources();
 
         public static string AbsoluteUrl = "";
@@ -177,10 +177,10 @@ namespace UnityStandIn
             foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
                 {
-                    string candidate = Path.Combine(dir.FullName, "008_DralaRiaGame", "Resources");
+                    string candidate = Path.Combine(dir.FullName, "DralaRia.Game", "Resources");
                     if (Directory.Exists(candidate)) return candidate;
                 }
-            return Path.GetFullPath(Path.Combine("008_DralaRiaGame", "Resources"));
+            return Path.GetFullPath(Path.Combine("DralaRia.Game", "Resources"));
         }
 
         internal static string EnsureFolder(string path)

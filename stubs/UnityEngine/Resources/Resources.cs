@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: Resources, read from the folder UnityStandIn.Settings.ResourcesRoot
-// (008_DralaRiaGame/Resources). A TextAsset comes from .json/.txt/.bytes; a texture, font, audio
+// (DralaRia.Game/Resources). A TextAsset comes from .json/.txt/.bytes; a texture, font, audio
 // clip, shader, material or prefab is a blank placeholder where such a file is there; anything
 // else, and anything missing, is null, as in Unity.
 using System;
