@@ -198,18 +198,8 @@ namespace DralaRia.Game.Characters
             // seconds.
             _boy = _isBoy != null && _isBoy();
 
-            if (!Build())
-            {
-                if (_model != null)
-                {
-                    GiveBack();
-                    Destroy(_model);
-                    _model = null;
-                    DropMaterials();
-                }
-                enabled = false;
-                return;
-            }
+            // A failed build gives the bean body back and disables this component, as in Update.
+            if (!Build()) { ShowBean(); return; }
             // The bean's body wobble is turned off while the kawaii model is shown; ShowBean sets
             // it back to 1.
             if (_wobble != null) _wobble.BodyWobble = 0f;
