@@ -160,10 +160,10 @@ public sealed class FlyerCrash : MonoBehaviour
     private System.Collections.IEnumerator Back()
     {
         yield return new WaitForSeconds(BackAfter);
-        // The craft is parked again before it is shown, because Park only clears the velocity
+        // The craft is shown before it is parked again, because Park only clears the velocity
         // while the body is non-kinematic and Show(true) is what turns physics back on.
-        _flight.Park(_home, _homeRotation);
         Show(true);
+        _flight.Park(_home, _homeRotation);
         _seat.Closed = false;
         _gone = false;
         _context.Sound?.Play("world.sparkle", _home, 1f, 1f);

@@ -123,6 +123,33 @@ namespace DralaRia.Tests.Game
         }
 
         [Fact]
+        public void AHelicopterThatCrashedComesBackAtRestOnItsPad()
+        {
+            // Flown at cruise speed into a wall standing aslant, it crashes and keeps sliding along it.
+            Seat helicopter = All<Seat>().First(s => s.InteractableId == VehicleBuilder.HelicopterId);
+            Rigidbody body = helicopter.GetComponentInParent<Rigidbody>();
+            Put(helicopter.ExitPosition, helicopter.InteractionPoint);
+            GameRun.Tap(Key.E);
+            GameRun.Hold(Key.Space, 60);
+            UnityStandIn.InputFeed.SetKey(Key.W, true);
+            GameRun.Frames(40);
+            GameObject wall = GameObject.CreatePrimitive(PrimitiveType.Cube);
+            wall.transform.SetPositionAndRotation(body.position + body.transform.forward * 6f, body.rotation * Quaternion.Euler(0f, 40f, 0f));
+            wall.transform.localScale = new Vector3(20f, 20f, 1f);
+            GameRun.Until(() => helicopter.Closed, 40);
+            UnityStandIn.InputFeed.SetKey(Key.W, false);
+            Object.Destroy(wall);
+            bool crashed = helicopter.Closed;
+            GameRun.Until(() => !helicopter.Closed, 200);
+            Vector3 back = body.position;
+            GameRun.Frames(20);
+
+            Assert.True(crashed, "no crash");
+            Assert.False(helicopter.Closed, "not back");
+            Assert.True(Vector3.Distance(back, body.position) < 0.1f, "drifted from " + back + " to " + body.position);
+        }
+
+        [Fact]
         public void TheTritonClimbsAtHerClimbSpeedWhenJumpIsHeld()
         {
             // A Triton of her own above the helicopter pad, its driver holding jump: she goes up at about 6 m/s.
